@@ -1,0 +1,10 @@
+namespace Valnonex.Common.OsRegistry
+{
+    /// <summary>
+    /// Creates a registry editor.
+    /// </summary>
+    public interface IRegistryEditorFactory
+    {
+        IRegistryEditor Create();
+    }
+}

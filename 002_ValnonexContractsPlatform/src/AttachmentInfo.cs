@@ -1,0 +1,26 @@
+namespace Valnonex.Contracts.Platform
+{
+	#region
+
+	using System;
+	using System.Runtime.Serialization;
+
+	#endregion
+
+	/// <summary>
+	/// FileInfo resolves to this namespace's type, not System.IO.FileInfo.
+	/// </summary>
+	[DataContract]
+	public class AttachmentInfo : FileInfo
+	{
+		#region Public Properties
+
+		[DataMember]
+		public Guid FileId { get; set; }
+
+		[DataMember]
+		public string Comment { get; set; }
+
+		#endregion
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+using Valnonex.ServiceRepository.Contracts.DataContracts.Workflows;
+using Valnonex.ServiceRepository.Contracts.ServiceContracts;
+
+namespace Valnonex.ServiceRepository.Contracts.Components
+{
+    /// <summary>
+    /// Extends the bookmark service with closing bookmarks and with finding active bookmarks for
+    /// given object IDs.
+    /// </summary>
+    public interface IWorkflowBookmark :IWorkflowBookmarkService 
+    {
+        /// <summary>
+        /// The input data is passed to the bookmark as it is closed.
+        /// </summary>
+        void CloseBookmark(Guid bookmarkId, object inputData);
+        /// <summary>
+        /// Takes a batch of object IDs in a single call.
+        /// </summary>
+        Guid[] GetObjectsActiveBookmark(Guid[] objectIds);
+    }
+
+  
+}

@@ -1,0 +1,26 @@
+using Valnonex.Workflows.Contracts;
+using System;
+using System.Runtime.Serialization;
+
+namespace Valnonex.ServiceRepository.Contracts
+{
+    /// <summary>
+    /// TypeId, ObjectId and Type are required, so deserialization fails when any is absent.
+    /// </summary>
+    [DataContract(Namespace = "http://services.example/Services/ProcessActivation/v1/")]
+    [KnownType( typeof( Guid[] ) )]
+    public class ObjectReference : IObjectReference
+    {
+        [DataMember(IsRequired = true)]
+        public Guid TypeId { get; set; }
+
+        [DataMember(IsRequired = true)]
+        public Guid ObjectId { get; set; }
+
+        [DataMember]
+        public String Name { get; set; }
+
+        [DataMember(IsRequired = true)]
+        public int Type { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valnonex.Workflows.Contracts.Monitoring
+{
+    public enum VariableType
+    {
+        Argument,
+
+        Variable
+    }
+}

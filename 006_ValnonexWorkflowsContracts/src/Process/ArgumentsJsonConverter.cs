@@ -1,0 +1,35 @@
+using System;
+using Valnonex.Workflows.Contracts.Data;
+using Valnonex.Workflows.Contracts;
+using Microsoft.Practices.ServiceLocation;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Valnonex.Workflows.Contracts.Process
+{
+    public class ArgumentsJsonConverter : JsonConverter
+    {
+        private readonly InputArgumentsConverter _converter;
+
+        public ArgumentsJsonConverter()
+        {
+            _converter = ServiceLocator.Current.GetInstance<InputArgumentsConverter>();
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            _converter.WriteJson(writer, value);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            JArray array = JArray.Load(reader);
+            return _converter.ReadJson(array);
+        }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Valnonex.Workflows.Contracts.Process
+{
+    public enum WorkflowProcessResult
+    {
+        Success,
+        Error,
+        Terminate,
+        Cancel
+    }
+}

@@ -1,0 +1,13 @@
+namespace Valnonex.Workflows.Contracts
+{
+    public enum WorkflowInstanceAction
+    {
+        Cancel,
+
+        Terminate,
+
+        Resume,
+
+        Suspend
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser
+{
+    internal class TypePropertiesProvider
+    {
+        /// <summary>
+        /// A plain Dictionary with no locking, so concurrent first calls can clash on Add.
+        /// </summary>
+        private static readonly Dictionary<string, Dictionary<string, PropertyInfo>> TypeProperties =
+            new Dictionary<string, Dictionary<string, PropertyInfo>>();
+
+        internal static Dictionary<string, PropertyInfo> GetTypeProperties<T>()
+        {
+            var key = typeof(T).FullName;
+            Dictionary<string, PropertyInfo> dictionary;
+
+            if (TypeProperties.TryGetValue(key, out dictionary))
+            {
+                return dictionary;
+            }
+
+            var propertyDictionary =
+                typeof(T).GetProperties().ToDictionary(x => x.Name.ToLower(), y => y);
+
+            TypeProperties.Add(key, propertyDictionary);
+
+            return propertyDictionary;
+        }
+    }
+}

@@ -1,0 +1,2 @@
+internal abstract class Resources {
+}

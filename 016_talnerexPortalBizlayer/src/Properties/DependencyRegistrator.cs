@@ -1,0 +1,61 @@
+using Valnonex.Hosting.Contracts;
+using Valnonex.Hosting.Contracts.DependencyResolver;
+using Valnonex.ServiceRepository.Contracts;
+using Valnonex.ServiceRepository.Contracts.ServiceContracts;
+using Valnonex.ServiceRepository.BizLogic.Components;
+using Valnonex.DataLayer.Common;
+using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
+using Valnonex.ServiceRepository.Contracts.Workflows;
+using Valnonex.Portal.BizLayer.Services;
+using talnerex.Portal.BizLayer.Components;
+using talnerex.Portal.BizLayer.Services;
+using CatalogService = talnerex.Portal.BizLayer.Services.CatalogService;
+using Valnonex.Services.Workflow;
+using talnerex.SPS.Contracts.Portal.ServiceContracts;
+
+namespace talnerex.Portal.BizLayer.Properties
+{
+    /// <summary>
+    /// Dependency registrator class
+    /// </summary>
+    public sealed class DependencyRegistrator : DependencyRegistratorBase, IDependencyRegistrator
+    {
+        #region IDependencyRegistrator Members
+
+        /// <summary>
+        /// Method to perform registrations of container components
+        /// </summary>
+        /// <param name="container">DI container</param>
+        /// <param name="resolver">Dependency resolver instance</param>
+        public void Register(IDependencyContainer container, IDependencyResolver resolver)
+        {
+            // Catalog Order Service
+            container.RegisterType<ICatalogOrderService, CatalogOrderService>(false);
+
+            // Catalog Service
+            container.RegisterType<Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogService, Valnonex.Portal.BizLayer.Services.CatalogService>(false);
+            // The portal ICatalogService maps to the local CatalogService through the alias, while
+            // the line above maps the catalog contract of the same name to the other
+            // implementation.
+            container.RegisterType<talnerex.SPS.Contracts.Portal.ServiceContracts.ICatalogService, CatalogService>(false);
+
+            // Order Service
+            container.RegisterType<ISelfServiceOrder, OrderService>(false);
+
+            // Demand Detect Service
+            container.RegisterType<IServiceBooking, DetectDemandService>(false);
+
+            container.RegisterType<IServiceCatalogCategory, ServiceCategory>(false);
+            container.RegisterType<IServiceCatalogPortfolio, Portfolio>(false);
+
+            // The factory is registered as a singleton, so every resolve shares one instance,
+            // while the other types here are registered with RegisterType.
+            container.RegisterSingletonType<IWorkflowInstanceFactory, WorkflowInstanceFactory>(false);
+
+            // Module config is loaded last, after the code registrations above.
+            LoadModuleConfig(container, "Properties.module.config");
+        }
+
+        #endregion
+    }
+}

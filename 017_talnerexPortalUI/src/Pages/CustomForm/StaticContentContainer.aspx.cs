@@ -1,0 +1,7 @@
+namespace talnerex.Portal.UI.Pages.CustomForm
+{
+    public class StaticContentContainer : BasePage
+    {
+
+    }
+}

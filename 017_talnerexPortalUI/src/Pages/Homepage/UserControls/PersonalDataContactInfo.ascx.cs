@@ -1,0 +1,17 @@
+using talnerex.SPS.WebUI.Resources;
+
+namespace talnerex.Portal.UI.Pages.Homepage.UserControls
+{
+    public partial class PersonalDataContactInfo : BaseUserControl
+    {
+        public override System.Web.UI.HtmlControls.HtmlTable MainTableControl
+        {
+            get { return this.mainTable; }
+        }
+
+        protected string GetPersonalDataString(string key)
+        {
+            return PersonalData.GetStringResource(key);
+        }
+    }
+}

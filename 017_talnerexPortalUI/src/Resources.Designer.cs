@@ -1,0 +1,4 @@
+internal abstract class Resources {
+    protected Resources() {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Web.UI;
+
+namespace talnerex.Portal.WebUI.ListViewTreeTemplates
+{
+    public partial class DecideBookingItemTemplate : System.Web.UI.UserControl
+    {
+
+    }
+}

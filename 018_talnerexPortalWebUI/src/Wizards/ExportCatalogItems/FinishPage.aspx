@@ -1,0 +1,1 @@
+<%@ Page Language="c#" Inherits="talnerex.Portal.WebUI.Wizards.ExportCatalogItems.FinishPage" CodeBehind="FinishPage.aspx.cs" %>

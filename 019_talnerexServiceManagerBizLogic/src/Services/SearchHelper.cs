@@ -1,0 +1,110 @@
+namespace talnerex.ServiceManager.BizLogic.Services
+{
+  using System;
+  using System.Collections.Generic;
+  using System.Data;
+  using System.Linq;
+  using System.Text;
+  using System.Text.RegularExpressions;
+  using talnerex.ServiceManager.BizLogic.Config;
+  using talnerex.ServiceManager.Common;
+  using talnerex.ServiceManager.Common.DataContracts;
+  using talnerex.SPS.BizLogic.Service;
+  using talnerex.SPS.Contracts.ProcessRuntime;
+  using talnerex.SPS.Contracts.ServiceManager.DataContracts;
+  using talnerex.SPS.Contracts.ServiceManager.ServiceBrokerContracts;
+  using talnerex.SPS.DataLayer;
+  using talnerex.SPS.DataLayer.RecordSet;
+  using talnerex.SPS.Providers.ProcessRuntime;
+  using talnerex.SPS.Security;
+
+  public static class SearchHelper
+  {
+    private static char[] reservedChars = new char[] { '&' };
+
+    public static object ToValueOrDBNull(string val)
+    {
+      return SearchHelper.ToValueOrDBNull(val, false);
+    }
+
+    public static object ToValueOrDBNull(string val, bool liked)
+    {
+      if (string.IsNullOrEmpty(val))
+        return DBNull.Value;
+      if (liked)
+        return (object)("%" + val + "%");
+      return (object)val;
+    }
+
+    /// <summary>
+    /// Quotes are doubled and double quotes become two single quotes, so the user text cannot close
+    /// the quoted term. Inflectional terms get no trailing wildcard, so "net" becomes "net" and not
+    /// "net*".
+    /// </summary>
+    public static string GenerateFulltextContainsSearchCommandString(string criteria, SearchCriteriaCondition condition)
+    {
+      criteria = (criteria ?? string.Empty).Trim().Replace("'", "''").Replace("\"", "''");
+      string format = condition == SearchCriteriaCondition.InFLECTIONAL ? "\"{0}\"" : "\"{0}*\"";
+      string str;
+      // A coordinated search, or text containing '&', is searched as one phrase instead of being
+      // split into words.
+      if (condition == SearchCriteriaCondition.Coordinated || SearchHelper.reservedChars.Any<char>((Func<char, bool>) (r => criteria.Contains<char>(r))))
+      {
+        str = string.Format(format, (object) criteria);
+      }
+      else
+      {
+        // Words shorter than two characters are dropped. If every word is dropped, the join gives
+        // an empty string, and the inflectional case gives FORMSOF with an empty list.
+        MatchCollection matchCollection = Regex.Matches(criteria, "[\\S*]+", RegexOptions.IgnoreCase);
+        List<string> stringList = new List<string>();
+        foreach (Match match in matchCollection)
+        {
+          if (match.Value.Length >= 2)
+            stringList.Add(string.Format(format, (object) match.Value));
+        }
+        switch (condition)
+        {
+          case SearchCriteriaCondition.Or:
+            str = string.Join(" OR ", stringList);
+            break;
+          case SearchCriteriaCondition.OnlyCriteria:
+            // OnlyCriteria joins terms with NEAR. For example, "ab cd" becomes "ab*" NEAR "cd*".
+            str = string.Join(" NEAR ", stringList);
+            break;
+          case SearchCriteriaCondition.And:
+            str = string.Join(" AND ", stringList);
+            break;
+          case SearchCriteriaCondition.InFLECTIONAL:
+            // Despite the condition name, the expansion uses THESAURUS forms.
+            str = "FORMSOF(THESAURUS, " + string.Join(", ", stringList) + ")";
+            break;
+          default:
+            str = string.Empty;
+            break;
+        }
+      }
+      return str;
+    }
+
+    public static string ReaderToString(IDataReader reader, int ordinal)
+    {
+      return SearchHelper.ReaderToString(reader, ordinal, string.Empty);
+    }
+
+    public static string ReaderToString(IDataReader reader, int ordinal, string defaultValue)
+    {
+      return reader.IsDBNull(ordinal) ? defaultValue : reader.GetString(ordinal);
+    }
+
+    public static int ReaderToInt(IDataReader reader, int ordinal)
+    {
+      return SearchHelper.ReaderToInt(reader, ordinal, 0);
+    }
+
+    public static int ReaderToInt(IDataReader reader, int ordinal, int defaultValue)
+    {
+      return reader.IsDBNull(ordinal) ? defaultValue : reader.GetInt32(ordinal);
+    }
+  }
+}

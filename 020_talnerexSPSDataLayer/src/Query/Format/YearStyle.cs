@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Query.Format
+{
+  /// <summary>
+  /// Year output style.
+  /// </summary>
+  public enum YearStyle
+  {
+    TwoDigit,
+    FourDigit
+  }
+}

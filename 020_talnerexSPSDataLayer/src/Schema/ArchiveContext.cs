@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Chooses the standard or the archive context.
+  /// </summary>
+  public enum ArchiveContext
+  {
+    Standard,
+    Archive
+  }
+}

@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// NotSet is the default, 0.
+  /// </summary>
+  public enum ArchiveSchema
+  {
+    NotSet,
+    Enabled
+  }
+}

@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// AllowWrite is the default, 0.
+  /// </summary>
+  public enum AttributeReadOnly
+  {
+    AllowWrite,
+    ReadOnly
+  }
+}

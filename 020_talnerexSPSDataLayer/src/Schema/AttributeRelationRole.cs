@@ -1,0 +1,13 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// MultiRelation is fixed at 99, which is not contiguous with the other members.
+  /// </summary>
+  public enum AttributeRelationRole
+  {
+    NoRelation,
+    LeftSide,
+    RightSide,
+    MultiRelation = 99,
+  }
+}

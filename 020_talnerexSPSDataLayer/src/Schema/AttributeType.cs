@@ -1,0 +1,28 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Unknown is pinned at 200, so new types can be added before it without shifting it.
+  /// </summary>
+  public enum AttributeType
+  {
+    StringType,
+    GuidType,
+    IntType,
+    DateType,
+    LongType,
+    FloatType,
+    BlobType,
+    VirtualRelationEnd,
+    TextType,
+    BoolType,
+    DecimalType,
+    ExpressionGuidType,
+    BitType,
+    VarBinaryType,
+    StringTypeShort,
+    Currency,
+    CurrencyCode,
+
+    Unknown = 200
+  }
+}

@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Tells whether a database relation is created.
+  /// </summary>
+  public enum DBRelation
+  {
+    AddRelation,
+    NoRelation
+  }
+}

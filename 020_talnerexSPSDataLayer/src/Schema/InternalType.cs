@@ -1,0 +1,14 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Unknown is fixed at 99.
+  /// </summary>
+  public enum InternalType
+  {
+    NotInternal,
+    Internal,
+    BasicInternal,
+    Staging,
+    Unknown = 99,
+  }
+}

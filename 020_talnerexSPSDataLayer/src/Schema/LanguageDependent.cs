@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Tells whether values vary by language.
+  /// </summary>
+  public enum LanguageDependent
+  {
+    NotSupported,
+    Supported
+  }
+}

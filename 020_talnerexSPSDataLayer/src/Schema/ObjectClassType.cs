@@ -1,0 +1,23 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Class kinds. They are implicitly numbered in order, so append new members at the end.
+  /// </summary>
+  public enum ObjectClassType
+  {
+    BasicSchemaClass,
+    CustomTypeClass,
+    BasicSchemaRelationHelperClass,
+    CustomClass,
+    PickupValueClass,
+    BasicSchemaTypeClass,
+    QueryResultClass,
+    LanguageClass,
+    StagingClass,
+    CustomCommonClass,
+    ViewBasedClass,
+    StructureClass,
+    SimpleCustomCommonClass,
+    SimpleCustomTypeClass,
+  }
+}

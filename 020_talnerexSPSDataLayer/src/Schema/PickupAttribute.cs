@@ -1,0 +1,11 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// Pickup is 0.
+  /// </summary>
+  public enum PickupAttribute
+  {
+    Pickup,
+    NoPickup
+  }
+}

@@ -1,0 +1,15 @@
+namespace talnerex.SPS.DataLayer.Schema
+{
+  /// <summary>
+  /// NotSet is the default, 0.
+  /// </summary>
+  public enum ProtectionLevel
+  {
+    NotSet,
+    Internal,
+    System,
+    Customizable,
+    Custom,
+    Staging,
+  }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Valnonex.Contracts.Platform;
+using talnerex.SPS.Licensing;
+using Provider = talnerex.SPS.Licensing.Provider;
+
+namespace talnerex.SPS.Utility
+{
+    /// <summary>
+    /// Accumulates one package per instance; calling the add methods again merges into the same
+    /// package object.
+    /// </summary>
+    public abstract class ClientReportBuilder : IClientReportBuilder
+    {
+        private readonly ClientReportPackge _package;
+
+        protected ClientReportBuilder()
+        {
+            _package = new ClientReportPackge();
+        }
+
+        public IConfigurationExportFactory ConfigurationExportFactory { get; set; }
+
+        public Func<IConfigurationExportFactory, IEnumerable<ConfigurationInfo>> ConfigurationFilter { get; set; }
+        protected virtual ConfigurationInfo[] GetConfiguration()
+        {
+            // Without a filter every registered configuration is exported, which for the
+            // database-backed ones means running queries and writing temp files.
+            List<ConfigurationInfo> configuration = ConfigurationFilter != null ? new List<ConfigurationInfo>(ConfigurationFilter(ConfigurationExportFactory)) : new List<ConfigurationInfo>(ConfigurationExportFactory.GetAll());
+            return configuration.ToArray();
+        }
+
+        public virtual void Init()
+        {
+            // Keeps factories injected beforehand and only creates defaults when none were set.
+            ConfigurationExportFactory = ConfigurationExportFactory ?? new ConfigurationExportFactory();
+            LogExportFactory = LogExportFactory ?? new LogExportFactory();
+        }
+
+        public void AddConfiguration()
+        {
+            OnAddConfiguration(GetConfiguration());
+        }
+
+        protected virtual void OnAddConfiguration(ConfigurationInfo[] configuration)
+        {
+            _package.Configuration = configuration;
+        }
+
+        public ILogExportFactory LogExportFactory { get; set; }
+
+        public Func<ILogExportFactory, IEnumerable<LogInfo>> LogFilter { get; set; }
+        protected virtual IEnumerable<LogInfo> GetLogs()
+        {
+            List<LogInfo> logs = LogFilter != null ? new List<LogInfo>(LogFilter(LogExportFactory)) : new List<LogInfo>(LogExportFactory.GetAll());
+            return logs.ToArray();
+        }
+
+        public void AddLogs()
+        {
+            OnAddLogs(GetLogs());
+        }
+
+        protected virtual void OnAddLogs(IEnumerable<LogInfo> logs)
+        {
+            if (logs == null)
+            {
+                throw new ArgumentNullException(@"logs");
+            }
+            // Union drops duplicates by the element type's equality, and new logs come before
+            // those already present.
+            _package.Logs = _package.Logs == null ? logs.ToArray() : logs.Union(_package.Logs).ToArray();
+        }
+
+        protected virtual CustomerInfo GetCustomerInfo()
+        {
+            // Every certificate from the licensing provider is copied, including the licence key,
+            // into the package.
+            return new CustomerInfo
+            {
+                Certificates = Provider.Instance.Cast<Certificate>().Select(c => new CertificateInfo
+                {
+                    Count = c.Count,
+                    CreationDate = c.CreationDate,
+                    CustomerName = c.CustomerName,
+                    Id = c.ID,
+                    LicenseKey = c.LicenseKey,
+                    Method = c.Method.ToString(),
+                    Option = c.Option,
+                    Product = c.Product,
+                    UniqueInstallationId = c.UniqueInstallationID,
+                    ValidUntil = c.ValidUntil
+                }).ToArray()
+            };
+        }
+
+        protected virtual void OnSetCustomer(CustomerInfo customerInfo)
+        {
+            _package.Customer = customerInfo;
+        }
+
+        public void SetCustomer()
+        {
+            OnSetCustomer(GetCustomerInfo());
+        }
+
+        public void AddAttachments(IEnumerable<AttachmentInfo> attachments)
+        {
+            OnAddAttachments(attachments);
+        }
+
+        protected virtual void OnAddAttachments(IEnumerable<AttachmentInfo> attachments)
+        {
+            if (attachments == null)
+            {
+                throw new ArgumentNullException(@"attachments");
+            }
+            // Same merge rule as logs: earlier attachments are kept and duplicates removed.
+            _package.Attachments = _package.Attachments == null ? attachments.ToArray() : attachments.Union(_package.Attachments).ToArray();
+        }
+
+        protected virtual void OnGetPackage(ClientReportPackge packge)
+        {
+
+        }
+
+        public ClientReportPackge GetPackage()
+        {
+            // Timestamp is UTC, formatted with the current culture.
+            _package.Notes = @"AutoGenerated Package. Creation Date : " + DateTime.UtcNow;
+            OnGetPackage(_package);
+            return _package;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Configuration;
+
+namespace talnerex.SPS.Utility.Configuration
+{
+  public class HtmlAgilitySanitizerValidStyleCollectionConfiguration : ConfigurationElementCollection
+  {
+    protected override ConfigurationElement CreateNewElement()
+    {
+      return (ConfigurationElement) new HtmlAgilitySanitizerValidStyleConfiguration();
+    }
+
+    protected override object GetElementKey(ConfigurationElement element)
+    {
+      return (object) ((HtmlAgilitySanitizerValidStyleConfiguration) element).Name;
+    }
+  }
+}
