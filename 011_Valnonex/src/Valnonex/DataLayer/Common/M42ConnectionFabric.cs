@@ -40,7 +40,7 @@ namespace Valnonex.DataLayer.Common {
 
     public DbCommandBuilder GetCommandBuilder (DbDataAdapter adapter) {
       var cmd = new SqlCommandBuilder ();
-      cmd.DataAdapter = adapter;
+      cmd.DataAdapter = (SqlDataAdapter) adapter;
       return cmd;
     }
 
