@@ -34,6 +34,7 @@ namespace Valnonex.DataLayer.Common.SqlServer
 
             this._externalConnection = sqlConnection;
             this._transaction = sqlTransaction;
+            this._database = sqlConnection.Database;
         }
 
         /// <summary>
