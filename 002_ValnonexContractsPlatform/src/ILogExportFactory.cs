@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valnonex.Contracts.Platform.Configuration;
 using Valnonex.Contracts.Platform.Maintenance;
 
 namespace Valnonex.Contracts.Platform

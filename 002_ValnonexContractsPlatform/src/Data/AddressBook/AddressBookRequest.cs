@@ -76,4 +76,12 @@ namespace Valnonex.Contracts.Platform.Data.AddressBook
         [EnumMember]
         NoMap
     }
+
+    /// <summary>
+    /// Filter and paging options for an address book query.
+    /// </summary>
+    [DataContract]
+    public class AddressBookRequest
+    {
+    }
 }

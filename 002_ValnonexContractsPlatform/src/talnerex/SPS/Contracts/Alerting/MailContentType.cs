@@ -1,0 +1,11 @@
+namespace talnerex.SPS.Contracts.Alerting
+{
+    /// <summary>
+    /// Format of a mail body.
+    /// </summary>
+    public enum MailContentType
+    {
+        Html,
+        Unformatted
+    }
+}
