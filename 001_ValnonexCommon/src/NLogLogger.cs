@@ -20,13 +20,13 @@ namespace Valnonex.Common
 
         public void Trace(string message, params object[] arguments)
         {
-            _logger.Debug(message, arguments);
+            _logger.Trace(message, arguments);
         }
 
         public void Trace(string message, Exception exception, params object[] arguments)
         {
             // NLog takes the exception as the first argument, ahead of the message.
-            _logger.Debug(exception, message, arguments);
+            _logger.Trace(exception, message, arguments);
         }
 
         public void Debug(string message, params object[] arguments)

@@ -1,5 +1,4 @@
 using System;
-using Valnonex.DataLayer.Common.Providers;
 
 namespace Valnonex.Common.Configuration
 {
@@ -54,13 +53,13 @@ namespace Valnonex.Common.Configuration
             }
         }
 
-        private static object _configurationProviderDataLayer;
+        private static IConfigurationProvider _configurationProviderDataLayer;
 
         /// <summary>
         /// Never returns null: every failure ends in an EmptyConfigurationProvider, which is then
         /// cached like a real provider.
         /// </summary>
-        public static object ConfigurationProviderDataLayer
+        public static IConfigurationProvider ConfigurationProviderDataLayer
         {
             get
             {

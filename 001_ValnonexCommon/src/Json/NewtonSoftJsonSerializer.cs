@@ -31,7 +31,7 @@ namespace Valnonex.Common.Json
 
             // The adapter picks the concrete type to parse into; the callback parses with that
             // type.
-            return adapter.AdaptFromJson(t => JsonConvert.DeserializeObject(value, t, Settings ?? JsonConvert.DefaultSettings()));
+            return adapter.AdaptFromJson<T>(t => JsonConvert.DeserializeObject(value, t, Settings ?? JsonConvert.DefaultSettings()));
         }
 
         public string SerializeObject(object value)

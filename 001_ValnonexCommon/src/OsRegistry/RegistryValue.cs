@@ -1,4 +1,5 @@
 using System;
+using ValueKind = Microsoft.Win32.RegistryValueKind;
 
 namespace Valnonex.Common.OsRegistry
 {

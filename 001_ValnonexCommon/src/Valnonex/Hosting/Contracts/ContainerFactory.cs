@@ -1,0 +1,28 @@
+using Valnonex.Common.Collections;
+
+namespace Valnonex.Hosting.Contracts
+{
+    /// <summary>
+    /// The process-wide container. The host runs each module's IDependencyRegistrator through
+    /// Register; ServiceLocator.Current resolves from the same container.
+    /// </summary>
+    public static class ContainerFactory
+    {
+        internal static readonly UnityDependencyContainer Default = CreateDefault();
+
+        public static IDependencyContainer Container => Default;
+
+        public static IDependencyResolver Resolver => Default;
+
+        public static void Register(IDependencyRegistrator registrator) => registrator.Register(Default, Default);
+
+        private static UnityDependencyContainer CreateDefault()
+        {
+            var container = new UnityDependencyContainer();
+            // The in-process cache, so CacheDefault and the caches of the data and portal layers
+            // work without a host registration; a module may replace it.
+            container.RegisterSingletonType<ICacheProvider, CacheProvider>();
+            return container;
+        }
+    }
+}
