@@ -13,6 +13,26 @@ namespace Valnonex.Workflows.Activities.Common.Data
         private static Object _lockObj = new Object();
 
         /// <summary>
+        /// Registers each supported base type with the schema and query attribute types it stands
+        /// for, once as a single value and once as a list of values.
+        /// </summary>
+        private DataTypeManager()
+        {
+            _dataTypeDescriptors = new List<DataTypeDescriptor>();
+            foreach (bool isListType in new[] { false, true })
+            {
+                Add(typeof(string), isListType, "Text", new[] { AttributeType.StringType, AttributeType.TextType, AttributeType.StringTypeShort, AttributeType.CurrencyCode }, new[] { QueryAttributeType.StringType, QueryAttributeType.TextType });
+                Add(typeof(Guid), isListType, "Guid", new[] { AttributeType.GuidType, AttributeType.ExpressionGuidType }, new[] { QueryAttributeType.GuidType, QueryAttributeType.ExpressionGuidType });
+                Add(typeof(int), isListType, "Integer", new[] { AttributeType.IntType }, new[] { QueryAttributeType.IntType });
+                Add(typeof(long), isListType, "Long", new[] { AttributeType.LongType }, new[] { QueryAttributeType.LongType });
+                Add(typeof(double), isListType, "Float", new[] { AttributeType.FloatType }, new[] { QueryAttributeType.FloatType });
+                Add(typeof(decimal), isListType, "Decimal", new[] { AttributeType.DecimalType, AttributeType.Currency }, new[] { QueryAttributeType.DecimalType, QueryAttributeType.CurrencyType });
+                Add(typeof(DateTime), isListType, "Date", new[] { AttributeType.DateType }, new[] { QueryAttributeType.DateType });
+                Add(typeof(bool), isListType, "Boolean", new[] { AttributeType.BoolType, AttributeType.BitType }, new[] { QueryAttributeType.BoolType, QueryAttributeType.BitType, QueryAttributeType.BoolExpression });
+            }
+        }
+
+        /// <summary>
         /// Double-checked lazy singleton; the lock is only taken while no instance exists.
         /// </summary>
         public static DataTypeManager Instance

@@ -1,5 +1,4 @@
 using System;
-using Valnonex.Services.Client.Models;
 
 namespace Valnonex.Workflows.Activities.Common.Data
 {

@@ -1,5 +1,3 @@
-using Valnonex.Services.Client.Models;
-
 namespace Valnonex.Workflows.Activities.Common.Data
 {
     public class StaticPickupReference : PickupReference

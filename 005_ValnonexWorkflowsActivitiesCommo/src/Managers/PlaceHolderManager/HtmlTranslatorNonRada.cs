@@ -4,14 +4,14 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Parser;
 using Valnonex.Contracts.Platform.Schema.DataContracts;
 using Valnonex.Workflows.Activities.Common.Data.DynamicTable;
 using Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager;
 using System.Xml;
 using AngleSharp.Dom;
 
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
 {
@@ -21,6 +21,20 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
         private const string EndComment = "<!--{/InlineUIContainer}-->";
 
         private static CultureInfo _stylesCultureInfo;
+
+        /// <summary>
+        /// Turns editor HTML into the HTML prototype: every {InlineUIContainer} comment pair with
+        /// its XAML placeholder becomes the marked span markup; the rest of the document is kept.
+        /// </summary>
+        public static string ConvertHtml(string html)
+        {
+            var parser = new HtmlParser();
+            IHtmlDocument document = parser.ParseDocument(html);
+
+            FindCommentsRecursive(document.ChildNodes, CommentReplacer);
+
+            return AngleSharp.FormatExtensions.ToHtml(document);
+        }
 
         /// <summary>
         /// Walks the tree depth-first and hands every comment node to the callback; comment nodes
@@ -341,8 +355,8 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
                         object orig = row[col.Index];
                         if (col.Format != null)
                         {
-                            if (col.AttributeType == AttributeType.ObjectReference
-                                || col.AttributeType == AttributeType.Number
+                            if (col.AttributeType == AttributeType.IntType || col.AttributeType == AttributeType.LongType
+                                || col.AttributeType == AttributeType.FloatType || col.AttributeType == AttributeType.DecimalType
                                 )
                             {
                                 val = Convert.ToDouble(orig).ToString(col.Format.Format);
@@ -362,7 +376,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
                                     val = string.Format("{0:0.00}", orig);
                                 }
                             }
-                            else if (col.AttributeType == AttributeType.DateTime)
+                            else if (col.AttributeType == AttributeType.DateType)
                             {
                                 DateTime dt = Convert.ToDateTime(orig);
                                 // Dates are stored as UTC-comparable values and are shown in the
@@ -376,7 +390,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
                         }
                         else
                         {
-                            if (col.AttributeType == AttributeType.DateTime)
+                            if (col.AttributeType == AttributeType.DateType)
                             {
                                 DateTime dt = Convert.ToDateTime(orig);
                                 val = Convert.ToString(dt.ToLocalTime());
