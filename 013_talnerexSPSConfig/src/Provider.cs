@@ -612,14 +612,12 @@ namespace talnerex.SPS.Config
         else
         {
           var newValue = newData[node];
-          // Written values use the cryptography key, while reads below decrypt with the machine
-          // key.
           if (ConfigUseEncryption)
           {
             // value encryption
             try
             {
-              newValue = _configSecurityEntities.GetAttributeEntity().EncryptWithCryptographyKey(newValue);
+              newValue = _configSecurityEntities.GetAttributeEntity().EncryptWithMachineKey(newValue);
             }
             catch (Exception exception)
             {

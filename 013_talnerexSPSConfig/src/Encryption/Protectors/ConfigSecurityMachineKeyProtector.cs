@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Text;
+using Valnonex.Security.Cryptography;
 
 namespace talnerex.SPS.Config.Encryption.Protectors
 {
