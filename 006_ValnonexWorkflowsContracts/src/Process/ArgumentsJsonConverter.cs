@@ -1,7 +1,7 @@
 using System;
 using Valnonex.Workflows.Contracts.Data;
 using Valnonex.Workflows.Contracts;
-using Microsoft.Practices.ServiceLocation;
+using Valnonex.Hosting.Contracts.DependencyResolver;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
