@@ -9,6 +9,13 @@ namespace Valnonex.Contracts.Common
     {
         Class = 0,
         Type = 1,
-        Enum = 2
+        Enum = 2,
+        Association = 3,
+        Instance = 4,
+        NavigationPropertyListChoice = 5,
+        Object = 6,
+        ObjectDefinition = 7,
+        OnlyRelation = 8,
+        Pickup = 9
     }
 }

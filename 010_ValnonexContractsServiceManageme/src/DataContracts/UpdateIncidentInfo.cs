@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Valnonex.Contracts.Common;
-using Valnonex.Contracts.ServiceManagement.DataContracts.Category;
-using Valnonex.Contracts.ServiceManagement.Enums;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 
 namespace Valnonex.Contracts.ServiceManagement.DataContracts

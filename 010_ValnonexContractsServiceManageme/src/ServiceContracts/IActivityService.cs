@@ -1,12 +1,11 @@
 using System;
 using System.ServiceModel;
-using Valnonex.Contracts.Platform.Progress;
+using Valnonex.Contracts.Common;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts.SearchTickets;
 using Valnonex.Contracts.ServiceManagement.DataContracts.EQM;
 using Valnonex.Contracts.Platform.Journal;
-using talnerex.SPS.Contracts.ServiceManager;
 
 namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 {

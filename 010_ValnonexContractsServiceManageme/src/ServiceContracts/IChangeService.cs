@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using Valnonex.Contracts.Platform.Progress;
+using Valnonex.Contracts.Common;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 
 namespace Valnonex.Contracts.ServiceManagement.ServiceContracts

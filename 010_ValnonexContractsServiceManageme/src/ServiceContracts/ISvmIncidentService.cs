@@ -6,7 +6,6 @@ using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 
 namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 {
-	using talnerex.SPS.Contracts.AssetManager.DataContracts;
 	using Valnonex.Contracts.ServiceManagement.DataContracts;
 	using talnerex.SPS.Contracts.MasterData.DataContracts;
 

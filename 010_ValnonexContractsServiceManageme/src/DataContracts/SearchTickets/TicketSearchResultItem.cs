@@ -1,7 +1,5 @@
 using System;
 using Valnonex.Services.Description.Contracts;
-using talnerex.SPS.Contracts.ServiceManager.Journal;
-using talnerex.SPS.Contracts.ServiceManager.Journal.Entries;
 
 namespace Valnonex.Contracts.ServiceManagement.DataContracts.SearchTickets
 {

@@ -8,7 +8,7 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts.TimeTracking
   /// that may not line up one to one.
   /// </summary>
   [DataContract]
-  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.Default)]
+  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.FromField)]
   public class ManagerTimeTrackingRecord : TimeTrackingRecordBase
   {
     [DataMember]

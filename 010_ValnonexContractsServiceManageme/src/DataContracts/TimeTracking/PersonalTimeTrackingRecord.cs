@@ -6,7 +6,7 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts.TimeTracking
   /// Adds no members of its own. It exists only as a distinct type beside the manager record.
   /// </summary>
   [DataContract]
-  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.Default)]
+  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.FromField)]
   public class PersonalTimeTrackingRecord : TimeTrackingRecordBase
   {
   }

@@ -8,7 +8,7 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts.TimeTracking
   /// member.
   /// </summary>
   [DataContract]
-  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.Default)]
+  [DisplayName(Name = "TypeDisplayName", Type = DisplayNameTypes.FromField)]
   public class TimeTrackingRecordBase
   {
     [DataMember]

@@ -1,0 +1,9 @@
+namespace Valnonex.Clients.Mail.Contracts
+{
+    /// <summary>
+    /// Kind of mail server a mailbox is read from.
+    /// </summary>
+    public enum MailServerType
+    {
+    }
+}

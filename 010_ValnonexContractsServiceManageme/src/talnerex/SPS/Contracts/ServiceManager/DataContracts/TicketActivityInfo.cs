@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
+{
+    /// <summary>
+    /// Data of a ticket (incident or service request) to create.
+    /// </summary>
+    [DataContract]
+    public class TicketActivityInfo : TaskInfo
+    {
+    }
+}
