@@ -9,7 +9,7 @@ namespace Valnonex.ServiceRepository.Contracts
     /// </summary>
     [DataContract(Namespace = "http://services.example/Services/ProcessActivation/v1/")]
     [KnownType( typeof( Guid[] ) )]
-    public class ObjectReference : IObjectReference
+    public class ObjectReference : Valnonex.Workflows.Contracts.IObjectReference
     {
         [DataMember(IsRequired = true)]
         public Guid TypeId { get; set; }

@@ -1,5 +1,4 @@
 using System;
-using Valnonex.ServiceRepository.Contracts.DataContracts.Workflows;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 
 namespace Valnonex.ServiceRepository.Contracts.Components

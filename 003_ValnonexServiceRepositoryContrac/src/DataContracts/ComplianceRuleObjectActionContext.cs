@@ -1,4 +1,3 @@
-using Valnonex.ServiceRepository.Contracts.Helpers;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

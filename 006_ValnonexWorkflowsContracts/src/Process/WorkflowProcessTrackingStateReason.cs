@@ -12,6 +12,8 @@ namespace Valnonex.Workflows.Contracts.Process
 
         Unsuspend = 5,
 
-        Terminated = 6
+        Terminated = 6,
+
+        ApplicationStateChange = 7
     }
 }

@@ -80,7 +80,7 @@ namespace Valnonex.ServiceRepository.Contracts.Components.Monitoring
 		void ProcessStepStart(ProcessStepStartRecord record);
 
 		[OperationContract]
-		void AddRelatedObjects(Guid processId, IObjectReference[] objects);
+		void AddRelatedObjects(Guid processId, Valnonex.Workflows.Contracts.IObjectReference[] objects);
 
 		ProcessHierarchyInfo GetProcessHierarchy(Guid processId);
 

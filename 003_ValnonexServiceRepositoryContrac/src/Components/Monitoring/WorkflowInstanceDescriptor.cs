@@ -420,7 +420,7 @@ namespace Valnonex.ServiceRepository.Contracts.Components.Monitoring
         /// An array of related objects like subscription
         /// </summary>
         [DataMember]
-        public IObjectReference[] RelatedObjects { get; set; }
+        public Valnonex.Workflows.Contracts.IObjectReference[] RelatedObjects { get; set; }
 
         #endregion
     }
