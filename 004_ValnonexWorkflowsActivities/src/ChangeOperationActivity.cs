@@ -3,7 +3,6 @@ using System.Activities;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Valnonex.Contracts.Platform.Data;
-using Valnonex.Contracts.Platform.SPObject;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Workflows.Activities.Common.Data;
 

@@ -6,6 +6,7 @@ using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Contracts;
+using Valnonex.Workflows.Activities.Common;
 
 namespace Valnonex.Workflows.Activities
 {

@@ -2,7 +2,6 @@ using System;
 using System.Activities;
 using System.ComponentModel;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
-using Valnonex.ServiceModel.Sql;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Contracts;
 using Svc = Valnonex.Contracts.ServiceManagement.ServiceContracts;

@@ -98,11 +98,11 @@ namespace Valnonex.Workflows.Activities
             taskInfo.RelatedUsers = processor.GetReferencedObjectIds(RelatedUsers);
             // Undefined leaves the ticket's own default in place; only an explicit True or False
             // overrides it.
-            if (NotifyResponsible != UndefinedBool.Undefined)
+            if (NotifyResponsible != UndefinedBool.NotSet)
             {
                 taskInfo.NotifyResponsible = NotifyResponsible == UndefinedBool.True;
             }
-            if (NotifyRelatedUsers != UndefinedBool.Undefined)
+            if (NotifyRelatedUsers != UndefinedBool.NotSet)
             {
                 taskInfo.NotifyRelatedUsers = NotifyRelatedUsers == UndefinedBool.True;
             }

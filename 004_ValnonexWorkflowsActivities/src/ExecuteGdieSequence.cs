@@ -11,7 +11,6 @@ using Valnonex.Workflows.Contracts;
 using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.ServiceRepository.Contracts;
-using Valnonex.ServiceModel.Client;
 
 using talnerex.SPS.Engines.Workers.GDIE;
 using Valnonex.ServiceRepository.Contracts.Components;
@@ -28,7 +27,7 @@ namespace Valnonex.Workflows.Activities
         public ExecuteGdieSequence() : base()
         {
             this.DisplayName = "Execute GDI Sequence";
-            this.ParametersState = ParametersState.StaticOrExpression;
+            this.ParametersState = ParametersState.Configured;
         }
 
         [RequiredArgument]
@@ -116,9 +115,9 @@ namespace Valnonex.Workflows.Activities
 
         private void OnReadComplete(NativeActivityContext context, Bookmark bookmark, object value)
         {
-            // Stays NotStarted when no "ImportResult" argument is present. The name match ignores
+            // Stays Unknown when no "ImportResult" argument is present. The name match ignores
             // case, and if several match the last one wins.
-            ImportResult importResult = ImportResult.NotStarted;
+            ImportResult importResult = ImportResult.Unknown;
             Int32 resultCode;
             IWorkflowArgument[] contextData = (IWorkflowArgument[])value;
             string resultDescription;
@@ -148,10 +147,10 @@ namespace Valnonex.Workflows.Activities
 
             if (ThrowErrorLevel != FailureLevel.Never)
             {
-                // Failed throws at the Failed and PartialSuccess levels, while PartialSuccess
-                // throws only at the PartialSuccess level. NotStarted never throws.
-                if (importResult != ImportResult.Succeeded &&
-                    (importResult == ImportResult.Failed ||
+                // Failure throws at the Failed and PartialSuccess levels, while PartialSuccess
+                // throws only at the PartialSuccess level. Unknown never throws.
+                if (importResult != ImportResult.FullSuccess &&
+                    (importResult == ImportResult.Failure ||
                         (importResult == ImportResult.PartialSuccess && ThrowErrorLevel == FailureLevel.PartialSuccess)))
                 {
                     throw new WorkflowActivityRuntimeException("Running GDI Sequence finished with status {0}. Please open the 'Import Log File' in Administration area to analyze the causes of the issue. {1}", importResult, resultDescription);
@@ -168,7 +167,7 @@ namespace Valnonex.Workflows.Activities
 
             // Parameters that are not configured block validation. The default set in the
             // constructor avoids this error.
-            if (this.ParametersState == Common.Data.ParametersState.NotConfigured)
+            if (this.ParametersState == Common.Data.ParametersState.Required)
             {
                 PropertyInfo p = this.GetType().GetProperty("Parameters");
                 DisplayNameAttribute attribute = p.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault();

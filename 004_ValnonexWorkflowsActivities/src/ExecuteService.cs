@@ -8,8 +8,8 @@ using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Contracts.ServiceManagement;
 
-using Valnonex.ServiceModel.Client;
 using Valnonex.ServiceRepository.Contracts;
+using ObjectReference = Valnonex.Workflows.Activities.Common.Data.ObjectReference;
 
 namespace Valnonex.Workflows.Activities
 {

@@ -5,7 +5,6 @@ using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.Common;
 using Valnonex.Workflows.Contracts;
 using System;
-using Valnonex.Contracts.Platform.RepositorySchema;
 
 namespace Valnonex.Workflows.Activities
 {

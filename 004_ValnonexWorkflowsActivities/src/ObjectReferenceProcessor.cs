@@ -1,6 +1,5 @@
 using Valnonex.Common;
 using Valnonex.Common.Html;
-using Valnonex.Common.Utilities.Validation;
 using Valnonex.Contracts.Platform.Data;
 using Valnonex.Contracts.Platform.Schema;
 using Valnonex.Contracts.Platform.Schema.DataContracts;

@@ -13,6 +13,7 @@ using Valnonex.Workflows.Contracts;
 using Valnonex.Workflows.Contracts.Models;
 using Valnonex.Workflows.Contracts.Monitoring;
 using Valnonex.Workflows.Contracts.Process;
+using ObjectReference = Valnonex.Workflows.Activities.Common.Data.ObjectReference;
 
 namespace Valnonex.Workflows.Activities
 {
@@ -164,7 +165,7 @@ namespace Valnonex.Workflows.Activities
                     Callback = callbackDefinition,
                     IsDebugMode = isDebugMode,
                     MonitoringLevel = wfContext?.MonitoringLevel,
-                    Engine = executeOnWorkflowRepositoryController ? (executeOnCloudWorker ? WorkflowEngine.Cloud : WorkflowEngine.WorkflowRepositoryController) : WorkflowEngine.Default,
+                    Engine = executeOnWorkflowRepositoryController ? (executeOnCloudWorker ? WorkflowEngine.CloudWorker : WorkflowEngine.Worker) : WorkflowEngine.AppFabric,
                     BinariesHash = wfContext?.BinariesHash
                 };
 

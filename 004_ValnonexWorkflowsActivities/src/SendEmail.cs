@@ -8,6 +8,7 @@ using Valnonex.Common;
 using Valnonex.Contracts.Platform.Data;
 using Valnonex.Email.Contracts.DataContracts;
 using Valnonex.Email.Contracts.ServiceContracts;
+using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.ServiceRepository.Contracts.Components;
 using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.ActivityInterfaces;
@@ -128,7 +129,7 @@ namespace Valnonex.Workflows.Activities
                 // Each recipient kind merges user references with plain addresses; unresolved
                 // users are logged and dropped.
                 descriptor.To = GetRecipients(RecipientsTo, RecipientAddressesTo.Get(context), processor, ReceptionKind.To);
-                descriptor.CC = GetRecipients(RecipientsCc, RecipientAddressesCc.Get(context), processor, ReceptionKind.CC);
+                descriptor.CC = GetRecipients(RecipientsCc, RecipientAddressesCc.Get(context), processor, ReceptionKind.Cc);
                 descriptor.BCC = GetRecipients(RecipientsBcc, RecipientAddressesBcc.Get(context), processor, ReceptionKind.Bcc);
 
                 var emailService = ext.Get<IEmailService>();

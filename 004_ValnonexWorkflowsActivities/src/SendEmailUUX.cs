@@ -11,6 +11,7 @@ using Valnonex.Common;
 using Valnonex.Contracts.Platform.Data;
 using Valnonex.Email.Contracts.DataContracts;
 using Valnonex.Email.Contracts.ServiceContracts;
+using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Contracts;
 
@@ -26,7 +27,7 @@ namespace Valnonex.Workflows.Activities
         public SendEmailUUX() : base()
         {
             DisplayName = "Send E-Mail UUX";
-            ParametersState = ParametersState.None;
+            ParametersState = ParametersState.NotAvailable;
         }
 
         [RequiredArgument]
@@ -219,7 +220,7 @@ namespace Valnonex.Workflows.Activities
             // When the parameter state flags removed special parameters, a validation error is
             // raised under the Parameters property's display name, falling back to the property
             // name.
-            if (ParametersState == ParametersState.DeleteSpecialParameters)
+            if (ParametersState == ParametersState.Required)
             {
                 PropertyInfo parameters = GetType().GetProperty("Parameters");
                 DisplayNameAttribute displayName = parameters.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault();

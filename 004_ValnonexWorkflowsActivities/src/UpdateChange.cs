@@ -58,8 +58,8 @@ namespace Valnonex.Workflows.Activities
             JournalEntryVisibleInPortal = YesNo.No;
             // UNDEFINED leaves the notification flags to FillTaskInfo and the service rather than
             // forcing them on or off.
-            NotifyRelatedUsers = UndefinedBool.UNDEFINED;
-            NotifyResponsible = UndefinedBool.UNDEFINED;
+            NotifyRelatedUsers = UndefinedBool.NotSet;
+            NotifyResponsible = UndefinedBool.NotSet;
         }
 
 

@@ -9,6 +9,7 @@ using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.Data.ManageObjects;
 using Valnonex.ServiceRepository.Contracts.Components;
+using ObjectReference = Valnonex.Workflows.Activities.Common.Data.ObjectReference;
 
 namespace Valnonex.Workflows.Activities
 {

@@ -57,7 +57,7 @@ namespace Valnonex.Workflows.Activities
                       // Only references that already have a result schema are switched to CI;
                       // others are left unchanged.
                       if (item.ResultSchemaObject != null)
-                          item.ResultSchemaObject.SchemaObjectType = SchemaObjectType.Ci;
+                          item.ResultSchemaObject.SchemaObjectType = SchemaObjectType.CI;
                   });
 
               var ids = processor.GetMultipleObjectIds(ObjectsToUpdate, null);

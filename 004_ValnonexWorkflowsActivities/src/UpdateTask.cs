@@ -49,8 +49,8 @@ namespace Valnonex.Workflows.Activities
         public UpdateTask()
         {
             DisplayName = "Update Task";
-            NotifyRelatedUsers = UndefinedBool.UNDEFINED;
-            NotifyResponsible = UndefinedBool.UNDEFINED;
+            NotifyRelatedUsers = UndefinedBool.NotSet;
+            NotifyResponsible = UndefinedBool.NotSet;
         }
 
 

@@ -11,7 +11,7 @@ using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Contracts;
-using Valnonex.Workflows.Contracts.DataContracts;
+using ObjectReference = Valnonex.Workflows.Activities.Common.Data.ObjectReference;
 
 namespace Valnonex.Workflows.Activities
 {
@@ -76,7 +76,7 @@ namespace Valnonex.Workflows.Activities
                     if (obj.ResultSchemaObject == null)
                         obj.ResultSchemaObject = new SchemaObjectDescriptor();
 
-                    obj.ResultSchemaObject.SchemaObjectType = SchemaObjectType.Ci;
+                    obj.ResultSchemaObject.SchemaObjectType = SchemaObjectType.CI;
                 }
 
                 var objIds = processor.GetMultipleObjectIds(ActivityIds, null);

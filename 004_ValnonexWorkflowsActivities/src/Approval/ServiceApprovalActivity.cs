@@ -16,6 +16,7 @@ using Valnonex.PushNotification.Contracts;
 using Valnonex.Workflows.Activities.Common;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Contracts;
+using ActivityContext = System.Activities.ActivityContext;
 
 namespace Valnonex.Workflows.Activities.Approval
 {

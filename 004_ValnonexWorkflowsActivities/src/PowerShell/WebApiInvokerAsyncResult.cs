@@ -2,7 +2,6 @@ using System;
 using System.Management.Automation.Runspaces;
 using System.Threading;
 using System.Threading.Tasks;
-using Valnonex.ServiceModel.WebApi.PowerShell;
 using Valnonex.ServiceRepository.Contracts.Components.PowerShell;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using Valnonex.Workflows.Contracts;

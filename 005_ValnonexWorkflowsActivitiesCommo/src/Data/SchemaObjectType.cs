@@ -12,6 +12,9 @@ namespace Valnonex.Workflows.Activities.Common.Data
         /// The possible schema object kinds.
         /// </summary>
         CI,
-        DD
+        DD,
+        Object,
+        ReadOnlyObject,
+        AllSchemaObjects
     }
 }
