@@ -430,7 +430,7 @@ namespace talnerex.SPS.DataLayer
                         // The TimeStamp bytes are reversed because BitConverter reads
                         // little-endian on common platforms while the stored bytes are
                         // most-significant first. For example, 00 00 00 00 00 00 00 01 reads as 1.
-                        var timestamp = BitConverter.ToInt64((item["TimeStamp"] as byte[] ?? Array.Empty<byte>()).Reverse().ToArray(), 0);
+                        var timestamp = BitConverter.ToInt64((item["TimeStamp"] as byte[] ?? Array.Empty<byte>()).AsEnumerable().Reverse().ToArray(), 0);
                         _configurations.TryAdd(key, new SPSConfigurationItem(key, value, timestamp));
                     });
                     // Runs after the main table with TryAdd, so a key already loaded from the
@@ -484,7 +484,7 @@ namespace talnerex.SPS.DataLayer
                         {
                             var key = reader["Key"].ToString();
                             var value = reader["Value"]?.ToString();
-                            var timestamp = BitConverter.ToInt64((reader["TimeStamp"] as byte[] ?? Array.Empty<byte>()).Reverse().ToArray(), 0);
+                            var timestamp = BitConverter.ToInt64((reader["TimeStamp"] as byte[] ?? Array.Empty<byte>()).AsEnumerable().Reverse().ToArray(), 0);
                             _configurations.TryAdd(key, new SPSConfigurationItem(key, value, timestamp));
                         }
                     });

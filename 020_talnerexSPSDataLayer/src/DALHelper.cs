@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.DataLayer.Contracts;
 
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.Contracts;
-using talnerex.SPS.DataLayer.Contracts;
 
 namespace talnerex.SPS.DataLayer
 {

@@ -1310,7 +1310,7 @@ namespace talnerex.SPS.DataLayer
 
 						// A NoAccess or DenyRead setting on the attribute overrides the class
 						// right.
-						if (accessControl == AccessType.NoAccess ||
+						if (accessControl == AccessType.Undefined ||
 						    (accessControl & AccessType.DenyRead) == AccessType.DenyRead)
 						{
 							return Security.AccessRights.NoAccess;

@@ -6,7 +6,6 @@ using Valnonex.Common;
 using Valnonex.Contracts.Common.Data;
 using Valnonex.DataLayer.Common.SqlServer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Connector;
 
 namespace talnerex.SPS.DataLayer
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 
 using Valnonex.Common;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Migration;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
@@ -12,6 +11,7 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.DataLayer.Persistence.Connector;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 
 namespace talnerex.SPS.DataLayer

@@ -674,7 +674,7 @@ namespace talnerex.SPS.DataLayer
 		private void AddClassSecurityInfoColumns()
 		{
 		    if (SuppressSecurityColumns ||
-		        IsSecured == IsSecured.NotSecured ||
+		        IsSecured == IsSecured.Unsecured ||
 		        !_objectClass.SchemaManager.IsSecurityInitialized ||
 		        !SecurityHelper.IsSecurable(_objectClass))
 				return;
@@ -700,7 +700,7 @@ namespace talnerex.SPS.DataLayer
                 exp.RequestedObjectName = "*";
 			    securityExpression.DataSetColumnName = "Base-ClassAccessControl";
 				securityExpression.HasSchemaInfo = true;
-				securityExpression.ForObjectClass = _objectClass;
+				exp.ForObjectClass = _objectClass;
 			}
 			ColumnExpressionTable.Add(securityExpression);
 		}
@@ -913,7 +913,7 @@ namespace talnerex.SPS.DataLayer
 
 				// Only timestamp attributes of text or blob type are dropped when
 				// WithoutBlobColumns is set; other blob columns are still loaded.
-				if (!includeBlobs && attribute.IsTimeStamp &&
+				if (!includeBlobs && attribute.IsTimeStamp == Schema.AttributeTimeStamp.TimeStamp &&
 					 (attribute.AttributeValueType == Schema.AttributeType.TextType ||
 					  attribute.AttributeValueType == Schema.AttributeType.BlobType))
 				{

@@ -9,7 +9,6 @@ using talnerex.SPS.DataLayer.Query.FunctionExpression;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
-using talnerex.SPS.DataLayer.Utilities;
 
 // ReSharper disable once CheckNamespace
 namespace talnerex.SPS.DataLayer

@@ -12,7 +12,7 @@ using talnerex.SPS.DataLayer.Query.FunctionExpression;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
-using talnerex.SPS.DataLayer.Utilities;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 // ReSharper disable once CheckNamespace
 namespace talnerex.SPS.DataLayer

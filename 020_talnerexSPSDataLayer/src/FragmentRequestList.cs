@@ -6,7 +6,6 @@ using System.Globalization;
 
 using Valnonex.Common;
 
-using talnerex.SPS.DataLayer.Exceptions;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Profiling;
@@ -16,7 +15,6 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.DataLayer.Utilities;
 
 // ReSharper disable once CheckNamespace
 namespace talnerex.SPS.DataLayer

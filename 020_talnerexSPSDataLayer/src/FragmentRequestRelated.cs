@@ -14,6 +14,7 @@ using talnerex.SPS.DataLayer.Serialize;
 using talnerex.SPS.DataLayer.Related;
 using talnerex.SPS.DataLayer.Transaction;
 using Valnonex.Common;
+using ObjectRelationType = talnerex.SPS.DataLayer.Schema.ObjectRelationType;
 
 namespace talnerex.SPS.DataLayer
 {

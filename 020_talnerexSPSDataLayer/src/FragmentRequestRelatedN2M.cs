@@ -4,7 +4,7 @@ using System;
 using System.Data;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Persistence.Connector;
-using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Related;
 using talnerex.SPS.DataLayer.Schema;
@@ -170,7 +170,7 @@ namespace talnerex.SPS.DataLayer
         protected override void AddClassColumnsToUpdateTable() {
             foreach (ObjectAttribute sja in ObjectAttribute.ImplementedRelation.LeftNMAttribute.BelongsToSchemaObjectClass.AttributeTable) {
                 DataColumn dc = UpdateTable.Columns.Add(sja.Name, BaseExpression.GetAttributeTypeDotNetType(AttributeExpression.GetQueryAttributeType(sja.AttributeValueType, false)));
-                if ((sja.AttributeValueType == Schema.AttributeType.StringTypeLong) ||
+                if ((sja.AttributeValueType == Schema.AttributeType.TextType) ||
                     (sja.AttributeValueType == Schema.AttributeType.VarBinaryType) ||
                     (sja.AttributeValueType == Schema.AttributeType.StringTypeShort)) {
                     dc.MaxLength = sja.AttributeLength;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Globalization;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Persistence.Connector;
-using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Related;
 using talnerex.SPS.DataLayer.Schema;

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using talnerex.SPS.DataLayer.Persistence;
-using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
 using talnerex.SPS.DataLayer.Related;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;

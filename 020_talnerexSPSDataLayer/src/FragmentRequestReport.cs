@@ -1,7 +1,7 @@
 using System.Data;
 using Valnonex.Common;
 using talnerex.SPS.DataLayer.Persistence;
-using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
 

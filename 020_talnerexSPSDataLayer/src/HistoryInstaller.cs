@@ -1,11 +1,11 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using talnerex.SPS.DataLayer.Contracts;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Schema.Builder;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Transaction;
+using talnerex.SPS.History.Installer;
 
 namespace talnerex.SPS.DataLayer {
     internal class HistoryInstaller {

@@ -69,6 +69,8 @@ namespace talnerex.SPS.DataLayer
         ///  KEIN Änderungstracing zu den Daten
         ///  Es werden nur die Daten der aktuellen Standard Kultur und der neutralen Kulturdaten geladen
         /// </summary>
-        MinimalInitializationPreloadEntities
+        MinimalInitializationPreloadEntities,
+        MinimalInitializationNoStaging,
+        FullInitializationOverRolledBackSchema
     }
 }

@@ -4,6 +4,7 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Query;
 using System.Collections.Generic;
+using ObjectRelationType = talnerex.SPS.DataLayer.Schema.ObjectRelationType;
 
 namespace talnerex.SPS.DataLayer
 {

@@ -10,9 +10,9 @@ using talnerex.SPS.DataLayer.Profiling;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Helper;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 namespace talnerex.SPS.DataLayer
 {
@@ -124,7 +124,7 @@ namespace talnerex.SPS.DataLayer
 		{
 			// A sequential SQL guid is used as the new id, so successive ids sort in insert order
 			// on the database side.
-			ObjectRequest objectRequest = new ObjectRequest(typeID, SequentialGuid.SequentialGuid.NewSqlGuid(),
+			ObjectRequest objectRequest = new ObjectRequest(typeID, SequentialGuid.NewSqlGuid(),
 															fragmentSelectOption | FragmentSelectOption.Mandatory);
 			try
 			{
@@ -223,7 +223,7 @@ namespace talnerex.SPS.DataLayer
 					DataRow mandatoryClassRow = classFragmentTable.NewRow();
 					// Each mandatory part row gets its own new id. It is tied to the object only
 					// through the used-in-type column set below.
-					mandatoryClassRow["ID"] = SequentialGuid.SequentialGuid.NewSqlGuid();
+					mandatoryClassRow["ID"] = SequentialGuid.NewSqlGuid();
 
 
 					if (classFragmentTable.Columns.Contains(objectType.GetUsedInTypeColumnName(classFragment)) == false)

@@ -11,6 +11,7 @@ using talnerex.SPS.DataLayer.Configuration;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
@@ -656,7 +657,7 @@ namespace talnerex.SPS.DataLayer
 
 				if (_pickupDataSet.Tables.Contains(tableName))
 				{
-					ObjectClasses objectClasses = SPSDataEngineSchemaReader.ObjectClasses;
+					SchemaClassTable<ObjectClass> objectClasses = SPSDataEngineSchemaReader.ObjectClasses;
 					ObjectClass cReaderClass = objectClasses[tableName];
 
 					// Language-dependent columns and DisplayExpression get values taken from the

@@ -26,6 +26,9 @@ using Valnonex.Resources;
 using Valnonex.Common;
 using Valnonex.Contracts.Platform;
 using Valnonex.Hosting.Contracts;
+using ObjectRelationType = talnerex.SPS.DataLayer.Schema.ObjectRelationType;
+using AttributeRelationRole = talnerex.SPS.DataLayer.Schema.AttributeRelationRole;
+using RelationCascade = talnerex.SPS.DataLayer.Schema.RelationCascade;
 
 namespace talnerex.SPS.DataLayer
 {
@@ -791,7 +794,7 @@ namespace talnerex.SPS.DataLayer
             // Only custom type classes are checked for protection here. Any state other than
             // NonProtected blocks the delete while the engine is protected.
             if ( (BaseClass.ClassType == ObjectClassType.CustomTypeClass || BaseClass.ClassType == ObjectClassType.SimpleCustomTypeClass) &&
-                (schemaManager.ProtectedDataItems.GetProtectionState(ObjectID, TypeID, BaseClass.ID, schemaManager) != ProtectionState.NonProtected) && 
+                (schemaManager.ProtectedDataItems.GetProtectionState(ObjectID, TypeID, BaseClass.ID, schemaManager) != DataProtectionState.NotSet) && 
                 SPSDataEngine.Instance().IsProtected )
             {
                 throw new SPSDataEngineException(typeof(SPSObject), "ProtectedObjectDeletion");

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Runtime.Serialization;
 using Valnonex.Common;
-using Valnonex.DataLayer.Common.SqlGeneration;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Serialize;
 using talnerex.SPS.DataLayer.Persistence;
-using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
 using talnerex.SPS.DataLayer.Transaction;
 using System.ComponentModel;
 
@@ -108,10 +107,10 @@ namespace talnerex.SPS.DataLayer
                 if (tableType == DataItemPropertyHelper.TableType.Update)
                 {
                     // Only the table of this fragment's own language class gets a pre/post check
-                    // and an instance expression. That check is CheckNew unless the fragment is
+                    // and an instance expression. That check is CheckPreWrite unless the fragment is
                     // unsecured. Every other table gets NoCheck with no expression.
                     if (tableClass.ClassType == ObjectClassType.LanguageClass && BaseClass.ID == tableClass.ID)
-                        builder.AddTableInstructions(table, AttributeSecurity.Check, TypeID, (IsSecured == IsSecured.Unsecured ? PrePostSecurity.NoCheck : PrePostSecurity.CheckNew), this.GetInstanceBaseExpression(this.BaseClass));
+                        builder.AddTableInstructions(table, AttributeSecurity.Check, TypeID, (IsSecured == IsSecured.Unsecured ? PrePostSecurity.NoCheck : PrePostSecurity.CheckPreWrite), this.GetInstanceBaseExpression(this.BaseClass));
                     else
                         builder.AddTableInstructions(table, AttributeSecurity.Check, TypeID, PrePostSecurity.NoCheck, null);
                 }

@@ -8,8 +8,6 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Serialize;
 using talnerex.SPS.DataLayer.Persistence.Connector;
-using talnerex.SPS.DataLayer.Persistence.Connector.Parameter;
-using talnerex.SPS.DataLayer.Persistence.Connector.Parameter.EventParameter;
 using talnerex.SPS.DataLayer.Persistence;
 
 

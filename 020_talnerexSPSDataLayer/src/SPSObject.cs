@@ -10,10 +10,9 @@ namespace talnerex.SPS.DataLayer
     using System.Linq;
     using System.Runtime.Serialization;
     using Valnonex.Common;
-    using Valnonex.DataLayer.Common.Interface;
     using Valnonex.Resources;
     using talnerex.SPS.DataLayer.Persistence;
-    using talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
+    using static talnerex.SPS.DataLayer.Persistence.Connector.DataCommand;
     using talnerex.SPS.DataLayer.Schema;
     using talnerex.SPS.DataLayer.Schema.Internal;
     using talnerex.SPS.DataLayer.Serialize;
@@ -307,7 +306,7 @@ namespace talnerex.SPS.DataLayer
                 // Remove possible relation between the class and any other class in the object
                 foreach (IAttribute attrib in ConfigurationItem.RelatedClasses[tableName].AttributeTable)
                 {
-                    if (attrib.RoleInRelation != RelationRole.None)
+                    if (attrib.RoleInRelation != AttributeRelationRole.NoRelation)
                     {
                         if (Related.Contains(tableName, attrib.Name))
                         {
@@ -1225,7 +1224,7 @@ namespace talnerex.SPS.DataLayer
 
         internal override void AddTablesToBuilderForChange(UpdateCommandBuilder builder)
         {
-            AttributeSecurity attribSecurity = IsSecured ? AttributeSecurity.ActualRight : AttributeSecurity.NoCheck;
+            AttributeSecurity attribSecurity = IsSecured == Security.IsSecured.Secured ? AttributeSecurity.Check : AttributeSecurity.NoCheck;
             // Any deleted type row switches attribute security off for the whole change.
             if (MasterTable.Select(null, null, DataViewRowState.Deleted).Length != 0)
             {
@@ -1281,7 +1280,6 @@ namespace talnerex.SPS.DataLayer
 
                 case ObjectClassType.CustomTypeClass:
                 case ObjectClassType.BasicSchemaTypeClass:
-                case ObjectClassType.SimpleCustomClass:
                 case ObjectClassType.SimpleCustomCommonClass:
                     return "ID='" + ID + "'";
             }

@@ -1,13 +1,9 @@
 using System;
 using System.Data;
 
-using Valnonex.Hosting.Contracts.DataLayerSchema;
-using Valnonex.Contracts.Platform.Exceptions;
 
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Schema.VersionControl;
-using i18n = Valnonex.Resources.UserManagementLanguage;
 
 namespace talnerex.SPS.DataLayer
 {

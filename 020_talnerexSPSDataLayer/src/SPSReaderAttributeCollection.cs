@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 
-using Valnonex.Hosting.Contracts.DataLayerSchema;
 
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Schema.VersionControl;
 
 
 namespace talnerex.SPS.DataLayer

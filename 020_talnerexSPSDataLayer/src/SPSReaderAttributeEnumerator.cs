@@ -2,7 +2,6 @@ using System.Collections;
 
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Schema.VersionControl;
 
 namespace talnerex.SPS.DataLayer
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Globalization;
 
-using Valnonex.Hosting.Contracts.DataLayerSchema;
-using Valnonex.Contracts.Platform.Exceptions;
 
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Schema;
-using talnerex.SPS.DataLayer.Schema.VersionControl;
 
 namespace talnerex.SPS.DataLayer
 {
@@ -60,7 +57,7 @@ namespace talnerex.SPS.DataLayer
             get
             {
                 // Any value other than none marks the object as internal.
-                if (internalObject.IsSchemaObject != AttributeIsSchemaObject.none)
+                if (internalObject.IsSchemaObject != InternalType.NotInternal)
                 {
                     return true;
                 }

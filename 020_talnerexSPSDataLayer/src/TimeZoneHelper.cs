@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System;
 using System.Data;
-using Valnonex.Common.Logging;
-using Valnonex.Common.Settings;
 using Valnonex.DataLayer;
-using Valnonex.DataLayer.ConnectionHandling;
-using Valnonex.DataLayer.SPSDataModel;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Fragments;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using ObjectClass = talnerex.SPS.DataLayer.Schema.Internal.ObjectClass;

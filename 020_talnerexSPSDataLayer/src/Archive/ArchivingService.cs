@@ -11,6 +11,7 @@ using talnerex.SPS.DataLayer.Configuration;
 using talnerex.SPS.DataLayer.Persistence.Connector.Sql;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
@@ -264,7 +265,7 @@ namespace talnerex.SPS.DataLayer.Archive
         {
 
             var fragmentRequests = new FragmentRequestList();
-            var parameter = new AsqlParameter("@Id", AttributeType.GuidType, ciObjectId);
+            var parameter = new AsqlParameter("@Id", Query.AttributeType.GuidType, ciObjectId);
             ForEachRelevantRelationAttribute((memberClass, ddAttribute) =>
             {
                 var fragmentRequest = new FragmentRequestReport(memberClass.ID,
@@ -365,8 +366,8 @@ namespace talnerex.SPS.DataLayer.Archive
             // Virtual attributes are skipped. Read-only attributes are kept only for
             // AutoNumber-Base and Security- columns, which still carry values that must be copied.
             foreach (var ddAttribute in memberClass.AttributeTable.Filter(a => !a.IsVirtual &&
-                (a.ReadOnly == false || a.Name == "AutoNumber-Base" || a.Name.StartsWith("Security-")) &&
-                a.IsTimeStamp != false))
+                (a.ReadOnly == AttributeReadOnly.AllowWrite || a.Name == "AutoNumber-Base" || a.Name.StartsWith("Security-")) &&
+                a.IsTimeStamp != AttributeTimeStamp.TimeStamp))
             {
                 statement.AddParameter(ddAttribute.Name, ddAttribute.AttributeValueType, ddAttribute.AttributeLength);
             }

@@ -3,7 +3,6 @@ using talnerex.SPS.DataLayer.Profiling;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using System;
-using f42Res = Valnonex.Resources.Resources;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Command

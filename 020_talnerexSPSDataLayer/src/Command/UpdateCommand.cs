@@ -1,6 +1,5 @@
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Schema;
-using f42Res = Valnonex.Resources.Resources;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Command

@@ -1,6 +1,5 @@
 using System;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Transaction.Configuration;
 
 namespace talnerex.SPS.DataLayer.Configuration
 {

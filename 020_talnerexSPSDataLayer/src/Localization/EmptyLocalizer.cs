@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using talnerex.SPS.DataLayer.Schema.Internal;
+using talnerex.SPS.DataLayer.Schema;
 
 namespace talnerex.SPS.DataLayer.Localization
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Valnonex.Resources;
-using talnerex.SPS.DataLayer.Properties;
 
 namespace talnerex.SPS.DataLayer.Persistence
 {

@@ -3,6 +3,7 @@ using System.Data;
 
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence
 {
@@ -122,7 +123,7 @@ namespace talnerex.SPS.DataLayer.Persistence
                 newColumn.ExtendedProperties.Add(DataItemPropertyHelper.ColumnAttributeGuid, expression.ID.ToString());
             }
             if (expression.IsExpression == true || expression.AttributeType == AttributeType.Expression
-                || expression.AttributeType == AttributeType.UnknownType || expression.AttributeType == AttributeType.ExpressionGuidType)
+                || expression.AttributeType == AttributeType.Unknown || expression.AttributeType == AttributeType.ExpressionGuidType)
             {
                 newColumn.ExtendedProperties.Add(DataItemPropertyHelper.ColumnAttributeReadOnly, "1");
             }

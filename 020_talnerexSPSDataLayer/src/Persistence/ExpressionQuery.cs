@@ -6,6 +6,7 @@ using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence
 {
@@ -29,7 +30,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
             // Security is applied only once the schema manager's security is initialized. Before
             // that, every query runs as NotSecured, whatever was requested.
-            IsSecured = QueryObjectClass.SchemaManager.IsSecurityInitialized ? isSecured : IsSecured.NotSecured;
+            IsSecured = QueryObjectClass.SchemaManager.IsSecurityInitialized ? isSecured : IsSecured.Unsecured;
             ForceRecompile = false;
 
             // The schema minor version is captured when the query is built, so it reflects the
@@ -162,7 +163,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
             // Security WHERE conditions are appended after the schema info pass and the AST step
             // have run. They are therefore not processed by those visitors here.
-            if (IsSecured != IsSecured.NotSecured)
+            if (IsSecured != IsSecured.Unsecured)
             {
                 var secureBuilder = new SecuritySelectBuilder(this);
                 secureBuilder.AddQueryWhereSecurity();
@@ -216,13 +217,8 @@ namespace talnerex.SPS.DataLayer.Persistence
             {
                 // Builds LCID IN (id1, id2, ...) with one literal per configured culture, in the
                 // given order.
-                var lcidCheck = new FunctionOperatorExpression(InFunctionType.In)
-                {
-                    Parameter =
-                    {
-                        new AttributeExpression("LCID")
-                    }
-                };
+                var lcidCheck = new FunctionOperatorExpression(InFunctionType.In);
+                lcidCheck.Parameter.Add(new AttributeExpression("LCID"));
                 foreach (int cultureId in cultureIds)
                 {
                     lcidCheck.Parameter.Add(new LiteralExpression(cultureId, AttributeType.IntType));
@@ -346,7 +342,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
             // Security columns are added after every user column has been validated and rebuilt,
             // so they bypass the return-type check above.
-            if (IsSecured != IsSecured.NotSecured)
+            if (IsSecured != IsSecured.Unsecured)
             {
                 var secureBuilder = new SecuritySelectBuilder(this);
                 secureBuilder.AddSelectSecurityColumns();

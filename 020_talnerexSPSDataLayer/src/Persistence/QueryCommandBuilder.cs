@@ -33,7 +33,7 @@ namespace talnerex.SPS.DataLayer.Persistence
         {
             // The null-conditional call means that if no update connector is returned, the command
             // is silently skipped.
-            this.GetConnector<IUpdateConnector>(dataConnector, ConnectorType.Update)?.ExecuteNonQuery(dbCommand);
+            this.GetConnector<IUpdateConnector>(dataConnector, ConnectorType.Update)?.ExecuteNonQuery(dbCommand, null);
         }
         /// <summary>
         /// Executes a non-query command statement using the specified database connector and SQL command text.
@@ -67,7 +67,7 @@ namespace talnerex.SPS.DataLayer.Persistence
         public object ExecuteScalar(SchemaDataConnector dataConnector, System.Data.Common.DbCommand dbCommand)
         {
             // Returns null without executing when no update connector is returned.
-            return this.GetConnector<IUpdateConnector>(dataConnector, ConnectorType.Update)?.ExecuteScalar(dbCommand);
+            return this.GetConnector<IUpdateConnector>(dataConnector, ConnectorType.Update)?.ExecuteScalar(dbCommand, null);
         }
         /// <summary>
         /// Checks if a class has elements based on the given object class and where expression.
@@ -112,7 +112,7 @@ namespace talnerex.SPS.DataLayer.Persistence
         /// <param name="objectClass">The object class to delete from.</param>
         /// <param name="whereExpression">The where expression for the delete command.</param>
         /// <param name="topClause">The top clause for the delete command.</param>
-        public void ExecuteDeleteCommand(ObjectClass objectClass, BaseExpression whereExpression, int topClause)
+        public void ExecuteDeleteCommand(ObjectClass objectClass, BaseExpression whereExpression, int topClause = 0)
         {
             // topClause is passed through unchanged; the other bulk methods default it to 0.
             this.GetConnector<IUpdateQueryConnector>(objectClass.FirstTable.StoredIn, ConnectorType.UpdateQuery)

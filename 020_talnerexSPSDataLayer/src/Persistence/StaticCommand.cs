@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Persistence.Connector.Sql;
-using talnerex.SPS.DataLayer.Schema.Entity;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Transaction;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using talnerex.SPS.DataLayer.Common;
-using talnerex.SPS.DataLayer.Errors;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
@@ -84,10 +82,10 @@ namespace talnerex.SPS.DataLayer.Persistence
                 securityCheckExpression = null;
             }
 
-            var lClass = table.GetTableClass(_schemaManager);
+            var lClass = DataItemPropertyHelper.GetTableClass(table, _schemaManager);
             // Checked before any row is looked at, so a class that forbids custom changes throws
             // even for an unchanged table.
-            if (!lClass.CustomChangeAllowed())
+            if (!SchemaHelper.CustomChangeAllowed(lClass))
             {
                 throw new SPSSecurityException(typeof(UpdateCommandBuilder), "SecurityClass", new object[] { lClass.Name });
             }
@@ -199,7 +197,7 @@ namespace talnerex.SPS.DataLayer.Persistence
             DataCommand.AttributeSecurity attributeSecurity = DataCommand.AttributeSecurity.NoCheck,
             BaseExpression securityCheckExpression = null)
         {
-            var schemaClass = table.GetTableClass(_schemaManager);
+            var schemaClass = DataItemPropertyHelper.GetTableClass(table, _schemaManager);
             // A class that is not securable drops pre/post checks but keeps the attribute security
             // setting.
             if (security != DataCommand.PrePostSecurity.NoCheck && !SecurityHelper.IsSecurable(schemaClass))
@@ -225,10 +223,10 @@ namespace talnerex.SPS.DataLayer.Persistence
                     throw new CommandBuilderException(typeof(UpdateCommandBuilder), "WrongInstruction");
             }
 
-            var level = table.GetTableDepthForDataTable();
+            var level = DataItemPropertyHelper.GetTableDepthForDataTable(table);
             // For an SPS activity unit-of-work table the command is still built as an insert but
             // queued with the updates.
-            if (instructionType == InstructionType.Insert && table.IsSPSActivityClassUnitOfWork())
+            if (instructionType == InstructionType.Insert && DataItemPropertyHelper.IsSPSActivityClassUnitOfWork(table))
             {
                 instructionType = InstructionType.Update;
             }
@@ -261,7 +259,7 @@ namespace talnerex.SPS.DataLayer.Persistence
                     {
                         AddTableInstructions(masterTable, DataCommand.AttributeSecurity.NoCheck, typeID,
                                              isSecured == IsSecured.Secured
-                                                 ? DataCommand.PrePostSecurity.PermissionCheckInsert
+                                                 ? DataCommand.PrePostSecurity.CheckPreInsert
                                                  : DataCommand.PrePostSecurity.NoCheck,
                                              instanceWhere(baseClass));
                     }
@@ -278,7 +276,7 @@ namespace talnerex.SPS.DataLayer.Persistence
                     {
                         AddTableInstructions(masterTable, DataCommand.AttributeSecurity.NoCheck, typeID,
                                              isSecured == IsSecured.Secured
-                                                 ? DataCommand.PrePostSecurity.PermissionCheckUpdate
+                                                 ? DataCommand.PrePostSecurity.CheckPreWrite
                                                  : DataCommand.PrePostSecurity.NoCheck, instanceWhere(baseClass));
                     }
                     break;
@@ -290,7 +288,7 @@ namespace talnerex.SPS.DataLayer.Persistence
                 {
                     AddTableInstructions(masterTable, DataCommand.AttributeSecurity.Check, typeID,
                                          isSecured == IsSecured.Secured
-                                             ? DataCommand.PrePostSecurity.PermissionCheckUpdate
+                                             ? DataCommand.PrePostSecurity.CheckPreWrite
                                              : DataCommand.PrePostSecurity.NoCheck,
                                          instanceWhere(baseClass));
                     

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using talnerex.SPS.DataLayer.Contracts;
 using System.Runtime.CompilerServices;
 
 namespace talnerex.SPS.DataLayer.Pickup

@@ -6,7 +6,6 @@ using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.Configuration;
 using talnerex.SPS.DataLayer.Security;
-using talnerex.SPS.DataLayer.Content;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 
 namespace talnerex.SPS.DataLayer.Profiling

@@ -107,7 +107,6 @@ namespace talnerex.SPS.DataLayer.Query
             {
                 case AttributeType.StringType:
                 case AttributeType.TextType:
-                case AttributeType.StringTypeShort:
                     return str;
                 case AttributeType.GuidType:
                     return new Guid(str);

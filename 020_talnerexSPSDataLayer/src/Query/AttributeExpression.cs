@@ -4,8 +4,6 @@ namespace talnerex.SPS.DataLayer.Query {
     using System.Linq;
 
     using talnerex.SPS.DataLayer.Archive;
-    using talnerex.SPS.DataLayer.Contracts;
-    using talnerex.SPS.DataLayer.Internal;
     using CultureInfo = System.Globalization.CultureInfo;
     using IAttribute = talnerex.SPS.DataLayer.Schema.Internal.IAttribute;
     using IDataDefinition = talnerex.SPS.DataLayer.Schema.Internal.IDataDefinition;

@@ -619,7 +619,7 @@ namespace talnerex.SPS.DataLayer.Query
 
         internal virtual Schema.AttributeTimeStamp IsTimeStamp
         {
-            get { return ForceTimeStamp ? Schema.AttributeTimeStamp.TimeStamp : Schema.AttributeTimeStamp.NormalColumn; }
+            get { return ForceTimeStamp ? Schema.AttributeTimeStamp.TimeStamp : Schema.AttributeTimeStamp.NotTimeStamp; }
         }
 
 

@@ -1,6 +1,5 @@
 using System;
 using talnerex.SPS.DataLayer.Query.TokenParser;
-using talnerex.SPS.DataLayer.Container;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Query

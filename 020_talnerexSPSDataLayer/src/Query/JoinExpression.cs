@@ -1,7 +1,6 @@
 using System;
 using talnerex.SPS.DataLayer.Query.TokenParser;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Container;
 
 namespace talnerex.SPS.DataLayer.Query
 {
@@ -41,6 +40,14 @@ namespace talnerex.SPS.DataLayer.Query
     public override BaseExpression AcceptVisitor(BaseExpressionVisitor visitor)
     {
       return visitor.Visit(this);
+    }
+
+    /// <summary>
+    /// Constructs an empty join of the same kind.
+    /// </summary>
+    public override BaseExpression ConstructCopy(string parseString, ref int position)
+    {
+      return new JoinExpression { JoinType = this.JoinType, JoinName = this.JoinName };
     }
     #endregion
 
@@ -110,6 +117,21 @@ namespace talnerex.SPS.DataLayer.Query
         return ("JOIN([" + BaseObjectClass.Name + "]," + JoinCondition.CalculatedQuery + ")" + 
             joinDirection + "[{" + JoinName + "}" + ChildExpression.CalculatedQuery + "]");
       }
+    }
+
+    /// <summary>
+    /// Same class, join kind, name, condition and child.
+    /// </summary>
+    internal override bool HasSameMeaning(BaseExpression compareExpression)
+    {
+      var other = compareExpression as JoinExpression;
+      if (other == null || other.JoinType != this.JoinType || other.BaseObjectClass != this.BaseObjectClass
+          || string.Compare(other.JoinName, this.JoinName, StringComparison.OrdinalIgnoreCase) != 0)
+        return false;
+      if ((other.JoinCondition == null) != (this.JoinCondition == null) || (other.ChildExpression == null) != (this.ChildExpression == null))
+        return false;
+      return (this.JoinCondition == null || this.JoinCondition.HasSameMeaning(other.JoinCondition))
+          && (this.ChildExpression == null || this.ChildExpression.HasSameMeaning(other.ChildExpression));
     }
 
     #endregion

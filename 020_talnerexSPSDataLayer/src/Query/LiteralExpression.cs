@@ -1,5 +1,4 @@
 using System;
-using talnerex.SPS.DataLayer.Security.Limitations;
 
 namespace talnerex.SPS.DataLayer.Query
 {
@@ -264,10 +263,10 @@ namespace talnerex.SPS.DataLayer.Query
       {
         switch (AttributeType)
         {
-          case AttributeType.IntListType:
-          case AttributeType.GuidListType:
-          case AttributeType.LongListType:
-          case AttributeType.ShortListType:
+          case AttributeType.IntTypeList:
+          case AttributeType.GuidTypeList:
+          case AttributeType.DateTypeList:
+          case AttributeType.StringTypeList:
             return true;
         }
         return false;

@@ -6,41 +6,46 @@ namespace talnerex.SPS.DataLayer.Query
     /// Walks operands, function and join parameters without acting on any node; subclasses override
     /// the nodes they care about.
     /// </summary>
-    internal class OnlyAttributeVisitor : BaseExpressionVisitor
+    public class VisitorOnlyAttribute : BaseExpressionVisitor
     {
 
 
-        public override void Visit(LiteralExpression expression)
+        public override BaseExpression Visit(LiteralExpression expression)
         {
+            return expression;
         }
 
-        public override void Visit(BinaryOperatorExpression expression)
+        public override BaseExpression Visit(BinaryOperatorExpression expression)
         {
             // No null checks: every operand and parameter must be present or a
             // NullReferenceException follows.
             expression.LeftExpression.AcceptVisitor(this);
             expression.RightExpression.AcceptVisitor(this);
+            return expression;
         }
 
-        public override void Visit(UnaryOperatorExpression expression)
+        public override BaseExpression Visit(UnaryOperatorExpression expression)
         {
             expression.Expression.AcceptVisitor(this);
+            return expression;
         }
 
-        public override void Visit(FunctionOperatorExpression expression)
+        public override BaseExpression Visit(FunctionOperatorExpression expression)
         {
             foreach (BaseExpression expr in expression.Parameter)
             {
                 expr.AcceptVisitor(this);
             }
+            return expression;
         }
 
-        public override void Visit(JoinExpression expression)
+        public override BaseExpression Visit(JoinExpression expression)
         {
             foreach (BaseExpression expr in expression.Parameter)
             {
                 expr.AcceptVisitor(this);
             }
+            return expression;
         }
 
     }

@@ -154,7 +154,7 @@ namespace talnerex.SPS.DataLayer.Query
     /// Gets the enumerator.
     /// </summary>
     /// <returns></returns>
-    public IEnumerator GetEnumerator()
+    public IEnumerator<BaseExpression> GetEnumerator()
     {
       return _members.GetEnumerator();
     }

@@ -1,5 +1,4 @@
 using talnerex.SPS.DataLayer.Query.TokenParser;
-using talnerex.SPS.DataLayer.Container;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Query

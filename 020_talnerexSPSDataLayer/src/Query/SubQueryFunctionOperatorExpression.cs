@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using talnerex.SPS.DataLayer.Mapping;
-using talnerex.SPS.DataLayer.Query.Result;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Query
@@ -78,7 +76,7 @@ namespace talnerex.SPS.DataLayer.Query
     /// 	<para><font class="DefaultStyle">Use this </font>
     /// 	</para>
     /// </remarks>
-    public void AddParseResult(string aliasExpression, Parser.ColumnExpressionParser parser, SchemaManager schemaManager)
+    public void AddParseResult(string aliasExpression, ColumnExpressionParser parser, SchemaManager schemaManager)
     {
       ExpressionTable expressionTable;
       AttributeExpression parsedExpression;

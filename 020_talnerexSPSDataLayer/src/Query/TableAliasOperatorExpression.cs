@@ -97,7 +97,7 @@ namespace talnerex.SPS.DataLayer.Query
         /// Yields null if the function type is of another kind; every member that uses it without a
         /// check will then throw.
         /// </summary>
-        private TableAliasFunctionExpressionType TableAliasFunctionExpressionType => functionExpressionType as TableAliasFunctionExpressionType;
+        internal TableAliasFunctionExpressionType TableAliasFunctionExpressionType => functionExpressionType as TableAliasFunctionExpressionType;
 
         public override NodeType NodeType => NodeType.Attribute;
 

@@ -160,7 +160,7 @@ public class SPSAttribute
         : base(objectAttribute, builder, null)
     {
         // Internal schema attributes cannot be wrapped through this public constructor.
-        if (objectAttribute.IsSchemaObject)
+        if (objectAttribute.IsInternalSchema)
         {
             throw new SPSSchemaBuilderException(typeof(SPSAttribute), "CannotInitSPSAttributeFromInternalObjectAttribute");
         }
@@ -284,7 +284,7 @@ public class SPSAttribute
             // Attributes of type classes and helper classes are system owned, so their properties
             // cannot be changed through this API.
             if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
             {
                 return false;
             }
@@ -354,7 +354,7 @@ public class SPSAttribute
         {
             SPSClass containingClass = _containingAttributeCollection.ContainingClass;
             if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
             {
                 throw new SPSSchemaBuilderException(typeof(SPSAttribute), "ChangeToCurrencyAttributeInternalClass");
             }
@@ -384,7 +384,7 @@ public class SPSAttribute
         {
             SPSClass containingClass = _containingAttributeCollection.ContainingClass;
             if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
             {
                 throw new SPSSchemaBuilderException(typeof(SPSAttribute), "ResizeAttributeInternalClass");
             }
@@ -419,7 +419,7 @@ public class SPSAttribute
         {
             SPSClass containingClass = _containingAttributeCollection.ContainingClass;
             if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
             {
                 throw new SPSSchemaBuilderException(typeof(SPSAttribute), "ConvertAttributeInternalClass");
             }
@@ -452,7 +452,7 @@ public class SPSAttribute
         {
             SPSClass containingClass = _containingAttributeCollection.ContainingClass;
             if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
             {
                 throw new SPSSchemaBuilderException(typeof(SPSAttribute), "ResizeAttributeInternalClass");
             }
@@ -718,7 +718,7 @@ public class SPSAttribute
                 {
                     SPSClass containingClass = _containingAttributeCollection.ContainingClass;
                     if (containingClass.ClassType is ObjectClassType.BasicSchemaTypeClass or ObjectClassType.CustomTypeClass
-                        or ObjectClassType.BasicSchemaHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
+                        or ObjectClassType.BasicSchemaRelationHelperClass or ObjectClassType.BasicSchemaRelationHelperClass)
                     {
                         throw new SPSSchemaBuilderException(typeof(SPSAttribute), "LanguageDependentTypeOrInternalClass");
                     }

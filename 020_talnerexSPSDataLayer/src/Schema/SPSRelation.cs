@@ -2,7 +2,6 @@ namespace talnerex.SPS.DataLayer.Schema
 {
 	using System;
 	using System.Diagnostics;
-    using Valnonex.Hosting.Contracts.Database;
     using talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection;
 
     #region Namespace Using Directives

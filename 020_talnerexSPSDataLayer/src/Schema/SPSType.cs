@@ -5,12 +5,8 @@ using System.Globalization;
 using talnerex.SPS.DataLayer.Schema.Command;
 using System.Linq;
 using System.Text;
-using Valnonex.Diagnostic;
-using talnerex.SPS.DataLayer.ConfigurationMgr;
-using talnerex.SPS.DataLayer.Schema.ChangeProtocol;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection;
-using talnerex.SPS.DataLayer.Schema.Query;
 using talnerex.SPS.DataLayer.Transaction;
 
 namespace talnerex.SPS.DataLayer.Schema
@@ -364,7 +360,7 @@ namespace talnerex.SPS.DataLayer.Schema
                 throw new ArgumentNullException("autoNumberAttribute", ResourceHelper.GetString(typeof(SPSType), "AutoNumberAttributeNull"));
             }
 
-            if (autoNumberAttribute.AttributeValueType != AttributeValueType.String)
+            if (autoNumberAttribute.AttributeValueType != AttributeType.StringType)
             {
                 throw new SPSSchemaBuilderException(typeof(SPSType), "AutoNumberAttributeNotString");
             }

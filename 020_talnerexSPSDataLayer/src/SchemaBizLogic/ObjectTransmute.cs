@@ -280,7 +280,7 @@ namespace talnerex.SPS.DataLayer.SchemaBizLogic
                     // An attribute blocks the transmute when it is non-null, has no default, is
                     // not virtual and is not ID, because no value could be supplied for it.
                     if (newMandatoryClass.AttributeTable.Count
-                        (a => a.AllowNull == false && a.DefaultValue == null && a.IsVirtual == false && a.Name != "ID") > 0)
+                        (a => a.AllowNull == AttributeAllowNull.NotAllowNull && a.DefaultValue == null && a.IsVirtual == false && a.Name != "ID") > 0)
                     {
                         throw new SPSDataEngineException($"Transmute not possible, mandatory DD {newMandatoryClass.Name} has mandatory attribute without default value");
                     }

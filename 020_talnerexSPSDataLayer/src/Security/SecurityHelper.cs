@@ -53,9 +53,9 @@ namespace talnerex.SPS.DataLayer.Security
                 // Language classes count as type classes only when their Owner relation points to
                 // a standard or basic schema type class.
                 var isTypeClass = objectClass != null &&
-                                  (objectClass.ClassType == ObjectClassType.Standard ||
+                                  (objectClass.ClassType == ObjectClassType.CustomTypeClass ||
                             objectClass.ClassType == ObjectClassType.BasicSchemaTypeClass ||
-                            (objectClass.ClassType == ObjectClassType.LanguageClass && objectClass.AttributeTable.Contains("Owner") && (objectClass.AttributeTable["Owner"].RelationOtherSide.ClassType == ObjectClassType.Standard || objectClass.AttributeTable["Owner"].RelationOtherSide.ClassType == ObjectClassType.BasicSchemaTypeClass)));
+                            (objectClass.ClassType == ObjectClassType.LanguageClass && objectClass.AttributeTable.Contains("Owner") && (objectClass.AttributeTable["Owner"].RelationOtherSide.ClassType == ObjectClassType.CustomTypeClass || objectClass.AttributeTable["Owner"].RelationOtherSide.ClassType == ObjectClassType.BasicSchemaTypeClass)));
 
                 // Unlike the check above, this one guards against a null other side of the Owner
                 // relation.

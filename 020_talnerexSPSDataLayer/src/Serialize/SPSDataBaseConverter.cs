@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using Valnonex.Serializer;
 
 namespace talnerex.SPS.DataLayer.Serialize
 {

@@ -128,7 +128,7 @@ namespace talnerex.SPS.DataLayer.Serialize
                 if (className == null || className == "")
                     continue;
 
-                if (filter.FilterMode == Mode.Default || filter.FilterMode == Mode.Add || (filter.ClassFilterExists && filter.IsClass(className)))
+                if (filter.FilterMode == Mode.NoFilter || filter.FilterMode == Mode.Add || (filter.ClassFilterExists && filter.IsClass(className)))
                     ConvertObjectToXml(new ClassInfo(className, classInfo), writer);
             }
 

@@ -63,9 +63,9 @@ namespace talnerex.SPS.DataLayer.Serialize
             {
                 // In Default and Add mode every plain, non-internal attribute passes; otherwise
                 // only those named in this class's attribute filter.
-                if (attribute.RelationRole == RelationRole.None
+                if (attribute.RelationRole == AttributeRelationRole.NoRelation
                     && !attribute.IsInternal
-                    && (_filter.FilterMode == Mode.Default || _filter.FilterMode == Mode.Add || ((_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name)))))
+                    && (_filter.FilterMode == Mode.NoFilter || _filter.FilterMode == Mode.Add || ((_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name)))))
                 {
                     _normalAttributes.Add(attribute);
                 }
@@ -73,13 +73,13 @@ namespace talnerex.SPS.DataLayer.Serialize
                 {
                     _normalAttributes.Add(attribute);
                 }
-                else if (attribute.AttributeValueType == AttributeType.CurrencyCode && (_filter.FilterMode == Mode.Default || _filter.FilterMode == Mode.Add || ((_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name.Remove(attribute.Name.Length - 4))))))
+                else if (attribute.AttributeValueType == AttributeType.CurrencyCode && (_filter.FilterMode == Mode.NoFilter || _filter.FilterMode == Mode.Add || ((_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name.Remove(attribute.Name.Length - 4))))))
                 {
                     _normalAttributes.Add(attribute);
                 }
-                else if (attribute.RelationRole != RelationRole.None 
+                else if (attribute.RelationRole != AttributeRelationRole.NoRelation 
                     && attribute.PickupAttributeName != null 
-                    && (_filter.FilterMode == Mode.Default || _filter.FilterMode == Mode.Add || (_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name))))
+                    && (_filter.FilterMode == Mode.NoFilter || _filter.FilterMode == Mode.Add || (_filter.AttributeFilterSet(classInfo.Name) && _filter.IsAttribute(classInfo.Name, attribute.Name))))
                 {
                     _normalAttributes.Add(attribute);
                 }
@@ -89,7 +89,7 @@ namespace talnerex.SPS.DataLayer.Serialize
                     // relation does not exist; such attributes are then skipped.
                     try
                     {
-                        if (attribute.RelationRole != RelationRole.None &&
+                        if (attribute.RelationRole != AttributeRelationRole.NoRelation &&
                             attribute.PickupAttribute == PickupAttribute.NoPickup)
                         {
                             // Subtype relation? Skip it!

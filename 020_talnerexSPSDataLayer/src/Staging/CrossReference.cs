@@ -8,6 +8,7 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.Query;
+using AttributeRelationRole = talnerex.SPS.DataLayer.Schema.AttributeRelationRole;
 
 namespace talnerex.SPS.DataLayer.Staging
 {
@@ -158,7 +159,7 @@ namespace talnerex.SPS.DataLayer.Staging
         }
 
         /// <summary>
-        /// Resets the <see cref="ImportCheck"/> flag of every cross reference table row to <see cref="ImportCheck.Success"/>.
+        /// Resets the <see cref="ImportCheck"/> flag of every cross reference table row to <see cref="ImportCheck.NoError"/>.
         /// </summary>
         /// <param name="commandQueue">The command queue.</param>
         /// <returns>a <see cref="CommandBase"/> object</returns>
@@ -171,7 +172,7 @@ namespace talnerex.SPS.DataLayer.Staging
             UpdateQueryCommand resetCommand = new UpdateQueryCommand(
                 this.ID,
                 "[Import-Check],[Import-ClassCheck],[Import-NewID],[Import-Helper]",
-                ((int) ImportCheck.Success).ToString(CultureInfo.InvariantCulture) + " as error, null as classCheck, null as NewIDs, 0 as helper",
+                ((int) ImportCheck.NoError).ToString(CultureInfo.InvariantCulture) + " as error, null as classCheck, null as NewIDs, 0 as helper",
                 string.Empty,
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager);
@@ -226,7 +227,7 @@ namespace talnerex.SPS.DataLayer.Staging
                 this.ID,
                 "[Import-NewID]",
                 "Production as NewIDs",
-                "[Import-Action] <> " + ((int) ImportAction.Nop).ToString(CultureInfo.InvariantCulture),
+                "[Import-Action] <> " + ((int) ImportAction.Ignore).ToString(CultureInfo.InvariantCulture),
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager);
 
@@ -270,7 +271,7 @@ namespace talnerex.SPS.DataLayer.Staging
             foreach (ObjectAttribute oa in productionObjectClass.AttributeTable)
             {
                 // all mandatory relations ( 1..* are not mandatory)
-                if (oa.RoleInRelation != AttributeRoleInRelation.NoRelation &&
+                if (oa.RoleInRelation != AttributeRelationRole.NoRelation &&
                     oa.IsVirtual == false &&
                     oa.AllowNull != AttributeAllowNull.AllowNull &&
                     oa.PrimaryKey == AttributePrimaryKey.NotPrimaryKey)
@@ -298,7 +299,7 @@ namespace talnerex.SPS.DataLayer.Staging
                 // Mandatory attributes for Insert and Update
 
                 // skip relations, nullable attributes, primary keys and timestamps
-                if (oa.RoleInRelation != AttributeRoleInRelation.NoRelation ||
+                if (oa.RoleInRelation != AttributeRelationRole.NoRelation ||
                     oa.AllowNull == AttributeAllowNull.AllowNull ||
                     oa.PrimaryKey != AttributePrimaryKey.NotPrimaryKey ||
                     oa.IsTimeStamp == AttributeTimeStamp.TimeStamp)
@@ -366,7 +367,7 @@ namespace talnerex.SPS.DataLayer.Staging
                     new UpdateQueryCommand(
                     this.ID,
                     "[Import-Check],[Import-ClassCheck]",
-                        ((int) ImportCheck.ErrorClassInconsistent).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error, '"
+                        ((int) ImportCheck.InsertMandatoryAttributeNotSet).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error, '"
                         + correspondingStagingClass.ProductionID.ToString() + "' as classCheck",
                     whereConditionBuilder.ToString(),
                     UpdateQueryCommand.UniqueError.Check,
@@ -418,9 +419,9 @@ namespace talnerex.SPS.DataLayer.Staging
             UpdateQueryCommand checkCommand = new UpdateQueryCommand(
                 this.ID,
                 "[Import-Check]",
-                ((int)ImportCheck.ErrorEntryNotUnique).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error",
-                "SubQuery([" + Name + "] AS CR, COUNT(CR.*), CR.staging = base.staging and CR.[import-action] <> " + ((int)ImportAction.Nop).ToString(CultureInfo.InvariantCulture) + ") <> 1 and staging is not null and [import-action] <> "
-                + ((int)ImportAction.Nop).ToString(CultureInfo.InvariantCulture),
+                ((int)ImportCheck.IDNotUnique).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error",
+                "SubQuery([" + Name + "] AS CR, COUNT(CR.*), CR.staging = base.staging and CR.[import-action] <> " + ((int)ImportAction.Ignore).ToString(CultureInfo.InvariantCulture) + ") <> 1 and staging is not null and [import-action] <> "
+                + ((int)ImportAction.Ignore).ToString(CultureInfo.InvariantCulture),
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager){ForceRecompile = true};
             commandQueue = AddToQueue(commandQueue, checkCommand);
@@ -434,9 +435,9 @@ namespace talnerex.SPS.DataLayer.Staging
             UpdateQueryCommand checkCommand = new UpdateQueryCommand(
                 this.ID,
                 "[Import-Check]",
-                ((int)ImportCheck.ErrorEntryNotUnique).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error",
-                "SubQuery([" + Name + "] AS CR, COUNT(CR.*), CR.production = base.production and CR.[import-action] <> " + ((int)ImportAction.Nop).ToString(CultureInfo.InvariantCulture) + ") <> 1 and production is not null and [import-action] <> "
-                + ((int)ImportAction.Nop).ToString(CultureInfo.InvariantCulture),
+                ((int)ImportCheck.IDNotUnique).ToString(CultureInfo.InvariantCulture) + "|[Import-Check] as error",
+                "SubQuery([" + Name + "] AS CR, COUNT(CR.*), CR.production = base.production and CR.[import-action] <> " + ((int)ImportAction.Ignore).ToString(CultureInfo.InvariantCulture) + ") <> 1 and production is not null and [import-action] <> "
+                + ((int)ImportAction.Ignore).ToString(CultureInfo.InvariantCulture),
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager){ForceRecompile = true};
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.Query.Internal;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Transaction;

@@ -11,7 +11,11 @@ namespace talnerex.SPS.DataLayer.Staging
         Ignore,
         Update,
         Insert,
-        Delete
+        Delete,
+        /// <summary>A link the staged data drops.</summary>
+        Forget,
+        /// <summary>A link the staged data sets anew, removing the links marked Forget.</summary>
+        Reset
     }
 
     /// <summary>
@@ -33,7 +37,10 @@ namespace talnerex.SPS.DataLayer.Staging
         /// Bit 0x0080 lies unused between RelationOne2NDelete and this value.
         /// </summary>
         InsertMandatoryAttributeNotSet = 0x0100,
-        ProtectedTypeUpdate = 0x0200 //update of a protected type is not allowed
+        ProtectedTypeUpdate = 0x0200, //update of a protected type is not allowed
+        MultipleCrossReference = 0x0400,
+        DataProtection = 0x0800,
+        UniqueConstraint = 0x1000
     }
 
 	/// <summary>Filter for row import.</summary>

@@ -67,7 +67,7 @@ namespace talnerex.SPS.DataLayer.Staging
 			// Marks rows whose production match does not occur exactly once among non-ignored
 			// cross-reference rows that share the same staging inner ID; rows without a production
 			// value or already ignored are skipped.
-			commad = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int) ImportMessages.RelationCrossRefNotFined).ToString() + "|[Import-Check] as error",
+			commad = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int) ImportCheck.RelationX2OneNotSet).ToString() + "|[Import-Check] as error",
 
 				string.Format(@"SubQuery([{0}] AS CR, COUNT(CR.*), CR.production = base.production and CR.=staging.=InnerID = base.=staging.=InnerID
 				 and CR.[import-action] <> {1}) <> 1 and production is not null and [import-action] <> {1}", this.Name, ((int) ImportAction.Ignore).ToString()),
@@ -158,7 +158,7 @@ SubQuery([{0}] AS CR, COUNT(CR.production.*), CR.production = base.production AN
 			// The ignore conditions are appended after the main predicate and joined with AND, so
 			// a row is flagged only if no ignore setting applies.
 			AppendIgnoreConditionForRelation(@where, stagingBaseClass);
-			var command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportMessages.RelationCrossRefNotFinedOrNotUnique).ToString() + "|[Import-Check] as error",
+			var command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportCheck.RelationX2OneOrNullNotUnique).ToString() + "|[Import-Check] as error",
 				@where.ToString(), UpdateQueryCommand.UniqueError.Check, this.SchemaManager) { ForceRecompile = true };
 			commandQueue = this.AddToQueue(commandQueue, command);
 			return commandQueue;
@@ -214,7 +214,7 @@ SubQuery([{0}] AS CR, COUNT(CR.production.*), CR.production = base.production AN
 SubQuery([{0}] AS CR, COUNT(CR.Staging.*), CR.staging = base.staging AND base.[import-action] = {2}) > 1) AND 
 [import-action] <> {3}", this.Name, (int)ImportAction.Insert, (int)ImportAction.Update, (int)ImportAction.Ignore);
 			AppendIgnoreConditionForRelation(where, stagingBaseClass);
-			Command.UpdateQueryCommand command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportMessages.RelationNotNullNotUnique).ToString() + "|[Import-Check] as error",
+			Command.UpdateQueryCommand command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportCheck.RelationX2OneOrNullNotUnique).ToString() + "|[Import-Check] as error",
 				where.ToString(), UpdateQueryCommand.UniqueError.Check, this.SchemaManager) { ForceRecompile = true };
 			commandQueue = this.AddToQueue(commandQueue, command);
 			return commandQueue;
@@ -231,7 +231,7 @@ SubQuery([{0}] AS CR, COUNT(CR.Staging.*), CR.staging = base.staging AND base.[i
 @"SubQuery([{0}] AS CR, COUNT(CR.production.*), CR.production = base.production AND base.[import-action] = {1}) > 1 AND 
 [import-action] <> {2}", this.Name, (int)ImportAction.Delete, (int)ImportAction.Ignore);
 			AppendIgnoreConditionForRelation(where, stagingBaseClass);
-			Command.UpdateQueryCommand command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportMessages.RelationProductionNotUnique).ToString() + "|[Import-Check] as error",
+			Command.UpdateQueryCommand command = new UpdateQueryCommand(this.ID, "[Import-Check]", ((int)ImportCheck.RelatedClassNotUnique).ToString() + "|[Import-Check] as error",
 				where.ToString(), UpdateQueryCommand.UniqueError.Check, this.SchemaManager) { ForceRecompile = true };
 			commandQueue = this.AddToQueue(commandQueue, command);
 			return commandQueue;

@@ -75,7 +75,7 @@ namespace talnerex.SPS.DataLayer.Staging
 		private void FillCollections()
 		{
 			_attributes = new StagingAttributeCollection();
-			_relations = new StagingRelationCollection();
+			_relations = new StagingRelationCollection(Container);
 			_classCrossReference = null;
 			_relationCrossReferences = new Collections.CrossReferenceCollection(Container);
 
@@ -131,11 +131,11 @@ namespace talnerex.SPS.DataLayer.Staging
 		/// </summary>
 		internal void SetIgnoreInfo(ImportFlagManager flagManager)
 		{
-			var attrCol = new SchemaClassTable<ObjectAttribute>();
-			foreach (var attr in _attributes) attrCol.Add(attr.StagingObjectAttribute);
+			var attrCol = new SchemaClassTable<ObjectAttribute>(null, false);
+			foreach (StagingAttribute attr in _attributes) attrCol.Add(attr.StagingObjectAttribute);
 
-			var classTable = new SchemaClassTable<ObjectClass>();
-			foreach (var rs in _relations)
+			var classTable = new SchemaClassTable<ObjectClass>(null, true);
+			foreach (StagingRelation rs in _relations)
 			{
 				classTable.Add(rs.StagingObjectClass);
 				attrCol.Add(rs.StagingBaseObjectAttribute);
@@ -147,9 +147,9 @@ namespace talnerex.SPS.DataLayer.Staging
 			var updateMandatory = ContainsFlag(ImportFlag.ImportOnUpdate, classTable, flagManager) ||
 				StagingAttribute.ContainsFlag(ImportFlag.ImportOnUpdate, attrCol, flagManager);
 
-			foreach (var attr in _attributes) attr.SetIgnoreInfo(insertMandatory, updateMandatory, flagManager);
+			foreach (StagingAttribute attr in _attributes) attr.SetIgnoreInfo(insertMandatory, updateMandatory, flagManager);
 
-			foreach (var rs in _relations)
+			foreach (StagingRelation rs in _relations)
 			{
 				rs.SetIgnoreInfo(insertMandatory, updateMandatory, flagManager);
 			}
@@ -221,7 +221,7 @@ namespace talnerex.SPS.DataLayer.Staging
 				}
 			}
 
-			foreach (var relation in _relations)
+			foreach (StagingRelation relation in _relations)
 			{
 				if (_classCrossReference == null)
 				{
@@ -426,13 +426,13 @@ namespace talnerex.SPS.DataLayer.Staging
 
 			DeleteClassCrossReference(builder, schemaBuilderSchemaClass);
 
-			foreach (var relationCrossReference in _relationCrossReferences)
+			foreach (CrossReference relationCrossReference in _relationCrossReferences)
 			{
 				schemaBuilderObjectClass.RemoveSPSClass(builder.Classes[relationCrossReference.ID]);
 				builder.Classes.RemoveOnlyFromCollection(relationCrossReference.ID);
 			}
 
-			foreach (var relation in _relations)
+			foreach (StagingRelation relation in _relations)
 			{
 				schemaBuilderObjectClass.RemoveSPSClass(builder.Classes[relation.ID]);
 				builder.Classes.RemoveOnlyFromCollection(relation.ID);
@@ -450,7 +450,7 @@ namespace talnerex.SPS.DataLayer.Staging
 
 			DeleteClassCrossReference(manager, schemaBuilderSchemaClass);
 
-			foreach (var relationCrossReference in _relationCrossReferences)
+			foreach (CrossReference relationCrossReference in _relationCrossReferences)
 			{
 				schemaBuilderObjectClass.RemoveClass(manager.GetClass(relationCrossReference.ID));
 			}

@@ -4,6 +4,7 @@ using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.DataLayer.Configuration;
+using talnerex.SPS.DataLayer.Schema;
 
 namespace talnerex.SPS.DataLayer.Staging
 {

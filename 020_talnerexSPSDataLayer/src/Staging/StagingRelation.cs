@@ -148,6 +148,7 @@ namespace talnerex.SPS.DataLayer.Staging
                         "[" + _productionObjectAttribute.RelationAttributeOtherSide.Name + "]",
                         "null as value",
                         GetUpdateWhereExpression(typeBased),
+                        UpdateQueryCommand.UniqueError.Check,
                         SchemaManager);
 
                     commandQueue = AddToQueue(commandQueue, updateCommand);

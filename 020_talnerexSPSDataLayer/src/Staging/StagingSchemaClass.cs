@@ -61,7 +61,7 @@ namespace talnerex.SPS.DataLayer.Staging
             if (objectClass.AttributeTable.Contains(newAttribute.Name))
                 throw new SPSSchemaBuilderException(typeof(StagingSchemaClass), "ClassContainsAttributeWithName", classId, newAttribute.Name);
             using (SPSTransaction transaction = new SPSTransaction(IsolationLevel.Serializable) { CommandTimeout = 300 })
-            using (SchemaBuilderObjectClass schemaBuilder = new SchemaBuilderObjectClass(schemaManager, transaction))
+            using (SchemaBuilderObjectClass schemaBuilder = new SchemaBuilderObjectClass(schemaManager, transaction, null))
             {
                 schemaBuilder.AddSPSAttributeToClass(newAttribute, objectClass);
                 schemaBuilder.SaveChanges();
@@ -86,7 +86,7 @@ namespace talnerex.SPS.DataLayer.Staging
             }
 
             using (SPSTransaction transaction = new SPSTransaction(IsolationLevel.Serializable) { CommandTimeout = 300 })
-            using (SchemaBuilderObjectClass schemaBuilder = new SchemaBuilderObjectClass(schemaManager, transaction))
+            using (SchemaBuilderObjectClass schemaBuilder = new SchemaBuilderObjectClass(schemaManager, transaction, null))
             {
                 schemaBuilder.RemoveAttribute(serverAttribute, objectClass);
                 schemaBuilder.SaveChanges();
@@ -434,9 +434,9 @@ namespace talnerex.SPS.DataLayer.Staging
         }
         internal void AddCrossReferences(SchemaManager manager, SchemaBuilderObjectClass schemaBuilderObjectClass, ref Boolean hasChanges)
         {
-            // The class-level cross-reference is skipped only for Cardinality.Min. Relation
+            // The class-level cross-reference is skipped only for Cardinality.One. Relation
             // cross-references are still added for every staged relation.
-            if (_cardinality != Cardinality.Min)
+            if (_cardinality != Cardinality.One)
             {
                 ObjectClass stagingClass = _stagingObjectClass;
                 ObjectClass productionClass = manager.GetClass(_objectClass.ID);

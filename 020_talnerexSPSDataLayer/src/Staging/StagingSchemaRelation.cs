@@ -58,7 +58,7 @@ namespace talnerex.SPS.DataLayer.Staging
 			var dataIndexBuilder = new SchemaBuilderDataIndex( schemaBuilderObjectClass );
 
 			//remove all existing indexes to the attributes
-			foreach( var attr in relationClass.AttributeCollection )
+			foreach( SPSAttribute attr in relationClass.AttributeCollection )
 			{
 				// The index list is copied into an array first because removing indexes while
 				// enumerating BelongsToIndex would modify the collection being iterated.

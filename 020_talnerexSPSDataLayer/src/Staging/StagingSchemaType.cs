@@ -69,7 +69,7 @@ namespace talnerex.SPS.DataLayer.Staging
                         var schemaBuilderClass = new SchemaBuilderObjectClass(schemaBuilder);
                         // Cross references are removed first, then relations, then classes, and
                         // finally the type, so each item goes before the things it points to.
-                        foreach (var classCrossReference in stagingType.ClassCrossReferences)
+                        foreach (CrossReference classCrossReference in stagingType.ClassCrossReferences)
                         {
                             schemaBuilderClass.RemoveSPSClass(builder.Classes[classCrossReference.ID]);
                             // The entry is removed from the in-memory collection as well, since
@@ -77,19 +77,19 @@ namespace talnerex.SPS.DataLayer.Staging
                             builder.Classes.RemoveOnlyFromCollection(classCrossReference.ID);
                         }
 
-                        foreach (var relationCrossReference in stagingType.RelationCrossReferences)
+                        foreach (CrossReference relationCrossReference in stagingType.RelationCrossReferences)
                         {
                             schemaBuilderClass.RemoveSPSClass(builder.Classes[relationCrossReference.ID]);
                             builder.Classes.RemoveOnlyFromCollection(relationCrossReference.ID);
                         }
 
-                        foreach (var stagingRelation in stagingType.Relations)
+                        foreach (StagingRelation stagingRelation in stagingType.Relations)
                         {
                             schemaBuilderClass.RemoveSPSClass(builder.Classes[stagingRelation.ID]);
                             builder.Classes.RemoveOnlyFromCollection(stagingRelation.ID);
                         }
 
-                        foreach (var stagingClass in stagingType.Classes)
+                        foreach (StagingClass stagingClass in stagingType.Classes)
                         {
                             schemaBuilderClass.RemoveSPSClass(builder.Classes[stagingClass.ID]);
                             builder.Classes.RemoveOnlyFromCollection(stagingClass.ID);
@@ -130,7 +130,7 @@ namespace talnerex.SPS.DataLayer.Staging
 
             _objectType = schemaManager.ObjectTypes[typeName];
 
-            if (_objectType.IsSchemaObject)
+            if (_objectType.IsSchemaObject != InternalType.NotInternal)
             {
                 throw new SPSSchemaBuilderException(typeof(StagingSchemaType), "TypeNoCustomType", new object[] { typeName });
             }
@@ -469,7 +469,7 @@ namespace talnerex.SPS.DataLayer.Staging
                     // the class's only user.
                     foreach (var objectClassTable in stagingClass.UsedInTypeTable)
                     {
-                        if (objectClassTable.GetCardinality(stagingClass) != Cardinality.None)
+                        if (objectClassTable.GetCardinality(stagingClass) != Cardinality.NotDefined)
                             usages++;
                     }
 

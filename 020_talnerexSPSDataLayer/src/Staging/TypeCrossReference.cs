@@ -151,7 +151,7 @@ namespace talnerex.SPS.DataLayer.Staging
                                                 ID,
                                                 "[Import-Check]",
                                                 ((uint)ImportCheck.DataProtection).ToString(System.Globalization.CultureInfo.InvariantCulture) + "|[Import-Check] as error",
-                                                "SubQuery([" + DataProtectionLoader.ClassName + "] AS CR, COUNT(CR.*), CR." + DataProtectionLoader.CiIdColumnName + " = base.production) > 0 and staging is not null and [import-action] <> " + ((int)ImportAction.None).ToString(System.Globalization.CultureInfo.InvariantCulture),
+                                                "SubQuery([" + DataProtectionLoader.ClassName + "] AS CR, COUNT(CR.*), CR." + DataProtectionLoader.CiIdColumnName + " = base.production) > 0 and staging is not null and [import-action] <> " + ((int)ImportAction.Ignore).ToString(System.Globalization.CultureInfo.InvariantCulture),
                                                 UpdateQueryCommand.UniqueError.Check,
                                                 SchemaManager)
             { ForceRecompile = true };

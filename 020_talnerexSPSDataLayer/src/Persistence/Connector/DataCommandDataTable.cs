@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Schema.Internal.DataProtection;
 using ProtectedDataItems = talnerex.SPS.DataLayer.Schema.Internal.DataProtection.ProtectedDataItems;
@@ -121,7 +122,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
             ObjectAttribute attribute = GetAttributeForColumn(column);
             return (attribute != null &&
                             attribute.AttributeValueType != AttributeType.ExpressionGuidType &&
-                            attribute.IsTimeStamp == AttributeTimeStamp.NoTimeStamp &&
+                            attribute.IsTimeStamp == AttributeTimeStamp.NotTimeStamp &&
                             attribute.ReadOnly != AttributeReadOnly.ReadOnly);
         }
 
@@ -330,7 +331,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
             bool isProtected = false;
             if (TryGetAsGuid(columnName, row, ref ciId))
             {
-                if (protectedDataItems.GetProtectionState(ciId[0], objectType == null ? (Guid?)null : objectType.ID, objectClass == null ? (Guid?)null : objectClass.ID, BaseClass.SchemaManager) != ProtectionState.NotProtected)
+                if (protectedDataItems.GetProtectionState(ciId[0], objectType == null ? (Guid?)null : objectType.ID, objectClass == null ? (Guid?)null : objectClass.ID, BaseClass.SchemaManager) != DataProtectionState.NotSet)
                 {
                     isProtected = true;
                 }
@@ -338,7 +339,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
                 {
                     ciId[0] = Guid.Empty;
                 }
-                if (protectedDataItems.GetProtectionState(ciId[1]) != ProtectionState.NotProtected)
+                if (protectedDataItems.GetProtectionState(ciId[1]) != DataProtectionState.NotSet)
                 {
                     isProtected = true;
                 }

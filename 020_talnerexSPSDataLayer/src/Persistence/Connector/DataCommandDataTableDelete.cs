@@ -4,6 +4,7 @@ using System.Linq;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector
 {

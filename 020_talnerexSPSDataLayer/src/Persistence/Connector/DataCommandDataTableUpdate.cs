@@ -5,6 +5,7 @@ using System.Data;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector
 {
@@ -151,7 +152,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         {
             ObjectAttribute attribute = GetAttributeForColumn(column);
             return (attribute != null && attribute.AttributeValueType != AttributeType.ExpressionGuidType &&
-                            attribute.IsTimeStamp == AttributeTimeStamp.NoTimeStamp &&
+                            attribute.IsTimeStamp == AttributeTimeStamp.NotTimeStamp &&
                             attribute.PrimaryKey == AttributePrimaryKey.NotPrimaryKey &&
                             attribute.ReadOnly != AttributeReadOnly.ReadOnly);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector
 {
@@ -80,7 +81,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         /// </summary>
         internal SchemaDefinitionColumn(string columnName, AttributeType attributeType, int attributeLength, int scale, int precision,
                                         AttributeAllowNull attributeAllowNull, AttributePrimaryKey attributePrimaryKey, AttributeTimeStamp attributeTimeStamp, 
-                                        object defaultValue, bool autoIncrement, long autoIncrementSeed)
+                                        object defaultValue, bool autoIncrement = false, long autoIncrementSeed = 0)
         {
             ColumnName = columnName;
             AttributeType = attributeType;

@@ -21,7 +21,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
     /// The parameters default to null, so a call without parameters is valid. Build parameters with
     /// CreateMetaParameter so they match this connector's provider.
     /// </summary>
-    void ExecuteMetaDml(string commandText, DbParameter[] parameters = null);
+    void ExecuteMetaDml(string commandText, params DbParameter[] parameters);
     /// <summary>
     /// The type here is System.Data.DbType through the AttributeType alias, not the schema
     /// AttributeType. Do not mix up the two enums.

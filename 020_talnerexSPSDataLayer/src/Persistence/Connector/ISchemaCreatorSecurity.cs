@@ -1,4 +1,3 @@
-using Valnonex.Hosting.Contracts.Processes;
 using talnerex.SPS.DataLayer.Schema;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector

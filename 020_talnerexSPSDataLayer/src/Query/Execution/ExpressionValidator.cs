@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using talnerex.SPS.DataLayer.Contracts.Query;
-using talnerex.SPS.DataLayer.Query.TypeSystem;
 
 namespace talnerex.SPS.DataLayer.Query.Execution
 {

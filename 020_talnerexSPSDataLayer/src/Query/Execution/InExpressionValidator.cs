@@ -1,6 +1,4 @@
-using talnerex.SPS.DataLayer.Contracts.Query;
 using talnerex.SPS.DataLayer.Query.FunctionExpression;
-using talnerex.SPS.DataLayer.Query.TypeSystem;
 
 namespace talnerex.SPS.DataLayer.Query.Execution
 {

@@ -1,11 +1,5 @@
 using System;
 using System.Collections.Generic;
-using talnerex.SPS.DataLayer.Contracts.Query;
-using talnerex.SPS.DataLayer.QueriableTypeManagement;
-using talnerex.SPS.DataLayer.Query.CardinalityManager;
-using talnerex.SPS.DataLayer.Query.Common;
-using talnerex.SPS.DataLayer.Query.DbProvider.Sql.ExpressionVisitors;
-using talnerex.SPS.DataLayer.Query.QueryGeneration;
 
 namespace talnerex.SPS.DataLayer.Query.Execution
 {

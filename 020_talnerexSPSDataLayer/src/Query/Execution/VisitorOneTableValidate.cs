@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Valnonex.Hosting.Contracts;
-using talnerex.SPS.DataLayer.Contracts.Query;
 using CultureInfo = System.Globalization.CultureInfo;
 
 namespace talnerex.SPS.DataLayer.Query.Execution
@@ -153,12 +152,10 @@ namespace talnerex.SPS.DataLayer.Query.Execution
                     break;
                 case AttributeType.DateType:
                 case AttributeType.ShortType:
-                case AttributeType.DateTimeType:
                 case AttributeType.DoubleType:
                 case AttributeType.BoolType:
                 case AttributeType.BoolExpression:
                 case AttributeType.DecimalType:
-                case AttributeType.NoAttributeType:
                 default:
                     throw new Exception(string.Format("Not supported literal {0} of type {1}", expression.Value, expression.AttributeType));
             }

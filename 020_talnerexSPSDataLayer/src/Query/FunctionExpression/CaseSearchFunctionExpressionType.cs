@@ -1,4 +1,3 @@
-using talnerex.SPS.DataLayer.Resources;
 
 namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 {

@@ -31,7 +31,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 				 expression.AttributeType == AttributeType.TextType ||
 				 expression.AttributeType == AttributeType.BlobType ||
 				 expression.AttributeType == AttributeType.GuidType)
-				&& expression.IsTimeStamp != TimeStampType.NoTimeStamp)
+				&& expression.IsTimeStamp != Schema.AttributeTimeStamp.NotTimeStamp)
 			{
 				throw ExpressionParserException.BuildException("CountOpIllegalType");
 			}

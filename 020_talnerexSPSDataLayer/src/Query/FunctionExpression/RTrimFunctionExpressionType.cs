@@ -20,7 +20,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.TextType &&
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.Null))
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("RTrimOpParaError");
+				throw ExpressionParserException.BuildException("RTrimOpParaError");
 			}
 		}
 

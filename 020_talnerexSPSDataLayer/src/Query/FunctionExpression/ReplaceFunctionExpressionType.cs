@@ -21,7 +21,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			    (functionOperatorExpression.Parameter[1].AttributeType != AttributeType.StringType && functionOperatorExpression.Parameter[1].AttributeType != AttributeType.TextType) ||
 			    functionOperatorExpression.Parameter[2] == null || (functionOperatorExpression.Parameter[2].AttributeType != AttributeType.StringType && functionOperatorExpression.Parameter[2].AttributeType != AttributeType.TextType))
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("ReplaceOpParaError");
+				throw ExpressionParserException.BuildException("ReplaceOpParaError");
 			}
 			
 			functionOperatorExpression.AttributeType = AttributeType.StringType;

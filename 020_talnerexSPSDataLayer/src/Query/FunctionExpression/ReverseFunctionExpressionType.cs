@@ -18,7 +18,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			    functionOperatorExpression.Parameter[0].AttributeType != AttributeType.TextType &&
 			    functionOperatorExpression.Parameter[0].AttributeType != AttributeType.Null)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("ReverseOpParaError");
+				throw ExpressionParserException.BuildException("ReverseOpParaError");
 			}
 			
 			// A text argument passes the first check but is rejected here with its own message.
@@ -26,7 +26,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			if (functionOperatorExpression.Parameter[0].AttributeType != AttributeType.StringType &&
 			    functionOperatorExpression.Parameter[0].AttributeType != AttributeType.Null)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("ReverseOpParaIllegalType");
+				throw ExpressionParserException.BuildException("ReverseOpParaIllegalType");
 			}
 			functionOperatorExpression.AttributeType = functionOperatorExpression.Parameter[0].AttributeType;
 		}

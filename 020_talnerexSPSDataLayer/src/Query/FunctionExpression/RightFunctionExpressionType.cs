@@ -20,12 +20,12 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.TextType &&
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.Null))
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("RightOpParaError");
+				throw ExpressionParserException.BuildException("RightOpParaError");
 			}
 			
 			if (functionOperatorExpression.Parameter[1] == null || functionOperatorExpression.Parameter[1].AttributeType != AttributeType.IntType)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("RightOpParaError");
+				throw ExpressionParserException.BuildException("RightOpParaError");
 			}
 		}
 

@@ -1,4 +1,3 @@
-using Valnonex.DataLayer.Query;
 namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 {
 

@@ -45,7 +45,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			    var orderByExpression = SubQueryFunctionOperatorExpression.Parameter.Count > 3 ? SubQueryFunctionOperatorExpression.Parameter[3] as OrderByExpression : null;
 			    if (orderByExpression == null)
 			    {
-				    throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubQueryOpTwoOrThreePara");
+				    throw ExpressionParserException.BuildException("SubQueryOpTwoOrThreePara");
 			    }
 			}
 			
@@ -55,16 +55,16 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			SubQueryFunctionOperatorExpression.AliasBaseParameter.NoSchemaResolve = true;
 			BaseExpression expression = SubQueryFunctionOperatorExpression.Parameter[1];
 			if (expression == null)
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubQueryOpSecondParaWrongformat");
+				throw ExpressionParserException.BuildException("SubQueryOpSecondParaWrongformat");
 
-			// The value expression has to produce a scalar. Boolean, virtual-relation-end, None
+			// The value expression has to produce a scalar. Boolean, virtual-relation-end, unknown
 			// and asterisk types are refused.
 			if (expression.AttributeType == AttributeType.BoolExpression ||
 			    expression.AttributeType == AttributeType.VirtualRelationEnd ||
-			    expression.AttributeType == AttributeType.None ||
+			    expression.AttributeType == AttributeType.Unknown ||
 			    expression.AttributeType == AttributeType.Asterisk)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubQueryOpThirdParaIllegalType");
+				throw ExpressionParserException.BuildException("SubQueryOpThirdParaIllegalType");
 			}
 						
 			// When an aggregate already returns a single row, the TOP clause is turned off.
@@ -79,7 +79,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			if (SubQueryFunctionOperatorExpression.Parameter.Count == 3)
 				secondParam = SubQueryFunctionOperatorExpression.Parameter[2];
 			if (secondParam != null && secondParam.AttributeType != AttributeType.BoolExpression)
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubQueryOpThirdParaNobool");
+				throw ExpressionParserException.BuildException("SubQueryOpThirdParaNobool");
 
 			// The subquery takes the type of its value expression.
 			SubQueryFunctionOperatorExpression.AttributeType = expression.AttributeType;

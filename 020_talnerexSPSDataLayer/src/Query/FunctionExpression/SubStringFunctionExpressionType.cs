@@ -19,13 +19,13 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.TextType &&
 			     functionOperatorExpression.Parameter[0].AttributeType != AttributeType.Null))
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubstringOpParaError");
+				throw ExpressionParserException.BuildException("SubstringOpParaError");
 			}
 			
 			if (functionOperatorExpression.Parameter[1] == null || functionOperatorExpression.Parameter[1].AttributeType != AttributeType.IntType ||
 			    functionOperatorExpression.Parameter[2] == null || functionOperatorExpression.Parameter[2].AttributeType != AttributeType.IntType)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SubstringOpParaError");
+				throw ExpressionParserException.BuildException("SubstringOpParaError");
 			}
 			functionOperatorExpression.AttributeType = AttributeType.StringType;
 		}

@@ -14,13 +14,13 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 		{
 			if (functionOperatorExpression.Parameter.Count != 1 || functionOperatorExpression.Parameter[0] == null)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SumOpParaError");
+				throw ExpressionParserException.BuildException("SumOpParaError");
 			}
 			
 			BaseExpression para = functionOperatorExpression.Parameter[0]; 
 			if (para == null)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SumOpParaError");
+				throw ExpressionParserException.BuildException("SumOpParaError");
 			}
 			
 			// A bare class reference with nothing after it has no summable value, so it is
@@ -30,7 +30,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 				AttributeExpression parameter = para as AttributeExpression;
 				if (parameter.IsClassExpression && parameter.ChildExpression == null)
 				{
-					throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SumOpParaError");
+					throw ExpressionParserException.BuildException("SumOpParaError");
 				}
 			}
 			
@@ -41,7 +41,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			if (para.AttributeType != AttributeType.DecimalType && para.AttributeType != AttributeType.FloatType &&
 			    para.AttributeType != AttributeType.IntType && para.AttributeType != AttributeType.LongType && para.AttributeType != AttributeType.BoolType)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("SumOpIllegalType");
+				throw ExpressionParserException.BuildException("SumOpIllegalType");
 			}
 		}
 

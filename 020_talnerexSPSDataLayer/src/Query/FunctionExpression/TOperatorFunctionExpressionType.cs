@@ -61,9 +61,8 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
             if (WhiteSpaceParser.SkipWhiteSpace(parseString, ref currentPosition))
                 ++currentPosition;
 
-            // The index is read without a bounds check, so the parse string must continue after
-            // the operator name.
-            if (parseString[currentPosition] != '(')
+            // T at the end of the text is a plain attribute as well.
+            if (currentPosition >= parseString.Length || parseString[currentPosition] != '(')
                 // return as is if we have no open
                 return new AttributeExpression(this.FunctionName);
 
@@ -72,7 +71,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
                 ++currentPosition;
             // Only here is outParsePosition moved, to just past ')'; the other paths leave it at
             // parsePosition so the caller resumes where it was.
-            if (parseString[currentPosition] == ')')
+            if (currentPosition < parseString.Length && parseString[currentPosition] == ')')
             {
                 // if the next token is a self reference close of the function -> then replace with expression-objectid
                 outParsePosition = currentPosition + 1;

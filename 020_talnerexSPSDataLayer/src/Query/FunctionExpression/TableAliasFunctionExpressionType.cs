@@ -54,7 +54,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			functionOperatorExpression.AttributeType = AttributeType.Null ;
 			if (functionOperatorExpression.Parameter.Count > 1)
 			{
-				throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("TOpParaError");
+				throw ExpressionParserException.BuildException("TOpParaError");
 			}
 			
 			// Da die Aliasnamen im Ausdruck nicht aufgelöst werden können, wird hier
@@ -64,7 +64,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 				var para1 = functionOperatorExpression.Parameter[0] as AttributeExpression;
 				if (para1 == null || para1.ChildExpression != null || para1.DataSetColumnName.Length != 0)
 				{
-					throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("TOpParaError");
+					throw ExpressionParserException.BuildException("TOpParaError");
 				}
 				para1.NoSchemaResolve = true;
 			}

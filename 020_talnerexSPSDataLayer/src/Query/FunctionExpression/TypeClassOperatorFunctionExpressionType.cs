@@ -71,8 +71,8 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 					if (FromClass.AttributeTable.Contains("Expression-ObjectID") == false)
 					{
 						if (FromClass.UsedInTypeTable.Count == 0)
-							throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("TOpClassInNoType", FromClass.Name);
-						throw Valnonex.DataLayer.Query.ExpressionParserException.BuildException("TOpNoExpressioncolumn", FromClass.Name);
+							throw ExpressionParserException.BuildException("TOpClassInNoType", FromClass.Name);
+						throw ExpressionParserException.BuildException("TOpNoExpressioncolumn", FromClass.Name);
 					}
 					_insteadOfExpression.Attribute = FromClass.AttributeTable["Expression-ObjectID"];
 					_insteadOfExpression.BaseObjectClassInternal = FromClass;

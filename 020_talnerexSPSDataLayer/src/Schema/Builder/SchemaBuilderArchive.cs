@@ -156,7 +156,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         {
             if (objectAttribute.BelongsToSchemaObjectClass.HasArchiveSchema)
             {
-                DbDefinitionColumn dbDefinitionColumn;
+                SchemaDefinitionColumn dbDefinitionColumn;
 
                 if (objectAttribute.AttributeValueType == AttributeType.ExpressionGuidType)
                 {

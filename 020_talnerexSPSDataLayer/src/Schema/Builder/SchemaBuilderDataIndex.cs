@@ -1,8 +1,5 @@
-using talnerex.Logging;
 using talnerex.SPS.Contracts;
-using talnerex.SPS.DataLayer.Schema.Defaults;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Schema.Exceptions;
 using talnerex.SPS.DataLayer.Transaction;
 using System;
 using System.Collections.Generic;

@@ -165,7 +165,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         /// <param name="relationName">Out, name of the relation</param>
         /// <param name="dataConnector">Connector to use</param>
         internal void AddRelationToTable(string tableNameLeft, string columnNameLeft, string tableNameRight, string columnNameRight,
-            RelationCascade relationCascade, out string relationName, 
+            Persistence.Connector.RelationCascade relationCascade, out string relationName, 
             SchemaDataConnector dataConnector)
         {
             relationName = ConnectorFunction(dataConnector,
@@ -447,10 +447,10 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         {
             // Only DeleteCacade is passed through; any other cascade value on the relation is
             // reduced to NoCascade.
-            RelationCascade relationCascade = RelationCascade.NoCascade;
+            Persistence.Connector.RelationCascade relationCascade = Persistence.Connector.RelationCascade.NoCascade;
             if (newRelation.RelationCascade == RelationCascade.DeleteCacade)
             {
-                relationCascade = RelationCascade.DeleteCacade;
+                relationCascade = Persistence.Connector.RelationCascade.DeleteCacade;
             }
             // A many-to-many relation is stored as two foreign keys, one from each side's ID
             // column to the N:M link table. Both names are kept so that DeleteRelationFromDb can

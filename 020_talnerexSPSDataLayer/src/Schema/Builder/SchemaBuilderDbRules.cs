@@ -7,7 +7,6 @@ using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 #if PortableBuild
-using Dorvevel.SPS.DataLayer.Schema;
 #endif
 
 namespace talnerex.SPS.DataLayer.Schema.Builder

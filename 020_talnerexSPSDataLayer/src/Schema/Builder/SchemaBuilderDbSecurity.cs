@@ -1,5 +1,4 @@
 using JetBrains.Annotations;
-using Valnonex.DataLayer.Common.Logging;
 using SequentialGuid;
 using System.Collections.Generic;
 using talnerex.SPS.DataLayer.Persistence.Connector;
@@ -33,7 +32,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 			{
 				List<string> coveredAttributes = viewDefinition.ReadViews[viewName];
 
-				SecurityView securityView = new SecurityView { Name = viewName, Deny = false, Id = SequentialGuid.SequentialGuid.NewSqlGuid() };
+				SecurityView securityView = new SecurityView { Name = viewName, Deny = false, Id = SequentialGuid.NewSqlGuid() };
 
 				foreach (string coveredAttributeName in coveredAttributes)
 				{
@@ -41,7 +40,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 					// Each coverage entry is keyed by a new GUID rather than by the attribute, so
 					// an attribute name listed twice for one view adds two entries instead of
 					// colliding.
-					securityView.CoversAttribute.Add(SequentialGuid.SequentialGuid.NewSqlGuid(), coveredAttribute);
+					securityView.CoversAttribute.Add(SequentialGuid.NewSqlGuid(), coveredAttribute);
 				}
 
 				// Keyed by a freshly generated GUID, so two views with the same name from the read
@@ -55,12 +54,12 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 
 				// Deny views differ from read views only in this flag; the covered attributes are
 				// resolved the same way.
-				SecurityView securityView = new SecurityView { Name = viewName, Deny = true, Id = SequentialGuid.SequentialGuid.NewSqlGuid() };
+				SecurityView securityView = new SecurityView { Name = viewName, Deny = true, Id = SequentialGuid.NewSqlGuid() };
 
 				foreach (string coveredAttributeName in coveredAttributes)
 				{
 					SecurityAttribute coveredAttribute = securitySchema.FindAttributeByName(coveredAttributeName);
-					securityView.CoversAttribute.Add(SequentialGuid.SequentialGuid.NewSqlGuid(), coveredAttribute);
+					securityView.CoversAttribute.Add(SequentialGuid.NewSqlGuid(), coveredAttribute);
 				}
 
 				securitySchema.SecurityViews.Add(securityView.Id, securityView);

@@ -5,9 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Valnonex.Contracts.Common.Common.Contract;
-using Valnonex.Hosting.Common;
-using talnerex.SPS.DataLayer.DataContext;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Schema.Internal;

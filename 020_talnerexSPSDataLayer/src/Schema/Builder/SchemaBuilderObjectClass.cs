@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Indexing;
 using talnerex.SPS.DataLayer.Schema.Builder.Attribute;
 using talnerex.SPS.DataLayer.Schema.Builder.Dd;
 using talnerex.SPS.DataLayer.Query;
@@ -820,7 +819,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             
             foreach (ObjectType objectType in spsClass.SchemaObjectClass.UsedInTypeTable)
             {
-                _schemaBuilderObjectType.AddCommonClassConstraints(spsClass, objectType, allowNullMessages: true);
+                _schemaBuilderObjectType.AddCommonClassConstraints(spsClass, objectType, forceConstraintDeletion: true);
             }
             // The default indexes of the common class are dropped before the UsedInType and TypeID
             // columns are removed.
@@ -910,7 +909,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             foreach (ObjectType objectType in spsClass.SchemaObjectClass.UsedInTypeTable)
             {
                 _schemaBuilderObjectType.AddUsedInTypeRelation(spsClass, objectType, objectType.GetCardinality(spsClass.SchemaObjectClass));
-                _schemaBuilderObjectType.AddCommonClassConstraints(spsClass, objectType, allowNullMessages: true);
+                _schemaBuilderObjectType.AddCommonClassConstraints(spsClass, objectType, forceConstraintDeletion: true);
             }
 
             using (new SchemaBuilderHistory.ChangeInhibitor(_schemaBuilderHistory))

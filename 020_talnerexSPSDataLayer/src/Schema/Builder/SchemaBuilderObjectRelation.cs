@@ -6,7 +6,6 @@ using Valnonex.Hosting.Contracts;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Staging;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.Diagnostics;
 #endregion
 
 namespace talnerex.SPS.DataLayer.Schema.Builder
@@ -83,7 +82,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             // Every internal type other than Staging is treated as SchemaObject for the new
             // attributes.
             InternalType internalType = newSPSRelation.IsInternalType == InternalType.Staging ?
-                InternalType.Staging : InternalType.SchemaObject;
+                InternalType.Staging : InternalType.Internal;
             //
             // Creates attribute for left relation
             //
@@ -570,7 +569,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             object defaultValue = null;
 
             InternalType internalType = newSPSRelation.IsInternalType == InternalType.Staging ?
-                                                InternalType.Staging : InternalType.SchemaObject;
+                                                InternalType.Staging : InternalType.Internal;
 
             //
             // If handling N:M relation the right attribute is another virtual relation end

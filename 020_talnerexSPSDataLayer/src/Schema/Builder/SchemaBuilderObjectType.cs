@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Valnonex.Resources;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Exceptions;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
-using AttributeType = talnerex.SPS.DataLayer.Schema.Internal.AttributeType;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 using OperatorType = talnerex.SPS.DataLayer.Query.OperatorType;
 using QueryAttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
@@ -172,7 +171,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             var tableOfCardinalities = new[]{Cardinality.One, Cardinality.OneOrMany, Cardinality.ZeroOrOne, Cardinality.ZeroOrMany};
             for (var i = 0; i < 4; i++)
             {
-                foreach (var spsClassToAdd in tableOfClasses[i].Values)
+                foreach (SPSClass spsClassToAdd in tableOfClasses[i].Values)
                 {
                     // Classes not yet in the schema are created first. The builder collection gets
                     // a class only once.
@@ -576,7 +575,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             var objectClass = objectType.SchemaObjectClass;
             // From SQL Server 2012 on, a database sequence is used. Older levels get an
             // identity-like "AutoNumber-Base" column in the base class instead.
-            if (compatibilityLevel >= SqlCompatibilityLevel.SQL_2012)
+            if (compatibilityLevel >= SqlCompatibilityLevel.Sql2012)
             {
                 _schemaBuilderDbRules.AddSequence(objectType, seed, objectType.SchemaObjectClass.FirstTable.StoredIn);
             }
@@ -956,7 +955,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                     // and is not a virtual relation end. Such an attribute blocks the add only if
                     // the type already has objects.
                     if ((spsAttribute.AttributeValueType != AttributeType.VirtualRelationEnd) && (spsAttribute.AllowNull == AttributeAllowNull.NotAllowNull) && (spsAttribute.DefaultValue == null)
-                        && (spsAttribute.PrimaryKey == AttributePrimaryKey.NotPrimaryKey) && (spsAttribute.SchemaObjectAttribute.IsTimeStamp != TimeStampNull.UseTimeStamp))
+                        && (spsAttribute.PrimaryKey == AttributePrimaryKey.NotPrimaryKey) && (spsAttribute.SchemaObjectAttribute.IsTimeStamp != AttributeTimeStamp.TimeStamp))
                     {
                         if (_commandBuilder.ClassHasElements(objectType.SchemaObjectClass, null))
                         {
@@ -974,7 +973,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                 foreach (var spsAttribute in newObjectClass.AttributeTable)
                 {
                     if ((spsAttribute.AttributeValueType != AttributeType.VirtualRelationEnd) && (spsAttribute.AllowNull == AttributeAllowNull.NotAllowNull) && (spsAttribute.DefaultValue == null)
-                        && (spsAttribute.PrimaryKey == AttributePrimaryKey.NotPrimaryKey) && (spsAttribute.IsTimeStamp != TimeStampNull.UseTimeStamp))
+                        && (spsAttribute.PrimaryKey == AttributePrimaryKey.NotPrimaryKey) && (spsAttribute.IsTimeStamp != AttributeTimeStamp.TimeStamp))
                     {
                         if (_commandBuilder.ClassHasElements(objectType.SchemaObjectClass, null))
                         {
@@ -1077,11 +1076,11 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                 }
                 var implementedRelation = relatedAttribute.ImplementedRelation;
                 // Type relations are skipped here. They are removed with the schema link.
-                if (implementedRelation.TypeRelation != TypeRelation.NoTypeDescriptor)
+                if (implementedRelation.TypeRelation != TypeRelation.NoTypeRelation)
                 {
                     continue;
                 }
-                if (((implementedRelation.RelationClass == ObjectRelationType.NullOrOneToNullOrOne) || (implementedRelation.RelationClass == ObjectRelationType.OneToOne))
+                if (((implementedRelation.RelationClass == ObjectRelationType.NullOrOneToOne) || (implementedRelation.RelationClass == ObjectRelationType.OneToOne))
                     && !relatedAttribute.IsVirtual && relatedAttribute.BelongsToSchemaObjectClass.ClassType != ObjectClassType.LanguageClass)
                 {
                     var attributeFromTarget = AttributeExpression.BuildFromSchemaObjectAttribute(relatedAttribute);
@@ -1104,7 +1103,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                 }
                 ObjectAttribute attribute = null;
                 var implementedRelation = relatedAttribute.ImplementedRelation;
-                if (implementedRelation.TypeRelation != TypeRelation.NoTypeDescriptor)
+                if (implementedRelation.TypeRelation != TypeRelation.NoTypeRelation)
                 {
                     continue;
                 }

@@ -92,7 +92,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
       // The description is overwritten even when spsBase holds none.
       publicSchemaClass.Description = spsBase.Description;
       
-      foreach (var cultureValueLCID in spsBase.DisplayNameIndexer.Keys)
+      foreach (int cultureValueLCID in spsBase.DisplayNameIndexer.Keys)
       {
         publicSchemaClass.UpdateDisplayName(cultureValueLCID, spsBase.DisplayNameIndexer[cultureValueLCID]);
       }
@@ -130,7 +130,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         throw new ArgumentNullException("publicSchemaClass");
 
       // Take over the meta info from the SPSBase to the SchemaClass
-      foreach (var metaInfoKey in spsBase.SPSMetaInfo.Keys){
+      foreach (string metaInfoKey in spsBase.SPSMetaInfo.Keys){
         publicSchemaClass.UpdateMetaInfo(metaInfoKey, spsBase.SPSMetaInfo[metaInfoKey]);
       }
 

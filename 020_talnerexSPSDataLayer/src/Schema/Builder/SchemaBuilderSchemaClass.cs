@@ -7,7 +7,6 @@ using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Security;
 using System.Data.Common;
-using talnerex.SPS.DataLayer.Schema.Conversion;
 
 namespace talnerex.SPS.DataLayer.Schema.Builder
 {
@@ -375,14 +374,14 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 
             // Only databases still at SQL2005 or below are converted, so a database already past
             // that level is never migrated a second time.
-            if (currentCompat > SqlCompatibilityLevel.SQL2005)
+            if (currentCompat > SqlCompatibilityLevel.Sql2005)
             {
                 return;
             }
 
             // The target must be SQL2008 or higher; a rise that stays below it returns without
             // changes.
-            if (!(newCompat >= SqlCompatibilityLevel.SQL2008))
+            if (!(newCompat >= SqlCompatibilityLevel.Sql2008))
             {
                 return;
             }

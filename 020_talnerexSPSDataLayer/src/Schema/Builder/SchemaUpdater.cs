@@ -4,24 +4,18 @@ using System.Linq;
 using Valnonex.Common;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Internal.Exception;
-using talnerex.SPS.DataLayer.Loader;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Builder.Hierarchie;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
-using talnerex.SPS.DataLayer.Security.Constants;
-using talnerex.SPS.DataLayer.Security.Db;
 using talnerex.SPS.DataLayer.Staging;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.DataLayer.Persistence.Connector.Sql.History;
 
 namespace talnerex.SPS.DataLayer.Schema.Builder
 {
-    using Connection;
     using talnerex.SPS.DataLayer.Schema.Internal.DataProtection;
-    using Staging.Internal;
     using System.Data;
 
     /// <summary>
@@ -30,7 +24,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
     /// </summary>
     internal class SchemaUpdater
     {
-        static readonly ILog Log = LogFactory.GetLogger();
+        static readonly ILog Log = LogFactory.GetLog();
 
         /// <summary>
         /// MajorMax and MinorMax are the target version. Raising MinorMax needs a matching case in
@@ -2220,7 +2214,7 @@ SET NOCOUNT OFF
                     }
                 }
 
-                foreach (var builderClass in schemaBuilder.Classes)
+                foreach (SPSClass builderClass in schemaBuilder.Classes)
                 {
                     // Classes with history disabled are skipped. Each remaining class is saved in
                     // its own transaction.
@@ -2236,7 +2230,7 @@ SET NOCOUNT OFF
                             var schemaBuilderObjectClass =
                                 new SchemaBuilderObjectClass(schemaManager, spsTransaction, schemaBuilder))
                         {
-                            foreach (var builderAttribute in builderClass.AttributeCollection)
+                            foreach (SPSAttribute builderAttribute in builderClass.AttributeCollection)
                             {
                                 if (builderAttribute.AttributeValueType == AttributeType.TextType &&
                                     builderAttribute.DisableHistory == false)
@@ -2349,7 +2343,7 @@ SET NOCOUNT OFF
 
 
             // Add hidden column for picup classes to make this classes selectable
-            foreach (var objectClass in schemaBuilder.Classes)
+            foreach (SPSClass objectClass in schemaBuilder.Classes)
             {
                 if (objectClass.ClassType != ObjectClassType.PickupValueClass)
                 {
@@ -2382,7 +2376,7 @@ SET NOCOUNT OFF
             }
 
             // Build indexed view for object types with autonumber
-            foreach (var schemaObjectType in schemaBuilder.Types)
+            foreach (SPSType schemaObjectType in schemaBuilder.Types)
             {
                 if (schemaObjectType.AutoNumberAttribute == null)
                 {
@@ -2584,9 +2578,9 @@ UPDATE dbo.SchemaObjectRelation SET ProtectionLevel= 1 WHERE IsSchemaObject <> 0
             }
 
             // Remove all Staging Table
-            var schemaClassForRemove = schemaManager.ObjectClasses.Where(
+            var schemaClassesForRemove = schemaManager.ObjectClasses.Where(
                 c => c.ClassType == ObjectClassType.StagingClass).ToList();
-            foreach (var schemaClassForRemove in schemaClassForRemove)
+            foreach (var schemaClassForRemove in schemaClassesForRemove)
             {
                 schemaBuilderObjectClass.RemoveSPSClass(schemaBuilder.Classes[schemaClassForRemove.ID]);
             }

@@ -47,7 +47,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
                             InternalExecute();
 
                             // Always save, clear superfluous log for single objects will be written otherwise
-                            _schemaBuilderSchemaClass.SaveChanges(writepermanentschemalog : true);
+                            _schemaBuilderSchemaClass.SaveChanges(true);
 
                             // InternalVersion is updated only after a successful save.
                             _manager.InternalVersion = System.DateTime.Now;

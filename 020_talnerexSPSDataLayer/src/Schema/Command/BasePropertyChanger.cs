@@ -3,7 +3,6 @@ namespace talnerex.SPS.DataLayer.Schema.Command
     using talnerex.SPS.DataLayer.Schema.Builder;
     using talnerex.SPS.DataLayer.Schema.Internal;
 
-    using Valnonex.DataLayer.Common.SchemaBuilder;
 
     /// <summary>
     /// Command class for applying the culture values of a schema object.

@@ -2,7 +2,6 @@ namespace talnerex.SPS.DataLayer.Schema.Command
 {
     using talnerex.SPS.DataLayer.Schema.Internal;
 
-    using Valnonex.DataLayer.Common.SchemaBuilder;
 
     /// <summary>
     /// Command class for adding an class.

@@ -2,7 +2,6 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Schema.Command
 {
-    using Valnonex.DataLayer.Common.SchemaBuilder;
 
     /// <summary>
     /// Command class for remove an class.

@@ -1,5 +1,4 @@
 using talnerex.SPS.DataLayer.Schema.Internal;
-using Valnonex.DataLayer.Common.BusinessObjectSchema;
 
 #region Namespace declaration
 namespace talnerex.SPS.DataLayer.Schema.Command

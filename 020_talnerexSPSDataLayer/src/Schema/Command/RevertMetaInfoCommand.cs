@@ -1,5 +1,4 @@
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.DataLayer.Schema.Internal.DataObjects;
 
 #region Namespace declaration
 namespace talnerex.SPS.DataLayer.Schema.Command

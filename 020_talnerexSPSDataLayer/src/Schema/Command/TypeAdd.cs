@@ -31,7 +31,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
         {
             // A fresh sequential SQL GUID becomes the new type's id, so ids sort in creation order
             // under SQL Server. Running the command twice yields two different ids.
-            ObjectTypeBuilder.AddSPSType(SpsTypeToChange, SequentialGuid.SequentialGuid.NewSqlGuid());
+            ObjectTypeBuilder.AddSPSType(SpsTypeToChange, SequentialGuid.NewSqlGuid());
         }
         #endregion
     }

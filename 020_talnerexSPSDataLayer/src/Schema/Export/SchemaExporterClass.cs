@@ -90,7 +90,7 @@ namespace talnerex.SPS.DataLayer.Schema.Export
                     Writer.WriteElementString("PickupAttribute", relation.LeftAttribute.IDForVirtualRelation.Name);
             }
 
-            if (objectAttribute.LanguageDependent != LanguageDependent.NotUsed)
+            if (objectAttribute.LanguageDependent != LanguageDependent.NotSupported)
             {
                 Writer.WriteElementString("LanguageDependent", "1");
             }

@@ -67,7 +67,7 @@ namespace talnerex.SPS.DataLayer.Schema.Export
             {
                 if ((implementedAttribute.ImplementedRelation != null) && (implementedAttribute.RelationOtherSide != null))
                 {
-                    if ((implementedAttribute.RelationOtherSide == objectTypeToClass.RelatedDataDefinition) && (implementedAttribute.ImplementedRelation.TypeRelation != TypeRelation.None))
+                    if ((implementedAttribute.RelationOtherSide == objectTypeToClass.RelatedDataDefinition) && (implementedAttribute.ImplementedRelation.TypeRelation != TypeRelation.NoTypeRelation))
                     {
                         WriteMetaInfo(implementedAttribute.ImplementedRelation);
                     }

@@ -932,8 +932,8 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                 
                 // These fallbacks fill columns the document leaves empty. AttributeLength 0 would
                 // fail the string length checks in ValidToAdd if the type is a string type.
-                SetMissingValue(basicSchemaAttributeDataTable, "UsedForProxy", (int)UsedForProxy.NotUsedForProxy);
-                SetMissingValue(basicSchemaAttributeDataTable, "PrimaryKey", (int)PrimaryKey.NotPrimaryKey);
+                SetMissingValue(basicSchemaAttributeDataTable, "UsedForProxy", (int)AttributeProxyRole.NotForProxy);
+                SetMissingValue(basicSchemaAttributeDataTable, "PrimaryKey", (int)AttributePrimaryKey.NotPrimaryKey);
                 SetMissingValue(basicSchemaAttributeDataTable, "IsTimeStamp", (int)AttributeTimeStamp.NotTimeStamp);
                 SetMissingValue(basicSchemaAttributeDataTable, "AttributeLength", 0);
                 SetMissingValue(basicSchemaAttributeDataTable, "ValueType", 2);
@@ -956,7 +956,7 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                 throw new SPSSchemaBuilderException(typeof(SchemaImporter), "AttributeValidationNameEmpty");
             if (objectAttribute.IsTimeStamp == AttributeTimeStamp.TimeStamp)
                 throw new SPSSchemaBuilderException(typeof(SchemaImporter), "AttributeValidationTimestampInvalid");
-            if (objectAttribute.PrimaryKey != PrimaryKey.NotPrimaryKey)
+            if (objectAttribute.PrimaryKey != AttributePrimaryKey.NotPrimaryKey)
                 throw new SPSSchemaBuilderException(typeof(SchemaImporter), "AttributeValidationPrimaryKeyInvalid");
             switch (objectAttribute.AttributeValueType)
             {

@@ -586,7 +586,7 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                 rowAttribute["ActionOnUpdate"].ToString() == "rename")
             {
                 // Timestamp attributes and the "ID" attribute cannot be renamed.
-                if (leftAttribute.SchemaObjectAttribute.IsTimeStamp == SchemaVisibility.Show ||
+                if (leftAttribute.SchemaObjectAttribute.IsTimeStamp == AttributeTimeStamp.TimeStamp ||
                     leftAttribute.Name == "ID")
                 {
                     throw new SPSSchemaBuilderException(typeof(SchemaImporter), "RelationUpdateAtrtributeCannotRename",

@@ -5,8 +5,6 @@ using System.Globalization;
 using System.Xml;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Schema.Export;
-using talnerex.SPS.DataLayer.Security.Contracts;
-using talnerex.SPS.DataLayer.Security.Contracts.Types;
 using talnerex.SPS.DataLayer.Transaction;
 
 namespace talnerex.SPS.DataLayer.Schema.Import
@@ -851,9 +849,9 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                             if (SPSDataEngine.Instance().IsProtected)
                             {
                                 // On a protected engine a class inside a type may only move to
-                                // Custom or Inherited, and only when the type itself is Custom.
+                                // Custom or NotSet (inherited), and only when the type itself is Custom.
                                 if (this._spsType.ProtectionLevel != ProtectionLevel.Custom ||
-                                    ((newClassProtection != ProtectionLevel.Custom) && (newClassProtection != ProtectionLevel.Inherited)))
+                                    ((newClassProtection != ProtectionLevel.Custom) && (newClassProtection != ProtectionLevel.NotSet)))
                                 {
                                     throw new SPSSchemaBuilderException(typeof(SPSType), "ProtectionLevelChangeClassInTypeNotAllowed");
                                 }

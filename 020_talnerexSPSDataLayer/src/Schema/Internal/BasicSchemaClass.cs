@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using talnerex.SPS.DataLayer.Schema;
-using talnerex.SPS.DataLayer.Schema.Internal.SchemaCopy;
 
 namespace talnerex.SPS.DataLayer.Schema.Internal
 {

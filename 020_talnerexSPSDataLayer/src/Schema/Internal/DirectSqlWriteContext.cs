@@ -17,7 +17,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
     /// </summary>
     internal sealed class DirectSqlWriteContext : ISchemaWriteContext
     {
-        private static readonly ILog Log = LogFactory.GetLogger();
+        private static readonly ILog Log = LogFactory.GetLog();
 
         /// <summary>Maps DataSet table names to actual SQL table names where they differ.</summary>
         private static readonly Dictionary<string, string> _dataSetToSqlTable = new Dictionary<string, string>

@@ -1,5 +1,4 @@
 using System;
-using talnerex.SPS.DataLayer.Reader;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Schema.Internal

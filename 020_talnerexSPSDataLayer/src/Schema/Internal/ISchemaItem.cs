@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Valnonex.Contracts.Common.MatrixObjects;
-using talnerex.SPS.DataLayer.MatrixObjects;
-using talnerex.SPS.DataLayer.Query.Collections;
 
 namespace talnerex.SPS.DataLayer.Schema.Internal
 {

@@ -756,7 +756,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 // True for a MultiRelation role, or when the implemented relation has a type side
                 // other than None.
                 if (_roleInRelation == AttributeRelationRole.MultiRelation ||
-                    ((_implementedRelation != null) && (_implementedRelation.TypeRelation != ObjectRelationTypeSide.None)))
+                    ((_implementedRelation != null) && (_implementedRelation.TypeRelation != TypeRelation.NoTypeRelation)))
                     return true;
                 else
                     return false;
@@ -862,7 +862,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 ObjectClass relationOtherSide = this.RelationOtherSide;
                 // Supported only when the other side of the relation is a pickup value class; no
                 // relation gives NotSupported.
-                return (PickupAttribute)((relationOtherSide != null) && (relationOtherSide.ClassType == ObjectClassType.PickupValueClass) ? PickupAttribute.Supported : PickupAttribute.NotSupported);
+                return (PickupAttribute)((relationOtherSide != null) && (relationOtherSide.ClassType == ObjectClassType.PickupValueClass) ? PickupAttribute.Pickup : PickupAttribute.NoPickup);
             }
         }
 
@@ -906,7 +906,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 SchemaClassTable<SchemaDataIndex> result;
                 if ((result = _belongsToIndex) == null)
                 {
-                    result = _belongsToIndex = new SchemaClassTable<SchemaDataIndex>(SchemaManager);
+                    result = _belongsToIndex = new SchemaClassTable<SchemaDataIndex>(SchemaManager, false);
                 }
                 return result;
             }

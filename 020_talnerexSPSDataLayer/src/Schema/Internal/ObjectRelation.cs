@@ -180,9 +180,9 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                     rightObjectClass.RelatedAttributesTable.Add(_leftAttribute);
 
                 // unless both classes are schema object classes the relation is only a basic relation
-                if (!(leftObjectClass.ClassType != ObjectClassType.NoClassType
+                if (!(leftObjectClass.ClassType != ObjectClassType.BasicSchemaClass
                     && leftObjectClass.ClassType != ObjectClassType.BasicSchemaTypeClass
-                    && rightObjectClass.ClassType != ObjectClassType.NoClassType)
+                    && rightObjectClass.ClassType != ObjectClassType.BasicSchemaClass)
                     || rightObjectClass.ClassType == ObjectClassType.BasicSchemaTypeClass)
                 {
                     IsSchemaObject = InternalType.BasicInternal;

@@ -1,4 +1,3 @@
-using talnerex.SPS.DataLayer.Common;
 using System;
 using talnerex.SPS.DataLayer.Query;
 

@@ -10,7 +10,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal {
     /// <summary>
     /// This class is only used by the schema builder and other internal classes. 
     /// </summary>
-    public class SchemaDataIndex : BasicSchemaClass {
+    public class SchemaDataIndex : BasicSchemaClass, IIndex {
 
         #region constants
         internal const string ClassName = "BasicSchemaDataIndex";

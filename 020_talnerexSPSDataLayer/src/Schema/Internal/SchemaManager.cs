@@ -375,7 +375,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
             if (!ObjectClasses.Contains(VersionClassGuid))
                 return;
 
-            var loadRequest = new FragmentRequestBase(GetClass(VersionClassGuid), ColumnSelectOption.All) {IsSecured = IsSecured.Unsecured, IsTrivial = true};
+            var loadRequest = new FragmentRequestBase(GetClass(VersionClassGuid), ColumnSelectOption.All, null) {IsSecured = IsSecured.Unsecured, IsTrivial = true};
 
             loadRequest.Load();
             // The version table is expected to hold exactly one row; any other shape leaves the

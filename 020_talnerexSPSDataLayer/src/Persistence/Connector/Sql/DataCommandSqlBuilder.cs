@@ -9,6 +9,7 @@ using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal.DataProtection;
 using talnerex.SPS.DataLayer.Security;
+using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
     /// <summary>
@@ -89,9 +90,9 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
                 foreach (Guid ciId in protecteds[i]) {
                     DbParameter param = cmd.CreateParameter("@ID", DbType.Guid, ciId);
 
-                    // The ProtectionState<> filter skips rows already marked Updated, so repeated
+                    // The ProtectionState<> filter skips rows already marked Customized, so repeated
                     // calls write nothing new.
-                    cmd.ExecuteNonQuery(String.Format("UPDATE [{0}].dbo.SchemaDataProtection SET ProtectionState={1} WHERE {2} AND ProtectionState<>{3}", _dbName, (int) DataProtectionState.Updated, whereIds[i], (int) DataProtectionState.Updated), param);
+                    cmd.ExecuteNonQuery(String.Format("UPDATE [{0}].dbo.SchemaDataProtection SET ProtectionState={1} WHERE {2} AND ProtectionState<>{3}", _dbName, (int) DataProtectionState.Customized, whereIds[i], (int) DataProtectionState.Customized), new[] { param });
                 }
             }
         }

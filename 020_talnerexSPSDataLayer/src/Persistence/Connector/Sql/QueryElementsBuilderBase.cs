@@ -70,7 +70,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
                             string columnName;
                             // An attribute with a SQL name is sorted by that name, anything else
                             // by its data set column name.
-                            if (baseExpr.OperatorType == QueryOperatorType.Attribute && ((AttributeExpression) baseExpr).SqlName != null) {
+                            if (baseExpr.OperatorType == OperatorType.Attribute && ((AttributeExpression) baseExpr).SqlName != null) {
                                 columnName = ((AttributeExpression) baseExpr).SqlName;
                             }
                             else columnName = _expressionQuery.ColumnOrder[i].BaseExpression.DataSetColumnName;

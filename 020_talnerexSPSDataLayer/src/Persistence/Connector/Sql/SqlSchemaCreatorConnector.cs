@@ -114,7 +114,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
                 new DbParameter[] { param });
         }
 
-        void ISchemaCreatorConnector.ExecuteMetaDml(string commandText, DbParameter[] parameters)
+        void ISchemaCreatorConnector.ExecuteMetaDml(string commandText, params DbParameter[] parameters)
         {
             _command.ExecuteNonQuery(commandText, parameters);
         }

@@ -9,7 +9,6 @@ using System.Text;
 using System.Linq;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.Persistence.Connector.Sql.Collector;
 using talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command;
 
 #endregion
@@ -176,7 +175,7 @@ SELECT ID FROM {8})
         {
             // Only embedded-parameter mode shares this builder's collection; otherwise the element
             // builders get null.
-            return createParameter == CreateSqlQueryParameters.EmbeddedSqlParameters ? this.SpsParameters : null;
+            return createParameter == CreateSqlQueryParameters.Enable ? this.SpsParameters : null;
         }
 
         private void AddTableMapping(ExpressionQuery expressionQuery, int counter)

@@ -26,7 +26,7 @@ SELECT [Version] FROM [{1}].[{0}].[SchemaProductVersion]
 ELSE
 SELECT NULL", QuoteName(databaseSchema), QuoteName(database), QuoteLiteral(databaseSchema), QuoteLiteral(database));
 
-            return ExecuteScalar(commandText, database) as string;
+            return ExecuteScalar(commandText, database, null) as string;
         }
 
         public void SetProductVersion(string version, string databaseSchema, string database)

@@ -6,7 +6,6 @@ using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command;
-using talnerex.SPS.DataLayer.Persistence.Connector.Sql.Collector;
 
 #endregion
 
@@ -62,7 +61,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
                 {
                     cmd.CommandText = changeData.ToString();
                     parameters.AddParametersToCommand(cmd);
-                    ExecuteNonQuery(cmd);
+                    ExecuteNonQuery(cmd, null);
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valnonex.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
@@ -284,8 +283,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
             if (
                  (parentClass.ClassType == ObjectClassType.CustomClass
                   || parentClass.ClassType == ObjectClassType.CustomCommonClass
-                  || parentClass.ClassType == ObjectClassType.SimpleCustomCommonClass
-                  || parentClass.ClassType == ObjectClassType.Unknown)
+                  || parentClass.ClassType == ObjectClassType.SimpleCustomCommonClass)
                 && currentAttribute.ImplementedRelation != null && currentAttribute.ImplementedRelation.RelationClass == ObjectRelationType.ManyToMany
                 && currentAttribute.IsVirtual
                )

@@ -25,7 +25,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
                 {
                     // Only type relations are renamed here. Plain relations on type classes keep
                     // their names.
-                    if (ai.ImplementedRelation != null && ai.ImplementedRelation.TypeRelation != RelationTypeRelation.NoTypeRelation)
+                    if (ai.ImplementedRelation != null && ai.ImplementedRelation.TypeRelation != TypeRelation.NoTypeRelation)
                     {
                         SPSClass spsSchemaClass = SchemaBuilder.Classes[ai.BelongsToSchemaObjectClass.ID];
                         if (spsSchemaClass == null)

@@ -65,8 +65,6 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
                 case ObjectClassType.CustomCommonClass:
                 case ObjectClassType.SimpleCustomCommonClass:
                     return new DdChangerCommonClass(_schemaBuilderSchemaClass);
-                case ObjectClassType.StandardClass:
-                case ObjectClassType.TypeClass:
                 case ObjectClassType.CustomTypeClass:
                 case ObjectClassType.SimpleCustomTypeClass:
                     return new DdChangerCustomizableClass(_schemaBuilderSchemaClass);

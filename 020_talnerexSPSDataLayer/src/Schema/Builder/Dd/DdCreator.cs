@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using talnerex.SPS.DataLayer.Schema.Builder.Attribute;
 
+using talnerex.SPS.DataLayer.Schema.Internal;
 namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 {
     /// <summary>
@@ -130,8 +131,8 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 
         private void AddIdAttribute(SPSClass newClass, PrimaryKeyIndex primaryKeyIndex)
         {
-            // PrimaryKeyIndex.None creates no ID attribute at all.
-            if (primaryKeyIndex != PrimaryKeyIndex.None)
+            // PrimaryKeyIndex.NoPrimaryKey creates no ID attribute at all.
+            if (primaryKeyIndex != PrimaryKeyIndex.NoPrimaryKey)
             {
                 AttributePrimaryKey aPK = AttributePrimaryKey.PrimaryKey;
                 // Maps the option to key kind and type: PrimaryKeyNotClusteredInt gives a

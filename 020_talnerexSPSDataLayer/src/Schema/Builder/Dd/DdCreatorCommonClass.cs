@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using talnerex.SPS.DataLayer.Schema.Builder.Attribute;
 
+using talnerex.SPS.DataLayer.Schema.Internal;
 namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 {
     /// <summary>

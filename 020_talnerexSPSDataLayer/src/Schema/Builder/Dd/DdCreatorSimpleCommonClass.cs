@@ -3,6 +3,7 @@ using System.Linq;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema.Builder.Attribute;
 
+using talnerex.SPS.DataLayer.Schema.Internal;
 namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using talnerex.SPS.DataLayer.Schema.Internal;
+
 namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 {
     /// <summary>

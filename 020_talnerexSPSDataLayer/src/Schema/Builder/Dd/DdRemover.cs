@@ -53,7 +53,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
             // skipped. A relation shared by several attributes is collected once.
             foreach (var attribute in deleteSPSClass.AttributeTable)
             {
-                if (attribute.RoleInRelation == RoleInRelation.NoRelation || attribute.IsUsedInTypeAttribute)
+                if (attribute.RoleInRelation == AttributeRelationRole.NoRelation || attribute.IsUsedInTypeAttribute)
                 {
                     continue;
                 }

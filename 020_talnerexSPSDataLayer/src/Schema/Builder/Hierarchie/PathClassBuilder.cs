@@ -1,7 +1,5 @@
 using System;
-using talnerex.SPS.DataLayer.Internal;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.Schema.Exceptions;
 using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Schema.Builder.Hierarchie {

@@ -1,9 +1,6 @@
-using Valnonex.DataLayer.Common.Helper;
 using Valnonex.Resources;
-using Valnonex.Contracts.Exceptions;
 using System;
 using System.Data;
-using talnerex.SPS.DataLayer.Context;
 using talnerex.SPS.DataLayer.Persistence;
 using talnerex.SPS.DataLayer.Persistence.Connector;
 using talnerex.SPS.DataLayer.Query;

@@ -1,15 +1,10 @@
 using System;
-using Valnonex.LogManager;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.DataLayer.Persistence;
 using Valnonex.DataLayer.Common;
-using Valnonex.Hosting.Contracts.Common;
-using Valnonex.Hosting.Contracts.Console;
 using System.Collections.Generic;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.Schema.Internal.Cache;
 using System.Collections.Concurrent;
-using Valnonex.DataLayer.SPI.Query;
 
 namespace talnerex.SPS.DataLayer.Schema.Internal.DataProtection
 {
@@ -77,11 +72,11 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.DataProtection
 
                     // The state is stored as its integer value, matching the ProtectionState
                     // column the loader reads with GetInt32.
-                    var expressions = new List<BaseExpression> { new LiteralExpression((int)state, AttributeType.IntType) };
+                    var expressions = new List<BaseExpression> { new LiteralExpression((int)state, Query.AttributeType.IntType) };
 
                     var whereExpression = new BinaryOperatorExpression(OperatorType.Compare, BinaryOperatorSubType.Equal);
                     whereExpression.LeftExpression = AttributeExpression.BuildFromSchemaObjectAttribute(dataProtectionId);
-                    whereExpression.RightExpression = new LiteralExpression(id, AttributeType.GuidType);
+                    whereExpression.RightExpression = new LiteralExpression(id, Query.AttributeType.GuidType);
 
                     commandBuilder.ExecuteUpdateWithQuery(
                         dataProtectionClass, new[] { dataProtectionState },

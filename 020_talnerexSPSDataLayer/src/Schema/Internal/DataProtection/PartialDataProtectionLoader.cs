@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Valnonex.DataLayer.Common;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Extensions;
 using talnerex.SPS.DataLayer.Transaction;
 using System.Data.Common;
 

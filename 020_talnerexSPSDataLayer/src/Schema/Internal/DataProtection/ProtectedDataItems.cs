@@ -53,7 +53,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.DataProtection
                     {
                         var attribute = clazz.AttributeTable[relationAttribute];
                         
-                        if(attribute.RoleInRelation!=RelationTableDataTypes.RelationTableSides.None && attribute.ImplementedRelation !=null)
+                        if(attribute.RoleInRelation!=AttributeRelationRole.NoRelation && attribute.ImplementedRelation !=null)
                         {
                             (Guid id, string name) tuple;
                             // For many-to-many relations the protected class is the owner of the

@@ -1424,7 +1424,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
     return newRelation;
   }
 
-  internal ObjectAttribute CreateObjectAttribute(DataRow dataRow, ObjectClass belongsToSchemaObjectClass)
+  internal ObjectAttribute CreateObjectAttribute(DataRow dataRow, ObjectClass belongsToSchemaObjectClass = null)
   {
     // Same two-pass order as for relations: array values first, then meta info, culture tables and
     // flags from the DataRow and its child rows.

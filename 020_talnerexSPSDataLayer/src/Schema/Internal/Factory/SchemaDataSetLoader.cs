@@ -399,7 +399,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
 			var hiddenExpression = new BinaryOperatorExpression(OperatorType.Compare, BinaryOperatorSubType.UnEqual)
 			{
 				LeftExpression = new AttributeExpression(attributeName),
-				RightExpression = new LiteralExpression(1, AttributeType.ShortType)
+				RightExpression = new LiteralExpression(1, Query.AttributeType.ShortType)
 			};
 
 			// Only the classes named here are filtered, through the owner the path points to.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using talnerex.SPS.DataLayer.Schema.Internal.Factory.DataObjects;
 
 namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
 {

@@ -211,7 +211,7 @@ public sealed class VersionedFileCache<T>
         if (string.IsNullOrWhiteSpace(version)) throw new ArgumentException("Version must not be empty.");
         // remove invalid chars and limit length to keep Windows name limits happy
         var safe = string.Join("_", version.Split(Path.GetInvalidFileNameChars()));
-        return safe.Length > 64 ? safe[..64] : safe;
+        return safe.Length > 64 ? safe.Substring(0, 64) : safe;
     }
 
     private static string BuildMutexName(string baseName)

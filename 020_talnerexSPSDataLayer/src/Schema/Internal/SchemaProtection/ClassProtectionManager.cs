@@ -169,7 +169,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection
                 if (oClass.AttributeTable.Contains(attributeId) == false
                     || (oClass.AttributeTable[attributeId].ProtectionLevel == ProtectionLevel.Custom)
                         || (oClass.AttributeTable[attributeId].ProtectionLevel == ProtectionLevel.NotSet
-                        && (oClass.AttributeTable[attributeId].AttributeValueType == AttributeType.StringTypeNotLimitedUniCode
+                        && (oClass.AttributeTable[attributeId].AttributeValueType == AttributeType.TextType
                             || oClass.AttributeTable[attributeId].AttributeValueType == AttributeType.StringTypeShort)))
                 {
                     return true;

@@ -134,13 +134,13 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
         public void BuildMonthExpression(MonthStyle monthStyle)
         {
             PreBuildExpression();
-            if (monthStyle == MonthStyle.Number && _useLeadingZero == LeadingZero.DontCreate)
+            if (monthStyle == MonthStyle.TwoDigit && _useLeadingZero == LeadingZero.DontCreate)
             {
                 _sqlBuilder.Append("CAST(MONTH(");
                 _dateExpression.AcceptVisitor(_columnExpressionVisitor);
                 _sqlBuilder.Append(") AS NVARCHAR(2))");
             }
-            else if (monthStyle == MonthStyle.Number && _useLeadingZero == LeadingZero.Create)
+            else if (monthStyle == MonthStyle.TwoDigit && _useLeadingZero == LeadingZero.Create)
             {
                 _sqlBuilder.Append("RIGHT(N'00' + CAST(MONTH(");
                 _dateExpression.AcceptVisitor(_columnExpressionVisitor);
@@ -171,13 +171,13 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
         public void BuildDayExpression(DayStyle dayStyle)
         {
             PreBuildExpression();
-            if (dayStyle == DayStyle.Number && _useLeadingZero == LeadingZero.DontCreate)
+            if (dayStyle == DayStyle.TwoDigit && _useLeadingZero == LeadingZero.DontCreate)
             {
                 _sqlBuilder.Append("CAST(DAY(");
                 _dateExpression.AcceptVisitor(_columnExpressionVisitor);
                 _sqlBuilder.Append(") AS NVARCHAR(2))");
             }
-            else if (dayStyle == DayStyle.Number && _useLeadingZero == LeadingZero.Create)
+            else if (dayStyle == DayStyle.TwoDigit && _useLeadingZero == LeadingZero.Create)
             {
                 _sqlBuilder.Append("RIGHT(N'00' + CAST(DAY(");
                 _dateExpression.AcceptVisitor(_columnExpressionVisitor);

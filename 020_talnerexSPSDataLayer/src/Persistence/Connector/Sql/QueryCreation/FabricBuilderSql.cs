@@ -24,7 +24,6 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
                     return new VisitorBuilderSqlForBaseExpression2016(joinDisposerAliasTable, spsParameters, schemaVersionMinor);
                 case SqlCompatibilityLevel.Sql2017:
                 case SqlCompatibilityLevel.Sql2019:
-                case SqlCompatibilityLevel.AzureSql:
                 case SqlCompatibilityLevel.HigherUnknown:
                     return new VisitorBuilderSqlForBaseExpression2017(joinDisposerAliasTable, spsParameters, schemaVersionMinor);
                 default:

@@ -36,7 +36,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
         }
 
         #region IncorporateAttributeExpression
-        public void IncorporateAttributeExpression(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Security.Secured secured)
+        public void IncorporateAttributeExpression(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Secured secured)
         {            
             if (attributeExpression.FullAttributeName == null)
             {
@@ -60,7 +60,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
         #endregion          
 
         #region IncorporateJoinExpression
-        internal void IncorporateJoinExpression(JoinExpression expression, IJoinExpression previousParentAttribute, Security.Secured secured)
+        internal void IncorporateJoinExpression(JoinExpression expression, IJoinExpression previousParentAttribute, Secured secured)
         {
             if (expression.FullAttributeName == null)
             {
@@ -110,7 +110,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
                    "]";
         }
 
-        private void AddToJoinList(JoinExpression expression, IJoinExpression parentAttributeExpression, Security.Secured secured)
+        private void AddToJoinList(JoinExpression expression, IJoinExpression parentAttributeExpression, Secured secured)
         {
             // The SQL comment carries the join name so it can be traced in the generated
             // statement.
@@ -140,7 +140,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 
             var visitorBuilderSqlForBaseExpression = FabricBuilderSql.CreateForBaseExpression(joinDisposerAliasTable);
             visitorBuilderSqlForBaseExpression.ColumnSqlBuilder = _joinStringBuilder;
-            visitorBuilderSqlForBaseExpression.Secured = Security.Secured.Not;
+            visitorBuilderSqlForBaseExpression.Secured = Secured.Not;
             expression.JoinCondition.AcceptVisitor(visitorBuilderSqlForBaseExpression);
 
             // Registered only after the ON text is written. A child then uses this alias and
@@ -200,12 +200,12 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
             return string.Format("[{0}].[{1}]", prevTableName, attributeExpression.SQLAttributeName);
         }
 
-        private void AddToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Security.Secured secured)
+        private void AddToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Secured secured)
         {
             _joinStringBuilder.AppendFormat("\n/*{0}*/", attributeExpression.JoinName);
             // Many-to-many with role Undefined or RightSide goes through the link table. Every
             // other case, including LeftSide, is joined as a direct n:1.
-            if (attributeExpression.ObjectRelationType == ObjectRelationType.ManyToMany && (attributeExpression.AttributeRelationRole == AttributeRelationRole.Undefined || attributeExpression.AttributeRelationRole == AttributeRelationRole.RightSide))
+            if (attributeExpression.ObjectRelationType == ObjectRelationType.ManyToMany && (attributeExpression.AttributeRelationRole == AttributeRelationRole.Unknown || attributeExpression.AttributeRelationRole == AttributeRelationRole.RightSide))
             {
                 AddNMToJoinList(attributeExpression, parentAttributeExpression, secured);
             }
@@ -215,7 +215,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
             }
         }
 
-        private void AddNOneToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Security.Secured secured)
+        private void AddNOneToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Secured secured)
         {
             int joinCount = JoinCountInc(attributeExpression, parentAttributeExpression);
             string sqlValueColumnName = GetSqlColumnName(attributeExpression, parentAttributeExpression);
@@ -292,7 +292,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
         /// as [&lt;outer&gt;MN-&lt;n&gt;]. Both names are stored so leaves and children can pick
         /// either one.
         /// </summary>
-        private void AddNMToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Security.Secured secured)
+        private void AddNMToJoinList(AttributeExpression attributeExpression, IJoinExpression parentAttributeExpression, Secured secured)
         {
             int joinCount = JoinCountInc(attributeExpression, parentAttributeExpression);
             string sqlValueColumnName = GetSqlColumnName(attributeExpression, parentAttributeExpression);

@@ -6,6 +6,7 @@ using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Security;
+using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
 namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 {
