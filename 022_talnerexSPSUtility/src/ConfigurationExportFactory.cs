@@ -24,7 +24,7 @@ namespace talnerex.SPS.Utility
             _factory.RegisterFactoryMethod(KnownConfiguration.WebConfiguration.ToString(), GetWebConfiguration);
             _factory.RegisterFactoryMethod(KnownConfiguration.ApplicationConfiguration.ToString(), GetApplicationConfiguration);
             _factory.RegisterFactoryMethod(KnownConfiguration.ServiceRepositoryConfiguration.ToString(), GetServiceRepositoryConfiguration);
-            _factory.RegisterFactoryMethod(KnownConfiguration.InstalledPackagesConfiguration.ToString(), GetInstalledPackagesConfiguration);
+            _factory.RegisterFactoryMethod(KnownConfiguration.InstalledPackages.ToString(), GetInstalledPackagesConfiguration);
             ConfigurationProvider = configurationProvider ?? new AppGlobalConfigurationProvider();
         }
 

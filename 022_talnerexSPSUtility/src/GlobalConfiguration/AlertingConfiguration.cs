@@ -134,6 +134,12 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 			}
 		}
 
+		public override void Reload()
+		{
+			AssignDefaultValues();
+			IsInitialized = true;
+		}
+
 		private void AssignDefaultValues()
 		{
 			_maxThreads = 10;

@@ -58,7 +58,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                                                                     .Select(int.Parse).ToArray(),
                 DisplayExpression = dataRow.GetField<string>("PortalEmployeeDisplayExpression"),
                 Photo = dataRow.GetField<string>("PortalEmployeePhoto"),
-                MappingType = dataRow.GetField("AddressMappingProvider", AddressMappingType.Person),
+                MappingType = dataRow.GetField("AddressMappingProvider", AddressMappingType.Google),
                 ContactType = ContactType.Person
             };
 
@@ -71,7 +71,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                                                                     .Select(int.Parse).ToArray(),
                 DisplayExpression = dataRow.GetField<string>("PortalBusinessContactDisplayExpression"),
                 Photo = dataRow.GetField<string>("PortalBusinessContactPhoto"),
-                MappingType = AddressMappingType.BusinessContact,
+                MappingType = AddressMappingType.NoMap,
                 ContactType = ContactType.BusinessContact
             };
 
@@ -84,7 +84,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                                                                     .Select(int.Parse).ToArray(),
                 DisplayExpression = dataRow.GetField<string>("PortalBusinessPartnersDisplayExpression"),
                 Photo = dataRow.GetField<string>("PortalBusinessPartnersPhoto"),
-                MappingType = AddressMappingType.BusinessContact,
+                MappingType = AddressMappingType.NoMap,
                 ContactType = ContactType.BusinessPartner
             };
 

@@ -4,9 +4,7 @@ using System.Data;
 using System.Linq;
 using HtmlAgilityPack;
 using Valnonex.Common;
-using talnerex.SPS.BizLogicLayer.Security;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.HelperClass;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.Security;
@@ -189,7 +187,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 			{
 				try
 				{
-					var request = new FragmentRequestBase(GlobalConfigurationSecurityClassName, ColumnSelectOption.NulledFieldList, Saml2ButtonTitleColumnName);
+					var request = new FragmentRequestBase(GlobalConfigurationSecurityClassName, ColumnSelectOption.List, Saml2ButtonTitleColumnName);
 					// GetAllCultures makes the request return the culture-specific table (the -CI
 					// class) next to the main table.
 					request.AddExtension(new FragmentRequestExtensionLanguage { GetAllCultures = true });

@@ -112,7 +112,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 				TicketsClosureActivityType,
 				combine(SPSGlobalConfigurationClassTimeTracking as c, cast(c.EnableForRoles.ID, string) + ',', 1 = 1) as EnabledForRoles, 
 				combine(SPSGlobalConfigurationClassTimeTracking as c, cast(c.DisabledForPersons.ID, string) + ',', 1 = 1) as DisabledForUsers";
-				request.ColumnSelectOption = ColumnSelectOption.AdditionalFieldsOnly;
+				request.ColumnSelectOption = DataLayer.ColumnSelectOption.List;
 			});
 
             // When there is no row, every property keeps its previous or default value and

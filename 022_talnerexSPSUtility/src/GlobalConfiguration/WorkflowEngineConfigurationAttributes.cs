@@ -60,9 +60,9 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 		public override void Reload()
 		{
 			FragmentRequestList request = new FragmentRequestList();
-			// AdditionalFieldsOnly together with the T(...) expression also pulls
+			// All columns plus the T(...) expression, which also pulls
 			// WorkflowEngineType from the base configuration class into the same row.
-			request.Add(new FragmentRequestBase(WorkflowEngineConfigurationClassName, ColumnSelectOption.AdditionalFieldsOnly, "T(SPSGlobalConfigurationClassBase).WorkflowEngineType as WorkflowEngineType"));
+			request.Add(new FragmentRequestBase(WorkflowEngineConfigurationClassName, ColumnSelectOption.All | ColumnSelectOption.List, "T(SPSGlobalConfigurationClassBase).WorkflowEngineType as WorkflowEngineType"));
 			var fragmentRequestList = request;
 			fragmentRequestList.Load();
 

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace talnerex.SPS.Engines
+{
+    /// <summary>
+    /// In-process access to the workers of the registered engine controllers by service interface.
+    /// </summary>
+    public static class EngineProxy
+    {
+        private static readonly List<EngineController> Controllers = new List<EngineController>();
+
+        public static void Register(EngineController controller)
+        {
+            if (controller == null)
+                throw new ArgumentNullException(nameof(controller));
+            lock (Controllers)
+            {
+                Controllers.Add(controller);
+            }
+        }
+
+        /// <summary>
+        /// The worker of the first registered controller whose worker implements <paramref name="serviceType"/>.
+        /// </summary>
+        public static object GetWorker(Type serviceType)
+        {
+            EngineController controller;
+            lock (Controllers)
+            {
+                controller = Controllers.FirstOrDefault(c => serviceType.IsAssignableFrom(c.HostedWorkerType));
+            }
+            if (controller == null)
+                throw new InvalidOperationException("No engine is registered for " + serviceType.FullName + ".");
+            return controller.GetWorker();
+        }
+    }
+}
