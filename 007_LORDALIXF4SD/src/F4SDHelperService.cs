@@ -233,7 +233,7 @@ namespace LORDALIX.F4SD
                 var till = AsqlHelper.PrepareDateTime(DateTime.UtcNow, true);
                 // Settings are reloaded on every call so a change to the ticket/service-request
                 // switch takes effect without restart.
-                F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ReloadSettings(false);
+                F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ReloadSettings();
                 if (F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ServiceDeskConfiguration.TicketAndServiceRequestEnabled)
                 {
                     asql += " AND (UsedInTypeSPSActivityTypeIncident is not null or UsedInTypeSPSActivityTypeTicket is not null or UsedInTypeSPSActivityTypeServiceRequest is not null)";
@@ -365,7 +365,7 @@ namespace LORDALIX.F4SD
             {
                 await Task.Delay(0);
 
-                F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ReloadSettings(false);
+                F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ReloadSettings();
                 var isTicketAndServiceRequestEnabled = F4SDM42WebApiController.defaultInstance._globalConfigurationProvider.ServiceDeskConfiguration.TicketAndServiceRequestEnabled;
                 var userId = getUserBySid(sid);
                 var asset = getAssetByName(assetname);
@@ -646,7 +646,7 @@ namespace LORDALIX.F4SD
                         f4sdTicket.AssetSKUType = Asset.SKUType;
                     }
                     // Edit links are offered only for tickets that are not closed.
-                    if (f4sdTicket.StatusId!=cF4SDTicket.enumTicketStatus.Closed)
+                    if (f4sdTicket.StatusId!=cF4SDTicket.enumTicketStatus.CLOSED)
                     {
                         f4sdTicket.DirectLinkEdit = directLinkEdit;
                     }
@@ -654,7 +654,7 @@ namespace LORDALIX.F4SD
                     // open; the CI type name is compared case-insensitively.
                     if (CIName.ToUpper()==("SPSACTIVITYTYPEINCIDENT") || CIName.ToUpper()=="SPSACTIVITYTYPESERVICEREQUEST")
                     {
-                        if (f4sdTicket.StatusId!=cF4SDTicket.enumTicketStatus.Closed)
+                        if (f4sdTicket.StatusId!=cF4SDTicket.enumTicketStatus.CLOSED)
                         {        
                             f4sdTicket.DirectLinkClose = directLinkClose;
                         }
@@ -693,7 +693,7 @@ namespace LORDALIX.F4SD
                 await Task.Delay(0);
 
                 var journalItems = new List<cF4SDTicket.cTicketJournalItem>();
-                var journalEntriesInfos = F4SDM42WebApiController.defaultInstance._journalService.GetJournalList(activityEOID, false, 0, 50);
+                var journalEntriesInfos = F4SDM42WebApiController.defaultInstance._journalService.GetJournalList(activityEOID, false, 0, 50, null, 0);
 
                 cLogManager.LogEntry($"{journalEntriesInfos.Length} Journal entries found for ObjectID={activityEOID}");
 
@@ -1134,16 +1134,16 @@ namespace LORDALIX.F4SD
         /// <summary>
         /// Only New, InProgress and Closed have a counterpart; Assigned, OnHold, Planned and any
         /// unknown number map to Unknown. Note that InProgress, not Assigned, is reported as
-        /// OpenAssigned.
+        /// INPROGRESS.
         /// </summary>
         private cF4SDTicket.enumTicketStatus convertM42StatusToF4SDStatus(int state)
         {
             switch ((eM42State)state)
             {
-                case eM42State.New: return cF4SDTicket.enumTicketStatus.New;
-                case eM42State.Closed: return cF4SDTicket.enumTicketStatus.Closed;
-                case eM42State.InProgress: return cF4SDTicket.enumTicketStatus.OpenAssigned;
-                default: return cF4SDTicket.enumTicketStatus.Unknown;
+                case eM42State.New: return cF4SDTicket.enumTicketStatus.NEW;
+                case eM42State.Closed: return cF4SDTicket.enumTicketStatus.CLOSED;
+                case eM42State.InProgress: return cF4SDTicket.enumTicketStatus.INPROGRESS;
+                default: return cF4SDTicket.enumTicketStatus.UNKNOWN;
             }
         }
 
@@ -1155,9 +1155,9 @@ namespace LORDALIX.F4SD
         {
             switch ((eM42EntryBy)entryBy)
             {
-                case eM42EntryBy.Email: return cF4SDTicket.enumTicketCreationSource.Email;
+                case eM42EntryBy.Email: return cF4SDTicket.enumTicketCreationSource.Mail;
                 case eM42EntryBy.Phone: return cF4SDTicket.enumTicketCreationSource.Phone;
-                case eM42EntryBy.F4SD: return cF4SDTicket.enumTicketCreationSource.Monitor;
+                case eM42EntryBy.F4SD: return cF4SDTicket.enumTicketCreationSource.F4SD;
                 default: return cF4SDTicket.enumTicketCreationSource.Unknown;
             }
         }

@@ -13,10 +13,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using System.Net;
 using System.ComponentModel.Design;
-using Valnonex.Contracts.ServiceManagement.BESClasses;
-using talnerex.SPS.Libraries.Entities;
 using LORDALIX.FASD.Base;
-using talnerex.SPS.Utility.Trace;
 
 namespace LORDALIX.F4SD
 {
@@ -75,7 +72,7 @@ namespace LORDALIX.F4SD
                     cLogManagerFile.CreateInstance(true, myAssembly);
                     var CM = MethodInfo.GetCurrentMethod();
                     cLogManager.LogMethodBegin(CM);
-                    cLogManager.DefaultLogger.LogAssemblyInfo(myAssembly, LogLevels.Release);
+                    cLogManager.DefaultLogger.LogAssemblyInfo(myAssembly, LogLevels.Info);
                     IsInitialized = true;
                     cLogManager.LogMethodEnd(CM);
                 }
@@ -141,7 +138,7 @@ namespace LORDALIX.F4SD
             try
             {
                 await Task.Delay(0);
-                cLogManager.DefaultLogger.Manager.Level = (debug == "1" || debug.ToLowerInvariant() == "true") ? LogLevels.Debug : LogLevels.Release;
+                cLogManager.DefaultLogger.Manager.Level = (debug == "1" || debug.ToLowerInvariant() == "true") ? LogLevels.Debug : LogLevels.Info;
                 return cLogManager.DefaultLogger.Manager.Level.ToString();
             }
             catch (Exception ex)

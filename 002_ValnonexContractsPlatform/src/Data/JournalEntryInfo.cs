@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Valnonex.Contracts.Platform.Data
@@ -8,5 +9,22 @@ namespace Valnonex.Contracts.Platform.Data
     [DataContract]
     public class JournalEntryInfo
     {
+        [DataMember]
+        public Guid Id { get; set; }
+
+        [DataMember]
+        public DateTime? CreatedDate { get; set; }
+
+        [DataMember]
+        public string Creator { get; set; }
+
+        [DataMember]
+        public string Header { get; set; }
+
+        [DataMember]
+        public string Text { get; set; }
+
+        [DataMember]
+        public bool VisibleInPortal { get; set; }
     }
 }

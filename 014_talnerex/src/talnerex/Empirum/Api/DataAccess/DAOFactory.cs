@@ -1,5 +1,4 @@
 using System;
-using Valnonex.Common.Helpers;
 using Valnonex.Resources;
 
 namespace talnerex.Empirum.Api.DataAccess

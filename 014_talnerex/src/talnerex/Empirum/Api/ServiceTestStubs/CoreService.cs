@@ -8,7 +8,7 @@ namespace talnerex.Empirum.Api.ServiceTestStubs {
 	/// <summary>
 	/// Test stub. Task tracking state lives in a static dictionary shared by every instance.
 	/// </summary>
-	public class CoreService : ICoreService {
+	public partial class CoreService : ICoreService {
 		internal static Dictionary<String , int> trackingIds = new Dictionary<String , int>();
 
 		public CoreService() {

@@ -78,9 +78,13 @@ namespace talnerex.Empirum.Api.Service.V12Sp1
             Binding.ReaderQuotas.MaxArrayLength = 16384;
             Binding.ReaderQuotas.MaxBytesPerRead = 4096;
             Binding.ReaderQuotas.MaxNameTableCharCount = 16384;
-            Binding.ReliableSession.Ordered = true;
-            Binding.ReliableSession.InactivityTimeout = new TimeSpan(0, 10, 0);
-            Binding.ReliableSession.Enabled = false;
+            // Mono's NetTcpBinding has no reliable session (ReliableSession is null there).
+            if (Binding.ReliableSession != null)
+            {
+                Binding.ReliableSession.Ordered = true;
+                Binding.ReliableSession.InactivityTimeout = new TimeSpan(0, 10, 0);
+                Binding.ReliableSession.Enabled = false;
+            }
 
 
             var address = ConnectionInfo.Protocol + "://" + ConnectionInfo.Host + ":" + ConnectionInfo.Port + "/Services/Valnonex.CoreService/CoreService";

@@ -4,6 +4,8 @@ using Valnonex.Empirum.Api;
 using Valnonex.Empirum.Api.Service;
 using Valnonex.Empirum.Api.Service.V14SP1;
 using Valnonex.Empirum.Api.Service.V14SP1.InventoryService;
+using CoreService = Valnonex.Empirum.Api.Service.V14SP1.CoreService;
+using InventoryService = Valnonex.Empirum.Api.Service.V14SP1.InventoryService;
 
 namespace talnerex.Empirum.Api.Service.V14Sp1
 {

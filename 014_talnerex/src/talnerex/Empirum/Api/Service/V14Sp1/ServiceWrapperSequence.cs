@@ -55,7 +55,7 @@ namespace talnerex.Empirum.Api.Service.V14Sp1
             {
                 response = requestMethod.Invoke(request);
             }
-            catch (System.ServiceModel.FaultException<ServiceFault> e)
+            catch (System.ServiceModel.FaultException<Valnonex.Empirum.Common.Wcf.ServiceFault> e)
             {
                 string error = string.Format("{0}. Code:{1}; Reason:{2}", errorMessage, e.Detail.FaultID, e.Detail.Message);
                 SPS.Instrumentation.Logger.Error(error);

@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using talnerex.SPS.DataLayer;
+using talnerex.SPS.DataLayer.Persistence.Connector;
+using talnerex.SPS.DataLayer.Schema.Internal;
+
+namespace LORDALIX.F4SD.Tests
+{
+    /// <summary>
+    /// The web host initialises the data engine from the database before it loads the plug-in. With no SQL Server
+    /// here, the classes the helper service looks up by name are put into the engine's schema in memory; every
+    /// query the service then sends fails as it would with the database away.
+    /// </summary>
+    internal static class HostedDataEngine
+    {
+        private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        internal static readonly bool Started = Start();
+
+        private static bool Start()
+        {
+            var engine = SPSDataEngine.Instance();
+            var connections = typeof(SPSDataEngine).GetField("_connectionManager", Hidden).GetValue(engine);
+            var creator = (IConnectorCreator)Activator.CreateInstance(typeof(SPSDataEngine).Assembly.GetType("talnerex.SPS.DataLayer.Persistence.Connector.Sql.SqlConnectorCreator"), true);
+            creator.ConnectorName = "DefaultConnector";
+            creator.DatabaseName = "M42";
+            creator.DatabaseSchema = "dbo";
+            ((IDictionary)connections.GetType().GetField("_connectorCreatorTable", Hidden).GetValue(connections))["DefaultConnector"] = creator;
+            var managerType = typeof(SPSDataEngine).Assembly.GetType("talnerex.SPS.DataLayer.Schema.Internal.SchemaManager");
+            var manager = Activator.CreateInstance(managerType, Hidden, null, new object[] { "DefaultConnector", null }, null);
+            managerType.GetMethod("ResetSchema", Hidden).Invoke(manager, null);
+            foreach (var name in new[] { "SPSUserClassBase", "SPSAccountClassBase", "SPSCommonClassBase", "SPSAccountClassAD", "SPSActivityClassBase",
+                "SPSActivityClassIncident", "SPSActivityClassUnitOfWork", "SPSScCategoryClassBase", "SPSAssetClassBase" })
+            {
+                var objectClass = Activator.CreateInstance(typeof(ObjectClass), Hidden, null, new object[] { Guid.NewGuid(), name, manager }, null);
+                managerType.GetMethod("AddClass").Invoke(manager, new[] { objectClass });
+            }
+            ((IDictionary)typeof(SPSDataEngine).GetField("_loadedSchemas", Hidden).GetValue(engine))["DefaultConnector"] = manager;
+            typeof(SPSDataEngine).GetField("_isInitialized", Hidden).SetValue(engine, true);
+            return true;
+        }
+    }
+}
