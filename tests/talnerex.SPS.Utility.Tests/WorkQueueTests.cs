@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using Valnonex.Engines;
 using Valnonex.Engines.Contracts.DataContracts;
+using Valnonex.ServiceRepository.BizLogic.Components;
+using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.WorkProcess.Core.Execution;
 using Valnonex.WorkProcess.Core.Persistance;
 using Valnonex.WorkProcess.Core.Processing;
@@ -208,6 +210,28 @@ namespace talnerex.SPS.Utility.Tests
             Assert.Equal(2, Initializations);
             Assert.Equal(1, MaxRunning);
             Assert.Equal(new[] { "-", "0", "1", "2" }, Seen.OrderBy(s => s));
+        }
+    }
+
+    public class ProcessProgressTests
+    {
+        [Theory]
+        [InlineData(ProcessTrackingState.Completed, "done", false)]
+        [InlineData(ProcessTrackingState.Executing, "running", true)]
+        [InlineData(ProcessTrackingState.Failed, "waiting", false)]
+        public void EachTrackedStepBecomesAChainItemWithItsStatusText(ProcessTrackingState state, string text, bool active)
+        {
+            var info = new ProcessTrackingInfo
+            {
+                ProgressSteps = new[] { new ProcessStepRecord { Name = "Approve", Summary = "by manager", State = state } }
+            };
+
+            var item = ProcessProgress.BuildProgressChainForProcess(info, "done", "waiting", "running").Single();
+
+            Assert.Equal("Approve", item.Title);
+            Assert.Equal(text, item.Text1);
+            Assert.Equal("by manager", item.Text2);
+            Assert.Equal(active, item.IsActiveStep);
         }
     }
 }

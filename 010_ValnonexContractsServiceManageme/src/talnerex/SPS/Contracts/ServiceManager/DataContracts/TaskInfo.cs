@@ -116,5 +116,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
         /// </summary>
         [DataMember]
         public bool SkipSettingOwner { get; set; }
+
+        /// <summary>
+        /// The journal action the creation is recorded with.
+        /// </summary>
+        [DataMember]
+        public ActivityAction ActivityAction { get; set; }
     }
 }
