@@ -16,7 +16,6 @@ using talnerex.SPS.BizLayer.Services.Processes;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
-using talnerex.SPS.DataLayer.Repository;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;

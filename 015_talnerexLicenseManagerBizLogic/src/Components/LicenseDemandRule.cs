@@ -6,26 +6,21 @@ using System.Data;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.Transaction;
+using Command = talnerex.SPS.DataLayer.Command;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using System.Collections;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using Valnonex.WorkProcess.Core.Processing;
-using talnerex.LicenseManager.BizLogic.Common.Enums;
 using talnerex.SPS.Security;
 using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;
 using Valnonex.Contracts.Platform.Journal;
-using talnerex.SPS.BizLayer.Services.Journal;
-using Valnonex.Contracts.Platform.Journal.Types;
 
 using talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.DemandsCreation;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
-using Valnonex.Configuration.Global;
 using talnerex.SPS.BizLayer.Services.Processes;
 using System.Diagnostics;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
-using talnerex.SPS.BizLayer.Services.Policies;
-using Valnonex.Contracts.Platform.ServiceCore;
 using talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule;
 using Valnonex.Resources;
 using Type = System.Type;
@@ -228,7 +223,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 			journalParams.Add(new JournalEntryResourceStringParameter("linkState", "Linked", typeof(Software)));
 			journalParams.AddStringParameter("assocDependencies", demandRuleInfo.Name);
 
-			Guid targetSoftware = ConvertHelper.ParseGuid(DataReader.ClassReader.GetValue
+			Guid targetSoftware = ConvertHelper.ParseGuid(ClassReader.GetValue
 				("SPSSoftwareClassBase", demandRuleInfo.TargetSoftware, "[Expression-ObjectID]"));
 
 			if (targetSoftware != Guid.Empty)
@@ -455,11 +450,11 @@ namespace talnerex.LicenseManager.BizLogic.Components
 								GROUP BY s.SourceDemandRule
 							) ad ON ad.SourceDemandRule = dr.ID 
 							{5}"
-							, (int)LicenseDemand.LicenseDemandState.Ordered ,		//100
-							(int)LicenseDemand.LicenseDemandState.Pending,			//101
-							(int)LicenseDemand.LicenseDemandState.PendingAccepted,	//105
-							(int)LicenseDemand.LicenseDemandState.PendingDeclined,	//106
-							(int)LicenseDemand.LicenseDemandState.Closed,			//99
+							, (int)LicenseDemandState.Ordered ,		//100
+							(int)LicenseDemandState.Pending,			//101
+							(int)LicenseDemandState.PendingAccepted,	//105
+							(int)LicenseDemandState.PendingDeclined,	//106
+							(int)LicenseDemandState.Closed,			//99
 							ids);
 
 			Command.DirectDbCommand command = new Command.DirectDbCommand(commandString);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Valnonex.WorkProcess.Core.Attributes;
 using Valnonex.WorkProcess.Core.Components;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;

@@ -1,5 +1,4 @@
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.Licensing.DataContracts;
 
 namespace talnerex.LicenseManager.BizLogic.Components
 {

@@ -3,7 +3,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Valnonex.Hosting.Contracts;
-using talnerex.LicenseManager.BizLogic.Components.AsynchronousProcessEvent;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
 
 #endregion

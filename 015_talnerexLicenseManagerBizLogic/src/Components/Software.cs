@@ -1,10 +1,8 @@
 namespace talnerex.LicenseManager.BizLogic.Components
 {
 	using Common.DataContracts;
-	using Contracts;
 	using Valnonex.Common;
 	using Valnonex.DataLayer.Common;
-	using Valnonex.DataProcessing.Core;
 	using Valnonex.WorkProcess.Core.Components;
 	using Valnonex.WorkProcess.Core.StateManager;
 	using Processes;
@@ -16,7 +14,6 @@ namespace talnerex.LicenseManager.BizLogic.Components
 	using SPS.DataLayer;
 	using SPS.DataLayer.Command;
 	using SPS.DataLayer.DataReader;
-	using SPS.DataLayer.InventoryClasses;
 	using SPS.DataLayer.Transaction;
 	using SPS.Security;
 	using SPS.Utility.GlobalConfiguration;
@@ -29,7 +26,6 @@ namespace talnerex.LicenseManager.BizLogic.Components
 	using System.Diagnostics.CodeAnalysis;
 	using LicenseDemand;
 	using License;
-	using Processing.WorkDescriptors.Tenant;
 	using SPS.Licensing;
 	using Utility;
 	using Valnonex.Contracts.Platform.Journal;

@@ -2,6 +2,7 @@ using System;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.SPS.DataLayer;
 using Valnonex.Common;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 
 namespace talnerex.LicenseManager.BizLogic.Components
 {

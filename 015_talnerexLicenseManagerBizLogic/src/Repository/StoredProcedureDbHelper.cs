@@ -20,13 +20,13 @@ namespace talnerex.LicenseManager.BizLogic.Repository
         /// Null arguments become SQL NULL, which widens the recalculation scope of the stored
         /// procedure.
         /// </summary>
-        public static void RecalculateDemandStatistics(Guid? licenseModelId, Guid? demandObjId, Guid? processId = null)
+        public static void RecalculateDemandStatistics(Guid? licenseModelId = null, Guid? demandObjId = null, Guid? processId = null)
         {
             var command = GetRecalculateStatisticsCommand(licenseModelId, demandObjId, processId);
             talnerex.LicenseManager.BizLogic.Components.DataLayerHelper.ExecuteCommand(command);
         }
 
-        public static talnerex.SPS.DataLayer.Command.DirectDbCommand GetRecalculateStatisticsCommand(Guid? licenseModelId, Guid? demandObjId, Guid? processId)
+        public static talnerex.SPS.DataLayer.Command.DirectDbCommand GetRecalculateStatisticsCommand(Guid? licenseModelId = null, Guid? demandObjId = null, Guid? processId = null)
         {
             // The GUIDs are quoted and written directly into the SQL text. A Guid format cannot
             // carry a quote, so the text stays well formed.

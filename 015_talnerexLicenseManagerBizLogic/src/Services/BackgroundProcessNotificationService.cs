@@ -1,5 +1,3 @@
-using Valnonex.Compliance.Contracts.DataContracts;
-using Valnonex.Http.Client.Contracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using System;
 using System.Collections.Generic;

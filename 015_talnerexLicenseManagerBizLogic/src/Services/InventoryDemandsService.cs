@@ -19,7 +19,7 @@ namespace talnerex.LicenseManager.BizLogic.Services
         public void RemoveInvalidInventoryDemands() => InventoryDemandsManager.Instance.RemoveInvalidDemands();
         public void RemoveExpiredUninstalledApplications() => RecoveryObjectsManager.Instance.RemoveExpiredUninstalledApplications();
         public void CreateDemandsFromComputerInventory()  => InventoryDemandsManager.Instance.CreateDemands();
-        public void CreateDemandsFromComputerInventory(Guid[] computerObjIds) => InventoryDemandsManager.Instance.CreateDemands(objectIds: computerObjIds);
+        public void CreateDemandsFromComputerInventory(Guid[] computerObjIds) => InventoryDemandsManager.Instance.CreateDemands(InventoryFilterType.Asset, computerObjIds);
         
         // IActivatable
         public void Activate()

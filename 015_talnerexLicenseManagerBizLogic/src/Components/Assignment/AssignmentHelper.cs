@@ -8,8 +8,6 @@ using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Consolidation;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Validation;
-using talnerex.LicenseManager.BizLogic.Components.Mail;
-using talnerex.LicenseManager.BizLogic.Components.Software;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using Valnonex.WorkProcess.Core.Components;
 using Valnonex.WorkProcess.Core.StateManager;

@@ -159,9 +159,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Assignment
                 // Order is required: tag the rows first, then set state and reason, then swap
                 // OriginalLicenseModel back into LicenseModel for the tagged rows.
                 var command = setProcessIdQuery;
-                command
-                    .Add( setStateQuery )
-                    .Add( fillSourceLicenseModelQuery );
+                command.Add( setStateQuery );
+                command.Add( fillSourceLicenseModelQuery );
 
                 DataLayerHelper.ExecuteCommand( command );
             }

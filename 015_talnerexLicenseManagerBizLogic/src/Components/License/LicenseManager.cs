@@ -7,10 +7,8 @@ using System.Security.Principal;
 using System.Text;
 using talnerex.LicenseManager.BizLogic.Common;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
-using talnerex.LicenseManager.BizLogic.Components.Commands;
 using talnerex.LicenseManager.BizLogic.Components.License.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
-using talnerex.LicenseManager.BizLogic.Components.Statistics;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
@@ -24,13 +22,10 @@ using Valnonex.WorkProcess.Core.Processing;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
-using talnerex.SPS.DataLayer.Lis;
-using talnerex.SPS.DataLayer.SchemaDefinition;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;
 using talnerex.SPS.BizLayer.Services.Processes;
-using talnerex.LicenseManager.LIS.Common;
 
 namespace talnerex.LicenseManager.BizLogic.Components.License
 {
@@ -917,7 +912,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.License
 		/// must be processed for assets or environment marked as retired.
 		/// </summary>
 		/// <param name="targetObjIds"></param>
-		public void ResetRestrictedLicensesForSpecifiedTargets(System.Guid[] targetObjIds)
+		public void ResetRestrictedLicensesForSpecifiedTargets(System.Guid[] targetObjIds = null)
 		{
 			// Refreshes the cached AssetState of assigned targets so the comparison below sees the
 			// current state on the next run.

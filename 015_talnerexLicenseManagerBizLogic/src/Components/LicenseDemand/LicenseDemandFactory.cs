@@ -10,7 +10,7 @@ using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Repository;
 using Valnonex.Common;
 using System.Diagnostics.CodeAnalysis;
-using LicenseTransfer = talnerex.LicenseManager.BizLogic.Common.LicenseTransfer;
+using LicenseTransfer = talnerex.LicenseManager.BizLogic.Components.LicenseTransfer;
 
 namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
 {

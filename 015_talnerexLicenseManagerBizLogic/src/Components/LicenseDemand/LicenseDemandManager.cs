@@ -14,20 +14,17 @@ using Valnonex.WorkProcess.Core.Components;
 using Valnonex.WorkProcess.Core.StateManager;
 using talnerex.LicenseManager.BizLogic.Common;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
-using talnerex.LicenseManager.BizLogic.Components.Inventory;
 using talnerex.LicenseManager.BizLogic.Components.License;
 using talnerex.LicenseManager.BizLogic.Components.License.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
-using talnerex.LicenseManager.BizLogic.Components.Processes.EventReceiver;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
 using talnerex.LicenseManager.BizLogic.Repository;
 using talnerex.LicenseManager.BizLogic.Services;
-using talnerex.LicenseManager.LIS.Common;
 using talnerex.SPS.BizLayer.Services.Processes;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
@@ -160,7 +157,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
             ProcessSessionManager.UnregisterProcess(processId);
             BizlogicProcessManager.ActivateDemandWithinProcess(processId);
 
-            BizlogicProcessManager.Add(new BatchWorkItem(new RuleDemandsManagerWorkItem(DemandAction.Create)));
+            BizlogicProcessManager.Add(new BatchWorkItem(new RuleDemandsManagerWork(DemandAction.Create)));
         }
 
         /// <summary>

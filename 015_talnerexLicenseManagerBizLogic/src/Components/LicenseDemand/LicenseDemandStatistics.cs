@@ -181,7 +181,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
 
 		internal static CommandBase RecalculateSoftwareStatistics(Guid processId)
 		{
-			return Software.Software.Instance.GetRecalculateStatisticsQuery(processId);
+			return Software.Instance.GetRecalculateStatisticsQuery(processId);
 		}
 
 		internal static CommandBase RecalculateDemandStatistics(Guid processId)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Valnonex.WorkProcess.Core.Components;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
+using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Components.License;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;

@@ -6,11 +6,9 @@ using talnerex.LicenseManager.BizLogic.Components.Processes;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
-using talnerex.SPS.BizLayer.Contracts.Habitats.Types;
 using talnerex.SPS.BizLayer.Services.Processes;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Modification;
 using talnerex.SPS.DataLayer.Transaction;
 using Valnonex.Common;
 

@@ -4,18 +4,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Valnonex.Persistence;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment;
-using talnerex.LicenseManager.BizLogic.Components.DemandSource;
-using talnerex.LicenseManager.BizLogic.Components.DemandSource.Calculator;
 using talnerex.LicenseManager.BizLogic.Processing;
-using talnerex.LicenseManager.LIS.Common;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.EntityObject;
 using talnerex.SPS.DataLayer.Query;
 
 namespace talnerex.LicenseManager.BizLogic.Components.OrganizationHierarchy

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Valnonex.Common;
 
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
-using talnerex.LicenseManager.BizLogic.Components.ActivityMonitoring;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;
 using talnerex.LicenseManager.BizLogic.Components.Utility;

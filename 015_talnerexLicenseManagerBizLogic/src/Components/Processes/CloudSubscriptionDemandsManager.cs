@@ -1,5 +1,4 @@
 using Valnonex.Common;
-using Valnonex.DataProcessing.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,10 +9,8 @@ using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
-using talnerex.LicenseManager.BizLogic.Components.Utility.Operations;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.LogManager.Contracts.Loggers;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes
 {

@@ -8,8 +8,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
     [Serializable]
     public class RecoveryObjectsEventArgs : EventArgs
     {
-        private RecoveryTarget _target = null;
-        private RecoveryAction _action = null;
+        private RecoveryTarget _target;
+        private RecoveryAction _action;
 
         public RecoveryObjectsEventArgs(RecoveryTarget target, RecoveryAction action)
         {

@@ -8,16 +8,12 @@ using Valnonex.WorkProcess.Core;
 
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
-using talnerex.LicenseManager.BizLogic.Components.Instrumentation;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
-using talnerex.LicenseManager.BizLogic.Components.LicenseModel;
-using talnerex.LicenseManager.BizLogic.Components.Targets;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
 using talnerex.LicenseManager.BizLogic.Repository;
-using talnerex.SPS.Config.Configuration;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 

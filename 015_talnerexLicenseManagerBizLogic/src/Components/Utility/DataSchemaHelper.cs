@@ -95,6 +95,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility
         public static string LicenseStateDataDefinitionName = "SPSAssetClassLicenseState";
         public static string DemandStateDataDefinitionName = "LCMLicenseDemandClassState";
         public static string FingerprintStateDataDefinitionName = "SPSApplicationClassState";
+        public const string SPSSoftwareClassBaseName = "SPSSoftwareClassBase";
+        public const string SPSSoftwareTypeName = "SPSSoftwareType";
 
         /// <summary>
         /// Resolved during the same type initialization as the fields above.

@@ -4,12 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using talnerex.LicenseManager.BizLogic.Common.Extensions;
-using talnerex.LicenseManager.BizLogic.Common.Helper;
 using talnerex.LicenseManager.BizLogic.Components.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
-using talnerex.LicenseManager.BizLogic.Interfaces.License;
 using talnerex.SPS.DataLayer;
 
 namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
@@ -262,7 +260,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
 				conditions.Append(" AND Software.T(SpsCommonClassBase).OU = @softwareOu");
 				// For an alternative license, only demands for other software whose licenses are
 				// valid from @software qualify.
-				conditions.Append(assignmentType==AssignmentType.Standard?" And Software = @software":" And Software <> @software AND Software.LicensesValidFrom.ID = @software ");
+				conditions.Append(assignmentType==AssignmentType.DefaultLicense?" And Software = @software":" And Software <> @software AND Software.LicensesValidFrom.ID = @software ");
 			}
 			else
 			{

@@ -5,10 +5,8 @@ using System.Text;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
-using talnerex.SPS.BizLayer.Components;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.LicenseManager.BizLogic.Common.Components.Utility;
 using System.Diagnostics.CodeAnalysis;
 
 namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment

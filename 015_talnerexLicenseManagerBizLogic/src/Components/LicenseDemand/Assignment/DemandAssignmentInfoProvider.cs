@@ -262,7 +262,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment
 			demandInfo.Software.Ownership = demandRow.GetGuidOrDefault("SoftwareOU");
 			// A missing global software falls back to the demand's own software id, matching how a
 			// globally owned license treats itself.
-			demandInfo.Software.GlobalSoftware = demandRow.GetGuid("GlobalSoftware", demandInfo.Software.Id);
+			demandInfo.Software.GlobalSoftware = DataRowExtension.GetGuid(demandRow, "GlobalSoftware", demandInfo.Software.Id);
 			demandInfo.Software.LicenseProvider = demandRow.GetGuidOrDefault("LicenseProvider");
 			// A missing version number defaults to 1, which is the same default used in the
 			// version distance ordering.

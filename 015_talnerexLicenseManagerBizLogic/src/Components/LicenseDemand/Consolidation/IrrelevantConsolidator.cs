@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
+using EntityRowParser = talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using Valnonex.Common;

@@ -4,6 +4,7 @@ using Valnonex.Common;
 using talnerex.SPS.DataLayer;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
+using EntityRowParser = talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser;
 using talnerex.LicenseManager.BizLogic.Repository;
 
 namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Consolidation

@@ -3,6 +3,7 @@ using System.Data;
 using talnerex.SPS.DataLayer;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
+using EntityRowParser = talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser;
 using talnerex.LicenseManager.BizLogic.Repository;
 
 namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Consolidation

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule

@@ -7,24 +7,18 @@ using System.Threading;
 
 using Valnonex.Common;
 using Valnonex.DataProcessing.Contracts;
-using Valnonex.Http.Client.Contracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.WorkProcess.Core;
 using Valnonex.WorkProcess.Core.Processing;
 
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
-using talnerex.LicenseManager.BizLogic.Common.Utilities;
-using talnerex.LicenseManager.BizLogic.Components.LicenseModel.LisUpdate;
 using talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.ProcessSteps;
 using talnerex.LicenseManager.BizLogic.Components.Progress;
-using talnerex.LicenseManager.BizLogic.Components.ServicePublishing;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
 using talnerex.LicenseManager.BizLogic.Repository;
-using talnerex.LicenseManager.LIS.Common.WebServiceContracts;
-using talnerex.SPS.DataLayer.LayerHandler.InternalDataLayer;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
 {

@@ -4,7 +4,6 @@ using Valnonex.WorkProcess.Core.StateManager;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Consolidation;
-using talnerex.LicenseManager.BizLogic.Components.License.Validation;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;

@@ -4,7 +4,7 @@ using Valnonex.WorkProcess.Core.StateManager;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer;
-using LocalDataLayerHelper = talnerex.LicenseManager.BizLogic.Components.Utility.DataLayerHelper;
+using LocalDataLayerHelper = talnerex.LicenseManager.BizLogic.Components.DataLayerHelper;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 
 namespace talnerex.LicenseManager.BizLogic.Components.StateMachines.LicenseDemands

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
-using talnerex.LicenseManager.BizLogic.Common.Infrastructure;
 
 using Valnonex.Common;
 

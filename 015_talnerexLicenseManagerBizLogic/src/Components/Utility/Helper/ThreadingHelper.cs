@@ -9,7 +9,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility.Helper
         /// <summary>
         /// Tries the mutex without waiting and returns at once.
         /// </summary>
-        public static bool TryEnterMutex(Mutex mutex)
+        public static bool TryEnterMutex(this Mutex mutex)
         {
             var haveLock = false;
             try

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using talnerex.LicenseManager.BizLogic.Components.Assignment;
 using talnerex.SPS.BizLayer.Services.Processes;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using DM = talnerex.LicenseManager.BizLogic.Common.DataContracts;
+using DM = talnerex.LicenseManager.BizLogic.Components.License;
 
 namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment.AssignmentStep
 {

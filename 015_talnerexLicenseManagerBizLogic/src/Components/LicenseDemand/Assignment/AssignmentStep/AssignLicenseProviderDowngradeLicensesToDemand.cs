@@ -21,7 +21,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             // each unassignment handler below, or the fallback takes back rights from another
             // step.
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.LicenseProvider, Assignment.AssignmentType.AlternativeLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.LicenseProvider, AssignmentType.AlternativeLicense, ref assignedCount);
         }
 
         /// <summary>
@@ -32,16 +32,16 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
         {
             var unAssignmentSteps = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
             {
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.AlternativeLicense, LicenseUsage.NearestLicensePool, Assignment.AssignmentType.AlternativeLicense),
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.AlternativeLicense, LicenseUsage.LeastDifferenceOfVersion, Assignment.AssignmentType.AlternativeLicense)
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.AlternativeLicense, LicenseUsage.NearestLicensePool, AssignmentType.AlternativeLicense),
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.AlternativeLicense, LicenseUsage.LeastDifferenceOfVersion, AssignmentType.AlternativeLicense)
             };
 
             // The change-of-licence-model fallback is only added when that automatic change is
             // switched on in configuration.
             if (GlobalConfigurationProvider.Instance.LicenseManagementConfiguration.EnableAutomaticChangeOfLicenseModel)
             {
-                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.AlternativeLicense,
-                    LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense));
+                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.AlternativeLicense,
+                    LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense));
             }
 
             return unAssignmentSteps;

@@ -19,7 +19,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             // Default rights are booked with the licence provider source, and the unassignment
             // handlers below use the same pair as their first argument.
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.LicenseProvider, Assignment.AssignmentType.DefaultLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.LicenseProvider, AssignmentType.DefaultLicense, ref assignedCount);
         }
 
         /// <summary>
@@ -31,16 +31,16 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
         {
             var unAssignmentSteps = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
             {
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.DefaultLicense, LicenseUsage.LicenseProvider, Assignment.AssignmentType.AlternativeLicense),
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.DefaultLicense, LicenseUsage.NearestLicensePool, Assignment.AssignmentType.DefaultLicense)
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.DefaultLicense, LicenseUsage.LicenseProvider, AssignmentType.AlternativeLicense),
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.DefaultLicense, LicenseUsage.NearestLicensePool, AssignmentType.DefaultLicense)
             };
 
             // The changed-model fallback depends on the same configuration switch as in the other
             // steps.
             if (GlobalConfigurationProvider.Instance.LicenseManagementConfiguration.EnableAutomaticChangeOfLicenseModel)
             {
-                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, Assignment.AssignmentType.DefaultLicense,
-                    LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense));
+                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.LicenseProvider, AssignmentType.DefaultLicense,
+                    LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense));
             }
             return unAssignmentSteps;
         }

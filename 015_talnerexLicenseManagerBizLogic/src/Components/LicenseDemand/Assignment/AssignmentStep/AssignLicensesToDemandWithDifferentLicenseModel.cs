@@ -20,7 +20,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             // ChangeLicenseModel is passed alone here, without OEM, unlike the OEM variant of this
             // step.
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense, ref assignedCount);
         }
 
         /// <summary>

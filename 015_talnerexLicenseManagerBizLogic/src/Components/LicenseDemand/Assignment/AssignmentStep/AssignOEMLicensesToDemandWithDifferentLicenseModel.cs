@@ -19,15 +19,15 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             // The combined flag value must be the same in the handler below, or the fallback would
             // not match this step's assignments.
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.OEM | LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.OEM | LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense, ref assignedCount);
         }
 
         protected override System.Collections.Generic.IEnumerable<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>> GetUnAssignmentSteps()
         {
             var unAssignmentSteps = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
             {
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM | LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense, 
-                    LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense)
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM | LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense, 
+                    LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense)
             };
 
             return unAssignmentSteps;

@@ -21,14 +21,14 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
         {
             var unAssignmentSteps = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
             {
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, Assignment.AssignmentType.AlternativeLicense, LicenseUsage.LeastDifferenceOfVersion,
-                    Assignment.AssignmentType.AlternativeLicense)
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, AssignmentType.AlternativeLicense, LicenseUsage.LeastDifferenceOfVersion,
+                    AssignmentType.AlternativeLicense)
             };
 
             if (GlobalConfigurationProvider.Instance.LicenseManagementConfiguration.EnableAutomaticChangeOfLicenseModel)
             {
-                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, Assignment.AssignmentType.AlternativeLicense,
-                    LicenseUsage.ChangeLicenseModel, Assignment.AssignmentType.AlternativeLicense));
+                unAssignmentSteps.Add(new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, AssignmentType.AlternativeLicense,
+                    LicenseUsage.ChangeLicenseModel, AssignmentType.AlternativeLicense));
             }
 
             return unAssignmentSteps;
@@ -41,7 +41,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             ref int assignedCount, ProcessContext ctx)
         {
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.OEM, Assignment.AssignmentType.AlternativeLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.OEM, AssignmentType.AlternativeLicense, ref assignedCount);
         }
 
         #endregion Protected Method Implementation

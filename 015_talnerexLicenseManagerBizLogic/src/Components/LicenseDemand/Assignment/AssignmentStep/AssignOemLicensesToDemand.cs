@@ -17,7 +17,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             ref int assignedCount, ProcessContext ctx)
         {
             return AssignmentLicenseDemandManager.Instance.AssignLicensesToDemand(
-                ctx, demand, LicenseUsage.OEM, Assignment.AssignmentType.DefaultLicense, ref assignedCount);
+                ctx, demand, LicenseUsage.OEM, AssignmentType.DefaultLicense, ref assignedCount);
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
         {
             var unAssignmentFunctions = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
             {
-                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, Assignment.AssignmentType.DefaultLicense, LicenseUsage.OEM, Assignment.AssignmentType.AlternativeLicense)
+                new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, AssignmentType.DefaultLicense, LicenseUsage.OEM, AssignmentType.AlternativeLicense)
             };
 
             // When the switch is on, this list replaces the first one rather than adding to it, so
@@ -38,8 +38,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment.A
             {
                 unAssignmentFunctions = new System.Collections.Generic.List<GenericUnAssignmentHandler<LicenseDemandAssignmentInfo>>
                 {
-                    new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, Assignment.AssignmentType.AlternativeLicense, LicenseUsage.ChangeLicenseModel,
-                        Assignment.AssignmentType.AlternativeLicense)
+                    new LicenseDemandGenericUnAssignmentHandler(LicenseUsage.OEM, AssignmentType.AlternativeLicense, LicenseUsage.ChangeLicenseModel,
+                        AssignmentType.AlternativeLicense)
                 };
             }
 

@@ -8,7 +8,6 @@ using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
 using talnerex.LicenseManager.BizLogic.Components.LicenseDemand;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Repository;
-using talnerex.SPS.Configuration.Services;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;

@@ -6,7 +6,6 @@ using Valnonex.Common;
 using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Asql;
 using talnerex.SPS.DataLayer.Transaction;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.DemandsCreation
@@ -64,7 +63,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
 									d.[Expression-ObjectID] = s.[Expression-ObjectID] AND s.SourceDemandRule = @ruleId )) 
 						))";
 
-            Components.Utility.LogHelper.WriteLog($"Collecting source demands for LRQ collateral rule with objectId='{ruleSettings.RuleObjId}'...", LogType.INFO);
+            LogHelper.WriteLog($"Collecting source demands for LRQ collateral rule with objectId='{ruleSettings.RuleObjId}'...", LogType.INFO);
 
 
             var request = new FragmentRequestBase("LCMLicenseDemandClassBase", ColumnSelectOption.InternalID, selectColumns);
@@ -102,7 +101,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
                 result.Add(demandInfo);
             }
 
-            Components.Utility.LogHelper.WriteLog($"{result.Count} source demands were found for LRQ collateral rule with objectId='{ruleSettings.RuleObjId}'.", LogType.INFO);
+            LogHelper.WriteLog($"{result.Count} source demands were found for LRQ collateral rule with objectId='{ruleSettings.RuleObjId}'.", LogType.INFO);
 
             return ruleSettings.CombineCondition? FilterByCombineCondition(ruleSettings.RuleObjId, result): result;
         }

@@ -7,7 +7,6 @@ using talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.ProcessSte
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Provider;
 using talnerex.SPS.DataLayer.Transaction;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.ProcessSteps
@@ -45,7 +44,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
 
             // Runs after the transaction scope is disposed, so the suite table is actualized from
             // the committed data and not from inside the open transaction.
-            talnerex.LicenseManager.BizLogic.Software.ActualizeSuiteTable(null);
+            talnerex.LicenseManager.BizLogic.Components.Software.ActualizeSuiteTable(null);
 
             LogHelper.Log.Info("LIS Update: Suits Actualized");
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using Valnonex.Common;
 
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Provider;
 
 namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.ProcessSteps
 {

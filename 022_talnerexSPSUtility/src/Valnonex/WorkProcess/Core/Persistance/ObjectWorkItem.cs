@@ -31,6 +31,13 @@ namespace Valnonex.WorkProcess.Core.Persistance
             set { _priority = value; }
         }
 
+        /// <summary>
+        /// The object the item works on, with its type; empty for items not bound to one object.
+        /// </summary>
+        public Guid ObjectId { get; set; }
+
+        public Guid ObjectTypeId { get; set; }
+
         public virtual bool IsLongRunningProcess
         {
             get { return false; }
