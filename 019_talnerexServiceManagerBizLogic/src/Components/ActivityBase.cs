@@ -259,7 +259,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
         public virtual void AddConfigurationItem(Guid[] objectIds, Guid objectTypeId)
         {
-            ObjectRequest objReq = new ObjectRequest(this.TypeId, this.ObjectId, FragmentSelectOption.SelectedFragments);
+            ObjectRequest objReq = new ObjectRequest(this.TypeId, this.ObjectId, FragmentSelectOption.List);
             FragmentRequestBase fragActivityClassBase = new FragmentRequestBase("SPSActivityClassBase", ColumnSelectOption.All, null);
             objReq.FragmentRequestList.Add(fragActivityClassBase);
 
@@ -302,7 +302,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             if (linkedAssets != null && linkedAssets.Count > 0)
             {
                 var notEmptyIds = linkedAssets.Where(id => id != Guid.Empty);
-                var assetRequest = new FragmentRequestBase("SPSAssetClassBase", ColumnSelectOption.Minimum, "ID")
+                var assetRequest = new FragmentRequestBase("SPSAssetClassBase", ColumnSelectOption.List, "ID")
                 {
                     SuppressSecurityColumns = true,
                     SuppressTypeIDHelperColumn = true,
@@ -324,7 +324,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 {
                     //get all services from the ticket regardless of if it is independent from the assets or not
                     //this logic avoids changing the query used in the reader fragments
-                    var serviceIdRequest = new FragmentRequestBase("SPSActivityClassBase", ColumnSelectOption.Minimum, "Services.T(SPSArticleClassBase).ID AS ServiceId")
+                    var serviceIdRequest = new FragmentRequestBase("SPSActivityClassBase", ColumnSelectOption.List, "Services.T(SPSArticleClassBase).ID AS ServiceId")
                     {
                         SuppressSecurityColumns = true,
                         SuppressTypeIDHelperColumn = true,
@@ -352,7 +352,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 {
                     //get all cis from the ticket regardless of if it is independent from the services or not
                     //this logic avoids changing the query used in the reader fragments
-                    var assetIdRequest = new FragmentRequestBase("SPSActivityClassBase",  ColumnSelectOption.Minimum, "ConfigurationItems.T(SPSAssetClassBase).ID AS AssetId")
+                    var assetIdRequest = new FragmentRequestBase("SPSActivityClassBase",  ColumnSelectOption.List, "ConfigurationItems.T(SPSAssetClassBase).ID AS AssetId")
                     {
                         SuppressSecurityColumns = true,
                         SuppressTypeIDHelperColumn = true,
@@ -382,7 +382,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             if (assetIdList.Length != 0)
             {
-                FragmentRequestBase assetRequest = new FragmentRequestBase("SPSAssetClassBase", ColumnSelectOption.Minimum, "BusinessImpact")
+                FragmentRequestBase assetRequest = new FragmentRequestBase("SPSAssetClassBase", ColumnSelectOption.List, "BusinessImpact")
                 {
                     SuppressSecurityColumns = true,
                     SuppressTypeIDHelperColumn = true,
@@ -397,7 +397,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             }
             if (serviceIdList.Length != 0)
             {
-                FragmentRequestBase serviceRequest = new FragmentRequestBase("SPSArticleClassBase", ColumnSelectOption.Minimum, "BusinessImpact")
+                FragmentRequestBase serviceRequest = new FragmentRequestBase("SPSArticleClassBase", ColumnSelectOption.List, "BusinessImpact")
                 {
                     SuppressSecurityColumns = true,
                     SuppressTypeIDHelperColumn = true,

@@ -76,7 +76,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
         /// </summary>
         public void CloseRelatedChangeApprovals(CloseChangeInfo closeChangeInfo)
         {
-            FragmentRequestBase changeApprovalsRequest = new FragmentRequestBase("SVMChangeApprovalClassBase", ColumnSelectOption.KeyAndDisplayColumns, string.Empty)
+            FragmentRequestBase changeApprovalsRequest = new FragmentRequestBase("SVMChangeApprovalClassBase", ColumnSelectOption.Basic, string.Empty)
             {
                 Where = string.Format("Change.[Expression-ObjectID] = '{0}' AND T(SPSCommonClassBase).State <> {1}", closeChangeInfo.Id, (int)ApprovalState.Close)
             };
@@ -107,7 +107,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
         /// </summary>
         public void CloseRelatedTasks(CloseChangeInfo closeChangeInfo)
         {
-            FragmentRequestBase taskRequest = new FragmentRequestBase("SPSActivityClassBase", ColumnSelectOption.KeyAndDisplayColumns, string.Empty)
+            FragmentRequestBase taskRequest = new FragmentRequestBase("SPSActivityClassBase", ColumnSelectOption.Basic, string.Empty)
             {
                 Where =
                     string.Format("UsedInTypeSPSActivityTypeBase IS NOT NULL AND ConfigurationItems.T(SVMActivityClassChange).[Expression-ObjectID] = '{0}' AND T(SPSCommonClassBase).State <> {1}", closeChangeInfo.Id, (int)TaskState.SVMTask_Closed)

@@ -10,6 +10,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Common;
+using ConvertHelper = Valnonex.Common.ConvertHelper;
 using Valnonex.Common.Html;
 using Valnonex.Common.Html.Helpers;
 using Valnonex.Contracts.Platform.Journal;
@@ -373,7 +374,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             if (info.RelatedAssets != null && info.RelatedAssets.Length > 0)
             {
                 FragmentRequestBase xr = new FragmentRequestBase(SVMConst.CLASS_SPSAssetClassBase,
-                    ColumnSelectOption.SelectDefinedPropertiesOnly,
+                    ColumnSelectOption.List,
                     $"T({SVMConst.CLASS_SPSCommonClassBase}).{SVMConst.PROP_ID} as CommonID"
                 )
                 {

@@ -20,7 +20,7 @@ using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.ServiceManager.BizLogic.Components {
-    public abstract class ActivityCommon : ActivityBase {
+    public abstract partial class ActivityCommon : ActivityBase {
         #region Fields
 
         private const string _comma = ",";

@@ -5,7 +5,7 @@ using Valnonex.Contracts.Platform.Translation;
 using Valnonex.Common;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
-using EscalationCalculations = Valnonex.Contracts.ServiceManagement.DataContracts.EscalationCalculations;
+using EscalationCalculations = talnerex.ServiceManager.BizLogic.Components.EscalationCalculations;
 using Valnonex.DataLayer.Common.DataEngineSchema;
 using talnerex.ServiceManager.Common.DataContracts;
 namespace talnerex.ServiceManager.BizLogic.Components

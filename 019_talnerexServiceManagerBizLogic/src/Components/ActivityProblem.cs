@@ -5,6 +5,7 @@ using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.MasterData.DataContracts;
 using Valnonex.Contracts.Common;
+using ObjectDescriptor = talnerex.SPS.Contracts.ServiceManager.DataContracts.ObjectDescriptor;
 using Valnonex.Contracts.Platform.Translation;
 using Valnonex.Common;
 using Valnonex.BizLogic.Common.Journal;

@@ -7,6 +7,7 @@ using Valnonex.Common;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.Common;
+using ObjectDescriptor = talnerex.SPS.Contracts.ServiceManager.DataContracts.ObjectDescriptor;
 using Valnonex.Contracts.Platform.Translation;
 using talnerex.ServiceManager.Common.DataContracts;
 namespace talnerex.ServiceManager.BizLogic.Components

@@ -128,7 +128,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 whereConditions.Add(info.Filter);
             }
 
-            var request = new SPS.DataLayer.FragmentRequestBase("SVMAnnouncementClassBase", SPS.DataLayer.ColumnSelectOption.RestrictedColumns,
+            var request = new SPS.DataLayer.FragmentRequestBase("SVMAnnouncementClassBase", SPS.DataLayer.ColumnSelectOption.List,
                 string.Join(",", columns.ToArray()), count, start, orderColumn);
             request.Where = string.Join(" AND ", whereConditions.ToArray());
             request.Load();

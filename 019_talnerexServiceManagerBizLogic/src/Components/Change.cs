@@ -8,7 +8,7 @@ using Valnonex.Common.DomainModel;
 using Valnonex.Common.Html;
 using Valnonex.Common.Html.Helpers;
 using Valnonex.Contracts.Platform.Journal;
-using Valnonex.Contracts.Platform.Progress;
+using Valnonex.Contracts.Common;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;

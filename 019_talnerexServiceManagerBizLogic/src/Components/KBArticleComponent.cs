@@ -1,14 +1,8 @@
 using talnerex.ServiceManager.BizLogic.Services;
 using talnerex.ServiceManager.Common.DataContracts;
-using talnerex.SPS.BizLayer.Services;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
-using talnerex.SPS.Contracts.ServiceManager.DataContracts.Receptions;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
-using Valnonex.Contracts.ServiceManagement.Facade;
 using Valnonex.Contracts.ServiceManagement;
-using Valnonex.Contracts.ServiceManagement.ServiceBase;
-using Valnonex.Contracts.Platform.Exceptions;
-using Valnonex.Contracts.ServiceManagement.DataContracts.ServiceDesk.CostCenter;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {

@@ -99,12 +99,12 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
             }
 
             const string tableName = "SVMCalendarHolidayClass";
-            var frq = new FragmentRequestBase(tableName, ColumnSelectOption.InsertColumns, "DateFrom, DateTo")
+            var frq = new FragmentRequestBase(tableName, ColumnSelectOption.List, "DateFrom, DateTo")
             {
                 Where = $"Holiday.Country = {Country} AND Holiday.UseInEscalationManager = 1 AND DateFrom IS NOT NULL AND DateFrom >= {PrepareDate(_startDate)} AND DateFrom <= {PrepareDate(_endDate)}"
             };
 
-            frq.AddExtension(new FragmentRequestExtensionOrdered(0, 0, "DateFrom", "ASC"));
+            frq.AddExtension(new FragmentRequestExtensionOrdered(0, 0, new[] { "DateFrom", "ASC" }));
             frq.Load();
             foreach (DataRow row in frq.DataSet.Tables[0].Rows)
             {

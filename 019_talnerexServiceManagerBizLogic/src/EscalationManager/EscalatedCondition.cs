@@ -7,9 +7,6 @@ using talnerex.ServiceManager.BizLogic.Utility;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
-using talnerex.SPS.DataLayer.Extensions;
-using talnerex.SPS.Contracts.Data;
-using talnerex.SPS.Contracts.Extensions;
 
 using Valnonex.Common;
 using Valnonex.DataLayer.Persistence;
@@ -81,16 +78,16 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
             // Create an entry in "Journal" for any "Expired SLA"-escalated activity. 
             var journalInsertCmd = new InsertQueryCommand(
                 SVMConst.JournalClassId,
-                targetFields: "ActivityAction, CreatedDate, UsedInType, TypeID, VisibleInPortal",
-                withLimit: true,
-                classBaseId: SVMConst.ActivityClassBaseId,
-                selectStatement:
+                targetAttributes: "ActivityAction, CreatedDate, UsedInType, TypeID, VisibleInPortal",
+                sourceDistinct: true,
+                sourceClassID: SVMConst.ActivityClassBaseId,
+                sourceColumns:
                     $@"	{journalType} AS ActivityAction,
 	GETDATE() As CreatedDate,
 	[Expression-ObjectID],
 	T(SPSCommonClassBase).TypeID AS TypeID,
 	{(visibleInPortal ? 1 : 0)} AS VisibleInPortal",
-                whereExpression: $@"[Expression-ObjectID] IN (@IDs)"
+                sourceWhereString: $@"[Expression-ObjectID] IN (@IDs)"
             )
             {
                 AsqlParameters = { { "@IDs", objectIds } }

@@ -4,9 +4,6 @@ using System.Linq;
 
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Manager;
-using talnerex.SPS.DataLayer.Extensions;
-using talnerex.SPS.Contracts.Extensions;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.Utility.GlobalConfiguration;
 

@@ -52,8 +52,8 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 			                                                                                                                _whereExpression,
 			                                                                                                                row => (TypeID: row.Field<Guid>("TypeID"), ObjID: row.Field<Guid>("ObjID"), Minutes: row.Field<int?>("Minutes") ?? -1))
 				.Where(res => res.Minutes != -1 && !(res.Minutes > nearMinutes[res.TypeID]))
-				.Split(res => res.ObjID,
-				       res => new ObjectDescriptor(res.ObjID, res.TypeID));
+				.Split(res => (res.ObjID,
+				       new ObjectDescriptor(res.ObjID, res.TypeID)));
 
 			// The event is raised before the flag is written, so if the update fails, the same
 			// tickets are raised again on the next run.

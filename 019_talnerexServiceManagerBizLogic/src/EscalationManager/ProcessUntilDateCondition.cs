@@ -53,8 +53,8 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 				                                 _whereCondition,
 				                                 row => (TypeID: row.Field<Guid>("TypeID"), ObjectID: row.Field<Guid>("ObjectID"), ProcessUntilDate: row.Field<DateTime>("ProcessUntilDate")))
 				.Where(r => (r.ProcessUntilDate < DateTime.UtcNow))
-				.Split(res => res.ObjectID,
-				       res =>new ObjectDescriptor(res.ObjectID, res.TypeID));
+				.Split(res => (res.ObjectID,
+				       new ObjectDescriptor(res.ObjectID, res.TypeID)));
 
 			if(Ids.Count > 0)
 			{

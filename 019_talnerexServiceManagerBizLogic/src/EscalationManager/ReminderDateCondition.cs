@@ -53,11 +53,11 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 				                                 _whereCondition,
 				                                 row => (TypeID: row.Field<Guid>("TypeID"), ObjectID: row.Field<Guid>("ObjectID"), ReminderDate: row.Field<DateTime>("ReminderDate"), NotifyResponsible: row.Field<Int32?>("NotifyResponsible") == 1))
 				.Where(r => (r.ReminderDate < DateTime.UtcNow))
-				.Split(res => res.TypeID,
-				       res => res.ObjectID,
-				       res => res.NotifyResponsible
+				.Split(res => (res.TypeID,
+				       res.ObjectID,
+				       res.NotifyResponsible
 				           ? new ObjectDescriptor(res.ObjectID, res.TypeID)
-				           : null);
+				           : null));
 
 			// Reactivation runs before the event, so it happens even when no ticket qualifies for
 			// the event.

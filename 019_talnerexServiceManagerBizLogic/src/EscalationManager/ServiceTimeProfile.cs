@@ -122,7 +122,7 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 			Valnonex.Common.ILog logger = Valnonex.Common.LogFactory.GetLog(typeof(ServiceTimeProfile));
 
 			var fragment = new FragmentRequestBase(
-				"SLMConfigClassBase", ColumnSelectOption.CustomColumns, string.Format(
+				"SLMConfigClassBase", ColumnSelectOption.List, string.Format(
 					"\tT(SVMServiceTimeProfileClassBase).TimeZone.TimeShift as TimeShift,\r\n" +
 					"\tT(SVMServiceTimeProfileClassBase)[Profilenumber + '|' + Name] as STPName,\r\n" +
 					"\tT(SVMServiceTimeProfileClassBase).TimeZone.TimeZoneId as TimeZoneId,\r\n" +
@@ -133,7 +133,7 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 			)
 			{
 				Where = $"[Expression-ObjectID] = '{objectId}'",
-				IsSecured = talnerex.SPS.DataLayer.Security.IsSecured.False
+				IsSecured = talnerex.SPS.DataLayer.Security.IsSecured.Unsecured
 			};
 
 			fragment.Load();

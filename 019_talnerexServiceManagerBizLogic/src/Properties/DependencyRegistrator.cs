@@ -1,7 +1,10 @@
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using Valnonex.Hosting.Contracts;
 using Valnonex.ServiceManager.BizLogic.Services;
-using talnerex.ServiceManager.BizLogic.Services;
+using ICommonActivityService = talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ICommonActivityService;
+using TicketService = talnerex.ServiceManager.BizLogic.Services.TicketService;
+using CommonActivityService = talnerex.ServiceManager.BizLogic.Services.CommonActivityService;
+using SvmIncidentService = talnerex.ServiceManager.BizLogic.Services.IncidentService;
 
 namespace talnerex.ServiceManager.BizLogic.Properties
 {
@@ -9,7 +12,7 @@ namespace talnerex.ServiceManager.BizLogic.Properties
     /// Registers the service desk service implementations against their contracts, then loads the
     /// module configuration file.
     /// </summary>
-    public sealed class DependencyRegistrator : DependencyRegistratorBase
+    public sealed class DependencyRegistrator : DependencyRegistratorBase, IDependencyRegistrator
     {
         #region Methods
 
@@ -21,6 +24,10 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<IAnnouncementService, AnnouncementService>();
             container.RegisterType<IKBArticleService, KBArticleService>();
             container.RegisterType<ITicketService, TicketService>();
+            // Resolved from the container by the activity components and the portal.
+            container.RegisterType<IActivityService, ActivityService>();
+            container.RegisterType<ISvmIncidentService, SvmIncidentService>();
+            container.RegisterType<ICommonActivityService, CommonActivityService>();
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.

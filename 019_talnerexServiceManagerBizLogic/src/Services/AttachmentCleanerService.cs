@@ -4,9 +4,9 @@ using System.Data;
 using System.Data.Common;
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.StorageService.Contracts;
 using talnerex.SPS.Contracts.ServiceManager.ServiceContracts;
-using talnerex.SPS.Contracts.ServiceManager.ServiceTypes;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer.Command;
 namespace talnerex.ServiceManager.BizLogic.Services

@@ -1,8 +1,6 @@
 namespace talnerex.ServiceManager.BizLogic.Services
 {
   using Valnonex.Common;
-  using Valnonex.Contracts.Platform.ServiceContracts;
-  using Valnonex.Engines.Contracts.Sql.RecordSets;
   using Valnonex.Resources;
   using Valnonex.Runtime.CompilerServices;
   using System;
@@ -12,6 +10,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
   using talnerex.SPS.DataLayer;
   using talnerex.SPS.DataLayer.Command;
   using talnerex.SPS.DataLayer.Schema;
+  using AttributeType = talnerex.SPS.DataLayer.Query.AttributeType;
 
   /// <summary>
   /// Moves change requests whose planned start or end has passed: logs a communication, sets a flag
@@ -51,7 +50,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
 
       FragmentRequestBase fragment = fragmentRequestBase;
       // Planned dates are compared in UTC, so the parameter is converted from local time.
-      fragment.AsqlParameters.Add("@date", AttributeType.Date, (object) DateTime.Now.ToUniversalTime());
+      fragment.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
       fragment.Load();
       DataRowCollection rows = fragment.DataSet.Tables[0].Rows;
       if (rows.Count == 0)
@@ -87,7 +86,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
 	AND T({_changeClassName}).EndDateChange IS NOT NULL AND T({_changeClassName}).EndDateChange < @date";
 
       FragmentRequestBase fragment = fragmentRequestBase;
-      fragment.AsqlParameters.Add("@date", AttributeType.Date, (object) DateTime.Now.ToUniversalTime());
+      fragment.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
       fragment.Load();
       DataRowCollection rows = fragment.DataSet.Tables[0].Rows;
       if (rows.Count == 0)
@@ -110,7 +109,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
       // an empty string.
       var insertQueryCommand = new InsertQueryCommand(SVMConst.CommunicationClassId, "Message, Status, CreatedDate, UsedInTypeSVMChangeRequestType", true, SVMConst.ActivityClassBaseId, "'" + (message ?? string.Empty).Replace("'", "''") + "' AS Message, " + string.Format("{0} AS Status, ", (object) status) + "@date AS CreatedDate, [Expression-ObjectID] AS UsedInTypeSVMChangeRequestType", "[Expression-ObjectID] IN (@IDs)");
       insertQueryCommand.AsqlParameters.Add("@IDs", (object) objectIds);
-      insertQueryCommand.AsqlParameters.Add("@date", AttributeType.Date, (object) DateTime.Now.ToUniversalTime());
+      insertQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
       insertQueryCommand.Execute();
     }
 
@@ -128,7 +127,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
       Guid[] array = FragmentRequestBase.SimpleLoad(this._changeServiceRelationClassID, "[RelatedTickets] AS ID", AsqlHelper.BuildInCondition("Services", (System.Collections.Generic.IEnumerable<Guid>) ids) ?? "").Rows?.Cast<DataRow>()?.Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ID") ?? Guid.Empty)).ToArray<Guid>();
       // All matched records get the same status and the same UTC timestamp in one update.
       UpdateQueryCommand updateQueryCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "CurrentAvailability, HealthStatusLastUpdate", string.Format("{0} AS CurrentAvailability, @date AS HealthStatusLastUpdate", (object) status), AsqlHelper.BuildInCondition("ID", (System.Collections.Generic.IEnumerable<Guid>) array) ?? "");
-      updateQueryCommand.AsqlParameters.Add("@date", AttributeType.Date, (object) DateTime.Now.ToUniversalTime());
+      updateQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
       updateQueryCommand.Execute();
     }
   }

@@ -320,7 +320,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
             var result = new MobileDeviceInfo();
             // Reads the mobile asset linked to the incident, restricted to assets of the mobile
             // type. Only the first row is used if more than one matches.
-            var reader = new  FragmentRequestBase("SPSActivityClassIncident", ColumnSelectOption.TablesOnly,
+            var reader = new  FragmentRequestBase("SPSActivityClassIncident", ColumnSelectOption.List,
                                       "Asset.T(SPSAssetClassMobile).MDMDeviceID as MDMDeviceID, Asset.T(SPSComputerClassBase).ProvisioningLocation as MDMLocation, Asset.T(SPSComputerClassBase).Name as MobileDeviceName, Asset.[Expression-ObjectId] as MobileDeviceObjectId, Asset.T(SPSComputerClassOS).Name as MobileDeviceOsName")
             {
                 Where =

@@ -191,7 +191,7 @@ namespace talnerex.ServiceManager.BizLogic.Services {
             if (request.PageSize > 0 && request.PageIndex >= 0) {
                 request2 = new FragmentRequestBase(
                         SVMConst.KbArticleClassId,
-                        ColumnSelectOption.UseColumnListOnlyWithPanic,
+                        ColumnSelectOption.List,
                         select,
                         request.PageSize,
                         request.PageSize * request.PageIndex,
@@ -200,7 +200,7 @@ namespace talnerex.ServiceManager.BizLogic.Services {
             else {
                 request2 = new FragmentRequestBase(
                         SVMConst.KbArticleClassId,
-                        ColumnSelectOption.UseColumnListOnlyWithPanic,
+                        ColumnSelectOption.List,
                         select);
                 // Without paging, the ordered extension with 0 and 0 still carries the sort order.
                 request2.AddExtension(

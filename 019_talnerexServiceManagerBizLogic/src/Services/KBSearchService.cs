@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Threading;
 using Valnonex.BizLogic.Common.PickupHelper;
+using Valnonex.DataLayer.Common;
 using talnerex.ServiceManager.BizLogic.Utility;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
@@ -104,10 +105,10 @@ namespace talnerex.ServiceManager.BizLogic.Services {
 
         void AddCommonParameters(KBSearchAdvanced advancedCriteria, DbCommand cmd) {
             cmd.AddParameter("@MaxSolutionExcerptLength", MaxSolutionExcerptLength);
-            cmd.AddParameter("@Keywords", SearchHelper.ToValueOrDBNull(advancedCriteria.Keywords, trimValue: true));
+            cmd.AddParameter("@Keywords", SearchHelper.ToValueOrDBNull(advancedCriteria.Keywords, liked: true));
             cmd.AddParameter("@ArticleID", SearchHelper.ToValueOrDBNull(advancedCriteria.ArticleID));
-            cmd.AddParameter("@Subject", SearchHelper.ToValueOrDBNull(advancedCriteria.Subject, trimValue: true));
-            cmd.AddParameter("@Category", SearchHelper.ToValueOrDBNull(advancedCriteria.Category, trimValue: true));
+            cmd.AddParameter("@Subject", SearchHelper.ToValueOrDBNull(advancedCriteria.Subject, liked: true));
+            cmd.AddParameter("@Category", SearchHelper.ToValueOrDBNull(advancedCriteria.Category, liked: true));
             cmd.AddParameter("@State", advancedCriteria.State == -1 ? DBNull.Value : (object)advancedCriteria.State);
             cmd.AddParameter("@Type", advancedCriteria.Type == -1 ? DBNull.Value : (object)advancedCriteria.Type);
             // An operator value outside the enum falls back to And, so the procedure always
@@ -120,10 +121,10 @@ namespace talnerex.ServiceManager.BizLogic.Services {
             cmd.AddParameter("@OnlyPublishedToSSP", advancedCriteria.OnlyPublishedToSSP);
             var lcid = DataHelper.GetBaseLocaleId(Thread.CurrentThread.CurrentCulture);
             cmd.AddParameter("@LCID", lcid);
-            // Without a current principal the anonymous role id is sent in place of a user id.
+            // Without a current principal the anonymous role (0) is sent as the empty id in place of a user id.
             cmd.AddParameter("@UserID",
                 SpsPrincipal.Current == null
-                    ? BuiltInRoles.AnonymousRole
+                    ? Guid.Empty
                     : SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID);
 
             cmd.AddParameter("@ExcludeOldVersions", advancedCriteria.ExcludeOldVersions);

@@ -6,28 +6,22 @@ namespace talnerex.ServiceManager.BizLogic.Services
   using System.Linq;
   using System.Text;
   using System.Text.RegularExpressions;
-  using talnerex.ServiceManager.BizLogic.Config;
   using talnerex.ServiceManager.Common;
   using talnerex.ServiceManager.Common.DataContracts;
-  using talnerex.SPS.BizLogic.Service;
-  using talnerex.SPS.Contracts.ProcessRuntime;
   using talnerex.SPS.Contracts.ServiceManager.DataContracts;
-  using talnerex.SPS.Contracts.ServiceManager.ServiceBrokerContracts;
   using talnerex.SPS.DataLayer;
-  using talnerex.SPS.DataLayer.RecordSet;
-  using talnerex.SPS.Providers.ProcessRuntime;
   using talnerex.SPS.Security;
 
   public static class SearchHelper
   {
     private static char[] reservedChars = new char[] { '&' };
 
-    public static object ToValueOrDBNull(string val)
+    public static object ToValueOrDBNull(this string val)
     {
       return SearchHelper.ToValueOrDBNull(val, false);
     }
 
-    public static object ToValueOrDBNull(string val, bool liked)
+    public static object ToValueOrDBNull(this string val, bool liked)
     {
       if (string.IsNullOrEmpty(val))
         return DBNull.Value;
@@ -87,22 +81,22 @@ namespace talnerex.ServiceManager.BizLogic.Services
       return str;
     }
 
-    public static string ReaderToString(IDataReader reader, int ordinal)
+    public static string ReaderToString(this IDataReader reader, int ordinal)
     {
       return SearchHelper.ReaderToString(reader, ordinal, string.Empty);
     }
 
-    public static string ReaderToString(IDataReader reader, int ordinal, string defaultValue)
+    public static string ReaderToString(this IDataReader reader, int ordinal, string defaultValue)
     {
       return reader.IsDBNull(ordinal) ? defaultValue : reader.GetString(ordinal);
     }
 
-    public static int ReaderToInt(IDataReader reader, int ordinal)
+    public static int ReaderToInt(this IDataReader reader, int ordinal)
     {
       return SearchHelper.ReaderToInt(reader, ordinal, 0);
     }
 
-    public static int ReaderToInt(IDataReader reader, int ordinal, int defaultValue)
+    public static int ReaderToInt(this IDataReader reader, int ordinal, int defaultValue)
     {
       return reader.IsDBNull(ordinal) ? defaultValue : reader.GetInt32(ordinal);
     }

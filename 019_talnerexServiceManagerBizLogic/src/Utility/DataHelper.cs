@@ -35,8 +35,8 @@ namespace talnerex.ServiceManager.BizLogic.Utility
         /// </summary>
         public static void PriteViaperty(Guid typeId, Guid objectId, string className, string name, object newValue)
         {
-            var objRequest = new ObjectRequest(typeId, objectId, FragmentSelectOption.LoadAll);
-            var fragmentRequest = new FragmentRequestBase(className, ColumnSelectOption.LoadedColumns, name);
+            var objRequest = new ObjectRequest(typeId, objectId, FragmentSelectOption.All);
+            var fragmentRequest = new FragmentRequestBase(className, ColumnSelectOption.List, name);
             objRequest.FragmentRequestList.Add(fragmentRequest);
             objRequest.Load();
             objRequest.SpsObject.UpdateAttribute(className, name, newValue);
@@ -54,13 +54,13 @@ namespace talnerex.ServiceManager.BizLogic.Utility
         /// </summary>
         private static ObjectRequest GetObjectRequest(Guid typeId, Guid objectId, Dictionary<string, Dictionary<string, object>> data)
         {
-            var objRequest = new ObjectRequest(typeId, objectId, FragmentSelectOption.LoadAll);
+            var objRequest = new ObjectRequest(typeId, objectId, FragmentSelectOption.All);
             if (data != null)
             {
                 foreach (var (className, ourProps) in data)
                     if (ourProps.Count > 0)
                     {
-                        var fragmentRequest = new FragmentRequestBase(className, ColumnSelectOption.LoadedColumns,
+                        var fragmentRequest = new FragmentRequestBase(className, ColumnSelectOption.List,
                             string.Join(",", ourProps.Keys));
                         objRequest.FragmentRequestList.Add(fragmentRequest);
                     }

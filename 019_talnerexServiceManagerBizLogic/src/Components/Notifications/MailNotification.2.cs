@@ -5,7 +5,10 @@ using System.Text;
 using Valnonex.Common;
 using Valnonex.Email.Contracts.DataContracts;
 using Valnonex.Email.Contracts.ServiceContracts;
+using EmailReceptionKindInfo = Valnonex.Contracts.ServiceManagement.DataContracts.EmailReceptionKindInfo;
+using ReceptionKind = talnerex.SPS.Contracts.ServiceManager.DataContracts.ReceptionKind;
 using Valnonex.Hosting.Contracts;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using talnerex.SPS.Contracts.Alerting;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
@@ -114,7 +117,7 @@ namespace talnerex.ServiceManager.BizLogic.Components.Notifications
             // One query loads addresses for all given recipients, selecting the object id and the
             // given email expression, filtered by an IN condition on their ids.
             var sql = new FragmentRequestBase(
-                className, ColumnSelectOption.InheritedAttributes,
+                className, ColumnSelectOption.All,
                 $"[Expression-ObjectID] as ObjectID, {emailAttributeExpression} as MailAddress")
             {
                 Where = DALHelper.BuildInCondition("[Expression-ObjectID]",

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using talnerex.SPS.BizLayer.Helpers;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Licensing.Enumerations;
-using talnerex.SPS.BizLogic;
 using talnerex.SPS.Contracts.ServiceManager.ServiceContracts;
 using talnerex.SPS.Security;
-using talnerex.SPS.BizLayer.ComplianceRules;
 
 namespace talnerex.ServiceManager.BizLogic.Engines.AnnouncementService
 {
@@ -28,7 +25,7 @@ namespace talnerex.ServiceManager.BizLogic.Engines.AnnouncementService
             string conditions = (string.Format(@"(Visible = 1 OR (Visible = 2 AND (VisibleFrom IS NULL OR VisibleFrom < GetDate()) AND (VisibleUntil IS NULL OR VisibleUntil > GetDate()))) AND 
                                                  (Restricted IS NULL OR Restricted = 0 OR (Restricted = 1 AND Users.ID = '{0}' OR EXISTS(SUBQUERY(SPSUserClassBase As U, U.ID, U.ID = '{0}' AND (U.T(SPSCommonClassBase).OU.ID = base.OrgUnits.ID OR U.MemberOf.ID = base.Roles.ID OR base.Roles.ID = '{2}'))))) {1}", SpsIdentity.Current.UserFragmentID, String.IsNullOrEmpty(additionalFilter) ? "" : " AND " + additionalFilter, ALL_USERS_GROUP_OBJECT_ID));
 
-            var info = new FragmentRequestBase("SVMAnnouncementClassBase", ColumnSelectOption.Standard|ColumnSelectOption.ExpressionList, "MessageHTML as Message, CreatedDate, Subject");
+            var info = new FragmentRequestBase("SVMAnnouncementClassBase", ColumnSelectOption.Basic|ColumnSelectOption.List, "MessageHTML as Message, CreatedDate, Subject");
             info.Where = conditions;
             info.Load();
 

@@ -5,7 +5,6 @@ using talnerex.SPS.BizLayer.Services.Events;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.BLL;
 
 using Valnonex.Common;
 using Valnonex.Engines;

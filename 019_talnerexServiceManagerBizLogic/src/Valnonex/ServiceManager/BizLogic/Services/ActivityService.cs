@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Valnonex.Common;
+using ConvertHelper = Valnonex.Common.ConvertHelper;
 using Valnonex.Persistence.Contracts;
 using Valnonex.Common.DomainModel;
 using Valnonex.ServiceManager.Contracts.ServiceContracts;

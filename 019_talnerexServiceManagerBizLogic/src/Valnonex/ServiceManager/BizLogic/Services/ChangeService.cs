@@ -3,7 +3,7 @@ using AutoMapper;
 using Valnonex.Common.DomainModel.Adapter;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
-using Valnonex.Contracts.Platform.Progress;
+using Valnonex.Contracts.Common;
 using Valnonex.Persistence.Contracts;
 using talnerex.ServiceManager.Common.Profiles;
 using talnerex.SPS.Security;

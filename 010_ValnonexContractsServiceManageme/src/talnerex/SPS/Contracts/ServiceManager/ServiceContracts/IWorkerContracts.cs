@@ -13,6 +13,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.ServiceContracts
   {
   }
 
+  /// <summary>Worker engine that closes tickets paused for the user or solved for too long.</summary>
+  public interface IIncidentAutoCloserWorker
+  {
+  }
+
   /// <summary>Worker engine that reminds responsibles of tickets without progress.</summary>
   public interface IResponsibleReminderWorker
   {
