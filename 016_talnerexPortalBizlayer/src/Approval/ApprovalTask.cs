@@ -51,6 +51,7 @@ using talnerex.SPS.DataLayer.InfoClasses;
 using talnerex.SPS.Engines.Workers.WorkflowEngine;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using ConvertHelper = Valnonex.Common.ConvertHelper;
 
 namespace talnerex.Portal.BizLayer.Approval
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;

@@ -16,6 +16,7 @@ using talnerex.SPS.DataLayer.ExpressionBuilder;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using ConvertHelper = Valnonex.Common.ConvertHelper;
 using talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.BizLayer.Components

@@ -33,7 +33,6 @@ namespace talnerex.Portal.BizLayer.Components
 {
 	public static partial class Order
 	{
-		public const int AutomaticApprovalStep = 10;
 
 		public static void FinishProvisioning(Guid orderId)
 		{

@@ -15,6 +15,7 @@ using Valnonex.SPSServices.BizLogicAddOn;
 using talnerex.SPS.Connectors.Workflow.Interaction;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
+using ICatalogOrderService = Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogOrderService;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Engines.Contracts;

@@ -1,10 +1,8 @@
 using System;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.SPS.Contracts.Portal.Interfaces;
 using talnerex.SPS.DataLayer;
 using Valnonex.Resources;
-using talnerex.Portal.BizLayer.UserContext;
 using talnerex.Portal.BizLayer.Utility;
 using talnerex.SPS.Common.DataTypes;
 

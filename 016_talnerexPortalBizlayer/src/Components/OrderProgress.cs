@@ -18,6 +18,7 @@ using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using Valnonex.Hosting.Contracts;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using static talnerex.SPS.DataLayer.SPSDataEngineSchemaReader;
 
 namespace talnerex.Portal.BizLayer.Components

@@ -12,6 +12,7 @@ using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using ConvertHelper = Valnonex.Common.ConvertHelper;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.Portal.BizLayer.Components.DetectDemand;
 using talnerex.Portal.BizLayer.Processing;

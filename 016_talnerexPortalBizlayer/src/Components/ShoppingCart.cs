@@ -13,6 +13,7 @@ using talnerex.Portal.Common.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using Valnonex.Hosting.Contracts;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceCatalog;
 using talnerex.SPS.DataLayer.Transaction;

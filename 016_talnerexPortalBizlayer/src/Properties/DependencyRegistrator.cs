@@ -12,6 +12,7 @@ using talnerex.Portal.BizLayer.Services;
 using CatalogService = talnerex.Portal.BizLayer.Services.CatalogService;
 using Valnonex.Services.Workflow;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
+using ICatalogOrderService = Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogOrderService;
 
 namespace talnerex.Portal.BizLayer.Properties
 {

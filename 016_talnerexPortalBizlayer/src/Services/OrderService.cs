@@ -6,7 +6,6 @@ using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.Portal.BizLayer.Approval;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.SPS.BizLayer.Client.Common.ProxyDataManager;
-using talnerex.SPS.Contracts.Portal.AdjustmentOrder;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts.CatalogOrder;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;

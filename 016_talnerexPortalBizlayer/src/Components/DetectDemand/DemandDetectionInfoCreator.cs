@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.Portal.Common.DataExpressions;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;

@@ -1,0 +1,23 @@
+using System;
+using System.Data;
+using Valnonex.Common;
+using talnerex.SPS.DataLayer;
+
+namespace talnerex.Portal.Common.Utility
+{
+	/// <summary>
+	/// Data layer shortcuts of the portal lists.
+	/// </summary>
+	public static class DataLayerHelper
+	{
+		/// <summary>
+		/// Number of fragments of the class that match the where expression (all with none); the
+		/// paged lists ask it when a page is full.
+		/// </summary>
+		public static int GetTotalCount(Guid classId, string where)
+		{
+			DataTable table = FragmentRequestBase.SimpleLoad(classId, "COUNT(base.*) AS Result", where);
+			return table.Rows.Count > 0 ? ConvertHelper.ParseInt(table.Rows[0]["Result"], 0) : 0;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace talnerex.SPS.Contracts.Portal.DataContracts
+{
+    /// <summary>
+    /// A dependency between two services (one excluding or requiring the other), the bookings
+    /// concerned and the display names of the targets it applies to by target ID.
+    /// </summary>
+    [DataContract]
+    public class MutualServicesInfo
+    {
+        [DataMember]
+        public Guid ExcludedServiceID { get; set; }
+
+        [DataMember]
+        public string ExcludedServiceName { get; set; }
+
+        [DataMember]
+        public Guid ExcludingServiceID { get; set; }
+
+        [DataMember]
+        public string ExcludingServiceName { get; set; }
+
+        [DataMember]
+        public Dictionary<Guid, string> TargetDisplayNameByID { get; set; }
+
+        [DataMember]
+        public Guid[] BookingIDs { get; set; }
+    }
+}
