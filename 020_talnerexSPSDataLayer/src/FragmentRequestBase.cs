@@ -297,6 +297,14 @@ namespace talnerex.SPS.DataLayer
 		}
 
 		/// <summary>
+		/// CTor specifying the ObjectClass name to be loaded, without additional columns.
+		/// </summary>
+		public FragmentRequestBase(string className, ColumnSelectOption columnSelectOption)
+			: this(className, columnSelectOption, null)
+		{
+		}
+
+		/// <summary>
 		/// CTor specifying the ObjectClass name to be loaded.
 		/// </summary>
 		/// <param name="className"></param>
@@ -875,7 +883,7 @@ namespace talnerex.SPS.DataLayer
 			RegisterExpressionTableObservers(_extension);
 
 			// All takes precedence over Basic; List is independent and may be combined with
-			// either.
+			// either. With no schema attributes selected the column list is the selection.
 			if ((ColumnSelectOption & ColumnSelectOption.All) == ColumnSelectOption.All)
 			{
 				FillAllAttributesColumnExpressionTable(_objectClass);
@@ -885,7 +893,8 @@ namespace talnerex.SPS.DataLayer
 				FillBasicAttributesColumnExpressionTable(_objectClass);
 			}
 
-			if ((ColumnSelectOption & ColumnSelectOption.List) == ColumnSelectOption.List)
+			if ((ColumnSelectOption & ColumnSelectOption.List) == ColumnSelectOption.List ||
+				(ColumnSelectOption & (ColumnSelectOption.All | ColumnSelectOption.Basic)) == 0)
 			{
 				FillColumnsIntoColumnExpressionTable(AdditionalColumns);
 			}
@@ -1085,6 +1094,8 @@ namespace talnerex.SPS.DataLayer
 			_classId = _objectClass.ID;
 			_className = _objectClass.Name;
 			ColumnSelectOption = columnSelectOption;
+			if ((columnSelectOption & ColumnSelectOption.SecurityColumns) == ColumnSelectOption.SecurityColumns)
+				SuppressSecurityColumns = false;
 			AdditionalColumns = additionalColumns;
 			_isSecured = IsSecured.Secured;
 			SuppressTypeIDHelperColumn = false;

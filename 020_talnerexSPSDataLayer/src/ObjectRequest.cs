@@ -544,10 +544,12 @@ namespace talnerex.SPS.DataLayer
 		{
 			// Lock flags are only ever set, never cleared. Turning LockForUpdate off after a
 			// locked load leaves the fragments locked.
-			if (!LockForUpdate) return;
+			// FragmentSelectOption.ForUpdate locks as LockForUpdate does.
+			bool lockForUpdate = LockForUpdate || (_fragmentSelectOption & FragmentSelectOption.ForUpdate) == FragmentSelectOption.ForUpdate;
+			if (!lockForUpdate) return;
 			foreach (FragmentRequestBase fragmentRequestBase in _fragmentRequestList)
 			{
-				fragmentRequestBase.LockForUpdate = LockForUpdate;
+				fragmentRequestBase.LockForUpdate = lockForUpdate;
 			}
 		}
 

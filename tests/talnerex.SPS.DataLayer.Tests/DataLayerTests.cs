@@ -121,6 +121,24 @@ namespace talnerex.SPS.DataLayer.Tests
             Assert.Same(S.Incident, S.Ticket.DefinedObjectType);
         }
 
+        [Theory]
+        [InlineData(ColumnSelectOption.None, "Name AS N", "N", true)]
+        [InlineData(ColumnSelectOption.NoneFragment, "Name AS N", "N", true)]
+        [InlineData(ColumnSelectOption.IncludeKeyColumns, "Name AS N", "ID,N,Name", true)]
+        [InlineData(ColumnSelectOption.All, "Name AS N", "ID,Name", true)]
+        [InlineData(ColumnSelectOption.SecurityColumns, "Name AS N", "N", false)]
+        public void ColumnSelectOption_ChoosesSchemaColumnsAndTheList(ColumnSelectOption option, string columns, string expected, bool securitySuppressed)
+        {
+            var request = new FragmentRequestBase(S.Person, option, columns);
+            request.SetColumnExpressionTable();
+
+            var names = new System.Collections.Generic.List<string>();
+            foreach (BaseExpression column in request.ColumnExpressionTable) names.Add(column.DataSetColumnName);
+            names.Sort(StringComparer.Ordinal);
+            Assert.Equal(expected, string.Join(",", names));
+            Assert.Equal(securitySuppressed, request.SuppressSecurityColumns);
+        }
+
         [Fact]
         public void Type_NamesTheColumnsThatLinkItsClasses()
         {

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.WorkProcess.Core.Components;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;

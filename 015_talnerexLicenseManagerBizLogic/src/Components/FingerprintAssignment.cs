@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using Valnonex.Contracts.Platform.Journal;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using System.Diagnostics.CodeAnalysis;

@@ -1,4 +1,5 @@
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Components.License;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;

@@ -119,7 +119,7 @@ namespace talnerex.SPS.Utility.Export
         /// <returns>True if Archived data is to be used, False otherwise</returns>
         public static bool CheckUseArchivedData(Guid tabulatorId)
         {
-            FragmentRequestBase fragmentRequest = new FragmentRequestBase("SPSContentClassSearchTab", ColumnSelectOption.List, " UseArchivedData");
+            FragmentRequestBase fragmentRequest = new FragmentRequestBase("SPSContentClassSearchTab", ColumnSelectOption.AddColumnsToSelectClause, " UseArchivedData");
             // The id is formatted into the filter text; a Guid formats to hex digits and dashes
             // only.
             fragmentRequest.Where = string.Format("ID = '{0}'", tabulatorId);

@@ -27,7 +27,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         /// </summary>
         protected static DataTable LoadDataTable(string dbTableName, Action<FragmentRequestBase> configureRequest = null)
         {
-            var request = new FragmentRequestBase(dbTableName, ColumnSelectOption.All, null);
+            var request = new FragmentRequestBase(dbTableName, ColumnSelectOption.All);
             configureRequest?.Invoke(request);
             request.Load();
             // Returns only the table named by the request's SelectTableName.

@@ -230,7 +230,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
             var spsGlobalConfigurationBaseData = LoadDataTable(request =>
             {
                 request.ColumnSelectOption =
-                    ColumnSelectOption.Basic | ColumnSelectOption.List;
+                    ColumnSelectOption.BasicColumns | ColumnSelectOption.AdditionalColumns;
 
                 // The aliases CurID, CurSymbol, CurCode and CurName match the Currency key
                 // constants and are read back just below.
@@ -334,7 +334,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                 {
                     var request = new FragmentRequestBase(
                         SPSDataEngineSchemaReader.ClassGetIDFromName("SpsCurrencyClassBase"),
-                        ColumnSelectOption.List,
+                        ColumnSelectOption.AdditionalColumns,
                         $@"
 					ID AS {"CurID"},
 					CurrencySymbol as {"CurSymbol"} ,
@@ -378,7 +378,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
             {
                 try
 				{
-					var request = new FragmentRequestBase(SpsGlobalConfigurationClassName,ColumnSelectOption.List,DefaultWindowTitleKey);
+					var request = new FragmentRequestBase(SpsGlobalConfigurationClassName,ColumnSelectOption.RelatedStructureData,DefaultWindowTitleKey);
                     request.AddExtension(new FragmentRequestExtensionLanguage(){GetAllCultures = true});
                     request.Load();
                     var table = request.DataSet.Tables[SpsGlobalConfigurationClassName];

@@ -25,7 +25,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 
         public override void Reload()
         {
-            var loader = new FragmentRequestList { new FragmentRequestBase(GlobalConfigurationFeedbackClassName, ColumnSelectOption.All, null) };
+            var loader = new FragmentRequestList { new FragmentRequestBase(GlobalConfigurationFeedbackClassName, ColumnSelectOption.All) };
             loader.Load();
             // Assumes at least one row; an empty table throws here.
             var row = loader.ListDataSet.Tables[GlobalConfigurationFeedbackClassName].Rows[0];

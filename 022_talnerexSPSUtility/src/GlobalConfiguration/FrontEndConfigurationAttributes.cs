@@ -16,7 +16,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         {
             DataTable dataTable = LoadDataTable(request =>
                                                     {
-                                                        request.ColumnSelectOption = DataLayer.ColumnSelectOption.List;
+                                                        request.ColumnSelectOption = DataLayer.ColumnSelectOption.ManualyOnly;
                                                         // Type is aliased because the row is later read by
                                                         // the column name "Type".
                                                         request.AdditionalColumns = "Key, Value, Type.DisplayString as Type";

@@ -21,7 +21,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         {
             DataTable dataTable = LoadDataTable(request =>
             {
-                request.ColumnSelectOption = ColumnSelectOption.List;
+                request.ColumnSelectOption = ColumnSelectOption.ManualyOnly;
                 request.AdditionalColumns = "Key, Value";
             });
 

@@ -110,7 +110,7 @@ public List<int> RelevantForCompliancePersonStatuses
     public override void Reload()
     {
       var reqList = new FragmentRequestList();
-      reqList.Add(new FragmentRequestBase(SPSGlobalConfigurationClassLicenseManagement, ColumnSelectOption.All, null));      
+      reqList.Add(new FragmentRequestBase(SPSGlobalConfigurationClassLicenseManagement, ColumnSelectOption.DEFAULT_SELECT, null));      
       reqList.Load();
       var configRow = reqList.ListDataSet.Tables[SPSGlobalConfigurationClassLicenseManagement].Rows[0];
 

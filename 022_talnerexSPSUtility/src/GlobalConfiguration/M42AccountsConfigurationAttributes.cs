@@ -30,7 +30,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 			FragmentRequestList request = new FragmentRequestList();
 			// ColumnSelectOption.Default is used, so every column named in Reload must be part of
 			// the default column set, or the row indexer throws.
-			request.Add(new FragmentRequestBase(GlobalConfigurationFeedbackClassName, ColumnSelectOption.All, null));
+			request.Add(new FragmentRequestBase(GlobalConfigurationFeedbackClassName, ColumnSelectOption.Default));
 			var fragmentRequestList = request;
 			fragmentRequestList.Load();
 

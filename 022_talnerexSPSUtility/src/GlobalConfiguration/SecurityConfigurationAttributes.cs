@@ -187,7 +187,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 			{
 				try
 				{
-					var request = new FragmentRequestBase(GlobalConfigurationSecurityClassName, ColumnSelectOption.List, Saml2ButtonTitleColumnName);
+					var request = new FragmentRequestBase(GlobalConfigurationSecurityClassName, ColumnSelectOption.NulledFieldList, Saml2ButtonTitleColumnName);
 					// GetAllCultures makes the request return the culture-specific table (the -CI
 					// class) next to the main table.
 					request.AddExtension(new FragmentRequestExtensionLanguage { GetAllCultures = true });

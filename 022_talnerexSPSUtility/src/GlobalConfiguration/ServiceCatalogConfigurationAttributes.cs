@@ -299,7 +299,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
             // from the descriptor class when present, otherwise from the component class. Reload
             // reads these columns by the same aliases, so renaming an alias here breaks parsing
             // below.
-            reqList.Add(new FragmentRequestBase(ServiceCatalogConfigurationClassName, ColumnSelectOption.All | ColumnSelectOption.List, @"(CASE WHEN GeneralApprovalWorkflow.UsedInTypePLWEWorkflowDescriptorType IS NOT NULL
+            reqList.Add(new FragmentRequestBase(ServiceCatalogConfigurationClassName, ColumnSelectOption.DEFAULT_SELECT_WITH_BLOB, @"(CASE WHEN GeneralApprovalWorkflow.UsedInTypePLWEWorkflowDescriptorType IS NOT NULL
 													THEN 1 ELSE 0 END) AS GeneralApprovalWorkflowIsLegacy,
 														ISNULL(GeneralApprovalWorkflow.T(PLWEWorkflowDescriptorClassBase).Name,
 														GeneralApprovalWorkflow.T(PLSLComponentClassBase).Name) AS GeneralApprovalWorkflowName,
@@ -307,7 +307,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 														RebookingApprovalWorkflow.T(PLSLComponentClassBase).Name) AS RebookingApprovalWorkflowName"));
 			// Loads every relation row, not just defaults, so all restricted environments arrive
 			// together with the configuration row.
-			reqList.Add(new FragmentRequestBase(RestrictedEnvironmentsRelationTable, ColumnSelectOption.All | ColumnSelectOption.List, "ServiceCatalogConfigurations"));
+			reqList.Add(new FragmentRequestBase(RestrictedEnvironmentsRelationTable, ColumnSelectOption.USE_ALL_INSTANCES, "ServiceCatalogConfigurations"));
 			reqList.Load();
 			// Assumes exactly one configuration row is relevant; with none, Rows[0] throws before
 			// any field changes.

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using Valnonex.Common;
+using talnerex.SPS.DataLayer;
 
 namespace talnerex.SPS.Utility.GlobalConfiguration
 {
@@ -112,7 +113,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 				TicketsClosureActivityType,
 				combine(SPSGlobalConfigurationClassTimeTracking as c, cast(c.EnableForRoles.ID, string) + ',', 1 = 1) as EnabledForRoles, 
 				combine(SPSGlobalConfigurationClassTimeTracking as c, cast(c.DisabledForPersons.ID, string) + ',', 1 = 1) as DisabledForUsers";
-				request.ColumnSelectOption = DataLayer.ColumnSelectOption.List;
+				request.ColumnSelectOption = ColumnSelectOption.AdditionalFieldsOnly;
 			});
 
             // When there is no row, every property keeps its previous or default value and

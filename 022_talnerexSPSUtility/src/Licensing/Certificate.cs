@@ -21,6 +21,14 @@ namespace talnerex.SPS.Licensing
         public LicenseMethod Method { get; set; }
 
         /// <summary>
+        /// The last day of the certificate (its ValidUntil); null when the certificate names none.
+        /// </summary>
+        public DateTime? EndDate
+        {
+            get { return ValidUntil == default(DateTime) ? (DateTime?)null : ValidUntil; }
+        }
+
+        /// <summary>
         /// A certificate is in force up to and including its ValidUntil day.
         /// </summary>
         public bool IsValid(DateTime now)

@@ -33,7 +33,8 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		General = 13,
 		Instance = 14,
 		NamedUser = 15,
-		NoConsolidation = 16
+		NoConsolidation = 16,
+		Single = 17
 	}
 
 	public enum DemandQualification
@@ -71,7 +72,11 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Imported = 8,
 		NonCompliant = 9,
 		Recognized = 10,
-		Valid = 11
+		Valid = 11,
+		Detected = 12,
+		AssignedManually = 13,
+		Hidden = 14,
+		AutoCreateLicense = 15
 	}
 
 	public enum FingerprintStateReason
@@ -90,7 +95,12 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Valid_MleMissMeetsSwa = 11,
 		Valid_MleSurpMeetsLeu = 12,
 		Valid_MleSurpMeetsSwa = 13,
-		Valid_Waiting = 14
+		Valid_Waiting = 14,
+		UnclassifiedManually = 15,
+		FingerprintWithoutReportAsApplication = 16,
+		ApplicationIsNotMatched = 17,
+		CategoryNotCommercial = 18,
+		ConsiderRelevant = 19
 	}
 
 	public enum FragmentIdType
@@ -159,7 +169,8 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Reservation = 15,
 		ServiceBooking = 16,
 		SoftwareInstallation = 17,
-		SourceRule = 18
+		SourceRule = 18,
+		LicenseContract = 19
 	}
 
 	public enum LicenseDemandState
@@ -221,7 +232,21 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Querying = 51,
 		PendingAccepted = 105,
 		PendingDeclined = 106,
-		Discovered = 52
+		Discovered = 52,
+		Unassigned = 53,
+		Changed = 54,
+		Satisfied = 55,
+		Unsatisfied = 56,
+		Rejected = 57,
+		ForApproval = 58,
+		IncompleteCalculated = 59,
+		NotAssigned = 60,
+		LicenseConflict = 61,
+		Fulfilled = 62,
+		Checking = 63,
+		Ended = 64,
+		Consumed = 65,
+		ToBeAssignedToNextConsumer = 66
 	}
 
 	public enum LicenseDemandStateReason
@@ -281,7 +306,25 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Valid_Qualified = 52,
 		Valid_Unconfirmed = 53,
 		Valid_Unqualified = 54,
-		AlternativeAssignmentUnassigned = 55
+		AlternativeAssignmentUnassigned = 55,
+		Unknown = 56,
+		Succeeded = 57,
+		DecidedByLicenseModelComparison = 58,
+		ConsumerLevelConsolidation = 59,
+		Revoked = 60,
+		WaitingReactivation = 61,
+		ProtectiveLicense = 62,
+		IsLicenseAssignment = 63,
+		Manual = 64,
+		LicenseModelChangedOther = 65,
+		Excluded = 66,
+		NOInClassificationForCancel = 67,
+		IncompleteByLicenseCalculated = 68,
+		IncompleteByDemandCalculator = 69,
+		ApplicationUsageOpen = 70,
+		ApplicationUsageClosed = 71,
+		LicenseModelSelected = 72,
+		ExcessExpression = 73
 	}
 
 	public enum LicenseState
@@ -311,7 +354,11 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		ValidationInProgress = 22,
 		Cancelling = 23,
 		UnderCapacity = 24,
-		InActive = Inactive
+		InActive = Inactive,
+		Planning = 25,
+		Ordered = 26,
+		PartialUsed = 27,
+		ToBeRequestedCreated = 28
 	}
 
 	public enum LicenseStateReason
@@ -343,7 +390,8 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		SoftwareUnknown = 24,
 		TerminatedMigratedToGreaterLicenseEdition = 25,
 		UNVALIDATED = 26,
-		VersionUpgrade = 27
+		VersionUpgrade = 27,
+		WaitingToBeCreated = 28
 	}
 
 	public enum LicenseType
@@ -397,7 +445,12 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Merged = 1,
 		PossibleCatalogue = 2,
 		UpToDate = 3,
-		Uptodate = UpToDate
+		Uptodate = UpToDate,
+		Undefined = 4,
+		AutoNew = 5,
+		Updated = 6,
+		Deactivated = 7,
+		NeedsFollowUp = 8
 	}
 
 	public enum ProcessStepState
@@ -415,7 +468,8 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Dirty = 4,
 		ReconcilationProcess = 5,
 		InProgress = 1,
-		ReconsoldationRequired = 2
+		ReconsoldationRequired = 2,
+		Waiting = 6
 	}
 
 	public enum SoftwareApprovalType
@@ -513,5 +567,36 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		CreateMaintenanceRenewal = 0,
 		ConvertToOtherSoftware = 1,
 		ConvertToOtherSoftwareAndCreateMaintenanceRenewal = 2
+	}
+
+	public enum ServiceBookingAcceptanceState
+	{
+		NotRequired = 0,
+		Approved = 1
+	}
+
+	public enum ServiceBookingOrderType
+	{
+		Install = 0,
+		Uninstall = 1
+	}
+
+	public enum ServiceBookingProvisioningState
+	{
+		Open = 0,
+		Success = 1,
+		NotAvailable = 2
+	}
+
+	public enum ServiceBookingApprovalState
+	{
+		Approved = 1
+	}
+
+	public enum CommonStatus
+	{
+		Active = 0,
+		InUse = 1,
+		ControlledDisuse = 2
 	}
 }

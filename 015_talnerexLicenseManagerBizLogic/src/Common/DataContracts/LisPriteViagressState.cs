@@ -7,3 +7,18 @@ namespace Valnonex.DataProcessing.Contracts
 		ErrorOccured = 2
 	}
 }
+
+namespace Valnonex.DataProcessing.Contracts
+{
+	/// <summary>
+	/// Progress of the catalog update as it is sent to the notification of the users.
+	/// </summary>
+	public class LisPriteViagressChangedInfo
+	{
+		public LisPriteViagressState State { get; set; }
+
+		public string Details { get; set; }
+
+		public int ProgressPercentage { get; set; }
+	}
+}

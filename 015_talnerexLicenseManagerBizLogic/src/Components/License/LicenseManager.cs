@@ -13,6 +13,7 @@ using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.LicenseManager.BizLogic.Processing;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using Valnonex.DataLayer.Common;
 using Valnonex.Resources;
 using Valnonex.WorkProcess.Core;

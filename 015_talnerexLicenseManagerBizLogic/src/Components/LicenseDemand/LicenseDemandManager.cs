@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using Valnonex.DataLayer.Common;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Resources;

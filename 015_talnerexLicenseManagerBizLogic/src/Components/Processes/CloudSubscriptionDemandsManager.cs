@@ -1,4 +1,5 @@
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using System;
 using System.Collections.Generic;
 using System.Data;

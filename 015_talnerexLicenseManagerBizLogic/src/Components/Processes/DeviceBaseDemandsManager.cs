@@ -20,6 +20,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 {
     public class DeviceBaseDemandsManager : DemandsManager<InventoryEventArgs>
     {
+        private const int LCMLicenseDemandClassState_stateReason_ExcessExpression = (int)LicenseDemandStateReason.ExcessExpression;
+
         private DeviceBaseDemandsManager()
         {
         }

@@ -165,7 +165,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility
                     // The value is truncated to Length (100) before the empty check. Null becomes
                     // the default through ParseString; an empty string is handled on the next
                     // line.
-                    string version = Valnonex.Common.ConvertHelper.TruncateString(Valnonex.Common.ConvertHelper.ParseString(value, DefaultSoftwareVersion), Length);
+                    string version = talnerex.SPS.Utility.ConvertHelper.TruncateString(Valnonex.Common.ConvertHelper.ParseString(value, DefaultSoftwareVersion), Length);
                     version = version.Length > 0 ? version : DefaultSoftwareVersion;
 
                     DataLayerHelper.SetField(spsObject["SPSSoftwareClassBase"], "Version", version);

@@ -288,7 +288,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
           ProgressPercentage = percent,
         };
 
-        var target = DependencyResolver.ServiceLocator.Current.GetInstance<IWebApiClient>();
+        var target = Valnonex.Hosting.Contracts.DependencyResolver.ServiceLocator.Current.GetInstance<IWebApiClient>();
         target.Run(new Guid("c061abc2-441d-ce40-05a4-08d82e745a9f"), new[] { new Argument("progressInfo", progress) });
       }
       catch(Exception e)

@@ -1,4 +1,5 @@
 using Valnonex.Common;
+using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using System.Diagnostics.CodeAnalysis;
 using talnerex.SPS.DataLayer;
 
