@@ -6,7 +6,6 @@ using talnerex.SPS.WebUI.Components.Logic;
 
 namespace talnerex.SPS.WebUI.Components.Controls
 {
-    using talnerex.SPS.WebUI.Components.Controls.SpellChecker;
 
     /// <summary>
     /// HTML editor with a trimmed toolbar, spell check and thesaurus buttons, and format and size

@@ -22,6 +22,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
     using talnerex.SPS.WebUI.Components.Logic;
     using talnerex.SPS.WebUI.Resources;
     using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
+    using SessionManager = talnerex.SPS.Utility.SessionManager;
 
     public class GridLayoutManager
     {

@@ -26,7 +26,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 DataLayer.SPSReaderAttributeCollection collection = DataLayer.SPSDataEngineSchemaReader.ClassAttributeCollection(ctrl.SpsClass);
                 DataLayer.SPSReaderAttribute attribute = collection[ctrl.SpsAttribute];
 
-                bool notNull = attribute != null && attribute.AllowNull == DataLayer.Schema.AttributeAllowNull.NotNull;
+                bool notNull = attribute != null && attribute.AllowNull == DataLayer.Schema.AttributeAllowNull.NotAllowNull;
 				
 				// Required fields get a pale yellow background, all others white.
 				Color backColor = (notNull || mandatory) ? Color.FromArgb(255, 255, 205) : Color.White;

@@ -239,7 +239,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 					if (userData == null || string.IsNullOrEmpty(Convert.ToString(userData)) || (userData is double && Double.IsNaN((double) userData)))
 					{
 						// Empty or null value --> check if the value is nullable
-						if (schemaAttribute.AllowNull == AttributeAllowNull.No)
+						if (schemaAttribute.AllowNull == AttributeAllowNull.NotAllowNull)
 							throw new Exception(String.Format(GRM.GetString("BoundControls.SpsTextBox.DBNullNotAllowed"), GetAttributeDisplayName(schemaAttribute)));
 
 						WriteTextBoxValue(DBNull.Value); //Write null value to SPS

@@ -164,13 +164,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                         if (string.IsNullOrEmpty(userData))
                         {
 							// An empty path is accepted unless the attribute forbids null.
-							if (schemaAttribute.AllowNull == AttributeAllowNull.NullForbidden) {
+							if (schemaAttribute.AllowNull == AttributeAllowNull.NotAllowNull) {
 								throw new Exception(string.Format(GRM.GetString("BoundControls.SpsTextBox.DBNullNotAllowed"), GetAttributeDisplayName(schemaAttribute)));
 							}
                         }
                         else 
                         {
-							if ((schemaAttribute.AttributeValueType == AttributeType.String)
+							if ((schemaAttribute.AttributeValueType == AttributeType.StringType)
 								&& (userData.Length > schemaAttribute.AttributeLength)) {
 								string dataOutput = userData;
 								// Long values are cut to 100 characters in the message, e.g. a

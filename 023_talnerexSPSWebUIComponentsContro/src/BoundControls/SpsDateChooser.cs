@@ -12,8 +12,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Logic;
-using talnerex.SPS.WebUI.Components.Controls.Association;
-using talnerex.SPS.WebUI.Components.Controls.Reporting;
 using Infragistics.WebUI.Shared;
 using Valnonex.Web.UI.Controls.Utility;
 

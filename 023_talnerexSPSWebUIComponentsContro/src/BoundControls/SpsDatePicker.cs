@@ -12,7 +12,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
     /// <summary>
     /// SPS control that shows a date picker input control with a button to display the drop-down calendar.
     /// </summary>
-    public class SpsDatePicker : BaseSpsDatePicker, ISPSAttributeControl
+    public class SpsDatePicker : BaseSpsDatePicker, ISPSAttributeControl, ISPSControl
     {
 
     	/// <summary>

@@ -11,7 +11,6 @@ using System.Text;
 using System.Web.SessionState;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
-using talnerex.SPS.WebUI.Components.Controls.BaseControls;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.SPS.WebUI.Components.Controls.BoundControls

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
 using System.Text;
-using Valnonex.Logging;
 using System.Web.UI.WebControls.WebParts;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.Contracts;

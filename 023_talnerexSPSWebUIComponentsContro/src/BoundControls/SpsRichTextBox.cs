@@ -251,7 +251,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                     if (userData == DBNull.Value)
                     {
                         //DBNull value
-                        if (sphereAttribute.AllowNull == AttributeAllowNull.No)
+                        if (sphereAttribute.AllowNull == AttributeAllowNull.NotAllowNull)
                         {
                             throw new Exception(string.Format(GRM.GetString("BoundControls.SpsTextBox.DBNullNotAllowed"),
                                 GetAttributeDisplayName(sphereAttribute)));

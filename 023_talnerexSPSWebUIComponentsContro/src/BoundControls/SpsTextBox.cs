@@ -697,7 +697,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
             {
                 if (!object.Equals(schemaAttribute, null))
                 {
-                    if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.Integer)
+                    if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.IntType)
                     {
                         try
                         {
@@ -710,7 +710,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                             throw new Exception(string.Format("{0} '{1}' {2}", GRM.GetString("BoundControls.SpsTextBox.EnteredValue"), userValue, GRM.GetString("BoundControls.SpsTextBox.NotInteger")));
                         }
                     }
-                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.Decimal)
+                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.DecimalType)
                     {
                         try
                         {
@@ -724,7 +724,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                             throw new Exception(string.Format("{0} '{1}' {2}", GRM.GetString("BoundControls.SpsTextBox.EnteredValue"), userValue, GRM.GetString("BoundControls.SpsTextBox.NotDecimal")));
                         }
                     }
-                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.GUID)
+                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.GuidType)
                     {
                         try
                         {
@@ -735,7 +735,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                             throw new Exception(string.Format("{0} '{1}' {2}", GRM.GetString("BoundControls.SpsTextBox.EnteredValue"), userValue, GRM.GetString("BoundControls.SpsTextBox.NotGuid")));
                         }
                     }
-                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.DateTime)
+                    else if (schemaAttribute.AttributeValueType == talnerex.SPS.DataLayer.Schema.AttributeType.DateType)
                     {
                         try
                         {

@@ -7,10 +7,7 @@ using System.Web.UI.HtmlControls;
 
 using talnerex.SPS.Utility;
 using talnerex.SPS.BizLayer;
-using talnerex.SPS.WebUI.Components.Security;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
-using talnerex.SPS.WebUI.Components.Controls.Richtext;
-using talnerex.SPS.WebUI.Components.Controls.Pictures;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 
 using Infragistics.WebUI.UltraWebGrid;

@@ -30,6 +30,7 @@ using System.Globalization;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Linq;
+using SessionManager = talnerex.SPS.Utility.SessionManager;
 
 namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 {

@@ -37,6 +37,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
     using talnerex.SPS.WebUI.Components.Logic;
     using talnerex.SPS.WebUI.Components.Utility.Validation;
 	using talnerex.SPS.WebUI.Resources;
+	using SessionManager = talnerex.SPS.Utility.SessionManager;
 
     /// <summary>
 	///		Basisklasse für die Ansichtssteuerungen von SPS-Objekten

@@ -1,8 +1,6 @@
 #region Using
 
 using System;
-using talnerex.SPS.BizLayer.Exceptions;
-using talnerex.SPS.BizLayer.Common;
 
 #endregion
 

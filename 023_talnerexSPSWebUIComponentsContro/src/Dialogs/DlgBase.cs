@@ -7,7 +7,6 @@ using Infragistics.WebUI.UltraWebToolbar;
 using Infragistics.WebUI.Shared;
 
 using talnerex.SPS.WebUI.Components.Controls.MsgExchange;
-using talnerex.SPS.WebUI.Components.Communication;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
+using SessionManager = talnerex.SPS.Utility.SessionManager;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 {

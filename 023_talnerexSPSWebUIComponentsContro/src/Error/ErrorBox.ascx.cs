@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Diagnostics;
 using talnerex.SPS.WebUI.Components.Forms;
 using talnerex.SPS.ApplicationController;
-using talnerex.SPS.BizLogic.Client.Common;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Error

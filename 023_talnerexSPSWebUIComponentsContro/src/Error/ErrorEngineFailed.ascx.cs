@@ -6,7 +6,6 @@ using talnerex.SPS.Config;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Error;
-using talnerex.SPS.WebUI.Components.Controls.HtmlBody;
 using talnerex.SPS.WebUI.Components.Forms;
 using talnerex.SPS.WebUI.Components.Utility;
 using talnerex.SPS.WebUI.Resources;

@@ -8,8 +8,6 @@ using System.Web.UI.HtmlControls;
 
 using talnerex.SPS.ApplicationController;
 using talnerex.SPS.Config;
-using talnerex.SPS.Contracts.Administration;
-using talnerex.SPS.WebUI.Components.Controls.HtmlBody;
 using talnerex.SPS.WebUI.Components.Forms;
 using log4net;
 using System.Data.SqlClient;

@@ -6,12 +6,9 @@ using System.Web.UI.HtmlControls;
 
 using talnerex.SPS.ApplicationController;
 using talnerex.SPS.Config;
-using talnerex.SPS.Contracts.Administration;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Error;
-using talnerex.SPS.WebUI.Components.Controls.HtmlBody;
 using talnerex.SPS.WebUI.Components.Forms;
-using talnerex.SPS.WebUI.Components.Utility.Settings;
 using System.Data.SqlClient;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Error

@@ -1,4 +1,3 @@
-using talnerex.SPS.WebUI.Components.Config;
 using System.Xml.Serialization;
 
 namespace talnerex.SPS.WebUI.Components.Controls.FilterControls

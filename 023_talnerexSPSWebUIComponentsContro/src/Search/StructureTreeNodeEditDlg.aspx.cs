@@ -2,11 +2,10 @@ using System;
 using System.Collections;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-using talnerex.SPS.WebUI.Components.Controls.Cookies;
 using talnerex.SPS.BizLayer.Services;
-using talnerex.SPS.BizLayer.Services.Security;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.Security;
+using SessionManager = talnerex.SPS.Utility.SessionManager;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Search
 {

@@ -29,7 +29,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
                 Height = Unit.Pixel(25);
             }
             ItemWidthDefault = Unit.Pixel(80);
-            TextAlign = TextAlign.Right;
+            TextAlign = Infragistics.WebUI.UltraWebToolbar.TextAlign.Right;
             ToolbarStyle = ToolbarStyle.MainToolbar; //default  style is main
 
             ItemSpacing = 0;

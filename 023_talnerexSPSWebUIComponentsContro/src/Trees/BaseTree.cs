@@ -18,7 +18,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Trees
             NodeStyle.CssClass = "treeNodeStyle";
             ExpandAnimation = ExpandAnimation.None;
             BackColor = System.Drawing.Color.White;
-            var disabledSyle = new Style
+            var disabledSyle = new System.Web.UI.WebControls.Style
             { ForeColor = System.Drawing.Color.LightGray, CssClass = "MainTreeDisabledClass" };
             // Extra style appended to the tree's style collection and referenced by index. Adding
             // styles before it would change that index.

@@ -4,7 +4,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.BizLayer;
 using System.Data;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.Utility.Json;
 using talnerex.SPS.Utility;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Util

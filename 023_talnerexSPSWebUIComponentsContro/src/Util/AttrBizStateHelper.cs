@@ -66,7 +66,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Util
                         }
                         return string.Empty;
                     }                
-                    else if (schema.AllowNull != DataLayer.Schema.AttributeAllowNull.NullAllowed)
+                    else if (schema.AllowNull != DataLayer.Schema.AttributeAllowNull.AllowNull)
                     {
                         return GetRequiredImg();
                     }

@@ -1,15 +1,10 @@
 using System;
-using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Engines;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 
 using Debug = System.Diagnostics.Debug;
-using talnerex.SPS.DataLayer.ObjectReflector;
-using talnerex.SPS.DataLayer.Common;
-using talnerex.SPS.DataLayer.Tracking;
-using talnerex.SPS.BizLayer.Commands.Client;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Util
 {

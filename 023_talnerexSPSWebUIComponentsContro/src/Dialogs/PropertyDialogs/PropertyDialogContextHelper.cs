@@ -1,6 +1,4 @@
 using Valnonex.BizLogic.Common;
-using Valnonex.Web.UI;
-using Valnonex.Web.UI.Controls;
 using System;
 using System.Web;
 using System.Web.UI;

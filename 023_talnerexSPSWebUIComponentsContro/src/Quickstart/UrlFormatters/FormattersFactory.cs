@@ -1,6 +1,5 @@
 #region Using Directives
 using System;
-using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart;
 #endregion
 

@@ -23,7 +23,6 @@ using Valnonex.Web.UI.Controls.Contexts;
 using talnerex.SPS.ApplicationController.General;
 using talnerex.SPS.BizLayer.Client.Tasks;
 using talnerex.SPS.BizLayer.Client.Tasks.Contexts;
-using talnerex.SPS.BizLayer.Common.Tasks;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;

@@ -26,8 +26,10 @@ namespace talnerex.SPS.WebUI.Components.Logic
             return true;
         }
 
-		public static void RegisterScriptFile(Page curPage, string fileUrl, bool isStartupScript)
+		public static void RegisterScriptFile(Page curPage, string fileUrl, bool isStartupScript = false, bool isVersioned = false)
 		{
+			if (isVersioned && !String.IsNullOrEmpty(fileUrl))
+				fileUrl += (fileUrl.Contains("?") ? "&" : "?") + "v=" + typeof(ScriptHelper).Assembly.GetName().Version;
 			RegisterScriptFile(curPage, fileUrl, isStartupScript, null, null);
 		}
 
@@ -72,7 +74,7 @@ namespace talnerex.SPS.WebUI.Components.Logic
 
 		public static string FormatScriptName(string scriptName)
 		{
-		    return Valnonex.Web.UI.Controls.Utility.ScriptHelper.FormatScriptName(scriptName);
+		    return String.IsNullOrEmpty(scriptName) ? scriptName : scriptName.Replace('\\', '/');
 		}
 
 		private static string PrepareScriptFileString(string[] resVariables, string[] resValues, string fileUrl)

@@ -1,0 +1,10 @@
+namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
+{
+    public enum BrowseObjSelectTransferMode
+    {
+        ClientArray,
+        ClientReturnValue,
+        ServerTicket,
+        Custom
+    }
+}

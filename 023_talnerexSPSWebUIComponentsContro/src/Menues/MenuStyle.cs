@@ -1,0 +1,8 @@
+namespace talnerex.SPS.WebUI.Components.Controls.Menues
+{
+    public enum MenuStyle
+    {
+        MainMenu,
+        SubMenu
+    }
+}

@@ -1,0 +1,9 @@
+namespace talnerex.SPS.WebUI.Components.Controls
+{
+    public enum TemplateLinkMode
+    {
+        AllLinks,
+        CustomLinkOnly,
+        ExcludePortalLinks
+    }
+}

@@ -1,0 +1,8 @@
+namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
+{
+    public enum ToolbarStyle
+    {
+        MainToolbar,
+        SubToolbar
+    }
+}

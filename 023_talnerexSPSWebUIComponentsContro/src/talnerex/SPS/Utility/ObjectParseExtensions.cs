@@ -1,0 +1,18 @@
+using System;
+
+namespace talnerex.SPS.Utility
+{
+    /// <summary>
+    /// ConvertHelper's parsing as extension methods on values (cells, cache entries, view state).
+    /// </summary>
+    public static class ObjectParseExtensions
+    {
+        public static int ParseInt(this object value, int defaultValue) => ConvertHelper.ParseInt(value, defaultValue);
+
+        public static Guid ParseGuid(this object value, Guid defaultValue) => ConvertHelper.ParseGuid(value, defaultValue);
+
+        public static string ParseString(this object value, string defaultValue) => ConvertHelper.ParseString(value, defaultValue);
+
+        public static bool ParseBool(this object value, bool defaultValue) => ConvertHelper.ParseBool(value, defaultValue);
+    }
+}

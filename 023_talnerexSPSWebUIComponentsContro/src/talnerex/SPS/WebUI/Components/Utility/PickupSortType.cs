@@ -1,0 +1,7 @@
+namespace talnerex.SPS.WebUI.Components.Utility
+{
+    public enum PickupSortType
+    {
+        DisplayString
+    }
+}
