@@ -10,7 +10,7 @@ namespace talnerex.SPS.Config.Tests
     public class EncryptionTests
     {
         [Theory]
-        [InlineData("pw")]
+        [InlineData("pass word")]
         [InlineData("x_____2020-01-31T14:05:09")]
         public void CryptographyKeyProtectorRoundTripsAndPassesPlainTextThrough(string value)
         {
