@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Web.UI;
-using talnerex.Portal.UI.Common;
 using talnerex.Portal.UI.Components;
-using RS = talnerex.SPS.Contracts.Reporting;
 
 namespace talnerex.Portal.UI
 {

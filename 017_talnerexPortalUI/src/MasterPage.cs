@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.Client.Catalog;
 using talnerex.Portal.UI.Components;
-using talnerex.Portal.UI.Resources;
 using talnerex.Portal.UI.UserControls;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.BizLayer.Client;

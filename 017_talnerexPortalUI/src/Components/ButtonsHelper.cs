@@ -51,12 +51,12 @@ namespace talnerex.Portal.UI.Components
                                                                 Guid recipient, 
                                                                 bool isDeciderView)
         {
-            var configSCatalog = GlobalConfiguration.GlobalConfigurationProvider.Instance.ServiceCatalogConfiguration;
+            var configSCatalog = talnerex.SPS.Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.ServiceCatalogConfiguration;
 
             // Withdraw appears only outside the decider view, while the order is in progress, for
             // its requestor or recipient, and only when the catalog configuration allows it.
             return   !isDeciderView && 
-                     orderState == OrderState.OG_sts_in_Progress && 
+                     orderState == OrderState.InProgress && 
                     (currentUser == requestor || currentUser == recipient) &&
                      configSCatalog.ShowWithdrawButton;
         }

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Web.UI;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using Valnonex.ServiceCatalog.Contracts.DataContracts;
 
 namespace talnerex.Portal.UI.Components
 {

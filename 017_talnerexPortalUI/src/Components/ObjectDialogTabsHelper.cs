@@ -9,7 +9,6 @@ using talnerex.Portal.UI.Utility;
 using talnerex.SPS.BizLayer.Common.ObjectDialogs;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
-using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs.TabControls;
 namespace talnerex.Portal.UI.Components
 {
     /// <summary>

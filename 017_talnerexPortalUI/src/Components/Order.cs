@@ -22,7 +22,7 @@ using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
 using ProgressChainItem = talnerex.SPS.Contracts.Portal.DataContracts.ProgressChainItem;
-using ProgressStep = Valnonex.Contracts.Platform.Progress.ProgressStep;
+using ProgressStep = Valnonex.Contracts.Common.ProgressStep;
 using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using BookingsResponseInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.BookingsResponseInfo;
 

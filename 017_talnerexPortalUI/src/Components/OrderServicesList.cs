@@ -15,7 +15,6 @@ using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.Extensions;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.Portal.UI.Components.DataTableConverters;
 

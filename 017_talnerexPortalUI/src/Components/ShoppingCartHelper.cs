@@ -7,6 +7,7 @@ using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;

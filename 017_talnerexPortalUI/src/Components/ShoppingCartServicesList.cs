@@ -12,7 +12,6 @@ using talnerex.Portal.UI.Components.DataTableConverters;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Security;
-using OnOrderAmountChangeArguments = talnerex.Portal.UI.Controls.OnOrderAmountChangeArguments;
 using UrlHelper = talnerex.Portal.UI.Utility.UrlHelper;
 
 namespace talnerex.Portal.UI.Components

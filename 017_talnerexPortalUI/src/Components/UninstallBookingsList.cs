@@ -14,21 +14,9 @@ using talnerex.Portal.Client;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using talnerex.SPS.Utility.Extensions;
 using System.Web;
 using System.Web.UI;
-using talnerex.Portal.Client.Common.Extensions;
-using TechSpecNodeStatus = talnerex.Portal.Client.Common.Constants.TechSpecNodeStatus;
-using SPSArticleClass = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.SPSArticleClass;
 using Valnonex.ServiceCatalog.Contracts;
-using ConfigurationDesignerXMLSpec = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.ConfigurationDesignerXMLSpec;
-using ConfigurationQualification = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.ConfigurationQualification;
-using SVCServiceBooking = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.SVCServiceBooking;
-using SVCServiceBookingState = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.SVCServiceBookingState;
-using UnitInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.UnitInfo;
-using PaymentInterval = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.PaymentInterval;
-using PaymentMethod = Valnonex.ServiceCatalog.Contracts.EntityInterfaces.PaymentMethod;
-using ItemsTreeInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.ItemsTreeInfo;
 
 namespace talnerex.Portal.UI.Components
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using talnerex.Portal.Client.Cache;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.WebUI.Resources;
-using Localization = talnerex.ServiceManager.Common.Resources.Localization;
 
 namespace talnerex.Portal.UI.Controls
 {

@@ -9,8 +9,6 @@ using System.Web.UI.HtmlControls;
 using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Pages.Catalog;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
-using talnerex.Portal.UI.PlaceHolders.Search.MyActiveORequests;
-using talnerex.Portal.UI.PlaceHolders.Search.MyServices;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;

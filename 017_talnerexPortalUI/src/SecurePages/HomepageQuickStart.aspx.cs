@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using talnerex.SPS.BizLayer.Common.Tabulators;
-using talnerex.SPS.BizLayer.Common.Navigation;
 using talnerex.SPS.Contracts;
 using talnerex.Portal.UI.Controls;
 using talnerex.SPS.Utility;

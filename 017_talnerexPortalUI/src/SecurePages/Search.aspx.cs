@@ -9,7 +9,6 @@ using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
 using talnerex.Portal.UI.Utility;
-using talnerex.SPS.Account.Management;
 
 namespace talnerex.Portal.UI.SecurePages
 {

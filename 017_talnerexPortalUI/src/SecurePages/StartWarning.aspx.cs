@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using talnerex.SPS.BizLayer.Common.Navigation;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.Security;
 

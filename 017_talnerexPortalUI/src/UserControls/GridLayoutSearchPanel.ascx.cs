@@ -7,9 +7,6 @@ using System.Web.UI.WebControls;
 
 using talnerex.Portal.UI;
 using talnerex.Portal.UI.Components;
-using talnerex.Portal.Client.Forms;
-using talnerex.Portal.Client.Forms.DataBinding;
-using talnerex.Portal.Client.Grid;
 using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Utility;
 
@@ -22,7 +19,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Utility;
 
-using ArgsInfo = talnerex.SPS.WebUI.Components.Utility.PickupItemsProvider.PickupProviderArgsInfo;
 
 namespace talnerex.Portal.UI.UserControls
 {

@@ -4,7 +4,6 @@ using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Config;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using talnerex.SPS.Utility.M42Accounts;
 using System;
 using System.Web;
 using System.Web.UI.HtmlControls;

@@ -1,7 +1,5 @@
 using System;
-using talnerex.Portal.Client.ServiceReference;
 using talnerex.SPS.DataLayer;
-using Client = talnerex.Portal.Client.ServiceReference;
 
 namespace talnerex.Portal.UI.Utility
 {

@@ -1,5 +1,3 @@
-using Valnonex.Contracts.Platform.PlatformContracts;
-using Valnonex.ServiceRepository.Contracts.RepositoryContracts;
 using System;
 using System.Data;
 using System.Linq;
@@ -8,7 +6,6 @@ using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.Portal.UI.ExtensioMethods;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using talnerex.SPS.Contracts.ServiceManagement.DataContracts;
 using talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Components.DataTableConverters

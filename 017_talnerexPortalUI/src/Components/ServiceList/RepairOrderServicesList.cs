@@ -6,8 +6,6 @@ namespace talnerex.Portal.UI.Components.ServiceList
 	using System.Resources;
 	using talnerex.Portal.Common;
 	using talnerex.Portal.Common.DataContracts;
-	using talnerex.Portal.Common.Resources;
-	using talnerex.Portal.UI.Shared.Resources;
 	using talnerex.SPS.DataLayer;
 
 	/// <summary>

@@ -23,7 +23,6 @@ using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Components.DataTableConverters;
 using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Utility;
-using talnerex.Portal.UI.WebControls;
 using talnerex.ServiceManager.Client;
 using talnerex.SPS.Config;
 using talnerex.SPS.Utility.GlobalConfiguration;
@@ -33,7 +32,6 @@ using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
-using talnerex.SPS.WebUI.Components.FieldControls;
 
 public class ServiceDetailsItems : DataBoundUserControl
 {

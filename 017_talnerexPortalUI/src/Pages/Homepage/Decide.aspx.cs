@@ -9,7 +9,6 @@ using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Components;
 using talnerex.SPS.Utility;
 using talnerex.Portal.UI.UserControls;
-using talnerex.Portal.UI.Components.Controls;
 
 namespace talnerex.Portal.UI.Pages.Homepage
 {

@@ -14,6 +14,7 @@ using talnerex.Portal.UI.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using talnerex.SPS.Contracts.Portal.DataContracts;
 
 namespace talnerex.Portal.UI.Pages.Homepage
 {

@@ -5,6 +5,7 @@ using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Controls;
 using Panel = talnerex.Portal.UI.Controls.Panel;
 using talnerex.Portal.UI.Pages.Workplace;
+using talnerex.Portal.UI.Pages.Workplace.UserControls;
 using talnerex.Portal.UI.UserControls;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.WebUI.Resources;

@@ -9,8 +9,6 @@ using re = talnerex.SPS.WebUI.Components.Controls.Reports;
 using q = talnerex.SPS.WebUI.Components.Controls.Quickstart;
 using urlformatter = talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;
 using Converter=System.Converter<talnerex.SPS.WebUI.Components.ReportingService2008.CatalogItem, talnerex.SPS.WebUI.Components.Controls.Quickstart.ContentItem>;
-using Predicate = System.Predicate<talnerex.SPS.WebUI.Components.Controls.Quickstart.ContentItem>;
-using Comparison = System.Comparison<talnerex.SPS.WebUI.Components.Controls.Quickstart.ContentItem>;
 using System.Web.UI.WebControls;
 
 namespace talnerex.Portal.UI.Pages.Homepage

@@ -7,7 +7,6 @@ using talnerex.SPS.DataLayer;
 using asqlHelper = talnerex.SPS.Utility.AsqlHelper;
 
 using talnerex.Portal.UI.Components;
-using talnerex.Portal.UI.Components.Controls;
 using talnerex.Portal.UI.Pages.Homepage.UserControls;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.WebUI.Resources;

@@ -1,8 +1,6 @@
 using System;
 using talnerex.Portal.UI.Utility;
-using talnerex.SPS.BizLayer.Common.Search;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.Exceptions;
 
 namespace talnerex.Portal.UI.Pages.Support
 {

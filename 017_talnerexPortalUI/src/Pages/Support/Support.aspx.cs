@@ -10,7 +10,6 @@ using talnerex.Portal.UI.UserControls;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.BizLayer.Client.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using talnerex.SPS.WebUI.Components.Utils;
 using GRM = talnerex.SPS.WebUI.Resources.GRM;
 
 namespace talnerex.Portal.UI.Pages.Support

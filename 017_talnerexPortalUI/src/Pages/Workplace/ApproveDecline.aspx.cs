@@ -1,24 +1,18 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Valnonex.ServiceManager.DataContracts.ServiceRequestCatalog;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
-using talnerex.Portal.Client;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Components;
-using talnerex.Portal.UI.ControlLibrary;
 using talnerex.Portal.UI.Pages;
-using talnerex.Portal.UI.Pages.ServiceManager;
-using talnerex.Portal.UI.Resources;
 using talnerex.Portal.UI.UserControls;
 using talnerex.Portal.UI.Utility;
 using talnerex.ServiceManager.Client;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.Storage;
 using talnerex.SPS.Utility;
 
 namespace talnerex.Portal.UI.Pages.Workplace

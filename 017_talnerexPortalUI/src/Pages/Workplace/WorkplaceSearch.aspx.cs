@@ -8,15 +8,12 @@ using talnerex.Portal.UI.GridTemplates;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.UI.Extensions;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.BizLayer.Common;
-using talnerex.SPS.Security.BizLayer.SecurityChannel;
-using talnerex.SPS.Client.Common;
-using talnerex.Security.PrincipalPermissions;
 
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using Valnonex.Contracts.Entities;
-using Valnonex.ServiceCatalog.Contracts.ServiceCatalogService;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Configuration;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Utility;
-using talnerex.SPS.DataLayer.Contracts;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using System.Web.UI.WebControls;
 #endregion

@@ -15,7 +15,6 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
-using Row = talnerex.SPS.Utility.Row;
 using Valnonex.Services.Client;
 using talnerex.Portal.Client.Common;
 

@@ -6,16 +6,15 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.UI.Utility;
-using ActionButton=talnerex.Portal.UI.Controls.ActionButton;
 using System.Data;
 using System.Collections.Specialized;
 using talnerex.Portal.Client.Common;
-using talnerex.Portal.Client.Common.BizLogic;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Pages.Workplace;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.Portal.UI.Components;
@@ -24,7 +23,6 @@ using ServiceTargetType=talnerex.SPS.Contracts.Portal.DataContracts.ServiceTarge
 using InstallationCharge=talnerex.SPS.Contracts.Portal.DataContracts.InstallationCharge;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
 using talnerex.Portal.UI.Components.ServiceList;
-using talnerex.Portal.Client.Common.DataContracts;
 
 namespace talnerex.Portal.UI.Pages.Catalog.UserControls
 {

@@ -7,7 +7,6 @@ using talnerex.SPS.BizLayer.Common.ObjectDialogs;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.Portal.UI.Utility;
-using talnerex.Portal.Client.Security;
 using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using talnerex.SPS.Utility;
 using talnerex.Portal.UI.Components;

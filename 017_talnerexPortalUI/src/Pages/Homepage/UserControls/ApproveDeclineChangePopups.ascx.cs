@@ -6,14 +6,12 @@ using Microsoft.JScript;
 using Ajax;
 using talnerex.Portal.UI.Utility;
 using talnerex.Portal.UI.Controls;
-using talnerex.Portal.UI.Global;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.Security;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Utility;
-using talnerex.Portal.UI.Pages.HumanResourceManagement.UserControls;
 
 namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 {

@@ -5,6 +5,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 
     using talnerex.Portal.UI.Components;
     using talnerex.Portal.UI.Pages.Workplace;
+    using talnerex.Portal.UI.Pages.Workplace.UserControls;
     using talnerex.Portal.UI.UserControls;
 
     public class DecideOrdersList : BaseUserControl

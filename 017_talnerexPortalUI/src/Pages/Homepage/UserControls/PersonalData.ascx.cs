@@ -11,6 +11,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
     using System.Web.UI.WebControls;
 
     using talnerex.Portal.UI.Controls;
+    using Panel = talnerex.Portal.UI.Controls.Panel;
     using talnerex.Portal.UI.Components;
     using talnerex.Portal.UI.Utility;
     using talnerex.Portal.Client.Common;

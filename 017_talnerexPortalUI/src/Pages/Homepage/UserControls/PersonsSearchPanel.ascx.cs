@@ -58,10 +58,10 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                 if (string.IsNullOrEmpty(InputStringforSearch) && string.IsNullOrEmpty(InputAlhpabetLetter))
                     return string.Empty;
 
-                string className = SearchManager.GetClassName(ContactType.Employee);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.Employee, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
+                string className = SearchManager.GetClassName(ContactType.Person);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.Person, ContactAttributeType.Text, UseGlobalColumnStorage);
 
-                var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.Employee, false);
+                var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.Person, false);
 
                 var optionalFields = GetOptionalFields(className, portalEmployeeFields, portalSettings);
 
@@ -77,7 +77,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                     return string.Empty;
 
                 string className = SearchManager.GetClassName(ContactType.BusinessContact);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessContact, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessContact, ContactAttributeType.Text, UseGlobalColumnStorage);
 
                 var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.BusinessContact, false);
 
@@ -95,7 +95,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                     return string.Empty;
 
                 string className = SearchManager.GetClassName(ContactType.BusinessPartner);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessPartner, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessPartner, ContactAttributeType.Text, UseGlobalColumnStorage);
 
                 var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.BusinessPartner, false);
 
@@ -138,7 +138,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 
         protected override void OnLoad(EventArgs e)
         {
-            chbEmployees.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.Employee);
+            chbEmployees.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.Person);
             chbBusContacts.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.BusinessContact);
             chbBusPartners.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.BusinessPartner);
             
@@ -166,7 +166,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 
         protected Dictionary<ContactType, string> GenerateComplexWhereExpression()
         {
-            if (chbEmployees.Checked) WhereDictionary.Add(ContactType.Employee, PersonsWhere);
+            if (chbEmployees.Checked) WhereDictionary.Add(ContactType.Person, PersonsWhere);
             if (chbBusContacts.Checked) WhereDictionary.Add(ContactType.BusinessContact, BusinessContactsWhere);
             if (chbBusPartners.Checked) WhereDictionary.Add(ContactType.BusinessPartner, BusinessPartnersWhere);
 

@@ -115,14 +115,14 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                     {
                         var className = field.Split(new[] {'.'}, StringSplitOptions.RemoveEmptyEntries).ToArray();
                        
-                        if (exactLocalizedField.Type == ContactAttributeType.ClassProperty)
+                        if (exactLocalizedField.Type == ContactAttributeType.Text)
                         {
                             additionalColumnsList.Add(className[0].Equals(mainClass)
                                 ? string.Format("{0} as {1}Ext", className[1], field.Replace(".", ""))
                                 : string.Format("T({0}).{1} as {2}Ext", className[0],
                                     className.Length == 2 ? className[1] : className[1]+"."+className[2], field.Replace(".", "")));
                         }
-                        else if (exactLocalizedField.Type == ContactAttributeType.Localized)
+                        else if (exactLocalizedField.Type == ContactAttributeType.Relation)
                         {
                             additionalColumnsList.Add(className[0].Equals(mainClass)
                                 ? string.Format("{0}[{1}] as {2}Ext", className[1],
@@ -142,7 +142,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                 additionalColumnsList.Add(string.Format("{0} as {1}", 
                     string.IsNullOrEmpty(portalSettings.Photo) ? "''" : portalSettings.Photo.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries)[1], "MainPhotoExt"));
                 additionalColumnsList.Add("ID as IDExt");
-                additionalColumnsList.Add(string.Format("{0} as GenderImageExt", whereExpressionByParam.Key == ContactType.Employee ? "Gender.Image" : "''"));
+                additionalColumnsList.Add(string.Format("{0} as GenderImageExt", whereExpressionByParam.Key == ContactType.Person ? "Gender.Image" : "''"));
 
 
                 var whereByDelegate = SearchManager.GetBasicWhereExpressionByEntryType(whereExpressionByParam.Key);

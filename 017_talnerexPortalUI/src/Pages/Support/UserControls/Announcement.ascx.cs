@@ -14,12 +14,11 @@ using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Components;
 using talnerex.ServiceManager.Client;
 
-using talnerex.SPS.BizLayer.Common.Journal;
 using talnerex.Portal.Client.Common;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {
-    public partial class Announcement : UserControls.DataBoundUserControl
+    public partial class Announcement : DataBoundUserControl
     {
         #region Private members
 

@@ -11,7 +11,7 @@ using talnerex.Portal.UI.Utility;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {
-    public partial class AnnouncementsList : UserControls.ListUserControl
+    public partial class AnnouncementsList : ListUserControl
     {
         protected PagedDataList announcementsItemsList;
 

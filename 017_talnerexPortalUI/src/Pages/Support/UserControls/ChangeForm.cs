@@ -19,7 +19,6 @@ using talnerex.ServiceManager.Client;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.EnterpriseApplicationBlocks.ObjectAccess.Services;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;

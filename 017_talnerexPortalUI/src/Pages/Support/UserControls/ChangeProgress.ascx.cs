@@ -12,7 +12,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
     using talnerex.SPS.DataLayer;
     using talnerex.SPS.Utility;
 
-    using Valnonex.Contracts.Platform.Progress;
+    using Valnonex.Contracts.Common;
     using Valnonex.Services.Client;
     using Valnonex.Contracts.ServiceManagement.ServiceContracts;
     using Valnonex.Web.UI.Controls;

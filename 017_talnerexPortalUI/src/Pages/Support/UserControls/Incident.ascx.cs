@@ -17,7 +17,6 @@ using talnerex.Portal.UI.Components;
 using talnerex.Portal.Common.DataContracts;
 
 using talnerex.ServiceManager.Client;
-using talnerex.SPS.BizLayer.Common.Journal;
 
 using Valnonex.Web.UI.Controls;
 
@@ -25,7 +24,7 @@ using Ajax;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {
-    public class Incident : UserControls.DataBoundUserControl
+    public class Incident : DataBoundUserControl
     {
         #region Private members
         private DataRow _dataSourceRow;

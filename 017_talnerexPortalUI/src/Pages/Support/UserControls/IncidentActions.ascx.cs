@@ -3,21 +3,17 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using Ajax;
-using Valnonex.Contracts.Platform.Operations;
 using Valnonex.Services.Client;
 using Microsoft.JScript;
 using talnerex.ServiceManager.Client;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components;
-using talnerex.Portal.UI.Bases;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Utility;
 using System.Web.UI.HtmlControls;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
-using Valnonex.ServiceCatalog.Contracts.DataContracts.Business;
-using Valnonex.Web.UI.Controls.TemplatesAndWizards;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {

@@ -9,14 +9,12 @@ using Valnonex.ServiceManager.BizLogic.Services;
 using Microsoft.JScript;
 using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.Templating;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using talnerex.SPS.WebUI.Components.Controls.UserControlBases;
 using talnerex.ServiceManager.Client;
 using talnerex.Portal.UI.UserControls;
 

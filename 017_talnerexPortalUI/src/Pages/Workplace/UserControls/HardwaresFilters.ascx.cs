@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.Client.Common;
-using talnerex.Portal.Client.Common.FilterObjects;
 using talnerex.Portal.UI.Controls;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;

@@ -4,6 +4,7 @@ using Valnonex.Contracts.Platform.Connector;
 using Valnonex.Contracts.Platform.General;
 using Valnonex.ServiceRepository.Contracts;
 using Valnonex.Services.Client;
+using Valnonex.Services.Workflow;
 using Microsoft.JScript;
 using System;
 using System.Collections.Generic;

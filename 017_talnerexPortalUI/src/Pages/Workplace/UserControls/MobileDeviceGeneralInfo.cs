@@ -4,7 +4,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.UI.Components;
-using talnerex.SPS.Contracts.Core;
 
 namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 {

@@ -8,7 +8,6 @@ using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Controls;
-using talnerex.SPS.Contracts.Core;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 

@@ -20,7 +20,6 @@ using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
-using Valnonex.BizLogic.Common.Common;
 
 namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 {

@@ -8,7 +8,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 
 		protected global::talnerex.Portal.UI.Controls.Panel OrderHeaderPanel;
 
-		protected global::talnerex.Portal.UI.Pages.Workplace.UserControls.OrderSummary orderSummary;
+		protected global::talnerex.Portal.UI.Pages.Workplace.OrderSummary orderSummary;
 
 		protected global::talnerex.Portal.UI.Controls.Panel OrderProgressPanel;
 

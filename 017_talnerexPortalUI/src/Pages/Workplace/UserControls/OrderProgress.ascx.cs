@@ -2,10 +2,6 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 {
     #region imports
 
-    using Valnonex.ServiceCatalog.Contracts.Definition.OrderingProcess;
-    using Valnonex.ServiceCatalog.Contracts.OrderManagement;
-    using Valnonex.ServiceCatalog.Contracts.OrderManagement.DataContracts;
-    using Valnonex.Services.Client.ViewServiceAvailability;
     using Valnonex.Web.UI.Controls;
     using System;
     using System.Collections.Generic;
@@ -14,18 +10,13 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
     using talnerex.Portal.Client;
-    using talnerex.Portal.Client.Services;
-    using talnerex.Portal.Client.Services.Model;
     using talnerex.Portal.Common.DataContracts;
     using talnerex.Portal.UI.Controls;
     using talnerex.Portal.UI.Utility;
     using talnerex.SPS.BizLayer.Client;
-    using talnerex.SPS.BizLayer.Client.OrderManagement;
-    using talnerex.SPS.Contracts.OrderManagement.DataContracts;
     using talnerex.SPS.Contracts.Portal.DataContracts;
     using talnerex.SPS.Licensing;
     using talnerex.SPS.Utility.GlobalConfiguration;
-    using talnerex.Webservices.BizLayer.DataContracts.Contracts.OrderManagement;
 
     #endregion
 

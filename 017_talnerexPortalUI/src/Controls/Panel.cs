@@ -1,0 +1,47 @@
+using System.Web.UI;
+using talnerex.SPS.WebUI.Resources;
+
+namespace talnerex.Portal.UI.Controls
+{
+    /// <summary>
+    /// Panel of the portal pages: a web panel with a header line above its content. The header is
+    /// HeaderText, or the resource HeaderTextResourceID read through GetPageString.
+    /// </summary>
+    public class Panel : System.Web.UI.WebControls.Panel
+    {
+        public string HeaderText
+        {
+            get { return ViewState["HeaderText"] as string ?? string.Empty; }
+            set { ViewState["HeaderText"] = value; }
+        }
+
+        public string HeaderTextResourceID
+        {
+            get { return ViewState["HeaderTextResourceID"] as string ?? string.Empty; }
+            set { ViewState["HeaderTextResourceID"] = value; }
+        }
+
+        /// <summary>
+        /// Localized string of this panel's resources.
+        /// </summary>
+        public virtual string GetPageString(string id)
+        {
+            return GRM.GetString(typeof(Panel), id);
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            // HeaderText set in code wins over the resource key.
+            string header = HeaderText.Length > 0 ? HeaderText
+                : (HeaderTextResourceID.Length > 0 ? GetPageString(HeaderTextResourceID) : string.Empty);
+            if (header.Length > 0)
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, "panelHeader");
+                writer.RenderBeginTag(HtmlTextWriterTag.Div);
+                writer.WriteEncodedText(header);
+                writer.RenderEndTag();
+            }
+            base.RenderContents(writer);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Web.UI;
+using talnerex.Portal.UI.Controls;
+using Xunit;
+
+namespace talnerex.Portal.UI.Tests
+{
+    public class DropDownMenuTests
+    {
+        [Theory]
+        [InlineData("de", "Deutsch")]
+        [InlineData("xx", null)]
+        public void PostBack_SelectsTheClickedEntryAndRaisesItemClick(string posted, string expectedText)
+        {
+            // Bound as the header navigation binds its languages.
+            var menu = new DropDownMenu();
+            menu.DataSource = new List<DropDownMenuItem> { new DropDownMenuItem("English", "en") { Selected = true }, new DropDownMenuItem("Deutsch", "de") };
+            menu.DataBind();
+            DropDownMenuEventArgs raised = null;
+            menu.ItemClick += (s, e) => raised = e;
+
+            ((IPostBackEventHandler)menu).RaisePostBackEvent(posted);
+
+            Assert.NotNull(raised);
+            Assert.Equal(expectedText, raised.Item == null ? null : raised.Item.Text);
+            Assert.Equal(expectedText == null, menu.Items[0].Selected);
+        }
+    }
+}
