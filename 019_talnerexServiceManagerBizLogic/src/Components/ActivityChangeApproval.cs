@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using talnerex.ServiceManager.BizLogic.Helpers;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;

@@ -1,9 +1,7 @@
-using talnerex.SPS.BizLayer.Activity;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Security;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Services.Workflow;
-using Valnonex.Services.Workflow.Contracts;
 using System;
 using System.Data;
 using System.Text;

@@ -12,7 +12,6 @@ using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Common;
 using ConvertHelper = Valnonex.Common.ConvertHelper;
 using Valnonex.Common.Html;
-using Valnonex.Common.Html.Helpers;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;

@@ -1,12 +1,10 @@
 using System;
 using System.Data;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
-using Valnonex.Contracts.Platform.Translation;
 using Valnonex.Common;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
 using EscalationCalculations = talnerex.ServiceManager.BizLogic.Components.EscalationCalculations;
-using Valnonex.DataLayer.Common.DataEngineSchema;
 using talnerex.ServiceManager.Common.DataContracts;
 namespace talnerex.ServiceManager.BizLogic.Components
 {

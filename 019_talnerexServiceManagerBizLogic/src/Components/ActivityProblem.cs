@@ -3,19 +3,14 @@ using System.Data;
 using System.Linq;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
-using Valnonex.Contracts.MasterData.DataContracts;
 using Valnonex.Contracts.Common;
 using ObjectDescriptor = talnerex.SPS.Contracts.ServiceManager.DataContracts.ObjectDescriptor;
-using Valnonex.Contracts.Platform.Translation;
 using Valnonex.Common;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Contracts.Platform.Journal;
 using talnerex.SPS.DataLayer;
 using Valnonex.Contracts.Platform;
-using Valnonex.DataLayer.Common.DataEngineSchema;
-using Valnonex.Config.Global;
 using talnerex.ServiceManager.Common.DataContracts;
-using talnerex.ServiceManager.Common.Computation;
 namespace talnerex.ServiceManager.BizLogic.Components
 {
     public class ActivityProblem : ActivityCommon

@@ -2,13 +2,11 @@ using System;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
-using Valnonex.Contracts.MasterData.DataContracts;
 using Valnonex.Common;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.Common;
 using ObjectDescriptor = talnerex.SPS.Contracts.ServiceManager.DataContracts.ObjectDescriptor;
-using Valnonex.Contracts.Platform.Translation;
 using talnerex.ServiceManager.Common.DataContracts;
 namespace talnerex.ServiceManager.BizLogic.Components
 {

@@ -6,7 +6,6 @@ using Valnonex.BizLogic.Common.Components;
 using Valnonex.Common;
 using Valnonex.Common.DomainModel;
 using Valnonex.Common.Html;
-using Valnonex.Common.Html.Helpers;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.Common;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
@@ -19,6 +18,7 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Security;
+using AddToSacChangeInfo = talnerex.SPS.Contracts.ServiceManager.DataContracts.AddToSacChangeInfo;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {

@@ -4,8 +4,6 @@ using System.IO;
 using System.Text;
 using Valnonex.Common.DomainModel.Adapter;
 using Valnonex.Common.FileSystem;
-using Valnonex.Configuration.Global;
-using Valnonex.Contracts.Platform.ConfigurationSettings;
 using Valnonex.Contracts.Platform.Data;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;

@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Security;
 using AutoMapper;
 using Valnonex.Common.DomainModel.Adapter;
-using Valnonex.Configuration.Global;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using Valnonex.Resources;

@@ -6,7 +6,6 @@ using System.Threading;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Common;
 using Valnonex.Common.Html;
-using Valnonex.Common.Html.Helpers;
 using Valnonex.Contracts.Platform;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.ServiceManagement;

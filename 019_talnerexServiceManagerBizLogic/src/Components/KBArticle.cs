@@ -1,12 +1,10 @@
 using System;
 using System.Reflection;
 using Valnonex.Common;
-using Valnonex.Common.Html.Helpers;
 using Valnonex.Resources;
 using talnerex.ServiceManager.BizLogic.Utility;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.BizLayer.Services.Events;
-using talnerex.SPS.Contracts.BizLayer.Extensions;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;

@@ -28,6 +28,7 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<IActivityService, ActivityService>();
             container.RegisterType<ISvmIncidentService, SvmIncidentService>();
             container.RegisterType<ICommonActivityService, CommonActivityService>();
+            container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IKBArticleService, talnerex.ServiceManager.BizLogic.Services.KBArticleService>();
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.

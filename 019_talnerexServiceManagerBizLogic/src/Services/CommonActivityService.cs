@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using talnerex.Contracts.ServiceManagement.Activity;
 using talnerex.ServiceManager.BizLogic.Components;
 using talnerex.ServiceManager.BizLogic.Utility;
-using talnerex.SPS.Configurator.Config.Constants;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.ServiceContracts;
-using talnerex.SPS.Contracts.ServiceManager.ServiceTypes;
 
 namespace talnerex.ServiceManager.BizLogic.Services
 {

@@ -13,6 +13,7 @@ using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.ServiceManager.BizLogic.Components;
 using talnerex.ServiceManager.Common;
 using Valnonex.Common;
+using AttachmentInfo = Valnonex.Contracts.Platform.AttachmentInfo;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.ServiceManager.BizLogic.Components.Notifications;
 using talnerex.ServiceManager.BizLogic.Utility;

@@ -9,7 +9,6 @@ using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 
 using talnerex.ServiceManager.BizLogic.Components;
 using talnerex.ServiceManager.Common.DataContracts;
-using talnerex.ServiceManager.Common.DataContracts.Ticket;
 using talnerex.ServiceManager.Common.Profiles;
 using talnerex.SPS.BizLayer.Services.Events;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;

@@ -78,6 +78,12 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         private Valnonex.Common.Result<int> _incidentUserResponseTimeOut;
         private Valnonex.Common.Result<int> _daysAllowedToReopenClosedTicket;
         private Valnonex.Common.Result<bool> _inheritTicketOwnershipFromInitiator;
+        private Valnonex.Common.Result<bool> _enableWorkspaces;
+        private Valnonex.Common.Result<bool> _noProgressActivitiesRemind;
+        private Valnonex.Common.Result<string> _noProgressRemindWhereStatusIn;
+        private Valnonex.Common.Result<int> _noProgressStartReminderDay;
+        private Valnonex.Common.Result<int> _noProgressRepeatNotificationCycle;
+        private Valnonex.Common.Result<int> _noProgressRemindEvery;
         private Valnonex.Common.Result<bool> _inheritTaskOwnershipFromInitiator;
         private Valnonex.Common.Result<bool> _ticketAndServiceRequestEnabled;
         private Valnonex.Common.Result<bool> _usePrefillAsset;
@@ -466,6 +472,54 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         }
 
         /// <summary>
+        /// Gets a value indicating whether tickets are kept in workspaces.
+        /// </summary>
+        public bool EnableWorkspaces
+        {
+            get { return _enableWorkspaces.Value; }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether responsibles are reminded of tickets without progress.
+        /// </summary>
+        public bool NoProgressActivitiesRemind
+        {
+            get { return _noProgressActivitiesRemind.Value; }
+        }
+
+        /// <summary>
+        /// Gets the status list (SQL IN list) of tickets for which responsibles are reminded.
+        /// </summary>
+        public string NoProgressRemindWhereStatusIn
+        {
+            get { return _noProgressRemindWhereStatusIn.Value; }
+        }
+
+        /// <summary>
+        /// Gets the number of days without change after which the first reminder is sent.
+        /// </summary>
+        public int NoProgressStartReminderDay
+        {
+            get { return _noProgressStartReminderDay.Value; }
+        }
+
+        /// <summary>
+        /// Gets the repeat cycle of reminders (2: every NoProgressRemindEvery days, 3: once).
+        /// </summary>
+        public int NoProgressRepeatNotificationCycle
+        {
+            get { return _noProgressRepeatNotificationCycle.Value; }
+        }
+
+        /// <summary>
+        /// Gets the number of days between two reminders.
+        /// </summary>
+        public int NoProgressRemindEvery
+        {
+            get { return _noProgressRemindEvery.Value; }
+        }
+
+        /// <summary>
         /// Gets a value indicating whether changed ownership of tasks should be inherited from initiator.
         /// </summary>
         /// <value>
@@ -617,6 +671,12 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                 // the setting is absent.
                 _inheritTicketOwnershipFromInitiator =
                     serviceDeskConfiguration.GetBoolean("InheritTicketOwnershipFromInitiator", true);
+                _enableWorkspaces = serviceDeskConfiguration.GetBoolean("EnableWorkspaces", false);
+                _noProgressActivitiesRemind = serviceDeskConfiguration.GetBoolean("NoProgressActivitiesRemind", false);
+                _noProgressRemindWhereStatusIn = serviceDeskConfiguration.GetString("NoProgressRemindWhereStatusIn", string.Empty);
+                _noProgressStartReminderDay = serviceDeskConfiguration.GetInt32("NoProgressStartReminderDay", 0);
+                _noProgressRepeatNotificationCycle = serviceDeskConfiguration.GetInt32("NoProgressRepeatNotificationCycle", 0);
+                _noProgressRemindEvery = serviceDeskConfiguration.GetInt32("NoProgressRemindEvery", 0);
                 _inheritTaskOwnershipFromInitiator =
                     serviceDeskConfiguration.GetBoolean("InheritTaskOwnershipFromInitiator", false);
                 _ticketAndServiceRequestEnabled =

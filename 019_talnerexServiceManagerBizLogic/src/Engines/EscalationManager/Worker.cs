@@ -7,7 +7,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 
 using Valnonex.Common;
-using Valnonex.Common.BLL;
 using Valnonex.Engines;
 using Valnonex.Resources;
 

@@ -18,6 +18,7 @@ using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Security;
+using Valnonex.ServiceRepository.Contracts.Components;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.Contracts.ServiceManager.ServiceContracts;

@@ -7,6 +7,8 @@ using Valnonex.Contracts.Common;
 using Valnonex.Persistence.Contracts;
 using talnerex.ServiceManager.Common.Profiles;
 using talnerex.SPS.Security;
+using AddToSacChangeInfo = talnerex.SPS.Contracts.ServiceManager.DataContracts.AddToSacChangeInfo;
+using Valnonex.ServiceRepository.Contracts.Components;
 using talnerex.ServiceManager.BizLogic.Components;
 
 namespace Valnonex.ServiceManager.BizLogic.Services
