@@ -3,8 +3,6 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.DataLayer;
 using Valnonex.Resources;
-using talnerex.Portal.BizLayer.Utility;
-using talnerex.SPS.Common.DataTypes;
 
 namespace talnerex.Portal.BizLayer.Components
 {

@@ -1,0 +1,12 @@
+namespace talnerex.Portal.Common.DataContracts
+{
+    /// <summary>
+    /// How a service's uninstallation or repair is provisioned, as set in the service
+    /// configuration; stored as int, 0 meaning not supported.
+    /// </summary>
+    public enum ServiceProvisioningMode
+    {
+        NotSupported = 0,
+        Automatic = 1
+    }
+}

@@ -1,0 +1,23 @@
+namespace talnerex.SPS.Contracts.Portal.DataContracts
+{
+    /// <summary>
+    /// Approval state of a booking, stored as int in the booking's ApprovalStatus column.
+    /// Several names the callers use stand for one state.
+    /// </summary>
+    public enum BookingApprovalStatus
+    {
+        None = 0,
+        Open = 1,
+        Pending = Open,
+        PendingApproval = Open,
+        NotDecided = Open,
+        InApproval = 2,
+        Approved = 3,
+        Declined = 4,
+        Denied = Declined,
+        NotApproved = Declined,
+        AllBookingsRejected = Declined,
+        Canceled = 5,
+        Cancelled = Canceled
+    }
+}
