@@ -8,6 +8,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.JScript;
+using Valnonex.Common.Html;
 using Valnonex.Web.UI.Controls.Utility;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Logic;

@@ -15,6 +15,9 @@ namespace Valnonex.Common.Html
         private static readonly Regex Tags = new Regex(@"<!--.*?-->|<[^>]*>", RegexOptions.Singleline);
         private static readonly Regex SpaceAroundNewLines = new Regex(@"[ \t]*\n[ \t]*");
         private static readonly Regex EmptyLines = new Regex(@"\n{3,}");
+        private static readonly Regex HtmlTag = new Regex(@"</?[a-zA-Z][a-zA-Z0-9]*(\s[^<>]*)?/?>");
+        private static readonly Regex AnchorStartTag = new Regex(@"<a\b([^>]*\bhref\s*=[^>]*?)(/?)>", RegexOptions.IgnoreCase);
+        private static readonly Regex TargetAttribute = new Regex(@"\btarget\s*=\s*(""[^""]*""|'[^']*'|[^\s>]+)", RegexOptions.IgnoreCase);
 
         public static string ConvertHtmlToPlainText(string html)
         {
@@ -31,6 +34,35 @@ namespace Valnonex.Common.Html
             text = SpaceAroundNewLines.Replace(text, "\n");
             text = EmptyLines.Replace(text, "\n\n");
             return text.Trim().Replace("\n", "\r\n");
+        }
+
+        /// <summary>
+        /// True when the text holds at least one HTML start or end tag (for example "&lt;p&gt;" or
+        /// "&lt;/b&gt;"); a lone "&lt;" or "a &lt; b &gt; c" is plain text.
+        /// </summary>
+        public static bool IsHtml(string text)
+        {
+            return !string.IsNullOrEmpty(text) && HtmlTag.IsMatch(text);
+        }
+
+        /// <summary>
+        /// Makes every link (anchor with href) open in a new window: an existing target is replaced
+        /// by target="_blank", otherwise the attribute is added.
+        /// </summary>
+        public static string AdjustAnchorsWithBlankTarget(string html)
+        {
+            if (string.IsNullOrEmpty(html))
+            {
+                return html;
+            }
+            return AnchorStartTag.Replace(html, m =>
+            {
+                string attributes = m.Groups[1].Value;
+                attributes = TargetAttribute.IsMatch(attributes)
+                    ? TargetAttribute.Replace(attributes, "target=\"_blank\"")
+                    : attributes.TrimEnd() + " target=\"_blank\"";
+                return "<a" + attributes + m.Groups[2].Value + ">";
+            });
         }
 
         public static string ConvertPlainTextToHtml(string text)

@@ -26,6 +26,7 @@ using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
 using talnerex.SPS.WebUI.Components.Utility;
 using talnerex.Portal.WebUI.Controls.CatalogControls;
+using CatalogInfo = talnerex.Portal.WebUI.Controls.CatalogControls.CatalogInfo;
 
 namespace talnerex.Portal.WebUI.Controls
 {

@@ -14,35 +14,19 @@ using talnerex.SPS.Licensing;
 
 using talnerex.Portal.Client;
 using talnerex.Portal.Common;
-using talnerex.Portal.WebUI.Contracts;
-using talnerex.Portal.WebUI.Controls.Grids;
-using talnerex.Portal.WebUI.Action;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.DataContracts.Design;
-using talnerex.Portal.Common.DataContracts.Client;
-using talnerex.Portal.Common.DataContracts.Functionality.Search;
-using talnerex.Portal.Common.DataContracts.Functionality.Accounts;
 
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Attributes;
 using talnerex.SPS.DataLayer.Schema;
-using talnerex.SPS.DataLayer.FragmentCaching;
-using talnerex.SPS.BizLayer.Client.Core.ProxyContextManager;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Client.Tasks;
 using talnerex.SPS.BizLayer.Client.Tasks.Contexts;
-using talnerex.SPS.BizLayer.Client.Tasks.Contexts.Framework.Scripting;
-using talnerex.SPS.BizLayer.Client.Tasks.Contexts.Framework.Scripting.AdHoc;
 
-using talnerex.SPS.WebUI.Components.AttributeControls;
 using talnerex.SPS.WebUI.Components.Controls;
-using talnerex.SPS.WebUI.Components.Controls.LocalizationControls;
 using talnerex.SPS.WebUI.Components.Controls.Search;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
 using talnerex.SPS.WebUI.Components.Forms;
-using talnerex.SPS.WebUI.Components.Utilities;
 using talnerex.SPS.WebUI.Resources;
-using talnerex.SPS.WebUI.Acknowledgement;
 using talnerex.SPS.WebUI.Objects;
 using Infragistics.WebUI.WebDataInput;
 

@@ -10,22 +10,16 @@ using System.Web.UI.WebControls;
 using System.ComponentModel;
 
 using talnerex.SPS.WebUI.Components.Controls;
-using LogHelper = talnerex.SPSInstrumentation.LogHelper;
 using talnerex.SPS.DataLayer.Schema;
 using System.Data.SqlClient;
 using System.Data;
 using talnerex.SPS.Contracts;
-using talnerex.SPS.WebUI.Components.Objects;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Components.Logic.UserProfile;
 using Valnonex.Web.UI.Controls;
-using Valnonex.Web.UI.Controls.GridViewControls;
-using Valnonex.Web.UI.Controls.Web.UI;
 using log4net;
-using talnerex.SPS.WebUI.Components.Controls.Grid;
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.SPS.WebUI.Components.Controls.Search;
-using talnerex.SPS.DataLayer.PersistentLayer;
 
 namespace talnerex.Portal.WebUI.Controls
 {

@@ -15,6 +15,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.WebUI.Resources;
 using W42UserProfileManager = Valnonex.BizLogic.Common.UserProfile.UserProfileManager;
+using ObjectDetailsHelper = talnerex.Portal.WebUI.Utility.ObjectDetailsHelper;
 
 namespace talnerex.Portal.WebUI.ObjectDetails
 {

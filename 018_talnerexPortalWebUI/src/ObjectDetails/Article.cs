@@ -8,7 +8,6 @@ using talnerex.SPS.BizLayer;
 using talnerex.SPS.BizLayer.ObjectDetails;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-using talnerex.SPS.WebUI.Controls;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.Portal.WebUI.ObjectDetails

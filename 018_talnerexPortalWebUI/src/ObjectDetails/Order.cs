@@ -11,6 +11,7 @@ using Valnonex.BizLogic.Common.UserProfile;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using ObjectDetailsHelper = talnerex.Portal.WebUI.Utility.ObjectDetailsHelper;
 
 
 namespace talnerex.Portal.WebUI.ObjectDetails

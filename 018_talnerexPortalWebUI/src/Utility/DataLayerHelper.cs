@@ -2,7 +2,7 @@ namespace talnerex.Portal.WebUI.Utility
 {
 	using System.Data;
 	using System.Data.SqlClient;
-	using talnerex.SPS.Config.Provider;
+	using static talnerex.SPS.Config.Provider;
 	using talnerex.SPS.DataLayer.Command;
 	using talnerex.SPS.DataLayer.Transaction;
 
@@ -25,8 +25,8 @@ namespace talnerex.Portal.WebUI.Utility
 			using (var trans = new SPSTransactionScope())
 			{
 				DirectDbCommand.FillDataSet(
-					command,
-					ds,
+					c => { c.CommandTimeout = command.CommandTimeout; c.CommandType = command.CommandType; c.CommandText = command.CommandText; },
+					ds, null,
 					-1,
 					0);
 

@@ -4,6 +4,7 @@ namespace talnerex.Portal.WebUI.Utility
 	using System.Text;
 	using talnerex.SPS.BizLayer.ObjectDetails;
 	using talnerex.SPS.Contracts.Portal.DataContracts;
+	using Valnonex.ServiceCatalog.Contracts.DataContracts;
 	using talnerex.SPS.Engines;
 	using talnerex.SPS.Utility;
 	using talnerex.SPS.WebUI.Resources;

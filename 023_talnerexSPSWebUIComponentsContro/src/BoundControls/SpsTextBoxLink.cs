@@ -231,7 +231,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                     // A display attribute that is itself a reference is shown through the
                     // referenced class's own DisplayExpression meta value, giving for example
                     // "Customer[Name]" when that meta value is "Name".
-                    if (dispAtr.RelationRole != AttributeRelationRole.NonRelated)
+                    if (dispAtr.RelationRole != AttributeRelationRole.NoRelation)
                         // related attribute, must use display epxression setting for related object
                         _displayAttributeExpression = string.Format("{0}[{1}]", DisplayAttribute, SPSDataEngineSchemaReader.ClassGetMetaInfo(dispAtr.ReferencedClassID, "DisplayExpression"));
                     else
@@ -276,9 +276,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             // Only non-relation attributes, or relation attributes where this class is the child
             // side of an N-1 or 0/1-1 relation, may be shown here; every other related-object
             // shape throws before any data is loaded.
-            if (atr.AttributeValueType == AttributeType.RelatedObject && (!(atr.RelationRole == AttributeRelationRole.RelatedChild
-                                                                            && (atr.RelationClass == ObjectRelationType.NTo1
-                                                                                || atr.RelationClass == ObjectRelationType.N01To1))))
+            if (atr.RelationRole != AttributeRelationRole.NoRelation && (!(atr.RelationRole == AttributeRelationRole.LeftSide
+                                                                            && (atr.RelationClass == ObjectRelationType.OneToMany
+                                                                                || atr.RelationClass == ObjectRelationType.ZeroOrOneToMany))))
             // trying to display or bind something else than an N-1 or 1-1 or 0,1-1 relation
             {
                 throw new Exception("Only a N-1, 1-1 or 0/1-1 relation can be displayed or changed using a TextBoxLink. Use a grid instead.");
@@ -293,7 +293,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             // The display expression is aliased to "Expr_" plus the control ID, which
             // GetDisplayColumnName returns; renaming one without the other leaves the text box
             // empty. Example: ID "Owner" yields column "Expr_Owner".
-            fragReq.Load(ColumnSelectOption.DataListGrid, displayExpr + " AS Expr_" + ID);
+            fragReq.Load(ColumnSelectOption.DataListGrid, displayExpr + " AS Expr_" + ID, null, 0, 0);
 
             // More than one row means the relation is really N-M, so it throws instead of silently
             // showing the first row.

@@ -299,8 +299,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 							GetDataType(schemaAttributeRelation));
 						// A checkbox is used when the relation attribute is BOOL or the layout
 						// forces BOOL.
-						if ((schemaAttributeRelation != null && schemaAttributeRelation.AttributeValueType == AttributeType.BOOL)
-							|| (!row.IsForcedTypeNull() && row.ForcedType == (int)AttributeType.BOOL))
+						if ((schemaAttributeRelation != null && schemaAttributeRelation.AttributeValueType == AttributeType.BoolType)
+							|| (!row.IsForcedTypeNull() && row.ForcedType == (int)AttributeType.BoolType))
 						{
 							column.Type = ColumnType.CheckBox;
 							column.CellStyle.VerticalAlign = VerticalAlign.Middle;
@@ -326,7 +326,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 						}
 						else
 						{
-							if (attributeBaseInfo.AttributeValueType == AttributeType.VOID)
+							if (attributeBaseInfo.AttributeValueType == AttributeType.VirtualRelationEnd)
 							{
 								throw new Exception(GRM.GetString("ErrorMessage14"));
 							}
@@ -337,9 +337,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 							SortIndicator sortIndicator = SortIndicator.Disabled;
 							// If the display column is an attribute and it is not of type void
 							// Then it can be sorted!
-							if (!(attributeBaseInfo.AttributeValueType == AttributeType.VARBINARY ||
-							      attributeBaseInfo.AttributeValueType == AttributeType.IMAGE ||
-							      attributeBaseInfo.AttributeValueType == AttributeType.VOID))
+							if (!(attributeBaseInfo.AttributeValueType == AttributeType.VarBinaryType ||
+							      attributeBaseInfo.AttributeValueType == AttributeType.BlobType ||
+							      attributeBaseInfo.AttributeValueType == AttributeType.VirtualRelationEnd))
 							{
 								sortIndicator = row.Sorting == 0 ? SortIndicator.None : (row.Sorting == 1 ? SortIndicator.Ascending : SortIndicator.Descending);
 							}
@@ -380,10 +380,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 							// and history blob columns qualify only when they are expression
 							// columns. Once it is set, later columns do not replace it.
 							if (DefaultOrderByAttribute == null
-							 && attributeBaseInfo.AttributeValueType != AttributeType.IMAGE
-							 && (attributeBaseInfo.AttributeValueType != AttributeType.VARBINARY || baseColumnName.StartsWith("Expression_"))
-							 && attributeBaseInfo.AttributeValueType != AttributeType.VOID
-							 && (attributeBaseInfo.AttributeValueType != AttributeType.X_HISTORYBLOB || baseColumnName.StartsWith("Expression_"))
+							 && attributeBaseInfo.AttributeValueType != AttributeType.BlobType
+							 && (attributeBaseInfo.AttributeValueType != AttributeType.VarBinaryType || baseColumnName.StartsWith("Expression_"))
+							 && attributeBaseInfo.AttributeValueType != AttributeType.VirtualRelationEnd
+							 && (attributeBaseInfo.AttributeValueType != AttributeType.TextType || baseColumnName.StartsWith("Expression_"))
 								)
 							{
 								DefaultOrderByAttribute = baseColumnName;
@@ -398,7 +398,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 				// column, and its localized name is used as the header when there is one.
 				foreach (SPSReaderAttribute attributeBaseInfo in SPSDataEngineSchemaReader.ClassAttributeCollection(classID))
 				{
-					if (attributeBaseInfo.AttributeValueType == AttributeType.VOID)
+					if (attributeBaseInfo.AttributeValueType == AttributeType.VirtualRelationEnd)
 					{
 						continue;
 					}
@@ -416,12 +416,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 					// column object --> using a integer type or a date type
 					if (DefaultOrderByAttribute == null
 					 && !String.IsNullOrEmpty(baseColumnName)
-					 && (attributeBaseInfo.AttributeValueType == AttributeType.INT
-					  || attributeBaseInfo.AttributeValueType == AttributeType.BIGINT
-					  || attributeBaseInfo.AttributeValueType == AttributeType.DOUBLE
-					  || attributeBaseInfo.AttributeValueType == AttributeType.FLOAT
-					  || attributeBaseInfo.AttributeValueType == AttributeType.FIXED
-					  || attributeBaseInfo.AttributeValueType == AttributeType.DATE)
+					 && (attributeBaseInfo.AttributeValueType == AttributeType.IntType
+					  || attributeBaseInfo.AttributeValueType == AttributeType.LongType
+					  || attributeBaseInfo.AttributeValueType == AttributeType.FloatType
+					  || attributeBaseInfo.AttributeValueType == AttributeType.FloatType
+					  || attributeBaseInfo.AttributeValueType == AttributeType.DecimalType
+					  || attributeBaseInfo.AttributeValueType == AttributeType.DateType)
 					 || baseColumnName.StartsWith("Expression_"))
 					{
 						DefaultOrderByAttribute = baseColumnName;
@@ -556,17 +556,17 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 				}
 				switch (schemaAttribute.AttributeValueType)
 				{
-					case AttributeType.BOOL:
+					case AttributeType.BoolType:
 						return "System.Boolean";
-					case AttributeType.DATE:
+					case AttributeType.DateType:
 						return "System.DateTime";
-					case AttributeType.FIXED:
+					case AttributeType.DecimalType:
 						return "System.Decimal";
-					case AttributeType.FLOAT:
+					case AttributeType.FloatType:
 						return "System.Single";
-					case AttributeType.INT:
+					case AttributeType.IntType:
 						return "System.Int32";
-					case AttributeType.BIGINT:
+					case AttributeType.LongType:
 						return "System.Int64";
 				}
 			}
@@ -702,7 +702,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 						format,
 						align,
 						GetDataType(schemaAttribute));
-					if (schemaAttribute.AttributeValueType == AttributeType.BOOL)
+					if (schemaAttribute.AttributeValueType == AttributeType.BoolType)
 					{
 						column.Type = ColumnType.CheckBox;
 						column.CellStyle.VerticalAlign = VerticalAlign.Middle;
@@ -720,7 +720,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 					// The class 'PSObject' has no attribute 'OBJECTID'.
 					return null;
 				}
-				if (schemaAttribute.AttributeValueType == AttributeType.VOID)
+				if (schemaAttribute.AttributeValueType == AttributeType.VirtualRelationEnd)
 				{
 					throw new Exception(GRM.GetString("ErrorMessage16"));
 				}
@@ -739,13 +739,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.FilterControls
 					GetDataType(schemaAttribute));
 				// Due to report issues we need to use the currency separator because
 				// its used by the engine.
-				if (schemaAttribute.AttributeValueType == AttributeType.FIXED &&
+				if (schemaAttribute.AttributeValueType == AttributeType.DecimalType &&
 					string.IsNullOrEmpty(format))
 				{
 					column.Format = "F2";
 				}
 
-				if (schemaAttribute.AttributeValueType == AttributeType.BOOL)
+				if (schemaAttribute.AttributeValueType == AttributeType.BoolType)
 				{
 					column.Type = ColumnType.CheckBox;
 					column.CellStyle.VerticalAlign = VerticalAlign.Middle;

@@ -11,7 +11,7 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.Instrumentation;
 using System.Globalization;
-using Settings = talnerex.SPS.Config.Provider.Settings;
+using static talnerex.SPS.Config.Provider;
 
 
 namespace talnerex.SPS.WebUI.Components.Controls.FilterControls

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Data;
 using System.Web;
-using talnerex.SPS.WebUI.Components.Controls.BoundControls.AjaxServices;
+using static talnerex.SPS.WebUI.Components.Controls.BoundControls.AjaxServices;
 using talnerex.SPS.DataLayer.Query;
 
 namespace talnerex.SPS.WebUI.Components.Controls.FilterControls

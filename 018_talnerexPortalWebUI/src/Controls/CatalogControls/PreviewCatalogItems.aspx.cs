@@ -13,7 +13,6 @@ using Valnonex.BizLogic.Common.UserProfile;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
-using talnerex.SPS.WebUI.Objects.SharedFunctions;
 
 namespace talnerex.Portal.WebUI.Controls.CatalogControls
 {

@@ -10,9 +10,7 @@ using Valnonex.Contracts.Platform.General;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.ServiceContracts;
 using talnerex.Portal.WebUI.DlgControls.ServiceCommon;
-using talnerex.SPS.BizLayer.Common.Persistance;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer;
@@ -22,6 +20,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
+using Provider = talnerex.SPS.Licensing.Provider;
 
 namespace talnerex.Portal.WebUI.DlgControls.Common
 {

@@ -7,7 +7,6 @@ namespace talnerex.Portal.WebUI.DlgControls.SVCApprovalTaskType
 	using talnerex.Portal.WebUI.Controls;
 	using talnerex.SPS.DataLayer;
 	using talnerex.SPS.DataLayer.DataReader;
-	using talnerex.SPS.Resources;
 	using talnerex.SPS.Utility;
 	using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 	using talnerex.SPS.WebUI.Components.Controls.DatePicker;

@@ -10,7 +10,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
-using talnerex.SPS.WebUI.Components.Controls.Grids.Infragistics;
 using Valnonex.Web.UI.Controls;
 
 namespace talnerex.Portal.WebUI.DlgControls.SVCServiceType

@@ -10,7 +10,6 @@ namespace talnerex.Portal.WebUI.DlgControls.SVCServiceType
 	using talnerex.Portal.Common.DataContracts;
 	using talnerex.SPS.DataLayer;
 	using talnerex.SPS.DataLayer.DataReader;
-	using talnerex.SPS.Resources;
 	using talnerex.SPS.Utility;
 	using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 	using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;

@@ -5,27 +5,20 @@ using System.Linq;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common;
-using talnerex.Portal.Common.CatalogConfigObjects;
 using talnerex.Portal.Common.Components;
-using talnerex.Portal.Common.DataAccess;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.DataExpressions;
-using talnerex.Portal.Common.Objects;
 using talnerex.Portal.Common.Utility;
 using talnerex.Portal.WebUI.DlgControls.Common;
-using talnerex.SPS.BizLayer.Services.DataAccess;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
-using talnerex.SPS.Contracts.Workflow.Objects;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
-using talnerex.SPS.DataLayer.OrganizationBase;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.Security;
-using talnerex.Portal.Common.Objects.CatalogConfig;
 
 namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 {

@@ -21,7 +21,6 @@ using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
-using talnerex.SPS.WebUI.Components.Logic.ContentGridColumnSorting;
 using talnerex.SPS.WebUI.Resources;
 using HttpSessionStateRequirement = Ajax.HttpSessionStateRequirement;
 

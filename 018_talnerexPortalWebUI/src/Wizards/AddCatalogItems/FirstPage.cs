@@ -13,7 +13,6 @@ using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.SPS.WebUI.Components.Controls.Search;
 using talnerex.SPS.Contracts;
 using talnerex.Portal.WebUI.Controls.CatalogControls;
-using talnerex.SPS.WebUI.Components.Controls.Webpart;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 

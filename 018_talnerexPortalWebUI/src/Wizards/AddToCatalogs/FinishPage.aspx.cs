@@ -2,11 +2,9 @@ using System;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.SPS.WebUI.Components.LayoutObjects;
 using talnerex.SPS.WebUI.Components.Controls;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
-using Valnonex.BizLogic.Common.Data;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 
 namespace talnerex.Portal.WebUI.Wizards.AddToCatalogs

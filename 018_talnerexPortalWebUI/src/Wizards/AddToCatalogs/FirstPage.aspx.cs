@@ -7,17 +7,13 @@ using Valnonex.Services.Client;
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
-using talnerex.SPS.WebUI.UI_Common;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.SPS.WebUI.Components.LayoutObjects;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.Utility;
 using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.SPS.Utility.DataObject;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Instrumentation;
-using Valnonex.Contracts.Platform.Security.DataContracts;
 
 namespace talnerex.Portal.WebUI.Wizards.AddToCatalogs
 {

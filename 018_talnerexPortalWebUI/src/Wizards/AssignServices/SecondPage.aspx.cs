@@ -12,7 +12,6 @@ using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
-using talnerex.SPS.WebUI.Components.Controls.LayoutControls.Command;
 using talnerex.SPS.WebUI.Components.Controls.Search;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;

@@ -10,15 +10,11 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
-using talnerex.SPS.DataLayer.DataWriter;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.Collections;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
-using talnerex.SPS.WebUI.Components.Controls.General;
-using talnerex.SPS.WebUI.Components.Controls.LayoutControls.Command;
 using talnerex.SPS.WebUI.Components.Forms;
 using Guid = System.Guid;
 

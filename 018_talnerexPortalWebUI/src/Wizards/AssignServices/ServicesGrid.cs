@@ -16,6 +16,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Config;
+using PageEventArgs = Infragistics.WebUI.UltraWebGrid.PageEventArgs;
 
 namespace talnerex.Portal.WebUI.Wizards.AssignServices
 {

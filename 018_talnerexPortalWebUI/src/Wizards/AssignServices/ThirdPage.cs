@@ -5,7 +5,6 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 	using talnerex.Portal.WebUI.Controls;
 	using talnerex.SPS.Contracts.Portal.DataContracts;
 	using talnerex.SPS.DataLayer;
-	using talnerex.SPS.DataLayer.DataWriter;
 	using talnerex.SPS.Utility;
 	using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 	using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.SPS.WebUI.Components.LayoutObjects;
 using Valnonex.Services.Client;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using talnerex.Portal.Client.Common;

@@ -5,7 +5,6 @@ using Valnonex.Services.Client;
 using talnerex.Portal.Client;
 using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.WebUtility;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;

@@ -5,12 +5,12 @@ using System.Web.UI.WebControls;
 using Infragistics.WebUI.UltraWebGrid;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.SPS.WebUI.Components.LayoutObjects;
 using talnerex.SPS.Utility;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.WebUI.Controls.CatalogControls;
 using talnerex.SPS.Security;
 using Valnonex.Services.Client;
+using PageEventArgs = Infragistics.WebUI.UltraWebGrid.PageEventArgs;
 
 namespace talnerex.Portal.WebUI.Wizards.CatalogPreview
 {

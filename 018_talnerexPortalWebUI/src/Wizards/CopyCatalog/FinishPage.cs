@@ -11,13 +11,10 @@ using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.Portal.Client;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-using talnerex.SPS.DataLayer.BRE;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
 using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
-using talnerex.SPS.Contracts.Portal.DataContracts.Platform;
-using talnerex.SPS.Contracts.Portal.DataContracts.Portfolio;
 
 namespace talnerex.Portal.WebUI.Wizards.CopyCatalog
 {

@@ -5,9 +5,7 @@ using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
 using talnerex.SPS.WebUI.Components.Controls.Toolbars;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.Portal.WebUI.DlgControls.Wizards.Decide;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
-using talnerex.SPS.Contracts.Portal.DataContracts.ServiceBooking;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.DataLayer;
 

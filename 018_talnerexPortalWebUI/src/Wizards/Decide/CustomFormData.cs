@@ -7,15 +7,12 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using talnerex.SPS.Contracts.Portal.DataContracts.Platform;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
-using talnerex.SPS.WebUI.Components.Controls.FormContents;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.Portal.WebUI.DlgControls.Wizards.Decide;
 
 namespace talnerex.Portal.WebUI.Wizards.Decide
 {

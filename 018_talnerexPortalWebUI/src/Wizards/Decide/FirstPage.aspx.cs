@@ -16,7 +16,6 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Attachments;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
-using talnerex.SPS.WebUI.Objects.Order;
 
 namespace talnerex.Portal.WebUI.Wizards.Decide
 {

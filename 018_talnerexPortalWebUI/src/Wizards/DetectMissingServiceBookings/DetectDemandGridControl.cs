@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 
 using talnerex.Portal.Common.Components;
-using talnerex.Portal.Common.WorkFlow;
-using talnerex.Portal.Common.WorkFlow.UI;
 using talnerex.SPS.Contracts.Portal;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.WebUI.Components.Controls;
@@ -14,9 +12,7 @@ using talnerex.SPS.WebUI.Resources;
 
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.Contracts.Identity;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Contracts.Authentication;
 using talnerex.Portal.Client;
 
 namespace talnerex.Portal.WebUI.Wizards.DetectMissingServiceBookings

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using talnerex.Portal.Common.Configuration;
-using talnerex.Portal.Common.DataLayer;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;

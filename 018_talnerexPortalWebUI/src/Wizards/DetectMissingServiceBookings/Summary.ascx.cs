@@ -2,8 +2,6 @@ using System;
 using System.Web.UI.WebControls;
 
 using talnerex.Portal.Common.Components;
-using talnerex.Portal.Common.WorkFlow;
-using talnerex.Portal.Common.WorkFlow.UI;
 using talnerex.SPS.Contracts.Portal;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Utility;

@@ -8,7 +8,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.WebUI.Components;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.DropDownLists;
-using talnerex.SPS.DataLayer.SchemaReader;
 
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.SPS.Utility;

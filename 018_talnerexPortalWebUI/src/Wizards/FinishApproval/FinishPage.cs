@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using talnerex.Portal.Client;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Client.Common;
-using talnerex.SPS.ComponentContainer;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using talnerex.Portal.Client;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.WebUtility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;

@@ -15,6 +15,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
+using BoundControls = talnerex.SPS.WebUI.Components.Controls.BoundControls;
 
 namespace talnerex.Portal.WebUI.Wizards.RebookServices
 {

@@ -15,7 +15,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using talnerex.SPS.WebUI.Objects.Navigation;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.Portal.WebUI.Wizards.UnassignServices

@@ -7,10 +7,8 @@ using System.Web;
 using Infragistics.WebUI.UltraWebTab;
 using talnerex.SPS.BizLayer.Common;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.v4lib;
 using talnerex.SPS.WebUI.Components.Controls.MsgExchange;
 using talnerex.SPS.WebUI.Components.Logic;
-using talnerex.SPS.WebUI.Components.Property;
 using Assembly = System.Reflection.Assembly;
 using Page = System.Web.UI.Page;
 
@@ -90,7 +88,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 
         protected override void OnPreRender(EventArgs e)
         {
-            RegisterScriptFile("/SPS/Controls/Dialogs/PropertyDialogs/DialogContent.js");
+            RegisterScriptFile("/SPS/Controls/Dialogs/PropertyDialogs/DialogContent.js", false);
 
             if (!string.IsNullOrEmpty(ContentSrc) && ContentContainer != null) {
                 // Src is written only when a content address is set. Otherwise the frame keeps

@@ -9,7 +9,7 @@ namespace talnerex.SPS.BizLayer.Common.Tabulators
     /// (class, types, filters), where it leads (url, referenced object) and how it is shown.
     /// </summary>
     [Serializable]
-    public class TabulatorInfo
+    public class TabulatorInfo : IComparable
     {
         public TabulatorInfo()
         {
@@ -85,5 +85,36 @@ namespace talnerex.SPS.BizLayer.Common.Tabulators
         public string FilterMediumDescription { get; set; }
 
         public string FilterLowDescription { get; set; }
+
+        /// <summary>Html shown by a static content tab (empty for other tabs).</summary>
+        public string StaticContent { get; set; }
+
+        public Guid WorkspaceID { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        /// <summary>Grid layout used for the list; Guid.Empty for the class default.</summary>
+        public Guid GridLayout { get; set; }
+
+        public string WhereClause { get; set; }
+
+        public string StructureWhereClause { get; set; }
+
+        public Guid DefaultStructureID { get; set; }
+
+        /// <summary>True when the list is loaded on opening, without a search.</summary>
+        public bool InitialLoad { get; set; }
+
+        public bool DisableDelete { get; set; }
+
+        public Guid DefaultObjectTypeID { get; set; }
+
+        public string AdditionalNewObjectParameters { get; set; }
+
+        /// <summary>Tabulators sort by their Sort value.</summary>
+        public int CompareTo(object obj)
+        {
+            return Sort.CompareTo(((TabulatorInfo)obj).Sort);
+        }
     }
 }
