@@ -31,7 +31,7 @@ namespace Valnonex.Common
         /// <param name="fieldName">Name of the fields</param>
         /// <param name="values">List of values</param>
         /// <returns>IN-Condition</returns>
-        public static string BuildInCondition(string fieldName, IEnumerable<Guid> values)
+        public static string BuildInCondition(this string fieldName, IEnumerable<Guid> values)
         {
             // The explicit type argument keeps the typed overload, so values are quoted as Guids
             // rather than matched as a plain IEnumerable.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using talnerex.Portal.UI.Components.Customizing;
 using talnerex.Portal.UI.Controls;
 
@@ -109,6 +110,53 @@ namespace talnerex.Portal.UI
          // Field values are joined with "##", so a value containing that sequence would split into
          // extra fields when read back.
          return string.Join("##", fields.ToArray());
+      }
+
+      /// <summary>
+      /// Adds the value of every text box, check box and list control below <paramref name="controls"/>
+      /// in control-tree order; DeSerializeControls reads them back in the same order.
+      /// </summary>
+      private void SerializeControls(ControlCollection controls, List<string> fields)
+      {
+         foreach (Control control in controls)
+         {
+            if (control is TextBox)
+               fields.Add(((TextBox)control).Text);
+            else if (control is CheckBox)
+               fields.Add(((CheckBox)control).Checked.ToString());
+            else if (control is ListControl)
+               fields.Add(((ListControl)control).SelectedValue);
+            else if (control.HasControls())
+               SerializeControls(control.Controls, fields);
+         }
+      }
+
+      protected virtual void DeSerializeControls(string controlString)
+      {
+         string[] fields = (controlString ?? string.Empty).Split(new[] { "##" }, StringSplitOptions.None);
+         int index = 0;
+         DeSerializeControls(this.Controls, fields, ref index);
+      }
+
+      private void DeSerializeControls(ControlCollection controls, string[] fields, ref int index)
+      {
+         foreach (Control control in controls)
+         {
+            if (index >= fields.Length)
+               return;
+            if (control is TextBox)
+               ((TextBox)control).Text = fields[index++];
+            else if (control is CheckBox)
+               ((CheckBox)control).Checked = StringsAreEqual(fields[index++], bool.TrueString);
+            else if (control is ListControl)
+            {
+               string value = fields[index++];
+               foreach (ListItem item in ((ListControl)control).Items)
+                  item.Selected = StringsAreEqual(item.Value, value);
+            }
+            else if (control.HasControls())
+               DeSerializeControls(control.Controls, fields, ref index);
+         }
       }
 
       protected virtual string SerializeData()

@@ -20,6 +20,8 @@ namespace talnerex.SPS.Utility
     {
         public static string HtmlEncode(this string value) => HtmlEncoder.HtmlEncode(value);
 
+        public static string JavaScriptStringEncode(this string value) => HtmlEncoder.JavaScriptStringEncode(value, false);
+
         public static string JavaScriptStringEncode(this string value, bool addDoubleQuotes) => HtmlEncoder.JavaScriptStringEncode(value, addDoubleQuotes);
     }
 }

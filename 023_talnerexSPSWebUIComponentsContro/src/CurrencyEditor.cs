@@ -16,9 +16,7 @@ using talnerex.SPS.Utility;
 using Valnonex.Web.UI.Controls.Utility;
 using Infragistics.WebUI.WebDataInput;
 
-using Valnonex.Web.UI.Controls.UIAutomation;
 using talnerex.SPS.ApplicationController;
-using Valnonex.Web.UI.Controls.Address;
 
 namespace talnerex.SPS.WebUI.Components.Controls
 {
@@ -306,7 +304,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
             // An empty code falls back to the configured default currency before rendering.
             if (string.IsNullOrEmpty(CurrencyCode))
             {
-                CurrencyCode = Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.DefaultCurrency.CurrencyCode;
+                CurrencyCode = talnerex.SPS.Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.DefaultCurrency.CurrencyCode;
             }
             _currencySymbolControl.InnerText = CurrencyCode.ToUpper();
             _currencyCodeField.Value = CurrencyCode.ToUpper();
@@ -386,7 +384,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
 
             // One clickable row per active currency; the symbol of the row matching the current
             // code is remembered.
-            foreach (var currency in Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.ActiveCurrencies)
+            foreach (var currency in talnerex.SPS.Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.ActiveCurrencies)
             {
                 HtmlTableRow tr = new HtmlTableRow();
                 _currencyDropDownContainer.Rows.Add(tr);

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using Valnonex.Web.AttachmentHandler;
 using talnerex.SPS.DatabaseFileStorage;
 using talnerex.SPS.DataLayer;
+using Valnonex.Web.AttachmentHandler;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
@@ -37,7 +37,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
                     string[] originalName = null;
                     if (FileName.Value != null && FileName.Value.Length > 0) originalName=FileName.Value.Split(new[] { ";;" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    string userName = DataReader.ClassReader.GetValue("SPSUserClassBase", SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID, SPSDataEngineSchemaReader.ClassGetMetaInfo("SPSUserClassBase", "DisplayExpression")).ToString();
+                    string userName = SPS.DataLayer.DataReader.ClassReader.GetValue("SPSUserClassBase", SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID, SPSDataEngineSchemaReader.ClassGetMetaInfo("SPSUserClassBase", "DisplayExpression")).ToString();
 
                     for (int i = 0; i < files.Length; i++)
                     {

@@ -138,6 +138,12 @@ namespace talnerex.SPS.Utility.Tests
                 Folders.Add(targetFolder);
                 return fileIds.Select(id => Tuple.Create(id, CopyId)).ToArray();
             }
+
+            public talnerex.SPS.DatabaseFileStorage.DatabaseFile[] ListFiles(string folder) => throw new NotSupportedException();
+            public talnerex.SPS.DatabaseFileStorage.DatabaseFile GetFileInfo(Guid fileId) => throw new NotSupportedException();
+            public talnerex.SPS.DatabaseFileStorage.DatabaseFile StoreFile(talnerex.SPS.DatabaseFileStorage.DatabaseFile fileInfo, Stream data) => throw new NotSupportedException();
+            public void UpdateFileInfo(talnerex.SPS.DatabaseFileStorage.DatabaseFile fileInfo) => throw new NotSupportedException();
+            public Stream ReadFileData(Guid fileId) => throw new NotSupportedException();
         }
 
         [Fact]

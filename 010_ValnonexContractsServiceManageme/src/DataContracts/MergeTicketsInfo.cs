@@ -46,5 +46,14 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
 
 		[DataMember]
 		public bool CopySolution { get; set; }
+
+		[DataMember]
+		public bool SetOla { get; set; }
+
+		/// <summary>
+		/// Leaves the workflows waiting on the merged tickets suspended when they are closed.
+		/// </summary>
+		[DataMember]
+		public bool DisableProceedWorkflow { get; set; }
 	}
 }

@@ -153,6 +153,12 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
     [DataMember]
     public Guid QueueProfile { get; set; }
 
+    [DataMember(IsRequired = false)]
+    public Guid? OLA { get; set; }
+
+    [DataMember]
+    public Guid[] Bookings { get; set; }
+
     #endregion
   }
 }

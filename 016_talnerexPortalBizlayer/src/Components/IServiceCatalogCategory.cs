@@ -9,5 +9,7 @@ namespace talnerex.Portal.BizLayer.Components
 	public interface IServiceCatalogCategory
 	{
 		CatalogCategoryResponse GetUserCategories(Guid userId);
+
+		CatalogCategoryResponse GetUserCategories(Guid userId, Guid portfolioId);
 	}
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.SPS.Utility.Diagnostics;
-using talnerex.SPS.Configuration.Log;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;

@@ -28,9 +28,14 @@ using Valnonex.Utility;
 
         public CatalogCategoryResponse GetUserCategories(Guid userId)
         {
+            return GetUserCategories(userId, Guid.Empty);
+        }
+
+        public CatalogCategoryResponse GetUserCategories(Guid userId, Guid portfolioId)
+        {
             bool isDisabledList = false;
             List<CatalogCategoryInfo> categories = BuildCategoriesTree(userId);
-            List<CatalogCategoryInfo> categoryWithServices = GetUserAvailableOrDisabledCategories(userId, Guid.Empty, out isDisabledList);
+            List<CatalogCategoryInfo> categoryWithServices = GetUserAvailableOrDisabledCategories(userId, portfolioId, out isDisabledList);
 
             List<CatalogCategoryInfo> availableCategories = null;
             // An empty list in normal mode means the user can order nothing, so the result is

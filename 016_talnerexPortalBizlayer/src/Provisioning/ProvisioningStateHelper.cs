@@ -6,6 +6,7 @@ using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.BizLayer.Objects;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.Command;
 using System;
 using System.Linq;

@@ -7,6 +7,7 @@ using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 
 namespace talnerex.Portal.BizLayer.Provisioning
 {

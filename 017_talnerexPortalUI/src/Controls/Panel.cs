@@ -22,6 +22,15 @@ namespace talnerex.Portal.UI.Controls
         }
 
         /// <summary>
+        /// Adds space below the header line (class "panelHeaderPadding" beside "panelHeader").
+        /// </summary>
+        public bool AddHeaderPadding
+        {
+            get { return ViewState["AddHeaderPadding"] is bool && (bool)ViewState["AddHeaderPadding"]; }
+            set { ViewState["AddHeaderPadding"] = value; }
+        }
+
+        /// <summary>
         /// Localized string of this panel's resources.
         /// </summary>
         public virtual string GetPageString(string id)
@@ -36,7 +45,7 @@ namespace talnerex.Portal.UI.Controls
                 : (HeaderTextResourceID.Length > 0 ? GetPageString(HeaderTextResourceID) : string.Empty);
             if (header.Length > 0)
             {
-                writer.AddAttribute(HtmlTextWriterAttribute.Class, "panelHeader");
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, AddHeaderPadding ? "panelHeader panelHeaderPadding" : "panelHeader");
                 writer.RenderBeginTag(HtmlTextWriterTag.Div);
                 writer.WriteEncodedText(header);
                 writer.RenderEndTag();

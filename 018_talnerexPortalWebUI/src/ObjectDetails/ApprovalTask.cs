@@ -1,6 +1,7 @@
 using Valnonex.BizLogic.Common.PickupHelper;
 using Valnonex.BizLogic.Common.UserProfile;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
 using System;
 using System.Collections.Generic;

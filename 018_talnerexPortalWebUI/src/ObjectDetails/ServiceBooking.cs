@@ -235,7 +235,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
         private DataRowCollection GetRelatedAdjustmentsTable()
         {
             SelfServiceOrderType orderType = (SelfServiceOrderType)ConvertHelper.ParseInt(
-                DataReader.ObjectReader.GetValue(PortalConsts.ServiceBookingTypeID, _objectId, "RelatedSVCServiceBookingClassBase.OrderType"),
+                talnerex.SPS.DataLayer.DataReader.ObjectReader.GetValue(PortalConsts.ServiceBookingTypeID, _objectId, "RelatedSVCServiceBookingClassBase.OrderType"),
                 0);
 
             // We need to see all adjustments so no state in select
@@ -336,7 +336,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
             dc.Where = string.Format(
                 "T(SPSCommonClassBase).State = {1} AND Bookings.[Expression-ObjectID]='{0}' AND NOT EXISTS(SUBQUERY([SchemaRelation-SVCApprovalTaskClassBase2SVCServiceBookingClassBase0] As AB, AB.ID, AB.ApprovedBookings = base.ID AND AB.ApprovedByTasks.[Expression-ObjectID] = '{0}'))", 
                 _objectId, 
-                (int)StateEnum.Closed);
+                (int)talnerex.SPS.Contracts.Portal.DataContracts.ApprovalTaskState.Closed);
 
             dc.SuppressSecurityColumns = true;
             dc.SuppressTypeIDHelperColumn = true;

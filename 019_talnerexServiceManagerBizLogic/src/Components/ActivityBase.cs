@@ -313,7 +313,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 allAssets.AddRange(idList);
             }
 
-            var activityId = DataReader.ObjectReader.GetValue(this.TypeId, this.ObjectId, "ID");
+            var activityId = ObjectReader.GetValue(this.TypeId, this.ObjectId, "ID");
             // The stored links are read only when the activity already exists and its ID reads
             // back as a Guid. For an unsaved object only the passed-in ids count.
             if (activityId is Guid)
@@ -500,9 +500,9 @@ namespace talnerex.ServiceManager.BizLogic.Components
             dataRow["State"] = this.ValidateState(state);
         }
 
-        protected ObjectRequest GetObjectRequestForOperation(string[][] data) => GetObjectRequestForOperation(this.TypeId, this.ObjectId, data);
+        protected ObjectRequest GetObjectRequestForOperation(params string[][] data) => GetObjectRequestForOperation(this.TypeId, this.ObjectId, data);
 
-        internal static ObjectRequest GetObjectRequestForOperation(Guid typeId, Guid objectId, string[][] data)
+        internal static ObjectRequest GetObjectRequestForOperation(Guid typeId, Guid objectId, params string[][] data)
         {
             // get following parameters to send an email
             string[][] mandatoryData =

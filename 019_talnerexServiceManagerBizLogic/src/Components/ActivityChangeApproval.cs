@@ -3,6 +3,8 @@ using System.Data;
 using System.Linq;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using talnerex.SPS.Contracts.ServiceManager.DataContracts;
+using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
 using Valnonex.BizLogic.Common.Journal;

@@ -19,6 +19,7 @@ using Valnonex.ServiceRepository.Contracts.Components;
 using talnerex.ServiceManager.BizLogic.Utility;
 using talnerex.ServiceManager.Common;
 using talnerex.ServiceManager.Common.DataContracts;
+using NotificationMode = talnerex.SPS.Contracts.ServiceManager.DataContracts.ActivityNotificationMode;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {
@@ -37,7 +38,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
         /// </summary>
         /// <param name="dataObject">The data object with the supplied data to calculate the points and the activity data object itself.</param>
         /// <param name="getEscalationDataFunc">The function to get data for escalation point calculation from the data object.</param>
-        private static void SetEscalationPoints(SPSObject dataObject, Func<SPSObject, (Guid? SLA, DateTime? StartDate, PausingPeriod[] PausingPeriods, string ReactionPointPropertyName, string SolutionPointPropertyName)> getEscalationDataFunc)
+        internal static void SetEscalationPoints(SPSObject dataObject, Func<SPSObject, (Guid? SLA, DateTime? StartDate, PausingPeriod[] PausingPeriods, string ReactionPointPropertyName, string SolutionPointPropertyName)> getEscalationDataFunc)
         {
             DataRow escalationRow = dataObject[SVMConst.CLASS_SPSActivityClassBase];
             var escalationData = getEscalationDataFunc(dataObject);
@@ -184,7 +185,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             // A comment on a closed ticket reopens it: the reminder is cleared, the state is set
             // to in progress and the close reason is removed.
-            if ((int)o[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_State] == GetActionStateValue(ActivityAction.Closed))
+            if ((int)o[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_State] == GetActionStateValue(ActivityAction.Close))
             {
                 o[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_ReminderDate] = DBNull.Value; // delete reminder
                 SetState(o, 202); // in progress

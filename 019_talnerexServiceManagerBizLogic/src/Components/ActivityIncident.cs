@@ -14,6 +14,8 @@ namespace talnerex.ServiceManager.BizLogic.Components
     /// </summary>
     public class ActivityIncident : ActivityTicketCommon
     {
+        public ActivityIncident() : this(Guid.Empty) { }
+
         public ActivityIncident(Guid objectId)
             : this(objectId, ActivityObjectType.Incident)
         { }
@@ -95,7 +97,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 Guid? newOLA = obj["SPSActivityClassBase"].Field<Guid?>("OLA");
                 // A new non-null OLA that differs from the old one causes a recalculation;
                 // otherwise, including when the OLA is cleared, the points are reset.
-                ActivityCommon.SetEscalationPoints(obj, (newOLA.HasValue && newOLA.Value != oldOLA) ? EscalationCalculations.Recalculation : EscalationCalculations.Reset);
+                ActivityCommon.SetEscalationPoints(obj, (newOLA.HasValue && newOLA.Value != oldOLA) ? EscalationPointCalculations.Recalculation : EscalationPointCalculations.Reset);
             }
             var inci = obj["SPSActivityClassIncident"];
             // A null value leaves the field untouched, while Guid.Empty clears it to DBNull; the

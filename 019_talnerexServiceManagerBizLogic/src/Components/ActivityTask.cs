@@ -26,6 +26,8 @@ namespace talnerex.ServiceManager.BizLogic.Components
     /// </summary>
     public class ActivityTask : ActivityCommon
     {
+        public ActivityTask() : this(Guid.Empty) { }
+
         public ActivityTask(Guid objectId)
             : base(objectId, ActivityObjectType.Task)
         {
@@ -219,6 +221,16 @@ namespace talnerex.ServiceManager.BizLogic.Components
             {
                 info.State = SPSTicketState.Accepted;
             }
+        }
+
+        /// <summary>
+        /// Makes the given activities active again: each is reopened (a paused one is unpaused on
+        /// the way); ids that are no activity are skipped.
+        /// </summary>
+        public void ReactivateActivities(Guid[] activityTypeIds, Guid[] activityIds)
+        {
+            for (int i = 0; i < activityIds.Length; i++)
+                ActivityFactory.GetTypedActivity(activityTypeIds[i], activityIds[i])?.Reopen();
         }
     }
 }

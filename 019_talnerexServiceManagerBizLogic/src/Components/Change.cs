@@ -19,6 +19,7 @@ using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Security;
 using AddToSacChangeInfo = talnerex.SPS.Contracts.ServiceManager.DataContracts.AddToSacChangeInfo;
+using HtmlSanitizer = talnerex.SPS.Utility.HtmlSanitizer;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {

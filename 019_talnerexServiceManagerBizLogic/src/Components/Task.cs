@@ -6,6 +6,7 @@ using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using talnerex.ServiceManager.Common.Profiles;
 using SPSDataContracts = talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using Valnonex.Common.Html;
+using TicketNotificationMode = talnerex.SPS.Contracts.ServiceManager.DataContracts.ActivityNotificationMode;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {

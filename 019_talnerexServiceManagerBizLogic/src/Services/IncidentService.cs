@@ -22,6 +22,7 @@ using Valnonex.BizLogic.Common.Journal;
 using Valnonex.ServiceRepository.Contracts;
 using Valnonex.BizLogic.Common.Contexts;
 using Valnonex.ServiceManager.Contracts.ServiceContracts;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 
 namespace talnerex.ServiceManager.BizLogic.Services
 {

@@ -154,7 +154,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
             {
                 // Relays the activity's event through this service's event, which is read when the
                 // event is raised, so later subscribers still receive it.
-                tac.ModifyingDataObjectEvent = (sender, args) =>
+                tac.ModifyingDataObjectEvent += (sender, args) =>
                 {
                     ModifyingDataObjectEvent?.Invoke(sender, args);
                 };

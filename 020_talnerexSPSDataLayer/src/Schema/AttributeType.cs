@@ -22,6 +22,7 @@ namespace talnerex.SPS.DataLayer.Schema
     StringTypeShort,
     Currency,
     CurrencyCode,
+    MultilingualSelectionListType,
 
     Unknown = 200
   }

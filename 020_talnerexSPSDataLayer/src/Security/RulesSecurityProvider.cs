@@ -26,27 +26,38 @@ namespace talnerex.SPS.DataLayer.Security
     /// <summary>
     /// AccessRights denies or grants Access
     /// </summary>
+    [Flags]
     public enum AccessRights
     {
         /// <summary>
+        /// No access bit (what the dialogs test the bits against)
+        /// </summary>
+        None = 0,
+
+        /// <summary>
         /// Grants Read Access for an Existing Right
         /// </summary>
-        Read,
+        Read = 1,
 
         /// <summary>
         /// Grants Write Access for an Existing Right (Read-Write Implicity implemented)
         /// </summary>
-        Write,
+        Write = Read | CanWrite,
 
         /// <summary>
         /// Denies any Access for an Existing Right
         /// </summary>
-        NoAccess,
+        NoAccess = 4,
 
         /// <summary>
         /// Undefined Access Right
         /// </summary>
-        Undefined
+        Undefined = 8,
+
+        /// <summary>
+        /// The write bit of Write
+        /// </summary>
+        CanWrite = 2
     }
 
     /// <summary>

@@ -10,5 +10,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         string SpsClass { get; }
 
         string SpsAttribute { get; }
+
+        /// <summary>The object the attribute is read from (null before the container binds it).</summary>
+        talnerex.SPS.DataLayer.SPSObject DataObject { get; }
     }
 }

@@ -58,7 +58,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
       string expression = null;
       // A relation-specific expression for this side wins; the referenced class's general
       // DisplayExpression is only the fallback when that is null or empty.
-      if (element.RelationRole == AttributeRelationRole.Left)
+      if (element.RelationRole == AttributeRelationRole.LeftSide)
         expression = element.GetRelationMetaInfo("DisplayExpressionLeft");
       else
         expression = element.GetRelationMetaInfo("DisplayExpressionRight");
@@ -82,18 +82,18 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
       {
         // Takes attributes that are relations other than 1:N or M:N, plus right-side N:1 or
         // undefined relations.
-        if (!((refAttribute.RelationRole == AttributeRelationRole.None)
-              || ((refAttribute.RelationClass != ObjectRelationType.C_1N) && (refAttribute.RelationClass != ObjectRelationType.M_N)))
-          || (refAttribute.RelationRole == AttributeRelationRole.Right && (refAttribute.RelationClass == ObjectRelationType.N_1 || refAttribute.RelationClass == ObjectRelationType.Undefined)))
+        if (!((refAttribute.RelationRole == AttributeRelationRole.NoRelation)
+              || ((refAttribute.RelationClass != ObjectRelationType.OneToMany) && (refAttribute.RelationClass != ObjectRelationType.ManyToMany)))
+          || (refAttribute.RelationRole == AttributeRelationRole.RightSide && (refAttribute.RelationClass == ObjectRelationType.NullOrOneToOne || refAttribute.RelationClass == ObjectRelationType.NoRelation)))
         {
           string displayExpression = null;
           // With pickup off no relation expression is read, so only the referenced class's
           // DisplayExpression can supply the column.
-          if (element.PickupAttribute != PickupAttribute.Off)
+          if (element.PickupAttribute != PickupAttribute.NoPickup)
           {
-              if (refAttribute.RelationRole == AttributeRelationRole.Left)
+              if (refAttribute.RelationRole == AttributeRelationRole.LeftSide)
                 displayExpression = refAttribute.GetRelationMetaInfo("DisplayExpressionLeft");
-              else if (refAttribute.RelationRole == AttributeRelationRole.Right)
+              else if (refAttribute.RelationRole == AttributeRelationRole.RightSide)
                 displayExpression = refAttribute.GetRelationMetaInfo("DisplayExpressionRight");
           }
 

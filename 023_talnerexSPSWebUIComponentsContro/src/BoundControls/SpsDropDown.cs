@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.WebUI.Components.Controls.BaseControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Util;

@@ -16,6 +16,7 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
     /// <summary>
     /// Text box bound to one attribute of the container's data object; it converts typed text to
@@ -826,7 +827,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
             ObjectClass objectClass = SPSDataEngineSchemaReader.ObjectClasses[schemaAttribute.BelongsToClassID];
             ObjectAttribute objectAttribute = objectClass.AttributeTable[schemaAttribute.Name];
 
-            return objectAttribute.LanguageDependent == LanguageDependent.Dependent;
+            return objectAttribute.LanguageDependent == LanguageDependent.Supported;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

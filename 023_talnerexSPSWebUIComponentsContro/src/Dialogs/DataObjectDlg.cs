@@ -20,7 +20,6 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
     using Valnonex.Web.UI.Controls;
     using Valnonex.Web.UI.Controls.Tasks;
     
-    using talnerex.SPS.Config.Config;
     using talnerex.SPS.Contracts;
     using talnerex.SPS.DataLayer;
 	using talnerex.SPS.DataLayer.Schema;
@@ -330,7 +329,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception ex1)
             {
-                Trace.WriteLine(_resource.GetTypeString("Error.RetrievingSession.Message") + ex1, "CONSOLE");
+                System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.RetrievingSession.Message") + ex1, "CONSOLE");
             }
 
             // A missing object is treated as an expired session, for example after a long pause
@@ -338,7 +337,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             if (obj == null)
             {
                 //Die Session ist abgelaufen => Auslöseurlsache: nach langem Timeout und Rücknavigation
-                Trace.WriteLine(_resource.GetTypeString("Error.sessionTimeOut.Message"), "CONSOLE");
+                System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.sessionTimeOut.Message"), "CONSOLE");
                 TransferError(_resource.GetTypeString("Error.TimeOut.Title"), "Console", _resource.GetTypeString("Error.TimeOut.Message"), new Exception(GRM.GetString("ErrorMessage67")));
             }
 
@@ -420,7 +419,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception exp)
             {
-                Trace.WriteLine(exp.ToString());
+                System.Diagnostics.Trace.WriteLine(exp.ToString());
                 // On a full page request the error is shown on an error page. In a callback it is
                 // rethrown so the client receives it.
                 if (!this.Page.IsCallback)
@@ -467,12 +466,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                     }
                     catch (SPSObjectLoadException ex3)
                     {
-                        Trace.WriteLine(ex3.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex3.ToString());
                         throw;
                     }
                     catch (SPSSecurityException ex3)
                     {
-                        Trace.WriteLine(ex3.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex3.ToString());
 
                         if (!this.Page.IsCallback)
 						TransferError(_resource.GetTypeString("Text290"), _resource.GetTypeString("Text291"), _resource.GetTypeString("Text292"), ex3);
@@ -481,7 +480,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                     }
                     catch (Exception ex2)
                     {
-                        Trace.WriteLine(ex2.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex2.ToString());
 
                         if (!this.Page.IsCallback)
 						TransferError(_resource.GetTypeString("Text293"), _resource.GetTypeString("Text294"), _resource.GetTypeString("Text295"), ex2);
@@ -566,7 +565,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (SPSSecurityException ex)
             {
-                Trace.WriteLine(ex.ToString());
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
 
                 if (!this.Page.IsCallback)
 				TransferError(_resource.GetTypeString("Text296"), _resource.GetTypeString("Text297"), _resource.GetTypeString("Text298"), ex);
@@ -669,7 +668,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 			}
 			catch(SPSSecurityException exp)
 			{
-				Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
+				System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
 				updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                     RegisterStartupAlert(exp);
@@ -692,7 +691,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception exp)
 			{	
-				Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
+				System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
 				updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                     RegisterStartupAlert(exp, exp is DataValidationException);
@@ -768,7 +767,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (SPSSecurityException exp)
             {
-                Trace.WriteLine(exp.ToString());
+                System.Diagnostics.Trace.WriteLine(exp.ToString());
                 updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                     RegisterStartupAlert(exp);
@@ -778,7 +777,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception exp)
             {
-                Trace.WriteLine(exp.ToString());
+                System.Diagnostics.Trace.WriteLine(exp.ToString());
                 updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                     RegisterStartupAlert(exp);
@@ -910,7 +909,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 				// The message is JavaScript-encoded because it is placed inside a quoted script
 				// string.
 				Page.ClientScript.RegisterClientScriptBlock(GetType(), "g_ValidationError", String.Format("var g_ValidationError = '{0}';", HttpUtility.JavaScriptStringEncode(ex.Message)), true);
-				Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + ex, "CONSOLE");
+				System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + ex, "CONSOLE");
 				updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                 RegisterStartupAlert(ex);
@@ -955,7 +954,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 			}
 			catch(SPSSecurityException exp)
 			{
-				Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
+				System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
 				updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
 				RegisterStartupAlert(exp);
@@ -978,7 +977,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception exp)
 			{	
-				Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
+				System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.SaveObjectFailed.Message") + exp, "CONSOLE");
 				updateDataResult = UpdateDataResult.Failed;
                 
 				if (!this.Page.IsCallback)
@@ -1092,7 +1091,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 				}
 				catch(Exception exp)
 				{
-					Trace.WriteLine(exp.ToString());
+					System.Diagnostics.Trace.WriteLine(exp.ToString());
 					throw new Exception(GRM.GetString("ErrorMessage18"), exp);
 				}
 			}
@@ -1274,7 +1273,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 				}
 				catch(Exception exp)
 				{
-                    Trace.WriteLine(exp.ToString());
+                    System.Diagnostics.Trace.WriteLine(exp.ToString());
 					// Event errors are shown as an alert on full page requests and rethrown in
 					// callbacks so the calling page can display them.
 					if (!this.Page.IsCallback)

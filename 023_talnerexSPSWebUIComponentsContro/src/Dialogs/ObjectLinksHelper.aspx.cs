@@ -6,23 +6,11 @@ using log4net;
 
 using talnerex.SPS.Instrumentation;
 
-using talnerex.SPS.BizLayer.LinkedObject;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Forms;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 {
-	/// <summary>
-	/// Raised when a linked object cannot be loaded; it carries only a message.
-	/// </summary>
-	public class SPSObjectLoadException : System.ApplicationException
-	{
-		public SPSObjectLoadException(string message) : base(message)
-		{
-
-		}
-	}
-
 	/// <summary>
 	/// Opens linked objects from the ObjLinks and ObjectTypeID query values, then redirects to a
 	/// search page or a property dialog.

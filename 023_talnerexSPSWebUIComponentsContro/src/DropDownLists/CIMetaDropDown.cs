@@ -1,6 +1,5 @@
 using System;
 using System.Web.UI.WebControls;
-using talnerex.SPS.Contracts.Administration;
 using talnerex.SPS.WebUI.Components.Utility;
 
 namespace talnerex.SPS.WebUI.Components.Controls.DropDownLists

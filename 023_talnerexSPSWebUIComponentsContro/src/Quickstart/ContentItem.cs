@@ -3,7 +3,6 @@ using log4net;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.BizLayer.Client.Tabulators;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.Security.Exceptions;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;
 using talnerex.SPS.Utility;
 

@@ -1,9 +1,7 @@
 #region Using Directives
 using System;
 using System.Web;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using talnerex.SPS.BizLayer.Common;
-using Valnonex.ReportingServices.Services.MappingSchema;
 using talnerex.SPS.WebUI.Components.Controls.Reports;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;

@@ -11,8 +11,6 @@ using System.Web;
 using System.Xml.Serialization;
 using System.Net;
 using log4net;
-using talnerex.SPS.BizLayer.Services.Security;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using talnerex.SPS.Config;
 using talnerex.SPS.BizLayer.Services;
 using talnerex.SPS.Utility;

@@ -7,8 +7,6 @@ using System.Net;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
-using Valnonex.ReportingServices.Services;
-using Valnonex.ReportingServices.Services.MappingSchema;
 using Valnonex.Web.UI.Controls.Utility;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer;
@@ -17,7 +15,6 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using ReportParameter = Microsoft.Reporting.WebForms.ReportParameter;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Reports

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Infragistics.WebUI.UltraWebNavigator;
 using talnerex.SPS.WebUI.Components.Controls.Menues;
-using talnerex.SPS.WebUI.Components.Controls.OrgChart;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.WebUI.Components.Controls.Toolbars;

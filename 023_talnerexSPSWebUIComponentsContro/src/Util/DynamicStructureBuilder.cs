@@ -5,7 +5,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Util {
 	/// <summary>
 	/// Helper, used for building dymanic (decelared in tables "SPSClassDynamicstructure" and "SPSClassDynamicstructureevent") tree structure navigator.
 	/// </summary>
-	public class DynamicStructureBuilder {
+	public class DynamicStructureBuilder : talnerex.SPS.WebUI.Components.Controls.BoundControls.IDynamicStructureTreeBuilder {
 		private string _nodeNameExpression;
 		private string _parentExpression;
 		private System.Guid _spsClassIDStruct;

@@ -5,17 +5,11 @@ using System.Data;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Client.Tasks;
 using talnerex.SPS.WebUI.Resources;
-using talnerex.SPS.BizLayer.Services.Objects;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.BizLayer.Services.Listener;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.Utility;
 using talnerex.SPS.BizLayer.Client.Tasks.Contexts;
-using talnerex.SPS.BizLayer.Client.Common;
-using talnerex.SPS.BizLayer.Exceptions;
-using talnerex.SPS.BizLayer.Services.Tracing;
-using talnerex.SPS.BizLayer.Services.Objects.Base;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.SPS.BizLayer.Services.Events;
 using talnerex.SPS.BizLayer.Objects;
@@ -549,11 +543,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Wizards
 
 		public T GetSessionData<T>(string key)
 		{
-			return Controls.Dialogs.SessionDataContainerHelper.GetSessionData<T>(ObjectSessionID, key);
+			return Dialogs.SessionDataContainerHelper.GetSessionData<T>(ObjectSessionID, key);
 		} 
 		public T SetSessionData<T>(string key, T sessionData)
 		{
-			return Controls.Dialogs.SessionDataContainerHelper.SetSessionData<T>(ObjectSessionID, key, sessionData);
+			return Dialogs.SessionDataContainerHelper.SetSessionData<T>(ObjectSessionID, key, sessionData);
 		}
 
 		public Guid ObjectSessionID

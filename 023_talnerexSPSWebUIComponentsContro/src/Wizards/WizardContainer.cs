@@ -2,14 +2,10 @@ using System;
 
 
 using talnerex.SPS.Security;
+using talnerex.SPS.WebUI.Components.Controls.Feedback;
 using talnerex.SPS.WebUI.Components.Forms;
 using talnerex.SPS.WebUI.Components.Logic;
-using talnerex.SPS.BizLayer.Objects.Security;
 using talnerex.SPS.BizLayer.Services.Events;
-using talnerex.SPS.BizLayer.Services.Objects.Base;
-using talnerex.SPS.BizLayer.Services.Security.Permissions;
-using talnerex.SPS.BizLayer.Services.Tracing;
-using talnerex.SPS.BizLayer.Services.Security.Licensing;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Wizards
 {

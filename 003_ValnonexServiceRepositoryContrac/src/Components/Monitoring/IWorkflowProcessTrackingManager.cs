@@ -18,7 +18,10 @@ namespace Valnonex.ServiceRepository.Contracts.Components.Monitoring
 		[EnumMember]
 		Related = 2,
 		[EnumMember]
-		Child = 3
+		Child = 3,
+		// The object a process was started for.
+		Initial = Root,
+		Object = Root
 	}
 
 	/// <summary>

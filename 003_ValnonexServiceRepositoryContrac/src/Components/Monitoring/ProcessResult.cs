@@ -8,6 +8,13 @@ namespace Valnonex.ServiceRepository.Contracts.Components.Monitoring
 		Success = 0,
 		Error = 1,
 		Terminate = 2,
-		Cancel = 3
+		Cancel = 3,
+		Successful = Success,
+		Unsuccessful = Error,
+		Aborted = Terminate,
+		Rejected = Cancel,
+		NotStarted = 4,
+		Rework = 5,
+		Undefined = 6
 	}
 }

@@ -52,7 +52,7 @@ public class ServiceBaseUserControl : PropertyDialogUserControlEx
             ew = (ServiceCustomData)GetCustomData( "PortalDisplayCustomData" );
         }
 
-        Utility.RegisterTypeForAjax(typeof(ServiceBaseUserControl), Page);
+        Ajax.Utility.RegisterTypeForAjax(typeof(ServiceBaseUserControl), Page);
 
         if( !Page.ClientScript.IsClientScriptBlockRegistered( "RefreshProvisioningScript" ) )
         {

@@ -429,7 +429,7 @@ namespace talnerex.Portal.WebUI.Wizards.RebookServices
 		#endregion
 		protected override void OnPreRender(EventArgs e)
 		{
-			Utility.RegisterTypeForAjax(typeof (FirstPage), Page);
+			Ajax.Utility.RegisterTypeForAjax(typeof (FirstPage), Page);
 			
 			base.OnPreRender(e);
 			

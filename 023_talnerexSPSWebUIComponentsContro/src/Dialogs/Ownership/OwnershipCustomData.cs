@@ -1,23 +1,14 @@
 using System;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Filter;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Utility;
-using talnerex.SPS.DataLayer.Exceptions;
-using talnerex.SPS.WebUI.Components.Util;
-using talnerex.SPS.WebUI.Communication;
-using talnerex.SPS.WebUI.Resources.Util;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.BizLayer;
-using talnerex.SPS.DataLayer.SPSSchema;
-using talnerex.SPS.DataLayer.Attachment;
 using talnerex.SPS.BizLayer.Objects;
 using talnerex.SPS.DataLayer.Security;
-using talnerex.SPS.DataLayer.Attachment.Extract;
 using System.Data.SqlClient;
 using talnerex.SPS.History;
 using talnerex.SPS.DataLayer.Schema;
-using talnerex.SPS.DataLayer.Common;
 using talnerex.SPS.Security;
 
 

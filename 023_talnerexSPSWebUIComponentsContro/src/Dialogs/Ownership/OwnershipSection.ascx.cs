@@ -9,8 +9,6 @@ using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.SPS.BizLayer.Objects;
 using talnerex.SPS.BizLayer.Client;
-using talnerex.SPS.BizLayer.Common.DataLayerClient;
-using talnerex.SPS.BizLayer.Common.DataBaseObject;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.Ownership

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 
 using talnerex.SPS.BizLayer.Client.Tabulators;
 using talnerex.SPS.BizLayer.Common.Tabulators;
-using talnerex.SPS.BizLayer.Common.WizardDefinition;
 using talnerex.SPS.BizLayer.Utility;
 using talnerex.SPS.WebUI.Components.Forms;
 using talnerex.SPS.WebUI.Resources;

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
-using talnerex.SPS.WebUI.Components.Controls.Dialogs.Logic.Localization;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.Mediators.ProxyPropertyDialog;
 using talnerex.SPS.WebUI.Resources;
 using Infragistics.WebUI.UltraWebToolbar;

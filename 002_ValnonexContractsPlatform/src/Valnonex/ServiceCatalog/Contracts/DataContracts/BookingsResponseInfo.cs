@@ -13,5 +13,20 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
 
         [DataMember]
         public OrderCostsInfo InstallCosts { get; set; }
+
+        [DataMember]
+        public OrderCostsInfo UninstallCosts { get; set; }
+
+        [DataMember]
+        public OrderCostsInfo RepairCosts { get; set; }
+
+        [DataMember]
+        public OrderCostsInfo RebookCosts { get; set; }
+
+        /// <summary>
+        /// Count of all bookings the request matches (the page holds at most PageSize of them).
+        /// </summary>
+        [DataMember]
+        public int TotalCount { get; set; }
     }
 }

@@ -12,6 +12,9 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
         [DataMember]
         public string CurrencyCode { get; set; }
 
+        [DataMember]
+        public string CurrencySymbol { get; set; }
+
         /// <summary>
         /// False when some amounts could not be converted into CurrencyCode (no exchange rate).
         /// </summary>

@@ -5,5 +5,14 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
     /// </summary>
     public enum OrderType
     {
+        Unknown = 0,
+        NewOrder = Unknown,
+        Installation = 1,
+        Unstallation = 2,
+        Uninstall = Unstallation,
+        Uninstallation = Unstallation,
+        Repair = 3,
+        Rebook = 4,
+        FaultyInstallation = Rebook
     }
 }

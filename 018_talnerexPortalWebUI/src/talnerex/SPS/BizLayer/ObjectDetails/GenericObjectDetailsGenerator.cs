@@ -42,6 +42,12 @@ namespace talnerex.SPS.BizLayer.ObjectDetails
             get { return true; }
         }
 
+        /// <summary>
+        /// When set, the workflow process instances that name this object as a related object are
+        /// counted and listed as one more relation ("WorkflowProcesses").
+        /// </summary>
+        protected bool ShowRelatedWorkflowProcesses { get; set; }
+
         public virtual ObjectDetailsResult Generate()
         {
             ObjectDetailsResult result = new ObjectDetailsResult();
@@ -70,7 +76,7 @@ namespace talnerex.SPS.BizLayer.ObjectDetails
                 result.CostCenter = ConvertHelper.ParseString(RequestResult["DetailsCostCenter"], string.Empty);
             }
 
-            List<ObjectRelationDescriptor> relations = GetRelationDescriptors();
+            List<ObjectRelationDescriptor> relations = GetAllRelationDescriptors();
             if (relations != null)
             {
                 foreach (ObjectRelationDescriptor relation in relations)
@@ -89,7 +95,7 @@ namespace talnerex.SPS.BizLayer.ObjectDetails
         public virtual List<RelatedObject> GenerateRelatedObjectsList(string relObjectName)
         {
             List<RelatedObject> res = new List<RelatedObject>();
-            List<ObjectRelationDescriptor> relations = GetRelationDescriptors();
+            List<ObjectRelationDescriptor> relations = GetAllRelationDescriptors();
             if (relations == null)
             {
                 return res;
@@ -127,6 +133,19 @@ namespace talnerex.SPS.BizLayer.ObjectDetails
         protected virtual List<ObjectRelationDescriptor> GetRelationDescriptors()
         {
             return new List<ObjectRelationDescriptor>();
+        }
+
+        private List<ObjectRelationDescriptor> GetAllRelationDescriptors()
+        {
+            List<ObjectRelationDescriptor> relations = GetRelationDescriptors();
+            if (!ShowRelatedWorkflowProcesses)
+            {
+                return relations;
+            }
+            List<ObjectRelationDescriptor> all = relations == null ? new List<ObjectRelationDescriptor>() : new List<ObjectRelationDescriptor>(relations);
+            all.Add(new ObjectRelationDescriptor("WorkflowProcesses", "PLSLWorkflowProcessInstanceClassBase",
+                string.Format("EXISTS(SUBQUERY(PLSLProcessInstanceClassRelatedObject AS rel, rel.ID, rel.[Expression-ObjectID] = base.[Expression-ObjectID] AND rel.ObjectID = '{0}'))", _objectId)));
+            return all;
         }
 
         protected virtual string GetPageString(string id)

@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using Valnonex.Common;
 using ConvertHelper = Valnonex.Common.ConvertHelper;
+using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.Persistence.Contracts;
 using Valnonex.Common.DomainModel;
 using Valnonex.ServiceManager.Contracts.ServiceContracts;
@@ -434,7 +435,7 @@ Parent.Parent as ParentParentCategory", $"ID = '{categoryId}'").Rows.Cast<DataRo
 		{
 			if (ticketSearchRequest == null)
 			{
-				throw new ServiceManagerException("Search parameters are not defined", null);
+				throw new ServiceManagerException("Search parameters are not defined", (Exception)null);
 			}
 
 			var commonActivityService = new talnerex.ServiceManager.BizLogic.Services.CommonActivityService();
@@ -583,7 +584,7 @@ T(SPSActivityClassBase).CreatedDate AS CreatedDate " + ticketFields,
 				objectIds.Select(objectId =>
 						new ObjectDescriptor(
 							objectId,
-							changeType == TicketChangeType.Incident
+							changeType == TicketChangeType.ResponsibleRoleChangedDuringReclassificationToIncident
 								? SVMConst.IncidentTypeId
 								: SVMConst.ServiceRequestTypeId))
 					.ToArray());

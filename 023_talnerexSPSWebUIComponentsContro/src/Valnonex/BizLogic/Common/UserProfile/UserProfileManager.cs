@@ -36,7 +36,7 @@ namespace Valnonex.BizLogic.Common.UserProfile
         public UserProfile GetUserProfile(Guid userId)
         {
             Guid id = Resolve(userId);
-            return _profiles.GetOrAdd(id, key => new UserProfile(key));
+            return _profiles.GetOrAdd(id, key => new UserProfile(key) { Username = key == CurrentUserId ? SpsPrincipal.Current?.Identity?.Name : null });
         }
 
         public UserProfile LoadUserProfile(Guid userId)
@@ -147,6 +147,9 @@ namespace Valnonex.BizLogic.Common.UserProfile
 
         public Guid UserID { get; private set; }
 
+        /// <summary>Login name of the user; null when the profile was loaded for another user.</summary>
+        public string Username { get; set; }
+
         public int GridPageSize { get; set; } = DefaultGridPageSize;
 
         /// <summary>Url of the user's uploaded photo; null when the user has none.</summary>
@@ -161,5 +164,11 @@ namespace Valnonex.BizLogic.Common.UserProfile
         public bool IsDirty { get; set; }
 
         public ConcurrentDictionary<string, string> Properties { get; } = new ConcurrentDictionary<string, string>();
+
+        /// <summary>Writes the changed settings (see <see cref="UserProfileManager.SaveDirtyData"/>).</summary>
+        public void Save()
+        {
+            UserProfileManager.Instance.SaveDirtyData(UserID);
+        }
     }
 }

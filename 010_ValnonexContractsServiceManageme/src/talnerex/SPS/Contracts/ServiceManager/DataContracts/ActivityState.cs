@@ -13,6 +13,7 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
         Closed = 204,
         ActivityStateClosed = Closed,
         ENDED = Closed,
+        StrClosed = Closed,
         Solved = 205,
         Approved = 206,
         ActivityStateClassificationComplete = 207,
@@ -32,7 +33,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
         SVMChange_Decided = 10002,
         SVMChange_Agreed = 10003,
         SVMChange_Rejected = 10004,
-        SVMChange_Closed = 10013
+        SVMChange_Closed = 10013,
+        // Names of the portal pages: a change waiting for its approvals, declined, closed.
+        InApproval = SVMChange_Decided,
+        StrDelined = SVMChange_Rejected,
+        Closed = SVMChange_Closed
     }
 
     /// <summary>

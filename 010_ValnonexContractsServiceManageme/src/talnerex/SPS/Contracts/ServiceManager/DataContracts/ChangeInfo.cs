@@ -14,5 +14,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
 
         [DataMember]
         public int Classification { get; set; }
+
+        [DataMember]
+        public IncidentEntry? EntryBy { get; set; }
+
+        [DataMember]
+        public bool StartWorkflowImmediately { get; set; }
     }
 }

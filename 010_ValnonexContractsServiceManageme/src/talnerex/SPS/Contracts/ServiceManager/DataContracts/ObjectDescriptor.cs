@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
@@ -24,5 +25,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
 
         [DataMember]
         public Guid TypeID { get; set; }
+
+        /// <summary>
+        /// Extra name/value pairs handed on with the object, e.g. to a compliance rule event.
+        /// </summary>
+        [DataMember]
+        public Dictionary<string, string> Data { get; set; } = new Dictionary<string, string>();
     }
 }

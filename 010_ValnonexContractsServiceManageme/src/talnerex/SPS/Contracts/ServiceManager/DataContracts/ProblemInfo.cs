@@ -9,5 +9,7 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
     [DataContract]
     public class ProblemInfo : TaskInfo
     {
+        [DataMember]
+        public ProblemEntry? EntryBy { get; set; }
     }
 }

@@ -122,5 +122,23 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
         /// </summary>
         [DataMember]
         public ActivityAction ActivityAction { get; set; }
+
+        [DataMember]
+        public Guid[] RelatedIncidents { get; set; }
+
+        [DataMember]
+        public Guid[] RelatedProblems { get; set; }
+
+        [DataMember]
+        public Guid[] RelatedServices { get; set; }
+
+        [DataMember]
+        public Guid[] Bookings { get; set; }
+
+        /// <summary>
+        /// Error category of the solution (column ErrorType); 0 (None) means "not given".
+        /// </summary>
+        [DataMember]
+        public int ErrorType { get; set; }
     }
 }

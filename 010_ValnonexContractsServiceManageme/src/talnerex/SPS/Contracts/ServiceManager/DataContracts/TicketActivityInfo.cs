@@ -8,5 +8,7 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
     [DataContract]
     public class TicketActivityInfo : TaskInfo
     {
+        [DataMember]
+        public IncidentEntry? EntryBy { get; set; }
     }
 }

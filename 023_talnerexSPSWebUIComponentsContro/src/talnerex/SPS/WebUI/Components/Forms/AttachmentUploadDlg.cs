@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.DatabaseFileStorage;
-using talnerex.SPS.Instrumentation.Contract;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Logic;

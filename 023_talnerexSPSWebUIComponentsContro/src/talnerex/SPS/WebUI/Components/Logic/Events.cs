@@ -1,11 +1,9 @@
 using System;
 using System.Security.Principal;
-using talnerex.SPS.BizLayer.Extension;
 using talnerex.SPS.BizLayer.Services.Events;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
-using talnerex.SPS.Security.Mapping;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 

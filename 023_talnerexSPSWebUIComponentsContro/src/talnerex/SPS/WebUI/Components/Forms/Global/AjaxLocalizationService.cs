@@ -5,6 +5,7 @@ using System.Linq;
 using System.Web;
 using log4net;
 using Valnonex.Common.Extensions;
+using Valnonex.Common.Html;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Transaction;

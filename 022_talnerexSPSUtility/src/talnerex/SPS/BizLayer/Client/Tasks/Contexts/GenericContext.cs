@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace talnerex.SPS.BizLayer.Client.Tasks.Contexts
 {
@@ -11,5 +12,8 @@ namespace talnerex.SPS.BizLayer.Client.Tasks.Contexts
         public Guid[] SelectedObjects { get; set; } = new Guid[0];
 
         public Guid[] SelectedTypes { get; set; } = new Guid[0];
+
+        /// <summary>Further values for the task's page, e.g. "@TaskId".</summary>
+        public Dictionary<string, object> CustomData { get; set; } = new Dictionary<string, object>();
     }
 }

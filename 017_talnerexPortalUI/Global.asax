@@ -1,0 +1,27 @@
+<%@ Application Language="C#" %>
+<script runat="server">
+    // The application start, as the module host does it: logging from web.config's log4net section;
+    // each of the application's assemblies that holds a module registrator
+    // (<assembly>.Properties.DependencyRegistrator, as 016 and 019 have) registers its services in the
+    // process-wide container that ServiceLocator resolves from; then the data engine is set up on the
+    // database SPS.config names. When the database cannot be reached the failure is logged and the
+    // engine, which keeps the connection string, tries again on first use.
+    void Application_Start(object sender, EventArgs e)
+    {
+        log4net.Config.XmlConfigurator.Configure();
+        foreach (System.Reflection.Assembly assembly in System.Web.Compilation.BuildManager.GetReferencedAssemblies())
+        {
+            Type type = assembly.GetType(assembly.GetName().Name + ".Properties.DependencyRegistrator", false);
+            if (type != null && typeof(Valnonex.Hosting.Contracts.IDependencyRegistrator).IsAssignableFrom(type))
+                Valnonex.Hosting.Contracts.ContainerFactory.Register((Valnonex.Hosting.Contracts.IDependencyRegistrator)Activator.CreateInstance(type));
+        }
+        try
+        {
+            talnerex.SPS.BizLayer.Engines.BusinessInitializer.IniServiceFramework();
+        }
+        catch (Exception ex)
+        {
+            log4net.LogManager.GetLogger(typeof(talnerex.SPS.BizLayer.Engines.BusinessInitializer)).Error("Data engine not initialized", ex);
+        }
+    }
+</script>

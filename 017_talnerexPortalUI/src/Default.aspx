@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="talnerex.Portal.UI.Default" CodeBehind="Default.cs" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="talnerex.Portal.UI.VCardHandler" CodeBehind="VCardHandler.cs" %>

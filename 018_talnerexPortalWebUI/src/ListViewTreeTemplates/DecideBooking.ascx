@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.WebUI.ListViewTreeTemplates.DecideBookingItemTemplate" CodeBehind="DecideBooking.ascx.cs" %>

@@ -1,0 +1,54 @@
+using System;
+using System.Data;
+using System.Web;
+
+namespace talnerex.SPS.DataLayer
+{
+    /// <summary>
+    /// The title of an object: its type's (or, without a type, its class's) DisplayExpression evaluated on the
+    /// object; Guid.Empty when the object is not found gives an empty title. Reads the archive too when
+    /// UseArchivedData is set; html-encodes the title when asked to.
+    /// </summary>
+    public class DisplayExpressionGetter
+    {
+        private readonly Guid _typeId;
+        private readonly Guid _classId;
+        private readonly Guid _objectId;
+        private readonly bool _htmlEncode;
+
+        public DisplayExpressionGetter(Guid typeId, Guid objectId, bool htmlEncode)
+            : this(typeId, SPSDataEngineSchemaReader.TypeGetClassIDFromID(typeId), objectId, htmlEncode)
+        {
+        }
+
+        public DisplayExpressionGetter(Guid typeId, Guid classId, Guid objectId, bool htmlEncode)
+        {
+            _typeId = typeId;
+            _classId = classId;
+            _objectId = objectId;
+            _htmlEncode = htmlEncode;
+        }
+
+        public bool UseArchivedData { get; set; }
+
+        public string GetObjectTitle()
+        {
+            string expression = _typeId != Guid.Empty ? SPSDataEngineSchemaReader.TypeGetMetaInfo(_typeId, "DisplayExpression") : null;
+            if (string.IsNullOrEmpty(expression))
+                expression = SPSDataEngineSchemaReader.ClassGetMetaInfo(_classId, "DisplayExpression");
+            if (string.IsNullOrEmpty(expression))
+                return string.Empty;
+            var request = new FragmentRequestBase(_classId, ColumnSelectOption.List, expression + " as DisplayExpressionTitle");
+            request.Where = string.Format("[Expression-ObjectID] = '{0}'", _objectId);
+            if (_typeId != Guid.Empty)
+                request.RestrictToTypeIds = new[] { _typeId };
+            request.UseMixedArchiveDbo = UseArchivedData;
+            request.Load();
+            DataTable table = request.DataSet.Tables.Count > 0 ? request.DataSet.Tables[0] : null;
+            if (table == null || table.Rows.Count == 0 || table.Rows[0].IsNull("DisplayExpressionTitle"))
+                return string.Empty;
+            string title = Convert.ToString(table.Rows[0]["DisplayExpressionTitle"]);
+            return _htmlEncode ? HttpUtility.HtmlEncode(title) : title;
+        }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="talnerex.SPS.WebUI.Components.Controls.Attachments.AsyncUploaderHandler" CodeBehind="AsyncUploaderHandler.cs" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="talnerex.SPS.WebUI.Components.Controls.History.HistoryAsyncHandler" CodeBehind="HistoryAsyncHandler.cs" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="talnerex.SPS.WebUI.Components.Forms.Global.UserPhoto" CodeBehind="UserPhoto.ashx.cs" %>

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using talnerex.SPS.WebUI.Components.Controls.Dialogs.Currency;
+using Valnonex.Web.UI.Controls;
+using Valnonex.Web.UI.Controls.DateTimePicker;
+using Xunit;
+
+namespace talnerex.SPS.WebUI.Components.Controls.Tests
+{
+    public class BoundControlsTests
+    {
+        private class CurrencyPanel : Panel, ICurrencyManager
+        {
+            public string CurrencyCode { get; set; }
+        }
+
+        [Fact]
+        public void CurrencyEditors_ShareTheCurrencyOfTheNearestManager()
+        {
+            var outer = new CurrencyPanel { CurrencyCode = "USD" };
+            var inner = new CurrencyPanel { CurrencyCode = "EUR" };
+            var editor = new TextBox();
+            outer.Controls.Add(inner);
+            inner.Controls.Add(new Panel());
+            inner.Controls[0].Controls.Add(editor);
+
+            Assert.Same(inner, CurrencyManagerHelper.GetContainer(editor));
+            Assert.Null(CurrencyManagerHelper.GetContainer(new TextBox()));
+        }
+
+        private static string Render(Control control)
+        {
+            var text = new StringWriter();
+            control.RenderControl(new HtmlTextWriter(text));
+            return text.ToString();
+        }
+
+        [Theory]
+        [InlineData(true, "", false)]
+        [InlineData(false, "", true)]
+        [InlineData(true, "true", true)]
+        public void InformationBar_ShowsTheEncodedMessageUntilClosed(bool showOnLoad, string postedClosed, bool hidden)
+        {
+            var bar = new InformationBar { ID = "Info", ShowOnPageLoad = showOnLoad, Message = "<b>failed</b>", Type = InformationBar.InformationType.Error };
+            ((IPostBackDataHandler)bar).LoadPostData(bar.UniqueID, new NameValueCollection { { bar.UniqueID + "$closed", postedClosed } });
+
+            string html = Render(bar);
+
+            Assert.Contains("&lt;b&gt;failed&lt;/b&gt;", html);
+            Assert.Contains("InformationBarError", html);
+            Assert.Equal(hidden, html.Contains("display:none"));
+        }
+
+        [Fact]
+        public void ReadOnlyPickers_PrintTheirValueInTheirMode()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                var value = new DateTime(2026, 12, 13, 15, 30, 0);
+                Assert.Equal("12/13/2026", Render(new BaseDatePicker { ReadOnly = true, SelectedDate = value }));
+                Assert.Equal("15:30", Render(new BaseTimePicker { ReadOnly = true, SelectedDate = value }));
+                Assert.Equal("12/13/2026 15:30", Render(new BaseDateTimePicker { ReadOnly = true, SelectedDate = value }));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+    }
+}
