@@ -25,6 +25,26 @@ namespace Valnonex.Common
             return IsEmpty(value) || !Guid.TryParse(value.ToString().Trim(), out result) ? defaultValue : result;
         }
 
+        /// <summary>
+        /// The value as a double (invariant culture for text); empty or unparsable values give
+        /// the default.
+        /// </summary>
+        public static double ParseDouble(object value, double defaultValue)
+        {
+            if (IsEmpty(value))
+                return defaultValue;
+            if (value is string text)
+                return double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) ? parsed : defaultValue;
+            try
+            {
+                return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            }
+            catch (Exception exception) when (exception is FormatException || exception is InvalidCastException || exception is OverflowException)
+            {
+                return defaultValue;
+            }
+        }
+
         public static int ParseInt(object value)
         {
             return ParseInt(value, 0);

@@ -21,6 +21,21 @@ namespace Valnonex.Contracts.Platform
 		[DataMember]
 		public string Comment { get; set; }
 
+		[DataMember]
+		public string FileName { get; set; }
+
+		/// <summary>
+		/// Size of the file in bytes.
+		/// </summary>
+		[DataMember]
+		public long Size { get; set; }
+
+		/// <summary>
+		/// Address the file is downloaded from.
+		/// </summary>
+		[DataMember]
+		public string Url { get; set; }
+
 		#endregion
 	}
 }

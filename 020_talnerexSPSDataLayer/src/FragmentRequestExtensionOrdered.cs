@@ -69,7 +69,7 @@ namespace talnerex.SPS.DataLayer
         /// <param name="count">Number of Rows to calculate for the Result. -1 for all results</param>
         /// <param name="start">Begin row to calculate</param>
         /// <param name="orderBy">array of columns to order by, every second item should be asc or desc</param>
-        public FragmentRequestExtensionOrdered(int count, int start, string[] orderBy)
+        public FragmentRequestExtensionOrdered(int count, int start, params string[] orderBy)
         {
             this._count = count;
             this._start = start;

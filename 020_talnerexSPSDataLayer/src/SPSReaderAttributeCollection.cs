@@ -12,7 +12,7 @@ namespace talnerex.SPS.DataLayer
 	/// Name- and id-based lookup over the schema attribute table, yielding reader views instead of
 	/// schema objects.
 	/// </summary>
-	public class SPSReaderAttributeCollection : IEnumerable
+	public class SPSReaderAttributeCollection : IEnumerable, System.Collections.Generic.IEnumerable<SPSReaderAttribute>
 	{
 		private readonly SchemaClassTable<ObjectAttribute> _objectAttributeTable;
 
@@ -76,6 +76,12 @@ namespace talnerex.SPS.DataLayer
             // wrapped into its reader view.
             return new SPSReaderAttributeEnumerator(((IEnumerable)_objectAttributeTable).GetEnumerator());
         }
+
+		System.Collections.Generic.IEnumerator<SPSReaderAttribute> System.Collections.Generic.IEnumerable<SPSReaderAttribute>.GetEnumerator()
+		{
+			foreach (SPSReaderAttribute attribute in this)
+				yield return attribute;
+		}
 
 		#endregion
 	}

@@ -78,7 +78,7 @@ namespace talnerex.SPS.Utility
         /// </summary>
         public static string ConvertToNull(string value) => string.IsNullOrEmpty(value) ? null : value;
 
-        public static DateTime UTCtoLocalTime(DateTime utcTime) => UTCtoLocalTime(utcTime, TimeZoneState.UserTimeZone);
+        public static DateTime UTCtoLocalTime(this DateTime utcTime) => UTCtoLocalTime(utcTime, TimeZoneState.UserTimeZone);
 
         public static DateTime UTCtoLocalTime(DateTime utcTime, TimeZoneInfo timeZone)
         {

@@ -9,6 +9,7 @@ using Infragistics.WebUI.UltraWebToolbar;
 using Telerik.Web.UI;
 using Valnonex.Web.UI.Controls;
 using Valnonex.Web.UI.Controls.Utility;
+using talnerex.SPS.WebUI.Components.Controls.Feedback;
 
 #endregion
 

@@ -360,6 +360,24 @@ namespace Telerik.Web.UI
 			DataBind();
 		}
 
+		private bool _requiresDataBinding;
+
+		/// <summary>A data property changed: the appointments are bound again before rendering.</summary>
+		protected virtual void OnDataPropertyChanged()
+		{
+			_requiresDataBinding = true;
+		}
+
+		protected override void OnPreRender(EventArgs e)
+		{
+			if (_requiresDataBinding)
+			{
+				_requiresDataBinding = false;
+				DataBind();
+			}
+			base.OnPreRender(e);
+		}
+
 		/// <summary>Raises NavigationCommand; false when a handler cancelled the navigation.</summary>
 		protected bool OnSchedulerNavigationCommand(SchedulerNavigationCommand command, DateTime selectedDate)
 		{

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
@@ -77,6 +80,66 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.Equal("1 = 1", CatalogExpressions.GetPortfolioAudienceWhereClause(Guid.Empty, true));
             Assert.Contains("LIKE '%O''Neil%'", CatalogExpressions.GetServicesSearchExpression("O'Neil"));
             Assert.Null(CatalogExpressions.GetServicesSearchExpression(" "));
+        }
+
+        // A service without prerequisites is open to every recipient; with prerequisites a
+        // recipient must be given to be checked against them.
+        [Fact]
+        public void RecipientMeetPrerequisites_WithoutConditionOrRecipient()
+        {
+            Assert.True(talnerex.Portal.Common.Components.ServicePrerequisites.RecipientMeetPrerequisites(new ServiceData(), Guid.NewGuid()));
+            Assert.False(talnerex.Portal.Common.Components.ServicePrerequisites.RecipientMeetPrerequisites(new ServiceData { PrerequisitesAsql = "Name = 'x'" }, Guid.Empty));
+        }
+
+        [Fact]
+        public void MandatoryServices_AreMandatoryOrPreselectedPartsWithTheirOwn()
+        {
+            var inner = new CombinedServiceElementInfo { IsMandatory = true };
+            var skippedChild = new CombinedServiceElementInfo { IsMandatory = true };
+            var parts = new[]
+            {
+                new CombinedServiceElementInfo { IsPreselected = true, ChildServices = new[] { inner, new CombinedServiceElementInfo() } },
+                new CombinedServiceElementInfo { ChildServices = new[] { skippedChild } }
+            };
+
+            var result = talnerex.Portal.Common.Components.CombinedServiceHelper.GetCombinedServicesMandatoryServices(parts);
+            Assert.Equal(new[] { parts[0], inner }, result);
+        }
+
+        // The contracts go over the REST services as XML and JSON: freshly made ones (enum
+        // members at their defaults, the combined-service kind beside the numeric service type)
+        // must serialize.
+        [Fact]
+        public void Contracts_SerializeWithDefaults()
+        {
+            foreach (object contract in new object[]
+            {
+                new ServiceInfoDetail { ChildServices = new[] { new CombinedServiceElementInfo() } },
+                new ServiceBookingInfo { Service = new ServiceInfo() },
+                new CombinedServiceInfo { ServiceType = CombinedServiceType.Set }
+            })
+            {
+                var xml = new DataContractSerializer(contract.GetType());
+                var stream = new MemoryStream();
+                xml.WriteObject(stream, contract);
+                stream.Position = 0;
+                Assert.NotNull(xml.ReadObject(stream));
+                new DataContractJsonSerializer(contract.GetType()).WriteObject(new MemoryStream(), contract);
+            }
+        }
+
+        // Adjustment orders start from a copy of the installed booking; changing the copy must
+        // leave the installed booking as it is.
+        [Fact]
+        public void CloneObject_CopiesTheBookingTree()
+        {
+            var booking = new ServiceBookingInfo { ServiceName = "Mail", OrderAmount = 2, Service = new ServiceInfo { ID = Guid.NewGuid() }, ChildServices = new[] { new ServiceBookingInfo { OrderAmount = 1 } } };
+            var copy = talnerex.Portal.Common.DataLayer.DataObjectExtensions.ObjectCloneExtensions.CloneObject(booking);
+
+            Assert.Equal("Mail", copy.ServiceName);
+            Assert.Equal(booking.Service.ID, copy.Service.ID);
+            copy.ChildServices[0].OrderAmount = 5;
+            Assert.Equal(1, booking.ChildServices[0].OrderAmount);
         }
 
         [Fact]

@@ -5,6 +5,8 @@ using System.IO;
 using System.Threading;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Infragistics.WebUI.UltraWebNavigator;
+using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.Currency;
 using Valnonex.Web.UI.Controls;
 using Valnonex.Web.UI.Controls.DateTimePicker;
@@ -31,6 +33,48 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
 
             Assert.Same(inner, CurrencyManagerHelper.GetContainer(editor));
             Assert.Null(CurrencyManagerHelper.GetContainer(new TextBox()));
+        }
+
+        [Fact]
+        public void CurrencyEditor_RaisesCurrencyChangedOnlyForAnotherCode()
+        {
+            var editor = new CurrencyEditor();
+            int raised = 0;
+            editor.CurrencyChanged += (s, e) => raised++;
+
+            editor.ChangeCurrencyCode("eur");
+            editor.ChangeCurrencyCode("eur");
+            editor.ChangeCurrencyCode("usd");
+
+            Assert.Equal(2, raised);
+            Assert.Equal("usd", editor.CurrencyCode);
+        }
+
+        public class TwoCategoriesBuilder : IDynamicStructureTreeBuilder
+        {
+            public static readonly Guid Second = Guid.NewGuid();
+
+            public int BuildTree(Node rootNode)
+            {
+                rootNode.Nodes.Add("First").Tag = Guid.NewGuid() + ":First";
+                rootNode.Nodes.Add("Second").Tag = Second + ":Second";
+                return 2;
+            }
+        }
+
+        [Fact]
+        public void DynamicStructureTree_LoadsTheNamedBuilderAndSelectsTheStoredFragment()
+        {
+            var page = new Page();
+            var tree = new DynamicStructureTree { TreeBuilderFullTypeName = typeof(TwoCategoriesBuilder).AssemblyQualifiedName, FragmentIDs = new[] { TwoCategoriesBuilder.Second } };
+            page.Controls.Add(tree);
+            var root = new Node();
+
+            tree.LoadTree(root);
+
+            Assert.Equal(new[] { "First", "Second" }, new[] { root.Nodes[0].Text, root.Nodes[1].Text });
+            Assert.False(root.Nodes[0].Selected);
+            Assert.True(root.Nodes[1].Selected);
         }
 
         private static string Render(Control control)

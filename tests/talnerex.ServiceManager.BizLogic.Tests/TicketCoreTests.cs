@@ -1,5 +1,9 @@
 using System;
 using talnerex.ServiceManager.BizLogic.Components;
+using talnerex.ServiceManager.BizLogic.Properties;
+using talnerex.ServiceManager.BizLogic.Services;
+using talnerex.ServiceManager.Common;
+using Valnonex.Hosting.Contracts;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
@@ -64,6 +68,39 @@ namespace talnerex.ServiceManager.BizLogic.Tests
             Assert.Equal(bookings, info.Bookings);
             Assert.Equal("<p>Printer <b>down</b></p>", info.DescriptionHTML);
             Assert.DoesNotContain("<", info.Description);
+        }
+
+        [Fact]
+        public void Registrator_registers_the_services_callers_resolve()
+        {
+            new DependencyRegistrator().Register(ContainerFactory.Container, ContainerFactory.Resolver);
+
+            Assert.IsType<CommonActivityService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ICommonActivityService>());
+            Assert.IsType<KBArticleService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IKBArticleService>());
+            Assert.IsType<TaskService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ITaskService>());
+        }
+
+        [Theory]
+        [InlineData(null, true)]
+        [InlineData("<p>&nbsp; <br/></p>", true)]
+        [InlineData("<p>Printer <b>down</b></p>", false)]
+        public void Html_without_text_counts_as_empty(string html, bool empty)
+        {
+            Assert.Equal(empty, ActivityCommon.IsEmptyHtml(html));
+        }
+
+        [Fact]
+        public void Kb_articles_are_limited_to_visible_unexpired_ones_and_the_audience_unless_skipped()
+        {
+            var user = Guid.NewGuid();
+
+            string withAudience = KBArticleHelper.GetKBArticleBasicWhereExpression(user);
+            string withoutAudience = KBArticleHelper.GetKBArticleBasicWhereExpression(user, true);
+
+            Assert.StartsWith("VisibleInSSP = 1 AND T(SPSCommonClassBase).State <> 204", withoutAudience);
+            Assert.DoesNotContain(user.ToString(), withoutAudience);
+            Assert.Contains($"AuthorizedUsers.ID = '{user}'", withAudience);
+            Assert.Equal("1 = 1", ActivityHelper.GetUserQuickCallsAudienceWhereExpression(Guid.Empty));
         }
     }
 }

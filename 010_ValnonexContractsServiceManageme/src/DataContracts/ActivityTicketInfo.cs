@@ -16,6 +16,10 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
     public Guid RecipientRole { get; set; }
     public Guid Asset { get; set; }
     public Guid Service { get; set; }
+    public Guid AssetAffected { get; set; }
+    public Guid ServiceAffected { get; set; }
+    public int Impact { get; set; }
+    public int Urgency { get; set; }
     public int Priority { get; set; }
     public int State { get; set; }
     public DateTime CreatedDate { get; set; }

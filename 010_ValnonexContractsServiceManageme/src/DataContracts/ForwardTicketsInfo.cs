@@ -22,4 +22,10 @@ public class ForwardTicketsInfo
 
     [DataMember]
     public string Comments { get; set; }
+
+    /// <summary>
+    /// The OLA the tickets get with the forward; Guid.Empty: none.
+    /// </summary>
+    [DataMember]
+    public Guid OlaId { get; set; }
 }

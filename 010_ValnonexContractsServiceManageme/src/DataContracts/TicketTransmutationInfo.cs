@@ -29,5 +29,17 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
         [SchemaRelation(Name = "SPSScRoleClassBase", Type = SchemaRelationType.Association)]
         [AssociatedSchemaAttribute("SPSActivityClassBase", "RecipientRole")]
         public Guid RecipientRole { get; set; }
+
+        [DataMember]
+        [SchemaRelation(Name = "SVCServiceLevelAgreementClassBase", Type = SchemaRelationType.Association)]
+        [AssociatedSchemaAttribute("SPSActivityClassBase", "OLA")]
+        public Guid Ola { get; set; }
+
+        /// <summary>
+        /// Category, role, SLA and OLA are worked out for the target type instead of taken from
+        /// this info.
+        /// </summary>
+        [DataMember]
+        public bool InitDefaultValues { get; set; }
     }
 }

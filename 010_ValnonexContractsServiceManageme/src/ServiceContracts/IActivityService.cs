@@ -44,6 +44,8 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 
     ActivityTicketInfo GetTicketInfo(Guid objectId);
 
+    Guid[] GetSuitableOLAsForTicket(Valnonex.ServiceManager.Contracts.ServiceContracts.TicketInfoForOla ticketInfo);
+
     void InformActivityChange(Guid objectId, TicketChangeType changeType);
 
     /// <summary>

@@ -15,5 +15,9 @@ namespace talnerex.Portal.BizLayer.Components
         public bool CoverageDetectionIgnoreInstallCharge { get; set; }
         public bool CoverageDetectionIgnoreUninstallCharge { get; set; }
         public bool IsCustomPriceStatementDefined { get; set; }
+        public bool NotifyServiceRecipients { get; set; }
+        public bool NotifyServiceRecipientsForUninstall { get; set; }
+        public bool NotifyCostCenterDecider { get; set; }
+        public bool NotifyCostCenterDeciderForUninstall { get; set; }
     }
 }

@@ -170,7 +170,7 @@ Recipient IN ({0})
 			SUBQUERY([SchemaRelation-SPSSecurityClassRole2SPSUserClassBase] as sc,
 						sc.=Members.=T(SPSScRoleClassBase).=ID, sc.=MemberOf IN ({0})))
 				))",
-                repsSubquery, orderAlias, !withClosed ? " AND ChangeApproval.T(SPSCommonClassBase).State = " + (int)SchemaTypesInfo.ApprovalTaskState.Openned : "");
+                repsSubquery, orderAlias, !withClosed ? " AND ChangeApproval.T(SPSCommonClassBase).State = " + (int)talnerex.SPS.Contracts.Portal.DataContracts.ApprovalTaskState.Openned : "");
 
             return template;
 

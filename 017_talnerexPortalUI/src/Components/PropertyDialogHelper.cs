@@ -6,6 +6,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Components
 {

@@ -13,6 +13,7 @@ using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.GridTemplates
 {

@@ -12,6 +12,7 @@ using System.Web.UI.HtmlControls;
 using talnerex.SPS.Security;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.WebUI.Resources;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.SecurePages
 {

@@ -34,7 +34,7 @@ namespace talnerex.Portal.UI.Utility
 		/// <param name="tabulatorInfo"><see cref="TabulatorInfo"/> object</param>
 		/// <param name="parameters">Parameters pairs for creating url</param>
 		/// <returns>built url</returns>
-		public static string BuildUrlForTabulator(TabulatorInfo tabulatorInfo, string[] parameters)
+		public static string BuildUrlForTabulator(TabulatorInfo tabulatorInfo, params string[] parameters)
 		{
 			if (tabulatorInfo == null)
 				throw new ArgumentNullException("tabulatorInfo");
@@ -78,7 +78,7 @@ namespace talnerex.Portal.UI.Utility
 			return url;
 		}
       
-        public static string BuildUrl(string url, string[] parameters)
+        public static string BuildUrl(string url, params string[] parameters)
 		{
 			if (String.IsNullOrEmpty(url))
 				return String.Empty;

@@ -78,10 +78,10 @@ namespace talnerex.ServiceManager.BizLogic.Components
         }
 
         /// <summary>
-        /// The responsible role of a category; Guid.Empty when it has none.
+        /// The default responsible role of a category; Guid.Empty when it has none.
         /// </summary>
         public static Guid GetRoleFromCategory(Guid categoryId) =>
-            ConvertHelper.ParseGuid(ClassReader.GetValue(SVMConst.CLASS_SPSScCategoryClassBase, categoryId, SVMConst.PROP_RecipientRole), Guid.Empty);
+            ConvertHelper.ParseGuid(ClassReader.GetValue(SVMConst.CLASS_SPSScCategoryClassBase, categoryId, "DefaultRecipientRole"), Guid.Empty);
 
         /// <summary>
         /// The category and its responsible role; an empty category gives an empty info.
@@ -92,6 +92,12 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 Category = categoryId,
                 RecipientRole = categoryId == Guid.Empty ? Guid.Empty : GetRoleFromCategory(categoryId)
             };
+
+        /// <summary>
+        /// True when the HTML has no text: null, empty or only markup and white space.
+        /// </summary>
+        public static bool IsEmptyHtml(string html) =>
+            string.IsNullOrEmpty(html) || string.IsNullOrWhiteSpace(HtmlConverter.ConvertHtmlToPlainText(html));
 
         protected static string GetPageString(string key) => GRM.GetString(typeof(ActivityCommon), key);
 

@@ -8,6 +8,8 @@ using talnerex.ServiceManager.BizLogic.Services;
 using talnerex.ServiceManager.Common.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.DataLayer.SchemaBizLogic;
+using talnerex.ServiceManager.BizLogic.Utility;
 using TemplateInfo = Valnonex.Contracts.ServiceManagement.DataContracts.TemplateInfo;
 
 namespace talnerex.ServiceManager.BizLogic.Components
@@ -132,6 +134,20 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 Creator = CurrentUser,
                 Comments = solutionHtml
             });
+        }
+
+        /// <summary>
+        /// Turns the ticket into one of the target type (e.g. incident into service request); the
+        /// data moves along, the queued compliance rule events follow the new type, and with
+        /// <paramref name="raiseCoRuTypeInsertEvent"/> the object counts as newly inserted in it.
+        /// </summary>
+        public void Transmute(string targetTypeName, bool raiseCoRuTypeInsertEvent)
+        {
+            Guid targetTypeId = SPSDataEngineSchemaReader.TypeGetIDFromName(targetTypeName);
+            new ObjectTransmute(TypeId).Transmute(targetTypeId, ObjectId, AllowDataLoss.Allow);
+            ComplianseRuleHelper.TransformCoRuEventData(ObjectId, TypeId, targetTypeId);
+            if (raiseCoRuTypeInsertEvent)
+                ComplianseRuleHelper.RegisterTypeInsertEvent(targetTypeId, ObjectId, CurrentUser, new Guid[0]);
         }
     }
 }

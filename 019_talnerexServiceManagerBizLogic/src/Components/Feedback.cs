@@ -12,6 +12,7 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DatabaseFileStorage;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
+using FileHelper = talnerex.SPS.Utility.FileHelper;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {

@@ -24,6 +24,7 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using Enumerable = System.Linq.Enumerable;
+using HtmlSanitizer = talnerex.SPS.Utility.HtmlSanitizer;
 
 namespace talnerex.ServiceManager.BizLogic.Components
 {
@@ -171,7 +172,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             {
                 throw new ArgumentException("Object ID of Incident is not defined");
             }
-            var ticket = this.GetGenericTicketActivity(id, info.EntityType);
+            var ticket = GetGenericTicketActivity(id, info.EntityType);
 
             var initiator = Enumerable.First(Enumerable.Select(Enumerable.Cast<DataRow>(FragmentRequestBase.SimpleLoad(
                 SPSDataEngineSchemaReader.ClassGetIDFromName("SPSActivityClassBase"),
@@ -180,7 +181,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 (Func<DataRow, Guid?>)(row => row.Field<Guid?>("Initiator"))));
             if (initiator != SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID)
             {
-                throw new ServiceManagerException("Operation is not allowed for current user", null);
+                throw new ServiceManagerException("Operation is not allowed for current user", (Exception)null);
             }
 
             var useHtmlEditor = HtmlConverter.IsHtml(info.Reason);

@@ -29,6 +29,8 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<ISvmIncidentService, SvmIncidentService>();
             container.RegisterType<ICommonActivityService, CommonActivityService>();
             container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IKBArticleService, talnerex.ServiceManager.BizLogic.Services.KBArticleService>();
+            container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ITaskService, talnerex.ServiceManager.BizLogic.Services.TaskService>();
+            container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IChangeService, talnerex.ServiceManager.BizLogic.Services.ChangeService>();
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.

@@ -31,5 +31,11 @@ namespace talnerex.SPS.DataLayer.Query
     StringTypeList,
     DoubleType,
     ShortType,
+
+    // Names the grid layout code uses for the same types.
+    Undefined = Unknown, String = StringType, Guid = GuidType, Int = IntType, Date = DateType, Long = LongType,
+    Single = FloatType, Blob = BlobType, Bool = BoolType, Decimal = DecimalType, VarBinary = VarBinaryType,
+    // Types the parser does not produce.
+    Timestamp = 101, Xml = 102, Time = 103, DateTimeOffset = 104,
   }
 }

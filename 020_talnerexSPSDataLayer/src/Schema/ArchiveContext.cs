@@ -6,6 +6,10 @@ namespace talnerex.SPS.DataLayer.Schema
   public enum ArchiveContext
   {
     Standard,
-    Archive
+    Archive,
+    // Names the portal reads the live or the archived data under.
+    Live = Standard,
+    CurrentOnly = Standard,
+    ArchivedOnly = Archive
   }
 }

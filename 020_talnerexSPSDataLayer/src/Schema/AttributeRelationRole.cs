@@ -9,5 +9,7 @@ namespace talnerex.SPS.DataLayer.Schema
     LeftSide,
     RightSide,
     MultiRelation = 99,
+
+    None = NoRelation, Left = LeftSide, Right = RightSide,
   }
 }

@@ -24,6 +24,13 @@ namespace talnerex.SPS.DataLayer.Schema
     CurrencyCode,
     MultilingualSelectionListType,
 
-    Unknown = 200
+    Unknown = 200,
+
+    // Names the grid layout and search code use for the same types.
+    Undefined = Unknown, String = StringType, Guid = GuidType, Int = IntType, DateTime = DateType, Long = LongType,
+    Single = FloatType, Blob = BlobType, Text = TextType, Bool = BoolType, Decimal = DecimalType,
+    Binary = VarBinaryType, ObjectReference = ExpressionGuidType,
+    // Types the schema does not define; no attribute has them.
+    Timestamp = 201, Xml = 202, Time = 203, DateTimeOffset = 204
   }
 }

@@ -19,5 +19,8 @@ namespace talnerex.SPS.DataLayer.Schema
     StructureClass,
     SimpleCustomCommonClass,
     SimpleCustomTypeClass,
+
+    /// <summary>The report helper's name for a pickup (value) class of the schema.</summary>
+    SchemaPickup = PickupValueClass,
   }
 }

@@ -11,5 +11,8 @@ namespace talnerex.SPS.DataLayer.Schema
     ZeroOrOneToMany,
     OneToOne,
     NoRelation,
+
+    /// <summary>The many side of a one-to-many relation, seen from that side.</summary>
+    ManyToOne,
   }
 }

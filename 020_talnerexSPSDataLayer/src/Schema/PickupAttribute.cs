@@ -6,6 +6,15 @@ namespace talnerex.SPS.DataLayer.Schema
   public enum PickupAttribute
   {
     Pickup,
-    NoPickup
+    NoPickup,
+
+    /// <summary>The attribute shows the pickup's display value.</summary>
+    Display = Pickup,
+
+    /// <summary>The attribute's values come from its pickup table.</summary>
+    Table = Pickup,
+
+    /// <summary>The attribute holds a pickup value.</summary>
+    Attribute = Pickup
   }
 }

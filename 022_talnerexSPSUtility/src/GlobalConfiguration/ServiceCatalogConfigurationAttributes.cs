@@ -29,6 +29,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 		private string _applicationServerName;
 		private bool _showSaveUserDataButton;
 		private bool _showRemindButton;
+		private bool _unorderedServicesRemind;
 		private bool _showWithdrawButton;
 		private bool _showPrices;
 		/// <summary>
@@ -169,6 +170,14 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 		public bool ShowRemindButton
 		{
 			get { return _showRemindButton; }
+		}
+
+		/// <summary>
+		/// Whether requesters are reminded of services left in their shopping carts.
+		/// </summary>
+		public bool UnorderedServicesRemind
+		{
+			get { return _unorderedServicesRemind; }
 		}
 
 		public bool ShowWithdrawButton
@@ -327,6 +336,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
 			_gridPageSize = ConvertHelper.ParseInt(scConfig["GridPageSize"]);
 			_showPrices = ConvertHelper.ParseBool(scConfig["ShowPrices"]);
 			_showRemindButton = ConvertHelper.ParseBool(scConfig["ShowRemindButton"]);
+			_unorderedServicesRemind = ConvertHelper.ParseBool(scConfig["UnorderedServicesRemind"]);
 			_showSaveUserDataButton = ConvertHelper.ParseBool(scConfig["ShowSaveUserDataButton"]);
 			_showWithdrawButton = ConvertHelper.ParseBool(scConfig["ShowWithdrawButton"]);
 			_allowPortfolioSelection = ConvertHelper.ParseInt(scConfig["AllowPortfolioSelection"]);

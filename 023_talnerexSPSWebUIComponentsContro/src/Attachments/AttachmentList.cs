@@ -23,7 +23,6 @@ using Valnonex.BizLogic.Common.UserProfile;
 using talnerex.SPS.DatabaseFileStorage;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Config;
-using talnerex.SPS.WebUI.Components.Attributes;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Controls.Grids;

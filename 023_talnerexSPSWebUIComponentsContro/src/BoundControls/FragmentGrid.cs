@@ -261,9 +261,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         /// Gets the default system currency symbol.
         /// </summary>
         [Browsable(false)]
-        public Utility.GlobalConfiguration.Currency DefaultCurrency
+        public SPS.Utility.GlobalConfiguration.Currency DefaultCurrency
         {
-            get { return Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.DefaultCurrency; }
+            get { return SPS.Utility.GlobalConfiguration.GlobalConfigurationProvider.Instance.GlobalConfiguration.DefaultCurrency; }
         }
 
         /// <summary>

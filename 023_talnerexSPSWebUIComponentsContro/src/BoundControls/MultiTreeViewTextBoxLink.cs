@@ -10,7 +10,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.WebUI.Components.Logic;
-using talnerex.SPS.WebUI.Components.Common;
 using Newtonsoft.Json;
 
 namespace talnerex.SPS.WebUI.Components.Controls.BoundControls

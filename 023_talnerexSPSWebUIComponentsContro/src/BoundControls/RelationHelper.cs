@@ -84,7 +84,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         // undefined relations.
         if (!((refAttribute.RelationRole == AttributeRelationRole.NoRelation)
               || ((refAttribute.RelationClass != ObjectRelationType.OneToMany) && (refAttribute.RelationClass != ObjectRelationType.ManyToMany)))
-          || (refAttribute.RelationRole == AttributeRelationRole.RightSide && (refAttribute.RelationClass == ObjectRelationType.NullOrOneToOne || refAttribute.RelationClass == ObjectRelationType.NoRelation)))
+          || (refAttribute.RelationRole == AttributeRelationRole.RightSide && (refAttribute.RelationClass == ObjectRelationType.ManyToOne || refAttribute.RelationClass == ObjectRelationType.NoRelation)))
         {
           string displayExpression = null;
           // With pickup off no relation expression is read, so only the referenced class's

@@ -16,11 +16,10 @@ using talnerex.SPS.BizLayer;
 using Valnonex.BizLogic.Common.UserProfile;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Instrumentation;
-using talnerex.SPS.WebUI.Components.Controls.BoundControls.ConfigControls;
-using talnerex.SPS.WebUI.Components.Controls.BoundControls.ConfigControls.SPSSettingPages;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.Utility;
+using Valnonex.Common.Html;
 using Telerik.Web.UI;
 using Valnonex.PerformanceMonitoring.Contracts;
 using Valnonex.PerformanceMonitoring.Server;
@@ -519,7 +518,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 talnerex.SPS.DataLayer.SPSDataEngineSchemaReader.ClassAttributeCollection(objClassId);
             foreach (talnerex.SPS.DataLayer.SPSReaderAttribute classAtt in allAtts)
             {
-                if (classAtt.AttributeValueType != AttributeValueTypeEnum.String)
+                if (classAtt.AttributeValueType != talnerex.SPS.DataLayer.Schema.AttributeType.StringType)
                     continue;
 
                 if (firstClause)

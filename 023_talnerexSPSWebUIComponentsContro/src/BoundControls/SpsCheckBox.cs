@@ -13,8 +13,6 @@ using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Logic;
-using talnerex.SPS.WebUI.Components.Controls.Association;
-using talnerex.SPS.WebUI.Components.Controls.Reporting;
 using talnerex.SPS.WebUI.Resources;
 using Valnonex.Web.UI.Controls.Utility;
 

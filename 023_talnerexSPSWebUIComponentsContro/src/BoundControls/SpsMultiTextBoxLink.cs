@@ -14,7 +14,6 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.SessionManager;
-using talnerex.SPS.WebUI.Components.Controls.BoundControls.AttributeEditors;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Forms;
 using talnerex.SPS.WebUI.Components.Logic;

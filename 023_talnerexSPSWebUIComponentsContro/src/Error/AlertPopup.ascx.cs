@@ -71,22 +71,22 @@ namespace talnerex.SPS.WebUI.Components.Controls.Error
 				icon = value;
 				switch (icon)
 				{
-					case Controls.Error.AlertPopupIcon.Alert:
+					case AlertPopupIcon.Alert:
 						AlertIcon.Src = "/SPS/Images/icons/48x48/sign_warning.png";
 						break;
-					case Controls.Error.AlertPopupIcon.Error:
+					case AlertPopupIcon.Error:
                AlertIcon.Src = "/SPS/Images/icons/48x48/error.png"; ;
 						break;
-					case Controls.Error.AlertPopupIcon.Information:
+					case AlertPopupIcon.Information:
 						AlertIcon.Src = "/SPS/Images/icons/48x48/information.png";
 						break;
-					case Controls.Error.AlertPopupIcon.Question:
+					case AlertPopupIcon.Question:
 						AlertIcon.Src = "/SPS/Images/icons/48x48/question.png";
 						break;
-					case Controls.Error.AlertPopupIcon.Stop:
+					case AlertPopupIcon.Stop:
 						AlertIcon.Src = "/SPS/Images/icons/48x48/sign_stop.png";
 						break;
-					case Controls.Error.AlertPopupIcon.Custom:
+					case AlertPopupIcon.Custom:
 						break;
 					default:
 						throw new Exception(GRM.GetString("ErrorMessage5"));
@@ -107,7 +107,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Error
 			}
 			set
 			{
-				Icon = Controls.Error.AlertPopupIcon.Custom;
+				Icon = AlertPopupIcon.Custom;
 				AlertIcon.Src = value;
 			}
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using Infragistics.WebUI.UltraWebGrid;
 
@@ -134,6 +136,44 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
         {
             if (cell.Value is DateTime && ((DateTime)cell.Value).Kind != DateTimeKind.Local)
                 cell.Value = DateTime.SpecifyKind((DateTime)cell.Value, DateTimeKind.Utc).ToLocalTime();
+        }
+
+        /// <summary>
+        /// Ajax method (of the page's registered Ajax types) the client calls to count the grid's rows after
+        /// the page shows, with ShowNumberAjaxMethodParams; null: the count is not shown.
+        /// </summary>
+        public virtual string ShowNumberAjaxMethod
+        {
+            get { return null; }
+        }
+
+        public Dictionary<string, object> ShowNumberAjaxMethodParams { get; } = new Dictionary<string, object>();
+
+        /// <summary>Set by ShowNumberLoadData when the parameters suffice to count.</summary>
+        public bool IsValidShowNumberData { get; set; }
+
+        /// <summary>Fills ShowNumberAjaxMethodParams (and IsValidShowNumberData) before the page renders.</summary>
+        public virtual void ShowNumberLoadData()
+        {
+        }
+
+        /// <summary>Title of the grid's content (printing, export).</summary>
+        protected virtual string GetTitle()
+        {
+            return ID;
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (ShowNumberAjaxMethod == null || Page == null)
+                return;
+            ShowNumberLoadData();
+            if (!IsValidShowNumberData)
+                return;
+            string args = string.Join(",", ShowNumberAjaxMethodParams.Select(p => string.Format("'{0}':'{1}'", HttpUtility.JavaScriptStringEncode(p.Key), HttpUtility.JavaScriptStringEncode(Convert.ToString(p.Value)))));
+            Page.ClientScript.RegisterStartupScript(GetType(), "ShowNumber" + ClientID,
+                string.Format("SPS.Grid.ShowNumber('{0}','{1}',{{{2}}});", ClientID, ShowNumberAjaxMethod, args), true);
         }
 
         /// <summary>Number of rows the grid holds; grids paging on the server count their query.</summary>

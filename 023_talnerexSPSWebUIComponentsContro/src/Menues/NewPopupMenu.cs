@@ -4,6 +4,7 @@ using talnerex.SPS.WebUI.Components.Forms;
 using System.Text;
 using talnerex.SPS.BizLayer.Utility;
 using System.Collections.Generic;
+using talnerex.SPS.BizLayer.Client.Security;
 using Infragistics.WebUI.UltraWebNavigator;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;

@@ -158,7 +158,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
 
                 else if (Enum.IsDefined(typeof(QuickStartItemType), _tabulator.ItemType))
                 {
-                    return _tabulator.ItemType == (int) QuickStartItemType.ExternalLink;
+                    return _tabulator.ItemType == QuickStartItemType.ExternalLink;
                 }
                 return false; 
             }

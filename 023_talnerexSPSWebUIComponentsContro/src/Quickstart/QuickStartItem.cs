@@ -1,5 +1,6 @@
 #region Using Directives
 using System;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Web;
 using talnerex.SPS.BizLayer.Common;
 using talnerex.SPS.WebUI.Components.Controls.Reports;

@@ -1,4 +1,5 @@
 using System;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Linq;
 using System.IO;
 using Infragistics.WebUI.UltraWebNavigator;

@@ -1,4 +1,5 @@
 using System;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,6 +8,8 @@ using System.Net;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
+using Valnonex.ReportingServices.Services;
+using Valnonex.ReportingServices.Services.MappingSchema;
 using Valnonex.Web.UI.Controls.Utility;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer;
@@ -215,9 +218,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Reports
 		/// Mappings are shared application-wide in the ASP.NET cache. Two requests that both miss
 		/// can each load them, and the last write stays.
 		/// </summary>
-		public static Reports GetReportsMapping()
+		public static Valnonex.ReportingServices.Services.MappingSchema.Reports GetReportsMapping()
 		{
-			var reports = HttpContext.Current.Cache["Reports_Mappings"] as Reports;
+			var reports = HttpContext.Current.Cache["Reports_Mappings"] as Valnonex.ReportingServices.Services.MappingSchema.Reports;
 			if (reports == null)
 			{
 				reports = ReportMappingHelper.LoadMappingsForWeb();

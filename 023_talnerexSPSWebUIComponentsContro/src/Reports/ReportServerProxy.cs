@@ -1,4 +1,5 @@
 using System;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Net;
 using System.Security.Principal;
 using System.Web;

@@ -52,7 +52,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
             /// Visit the AttributeExpression
             /// </summary>
             /// <param name="expression">The attribute expression</param>
-            public override void Visit(AttributeExpression expression)
+            public override BaseExpression Visit(AttributeExpression expression)
             {
                 if (_addNext && expression.AttributeName == "Expression-ObjectID")
                 {
@@ -69,7 +69,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
                     expression.ChildExpression.AcceptVisitor(this);
                 }
 
-                base.Visit(expression);
+                return base.Visit(expression);
             }
 
             #endregion

@@ -7,6 +7,7 @@ using System.Data;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Utility;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Components.DataTableConverters
 {

@@ -23,6 +23,7 @@ using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Pages.Catalog
 {

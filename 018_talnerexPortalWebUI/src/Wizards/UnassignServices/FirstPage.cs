@@ -3,7 +3,6 @@ using System.Drawing;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.SPS.WebUI.Resources;
-using talnerex.SPS.WebUI.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using System.Web.UI.HtmlControls;

@@ -10,6 +10,7 @@ using talnerex.Portal.UI.Components;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using System.Web.UI.WebControls;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 #endregion
 
 

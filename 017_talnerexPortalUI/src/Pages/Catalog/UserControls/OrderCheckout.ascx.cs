@@ -17,6 +17,7 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
 using Valnonex.Services.Client;
 using talnerex.Portal.Client.Common;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Pages.Catalog.UserControls
 {

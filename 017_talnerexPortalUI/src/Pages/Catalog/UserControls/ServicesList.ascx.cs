@@ -23,6 +23,7 @@ using ServiceTargetType=talnerex.SPS.Contracts.Portal.DataContracts.ServiceTarge
 using InstallationCharge=talnerex.SPS.Contracts.Portal.DataContracts.InstallationCharge;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
 using talnerex.Portal.UI.Components.ServiceList;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Pages.Catalog.UserControls
 {

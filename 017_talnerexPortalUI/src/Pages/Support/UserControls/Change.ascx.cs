@@ -21,6 +21,7 @@ using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.Portal.UI.Components;
 using talnerex.ServiceManager.Client;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {

@@ -21,6 +21,7 @@ using talnerex.ServiceManager.Client;
 using Valnonex.Web.UI.Controls;
 
 using Ajax;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {

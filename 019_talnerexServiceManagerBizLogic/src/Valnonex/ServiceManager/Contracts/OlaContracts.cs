@@ -54,25 +54,6 @@ namespace Valnonex.ServiceManager.Contracts.ServiceContracts
     using Valnonex.ServiceManager.Contracts.DataContracts;
 
     /// <summary>
-    /// Tickets for which suitable OLAs are looked up: the responsible role, the tickets, and
-    /// optionally the ticket type name and priority (or impact and urgency to compute it).
-    /// </summary>
-    public class TicketInfoForOla
-    {
-        public Guid RoleID { get; set; }
-
-        public Guid[] ObjectIDs { get; set; }
-
-        public string TicketType { get; set; }
-
-        public int? Priority { get; set; }
-
-        public int? Impact { get; set; }
-
-        public int? Urgency { get; set; }
-    }
-
-    /// <summary>
     /// The workspace the current user works in (null when none is set).
     /// </summary>
     public interface IWorkspaceService

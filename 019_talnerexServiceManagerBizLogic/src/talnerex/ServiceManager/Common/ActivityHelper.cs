@@ -188,6 +188,26 @@ namespace talnerex.ServiceManager.Common
             }
         }
 
+        /// <summary>
+        /// Condition on SPSQuickCallClassBase: the quick calls whose audience holds the user
+        /// (unrestricted ones, those authorized for him directly, for his org unit, location or cost
+        /// center, or for a role he is member of). No user gives every quick call.
+        /// </summary>
+        public static string GetUserQuickCallsAudienceWhereExpression(Guid userId)
+        {
+            if (userId == Guid.Empty)
+                return "1 = 1";
+            return "(" + string.Join(" OR ", new[]
+            {
+                "IsUnrestricted = 1",
+                $"AuthorizedUsers.ID = '{userId}'",
+                $"AuthorizedOrgUnits.ID IN SubQuery(SPSUserClassBase AS U, U.T(SPSCommonClassBase).OU, U.ID = '{userId}')",
+                $"AuthorizedLocations.ID IN SubQuery(SPSUserClassBase AS U, U.T(SPSCommonClassBase).Location, U.ID = '{userId}')",
+                $"AuthorizedCostCenters.ID IN SubQuery(SPSUserClassBase AS U, U.T(SPSCommonClassBase).CostCenter, U.ID = '{userId}')",
+                $"AuthorizedRoles.ID IN SubQuery(SPSUserClassBase AS U, U.MemberOf, U.ID = '{userId}')"
+            }) + ")";
+        }
+
         private const string _templateColumns = "Name, Summary, Category, Priority, DescriptionHTML, SolutionHTML, RecipientRole, Recipient";
 
         /// <summary>

@@ -21,6 +21,12 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
         [DataMember]
         public DecisionMakersDescriptor DecisionMakerRoles { get; set; }
 
+        /// <summary>
+        /// Object ID of a decision maker profile whose expressions find the deciders.
+        /// </summary>
+        [DataMember]
+        public Guid? DecisionMakerProfile { get; set; }
+
         [DataMember]
         public Guid CustomFormPageId { get; set; }
 

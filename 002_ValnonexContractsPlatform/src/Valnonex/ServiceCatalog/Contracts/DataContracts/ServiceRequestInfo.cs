@@ -65,5 +65,12 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
 
         [DataMember]
         public bool SkipLoadingRelatedRequiredServices { get; set; }
+
+        /// <summary>
+        /// Set by the console (not the portal), which also lists the required services the
+        /// recipient has already ordered.
+        /// </summary>
+        [DataMember]
+        public bool CalledFromConsole { get; set; }
     }
 }

@@ -13,7 +13,11 @@ namespace talnerex.Portal.Common.DataContracts
     [DataContract]
     public class CombinedServiceInfo : ServiceInfo
     {
-        [DataMember]
+        /// <summary>
+        /// The kind of this part (ServiceInfo.ServiceType is the numeric service type); sent as
+        /// "CombinedType", since JSON has no room for two members of one name.
+        /// </summary>
+        [DataMember(Name = "CombinedType")]
         public new CombinedServiceType ServiceType { get; set; }
 
         [DataMember]
@@ -21,6 +25,12 @@ namespace talnerex.Portal.Common.DataContracts
 
         [DataMember]
         public int NestingLevel { get; set; }
+
+        /// <summary>
+        /// The booking this part stands for when the tree is built from the bookings of an order.
+        /// </summary>
+        [DataMember]
+        public Guid BookingObjectId { get; set; }
 
         [IgnoreDataMember]
         public CombinedServiceInfo ParentService { get; set; }

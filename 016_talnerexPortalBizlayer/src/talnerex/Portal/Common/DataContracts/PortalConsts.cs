@@ -32,6 +32,8 @@ namespace talnerex.Portal.Common.DataContracts
 		public const string CatalogTypeName = "SPSPortfolioType";
 
 		public const string ClassNameSPSAssetClassBase = "SPSAssetClassBase";
+		public const string ChangeApprovalClassName = "SVMChangeApprovalClassBase";
+		public const string WorkflowProcessInstanceClassBase = "PLSLWorkflowProcessInstanceClassBase";
 
 		// Attributes of the order (SPSSelfServiceOrderItemClassBase) and of SPSCommonClassBase.
 		public const string RequestorAttributeName = "Requestor";
@@ -81,5 +83,6 @@ namespace talnerex.Portal.Common.DataContracts
 		public static Guid ComputerTypeID => SPSDataEngineSchemaReader.TypeGetIDFromName("SPSComputerType");
 		public static Guid AccountTypeID => SPSDataEngineSchemaReader.TypeGetIDFromName("SPSAccountTypeAD");
 		public static Guid AssetClassBaseID => SPSDataEngineSchemaReader.ClassGetIDFromName(ClassNameSPSAssetClassBase);
+		public static Guid ChangeApprovalClassBaseId => SPSDataEngineSchemaReader.ClassGetIDFromName(ChangeApprovalClassName);
 	}
 }

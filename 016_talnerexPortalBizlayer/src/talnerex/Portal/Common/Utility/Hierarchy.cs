@@ -20,7 +20,7 @@ namespace talnerex.Portal.Common.Utility
 			}
 		}
 
-		public static void PassThrougHierarchy<T>(IEnumerable<T> items, Func<T, IEnumerable<T>> children, Action<T> action)
+		public static void PassThrougHierarchy<T>(this IEnumerable<T> items, Func<T, IEnumerable<T>> children, Action<T> action)
 		{
 			Visit(items, children, action);
 		}

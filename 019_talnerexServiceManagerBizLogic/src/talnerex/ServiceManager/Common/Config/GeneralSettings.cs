@@ -29,5 +29,10 @@ namespace talnerex.ServiceManager.Common.Config
                 return config.DefaultSenderTasks;
             return config.DefaultSenderTickets;
         }
+
+        /// <summary>
+        /// The configured responsible role of new tasks.
+        /// </summary>
+        public static Guid DefaultTaskResponsibleRole => GlobalConfigurationProvider.Instance.ServiceDeskConfiguration.DefaultResponsibleRoleTasks;
     }
 }

@@ -42,4 +42,37 @@ namespace talnerex.ServiceManager.Common.DataContracts
         ChangeRequest = 5,
         GroupTicket = 6
     }
+
+    /// <summary>
+    /// Completion stage of an activity (SPSCommonClassBase.State).
+    /// </summary>
+    public enum State
+    {
+        COMPLETED = 204
+    }
+
+    /// <summary>
+    /// Reason of a completed activity: CLOSED is the close by the system (no answer of the user).
+    /// </summary>
+    public enum CompletenessReason
+    {
+        CLOSED = 401
+    }
+
+    /// <summary>
+    /// States and reasons of the service desk's own objects (SPSCommonClassBase.State/Reason).
+    /// </summary>
+    public static class CommonConstants
+    {
+        public enum State
+        {
+            /// <summary>A knowledge base article that is no longer valid: the ended state.</summary>
+            Expired = 204
+        }
+
+        public enum Reason
+        {
+            KBArticleExpired = 409
+        }
+    }
 }

@@ -152,6 +152,11 @@ namespace Valnonex.BizLogic.Common.UserProfile
 
         public int GridPageSize { get; set; } = DefaultGridPageSize;
 
+        /// <summary>Start and end of the user's working day, as TimeSpan text (the calendar parses them).</summary>
+        public string WorkingDayStart { get; set; } = "08:00:00";
+
+        public string WorkingDayEnd { get; set; } = "17:00:00";
+
         /// <summary>Url of the user's uploaded photo; null when the user has none.</summary>
         public string PhotoUrl { get; set; }
 

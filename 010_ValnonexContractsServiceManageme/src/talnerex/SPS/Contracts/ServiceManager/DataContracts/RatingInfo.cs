@@ -21,5 +21,11 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
 
         [DataMember]
         public string Comments { get; set; }
+
+        /// <summary>
+        /// Whether accepting a booking accepts its child bookings too.
+        /// </summary>
+        [DataMember]
+        public bool AcceptChild { get; set; }
     }
 }

@@ -10,7 +10,8 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
     {
         [EnumMember] Recipient = 0,
         [EnumMember] WebClient = 1,
-        [EnumMember] SSP = 2
+        [EnumMember] SSP = 2,
+        [EnumMember] Phone = 3
     }
 
     /// <summary>

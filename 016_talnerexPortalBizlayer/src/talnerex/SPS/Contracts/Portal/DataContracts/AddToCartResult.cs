@@ -23,6 +23,12 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         [DataMember]
         public string[] NotValidServiceNames { get; set; }
 
+        /// <summary>
+        /// The service the error is about, when it is about one service.
+        /// </summary>
+        [DataMember]
+        public string ServiceName { get; set; }
+
         [DataMember]
         public RequiredServiceInfo[] MissingRequiredServices { get; set; }
     }

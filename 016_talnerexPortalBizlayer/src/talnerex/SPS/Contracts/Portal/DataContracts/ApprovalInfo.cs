@@ -34,7 +34,16 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         [DataMember]
         public bool AutoApproval { get; set; }
 
+        /// <summary>
+        /// Whether the current user (or one they stand in for) decides this approval.
+        /// </summary>
+        [DataMember]
+        public bool CurrentUserApproval { get; set; }
+
         [DataMember]
         public CustomFormInfo[] CustomForms { get; set; }
+
+        [DataMember]
+        public Guid CustomFormId { get; set; }
     }
 }

@@ -7,15 +7,9 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     /// price and its currency, payment method and cycle, the price inside a combined service and
     /// the (un)installation and repair charges and services.
     /// </summary>
-    public interface IServicePriceData
+    public interface IServicePriceData : IServiceCostInfo
     {
         Guid GetId();
-
-        CatalogInfo Catalog { get; set; }
-
-        bool PriceAdjusted { get; set; }
-
-        decimal Price { get; set; }
 
         string PriceCC { get; set; }
 
@@ -23,11 +17,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
         decimal ChargeInSet { get; set; }
 
-        PaymentMethod PaymentMethod { get; set; }
-
         string PaymentMethodDisplayString { get; set; }
-
-        PaymentCycle PaymentCycle { get; set; }
 
         string PaymentCycleDisplayString { get; set; }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace talnerex.SPS.Contracts.Portal.DataContracts
@@ -28,5 +29,24 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
         [DataMember]
         public Guid[] BookingIDs { get; set; }
+
+        /// <summary>
+        /// The target names joined by commas; empty when no targets are known.
+        /// </summary>
+        public string TargetDisplayName
+        {
+            get { return TargetDisplayNameByID == null ? string.Empty : string.Join(",", TargetDisplayNameByID.Values.ToArray()); }
+        }
+
+        /// <summary>
+        /// Key of this dependency: which service needs (or excludes) which one, on which targets.
+        /// </summary>
+        public int GetHashKey()
+        {
+            unchecked
+            {
+                return (ExcludingServiceID.GetHashCode() * 397 ^ ExcludedServiceID.GetHashCode()) * 397 ^ TargetDisplayName.GetHashCode();
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace talnerex.SPS.Contracts.Portal.DataContracts
@@ -9,7 +10,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     /// child bookings of a combined service.
     /// </summary>
     [DataContract]
-    public class ServiceBookingInfo : Valnonex.ServiceCatalog.Contracts.DataContracts.ServiceBookingInfo
+    public class ServiceBookingInfo : Valnonex.ServiceCatalog.Contracts.DataContracts.ServiceBookingInfo, IServiceBookingCostInfo
     {
         [DataMember]
         public Guid FragmentID { get; set; }
@@ -130,6 +131,12 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
         [DataMember]
         public BookingAcceptanceStatus AcceptanceStatus { get; set; }
+
+        [DataMember]
+        public string DeclineReason { get; set; }
+
+        [DataMember]
+        public ApprovalInfo[] Approvals { get; set; }
 
         [DataMember]
         public DateTime? DecidedDate { get; set; }
@@ -283,5 +290,15 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
         [DataMember]
         public ServiceBookingInfo[] ChildServices { get; set; }
+
+        IServiceBookingCostInfo IServiceBookingCostInfo.Parent
+        {
+            get { return Parent; }
+        }
+
+        IEnumerable<IServiceBookingCostInfo> IServiceBookingCostInfo.ChildServices
+        {
+            get { return ChildServices; }
+        }
     }
 }

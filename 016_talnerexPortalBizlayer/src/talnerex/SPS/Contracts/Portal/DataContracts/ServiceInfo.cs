@@ -116,13 +116,13 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         public int MinDeliveryTime { get; set; }
 
         [DataMember]
-        public SLATimeUnit MinDeliveryTimeUnit { get; set; }
+        public SLATimeUnit? MinDeliveryTimeUnit { get; set; }
 
         [DataMember]
         public int MaxDeliveryTime { get; set; }
 
         [DataMember]
-        public SLATimeUnit MaxDeliveryTimeUnit { get; set; }
+        public SLATimeUnit? MaxDeliveryTimeUnit { get; set; }
 
         [DataMember]
         public int UninstallationMode { get; set; }
@@ -322,7 +322,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
             }
             foreach (PropertyInfo property in typeof(ServiceInfo).GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
             {
-                if (skipPrices && typeof(IServicePriceData).GetProperty(property.Name) != null)
+                if (skipPrices && (typeof(IServicePriceData).GetProperty(property.Name) != null || typeof(IServiceCostInfo).GetProperty(property.Name) != null))
                 {
                     continue;
                 }

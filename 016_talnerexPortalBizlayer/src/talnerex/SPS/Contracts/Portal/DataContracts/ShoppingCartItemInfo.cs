@@ -38,6 +38,9 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         public bool AddedAsRequired { get; set; }
 
         [DataMember]
+        public string Comment { get; set; }
+
+        [DataMember]
         public CatalogServiceTargetData[] TargetData { get; set; }
 
         [DataMember]

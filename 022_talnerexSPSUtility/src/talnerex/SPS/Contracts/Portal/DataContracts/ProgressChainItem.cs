@@ -39,5 +39,14 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
     [DataMember]
     public ProgressChainItem[] ChildItems { get; set; }
+
+    [DataMember]
+    public string Description { get; set; }
+
+    [DataMember]
+    public bool Failed { get; set; }
+
+    [DataMember]
+    public bool AutomaticallyApproved { get; set; }
   }
 }

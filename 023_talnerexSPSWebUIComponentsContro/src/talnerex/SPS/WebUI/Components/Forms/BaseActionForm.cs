@@ -12,7 +12,7 @@ using talnerex.SPS.BizLayer.Client.Tasks.Contexts;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.BizLayer.Utility;
 using talnerex.SPS.Config;
-using DataObject=talnerex.SPS.BizLayer.Client.Tasks.Contexts.DataObject;
+using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.BizLayer.Client;

@@ -19,6 +19,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
     using BizLayer.Services.Events;
     using BizLayer.Objects;
     using Utility;
+    using talnerex.SPS.Utility;
     using WebUI.Components.Controls.Attachments;
 
     /// <summary>

@@ -18,7 +18,6 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.SessionManager;
 using talnerex.SPS.WebUI.Components.Controls.Menues;
 using talnerex.SPS.WebUI.Components.Controls.Search;
-using Json = talnerex.SPS.Utility.JsonToolkit;
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.SPS.Config;
 using Infragistics.WebUI.UltraWebToolbar;

@@ -5,6 +5,7 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
 using System.Web.UI;
+using talnerex.SPS.BizLayer.Database;
 
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
@@ -341,7 +342,7 @@ WHERE [Name] = @Computer";
 
         public Guid GetContentGridLayoutIDByClassID(Guid classGuid)
         {
-            GridLayoutShortInfo gsi = Utility.SessionManager.CacheManager
+            GridLayoutShortInfo gsi = SPS.Utility.SessionManager.CacheManager
                                       <Dictionary<Guid, GridLayoutShortInfo>, Guid, GridLayoutShortInfo>.GetValue(_GUIDLAYOUTGC, classGuid);
             // A cached entry is trusted only when it holds a non-empty layout id. Otherwise the
             // database is asked again.
@@ -362,7 +363,7 @@ WHERE [Name] = @Computer";
                     GridLayoutShortInfo gridLayoutShortInfo = new GridLayoutShortInfo(new Guid(String.Format("{0}", dt.Rows[0]["ID"])), dcr.ToString("yyyy'/'M'/'d'T'H'.'m'.'s"));
                     // The cache stores the entry, and the id is read back from what SetValue
                     // returns.
-                    return Utility.SessionManager.CacheManager
+                    return SPS.Utility.SessionManager.CacheManager
                            <Dictionary<Guid, GridLayoutShortInfo>, Guid, GridLayoutShortInfo>.SetValue(_GUIDLAYOUTGC, classGuid, gridLayoutShortInfo).GridLayoutId;
                 }
 

@@ -1,0 +1,10 @@
+namespace talnerex.SPS.Contracts.Portal.DataContracts
+{
+    /// <summary>
+    /// Where the cost center of a booking created by demand detection is taken from, as the
+    /// service's ApplyCostCenterFrom value holds it.
+    /// </summary>
+    public enum ServiceApplyCostCenterFrom
+    {
+    }
+}

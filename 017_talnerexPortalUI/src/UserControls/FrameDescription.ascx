@@ -1,0 +1,3 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.UI.UserControls.FrameDescription" CodeBehind="FrameDescription.ascx.cs" %>
+<input type="hidden" id="HiddenDescription" runat="server" />
+<iframe id="DescriptionFrame" runat="server"></iframe>

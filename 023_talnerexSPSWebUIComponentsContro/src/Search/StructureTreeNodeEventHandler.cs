@@ -1,0 +1,4 @@
+namespace talnerex.SPS.WebUI.Components.Controls.Search
+{
+    public delegate void StructureTreeNodeEventHandler(object sender, StructureTreeNodeEventArgs e);
+}
