@@ -135,6 +135,17 @@ namespace Valnonex.Common
             }
         }
 
+        /// <summary>
+        /// The UTC time in the given time zone (the local one when none is given); the extreme
+        /// values stand for "no date" and are not shifted.
+        /// </summary>
+        public static DateTime UTCtoLocalTime(DateTime utcTime, TimeZoneInfo timeZone)
+        {
+            if (utcTime == DateTime.MinValue || utcTime == DateTime.MaxValue)
+                return utcTime;
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeZone ?? TimeZoneInfo.Local);
+        }
+
         public static DateTime ParseDateTime(object value)
         {
             return ParseDateTime(value, DateTime.MinValue);

@@ -31,6 +31,23 @@ namespace talnerex.SPS.DataLayer
 
         public bool UseArchivedData { get; set; }
 
+        /// <summary>Header of a fragment dialog: the class's name, and for an existing fragment ": " and its display expression.</summary>
+        public string GetClassTitle(Guid classId, Guid fragmentId, bool isNew)
+        {
+            string className = SPSDataEngineSchemaReader.ClassGetCultureInfo(classId);
+            string expression = SPSDataEngineSchemaReader.ClassGetMetaInfo(classId, "DisplayExpression");
+            if (isNew || fragmentId == Guid.Empty || string.IsNullOrEmpty(expression))
+                return className;
+            string title = Convert.ToString(DataReader.ClassReader.GetValue(classId, fragmentId, expression));
+            return string.IsNullOrEmpty(title) ? className : string.Format("{0}: {1}", className, _htmlEncode ? HttpUtility.HtmlEncode(title) : title);
+        }
+
+        /// <summary>The class's icon (its "Icon" meta info), or empty.</summary>
+        public string GetClassIcon(Guid classId)
+        {
+            return SPSDataEngineSchemaReader.ClassGetMetaInfo(classId, "Icon") ?? string.Empty;
+        }
+
         public string GetObjectTitle()
         {
             string expression = _typeId != Guid.Empty ? SPSDataEngineSchemaReader.TypeGetMetaInfo(_typeId, "DisplayExpression") : null;

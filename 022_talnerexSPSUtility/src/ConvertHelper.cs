@@ -80,13 +80,7 @@ namespace talnerex.SPS.Utility
 
         public static DateTime UTCtoLocalTime(this DateTime utcTime) => UTCtoLocalTime(utcTime, TimeZoneState.UserTimeZone);
 
-        public static DateTime UTCtoLocalTime(DateTime utcTime, TimeZoneInfo timeZone)
-        {
-            // The extreme values stand for "no date" and are not shifted.
-            if (utcTime == DateTime.MinValue || utcTime == DateTime.MaxValue)
-                return utcTime;
-            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeZone ?? TimeZoneInfo.Local);
-        }
+        public static DateTime UTCtoLocalTime(DateTime utcTime, TimeZoneInfo timeZone) => Valnonex.Common.ConvertHelper.UTCtoLocalTime(utcTime, timeZone);
 
         public static DateTime LocalTimeToUTC(DateTime localTime) => LocalTimeToUTC(localTime, TimeZoneState.UserTimeZone);
 

@@ -9,6 +9,7 @@ using talnerex.SPS.Utility.HtmlUtils;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Components.Utility;
+using Valnonex.Common.Html;
 
 namespace talnerex.SPS.WebUI.Components.Controls
 {

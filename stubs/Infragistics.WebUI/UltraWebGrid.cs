@@ -525,6 +525,14 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 	public class SortedColsCollection : List<UltraGridColumn>
 	{
+		/// <summary>Sorts by the column too (multiColumnSort) or by it alone.</summary>
+		public void Add(UltraGridColumn column, bool multiColumnSort)
+		{
+			if (!multiColumnSort)
+				Clear();
+			if (!Contains(column))
+				Add(column);
+		}
 	}
 
 	public class ColumnsCollection : KeyedObjectCollectionBase

@@ -222,6 +222,11 @@ namespace Infragistics.WebUI.UltraWebNavigator
 			return Add(new Item(text) { TargetUrl = targetUrl });
 		}
 
+		public Item Add(string text, object tag)
+		{
+			return Add(new Item(text) { Tag = tag });
+		}
+
 		public void Clear()
 		{
 			_items.Clear();

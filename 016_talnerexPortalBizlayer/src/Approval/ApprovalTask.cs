@@ -1,6 +1,7 @@
 using Valnonex.BizLogic.Common.Components;
 using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Common;
+using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.Common.Extensions;
 using Valnonex.Common.Html;
 using Valnonex.Contracts.Platform.Journal;

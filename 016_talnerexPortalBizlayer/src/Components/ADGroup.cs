@@ -2,6 +2,7 @@ using System;
 using talnerex.SPS.Connectors.ActiveDirectory;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.DataReader;
 
 namespace talnerex.Portal.BizLayer.Components

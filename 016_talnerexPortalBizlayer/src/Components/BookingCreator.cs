@@ -15,6 +15,7 @@ using talnerex.Portal.Common.QueryCondition.Items;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.BaseDataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;

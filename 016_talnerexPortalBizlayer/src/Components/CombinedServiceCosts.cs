@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Valnonex.Common;
+using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Data;
 using System.Linq;
 using Valnonex.Common;
+using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.OperationContracts;
 using talnerex.Portal.Common.DataContracts;

@@ -21,6 +21,7 @@ using talnerex.Portal.BizLayer.Utility;
 using talnerex.Portal.Common.DataContracts;
 
 using Valnonex.Common;
+using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.WorkProcess.Core.Processing;

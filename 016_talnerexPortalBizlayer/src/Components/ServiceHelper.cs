@@ -16,6 +16,7 @@ using talnerex.SPS.Contracts.Portal;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
+using DataReader = talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
 

@@ -25,6 +25,7 @@ using ProgressChainItem = talnerex.SPS.Contracts.Portal.DataContracts.ProgressCh
 using ProgressStep = Valnonex.Contracts.Common.ProgressStep;
 using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using BookingsResponseInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.BookingsResponseInfo;
+using ICatalogOrderService = talnerex.SPS.Contracts.Portal.ServiceContracts.ICatalogOrderService;
 
 namespace talnerex.Portal.UI.Components
 {

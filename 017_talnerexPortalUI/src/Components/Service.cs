@@ -18,6 +18,7 @@ using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using talnerex.Portal.UI.Utility;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Components;
+using ICatalogService = Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogService;
 
 namespace talnerex.Portal.UI.Components
 {

@@ -6,7 +6,6 @@ using talnerex.SPS.WebUI.Resources;
 using System;
 using System.Collections.Generic;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
-using talnerex.SPS.Contracts.Portal.Exceptions;
 using Valnonex.BizLogic.Common.UserProfile;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.Portal.Common.Utility;

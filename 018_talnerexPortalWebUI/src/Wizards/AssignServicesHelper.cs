@@ -569,7 +569,7 @@ namespace talnerex.Portal.WebUI.Wizards
         }
 
         public static IEnumerable<ServiceBookingInfo> EnumerateBookingsRecursive(
-            IEnumerable<ServiceBookingInfo> bookings)
+            this IEnumerable<ServiceBookingInfo> bookings)
         {
             // Walks depth-first in pre-order, each booking before its children. The walk is lazy,
             // so changes to the collections during enumeration affect the result, and a booking

@@ -30,6 +30,7 @@ namespace talnerex.SPS.DataLayer.Schema
     Undefined = Unknown, String = StringType, Guid = GuidType, Int = IntType, DateTime = DateType, Long = LongType,
     Single = FloatType, Blob = BlobType, Text = TextType, Bool = BoolType, Decimal = DecimalType,
     Binary = VarBinaryType, ObjectReference = ExpressionGuidType,
+    AttributeTypeBlob = BlobType, AttributeTypeBoolean = BoolType,
     // Types the schema does not define; no attribute has them.
     Timestamp = 201, Xml = 202, Time = 203, DateTimeOffset = 204
   }

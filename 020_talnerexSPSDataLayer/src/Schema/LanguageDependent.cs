@@ -6,6 +6,9 @@ namespace talnerex.SPS.DataLayer.Schema
   public enum LanguageDependent
   {
     NotSupported,
-    Supported
+    Supported,
+
+    /// <summary>The name the editors use for Supported.</summary>
+    LanguageDependent = Supported
   }
 }

@@ -119,7 +119,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (SPSSecurityException spsSecurityException)
             {
-                Trace.WriteLine(spsSecurityException.ToString());
+                System.Diagnostics.Trace.WriteLine(spsSecurityException.ToString());
                 this.updateDataResult = UpdateDataResult.Failed;
                 // During a callback the exception is rethrown so the caller sees it; otherwise it
                 // is shown as an alert.
@@ -131,7 +131,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(ex.ToString());
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
                 this.updateDataResult = UpdateDataResult.Failed;
                 if (!this.Page.IsCallback)
                     RegisterStartupAlert(ex);

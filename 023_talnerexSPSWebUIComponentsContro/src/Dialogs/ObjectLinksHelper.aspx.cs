@@ -6,6 +6,7 @@ using log4net;
 
 using talnerex.SPS.Instrumentation;
 
+using talnerex.SPS.BizLayer.LinkedObject;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Forms;
 

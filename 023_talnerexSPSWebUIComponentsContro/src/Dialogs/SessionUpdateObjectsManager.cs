@@ -4,14 +4,15 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Web;
 
+using talnerex.SPS.BizLayer.Database;
 using talnerex.SPS.BizLayer.Objects;
 using talnerex.SPS.BizLayer.Services.Events;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.WebUI.Components.Utility.Validation;
 using talnerex.SPS.Utility.SessionManager;
+using talnerex.SPS.WebUI.Components.Utility.Validation;
 using talnerex.SPS.WebUI.Resources;
 
 using Valnonex.PerformanceMonitoring.Contracts;

@@ -2,6 +2,7 @@ using System.Web;
 using System.Web.SessionState;
 using System.Threading;
 using talnerex.SPS.Engines;
+using talnerex.SPS.Engines.Workers.History;
 
 namespace talnerex.SPS.WebUI.Components.Controls.History
 {

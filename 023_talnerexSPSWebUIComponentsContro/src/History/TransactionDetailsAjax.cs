@@ -7,6 +7,9 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Engines;
+using talnerex.SPS.Engines.Workers.History;
+using talnerex.SPS.Engines.Workers.History.Report;
+using talnerex.SPS.History.Consolidator;
 
 
 namespace talnerex.SPS.WebUI.Components.Controls.History

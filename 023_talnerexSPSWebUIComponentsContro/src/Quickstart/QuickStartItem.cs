@@ -1,8 +1,9 @@
 #region Using Directives
 using System;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Web;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using talnerex.SPS.BizLayer.Common;
+using Valnonex.ReportingServices.Services.MappingSchema;
 using talnerex.SPS.WebUI.Components.Controls.Reports;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;

@@ -8,6 +8,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
+using Valnonex.ReportingServices.Services.MappingSchema;
 using talnerex.SPS.WebUI.Components.Controls.Reports;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;

@@ -1,5 +1,4 @@
 using System;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Linq;
 using System.IO;
 using Infragistics.WebUI.UltraWebNavigator;
@@ -12,6 +11,7 @@ using System.Web;
 using System.Xml.Serialization;
 using System.Net;
 using log4net;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using talnerex.SPS.Config;
 using talnerex.SPS.BizLayer.Services;
 using talnerex.SPS.Utility;

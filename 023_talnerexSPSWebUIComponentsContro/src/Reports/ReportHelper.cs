@@ -1,5 +1,4 @@
 using System;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,6 +17,7 @@ using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 using ReportParameter = Microsoft.Reporting.WebForms.ReportParameter;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Reports

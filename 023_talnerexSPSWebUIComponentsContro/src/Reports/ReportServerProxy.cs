@@ -1,10 +1,10 @@
 using System;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
 using System.Net;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
 using talnerex.SPS.Config;
+using talnerex.SPS.WebUI.Components.ReportingService2008;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Reports
 {

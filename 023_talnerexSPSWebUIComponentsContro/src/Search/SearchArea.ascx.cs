@@ -24,6 +24,7 @@ using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
+using talnerex.SPS.WebUI.Components.Controls.DatePicker;
 using talnerex.SPS.WebUI.Components.Controls.Menues;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Components.Logic.UserProfile;

@@ -14,6 +14,7 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Engines;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
+using talnerex.SPS.WebUI.Components.Controls.DatePicker;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Resources;
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
+using talnerex.SPS.WebUI.Components.Controls.Cookies;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using System.Web.UI.WebControls;
 

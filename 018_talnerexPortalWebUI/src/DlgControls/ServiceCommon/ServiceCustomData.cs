@@ -638,7 +638,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
                 if (useRequiredElements)
                     continue;
 
-                var serviceName = DataReader.ClassReader.GetValue(PortalConsts.ServiceClassName, serviceElementService, "Name") as string;
+                var serviceName = talnerex.SPS.DataLayer.DataReader.ClassReader.GetValue(PortalConsts.ServiceClassName, serviceElementService, "Name") as string;
                 var elementPosition = serviceElement.Field<int?>("Order");
 
                 throw new Exception(Res.GetTypeString("Error.NoValidTargetProvider", serviceName, elementPosition));

@@ -150,7 +150,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 
 			if (OpenedFromIncident)
 			{
-				HandlingIncidentHelper.HandleRelatedIncident(new HandlingTicketInfo
+				HandlingTicketHelper.HandleRelatedTicket(new HandlingTicketInfo
 				{
 					TicketObjectId = UserData.SelectObjects[0].ObjectId,
 					PauseTicketAndProceedProvisioningComments = GetPageString("TicketWillBeProgressedAfterProvisioning"),
@@ -158,7 +158,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 					RelatedTicketHandling = (int)UserData.CustomData.RelatedIncidentHandling,
 					ServiceIds = UserData.CustomData.Services.Keys.ToArray(),
 					Action = talnerex.SPS.Contracts.ServiceManager.DataContracts.ActivityAction.RelateRequestToRFC
-				});
+				}, SVMConst.IncidentTypeId);
 
 				var relation = DataObject.Related["SPSActivityClassBase", "ConfigurationItems"];
 				Guid rfcId = ConvertHelper.ParseGuid(

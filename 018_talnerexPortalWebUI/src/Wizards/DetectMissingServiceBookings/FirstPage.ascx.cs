@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 
-using talnerex.Portal.Common.Configuration;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.WebUI.Components.Controls.Wizards;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;

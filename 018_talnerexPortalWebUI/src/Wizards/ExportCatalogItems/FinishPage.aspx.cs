@@ -11,7 +11,6 @@ using Valnonex.Services.Client;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
 
-using talnerex.SPS.BizLayer.LinkedObject;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Utility;

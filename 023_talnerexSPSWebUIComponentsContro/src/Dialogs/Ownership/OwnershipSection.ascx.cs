@@ -9,6 +9,7 @@ using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.SPS.BizLayer.Objects;
 using talnerex.SPS.BizLayer.Client;
+using talnerex.SPS.DataLayer.Security;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.Ownership

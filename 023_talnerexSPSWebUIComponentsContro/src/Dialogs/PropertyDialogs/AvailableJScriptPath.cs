@@ -2,10 +2,14 @@ using System;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Common;
+using talnerex.SPS.BizLayer.Services.Query;
+using talnerex.SPS.BizLayer.Services.XmlSerializer;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
+using talnerex.SPS.Resources;
 using talnerex.SPS.Security;
+using talnerex.SPS.SPSPublicClasses;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
 

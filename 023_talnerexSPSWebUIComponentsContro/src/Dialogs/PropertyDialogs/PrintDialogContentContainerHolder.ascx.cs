@@ -324,7 +324,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
             {
                 // Any failure while loading content is only traced, so the page still renders with
                 // whatever controls were already added.
-                Trace.WriteLine(Resource.GetTypeString("Error") + Resource.GetTypeString("Text360", "skdhf") + @"; " + ex, @"CONSOLE");
+                System.Diagnostics.Trace.WriteLine(Resource.GetTypeString("Error") + Resource.GetTypeString("Text360", "skdhf") + @"; " + ex, @"CONSOLE");
             }
         }
 

@@ -12,6 +12,7 @@ using Valnonex.BizLogic.Common.UserProfile;
 using Valnonex.Contracts.Platform.Globalization;
 using Valnonex.Web.UI.Controls;
 using Valnonex.Web.UI.Controls.Utility;
+using talnerex.SPS.Alerting.BizLogic;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;

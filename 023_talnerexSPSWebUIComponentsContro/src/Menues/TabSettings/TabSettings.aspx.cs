@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Valnonex.BizLogic.Common.UserProfile;
+using Valnonex.Web.UI.Controls.UserProfile;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;

@@ -1,5 +1,6 @@
 #region Using Directives
 using System;
+using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart;
 #endregion
 

@@ -9,7 +9,6 @@ using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.GridTemplates;
 using talnerex.Portal.UI.Utility;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.WebUI.Utility;
 
 namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 {

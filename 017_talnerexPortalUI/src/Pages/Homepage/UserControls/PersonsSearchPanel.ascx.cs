@@ -7,7 +7,6 @@ using talnerex.SPS.BizLayer;
 using talnerex.SPS.BizLayer.Common;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using talnerex.SPS.WebUI.Utility;
 using Valnonex.Contracts.Platform.Data.AddressBook;
 
 namespace talnerex.Portal.UI.Pages.Homepage.UserControls

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using Newtonsoft.Json;
+using Valnonex.Contracts.Platform.Globalization;
+using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.Security;
 
 namespace Valnonex.BizLogic.Common.UserProfile
@@ -162,6 +165,20 @@ namespace Valnonex.BizLogic.Common.UserProfile
 
         /// <summary>Photo shown for users without one.</summary>
         public string DefaultPhotoUrl { get; set; } = DefaultPhoto;
+
+        /// <summary>Language of the portal pages; Guid.Empty for the default portal language.</summary>
+        public Guid PortalLanguageID { get; set; }
+
+        /// <summary>The supported portal language with PortalLanguageID; null when there is none.</summary>
+        public LanguageInfo PortalLanguage => GlobalConfigurationProvider.Instance.GlobalConfiguration.CultureConfiguration
+            .PortalSupportLanguages.FirstOrDefault(language => language.ID == PortalLanguageID);
+
+        /// <summary>Language of the mails sent to the user; Guid.Empty for the default mail language.</summary>
+        public Guid MailLanguageID { get; set; }
+
+        /// <summary>The supported mail language with MailLanguageID; null when there is none.</summary>
+        public LanguageInfo MailLanguage => GlobalConfigurationProvider.Instance.GlobalConfiguration.CultureConfiguration
+            .MailSupportedLanguages.FirstOrDefault(language => language.ID == MailLanguageID);
 
         /// <summary>Code of the user's currency; null for the system currency.</summary>
         public string Currency { get; set; }

@@ -31,6 +31,14 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         public Guid[] BookingIDs { get; set; }
 
         /// <summary>
+        /// The (first) target the dependency applies to; Guid.Empty when no targets are known.
+        /// </summary>
+        public Guid TargetID
+        {
+            get { return TargetDisplayNameByID == null ? Guid.Empty : TargetDisplayNameByID.Keys.FirstOrDefault(); }
+        }
+
+        /// <summary>
         /// The target names joined by commas; empty when no targets are known.
         /// </summary>
         public string TargetDisplayName

@@ -10,8 +10,11 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     /// child bookings of a combined service.
     /// </summary>
     [DataContract]
-    public class ServiceBookingInfo : Valnonex.ServiceCatalog.Contracts.DataContracts.ServiceBookingInfo, IServiceBookingCostInfo
+    public class ServiceBookingInfo : IServiceBookingCostInfo
     {
+        [DataMember]
+        public string ServiceName { get; set; }
+
         [DataMember]
         public Guid FragmentID { get; set; }
 

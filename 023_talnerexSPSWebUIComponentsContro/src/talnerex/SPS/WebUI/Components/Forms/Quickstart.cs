@@ -9,6 +9,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
     using Controls.Reports;
     using Controls.Quickstart;
     using Logic;
+    using ReportingService2008;
 
     using talnerex.SPS.DataLayer;
 

@@ -5,8 +5,8 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
 using System.Web.UI;
-using talnerex.SPS.BizLayer.Database;
 
+using talnerex.SPS.BizLayer.Database;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Security;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace Valnonex.ServiceCatalog.Contracts.DataContracts
 {

@@ -1,7 +1,7 @@
 using System.ServiceModel;
 using Valnonex.ServiceRepository.Contracts.Faults;
 
-namespace talnerex.Portal.WebUI.Utility
+namespace talnerex.SPS.Utility
 {
     /// <summary>
     /// Reads a service fault for the page text "Fault.&lt;code&gt;": its code and the values the text

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="talnerex.SPS.WebUI.Components.Controls.Dialogs.AttachedObjectControl" CodeBehind="AttachedObjectControl.cs" %>
