@@ -22,5 +22,13 @@ namespace Valnonex.ServiceRepository.Contracts
 
         [DataMember(IsRequired = true)]
         public int Type { get; set; }
+
+        /// <summary>
+        /// Values of Type: Reference, a related object of the data layer (the same kind as ObjectReferenceType.SPS).
+        /// </summary>
+        public static class ReferenceType
+        {
+            public const int Reference = ObjectReferenceType.SPS;
+        }
     }
 }

@@ -50,6 +50,57 @@ namespace talnerex.SPS.DataLayer
 
         public string GetObjectTitle()
         {
+            string title = ReadObjectTitle();
+            return _htmlEncode ? HttpUtility.HtmlEncode(title) : title;
+        }
+
+        /// <summary>The object's name (its display expression), html-encoded when asked to.</summary>
+        public string GetObjectName(bool htmlEncode)
+        {
+            string name = ReadObjectTitle();
+            return htmlEncode ? HttpUtility.HtmlEncode(name) : name;
+        }
+
+        /// <summary>The type's (culture) name, html-encoded when asked to.</summary>
+        public string GetTypeName(bool htmlEncode)
+        {
+            string name = SPSDataEngineSchemaReader.TypeGetCultureInfo(_typeId);
+            if (string.IsNullOrEmpty(name))
+                name = SPSDataEngineSchemaReader.TypeGetNameFromID(_typeId);
+            return htmlEncode ? HttpUtility.HtmlEncode(name) : name;
+        }
+
+        /// <summary>The type's icon (its "Icon" meta info), else its class's icon.</summary>
+        public string GetObjectIcon()
+        {
+            string icon = _typeId != Guid.Empty ? SPSDataEngineSchemaReader.TypeGetMetaInfo(_typeId, "Icon") : null;
+            return string.IsNullOrEmpty(icon) ? GetClassIcon(_classId) : icon;
+        }
+
+        /// <summary>
+        /// The object's title (GetObjectTitle) with the type the object has, read from the object's row when
+        /// no type was given, and its class; empty title and type when the object is not found.
+        /// </summary>
+        public string GetDisplayExpression(out Guid typeId, out Guid classId)
+        {
+            classId = _classId;
+            typeId = _typeId;
+            if (typeId == Guid.Empty)
+            {
+                var request = new FragmentRequestBase(_classId, ColumnSelectOption.TypeAndID, string.Empty);
+                request.Where = string.Format("[Expression-ObjectID] = '{0}'", _objectId);
+                request.UseMixedArchiveDbo = UseArchivedData;
+                request.Load();
+                DataTable table = request.DataSet.Tables.Count > 0 ? request.DataSet.Tables[0] : null;
+                if (table == null || table.Rows.Count == 0 || !(table.Rows[0]["Expression-TypeID"] is Guid))
+                    return string.Empty;
+                typeId = (Guid)table.Rows[0]["Expression-TypeID"];
+            }
+            return new DisplayExpressionGetter(typeId, _classId, _objectId, _htmlEncode) { UseArchivedData = UseArchivedData }.GetObjectTitle();
+        }
+
+        private string ReadObjectTitle()
+        {
             string expression = _typeId != Guid.Empty ? SPSDataEngineSchemaReader.TypeGetMetaInfo(_typeId, "DisplayExpression") : null;
             if (string.IsNullOrEmpty(expression))
                 expression = SPSDataEngineSchemaReader.ClassGetMetaInfo(_classId, "DisplayExpression");
@@ -64,8 +115,7 @@ namespace talnerex.SPS.DataLayer
             DataTable table = request.DataSet.Tables.Count > 0 ? request.DataSet.Tables[0] : null;
             if (table == null || table.Rows.Count == 0 || table.Rows[0].IsNull("DisplayExpressionTitle"))
                 return string.Empty;
-            string title = Convert.ToString(table.Rows[0]["DisplayExpressionTitle"]);
-            return _htmlEncode ? HttpUtility.HtmlEncode(title) : title;
+            return Convert.ToString(table.Rows[0]["DisplayExpressionTitle"]);
         }
     }
 }

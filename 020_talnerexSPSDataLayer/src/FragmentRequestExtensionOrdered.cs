@@ -66,13 +66,13 @@ namespace talnerex.SPS.DataLayer
         /// <summary>
         /// Initializes a new instance of the <see cref="FragmentRequestExtensionOrdered"/> class.
         /// </summary>
-        /// <param name="count">Number of Rows to calculate for the Result. -1 for all results</param>
-        /// <param name="start">Begin row to calculate</param>
+        /// <param name="pageSize">Number of Rows to calculate for the Result. -1 for all results</param>
+        /// <param name="startFrom">Begin row to calculate</param>
         /// <param name="orderBy">array of columns to order by, every second item should be asc or desc</param>
-        public FragmentRequestExtensionOrdered(int count, int start, params string[] orderBy)
+        public FragmentRequestExtensionOrdered(int pageSize, int startFrom, params string[] orderBy)
         {
-            this._count = count;
-            this._start = start;
+            this._count = pageSize;
+            this._start = startFrom;
             this._orderBy = orderBy;
         }
 

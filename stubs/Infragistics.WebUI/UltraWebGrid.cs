@@ -190,7 +190,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 				PageIndexChanged(this, e);
 		}
 
-		public void RaisePostBackEvent(string eventArgument)
+		public virtual void RaisePostBackEvent(string eventArgument)
 		{
 			string[] parts = (eventArgument ?? string.Empty).Split(new[] { ':' }, 4);
 			switch (parts[0])

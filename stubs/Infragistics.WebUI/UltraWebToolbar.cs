@@ -254,7 +254,12 @@ namespace Infragistics.WebUI.UltraWebToolbar
 		TBarButton Button { get; }
 	}
 
-	public class TBarButton : KeyedObjectBase, ITBarButton
+	/// <summary>An item of the toolbar (button, label, separator, button group).</summary>
+	public abstract class TBObject : KeyedObjectBase
+	{
+	}
+
+	public class TBarButton : TBObject, ITBarButton
 	{
 		public TBarButton()
 		{
@@ -304,7 +309,7 @@ namespace Infragistics.WebUI.UltraWebToolbar
 		public Style SelectedStyle { get; } = new Style();
 	}
 
-	public class TBLabel : KeyedObjectBase
+	public class TBLabel : TBObject
 	{
 		public TBLabel(string text)
 		{
@@ -319,7 +324,7 @@ namespace Infragistics.WebUI.UltraWebToolbar
 		public Style DefaultStyle { get; } = new Style();
 	}
 
-	public class TBSeparator : KeyedObjectBase
+	public class TBSeparator : TBObject
 	{
 		public TBSeparator()
 		{
@@ -334,7 +339,7 @@ namespace Infragistics.WebUI.UltraWebToolbar
 		public bool Enabled { get; set; }
 	}
 
-	public class TBButtonGroup : KeyedObjectBase
+	public class TBButtonGroup : TBObject
 	{
 
 		public GroupButtons Buttons { get; } = new GroupButtons();

@@ -12,7 +12,7 @@ namespace Valnonex.ServiceRepository.Contracts.Components
         /// <summary>
         /// The input data is passed to the bookmark as it is closed.
         /// </summary>
-        void CloseBookmark(Guid bookmarkId, object inputData);
+        void CloseBookmark(Guid bookmarkId, object inputData = null);
         /// <summary>
         /// Takes a batch of object IDs in a single call.
         /// </summary>

@@ -700,10 +700,10 @@ namespace talnerex.Portal.BizLayer.Approval
             Guid[] bookings,
             Guid wflInstanceID,
             int approvalStep,
-            bool emptyRecipientIsValid,
-            string workflowQueueName,
-            Guid bookmarkId,
-            bool isCommonApproval,
+            bool emptyRecipientIsValid = false,
+            string workflowQueueName = null,
+            Guid bookmarkId = default(Guid),
+            bool isCommonApproval = false,
             ApprovalTaskInfo info = null,
             Guid proxyPerson = default(Guid))
         {

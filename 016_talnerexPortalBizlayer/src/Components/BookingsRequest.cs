@@ -1155,7 +1155,7 @@ namespace talnerex.Portal.BizLayer.Components
         private static void FillBookingsFromDataRows(DataRowCollection rows, Guid userId, bool useCatalogFromBookingOrRecipient, Dictionary<Guid, ServiceBookingInfo> allBookingInfos, BookingsRequestInfoExt bookingRequest)
         {
             IServiceCatalogPortfolio serviceCatalog = Valnonex.Hosting.Contracts.DependencyResolver.ServiceLocator.Current.GetInstance<IServiceCatalogPortfolio>();
-            var userCatalogIDs = serviceCatalog.GetUserCatalogIDs(userId);
+            var userCatalogIDs = serviceCatalog.GetUserCatalogIDs(new[] { userId });
             foreach (DataRow bookingRow in rows)
             {
                 // Bookings whose service is not Active are skipped, and so are never returned or
@@ -1382,7 +1382,7 @@ namespace talnerex.Portal.BizLayer.Components
                     {
                         catalogIds = bookingInfo.Catalog != null
                             ? new[] { bookingInfo.Catalog.Id }
-                            : serviceCatalog.GetUserCatalogIDs(bookingInfo.Recipient);
+                            : serviceCatalog.GetUserCatalogIDs(new[] { bookingInfo.Recipient });
                     }
                     else
                     {

@@ -1,4 +1,6 @@
 using Valnonex.BizLogic.Common.Utility;
+using DataLayerHelper = Valnonex.BizLogic.Common.Utility.DataLayerHelper;
+using OrderCostsInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.OrderCostsInfo;
 using Valnonex.Common;
 using Valnonex.Configuration.Global;
 using Valnonex.Hosting.Contracts.DependencyResolver;
@@ -156,7 +158,7 @@ namespace talnerex.Portal.Bizlayer.Components
 		/// Every ID is requested as a Bundle, so the where expression uses the bundle depth rule
 		/// when only one ID is given.
 		/// </summary>
-		public CombinedServiceInfo[] GetCombinedServicesInfoById(Guid[] topServiceIDs, string where, CombinedServiceInfo serviceInfoTemplate = null)
+		public CombinedServiceInfo[] GetCombinedServicesInfoById(Guid[] topServiceIDs, string where = null, CombinedServiceInfo serviceInfoTemplate = null)
 		{
 			var combinedServicesData = new List<CombinedServiceInfo>();
 			foreach (var topServiceID in topServiceIDs)

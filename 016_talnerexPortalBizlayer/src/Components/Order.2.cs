@@ -30,7 +30,7 @@ using talnerex.SPS.Engines.Contracts;
 using talnerex.SPS.Security;
 using talnerex.SPS.Shared;
 using talnerex.SPS.Utility.Delegates;
-using talnerex.SPS.Utility.GlobalConfiguration.System;
+using talnerex.SPS.Utility.GlobalConfiguration;
 using WorkBrokerConsts = Valnonex.ServiceCatalog.Contracts.Consts;
 
 namespace talnerex.Portal.BizLayer.Components

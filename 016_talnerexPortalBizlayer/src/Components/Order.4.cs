@@ -5,6 +5,8 @@ using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
+using IChangeService = Valnonex.Contracts.ServiceManagement.ServiceContracts.IChangeService;
+using ITaskService = Valnonex.Contracts.ServiceManagement.ServiceContracts.ITaskService;
 using Valnonex.Hosting.Contracts;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;

@@ -104,7 +104,7 @@ namespace talnerex.Portal.BizLayer.Components
                 AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingIDs), 
                 (int)BookingProvisioningStatus.NotStarted, 
                 (int)acceptanceStatus);
-            string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow, useSeconds: true);
+            string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow);
             UpdateQueryCommand uq = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,      // Bookings: AcceptanceStatus, AcceptedDate
                 "AcceptanceStatus, AcceptedDate",
                 string.Format("{0} as AcceptanceStatus, {1} as AcceptedDate", (int)acceptanceStatus, p),

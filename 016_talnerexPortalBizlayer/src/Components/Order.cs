@@ -24,6 +24,7 @@ using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.FolderHierarchies;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
+using OrderCostsInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.OrderCostsInfo;
 using talnerex.SPS.Utility.Xml;
 using talnerex.SPS.Contracts.Portal;
 using talnerex.SPS.Contracts.Portal.DataContracts;
@@ -36,7 +37,7 @@ namespace talnerex.Portal.BizLayer.Components
 
 		public static void FinishProvisioning(Guid orderId)
 		{
-			ProvisioningStateHelper.SetOrderState(OrderState.Completed, orderId);
+			ProvisioningStateHelper.SetOrderState((int)OrderState.Completed, orderId);
 			ProcessOrderRelatedIncidentsOnProvisioning(orderId);
 		}
 

@@ -49,7 +49,7 @@ namespace talnerex.Portal.UI.Components
 		public static Dictionary<Guid, string> GetUserServicesExcludingForService(List<Guid> serviceIds)
 		{
 			// Uses the session's current order recipient, not the logged-in user, for the lookup.
-			Dictionary<Guid, string> result = PortalServices.GetOrderService().GetUserServicesExcludingForService(serviceIds.ToArray(), SessionHelper.CurrentOrderRecipient);
+			Dictionary<Guid, string> result = PortalServices.GetOrderService().GetUserServicesExcludingForService(serviceIds.ToArray(), new[] { SessionHelper.CurrentOrderRecipient });
 			return result;
 		}
 
@@ -57,13 +57,13 @@ namespace talnerex.Portal.UI.Components
 		{
 			// Excluded and required lookups are both scoped to the current recipient and shopping
 			// cart.
-			var result = PortalServices.GetOrderService().GetExcludedServices(bookings, SessionHelper.CurrentOrderRecipient, SessionHelper.ShoppingCartId);
+			var result = PortalServices.GetOrderService().GetExcludedServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
 			return result;
 		}
 
 		public static DependentServiceResponse GetRequiredServices(BookingTargetInfo[] bookings)
 		{
-			var result = PortalServices.GetOrderService().GetRequiredServices(bookings, SessionHelper.CurrentOrderRecipient, SessionHelper.ShoppingCartId);
+			var result = PortalServices.GetOrderService().GetRequiredServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
 			return result;
 		}
 

@@ -15,6 +15,7 @@ using talnerex.Portal.UI.Components;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Utility;
+using Valnonex.Common.Html;
 using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.UI.GridTemplates

@@ -521,7 +521,7 @@ namespace talnerex.Portal.UI.UserControls
                     // that row produces no column.
                     if (schemaColumn == null)
                     {
-                        Trace.WriteLine(string.Format("The internal column name '{0}' specified in column grid setup is no attribute of class '{1}'.", contentGridColumnPositionRow.InternalColumnName, _objectClassId), "Portal search page");
+                        System.Diagnostics.Trace.WriteLine(string.Format("The internal column name '{0}' specified in column grid setup is no attribute of class '{1}'.", contentGridColumnPositionRow.InternalColumnName, _objectClassId), "Portal search page");
                         continue;
                     }
 

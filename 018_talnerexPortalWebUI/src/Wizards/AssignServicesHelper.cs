@@ -21,7 +21,6 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.WebUI.Resources;
 using System.Data;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.WebUI.Wizards
 {

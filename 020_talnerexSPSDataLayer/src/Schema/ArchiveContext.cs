@@ -10,6 +10,7 @@ namespace talnerex.SPS.DataLayer.Schema
     // Names the portal reads the live or the archived data under.
     Live = Standard,
     CurrentOnly = Standard,
-    ArchivedOnly = Archive
+    ArchivedOnly = Archive,
+    UseArchivedConnection = Archive
   }
 }

@@ -30,8 +30,13 @@ namespace talnerex.SPS.DataLayer.Schema
     Undefined = Unknown, String = StringType, Guid = GuidType, Int = IntType, DateTime = DateType, Long = LongType,
     Single = FloatType, Blob = BlobType, Text = TextType, Bool = BoolType, Decimal = DecimalType,
     Binary = VarBinaryType, ObjectReference = ExpressionGuidType,
-    AttributeTypeBlob = BlobType, AttributeTypeBoolean = BoolType,
+    AttributeTypeBlob = BlobType, AttributeTypeBoolean = BoolType, _NULL = Unknown,
+    // Names the fragment grid uses.
+    Boolean = BoolType, Integer = IntType, LongInteger = LongType, Real = FloatType, CompoundedReal = DecimalType,
+    ShortText = StringTypeShort, MidsizedText = StringType, TableReference = ExpressionGuidType,
+    // Names the search area uses.
+    Normal = StringType, Float = FloatType, BinaryNotes = TextType,
     // Types the schema does not define; no attribute has them.
-    Timestamp = 201, Xml = 202, Time = 203, DateTimeOffset = 204
+    Timestamp = 201, Xml = 202, Time = 203, DateTimeOffset = 204, Status = 205, IntegerWithUnit = 206, MethodPointer = 207
   }
 }

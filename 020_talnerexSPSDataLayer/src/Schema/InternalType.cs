@@ -10,5 +10,7 @@ namespace talnerex.SPS.DataLayer.Schema
     BasicInternal,
     Staging,
     Unknown = 99,
+    // The fragment grid's name for an internal class.
+    Yes = Internal,
   }
 }

@@ -22,5 +22,8 @@ namespace talnerex.SPS.DataLayer.Schema
 
     /// <summary>The report helper's name for a pickup (value) class of the schema.</summary>
     SchemaPickup = PickupValueClass,
+
+    /// <summary>Class whose objects are picked one at a time (the fragment grid then allows a single selection).</summary>
+    AskManual = SimpleCustomTypeClass + 1,
   }
 }

@@ -15,6 +15,12 @@ namespace talnerex.SPS.DataLayer.Schema
     Table = Pickup,
 
     /// <summary>The attribute holds a pickup value.</summary>
-    Attribute = Pickup
+    Attribute = Pickup,
+
+    /// <summary>The fragment grid's name: the attribute is a pickup attribute.</summary>
+    Yes = Pickup,
+
+    /// <summary>The search area's name: the attribute is a pickup attribute.</summary>
+    Active = Pickup
   }
 }

@@ -13,6 +13,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
     using talnerex.SPS.WebUI.Components.Controls.Grids;
     using talnerex.SPS.WebUI.Components.Logic;
     using talnerex.SPS.Utility;
+    using AttributeValueTypes = talnerex.SPS.DataLayer.Schema.AttributeType;
 
     public class FragmentGridStandardQuery : FragmentGrid
     {

@@ -478,7 +478,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 				SelectedObjects.DeserializeFromString((string)ViewState["SelectedObjects"]);
             IDictionaryEnumerator en = SelectedObjects.GetEnumerator();
             while (en.MoveNext())
-			    LookupGrid.SelectedRows[(Guid)en.Key] = en.Value;
+			    LookupGrid.SelectedRows[(Guid)en.Key] = (SelectedObjectInfo)en.Value;
 
 			ObjectClassID = (Guid) ViewState["ObjectClassID"];
 			UniqueIDColumnName = (string) ViewState["UniqueIDColumnName"];

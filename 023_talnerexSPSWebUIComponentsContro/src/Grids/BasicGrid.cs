@@ -3,9 +3,29 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Infragistics.WebUI.UltraWebGrid;
+using talnerex.SPS.BizLayer.Client.Tasks;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Grids
 {
+    /// <summary>What the grid's "select all" check box selects.</summary>
+    public enum SelectMode
+    {
+        /// <summary>No "select all".</summary>
+        None,
+        /// <summary>The check box is linked to the row check boxes on the client; the server is not asked.</summary>
+        Linked,
+        /// <summary>The client selects the rows of the current page.</summary>
+        ClientCurrentPage,
+        /// <summary>The server selects the rows of the current page (FillSelectAllRowsCurrentPage).</summary>
+        ServerCurrentPage,
+        /// <summary>The server selects all rows of the query (FillSelectAllRows).</summary>
+        Server
+    }
+
+    public delegate void FillSelectAllRowsEventHandler(object sender, bool selectValue);
+
+    public delegate void FillSelectAllRowsCurrentPageEventHandler(object sender, bool selectValue);
+
     /// <summary>
     /// Base grid of the web UI: the grid's sort, group, column-move and paging requests as overridable
     /// hooks, the selected objects, the total row count (for custom paging), printing and export.
@@ -53,6 +73,81 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
 
         /// <summary>The grid renders for printing (all rows, no pager or client behaviour).</summary>
         public bool PrintView { get; set; }
+
+        /// <summary>Rows of a page the client still selects itself; on more, a page's "select all" goes to the server.</summary>
+        protected int overflowRows = 100;
+
+        public SelectMode SelectAllMode
+        {
+            get { return ViewState["SelectAllMode"] is SelectMode ? (SelectMode)ViewState["SelectAllMode"] : SelectMode.Server; }
+            set { ViewState["SelectAllMode"] = value; }
+        }
+
+        /// <summary>Raised when "select all" (or "select none") asks for all rows of the query.</summary>
+        public event FillSelectAllRowsEventHandler FillSelectAllRows;
+
+        /// <summary>Raised when "select all" (or "select none") asks for the rows of the current page.</summary>
+        public event FillSelectAllRowsCurrentPageEventHandler FillSelectAllRowsCurrentPage;
+
+        /// <summary>Page shown before the last page change.</summary>
+        public int OldPageIndex
+        {
+            get { return ViewState["OldPageIndex"] is int ? (int)ViewState["OldPageIndex"] : 1; }
+            set { ViewState["OldPageIndex"] = value; }
+        }
+
+        /// <summary>The query has rows after the current page (grids that page without counting).</summary>
+        public bool IsNextPage
+        {
+            get { return ViewState["IsNextPage"] is bool && (bool)ViewState["IsNextPage"]; }
+            set { ViewState["IsNextPage"] = value; }
+        }
+
+        /// <summary>
+        /// Post back argument "SelectAll:true" or "SelectAll:false" is the "select all" check box; in
+        /// mode Server it selects all rows of the query, else the rows of the current page.
+        /// </summary>
+        public override void RaisePostBackEvent(string eventArgument)
+        {
+            const string selectAll = "SelectAll:";
+            if (eventArgument == null || !eventArgument.StartsWith(selectAll) || SelectAllMode == SelectMode.None)
+            {
+                base.RaisePostBackEvent(eventArgument);
+                return;
+            }
+            bool selectValue = bool.Parse(eventArgument.Substring(selectAll.Length));
+            SelectAllStatus = selectValue;
+            if (SelectAllMode == SelectMode.Server)
+                FillSelectAllRows?.Invoke(this, selectValue);
+            else
+                FillSelectAllRowsCurrentPage?.Invoke(this, selectValue);
+        }
+
+        /// <summary>Binds the data source to the first band only; child bands are dropped.</summary>
+        public void DataBindWithoutHirarchy()
+        {
+            while (Bands.Count > 1)
+                Bands.RemoveAt(Bands.Count - 1);
+            DataBind();
+        }
+
+        /// <summary>Number of pages of the query's rows (at least one).</summary>
+        protected int CalculatePageCount()
+        {
+            int pageSize = DisplayLayout.Pager.PageSize;
+            int count = CalculateCount();
+            if (pageSize <= 0 || count <= 0)
+                return 1;
+            return (count + pageSize - 1) / pageSize;
+        }
+
+        /// <summary>Client script that opens the export a task produced; null when it gave no url.</summary>
+        protected string GenerateExportToExcelScript(TaskResult taskResult)
+        {
+            if (taskResult == null || string.IsNullOrEmpty(taskResult.Url))
+                return null;
+            return string.Format("window.open('{0}','_blank');", HttpUtility.JavaScriptStringEncode(taskResult.Url));
+        }
 
         /// <summary>Sorts by the column only (a new sort replaces the old one). Returns true to cancel.</summary>
         public virtual bool OnSortColumn(int bandNo, int columnNo)
@@ -182,7 +277,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
             return Rows.Count;
         }
 
-        /// <summary>Exports the grid's data; returns the url of the export, or null when there is none.</summary>
+        /// <summary>Exports the grid's data; returns the client script that opens the export, or null when there is none.</summary>
         protected virtual string RunExportToExcel()
         {
             return null;

@@ -5,6 +5,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
     using talnerex.SPS.Utility;
     using talnerex.SPS.WebUI.Components.Controls.BoundControls;
     using talnerex.SPS.WebUI.Resources;
+    using AttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 
     /// <summary>
     /// One condition of the search area: the attribute it targets, the comparison sign and the

@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Cache;
-using talnerex.SPS.DataLayer.DataAccess;
 using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Engines;

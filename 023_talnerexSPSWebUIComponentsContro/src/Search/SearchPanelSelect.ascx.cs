@@ -21,11 +21,9 @@ using talnerex.SPS.WebUI.Components.Controls.Search;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 
 using talnerex.SPS.BizLayer.Client;
-using talnerex.SPS.BizLayer.Client.Common;
 
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.Utility;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Search {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-using talnerex.SPS.WebUI.Components.Controls.Cookies;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using System.Web.UI.WebControls;
 

@@ -18,6 +18,7 @@ using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Security;
+using Valnonex.Common.Html;
 
 namespace talnerex.Portal.UI.Pages.Workplace {
     public class AjaxOrder {
@@ -288,7 +289,7 @@ namespace talnerex.Portal.UI.Pages.Workplace {
             int amount = ConvertHelper.ParseInt(orderAmount, 0);
 
             if (amount > 0 && bookingId != Guid.Empty) {
-                IOrderService orderService = PortalServices.GetOrderService();
+                ISelfServiceOrder orderService = PortalServices.GetOrderService();
                 orderService.UpdateServiceBookingOrderAmount(bookingId, amount, orderId);
             }
         }

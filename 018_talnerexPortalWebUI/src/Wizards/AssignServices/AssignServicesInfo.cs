@@ -6,7 +6,6 @@ using System.Linq;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.WebUI.Components.Controls;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.WebUI.Wizards.AssignServices
 {

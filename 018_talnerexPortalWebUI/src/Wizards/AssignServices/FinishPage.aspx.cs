@@ -17,7 +17,6 @@ using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.WebUI.Wizards.AssignServices
 {

@@ -24,7 +24,6 @@ using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.Portal.Client.Common;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 {

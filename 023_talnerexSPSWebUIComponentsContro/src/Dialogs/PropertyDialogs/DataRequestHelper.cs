@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI;
 using talnerex.SPS.BizLayer.Utility;
 using talnerex.SPS.Utility;
-using talnerex.SPS.Utility.v4lib;
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 {
     /// <summary>

@@ -14,6 +14,7 @@ using talnerex.SPS.WebUI.Components.Controls.Toolbars;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.WebUI.Components.Utility;
+using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 {

@@ -5,7 +5,7 @@
 <head runat="server"><title></title></head>
 <body>
 <form id="form1" runat="server">
-  <c1:RegularExpressionValidator id="UploadValidator" runat="server" />
+  <c1:RegularExpressionValidator id="UploadValidator" runat="server" ControlToValidate="PathChooser" />
   <asp:FileUpload id="PathChooser" runat="server" />
   <asp:Button id="btnUpload" runat="server" />
   <asp:Button id="btnCancel" runat="server" />

@@ -21,6 +21,7 @@ using talnerex.Portal.UI.Components;
 using ServicePriceType=talnerex.SPS.Contracts.Portal.DataContracts.ServicePriceType;
 using ServiceTargetType=talnerex.SPS.Contracts.Portal.DataContracts.ServiceTargetType;
 using InstallationCharge=talnerex.SPS.Contracts.Portal.DataContracts.InstallationCharge;
+using ServicePickupPaymentCycle=talnerex.SPS.Contracts.Portal.DataContracts.PaymentCycle;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
 using talnerex.Portal.UI.Components.ServiceList;
 using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;

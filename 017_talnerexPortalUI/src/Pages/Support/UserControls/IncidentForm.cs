@@ -34,6 +34,7 @@ using System.Web.UI.WebControls;
 using talnerex.Portal.Common.Components;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Utility.GlobalConfiguration;
+using Valnonex.Common.Html;
 
 namespace talnerex.Portal.UI.Pages.Support.UserControls
 {

@@ -19,6 +19,18 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
         [DataMember]
         public Guid ObjectId { get; set; }
 
+        /// <summary>
+        /// Key of the item's row in the catalog items grid.
+        /// </summary>
+        [DataMember]
+        public string UniqueKey { get; set; }
+
+        [DataMember]
+        public string ArticleId { get; set; }
+
+        [DataMember]
+        public string PortalName { get; set; }
+
         [DataMember]
         public int Level { get; set; }
 

@@ -1,5 +1,7 @@
+using System;
 using System.ServiceModel;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using talnerex.SPS.Contracts.Portal.DataContracts;
 
 namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts
 {
@@ -11,5 +13,11 @@ namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts
     {
         [OperationContract]
         BookingsResponseInfo GetBookings(BookingsRequestInfo bookingsRequestInfo);
+
+        [OperationContract]
+        DependentServiceResponse GetExcludedServices(BookingTargetInfo[] serviceBookings, Guid orderUserID, Guid shoppingCartObjectID);
+
+        [OperationContract]
+        DependentServiceResponse GetRequiredServices(BookingTargetInfo[] serviceBookings, Guid orderUserID, Guid shoppingCartObjectID);
     }
 }

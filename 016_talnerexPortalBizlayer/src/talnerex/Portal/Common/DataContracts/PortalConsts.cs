@@ -34,6 +34,11 @@ namespace talnerex.Portal.Common.DataContracts
 		public const string ClassNameSPSAssetClassBase = "SPSAssetClassBase";
 		public const string ChangeApprovalClassName = "SVMChangeApprovalClassBase";
 		public const string WorkflowProcessInstanceClassBase = "PLSLWorkflowProcessInstanceClassBase";
+		// Service form of a service provisioned by a workflow change (beside ...ClassBaseAssignADGroup).
+		public const string CreateWFChangeServiceFormClassName = "SVCServiceProvisioningClassBaseCreateWFChange";
+
+		// Bookmark (queue) an approval workflow waits on when the task names none.
+		public const string ApprovalQueueName = "ApprovalQueue";
 
 		// Attributes of the order (SPSSelfServiceOrderItemClassBase) and of SPSCommonClassBase.
 		public const string RequestorAttributeName = "Requestor";
@@ -84,5 +89,16 @@ namespace talnerex.Portal.Common.DataContracts
 		public static Guid AccountTypeID => SPSDataEngineSchemaReader.TypeGetIDFromName("SPSAccountTypeAD");
 		public static Guid AssetClassBaseID => SPSDataEngineSchemaReader.ClassGetIDFromName(ClassNameSPSAssetClassBase);
 		public static Guid ChangeApprovalClassBaseId => SPSDataEngineSchemaReader.ClassGetIDFromName(ChangeApprovalClassName);
+
+		// Compliance rules the portal raises (reminders); their object ids come from the appSettings
+		// key "PortalConsts.<member>" (Guid.Empty when not set: no rule).
+		public static Guid CR_DeciderManualReninder_Id => Setting(nameof(CR_DeciderManualReninder_Id));
+		public static Guid CR_ShoppingCartRequesterReminder_Id => Setting(nameof(CR_ShoppingCartRequesterReminder_Id));
+
+		private static Guid Setting(string name)
+		{
+			Guid value;
+			return Guid.TryParse(System.Configuration.ConfigurationManager.AppSettings["PortalConsts." + name], out value) ? value : Guid.Empty;
+		}
 	}
 }

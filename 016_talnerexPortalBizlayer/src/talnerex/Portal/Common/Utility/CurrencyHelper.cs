@@ -42,6 +42,16 @@ namespace talnerex.Portal.Common.Utility
             return currency;
         }
 
+        /// <summary>
+        /// The currency the user prefers (the user's Currency) when it is active; else the default
+        /// currency, as the portal session does for the current user.
+        /// </summary>
+        public static Currency GetUserCurrency(Guid userId)
+        {
+            string currencyCode = userId == Guid.Empty ? null : talnerex.SPS.DataLayer.DataReader.ClassReader.GetValue("SPSUserClassBase", userId, "Currency.CurrencyCode") as string;
+            return GetActiveCurrencyByCode(currencyCode, false) ?? DefaultCurrency;
+        }
+
         public static Currency GetActiveCurrencyById(Guid currencyId, bool showErrorIfNotExists = true)
         {
             Currency currency = ActiveCurrencies.FirstOrDefault(c => c.ID == currencyId);

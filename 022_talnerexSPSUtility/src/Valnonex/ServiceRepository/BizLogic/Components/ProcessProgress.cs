@@ -1,5 +1,9 @@
 using System;
+using System.Data;
 using System.Linq;
+using Valnonex.Common;
+using Valnonex.ServiceRepository.Contracts.DataContracts;
+using talnerex.SPS.DataLayer;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 
@@ -35,6 +39,41 @@ namespace Valnonex.ServiceRepository.BizLogic.Components
                     IsActiveStep = running
                 };
             }).ToArray();
+        }
+
+        private const string VisualizationStepPickup = "SVCWorkflowPickupVisualizationStep";
+
+        /// <summary>
+        /// The visualization steps (pickup SVCWorkflowPickupVisualizationStep) a process runs
+        /// through, in step order; the given step is one of them. The pickup holds one group.
+        /// </summary>
+        public static ProcessVisualizationStep[] GetVisualizationGroupSteps(int step)
+        {
+            return LoadSteps();
+        }
+
+        /// <summary>
+        /// The visualization steps of the workflow version the given workflow step (a row of the
+        /// same pickup) belongs to, in step order.
+        /// </summary>
+        public static WorkflowVisualStepInfo[] GetWorkflowVersionSteps(Guid workflowStep)
+        {
+            return LoadSteps();
+        }
+
+        private static ProcessVisualizationStep[] LoadSteps()
+        {
+            var request = new FragmentRequestBase(VisualizationStepPickup, ColumnSelectOption.Custom, "ID, Value, DisplayString");
+            request.Load();
+            return request.DataSet.Tables[0].Rows.Cast<DataRow>()
+                .Select(row => new ProcessVisualizationStep
+                {
+                    Id = ConvertHelper.ParseGuid(row["ID"], Guid.Empty),
+                    Name = row["DisplayString"] as string,
+                    PickupValue = ConvertHelper.ParseInt(row["Value"], 0)
+                })
+                .OrderBy(s => s.PickupValue)
+                .ToArray();
         }
 
         private static bool IsRunning(ProcessTrackingState state)

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using talnerex.SPS.WebUI.Components.Controls;
 
-namespace talnerex.SPS.Contracts.DataContracts
+namespace talnerex.SPS.WebUI.Components.Controls
 {
     /// <summary>
     /// An object (and one of its fragments) picked for an action, e.g. the objects a wizard works on.
@@ -23,7 +24,10 @@ namespace talnerex.SPS.Contracts.DataContracts
 
         public Guid TypeId { get; set; }
     }
+}
 
+namespace talnerex.SPS.Contracts.DataContracts
+{
     [Serializable]
     public class FragmentInfoCollection : List<FragmentInfo>
     {

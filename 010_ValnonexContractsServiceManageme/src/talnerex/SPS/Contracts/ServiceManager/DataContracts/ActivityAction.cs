@@ -59,6 +59,10 @@ namespace talnerex.SPS.Contracts.ServiceManager.DataContracts
         SetWaitingStateVendor = 50,
         StartWork = 51,
         TicketTransmutationSourceTypeIncident = 52,
-        TicketTransmutationSourceTypeServiceRequest = 53
+        TicketTransmutationSourceTypeServiceRequest = 53,
+        // Decisions on portal order approval tasks.
+        OrderApprove = 54,
+        OrderApproveWithComment = 55,
+        OrderDecline = 56
     }
 }

@@ -6,5 +6,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     /// </summary>
     public enum ServiceApplyCostCenterFrom
     {
+        Recipient = 10,
+        Target = 20
     }
 }

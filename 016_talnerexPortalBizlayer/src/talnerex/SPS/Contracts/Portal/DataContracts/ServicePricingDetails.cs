@@ -29,7 +29,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         public string ServiceName { get; set; }
 
         [DataMember]
-        public int Quantity { get; set; }
+        public int? Quantity { get; set; }
 
         [DataMember]
         public bool CreateMultipleBooking { get; set; }

@@ -6,6 +6,8 @@ namespace talnerex.SPS.BizLayer.Client.Tasks
     public enum TaskExecutionContext
     {
         Page,
-        Fragment
+        Fragment,
+        // The fragment grid's name for a grid on a page.
+        Classic = Page
     }
 }

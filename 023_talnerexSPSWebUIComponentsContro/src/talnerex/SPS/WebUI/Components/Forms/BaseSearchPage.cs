@@ -9,40 +9,24 @@ using System.Web.UI.WebControls;
 using System.Data;
 using Valnonex.BizLogic.Common.UserProfile;
 using Valnonex.Web.UI.Controls.UserProfile;
-using talnerex.SPS.ApplicationController.Command;
 using talnerex.SPS.BizLayer.Client.Security;
-using talnerex.SPS.BizLayer.Client.Structure;
 using talnerex.SPS.BizLayer.Client.Tabulators;
-using talnerex.SPS.BizLayer.Client.Users;
-using talnerex.SPS.BizLayer.Common.Data;
-using talnerex.SPS.BizLayer.Common.Structure;
 using talnerex.SPS.BizLayer.Common.Tabulators;
-using talnerex.SPS.BizLayer.Common.Users;
-using talnerex.SPS.BizLayer.DataView.KPI;
-using talnerex.SPS.BizLayer.Navigation;
 using talnerex.SPS.BizLayer.Utility;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.DataLayer.SPSSchemaBrowser;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.SessionManager;
-using talnerex.SPS.WebUI.Components.Controls.Header;
 using talnerex.SPS.WebUI.Components.Controls.Menues;
-using talnerex.SPS.WebUI.Components.Controls.Navigator;
 using talnerex.SPS.WebUI.Components.Controls.Search;
 using Infragistics.WebUI.UltraWebGrid;
-using talnerex.SPS.BizLayer.Common.Configuration;
 using talnerex.SPS.Config;
 using Infragistics.WebUI.UltraWebToolbar;
 using talnerex.SPS.WebUI.Components.Logic.UserProfile;
 using Ajax;
 using Valnonex.Web.UI.Controls;
-using talnerex.SPS.DataLayer.ASQLDBImpl;
-using talnerex.SPS.BizLayer.Client.Tools.BPS;
-using talnerex.SPS.DataLayer.ASQLDBImpl.Data;
 using talnerex.SPS.ApplicationController;
-using talnerex.SPS.DataLayer.HistoryTracking;
 using talnerex.SPS.WebUI.Resources;
 
 
@@ -518,6 +502,12 @@ $(function(){{
                     }
                 }
             }
+        }
+
+        /// <summary>Hidden field holding the page's structure filter; pages that have one return it.</summary>
+        protected virtual HtmlInputHidden GetFilterStructureControl()
+        {
+            return null;
         }
 
         protected virtual SearchPanel GetSearchPanelControl()

@@ -8,5 +8,16 @@ namespace talnerex.SPS.BizLayer.Client.Tasks.Contexts
     [Serializable]
     public class SearchPageContext : GenericContext
     {
+        /// <summary>Class of the grid's rows.</summary>
+        public Guid SelectedFragmentClass { get; set; }
+
+        /// <summary>Grid layout the rows are shown with.</summary>
+        public Guid GridLayout { get; set; }
+
+        /// <summary>Row (fragment) ids of the selected rows, at the same index as SelectedObjects.</summary>
+        public Guid[] FragmentIds { get; set; } = new Guid[0];
+
+        /// <summary>Where clause of the grid's query.</summary>
+        public string WhereClause { get; set; }
     }
 }

@@ -1,0 +1,12 @@
+namespace talnerex.SPS.Contracts.Portal.DataContracts
+{
+    /// <summary>
+    /// State of a service (SPSArticleClassBase), stored as int in its SPSCommonClassBase State
+    /// column. 1012 is the operational (active) state the portal checks elsewhere.
+    /// </summary>
+    public enum ArticleState
+    {
+        BvWaitingForApproval = 1011,
+        BvActive = 1012
+    }
+}

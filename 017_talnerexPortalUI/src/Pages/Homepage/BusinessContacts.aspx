@@ -1,0 +1,7 @@
+<%@ Page MasterPageFile="~/Portal/MasterPage.master" Language="C#" Inherits="talnerex.Portal.UI.Pages.Homepage.BusinessContacts" CodeBehind="BusinessContacts.aspx.cs" %>
+<%@ Register TagPrefix="uc" TagName="SearchResultList" Src="~/Portal/Pages/Homepage/UserControls/SearchResultList.ascx" %>
+<%@ Register TagPrefix="uc" TagName="PersonsSearchPanel" Src="~/Portal/Pages/Homepage/UserControls/PersonsSearchPanel.ascx" %>
+<asp:Content ContentPlaceHolderID="placeHolderContent" runat="server">
+  <uc:SearchResultList id="bContactList" runat="server" />
+  <uc:PersonsSearchPanel id="bContactSearchPanel" runat="server" />
+</asp:Content>

@@ -1,0 +1,12 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.UI.UserControls.RateDialog" CodeBehind="RateDialog.ascx.cs" %>
+<%@ Register TagPrefix="c1" Namespace="talnerex.Portal.UI.Controls" Assembly="talnerex.Portal.UI" %>
+<c1:Popup id="rateDialogPopup" runat="server" />
+<c1:PortalDropDown id="acceptanceTypes" runat="server" />
+<table id="mainTable" runat="server"></table>
+<table><tr><td id="textCell" runat="server"></td></tr></table>
+<table><tr id="acceptanceTr" runat="server"><td></td></tr></table>
+<table><tr><td id="acceptanceCell" runat="server"></td></tr></table>
+<table><tr id="ratingRow" runat="server"><td></td></tr></table>
+<table><tr><td id="satisfactionCell" runat="server"></td></tr></table>
+<table><tr><td id="commentCell" runat="server"></td></tr></table>
+<textarea id="comments" runat="server"></textarea>

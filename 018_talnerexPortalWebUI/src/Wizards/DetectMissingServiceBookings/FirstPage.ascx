@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.WebUI.Wizards.DetectMissingServiceBookings.FirstPage" CodeBehind="FirstPage.ascx.cs" %>
