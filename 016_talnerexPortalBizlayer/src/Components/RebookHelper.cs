@@ -331,11 +331,11 @@ namespace talnerex.Portal.BizLayer.Components
                 var rows = req.DataSet.Tables[0].Rows;
                 foreach (DataRow row in rows)
                 {
-                    var bookingId = Valnonex.Utility.ConvertHelper.ParseGuid(row["Expression-ObjectID"], Guid.Empty);
+                    var bookingId = Valnonex.Common.ConvertHelper.ParseGuid(row["Expression-ObjectID"], Guid.Empty);
                     // An unparseable Consumer groups the booking under Guid.Empty, and an empty
                     // recipient drops the Consumer condition from the common filter. Ids with no
                     // row are left out, and duplicates are collapsed.
-                    var consumerId = Valnonex.Utility.ConvertHelper.ParseGuid(row["Consumer"], Guid.Empty);
+                    var consumerId = Valnonex.Common.ConvertHelper.ParseGuid(row["Consumer"], Guid.Empty);
 
                     var alreadyExists = result.ContainsKey(consumerId);
                     var items = alreadyExists ? result[consumerId] : new List<Guid>();
