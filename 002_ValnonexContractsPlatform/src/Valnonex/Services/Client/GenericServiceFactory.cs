@@ -37,7 +37,7 @@ namespace Valnonex.Services.Client
         /// Closes channel and factory after the call; on a failure both are aborted and the
         /// exception goes on to the caller.
         /// </summary>
-        private static TResult Invoke<TService, TResult>(ChannelFactory<TService> factory, Func<TService, TResult> func)
+        internal static TResult Invoke<TService, TResult>(ChannelFactory<TService> factory, Func<TService, TResult> func)
         {
             TService channel = factory.CreateChannel();
             var clientChannel = (IClientChannel)channel;

@@ -48,22 +48,7 @@ namespace Valnonex.Services.Client
         /// </summary>
         public TResult Execute<TResult>(Func<TService, TResult> func)
         {
-            WebChannelFactory<TService> factory = CreateFactory();
-            TService channel = factory.CreateChannel();
-            var clientChannel = (IClientChannel)channel;
-            try
-            {
-                TResult result = func(channel);
-                clientChannel.Close();
-                factory.Close();
-                return result;
-            }
-            catch
-            {
-                clientChannel.Abort();
-                factory.Abort();
-                throw;
-            }
+            return GenericServiceFactory.Invoke(CreateFactory(), func);
         }
 
         private WebChannelFactory<TService> CreateFactory()
