@@ -52,6 +52,11 @@ namespace talnerex.SPS.WebUI.Components.Controls
         {
             return this.Any(i => i.ObjectId == objectId && i.TypeId == typeId);
         }
+
+        public IEnumerable<Guid> ObjectIds
+        {
+            get { return this.Select(i => i.ObjectId); }
+        }
     }
 
     /// <summary>
@@ -75,6 +80,13 @@ namespace talnerex.SPS.WebUI.Components.Controls
         {
             get { return (ObjectLinkDisplayMode)(ViewState["DisplayMode"] ?? ObjectLinkDisplayMode.Default); }
             set { ViewState["DisplayMode"] = value; }
+        }
+
+        /// <summary>Whether the number of objects follows the text, as "Text (n)".</summary>
+        public bool ShowObjectsCount
+        {
+            get { return (bool)(ViewState["ShowObjectsCount"] ?? false); }
+            set { ViewState["ShowObjectsCount"] = value; }
         }
 
         public ObjectLinkItemCollection SelectedObjects
@@ -110,6 +122,8 @@ namespace talnerex.SPS.WebUI.Components.Controls
         protected override void RenderContents(HtmlTextWriter writer)
         {
             writer.Write(Text);
+            if (ShowObjectsCount && SelectedObjects.Count > 0)
+                writer.Write(" ({0})", SelectedObjects.Count);
         }
     }
 }

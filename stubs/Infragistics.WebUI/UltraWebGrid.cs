@@ -653,6 +653,9 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 		public string Format { get; set; }
 
+		/// <summary>ID of the editor control that edits the column's cells.</summary>
+		public string EditorControlID { get; set; }
+
 		public bool Hidden { get; set; }
 
 		public Unit Width { get; set; }

@@ -3,12 +3,12 @@ using System.Linq;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
-using talnerex.Portal.BizLayer.ExtensionComponents;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using System.Data;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 
 namespace talnerex.Portal.BizLayer.Approval

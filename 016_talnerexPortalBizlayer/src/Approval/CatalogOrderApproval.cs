@@ -4,24 +4,20 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Valnonex.Common;
-using Valnonex.Configuration.Global;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts.Components;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
 using Valnonex.Services.Workflow;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.Infrastructure;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.DataLayer.Query;
-using talnerex.SPS.Groupwise;
-using talnerex.SPS.Groupwise.DataContracts;
-using talnerex.SPS.Notification;
 
 namespace talnerex.Portal.BizLayer.Approval
 {

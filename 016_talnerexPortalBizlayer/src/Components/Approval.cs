@@ -7,36 +7,20 @@ using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Common;
 using Valnonex.Common.Html;
 using Valnonex.Contracts.Platform.Journal;
-using Valnonex.Contracts.ServiceManagement.Objects.CheckListTemplate;
-using Valnonex.Contracts.ServiceManagement.Objects.SelfService;
-using Valnonex.Database;
-using Valnonex.Database.Objects;
-using Valnonex.Database.ObjectService;
-using Valnonex.Engines.Contracts.Service;
 using Valnonex.Hosting;
-using Valnonex.Hosting.CmdLog;
 using Valnonex.Resources;
 using Valnonex.Services.Workflow;
-using Valnonex.Utility;
 using Valnonex.WorkProcess.Core;
-using Valnonex.WorkProcess.Core.Engine;
-using Valnonex.WorkProcess.Core.Requests;
 using talnerex.Portal.BizLayer.Approval;
-using talnerex.Portal.BizLayer.ServiceCatalog;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.DataContracts.BizLayer;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts.CatalogOrder;
-using talnerex.SPS.Contracts.Workflow;
-using talnerex.SPS.Contracts.Workflow.DataContracts;
-using talnerex.SPS.Contracts.Workflow.ServiceContracts;
 using talnerex.SPS.DatabaseFileStorage;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
-using talnerex.SPS.Utility.QueueSender;
 
 namespace talnerex.Portal.BizLayer.Components
 {

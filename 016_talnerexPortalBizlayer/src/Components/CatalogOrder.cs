@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts.CatalogOrder;
-using talnerex.SPS.Contracts.Resource;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.Security;
-using talnerex.SPS.Security.Resource.Agents;
 using talnerex.Portal.BizLayer.Approval;
 using talnerex.Portal.BizLayer.OrderProcessing;
 using talnerex.Portal.BizLayer.Provisioning;

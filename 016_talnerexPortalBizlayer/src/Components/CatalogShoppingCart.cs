@@ -1,4 +1,5 @@
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using System;
 using talnerex.SPS.Contracts.Portal.DataContracts;

@@ -2,7 +2,6 @@ using Valnonex.BizLogic.Common.Utility;
 using DataLayerHelper = Valnonex.BizLogic.Common.Utility.DataLayerHelper;
 using OrderCostsInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.OrderCostsInfo;
 using Valnonex.Common;
-using Valnonex.Configuration.Global;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.Portal.Common.DataContracts;

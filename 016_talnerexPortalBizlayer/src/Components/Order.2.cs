@@ -1,37 +1,23 @@
 using Valnonex.Common;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using Valnonex.ServiceCatalog.Contracts.Rules;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.Services.Workflow;
-using Valnonex.Services.Workflow.Contracts.DataContracts;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Principal;
 using talnerex.Portal.BizLayer.Approval;
-using talnerex.Portal.BizLayer.Content;
-using talnerex.Portal.BizLayer.IntelliApprove.Contracts;
-using talnerex.Portal.BizLayer.Rules;
-using talnerex.Portal.BizLayer.Shipping;
 using talnerex.Portal.BizLayer.Utility;
-using talnerex.Portal.Common.BusinessConnector;
-using talnerex.Portal.Common.BusinessConnector.TypedSearchProviders;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.DataLayer.DataObjectExtensions;
-using talnerex.SPS.Connectors.FieldValues;
 using talnerex.SPS.Contracts.Portal;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using talnerex.SPS.Contracts.Portal.Search;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Contracts.Portal.DataContracts;
 using talnerex.SPS.Engines;
-using talnerex.SPS.Engines.Contracts;
 using talnerex.SPS.Security;
-using talnerex.SPS.Shared;
-using talnerex.SPS.Utility.Delegates;
 using talnerex.SPS.Utility.GlobalConfiguration;
-using WorkBrokerConsts = Valnonex.ServiceCatalog.Contracts.Consts;
 
 namespace talnerex.Portal.BizLayer.Components
 {
@@ -166,7 +152,7 @@ namespace talnerex.Portal.BizLayer.Components
         /// Creates and stores a repair order for the given bookings, then starts its processing.
         /// Returns the new order's ObjectID.
         /// </summary>
-        public static Guid CreateRepairOrder( OrderInfo info, Guid[] bookingIds, bool automaticApproval )
+        public static Guid CreateRepairOrder( OrderInfo info, Guid[] bookingIds, bool automaticApproval = false )
         {
             var bookingInfos = GetRepairBookingInfos( bookingIds, out var asInstallationService );
             var order = ObjectRequest.CreateObject( PortalConsts.OrderTypeID );

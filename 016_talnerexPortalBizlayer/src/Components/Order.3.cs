@@ -6,14 +6,13 @@ using System.Linq;
 using Valnonex.Common;
 using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using Valnonex.ServiceCatalog.Contracts.OperationContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.DataExpressions;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Transaction;
-using talnerex.SPS.DataLayer.ExpressionBuilder;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
@@ -215,7 +214,7 @@ namespace talnerex.Portal.BizLayer.Components
 		/// <param name="bookingInfos">The bookings info.</param>
 		/// <param name="automaticApproval">if set to <c>true</c> approval should be skipped.</param>
 		/// <returns></returns>
-		public static Guid CreateInstallationOrder(OrderInfo orderInfo, ServiceBookingInfo[] bookingInfos,  bool automaticApproval)
+		public static Guid CreateInstallationOrder(OrderInfo orderInfo, ServiceBookingInfo[] bookingInfos,  bool automaticApproval = false)
 		{
 				return CreateInstallationOrder(orderInfo, bookingInfos, automaticApproval, false);
 		}

@@ -10,7 +10,7 @@ using ITaskService = Valnonex.Contracts.ServiceManagement.ServiceContracts.ITask
 using Valnonex.Hosting.Contracts;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using Valnonex.Utility;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.Config;
@@ -788,7 +788,7 @@ namespace talnerex.Portal.BizLayer.Components
             orderObj[PortalConsts.SelfServiceOrderItemClassBase][PortalConsts.ReasonAttributeName] = comments;
             orderObj.Update();
 
-            Approval.ApprovalTask.CloseWithdrawOrderApprovalTasks(orderID, comments);
+            talnerex.Portal.BizLayer.Approval.ApprovalTask.CloseWithdrawOrderApprovalTasks(orderID, comments);
             // Runs after the order is saved; change requests are withdrawn and tasks closed, and
             // activities of any other type are left untouched.
             ProcessActiveActivitiesRelatedToBookingsWorkflow(new [] {orderID}, true, (typeId, objectId) =>
@@ -839,7 +839,7 @@ namespace talnerex.Portal.BizLayer.Components
                 $"{Valnonex.Common.AsqlHelper.PrepareDateTime(DateTime.UtcNow, true)} as {PortalConsts.ApprovedDateColumn}, @comments as {PortalConsts.CommentColumn}",
                 whereExpression);
             // Comments go in as a query parameter instead of being built into the expression text.
-            command.AsqlParameters.Add("@comments", AttributeType.Text, comments);
+            command.AsqlParameters.Add("@comments", talnerex.SPS.DataLayer.Query.AttributeType.TextType, comments);
             command.Execute();
         }
 

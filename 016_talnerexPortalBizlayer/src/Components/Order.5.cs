@@ -10,19 +10,15 @@ using Valnonex.Contracts.Platform.Journal;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.Enum;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
-using Valnonex.Contracts.Workflows.ServiceContracts;
 using Valnonex.Hosting.Contracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts.Workflows;
-using Valnonex.WorkProcess.Core.Errors;
 
 using talnerex.Portal.BizLayer.Approval;
-using talnerex.Portal.BizLayer.Resources;
-using talnerex.Portal.BizLayer.ServiceCatalog;
 using talnerex.Portal.BizLayer.Utility;
-using talnerex.Portal.BizLayer.Utility.Cache;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.ComplianceRules;
 using talnerex.SPS.Contracts.Portal.DataContracts;
@@ -31,7 +27,6 @@ using talnerex.SPS.ComplianceRules.Base.Core;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.DataLayer.DataReader;
-using talnerex.SPS.DataLayer.SQLBuilder;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
 

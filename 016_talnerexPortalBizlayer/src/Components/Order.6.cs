@@ -1,12 +1,10 @@
 using Valnonex.Common;
 using Valnonex.Contracts.ServiceManagement;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
-using Valnonex.Contracts.ServiceManagement.DataContracts.Filters;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
-using Valnonex.Contracts.ServiceManagement.UserContext.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Config;
-using talnerex.SPS.Config.Components;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.DataContracts;

@@ -1,14 +1,12 @@
 using Valnonex.BizLogic.Common.Components;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Valnonex.BizLogic.Conditions;
-using Valnonex.BizLogic.Journal.Components;
 using Valnonex.Hosting.Contracts;
-using Valnonex.Utility;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
@@ -18,7 +16,6 @@ using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using PortalConsts = talnerex.Portal.Common.DataContracts.PortalConsts;
-using PortalResources = talnerex.Portal.Common.PortalResources;
 
 namespace talnerex.Portal.BizLayer.Components
 {

@@ -1,42 +1,28 @@
 using Valnonex.Common;
 using Valnonex.DataLayer.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.Resources;
-using Valnonex.Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using Valnonex.BizLogic.Journal;
 using Valnonex.BizLogic.Common;
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
-using Valnonex.Services.Workflow.Common;
-using talnerex.Portal.BizLayer.DataContractsInternal;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.Portal.Common.PortalPersonalization;
 using talnerex.SPS.BizLayer.Client;
-using talnerex.SPS.Common.DataTypes;
 using talnerex.SPS.Contracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using talnerex.SPS.Contracts.Portal.Interfaces;
-using talnerex.SPS.Contracts.Portal.Exceptions;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Security;
 using System.Linq;
-using talnerex.Portal.BizLayer.Constants;
-using talnerex.SPS.Engines.Workers.JournalSPS;
 using talnerex.Portal.BizLayer.Approval;
-using talnerex.Portal.BizLayer.Configuration.SettingsFramework;
 using talnerex.Portal.BizLayer.Provisioning;
-using talnerex.SPS.ComplianceRules.Common;
 using talnerex.SPS.ComplianceRules;
-using talnerex.SPS.ComplianceRules.Contracts.DataContracts;
-using talnerex.Portal.BizLayer.Security;
-using talnerex.Portal.BizLayer.Connectors;
 
 namespace talnerex.Portal.BizLayer.Components
 {

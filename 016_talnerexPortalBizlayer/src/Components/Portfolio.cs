@@ -6,22 +6,19 @@ using System.Collections.Generic;
 
 using Valnonex.Common;
 using Valnonex.Common.Collections;
-using Valnonex.Common.ExtensionMethods;
 using Valnonex.BizLogic.Common.Utility;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
-using Valnonex.ServiceRepository.Contracts.Enums;
 using Valnonex.Hosting.Contracts;
 using System.Collections.Concurrent;
 
-using talnerex.DataLayer.Enums;
 using talnerex.SPS.Security;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.DataReader;
 using talnerex.SPS.Contracts;
 using talnerex.Portal.Common;
-using talnerex.Portal.Bindings.Shared.DataContracts;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;

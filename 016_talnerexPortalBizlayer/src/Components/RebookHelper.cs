@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using talnerex.SPS.Configuration.Log;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using Valnonex.Common;
-using Valnonex.ServiceCatalog.BizLogic.CommonInternal.Helpers;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.BizLayer.Components
 {

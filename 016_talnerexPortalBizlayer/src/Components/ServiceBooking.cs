@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using talnerex.SPS.BizLayer.Components.Contract.Licensing;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using talnerex.SPS.DataLayer;

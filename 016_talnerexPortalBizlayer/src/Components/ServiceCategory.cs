@@ -5,15 +5,13 @@ namespace talnerex.Portal.BizLayer.Components
     using System;
     using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
     using talnerex.SPS.DataLayer;
-    using talnerex.SPS.Portal.Common.Services;
     using System.Collections;
-    using talnerex.SPS.BizLayer.Components;
     using System.Collections.Generic;
     using Valnonex.Common;
     using System.Data;
 using System.Linq;
 using talnerex.Portal.Common;
-using Valnonex.Utility;
+using ProtectedCIHelper = talnerex.SPS.Utility.ProtectedCIHelper;
     #endregion
 
     public class ServiceCategory : IServiceCatalogCategory

@@ -7,6 +7,7 @@ using System.Text;
 using Valnonex.Common;
 using Valnonex.Common.Extensions;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
@@ -15,7 +16,6 @@ using talnerex.SPS.DataLayer.DataReader;
 using Valnonex.Hosting.Contracts;
 using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using talnerex.SPS.Contracts.Portal.ServiceCatalog;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Security;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Valnonex.Hosting.Contracts;
 using Valnonex.WorkProcess.Core;
 using talnerex.Portal.Common.DataContracts;
-using talnerex.SPS.Connectors.Common.ComplianceRule;
 using talnerex.SPS.ComplianceRules.Base.Core;
 using talnerex.SPS.Contracts.ComplianceRules;
 using talnerex.SPS.DataLayer;

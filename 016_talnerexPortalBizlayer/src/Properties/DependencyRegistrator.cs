@@ -43,6 +43,13 @@ namespace talnerex.Portal.BizLayer.Properties
             // Order Service
             container.RegisterType<ISelfServiceOrder, OrderService>(false);
 
+            // Shopping cart and approval decisions, which the portal pages take through PortalServices
+            container.RegisterType<IShoppingCart, ShoppingCartService>(false);
+            container.RegisterType<IApprovalWorkflow, ApprovalWorkflowService>(false);
+
+            // Starts and resumes the approval and provisioning workflows
+            container.RegisterType<talnerex.SPS.Engines.Workers.WorkflowEngine.IWorkflowEngine, talnerex.SPS.Engines.Workers.WorkflowEngine.WorkflowHostEngine>(false);
+
             // Demand Detect Service
             container.RegisterType<IServiceBooking, DetectDemandService>(false);
 

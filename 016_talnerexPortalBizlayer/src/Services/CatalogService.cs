@@ -6,6 +6,7 @@ using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Newtonsoft.Json;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.Portal.BizLayer.Utility;
@@ -18,6 +19,7 @@ using talnerex.SPS.Contracts.Portal.ServiceContracts;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Command;
 using talnerex.SPS.Security;
+using static talnerex.SPS.Utility.ObjectParseExtensions;
 
 namespace talnerex.Portal.BizLayer.Services
 {
@@ -338,7 +340,7 @@ namespace talnerex.Portal.BizLayer.Services
             // The target's references are cleared first, so the copy ends up with exactly the
             // source's references. This also removes any references carried over by CreateCopy.
             ClearRelation(targetObject, className, attributeName);
-            Guid[] sourceRelations = sourceObject.Related[className, attributeName].GetRef();
+            Guid[] sourceRelations = (Guid[])sourceObject.Related[className, attributeName].GetRef().ToArray(typeof(Guid));
             foreach (Guid assignment in sourceRelations)
             {
                 targetObject.Related[className, attributeName].AddRef(assignment);

@@ -11,5 +11,7 @@ namespace talnerex.SPS.DataLayer.Schema
     MultiRelation = 99,
 
     None = NoRelation, Left = LeftSide, Right = RightSide,
+    /// <summary>The owning (left) side of a relation.</summary>
+    Master = LeftSide,
   }
 }

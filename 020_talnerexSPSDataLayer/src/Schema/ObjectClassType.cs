@@ -25,5 +25,8 @@ namespace talnerex.SPS.DataLayer.Schema
 
     /// <summary>Class whose objects are picked one at a time (the fragment grid then allows a single selection).</summary>
     AskManual = SimpleCustomTypeClass + 1,
+
+    /// <summary>The portal drop-down's names: a class of its own objects, and a pickup (value) class.</summary>
+    Concrete = CustomClass, Pickup = PickupValueClass,
   }
 }

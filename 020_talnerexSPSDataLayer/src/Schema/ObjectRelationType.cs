@@ -14,5 +14,8 @@ namespace talnerex.SPS.DataLayer.Schema
 
     /// <summary>The many side of a one-to-many relation, seen from that side.</summary>
     ManyToOne,
+
+    /// <summary>Association (the link table of a many-to-many relation).</summary>
+    Assoc = ManyToMany,
   }
 }

@@ -21,6 +21,11 @@ namespace talnerex.SPS.DataLayer.Schema
     Yes = Pickup,
 
     /// <summary>The search area's name: the attribute is a pickup attribute.</summary>
-    Active = Pickup
+    Active = Pickup,
+
+    HandlePickup = Pickup,
+
+    /// <summary>The portal search panel's name: the attribute is no pickup attribute.</summary>
+    Unspecified = NoPickup
   }
 }

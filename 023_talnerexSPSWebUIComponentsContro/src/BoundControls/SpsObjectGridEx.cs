@@ -23,9 +23,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
   using talnerex.SPS.DataLayer;
   using talnerex.SPS.DataLayer.Schema;
   using talnerex.SPS.Utility;
-  using talnerex.SPS.WebUI.Components.Configuration;
   using talnerex.SPS.WebUI.Components.Logic;
-  using talnerex.SPS.WebUI.Components.Security;
   using talnerex.SPS.WebUI.Resources;
   using talnerex.SPS.WebUI.Components.Controls;
   using talnerex.SPS.WebUI.Components.Controls.Grids;

@@ -8,7 +8,6 @@ using Valnonex.Web.UI.Controls.Utility;
 using System.Linq;
 using talnerex.SPS.Utility;
 using talnerex.SPS.BizLayer.Common;
-using talnerex.SPS.Security.Authentication;
 
 namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 {

@@ -32,20 +32,16 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
     /// </summary>
     public class BasicGrid : UltraWebGrid
     {
-        private GuidToSelectedObjectInfoHashtable _selectedRows;
+        private RecordCollection _selectedRows;
 
         /// <summary>Builds the client href of a pager link for a page number; null renders the default pager.</summary>
         public Func<int, string> GetClientPagingPattern { get; set; }
 
-        /// <summary>Selected objects by object id.</summary>
-        public GuidToSelectedObjectInfoHashtable SelectedRows
+        /// <summary>Selected rows by row key (object id); the values are the rows' SelectedObjectInfo or the grid's own row data.</summary>
+        public RecordCollection SelectedRows
         {
-            get
-            {
-                if (_selectedRows == null)
-                    _selectedRows = ViewState["SelectedRows"] as GuidToSelectedObjectInfoHashtable ?? new GuidToSelectedObjectInfoHashtable();
-                return _selectedRows;
-            }
+            get { return _selectedRows ?? (_selectedRows = new RecordCollection()); }
+            set { _selectedRows = value; }
         }
 
         /// <summary>Count of all rows of the query (not only the page shown).</summary>
@@ -110,6 +106,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
         public override void RaisePostBackEvent(string eventArgument)
         {
             const string selectAll = "SelectAll:";
+            if (eventArgument == "ExportExcel")
+            {
+                ExportToExcel();
+                return;
+            }
             if (eventArgument == null || !eventArgument.StartsWith(selectAll) || SelectAllMode == SelectMode.None)
             {
                 base.RaisePostBackEvent(eventArgument);
@@ -277,17 +278,62 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids
             return Rows.Count;
         }
 
+        /// <summary>Script of an export, offered to the grid's container before the grid registers it.</summary>
+        public class RunExportEventArgs : EventArgs
+        {
+            public RunExportEventArgs(string script)
+            {
+                Script = script;
+            }
+
+            public string Script { get; private set; }
+        }
+
+        /// <summary>Returns true when the handler has placed the export script itself.</summary>
+        public delegate bool RunExportEventHandler(object sender, RunExportEventArgs args);
+
+        public event RunExportEventHandler RegisterExportScript;
+
+        /// <summary>Post back argument "ExportExcel" (the toolbar button's key): exports and opens the result.</summary>
+        protected void ExportToExcel()
+        {
+            string script = RunExportToExcel();
+            if (string.IsNullOrEmpty(script))
+                return;
+            if (RegisterExportScript != null && RegisterExportScript(this, new RunExportEventArgs(script)))
+                return;
+            if (Page != null)
+                Page.ClientScript.RegisterStartupScript(GetType(), "Export" + ClientID, script, true);
+        }
+
         /// <summary>Exports the grid's data; returns the client script that opens the export, or null when there is none.</summary>
         protected virtual string RunExportToExcel()
         {
             return null;
         }
 
+        /// <summary>
+        /// View state of eight slots: 0 the grid's own, 5 the selected rows; the other slots stay empty. Derived
+        /// grids rely on slot 5 (they keep the selection in the session and append their own slots).
+        /// </summary>
         protected override object SaveViewState()
         {
-            if (_selectedRows != null)
-                ViewState["SelectedRows"] = _selectedRows;
-            return base.SaveViewState();
+            object[] state = new object[8];
+            state[0] = base.SaveViewState();
+            state[5] = _selectedRows;
+            return state;
+        }
+
+        protected override void LoadViewState(object savedState)
+        {
+            object[] state = savedState as object[];
+            if (state == null)
+            {
+                base.LoadViewState(savedState);
+                return;
+            }
+            base.LoadViewState(state[0]);
+            _selectedRows = state[5] as RecordCollection;
         }
 
         /// <summary>HTML-encodes the text of a cell once, unless the column renders encoded already.</summary>

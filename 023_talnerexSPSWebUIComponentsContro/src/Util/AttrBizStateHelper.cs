@@ -7,7 +7,6 @@ using talnerex.SPS.Engines;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.DataLayer.ObjectReflector;
-using talnerex.SPS.DataLayer.Tracking;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Util
 {

@@ -4,7 +4,6 @@ using Valnonex.Hosting.Contracts.DependencyResolver;
 using System.Collections.Generic;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.Portal.BizLayer.Components.DetectDemand;
-using talnerex.SPS.Connectors.Inventory;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
 

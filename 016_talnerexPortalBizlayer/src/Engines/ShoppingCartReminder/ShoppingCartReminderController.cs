@@ -1,6 +1,5 @@
 using Valnonex.Common;
 using Valnonex.Engines;
-using Valnonex.Engines.Contracts.Controllers;
 using Valnonex.Engines.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using System;

@@ -159,6 +159,22 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.DataProtection
             return _protectedItems.TryGetValue(id, out var state) ? state : DataProtectionState.NotSet;
         }
 
+        /// <summary>
+        /// Lists the record ids that hold the given state, after the class's records are loaded
+        /// (minimal loading); ids the protection table does not list are left out.
+        /// </summary>
+        public List<Guid> GetItemIds(ObjectClass testClass, DataProtectionState state)
+        {
+            GetProtectionState(Guid.Empty, null, testClass.ID, testClass.SchemaManager);
+            List<Guid> ids = new List<Guid>();
+            foreach (KeyValuePair<Guid, DataProtectionState> item in _protectedItems)
+            {
+                if (item.Value == state)
+                    ids.Add(item.Key);
+            }
+            return ids;
+        }
+
         public bool IsProtectedClass(ObjectClass testClass)
         {            
             // Language classes always count as protected, whether or not they appear in the table.

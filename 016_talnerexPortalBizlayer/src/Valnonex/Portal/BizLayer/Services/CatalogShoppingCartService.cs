@@ -1,5 +1,6 @@
 using System;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.Portal.BizLayer.Components;

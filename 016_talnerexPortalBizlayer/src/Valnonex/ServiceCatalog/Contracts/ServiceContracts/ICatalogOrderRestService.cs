@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
+using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 
 namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts

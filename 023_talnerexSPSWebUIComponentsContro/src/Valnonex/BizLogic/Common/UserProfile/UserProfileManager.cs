@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Valnonex.Contracts.Platform.Globalization;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.Security;
+using talnerex.SPS.DataLayer.DataReader;
 
 namespace Valnonex.BizLogic.Common.UserProfile
 {
@@ -179,6 +180,26 @@ namespace Valnonex.BizLogic.Common.UserProfile
         /// <summary>The supported mail language with MailLanguageID; null when there is none.</summary>
         public LanguageInfo MailLanguage => GlobalConfigurationProvider.Instance.GlobalConfiguration.CultureConfiguration
             .MailSupportedLanguages.FirstOrDefault(language => language.ID == MailLanguageID);
+
+        /// <summary>Language of the console pages; Guid.Empty for the default console language.</summary>
+        public Guid LanguageID { get; set; }
+
+        /// <summary>The supported console language with LanguageID; null when there is none.</summary>
+        public LanguageInfo ConsoleLanguage => GlobalConfigurationProvider.Instance.GlobalConfiguration.CultureConfiguration
+            .ConsoleSupportLanguages.FirstOrDefault(language => language.ID == LanguageID);
+
+        /// <summary>Mail signature put under the user's mails; null for none.</summary>
+        public Guid? SignatureID { get; set; }
+
+        /// <summary>Position and mail address of the user, read from the user's record.</summary>
+        public string Position => ReadUserValue("Position");
+
+        public string MailAddress => ReadUserValue("MailAddress");
+
+        private string ReadUserValue(string attributeName)
+        {
+            return Convert.ToString(ClassReader.GetValue("SPSUserClassBase", UserID, attributeName));
+        }
 
         /// <summary>Code of the user's currency; null for the system currency.</summary>
         public string Currency { get; set; }

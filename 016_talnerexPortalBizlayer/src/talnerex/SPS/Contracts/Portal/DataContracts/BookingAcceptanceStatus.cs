@@ -12,6 +12,8 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         FulFilled = 3,
         Failed = 4,
         Canceled = 5,
-        Cancelled = Canceled
+        Cancelled = Canceled,
+        NotAccepted = Pending,
+        Rejected = Deny
     }
 }

@@ -18,6 +18,11 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         NotApproved = Declined,
         AllBookingsRejected = Declined,
         Canceled = 5,
-        Cancelled = Canceled
+        Cancelled = Canceled,
+        // Names the portal's order state uses: an open approval waits, a declined one is rejected,
+        // a cancelled one has failed (the order is terminated).
+        Waiting = Open,
+        Rejected = Declined,
+        Failed = Canceled
     }
 }

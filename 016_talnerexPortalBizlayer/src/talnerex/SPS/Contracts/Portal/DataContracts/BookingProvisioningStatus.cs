@@ -20,6 +20,11 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         NotSupported = 5,
         Skipped = NotSupported,
         Cancelled = 6,
-        Rejected = Cancelled
+        Rejected = Cancelled,
+        // Names the portal's order state and provisioning wizard use: not started yet waits,
+        // pending runs (and waits for the provisioning to be finished).
+        Waiting = NotStarted,
+        Running = Pending,
+        WaitingForProvisioning = Pending
     }
 }

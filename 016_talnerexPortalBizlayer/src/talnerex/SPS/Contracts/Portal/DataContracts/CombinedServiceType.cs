@@ -16,6 +16,8 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         ConfigGroup = Group,
         ConfigurationGroup = Group,
         Set = 3,
-        ServiceSet = Set
+        ServiceSet = Set,
+        Other = Service,
+        ServiceBundle = Bundle
     }
 }

@@ -52,7 +52,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         public string DeliveryCity { get; set; }
 
         [DataMember]
-        public string DeliveryCountry { get; set; }
+        public int DeliveryCountry { get; set; }
 
         [DataMember]
         public Guid ShoppingCartObjectId { get; set; }

@@ -15,6 +15,9 @@ namespace Valnonex.Web.UI.Controls.Tasks
         public TaskActionInfo Info { get; set; }
 
         public string ControlId { get; set; }
+
+        /// <summary>The user has confirmed the task (asked for by tasks that need confirmation).</summary>
+        public bool Confirmed { get; set; }
     }
 
     public static class TaskExecutionManager

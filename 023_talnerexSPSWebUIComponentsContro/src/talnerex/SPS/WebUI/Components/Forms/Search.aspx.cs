@@ -30,6 +30,7 @@ using System.Web.Services;
 using talnerex.SPS.WebUI.Components.Logic;
 using System.Security.Cryptography;
 using talnerex.SPS.Utility;
+using talnerex.SPS.ApplicationController.General;
 namespace talnerex.SPS.WebUI.Components.Forms
 {
     public class Search : BaseSearchPage
@@ -49,7 +50,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
         protected MsgSender MessageSender;
         protected HiddenField RunTaskInfo;
         protected M42UpdatePanel searchUpdatePanel;
-        protected PriteViagress searchPriteViagress;
+        protected UpdateProgress searchPriteViagress;
         protected ScriptManager scriptManager;
         protected Literal lScript;
         #endregion // controls

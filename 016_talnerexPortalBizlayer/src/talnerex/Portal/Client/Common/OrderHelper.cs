@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 
-namespace talnerex.Portal.Common.Utility
+namespace talnerex.Portal.Client.Common
 {
     /// <summary>
     /// Where expressions on service bookings (SVCServiceBookingClassBase) for the portal's booking

@@ -7,7 +7,7 @@ using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.DataLayer;
 using Order = talnerex.Portal.BizLayer.Components.Order;
 
-namespace talnerex.Portal.Common.Utility
+namespace talnerex.Portal.Client.Common
 {
     /// <summary>
     /// How the bookings of an order hang together, for deciding them together: required
