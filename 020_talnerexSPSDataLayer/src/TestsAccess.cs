@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("talnerex.SPS.DataLayer.Tests")]
+[assembly: InternalsVisibleTo("talnerex.SPS.WebUI.Components.Controls.Tests")]

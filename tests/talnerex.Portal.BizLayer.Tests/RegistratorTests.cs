@@ -22,6 +22,7 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.IsType<ShoppingCartService>(PortalServices.GetShoppingCartService());
             Assert.IsType<DetectDemandService>(PortalServices.GetBookingService());
             Assert.IsType<ApprovalWorkflowService>(PortalServices.GetApprovalWorkflowService());
+            Assert.IsType<PortalProvisioningService>(PortalServices.GetPortalProvisioningService());
             Assert.IsType<WorkflowHostEngine>(ServiceLocator.Current.GetInstance<IWorkflowEngine>());
         }
     }

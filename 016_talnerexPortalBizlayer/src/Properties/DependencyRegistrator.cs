@@ -46,6 +46,7 @@ namespace talnerex.Portal.BizLayer.Properties
             // Shopping cart and approval decisions, which the portal pages take through PortalServices
             container.RegisterType<IShoppingCart, ShoppingCartService>(false);
             container.RegisterType<IApprovalWorkflow, ApprovalWorkflowService>(false);
+            container.RegisterType<IPortalProvisioningService, PortalProvisioningService>(false);
 
             // Starts and resumes the approval and provisioning workflows
             container.RegisterType<talnerex.SPS.Engines.Workers.WorkflowEngine.IWorkflowEngine, talnerex.SPS.Engines.Workers.WorkflowEngine.WorkflowHostEngine>(false);

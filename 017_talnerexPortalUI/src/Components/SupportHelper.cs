@@ -273,7 +273,7 @@ ID IN SUBQUERY([SchemaRelation-SPSActivityClassBase2SPSUserClassBase] as attache
             return text;
         }
 
-        public static string GetKBArticleDetailsURL(Page page, Guid kbArticleID, Guid tabulatorID, string parameters)
+        public static string GetKBArticleDetailsURL(Page page, Guid kbArticleID, Guid tabulatorID, string parameters = null)
         {
             // Each id is added only when non-empty, and the ids are joined with "&". For example,
             // ArticleID=a, an empty tabulator and parameters "x=1" give

@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using System.Web.SessionState;
-using talnerex.SPS.WebUI.Components.Controls.BaseControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using System.ComponentModel;
 using talnerex.SPS.WebUI.Components.Utility;
@@ -41,7 +40,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
 		protected override void OnLoadFragmentList(int pageSize, int fristFragmentOffset, string[] sortedBaseColumnNames)
 		{
-			LoadFragmentList(SPSDataEngineSchemaReader.ClassGetIDFromName(SPSCommonSchema.Classes.SchemaHistoryAttribute.ToString()), null,
+			LoadFragmentList(SPSDataEngineSchemaReader.ClassGetIDFromName("SchemaHistoryAttributeClass"), null,
 				"BelongsToClass.={J1}typeID = '" + DataObject.ID.ToString() + "'",
 				DisplayLayout.Pager.PageSize, (DisplayLayout.Pager.CurrentPageIndex - 1) * DisplayLayout.Pager.PageSize,
 				sortedBaseColumnNames);
@@ -55,7 +54,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
 			if (Columns.Count == 4)
 			{
-				AddColumnsOfClass(SPSDataEngineSchemaReader.ClassGetIDFromName(SPSCommonSchema.Classes.SchemaHistoryAttribute.ToString()));
+				AddColumnsOfClass(SPSDataEngineSchemaReader.ClassGetIDFromName("SchemaHistoryAttributeClass"));
 
 				OnLoadFragmentList(0, 0, new string[] { Columns[4].Key, "DESC" });
 			}

@@ -8,6 +8,7 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Utility;
 using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
+using OrderType = Valnonex.ServiceCatalog.Contracts.DataContracts.OrderType;
 
 namespace talnerex.Portal.UI.Components.DataTableConverters
 {

@@ -9,6 +9,7 @@ using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.Portal.UI.Components;
 using ConvertHelper = talnerex.SPS.Utility.ConvertHelper;
 using ObjectReader = talnerex.SPS.DataLayer.DataReader.ObjectReader;
+using SessionManager = talnerex.SPS.Utility.SessionManager;
 using talnerex.SPS.Licensing;
 
 namespace talnerex.Portal.UI.Pages.CustomForm

@@ -201,7 +201,7 @@ namespace talnerex.Portal.UI.Pages.Workplace
             var userID = SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID;
             ordersList.WhereExpression = WorkplaceHelper.GetBasicOrderWhereExpression();
             serviceBookingsList.WhereExpression =
-                    Portal.Common.Utility.OrderHelper.GetConsumersBasicServiceBookingWhereExpression(
+                    Portal.Client.Common.OrderHelper.GetConsumersBasicServiceBookingWhereExpression(
                         new[] { userID }, false);
             changeApprovalsList.WhereExpression =
                 WorkplaceHelper.GetChangesCurrentUserIsRequestorOrRecipientWhereExpression();

@@ -51,7 +51,7 @@ namespace talnerex.Portal.WebUI.DlgControls.SVCApprovalTaskType
 			additionalExpression.Append(")");
 
 			string queryColumn = string.Empty;
-			this.SVCApprovalTaskClassBaseBookings.ObjectGrid.AddColumnEx(this.GetPageString("Column.Decision"), "Decision", "75px", false, additionalExpression.ToString(), ref queryColumn);
+			this.SVCApprovalTaskClassBaseBookings.ObjectGrid.AddColumn(this.GetPageString("Column.Decision"), "Decision", "75px", false, additionalExpression.ToString(), ref queryColumn);
 		}
 	}
 }

@@ -23,6 +23,7 @@ using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Resources;
 using HttpSessionStateRequirement = Ajax.HttpSessionStateRequirement;
+using static talnerex.SPS.WebUI.Components.Logic.ContentGridColumnSorting;
 
 namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 {

@@ -8,6 +8,7 @@ using Infragistics.WebUI.UltraWebGrid;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
+using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Contracts.Portal.DataContracts;
@@ -187,7 +188,7 @@ namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 			// service or an empty name are skipped.
 			FragmentRequestBase fragmentRequest = new FragmentRequestBase(PortalConsts.ServiceBookingClassName, ColumnSelectOption.External, "[Expression-ObjectID], Service, ServiceName");
 			fragmentRequest.Where = AsqlHelper.BuildInCondition("[Expression-ObjectID]", UserData.CustomData.Bookings.Keys.ToList<Guid>());
-			fragmentRequest.AddExtension(new FragmentRequestExtensionOrdered(FirstRecord: 0, NumRecords: 0, orderBy: new[] { "ServiceName", "ASC" }));
+			fragmentRequest.AddExtension(new FragmentRequestExtensionOrdered(startFrom: 0, pageSize: 0, orderBy: new[] { "ServiceName", "ASC" }));
 			fragmentRequest.Load();
 
 			UserData.CustomData.ServiceNames.Clear();

@@ -2,14 +2,10 @@ using System;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Common;
-using talnerex.SPS.BizLayer.Services.Query;
-using talnerex.SPS.BizLayer.Services.XmlSerializer;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using talnerex.SPS.Resources;
 using talnerex.SPS.Security;
-using talnerex.SPS.SPSPublicClasses;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
 
@@ -25,7 +21,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 			{
 				throw new ArgumentNullException("typeId");
 			}
-			if (string.IsNullOrEmpty("webRootPath"))
+			if (string.IsNullOrEmpty(webRootPath))
 			{
 				throw new ArgumentNullException("webRootPath");
 			}
@@ -33,12 +29,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 			string fullname = string.Empty;
 			switch (cIType)
 			{
-				case ProtectionLevel.SolutionProvider:
-				case ProtectionLevel.NetworkAdministrator:
+				default:
 					fullname = string.Format("{0}\\DlgControls\\{1}\\ClientDataChecks.js"
 						, webRootPath, SPSDataEngineSchemaReader.TypeGetNameFromID(typeId));
 					break;
-				case ProtectionLevel.Administrator:
+				case ProtectionLevel.Custom:
 					fullname = string.Format("{0}\\User\\DlgControls\\{1}\\ClientDataChecks.js"
 						, webRootPath, SPSDataEngineSchemaReader.TypeGetNameFromID(typeId));
 					break;
@@ -66,11 +61,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 			string fullname = string.Empty;
 			switch (cIType)
 			{
-				case ProtectionLevel.SolutionProvider:
-				case ProtectionLevel.NetworkAdministrator:
+				default:
 					fullname = string.Format("/SPS/DlgControls/{0}/ClientDataChecks.js", SPSDataEngineSchemaReader.TypeGetNameFromID(typeId));
 					break;
-				case ProtectionLevel.Administrator:
+				case ProtectionLevel.Custom:
 					fullname = string.Format("/SPS/User/DlgControls/{0}/ClientDataChecks.js", SPSDataEngineSchemaReader.TypeGetNameFromID(typeId));
 					break;
 			}

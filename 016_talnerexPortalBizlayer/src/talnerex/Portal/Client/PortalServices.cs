@@ -29,5 +29,18 @@ namespace talnerex.Portal.Client
         {
             return ServiceLocator.Current.GetInstance<IApprovalWorkflow>();
         }
+
+        public static IPortalProvisioningService GetPortalProvisioningService()
+        {
+            return ServiceLocator.Current.GetInstance<IPortalProvisioningService>();
+        }
+
+        /// <summary>
+        /// The mobile device management connector's service (the connector registers it).
+        /// </summary>
+        public static talnerex.SPS.Contracts.AssetManager.IMobileService GetMobileDeviceService()
+        {
+            return ServiceLocator.Current.GetInstance<talnerex.SPS.Contracts.AssetManager.IMobileService>();
+        }
     }
 }

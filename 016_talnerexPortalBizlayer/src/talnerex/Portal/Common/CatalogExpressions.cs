@@ -113,6 +113,16 @@ namespace talnerex.Portal.Common
             return $"(ISNULL(SSPName, Name) LIKE '%{criteria}%' OR ISNULL(SSPDescription, Description) LIKE '%{criteria}%' OR Tags LIKE '%{criteria}%')";
         }
 
+        /// <summary>
+        /// Column (named columnName) of a services query: how many services the recipient uses
+        /// (installed bookings, see WorkplaceExpressions) that exclude the service or that it excludes.
+        /// </summary>
+        public static string ExpressionToSelectServiceExludingServicesCount(string columnName, Guid recipient)
+        {
+            return string.Format("SUBQUERY(SVCServiceBookingClassBase AS exb, COUNT(exb.*), {0} AND (exb.Service.ExcludedServices.ID = base.ID OR exb.Service.ExcludingServices.ID = base.ID)) AS {1}",
+                DataExpressions.WorkplaceExpressions.BasicServiceBookingWhereExpression("exb", recipient), columnName);
+        }
+
         private static string ServiceInPortfolioItem(string portfolioCondition)
         {
             return "EXISTS(SubQuery(SVCPortfolioClassServiceItem as portArt, portArt.ID, base.ID = portArt.Service AND portArt.Parent IS NULL AND portArt.Visible = 1 AND " + portfolioCondition + "))";

@@ -252,7 +252,7 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
             // empty string.
             if (serviceCatalogConfiguration.ExcludeUsersWhereStatusIn.Length > 0)
             {
-                whereClauseItems.Add($"T({nameof(SPSCommonClassBase)}).State not in ({serviceCatalogConfiguration.ExcludeUsersWhereStatusIn})");
+                whereClauseItems.Add($"T(SPSCommonClassBase).State not in ({serviceCatalogConfiguration.ExcludeUsersWhereStatusIn})");
             }
 
             if (!string.IsNullOrWhiteSpace(serviceCatalogConfiguration.OrderRecipientFilter))
@@ -283,7 +283,7 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
                 // In GlobalViewOnly mode only portfolios whose State matches the given value are
                 // offered.
                 tblPortfolio.WhereClause =
-                    string.Format("T({0}).State='{1}'", nameof(SPSCommonClassBase), 1001);
+                    string.Format("T({0}).State='{1}'", "SPSCommonClassBase", 1001);
 
                 _recipientsSet = _recipientsSet | RecipientsSet.Portfolio;
             }

@@ -72,7 +72,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
             get
             {
                 Guid result = Guid.Empty;
-                talnerex.Portal.UI.Pages.BasePage page = this.Page as talnerex.Portal.UI.Pages.BasePage;
+                talnerex.Portal.UI.BasePage page = this.Page as talnerex.Portal.UI.BasePage;
                 if (page != null) {
                     result = page.TabulatorId;
                 }

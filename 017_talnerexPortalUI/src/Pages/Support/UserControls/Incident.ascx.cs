@@ -15,6 +15,7 @@ using talnerex.SPS.Security;
 using talnerex.Portal.UI.Controls;
 using talnerex.Portal.UI.Components;
 using talnerex.Portal.Common.DataContracts;
+using talnerex.Portal.Client.Common;
 
 using talnerex.ServiceManager.Client;
 

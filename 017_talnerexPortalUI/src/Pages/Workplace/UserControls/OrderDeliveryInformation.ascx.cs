@@ -20,6 +20,7 @@ using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
+using Valnonex.Common.Html;
 
 namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 {

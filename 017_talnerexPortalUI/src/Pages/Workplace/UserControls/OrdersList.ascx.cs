@@ -331,16 +331,16 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                     whereExprBuilder.Add(
                         string.Format(
                             "(T(SPSCommonClassBase).State IN ({0}, {1}))",
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.Submitted,
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.Reopened));
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.Submitted,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.Reopened));
                 }
                 else if (!string.IsNullOrEmpty(Request.QueryString["OpenAccept"]))
                 {
                     whereExprBuilder.Add(
                         string.Format(
                             "(T(SPSCommonClassBase).State IN ({0}, {1}) AND RequestFor='{2}')",
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.ForAcceptance,
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.Executed,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.ForAcceptance,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.Executed,
                             userID));
                 }
                 else if (!string.IsNullOrEmpty(Request.QueryString["AllAccept"]))
@@ -348,9 +348,9 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                     whereExprBuilder.Add(
                         string.Format(
                             "(T(SPSCommonClassBase).State IN ({0}, {1}, {2}) AND RequestFor='{3}')",
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.ForAcceptance,
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.Executed,
-                            (int)Valnonex.ServiceCatalog.Contracts.SalesAndDelivery.OrderState.Closed,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.ForAcceptance,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.Executed,
+                            (int)talnerex.SPS.Contracts.Portal.DataContracts.OrderState.Closed,
                             userID));
                 }
             }

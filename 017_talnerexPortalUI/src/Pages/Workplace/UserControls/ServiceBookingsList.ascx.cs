@@ -13,6 +13,7 @@ using talnerex.SPS.Utility;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using Valnonex.Services.Client;
+using DataTableConverters = talnerex.Portal.UI.Components.DataTableConverters;
 
 namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
@@ -20,5 +21,29 @@ namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts
 
         [OperationContract]
         DependentServiceResponse GetRequiredServices(BookingTargetInfo[] serviceBookings, Guid orderUserID, Guid shoppingCartObjectID);
+
+        [OperationContract]
+        Dictionary<Guid, List<Guid>> GetBookingsWhereCurrentIsRequired(RelatedBookingsRequestInfo requestInfo);
+
+        [OperationContract]
+        Guid[] PrepareUninstallBookings(RelatedBookingsRequestInfo relatedBookingsRequest);
+
+        [OperationContract]
+        Guid CreateOrderFromShoppingCart(OrderInfo info);
+
+        [OperationContract]
+        Guid CreateUninstallOrder(UninstallOrderInfo uninstallOrderInfo);
+
+        [OperationContract]
+        void RemindOrderDeciders(RequestOrderOperation info);
+
+        [OperationContract]
+        void RateBooking(talnerex.SPS.Contracts.ServiceManager.DataContracts.RatingInfo info);
+
+        [OperationContract]
+        OrdersResponseInfo GetUserOrdersList(OrdersRequestInfo ordersRequestInfo);
+
+        [OperationContract]
+        OrdersResponseInfo GetUserDecideOrderList(OrdersRequestInfo orderRequestInfo);
     }
 }

@@ -12,6 +12,8 @@ namespace talnerex.Portal.Common.DataContracts
         UserPortfolios = 2,
         Multiple = UserPortfolios,
         Audience = UserPortfolios,
-        AnyPortfolios = 3
+        UserPortfoliosOnly = UserPortfolios,
+        AnyPortfolios = 3,
+        AllPortfolios = AnyPortfolios
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -78,7 +79,7 @@ namespace Valnonex.Web.UI.Controls
             var container = new HtmlGenericControl("div");
             container.Attributes["class"] = cssClass;
             if (!string.IsNullOrEmpty(link.Description))
-                container.Attributes["title"] = link.Description;
+                container.Attributes["title"] = HttpUtility.HtmlDecode(link.Description); // the attribute is encoded on rendering
             if (!string.IsNullOrEmpty(link.ImageUrl) || !string.IsNullOrEmpty(link.ImageSkinID))
             {
                 var image = new Image { CssClass = "ProgressChainLinkImage" };
@@ -101,6 +102,12 @@ namespace Valnonex.Web.UI.Controls
             var div = new HtmlGenericControl("div") { InnerHtml = text };
             div.Attributes["class"] = cssClass;
             container.Controls.Add(div);
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            EnsureChildControls();
+            base.RenderContents(writer);
         }
 
         protected override void OnPreRender(EventArgs e)

@@ -18,6 +18,14 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         }
 
         /// <summary>
+        /// "Excluded service (target1,target2)": the service that is excluded, or required.
+        /// </summary>
+        public static string FormatExcluded(this MutualServicesInfo info)
+        {
+            return AppendTargets(info.ExcludedServiceName, info);
+        }
+
+        /// <summary>
         /// "Excluded service - Excluding service (target1,target2)".
         /// </summary>
         public static string Format(this MutualServicesInfo info)

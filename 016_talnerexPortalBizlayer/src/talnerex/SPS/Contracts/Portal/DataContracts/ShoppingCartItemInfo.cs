@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace talnerex.SPS.Contracts.Portal.DataContracts
@@ -45,6 +46,30 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
 
         [DataMember]
         public CatalogServiceFormData[] FormData { get; set; }
+
+        /// <summary>
+        /// The item's (first) technical target; setting it makes it the item's only target.
+        /// </summary>
+        public Guid TargetId
+        {
+            get { return TargetData == null ? Guid.Empty : TargetData.Select(t => t.TechnicalTargetID).FirstOrDefault(id => id != Guid.Empty); }
+            set { TargetData = value == Guid.Empty ? new CatalogServiceTargetData[0] : new[] { new CatalogServiceTargetData { TechnicalTargetID = value } }; }
+        }
+
+        /// <summary>
+        /// The object of the item's (first) filled service form; setting it makes it the item's only
+        /// form (a simple service form, whose form ID is its object ID).
+        /// </summary>
+        public Guid FormObjectId
+        {
+            get { return FormData == null || FormData.Length == 0 ? Guid.Empty : FormData[0].FormObjectID; }
+            set { FormData = value == Guid.Empty ? new CatalogServiceFormData[0] : new[] { new CatalogServiceFormData { FormObjectID = value, FormID = value } }; }
+        }
+
+        public Guid FormId
+        {
+            get { return FormData == null || FormData.Length == 0 ? Guid.Empty : FormData[0].FormID; }
+        }
 
         public ShoppingCartItemInfo()
         {

@@ -86,7 +86,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
         {
             foreach (SPSReaderAttribute attrib in spsReaderAttributeCollection)
             {
-                if (attrib.AttributeValueType == AttributeType.Atomic)
+                if (attrib.RelationRole == AttributeRelationRole.NoRelation)
                 {
                     string attributeName = attrib.Name;
                     Guid attributeID = attrib.ID;
@@ -100,7 +100,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
                     continue;
                 }
 
-                if (attrib.RelationRole != SPSRelationRoleType.None)
+                if (attrib.RelationRole != AttributeRelationRole.NoRelation)
                 {
                     if (counter > 5)
                         break;

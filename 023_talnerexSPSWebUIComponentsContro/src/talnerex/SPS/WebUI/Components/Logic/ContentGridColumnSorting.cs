@@ -22,8 +22,14 @@ namespace talnerex.SPS.WebUI.Components.Logic
             get { return (ContentGridColumnPositionDataTable)Tables["ContentGridColumnPosition"]; }
         }
 
-        public class ContentGridColumnPositionDataTable : DataTable
+        public class ContentGridColumnPositionDataTable : DataTable, System.Collections.IEnumerable
         {
+            /// <summary>The rows, as a typed table enumerates them.</summary>
+            public System.Collections.IEnumerator GetEnumerator()
+            {
+                return Rows.GetEnumerator();
+            }
+
             public ContentGridColumnPositionDataTable()
                 : base("ContentGridColumnPosition")
             {

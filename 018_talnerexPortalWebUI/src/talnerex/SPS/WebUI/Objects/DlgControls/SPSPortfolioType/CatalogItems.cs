@@ -19,6 +19,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
+using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.WebUI.Resources;
 
 namespace talnerex.SPS.WebUI.Objects.DlgControls.SPSPortfolioType

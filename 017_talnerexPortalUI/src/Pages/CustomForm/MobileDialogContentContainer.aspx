@@ -1,0 +1,13 @@
+<%@ Page Language="C#" Inherits="talnerex.Portal.UI.Pages.CustomForm.MobileDialogContentContainer" CodeBehind="MobileDialogContentContainer.cs" %>
+<%@ Register TagPrefix="uc" TagName="DialogContentContainerHolder" Src="~/Controls/Dialogs/PropertyDialogs/DialogContentContainerHolder.ascx" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title></title></head>
+<body>
+<form id="form1" runat="server">
+  <table id="BaseDialogTable" runat="server"><tr><td>
+    <div id="ContentHolderContainer" runat="server"><uc:DialogContentContainerHolder id="ContentHolder" runat="server" /></div>
+  </td></tr></table>
+</form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.UI.Pages.Workplace.UserControls.ReturnServicesPopups" CodeBehind="ReturnServicesPopups.ascx.cs" %>

@@ -1,0 +1,8 @@
+<%@ Control Language="C#" Inherits="talnerex.Portal.WebUI.Wizards.CancelBooking.FinishPage" CodeBehind="FinishPage.aspx.cs" %>
+<%@ Register TagPrefix="c1" Namespace="talnerex.SPS.WebUI.Components.Controls" Assembly="talnerex.SPS.WebUI.Components.Controls" %>
+<c1:ObjectLink id="OrdersLink" runat="server" />
+<c1:ObjectLink id="BookingsLink" runat="server" />
+<c1:ObjectLink id="ApprovalsLink" runat="server" />
+<c1:ObjectLink id="ChangesLink" runat="server" />
+<c1:ObjectLink id="WorkflowsLink" runat="server" />
+<c1:ObjectLink id="TasksLink" runat="server" />
