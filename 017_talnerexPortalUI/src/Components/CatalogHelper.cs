@@ -13,6 +13,8 @@ using talnerex.Portal.Client.Common;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.UI.Utility;
+using DataContracts = talnerex.SPS.Contracts.Portal.DataContracts;
+using PaymentMethod = talnerex.SPS.Contracts.Portal.DataContracts.PaymentMethod;
 
 namespace talnerex.Portal.UI.Components
 {

@@ -7,7 +7,8 @@ using Valnonex.StorageService.Contracts;
 namespace talnerex.SPS.Utility.Properties
 {
     /// <summary>
-    /// Registers the utility services in the host's container: the attachment file store;
+    /// Registers the utility services in the host's container: the attachment file store, the
+    /// compliance rule event service;
     /// and hands the history engine to EngineProxy (the history views get it there).
     /// </summary>
     public sealed class DependencyRegistrator : DependencyRegistratorBase, IDependencyRegistrator
@@ -15,6 +16,8 @@ namespace talnerex.SPS.Utility.Properties
         public void Register(IDependencyContainer container, IDependencyResolver resolver)
         {
             container.RegisterSingletonType<IStorageService, FileSystemStorageService>(false);
+            // The compliance rule engine's event service (a stand-in here)
+            container.RegisterType<talnerex.SPS.Contracts.ComplianceRules.IComplianceRuleEventService, talnerex.SPS.Contracts.ComplianceRules.ComplianceRuleEventServiceStandIn>(false);
             EngineProxy.Register(new HistoryController());
         }
     }

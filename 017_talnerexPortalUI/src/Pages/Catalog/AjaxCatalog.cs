@@ -423,7 +423,7 @@ namespace talnerex.Portal.UI.Pages.Catalog
                 var targetSourceType = (int)row["TargetSourceType"];
                 if (!servicesTargetSource.ContainsKey(serviceId))
                 {
-                    servicesTargetSource.Add(serviceId, targetSourceType == (int)Valnonex.ServiceCatalog.Contracts.DataContracts.ServiceSetElementTargetSource.TargetDefinedInServiceSet);
+                    servicesTargetSource.Add(serviceId, targetSourceType == (int)ServiceSetTargetSourceType.Parent);
                 }
             }
             return servicesTargetSource;

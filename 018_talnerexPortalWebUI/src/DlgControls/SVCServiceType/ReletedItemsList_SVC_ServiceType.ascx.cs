@@ -11,6 +11,7 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using Valnonex.Web.UI.Controls;
+using PropertyDialogs = talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
 
 namespace talnerex.Portal.WebUI.DlgControls.SVCServiceType
 {

@@ -19,6 +19,9 @@ using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.SPS.Security;
+using talnerex.Portal.BizLayer.Provisioning;
+using ServiceDetectionMode = talnerex.SPS.Contracts.Portal.DataContracts.DemandDetectionType;
+using ServiceUninstallationMode = talnerex.SPS.Contracts.Portal.DataContracts.ServiceUninstallation;
 
 namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 {

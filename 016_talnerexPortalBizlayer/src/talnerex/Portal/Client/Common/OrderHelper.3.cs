@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Valnonex.Common;
 using Valnonex.Contracts.ServiceManagement.Enum;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.WebUI.Components.Controls;
 
 namespace talnerex.Portal.Client.Common
 {
@@ -74,6 +77,26 @@ namespace talnerex.Portal.Client.Common
             requests.Add(new FragmentRequestBase(ActivityClassName, ColumnSelectOption.None, null) { Where = ActivitiesOfBookingsExpression(bookingsExpr) });
             requests.Load();
             return requests.ListDataSet;
+        }
+
+        /// <summary>
+        /// The open workflow instances of the orders (approval workflows run for the order), with
+        /// those of their bookings (provisioning workflows) when withBookings, as links to open them.
+        /// </summary>
+        public static IEnumerable<ObjectLinkItem> GetWorkflowInstanceItems(IEnumerable<Guid> orderObjectIds, bool withBookings)
+        {
+            string orders = AsqlHelper.BuildInCondition(string.Empty, orderObjectIds);
+            string related = withBookings
+                ? $"(rel.ObjectID {orders} OR rel.ObjectID IN SUBQUERY(SVCServiceBookingClassBase AS booking, booking.[Expression-ObjectID], booking.Order.[Expression-ObjectID] {orders}))"
+                : $"rel.ObjectID {orders}";
+            var request = new FragmentRequestBase(ProcessInstanceClassName, ColumnSelectOption.None, null)
+            {
+                Where = $"EXISTS(SUBQUERY(PLSLProcessInstanceClassRelatedObject AS rel, rel.ID, rel.[Expression-ObjectID] = base.[Expression-ObjectID] AND {related})) AND State IN ({(int)WFEngineWorkflowState.Open}, {(int)WFEngineWorkflowState.Created})"
+            };
+            request.Load();
+            return request.DataSet.Tables[0].Rows.Cast<DataRow>()
+                .Select(row => new ObjectLinkItem(ConvertHelper.ParseGuid(row["Expression-ObjectID"]), ConvertHelper.ParseGuid(row["Expression-TypeID"])))
+                .ToList();
         }
 
         // Open or created workflow instances with a booking (bookingsExpr on the booking) among their related objects.

@@ -13,6 +13,16 @@ namespace talnerex.Portal.Client.Common
     public static class ServiceHelper
     {
         /// <summary>
+        /// Where clause, on the items of combined services (SPSArticleGroupClassArticle) under the
+        /// alias, that keeps the items of the combined service parentIdExpression names (e.g.
+        /// "base.ID"). The items are the same whichever price the caller evaluates on them.
+        /// </summary>
+        public static string GetCombinedServiceItemsWhereExpression(string alias, string parentIdExpression, PriceHelper.ExportPriceFields priceField)
+        {
+            return string.Format("{0}.T(SPSArticleClassBase).ID = {1}", alias, parentIdExpression);
+        }
+
+        /// <summary>
         /// The combined service (set, bundle, group) with its elements, from any catalog.
         /// </summary>
         public static CombinedServiceInfo GetCombinedServiceInfo(Guid serviceId, CombinedServiceType combinedType)

@@ -19,5 +19,13 @@ namespace talnerex.Portal.Common.Utility
 			DataTable table = FragmentRequestBase.SimpleLoad(classId, "COUNT(base.*) AS Result", where);
 			return table.Rows.Count > 0 ? ConvertHelper.ParseInt(table.Rows[0]["Result"], 0) : 0;
 		}
+
+		/// <summary>
+		/// The schema attribute of a class by name (its precision, scale ...); null for an unknown attribute.
+		/// </summary>
+		public static SPSReaderAttribute GetSchemaAttribute(string className, string attributeName)
+		{
+			return SPSDataEngineSchemaReader.ClassAttributeCollection(className)[attributeName];
+		}
 	}
 }

@@ -23,6 +23,8 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         // a cancelled one has failed (the order is terminated).
         Waiting = Open,
         Rejected = Declined,
-        Failed = Canceled
+        Failed = Canceled,
+        // The decide wizard's name for a booking whose approval is running (still required).
+        Required = InApproval
     }
 }

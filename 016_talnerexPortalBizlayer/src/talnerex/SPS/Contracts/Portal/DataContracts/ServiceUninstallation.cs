@@ -5,6 +5,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     /// </summary>
     public enum ServiceUninstallation
     {
-        Deny = UninstallationRepairMode.Deny
+        Deny = UninstallationRepairMode.Deny,
+        NeverUninstalled = Deny
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using System.Web.Script.Serialization;
 
 namespace Valnonex.Web.UI.Controls.Utility
 {
@@ -22,27 +21,12 @@ namespace Valnonex.Web.UI.Controls.Utility
     {
         public static IJsonSerializer GetJsonSerializer()
         {
-            return new ScriptJsonSerializer();
+            return new JavaScriptSerializer();
         }
 
         public static IJsonSerializer GetDataContractJsonSerializer()
         {
             return new DataContractJsonSerializerAdapter();
-        }
-
-        private class ScriptJsonSerializer : IJsonSerializer
-        {
-            private readonly JavaScriptSerializer _serializer = new JavaScriptSerializer();
-
-            public string ToJson(object value)
-            {
-                return _serializer.Serialize(value);
-            }
-
-            public T GetJsonData<T>(string json)
-            {
-                return _serializer.Deserialize<T>(json);
-            }
         }
 
         private class DataContractJsonSerializerAdapter : IJsonSerializer

@@ -1,0 +1,7 @@
+<%@ Page MasterPageFile="~/Portal/MasterPage.master" Language="C#" Inherits="talnerex.Portal.UI.Pages.Homepage.ServiceApprovals" CodeBehind="ServiceApprovals.aspx.cs" %>
+<%@ Register TagPrefix="uc" TagName="DecideOrdersList" Src="~/Portal/Pages/Homepage/UserControls/DecideOrdersList.ascx" %>
+<%@ Register TagPrefix="uc" TagName="OrdersOverviewSearchPanel" Src="~/Portal/Pages/Homepage/UserControls/OrdersOverviewSearchPanel.ascx" %>
+<asp:Content ContentPlaceHolderID="placeHolderContent" runat="server">
+  <uc:OrdersOverviewSearchPanel id="ordersOverviewSearchPanel" runat="server" />
+  <uc:DecideOrdersList id="decideOrdersList" runat="server" />
+</asp:Content>
