@@ -15,6 +15,7 @@ namespace talnerex.SPS.Utility.Tests
             var worker = EngineProxy.GetWorker(typeof(IHistory));
             Assert.IsType<HistoryWorker>(worker);
             Assert.Same(worker, EngineProxy.GetWorker(typeof(IHistory)));
+            Assert.IsType<talnerex.SPS.Contracts.ComplianceRules.ComplianceRuleEventServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ComplianceRules.IComplianceRuleEventService>());
         }
     }
 }

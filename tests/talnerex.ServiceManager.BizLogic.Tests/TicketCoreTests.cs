@@ -78,6 +78,8 @@ namespace talnerex.ServiceManager.BizLogic.Tests
             Assert.IsType<CommonActivityService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ICommonActivityService>());
             Assert.IsType<KBArticleService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IKBArticleService>());
             Assert.IsType<TaskService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ITaskService>());
+            Assert.IsType<talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.AssetManager.IMobileService>());
+            Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark>());
         }
 
         [Theory]

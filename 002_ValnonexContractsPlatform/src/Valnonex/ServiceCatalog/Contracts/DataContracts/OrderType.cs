@@ -8,6 +8,8 @@ namespace Valnonex.ServiceCatalog.Contracts.DataContracts
         Unknown = 0,
         NewOrder = Unknown,
         Installation = 1,
+        /// <summary>The workplace search's name: a booking ordered once, by an installation order.</summary>
+        OneTime = Installation,
         Unstallation = 2,
         Uninstall = Unstallation,
         Uninstallation = Unstallation,
