@@ -10,8 +10,10 @@ using Valnonex.Hosting.Contracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceModel.Hosting;
 using Valnonex.ServiceRepository.Contracts.Components;
+using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;
+using Valnonex.ServiceRepository.Contracts.Workflows;
 using Valnonex.Workflows.Contracts.Process;
 using Xunit;
 
@@ -35,6 +37,11 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.IsType<MobileServiceStandIn>(PortalServices.GetMobileDeviceService());
             Assert.IsType<WorkflowHostStandIn>(ServiceLocator.Current.GetInstance<IProcessTrackingService>());
             Assert.IsType<WorkflowHostStandIn>(ServiceLocator.Current.GetInstance<IWorkflowProcessManager>());
+
+            // Stopping an order's workflow goes through the instance factory to the instance service.
+            var processId = Guid.NewGuid();
+            ServiceLocator.Current.GetInstance<IWorkflowInstanceFactory>().GetExecuter().Terminate("Approval", processId, Guid.NewGuid(), "order canceled");
+            Assert.Equal(ProcessTrackingState.Terminated, ServiceLocator.Current.GetInstance<IProcessTrackingService>().GetProcessInfo(processId).State);
         }
 
         // Approval steps of stopped orders: every bookmark is cancelled once (cancelling a

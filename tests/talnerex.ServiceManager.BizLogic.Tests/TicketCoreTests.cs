@@ -80,6 +80,8 @@ namespace talnerex.ServiceManager.BizLogic.Tests
             Assert.IsType<TaskService>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ITaskService>());
             Assert.IsType<talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.AssetManager.IMobileService>());
             Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark>());
+            Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.ServiceContracts.IWorkflowInstanceService>());
+            Assert.IsType<talnerex.SPS.Contracts.MasterData.DataContracts.AccountServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.MasterData.DataContracts.IAccountService>());
         }
 
         [Theory]

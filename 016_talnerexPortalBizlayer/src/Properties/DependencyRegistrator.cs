@@ -61,12 +61,13 @@ namespace talnerex.Portal.BizLayer.Properties
             // while the other types here are registered with RegisterType.
             container.RegisterSingletonType<IWorkflowInstanceFactory, WorkflowInstanceFactory>(false);
 
-            // The workflow host's bookmark, process and tracking services (a stand-in here) and the
-            // mobile device management connector (a stand-in here)
+            // The workflow host's bookmark, process, tracking and instance control services (a stand-in
+            // here) and the mobile device management connector (a stand-in here)
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<IWorkflowBookmarkService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.Workflows.Contracts.Process.IWorkflowProcessManager, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<IProcessTrackingService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
+            container.RegisterType<IWorkflowInstanceService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.AssetManager.IMobileService, talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(false);
 
             // Module config is loaded last, after the code registrations above.

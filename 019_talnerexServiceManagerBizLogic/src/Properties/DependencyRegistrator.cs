@@ -32,11 +32,14 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.ITaskService, talnerex.ServiceManager.BizLogic.Services.TaskService>();
             container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IChangeService, talnerex.ServiceManager.BizLogic.Services.ChangeService>();
 
-            // The workflow host's bookmark and tracking services and the mobile device management
-            // connector (stand-ins here); kept when another module registered them first.
+            // The workflow host's bookmark, tracking and instance control services, the mobile device
+            // management connector and the master data account service (stand-ins here); kept when
+            // another module registered them first.
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IProcessTrackingService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
+            container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IWorkflowInstanceService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.AssetManager.IMobileService, talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(false);
+            container.RegisterType<talnerex.SPS.Contracts.MasterData.DataContracts.IAccountService, talnerex.SPS.Contracts.MasterData.DataContracts.AccountServiceStandIn>(false);
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.

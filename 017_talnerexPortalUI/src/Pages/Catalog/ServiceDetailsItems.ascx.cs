@@ -32,6 +32,8 @@ using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Security;
 using talnerex.SPS.Utility;
+using SPSArticleState = talnerex.SPS.Contracts.Portal.DataContracts.ArticleState;
+using SelfServiceObjectState = talnerex.SPS.Contracts.Portal.DataContracts.ArticleState;
 
 public class ServiceDetailsItems : DataBoundUserControl
 {

@@ -1,10 +1,11 @@
-// Stand-in for the workflow host's services (bookmarks, process manager, process tracking): the
-// host that runs workflow instances is not on these machines (Mono has no System.Activities at run
-// time). It keeps bookmarks and process progress in memory for the running process; resuming an
-// instance is recorded on its bookmark, no workflow runs on.
+// Stand-in for the workflow host's services (bookmarks, process manager, process tracking, instance
+// control): the host that runs workflow instances is not on these machines (Mono has no
+// System.Activities at run time). It keeps bookmarks and process progress and state in memory for
+// the running process; resuming an instance is recorded on its bookmark, no workflow runs on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Valnonex.Contracts.Common;
 using Valnonex.ServiceRepository.Contracts.Components;
 using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
@@ -15,7 +16,7 @@ using Valnonex.Workflows.Contracts.Process;
 
 namespace Valnonex.ServiceModel.Hosting
 {
-    public class WorkflowHostStandIn : IWorkflowBookmark, IWorkflowProcessManager, IProcessTrackingService
+    public class WorkflowHostStandIn : IWorkflowBookmark, IWorkflowProcessManager, IProcessTrackingService, IWorkflowInstanceService
     {
         private sealed class BookmarkEntry
         {
@@ -248,6 +249,82 @@ namespace Valnonex.ServiceModel.Hosting
         public ProcessHierarchyInfo GetProcessHierarchy(Guid processId) => throw new NotSupportedException();
 
         public WfProcessStateInfo[] GetProcessesStateInfo(Guid[] wfProcessIds) => throw new NotSupportedException();
+
+        #endregion
+
+        #region Instance control
+
+        /// <summary>
+        /// Ends the processes as canceled; their open bookmarks are terminated.
+        /// </summary>
+        public void Cancel(Guid[] selectedObjects) => EndProcesses(selectedObjects, ProcessTrackingState.Canceled);
+
+        public void Terminate(Guid[] selectedObjects) => EndProcesses(selectedObjects, ProcessTrackingState.Terminated);
+
+        /// <summary>
+        /// Suspends the active processes; others are left as they are.
+        /// </summary>
+        public void Suspend(Guid[] selectedObjects) => SetProcessState(selectedObjects, ProcessTrackingState.Active, ProcessTrackingState.Suspended);
+
+        /// <summary>
+        /// Resumes the suspended processes; others are left as they are.
+        /// </summary>
+        public void Resume(Guid[] selectedObjects) => SetProcessState(selectedObjects, ProcessTrackingState.Suspended, ProcessTrackingState.Active);
+
+        public ProgressStep[] GetSteps(Guid processId) => throw new NotSupportedException();
+
+        public ProcessRelatedObject[] GetRelationObjects(Guid processId) => throw new NotSupportedException();
+
+        public Guid[] GetInstances(Guid[] workflowIds) => throw new NotSupportedException();
+
+        /// <summary>
+        /// A process that has ended stays as it is; one this store has not tracked (it lives only as
+        /// long as this process) is taken as active.
+        /// </summary>
+        private void EndProcesses(Guid[] processIds, ProcessTrackingState state)
+        {
+            if (processIds == null)
+                throw new ArgumentNullException(nameof(processIds));
+            var time = DateTime.UtcNow;
+            lock (Sync)
+            {
+                foreach (var process in processIds.Distinct().Select(id => GetTracked(id, time))
+                    .Where(p => p.State == ProcessTrackingState.Active || p.State == ProcessTrackingState.Suspended))
+                {
+                    foreach (var running in process.ProgressSteps.Where(s => s.State == ProcessTrackingState.Active))
+                    {
+                        running.State = state;
+                        running.End = time;
+                    }
+                    process.State = state;
+                    process.End = time;
+                    process.LastUpdate = time;
+                    TerminateInstanceOpenBookmarks(process.ProcessId);
+                }
+            }
+        }
+
+        private static void SetProcessState(Guid[] processIds, ProcessTrackingState from, ProcessTrackingState to)
+        {
+            if (processIds == null)
+                throw new ArgumentNullException(nameof(processIds));
+            var time = DateTime.UtcNow;
+            lock (Sync)
+            {
+                foreach (var process in processIds.Select(id => GetTracked(id, time)).Where(p => p.State == from))
+                {
+                    process.State = to;
+                    process.LastUpdate = time;
+                }
+            }
+        }
+
+        private static ProcessTrackingInfo GetTracked(Guid processId, DateTime time)
+        {
+            if (!Processes.TryGetValue(processId, out var process))
+                Processes.Add(processId, process = new ProcessTrackingInfo { ProcessId = processId, State = ProcessTrackingState.Active, Start = time, ProgressSteps = new ProcessStepRecord[0] });
+            return process;
+        }
 
         #endregion
     }

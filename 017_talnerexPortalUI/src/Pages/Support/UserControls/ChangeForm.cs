@@ -351,7 +351,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
 			}
 			catch (SPSSecurityException ex)
 			{
-				Trace.WriteLine(ex.ToString());
+				System.Diagnostics.Trace.WriteLine(ex.ToString());
 			}
 			ObjectSessionID = ObjectWriter.Instance.OpenSession(_spsObject);			
 			RegisterObject();
@@ -685,7 +685,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
 			}
 			catch(Exception e)
 			{
-				Trace.WriteLine(e.ToString());
+				System.Diagnostics.Trace.WriteLine(e.ToString());
 			}
 			return spsObject;
 		}

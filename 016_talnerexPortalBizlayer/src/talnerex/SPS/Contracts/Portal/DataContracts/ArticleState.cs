@@ -7,6 +7,9 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
     public enum ArticleState
     {
         BvWaitingForApproval = 1011,
-        BvActive = 1012
+        BvActive = 1012,
+        /// <summary>The active state under the names the catalog's details page uses.</summary>
+        Approved = BvActive,
+        Activated = BvActive
     }
 }

@@ -41,6 +41,12 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         [DataMember]
         public Valnonex.ServiceCatalog.Contracts.DataContracts.OrderCostsInfo TotalCosts { get; set; }
 
+        /// <summary>
+        /// Set by the portal on the details it has loaded for its own pages; not sent.
+        /// </summary>
+        [IgnoreDataMember]
+        public bool IsPortal { get; set; }
+
         public ServiceInfoDetail()
         {
         }
