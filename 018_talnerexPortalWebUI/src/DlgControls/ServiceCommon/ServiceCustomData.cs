@@ -622,7 +622,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
                 // targetreference of ElementA should also be provided by ServiceA, so ServiceA would be able to 
                 // offer ElementB
 
-                bool useRequiredElements = serviceElement.Field<int>("TargetSourceType") != (int)TargetProviderType.Service;
+                bool useRequiredElements = serviceElement.Field<int>("TargetSourceType") != (int)ServiceSetTargetSourceType.Dependency;
 
                 foreach (var target in targetsProvided)
                 {

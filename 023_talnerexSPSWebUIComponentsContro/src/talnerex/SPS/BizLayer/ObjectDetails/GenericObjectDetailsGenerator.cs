@@ -21,7 +21,7 @@ namespace talnerex.SPS.BizLayer.ObjectDetails
         protected readonly Guid _typeId;
         protected readonly Guid _objectId;
 
-        protected GenericObjectDetailsGenerator(Guid typeId, Guid objectId)
+        public GenericObjectDetailsGenerator(Guid typeId, Guid objectId)
         {
             _typeId = typeId;
             _objectId = objectId;
