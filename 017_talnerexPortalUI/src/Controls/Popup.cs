@@ -29,10 +29,11 @@ namespace talnerex.Portal.UI.Controls
 
 		/// <summary>
 		/// Returning Page makes the page the naming container of child controls, so their client
-		/// ids are not prefixed with this control's id.
+		/// ids are not prefixed with this control's id. The page is taken from the parent, since
+		/// Mono's Control.Page asks NamingContainer first and would never return.
 		/// </summary>
 		public override Control NamingContainer {
-			get { return Page; }
+			get { return Parent != null ? Parent.Page : null; }
 		}
 
 		/// <summary>

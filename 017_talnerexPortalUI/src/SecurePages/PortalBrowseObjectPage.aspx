@@ -10,6 +10,7 @@
 <body>
 <form id="form1" runat="server">
   <uc:SearchPanel id="searchPanel" runat="server" />
+  <portal:PortalButton id="SearchButton" runat="server" />
   <uc:MainToolbar id="tlbNewObject" runat="server" />
   <c1:NewPopupMenu id="newPopupMenu" runat="server" />
   <uc:BrowseObjSelect id="BrowseSelect" runat="server" />
