@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 namespace talnerex.SPS.WebUI.Components.Controls
 {
     /// <summary>
-    /// A row of MaxValue stars of which the first Value are filled (0 = not rated). Unless ReadOnly,
+    /// A row of five stars of which the first Value are filled (0 = not rated). Unless ReadOnly,
     /// a click on a star sets the value in the browser; it posts back in a hidden field named like
     /// the control (the element with the control's ClientID + "_value" that scripts read).
     /// </summary>
@@ -26,11 +26,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
             set { ViewState["Value"] = Math.Max(0, Math.Min(MaxValue, value)); }
         }
 
-        public int MaxValue
-        {
-            get { return ViewState["MaxValue"] as int? ?? 5; }
-            set { ViewState["MaxValue"] = value; }
-        }
+        private const int MaxValue = 5;
 
         public bool ReadOnly
         {

@@ -51,7 +51,8 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.Equal(new[] { service.ID, other.ID, service.ID }, visited);
             Assert.Empty(targetServices);
         }
-            // Elements go under their combined service, additional-service bookings are left out as
+
+        // Elements go under their combined service, additional-service bookings are left out as
         // items, and a repair checkout shows the repair service and charge.
         [Fact]
         public void Repair_checkout_nests_elements_and_shows_the_repair_service()
@@ -73,7 +74,8 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.Equal(InstallationCharge.Flatrate, item.ChargeType);
             Assert.Equal(element, Assert.Single(item.ServiceSetServices).ItemID);
         }
-            // The order's bookings become a tree: a booking under its parent booking of the list, a
+
+        // The order's bookings become a tree: a booking under its parent booking of the list, a
         // booking whose parent is not in the list at the top.
         [Fact]
         public void Order_bookings_form_a_tree_under_their_parent_bookings()

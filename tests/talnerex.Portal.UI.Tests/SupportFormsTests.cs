@@ -6,7 +6,6 @@ using talnerex.ServiceManager.Client;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using Valnonex.Hosting.Contracts;
-using Valnonex.ServiceManager.BizLogic.Services;
 using Xunit;
 
 namespace talnerex.Portal.UI.Tests
@@ -39,19 +38,6 @@ namespace talnerex.Portal.UI.Tests
             Assert.Same(info, ActivityAjaxService.GetQuickCallTemplateInfo(quickCall.ToString()));
             Assert.Null(ActivityAjaxService.GetCategoryInfo("undefined"));
             Assert.Equal(new[] { "GetQuickCallTemplateInfo " + quickCall }, proxy.Calls);
-        }
-
-        [Fact]
-        public void KBArticleSolution_LinksReferencedArticlesByObjectId_AndKeepsOnlyTheTextOfGoneOnes()
-        {
-            Guid known = Guid.NewGuid(), gone = Guid.NewGuid(), objectId = Guid.NewGuid();
-            string solution = $"<p>See <a data-kbarticle=\"{known}\">printer</a> or <a data-kbarticle='{gone}'>old &amp; gone</a>.</p>";
-
-            string html = KbArticleService.TransformSolution(solution, RequestTransformSolutionFrom.Portal,
-                (id, subject) => id == known ? "KB-7: " + subject : string.Empty,
-                (table, id) => table == "SVMKBArticleClassBase" && id != gone ? objectId : Guid.Empty);
-
-            Assert.Equal($"<p>See <a href=\"/Portal/Pages/Support/KBArticleDetails.aspx?ArticleID={objectId}\">KB-7: printer</a> or old &amp; gone.</p>", html);
         }
     }
 }

@@ -62,7 +62,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             var doc = new XmlDocument();
             doc.LoadXml(text.ToString());
             Assert.Equal(new[] { "28", "30", "28" }, Array.ConvertAll(new[] { 0, 1, 2 }, i => ((XmlElement)doc.SelectNodes("//Row/Amount")[i]).GetAttribute("Format")));
-            Assert.Equal("#,##0.00 \"USD\"", doc.SelectSingleNode("//Styles/Style[@id='30']").InnerText);
+            Assert.Equal("###,##0.00 [$USD]", doc.SelectSingleNode("//Styles/Style[@id='30']").InnerText);
         }
     
         [Fact]

@@ -37,7 +37,8 @@ namespace talnerex.SPS.DataLayer.Schema
     Boolean = BoolType, Integer = IntType, LongInteger = LongType, Real = FloatType, CompoundedReal = DecimalType,
     ShortText = StringTypeShort, MidsizedText = StringType, TableReference = ExpressionGuidType,
     // Names the search area uses.
-    Normal = StringType, Float = FloatType, BinaryNotes = TextType, date = DateType, reference = ExpressionGuidType,
+    Normal = StringType, Float = FloatType, BinaryNotes = TextType,
+    date = DateType, reference = ExpressionGuidType,
     // Name the attribute markers (required/recommended) use for a reference to other data.
     DataReference = ExpressionGuidType,
     // Names the portal's grid layout search panel uses.

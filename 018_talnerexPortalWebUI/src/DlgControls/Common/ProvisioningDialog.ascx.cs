@@ -257,8 +257,8 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
 			var culture = Thread.CurrentThread.CurrentCulture.Name;
 			var language = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
             var queryParams = new List<string>();
-            // The form is read-only unless the mode is New or Existing; any other ManagedBy value
-            // opens it read-only.
+            // The form is read-only unless the mode is New or Existing; any other ManagedBy value,
+            // including a missing one parsed as 0, opens it read-only.
             if (!enableContent && managedBy != (int)ProvisioningDialogDlg.ProvisioningMode.Existing)
             {
                 queryParams.Add("ReadOnly=true");

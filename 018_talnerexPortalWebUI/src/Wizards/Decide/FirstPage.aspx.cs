@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.Client.Common;
+using talnerex.Portal.UI.ExtensioMethods;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Utility;
 using talnerex.Portal.WebUI.Controls;

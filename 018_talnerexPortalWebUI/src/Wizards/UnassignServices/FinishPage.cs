@@ -24,6 +24,7 @@ using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates;
 using talnerex.SPS.WebUI.Resources;
 using talnerex.Portal.Client.Common;
+using talnerex.Portal.UI.ExtensioMethods;
 using GlobalConfiguration = talnerex.SPS.Utility.GlobalConfiguration;
 
 namespace talnerex.Portal.WebUI.Wizards.UnassignServices

@@ -165,7 +165,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids.ExportData {
                   string currencyColName = col.BaseColumnName + "__CC";
                   if (table.Columns.Contains(currencyColName))
                   {
-                    string format = ExcelMaker.GetCurrencyFormat(dataRow, col, currencyColName);
+                    string format = talnerex.SPS.Utility.Export.ExportHelper.GetCurrencyFormat(dataRow, col.Format, currencyColName);
                     if (styles.ContainsKey(format)) writer.WriteAttributeString("Format", styles[format]);
                     else
                     {

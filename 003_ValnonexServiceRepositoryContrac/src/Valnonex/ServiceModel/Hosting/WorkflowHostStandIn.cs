@@ -27,8 +27,6 @@ namespace Valnonex.ServiceModel.Hosting
 
         // One store for the process, whichever contract the caller resolved.
         private static readonly Dictionary<Guid, BookmarkEntry> Bookmarks = new Dictionary<Guid, BookmarkEntry>();
-        // Values handed to waiting instances, by instance and bookmark name.
-        private static readonly Dictionary<Tuple<Guid, string>, object> Resumptions = new Dictionary<Tuple<Guid, string>, object>();
         private static readonly Dictionary<Guid, ProcessTrackingInfo> Processes = new Dictionary<Guid, ProcessTrackingInfo>();
         private static readonly object Sync = new object();
 
@@ -124,8 +122,8 @@ namespace Valnonex.ServiceModel.Hosting
         #region Process manager
 
         /// <summary>
-        /// Keeps the value for the instance under the bookmark name (no instance runs here); a
-        /// name that is the id of a bookmark of this store marks that bookmark Closing.
+        /// No instance runs here, so the value goes nowhere; a name that is the id of a bookmark
+        /// of this store marks that bookmark Closing.
         /// </summary>
         public void WorkflowProcessResumeBookmark(Guid instanceId, string bookmarkName, object bookmarkValue)
         {
@@ -140,7 +138,6 @@ namespace Valnonex.ServiceModel.Hosting
                     bookmark.State = WorkflowBookmarkState.Closing;
                     bookmark.InstanceId = instanceId;
                 }
-                Resumptions[Tuple.Create(instanceId, bookmarkName)] = bookmarkValue;
             }
         }
 

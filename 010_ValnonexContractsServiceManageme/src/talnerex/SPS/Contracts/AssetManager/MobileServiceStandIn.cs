@@ -1,6 +1,6 @@
 // Stand-in for the mobile device management connector and its server, which are not on these
 // machines. It keeps the managed devices in memory for the running process: every device id is taken
-// as enrolled until a wipe removes it from management; the actions change or read that state.
+// as enrolled until a wipe removes it from management; an action succeeds on an enrolled device.
 using System;
 using System.Collections.Generic;
 
@@ -8,56 +8,36 @@ namespace talnerex.SPS.Contracts.AssetManager
 {
     public class MobileServiceStandIn : IMobileService
     {
-        private sealed class Device
-        {
-            public bool Enrolled = true;
-            public bool Locked;
-            public bool HasPasscode = true;
-            public readonly List<string> Messages = new List<string>();
-        }
+        // Devices a wipe took out of management.
+        private static readonly HashSet<Guid> Wiped = new HashSet<Guid>();
 
-        private static readonly Dictionary<Guid, Device> Devices = new Dictionary<Guid, Device>();
+        public bool ClearPasscode(Guid mobileDeviceId) => Apply(mobileDeviceId, false);
 
-        public bool ClearPasscode(Guid mobileDeviceId) => Apply(mobileDeviceId, d => d.HasPasscode = false);
+        public bool CorporateWipe(Guid mobileDeviceId) => Apply(mobileDeviceId, true);
 
-        public bool CorporateWipe(Guid mobileDeviceId) => Apply(mobileDeviceId, d => d.Enrolled = false);
+        public bool FullWipe(Guid mobileDeviceId) => Apply(mobileDeviceId, true);
 
-        public bool FullWipe(Guid mobileDeviceId) => Apply(mobileDeviceId, d =>
-        {
-            d.Enrolled = false;
-            d.Locked = false;
-            d.HasPasscode = false;
-            d.Messages.Clear();
-        });
+        public bool LocateDeviceOnMap(Guid mobileDeviceId) => Apply(mobileDeviceId, false);
 
-        public bool LocateDeviceOnMap(Guid mobileDeviceId) => Apply(mobileDeviceId, d => { });
+        public bool LockDevice(Guid mobileDeviceId) => Apply(mobileDeviceId, false);
 
-        public bool LockDevice(Guid mobileDeviceId) => Apply(mobileDeviceId, d => d.Locked = true);
-
-        public bool RetrieveCurrentInfo(Guid mobileDeviceId) => Apply(mobileDeviceId, d => { });
+        public bool RetrieveCurrentInfo(Guid mobileDeviceId) => Apply(mobileDeviceId, false);
 
         public bool SendMessage(Guid mobileDeviceId, string message)
         {
-            return !string.IsNullOrWhiteSpace(message) && Apply(mobileDeviceId, d => d.Messages.Add(message));
+            return !string.IsNullOrWhiteSpace(message) && Apply(mobileDeviceId, false);
         }
 
         /// <summary>
         /// Carries the action out on a device under management; false for no device or one that
         /// a wipe took out of management.
         /// </summary>
-        private static bool Apply(Guid mobileDeviceId, Action<Device> action)
+        private static bool Apply(Guid mobileDeviceId, bool wipe)
         {
             if (mobileDeviceId == Guid.Empty)
                 return false;
-            lock (Devices)
-            {
-                if (!Devices.TryGetValue(mobileDeviceId, out var device))
-                    Devices.Add(mobileDeviceId, device = new Device());
-                if (!device.Enrolled)
-                    return false;
-                action(device);
-                return true;
-            }
+            lock (Wiped)
+                return wipe ? Wiped.Add(mobileDeviceId) : !Wiped.Contains(mobileDeviceId);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Web.UI;
+using talnerex.SPS.DataLayer.Schema;
 using Valnonex.BizLogic.Common.Journal;
 
 namespace Valnonex.Web.UI.Controls
@@ -8,8 +10,7 @@ namespace Valnonex.Web.UI.Controls
     /// <summary>
     /// Data source of a JournalEntryList: the journal entries (JournalObjectEntry) of the object
     /// ObjectId, oldest first; in portal mode only the entries visible in the portal. No object
-    /// gives no entries. The journal store of this build keeps no archive, so ConsiderArchivedData
-    /// finds no further entries.
+    /// gives no entries. With ConsiderArchivedData the archived entries are read too.
     /// </summary>
     public class JournalDataSource : DataSourceControl
     {
@@ -57,7 +58,13 @@ namespace Valnonex.Web.UI.Controls
             {
                 if (_owner.ObjectId == Guid.Empty)
                     return new JournalObjectEntry[0];
-                return JournalManager.GetObjectEntries(_owner.ObjectId, _owner.IsPortalMode, null);
+                var entries = new List<JournalObjectEntry>(JournalManager.GetObjectEntries(_owner.ObjectId, _owner.IsPortalMode, null));
+                if (!_owner.ConsiderArchivedData)
+                    return entries;
+                using (new SchemaContextScope(ArchiveContext.Archive))
+                    entries.AddRange(JournalManager.GetObjectEntries(_owner.ObjectId, _owner.IsPortalMode, null));
+                entries.Sort((x, y) => Nullable.Compare(x.CreatedDate, y.CreatedDate));
+                return entries;
             }
         }
     }

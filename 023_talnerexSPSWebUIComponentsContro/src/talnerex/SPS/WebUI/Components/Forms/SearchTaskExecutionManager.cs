@@ -15,7 +15,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
     /// </summary>
     public static class SearchTaskExecutionManager
     {
-        public const string RunTaskInfoField = "RunTaskInfo";
+        private const string RunTaskInfoField = "RunTaskInfo";
 
         public static void Register(Page page)
         {

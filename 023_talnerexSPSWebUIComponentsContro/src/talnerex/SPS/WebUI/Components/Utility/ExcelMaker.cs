@@ -15,8 +15,6 @@ namespace talnerex.SPS.WebUI.Components.Utility
     /// </summary>
     public static class ExcelMaker
     {
-        private const string NumberFormat = "#,##0.00";
-
         public static string GetHeader(DataTable table, ColumnsCollection columns)
         {
             StringBuilder header = new StringBuilder();
@@ -46,16 +44,6 @@ namespace talnerex.SPS.WebUI.Components.Utility
         public static string GetFooter()
         {
             return "</table></body></html>";
-        }
-
-        /// <summary>
-        /// Number format of a currency cell: two decimals followed by the row's currency code (read from
-        /// the companion "__CC" column); without a code the plain number format.
-        /// </summary>
-        public static string GetCurrencyFormat(DataRow dataRow, UltraGridColumn col, string currencyColName)
-        {
-            string code = dataRow[currencyColName] == DBNull.Value ? null : Convert.ToString(dataRow[currencyColName], CultureInfo.InvariantCulture).Trim();
-            return string.IsNullOrEmpty(code) ? NumberFormat : NumberFormat + " \"" + code.Replace("\"", string.Empty) + "\"";
         }
 
         private static List<UltraGridColumn> ExportedColumns(DataTable table, ColumnsCollection columns)

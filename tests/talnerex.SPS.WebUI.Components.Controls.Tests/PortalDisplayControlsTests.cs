@@ -7,7 +7,7 @@ using Valnonex.BizLogic.Common.Journal;
 using Valnonex.Web.UI.Controls;
 using Xunit;
 
-namespace talnerex.Portal.UI.Tests
+namespace talnerex.SPS.WebUI.Components.Controls.Tests
 {
     /// <summary>The display controls the support and catalog pages show: progress chain, journal, rating.</summary>
     public class PortalDisplayControlsTests
