@@ -66,7 +66,9 @@ namespace LORDALIX.Logging
         {
             try
             {
-                if (privFileStream == null) return;
+                // myBuffer, not the stream, tells whether the log was opened: the consumer sets the
+                // stream to null for a moment while it rotates the file.
+                if (myBuffer == null) return;
                 Task t = null;
                 Monitor.Enter(myBuffer);
                 if (myBuffer.Count > 0 && myConsumer == null)

@@ -33,13 +33,23 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<talnerex.SPS.Contracts.ServiceManager.ServiceContracts.IChangeService, talnerex.ServiceManager.BizLogic.Services.ChangeService>();
 
             // The workflow host's bookmark, tracking and instance control services, the mobile device
-            // management connector and the master data account service (stand-ins here); kept when
+            // management connector, the master data account service, the e-mail engine and the service
+            // desk application's workspace and close-ticket services (stand-ins here); kept when
             // another module registered them first.
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IProcessTrackingService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IWorkflowInstanceService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.AssetManager.IMobileService, talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.MasterData.DataContracts.IAccountService, talnerex.SPS.Contracts.MasterData.DataContracts.AccountServiceStandIn>(false);
+            container.RegisterType<Valnonex.Email.Contracts.ServiceContracts.IEmailService, Valnonex.Email.Contracts.ServiceContracts.EmailServiceStandIn>(false);
+            container.RegisterType<Valnonex.ServiceManager.Contracts.ServiceContracts.IWorkspaceService, Valnonex.ServiceManager.Contracts.ServiceContracts.ServiceDeskApplicationStandIn>(false);
+            container.RegisterType<Valnonex.Contracts.ServiceManagement.ServiceContracts.ICloseTicketHelperService, Valnonex.ServiceManager.Contracts.ServiceContracts.ServiceDeskApplicationStandIn>(false);
+
+            // The product's licence provider, which the engines ask for the service management licence.
+            container.RegisterInstance<Valnonex.Contracts.Platform.Licensing.ILicenseProvider>(talnerex.SPS.Licensing.Provider.Instance);
+
+            // The object store of the data layer, taken by the activity service and the workflow activities.
+            container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IDbProvider, Valnonex.Persistence.Contracts.DbProvider>(false);
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.
