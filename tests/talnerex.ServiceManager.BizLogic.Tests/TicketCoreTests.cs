@@ -81,6 +81,7 @@ namespace talnerex.ServiceManager.BizLogic.Tests
             Assert.IsType<talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.AssetManager.IMobileService>());
             Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark>());
             Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.ServiceContracts.IWorkflowInstanceService>());
+            Assert.IsType<Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(ContainerFactory.Resolver.Get<Valnonex.ServiceRepository.Contracts.Components.Monitoring.IProcessTrackingManager>());
             Assert.IsType<talnerex.SPS.Contracts.MasterData.DataContracts.AccountServiceStandIn>(ContainerFactory.Resolver.Get<talnerex.SPS.Contracts.MasterData.DataContracts.IAccountService>());
             Assert.IsType<Valnonex.ServiceManager.BizLogic.Services.ActivityService>(ContainerFactory.Resolver.Get<Valnonex.Contracts.ServiceManagement.ServiceContracts.IActivityService>());
         }

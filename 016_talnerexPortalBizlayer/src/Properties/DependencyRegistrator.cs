@@ -70,8 +70,11 @@ namespace talnerex.Portal.BizLayer.Properties
             container.RegisterType<IWorkflowInstanceService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.AssetManager.IMobileService, talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(false);
 
-            // The object store of the data layer, which the activities of the portal's workflows resolve
+            // The object store and schema and data readers of the data layer, which the activities of the
+            // portal's workflows resolve
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IDbProvider, Valnonex.Persistence.Contracts.DbProvider>(false);
+            container.RegisterType<Valnonex.Contracts.Platform.Data.ISchemaReaderProvider, talnerex.SPS.DataLayer.SchemaReaderProvider>(false);
+            container.RegisterType<Valnonex.Contracts.Platform.Data.IDataReaderProvider, talnerex.SPS.DataLayer.DataReaderProvider>(false);
 
             // Module config is loaded last, after the code registrations above.
             LoadModuleConfig(container, "Properties.module.config");

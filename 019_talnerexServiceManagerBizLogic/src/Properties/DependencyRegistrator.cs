@@ -39,6 +39,7 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IWorkflowBookmark, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IProcessTrackingService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<Valnonex.ServiceRepository.Contracts.ServiceContracts.IWorkflowInstanceService, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
+            container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.Monitoring.IProcessTrackingManager, Valnonex.ServiceModel.Hosting.WorkflowHostStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.AssetManager.IMobileService, talnerex.SPS.Contracts.AssetManager.MobileServiceStandIn>(false);
             container.RegisterType<talnerex.SPS.Contracts.MasterData.DataContracts.IAccountService, talnerex.SPS.Contracts.MasterData.DataContracts.AccountServiceStandIn>(false);
             container.RegisterType<Valnonex.Email.Contracts.ServiceContracts.IEmailService, Valnonex.Email.Contracts.ServiceContracts.EmailServiceStandIn>(false);
@@ -48,8 +49,11 @@ namespace talnerex.ServiceManager.BizLogic.Properties
             // The product's licence provider, which the engines ask for the service management licence.
             container.RegisterInstance<Valnonex.Contracts.Platform.Licensing.ILicenseProvider>(talnerex.SPS.Licensing.Provider.Instance);
 
-            // The object store of the data layer, taken by the activity service and the workflow activities.
+            // The object store and schema and data readers of the data layer, taken by the activity service
+            // and the workflow activities.
             container.RegisterType<Valnonex.ServiceRepository.Contracts.Components.IDbProvider, Valnonex.Persistence.Contracts.DbProvider>(false);
+            container.RegisterType<Valnonex.Contracts.Platform.Data.ISchemaReaderProvider, talnerex.SPS.DataLayer.SchemaReaderProvider>(false);
+            container.RegisterType<Valnonex.Contracts.Platform.Data.IDataReaderProvider, talnerex.SPS.DataLayer.DataReaderProvider>(false);
 
             // Runs after the explicit registrations, so the module configuration is applied on top
             // of them.

@@ -16,7 +16,7 @@ using Valnonex.Workflows.Contracts.Process;
 
 namespace Valnonex.ServiceModel.Hosting
 {
-    public class WorkflowHostStandIn : IWorkflowBookmark, IWorkflowProcessManager, IProcessTrackingService, IWorkflowInstanceService
+    public class WorkflowHostStandIn : IWorkflowBookmark, IWorkflowProcessManager, IProcessTrackingService, IWorkflowInstanceService, IProcessTrackingManager
     {
         private sealed class BookmarkEntry
         {
@@ -230,6 +230,10 @@ namespace Valnonex.ServiceModel.Hosting
         }
 
         public void WorkflowProcessStart(ProcessStartRecord record) => throw new NotSupportedException();
+
+        public void ProcessStart(ProcessStartRecord record, ProcessTrackingState state = ProcessTrackingState.Active) => throw new NotSupportedException();
+
+        public void PriteViacessWorker(Guid processId, string workerName) => throw new NotSupportedException();
 
         public Guid WorkflowProcessEnd(Guid workflowInstanceId, ProcessEndRecord record) => throw new NotSupportedException();
 
