@@ -19,6 +19,8 @@ namespace talnerex.SPS.Utility
 
         public static string ParseString(this object value, string defaultValue) => ConvertHelper.ParseString(value, defaultValue);
 
+        public static bool ParseBool(this object value) => ConvertHelper.ParseBool(value);
+
         public static bool ParseBool(this object value, bool defaultValue) => ConvertHelper.ParseBool(value, defaultValue);
 
         public static DateTime ParseDateTime(this object value, DateTime defaultValue) => ConvertHelper.ParseDateTime(value, defaultValue);

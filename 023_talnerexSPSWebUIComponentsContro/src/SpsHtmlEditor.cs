@@ -4,6 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Schema;
+using talnerex.SPS.History.Consolidator;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.HtmlUtils;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;

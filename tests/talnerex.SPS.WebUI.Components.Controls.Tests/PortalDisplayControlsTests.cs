@@ -58,7 +58,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             list.DataBind();
 
             Assert.Equal(2, boundCount);
-            Assert.Equal(104, list.Items[1].EntryType);
+            Assert.Equal("second", list.Items[1].Body);
             string html = Render(list);
             Assert.Contains("<p>first</p>", html);
             Assert.True(html.IndexOf("first") < html.IndexOf("second"));

@@ -9,7 +9,6 @@ using Valnonex.Contracts.ServiceManagement;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.WorkProcess.Core;
 using Newtonsoft.Json.Linq;
 using System;

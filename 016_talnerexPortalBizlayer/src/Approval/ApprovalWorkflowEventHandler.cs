@@ -8,7 +8,6 @@ using talnerex.SPS.DataLayer;
 using System.Data;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 
 namespace talnerex.Portal.BizLayer.Approval

@@ -7,7 +7,6 @@ using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts.Components;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;

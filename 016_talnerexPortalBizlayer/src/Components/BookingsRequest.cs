@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.BizLayer.Approval;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;

@@ -1,5 +1,4 @@
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using System;
 using talnerex.SPS.Contracts.Portal.DataContracts;

@@ -6,7 +6,6 @@ using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using DependencyResolver = Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;
 using talnerex.SPS.Security;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
 
 namespace talnerex.Portal.BizLayer.Components

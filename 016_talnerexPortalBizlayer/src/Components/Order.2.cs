@@ -1,7 +1,6 @@
 using Valnonex.Common;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.Services.Workflow;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Linq;
 using Valnonex.Common;
 using AsqlHelper = Valnonex.Common.AsqlHelper;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.DataExpressions;
 using talnerex.Portal.Common.Utility;

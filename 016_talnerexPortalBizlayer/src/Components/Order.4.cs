@@ -10,7 +10,6 @@ using ITaskService = Valnonex.Contracts.ServiceManagement.ServiceContracts.ITask
 using Valnonex.Hosting.Contracts;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.BizLayer;
 using talnerex.SPS.Config;

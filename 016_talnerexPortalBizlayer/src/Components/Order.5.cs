@@ -14,7 +14,6 @@ using Valnonex.Hosting.Contracts;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts.Workflows;
 
 using talnerex.Portal.BizLayer.Approval;
@@ -99,7 +98,7 @@ namespace talnerex.Portal.BizLayer.Components
                 AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingIDs), 
                 (int)BookingProvisioningStatus.NotStarted, 
                 (int)acceptanceStatus);
-            string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow);
+            string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow, true);
             UpdateQueryCommand uq = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,      // Bookings: AcceptanceStatus, AcceptedDate
                 "AcceptanceStatus, AcceptedDate",
                 string.Format("{0} as AcceptanceStatus, {1} as AcceptedDate", (int)acceptanceStatus, p),

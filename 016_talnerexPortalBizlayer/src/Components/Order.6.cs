@@ -3,7 +3,6 @@ using Valnonex.Contracts.ServiceManagement;
 using Valnonex.Contracts.ServiceManagement.DataContracts;
 using Valnonex.Contracts.ServiceManagement.ServiceContracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Config;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Contracts.Portal.DataContracts;

@@ -1,7 +1,6 @@
 using Valnonex.BizLogic.Common.Components;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using System;
 using System.Collections.Generic;
 using System.Data;

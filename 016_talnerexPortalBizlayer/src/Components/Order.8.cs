@@ -1,7 +1,6 @@
 using Valnonex.Common;
 using Valnonex.DataLayer.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.Resources;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

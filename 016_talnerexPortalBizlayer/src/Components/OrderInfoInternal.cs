@@ -3,6 +3,7 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.SPS.DataLayer;
 using Valnonex.Resources;
+using talnerex.Portal.BizLayer.Utility;
 
 namespace talnerex.Portal.BizLayer.Components
 {

@@ -8,7 +8,6 @@ using Valnonex.Common;
 using Valnonex.Common.Collections;
 using Valnonex.BizLogic.Common.Utility;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceRepository.Contracts;
 using Valnonex.ServiceRepository.Contracts.DataContracts;
 using Valnonex.Hosting.Contracts;

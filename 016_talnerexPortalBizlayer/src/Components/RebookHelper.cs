@@ -7,7 +7,6 @@ using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.DataLayer;
 using Valnonex.Common;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 
 namespace talnerex.Portal.BizLayer.Components
 {

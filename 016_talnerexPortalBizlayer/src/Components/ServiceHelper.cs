@@ -7,7 +7,6 @@ using Valnonex.Common;
 using Valnonex.Common.Html;
 using Valnonex.Contracts.Platform.DataContracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;

@@ -7,7 +7,6 @@ using System.Text;
 using Valnonex.Common;
 using Valnonex.Common.Extensions;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.BizLayer.Provisioning;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.Portal.BizLayer.Components;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.ServiceRepository.Contracts.Components.Monitoring;
 using Valnonex.ServiceRepository.Contracts.ServiceContracts;

@@ -6,7 +6,6 @@ using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.Resources;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Newtonsoft.Json;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.Portal.BizLayer.Utility;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.BizLayer.Approval;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.SPS.Contracts.Portal.DataContracts;

@@ -1,6 +1,5 @@
 using Valnonex.ServiceCatalog.Contracts;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 using talnerex.SPS.Contracts.Portal.ServiceContracts;

@@ -12,7 +12,7 @@ namespace talnerex.Portal.UI.UserControls
 	public class FrameDescription : BaseUserControl
 	{
 		protected HtmlInputHidden HiddenDescription;
-		protected HtmlIframe DescriptionFrame;
+		protected HtmlContainerControl DescriptionFrame; // the iframe: Mono's System.Web has no HtmlIframe
 
         private string _html;
         public string Html

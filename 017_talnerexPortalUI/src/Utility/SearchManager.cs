@@ -25,7 +25,7 @@ namespace talnerex.Portal.UI.Utility
         /// </summary>
         public static string GetAdditionalColumnsByEntryType(ContactType type)
         {
-            if (type == ContactType.Person)
+            if (type == ContactType.Employee)
                 return GetEmployeeAdditionalColumns();
             else if (type == ContactType.BusinessContact)
                 return GetBusinessContactAdditionalColumns();
@@ -56,7 +56,7 @@ namespace talnerex.Portal.UI.Utility
 
         public static string GetClassName(ContactType type)
         {
-            if (type == ContactType.Person)
+            if (type == ContactType.Employee)
                 return SearchManager.EmployeeClass;
             else if (type == ContactType.BusinessContact)
                 return BusinessContactClassBase;
@@ -67,11 +67,11 @@ namespace talnerex.Portal.UI.Utility
         }
 
         /// <summary>
-        /// Passing ContactAttributeType.Unknown keeps every non-primary attribute whatever its type.
+        /// Passing ContactAttributeType.None keeps every non-primary attribute whatever its type.
         /// </summary>
         public static List<string> GetVisibleAttributesByEntryType(ContactType type, bool useGlobalColumnStorage = false)
         {
-            return GetVisibleAttributesByEntryType(type, ContactAttributeType.Unknown, useGlobalColumnStorage);
+            return GetVisibleAttributesByEntryType(type, ContactAttributeType.None, useGlobalColumnStorage);
         }
 
         /// <summary>
@@ -88,8 +88,8 @@ namespace talnerex.Portal.UI.Utility
                 if (useGlobalColumnStorage)
                 {
                     var localizedColumnList = GetLocalizedContactColumns(type);
-                    cols = localizedColumnList.Where(s => s.Type != ContactAttributeType.System)
-                        .Where(s => columnType == ContactAttributeType.Unknown || s.Type == columnType)
+                    cols = localizedColumnList.Where(s => s.Type != ContactAttributeType.Primary)
+                        .Where(s => columnType == ContactAttributeType.None || s.Type == columnType)
                         .Select(b => b.Name)
                         .Distinct()
                         .ToList();
@@ -98,8 +98,8 @@ namespace talnerex.Portal.UI.Utility
                 {
                     var settings = GetPortalSettingsParamByEntryType(type);
                     if(settings != null)
-                        cols = settings.Attributes.Where(s => s.Type != ContactAttributeType.System)
-                            .Where(s => columnType == ContactAttributeType.Unknown || s.Type == columnType)
+                        cols = settings.Attributes.Where(s => s.Type != ContactAttributeType.Primary)
+                            .Where(s => columnType == ContactAttributeType.None || s.Type == columnType)
                             .Select(b => b.Name)
                             .Distinct()
                             .ToList();
@@ -139,7 +139,7 @@ namespace talnerex.Portal.UI.Utility
 
         private static ContactSettings GetGlobalSetting(ContactType type)
         {
-            if (type == ContactType.Person)
+            if (type == ContactType.Employee)
                 return GlobalConfigurationProvider.Instance.MasterDataConfiguration.AddressBookPersonSettings;
             else if (type == ContactType.BusinessContact)
                 return GlobalConfigurationProvider.Instance.MasterDataConfiguration.AddressBookBusinessContactSettings;
@@ -260,7 +260,7 @@ namespace talnerex.Portal.UI.Utility
                     Index = ConvertHelper.ParseInt(r["Index"], 0),
                     ColumnClassName = ConvertHelper.ParseString(r["ColumnClassName"], null),
                     ColumnDisplayExpression = ConvertHelper.ParseString(r["ColumnDisplayExpression"], null),
-                    Type = (ContactAttributeType)ConvertHelper.ParseInt(r["ContactColumnType"], (int)ContactAttributeType.Unknown)
+                    Type = (ContactAttributeType)ConvertHelper.ParseInt(r["ContactColumnType"], (int)ContactAttributeType.None)
                 }).ToList();
             }
             catch

@@ -1,10 +1,12 @@
 using System;
+using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Engines;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 
 using Debug = System.Diagnostics.Debug;
+using talnerex.SPS.DataLayer.ObjectReflector;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Util
 {

@@ -22,7 +22,10 @@ namespace Valnonex.Contracts.Platform.Data.AddressBook
         /// <summary>
         /// Business partner.
         /// </summary>
-        BusinessPartner
+        BusinessPartner,
+
+        // The portal's name for a person entry.
+        Employee = Person
     }
 
     /// <summary>
@@ -49,7 +52,12 @@ namespace Valnonex.Contracts.Platform.Data.AddressBook
         /// <summary>
         /// System field - EMails, Vimba Ids.
         /// </summary>
-        System
+        System,
+
+        // The portal's names: no type filter, a plain class property, a primary (system) field.
+        None = Unknown,
+        ClassProperty = Text,
+        Primary = System
     }
 
     /// <summary>

@@ -10,46 +10,6 @@ namespace talnerex.LicenseManager.BizLogic.Common.Extensions
 	/// </summary>
 	public static class ConvertExtensions
 	{
-		public static Guid ParseGuid(this object value)
-		{
-			return ConvertHelper.ParseGuid(value, Guid.Empty);
-		}
-
-		public static Guid ParseGuid(this object value, Guid defaultValue)
-		{
-			return ConvertHelper.ParseGuid(value, defaultValue);
-		}
-
-		public static int ParseInt(this object value)
-		{
-			return ConvertHelper.ParseInt(value, 0);
-		}
-
-		public static int ParseInt(this object value, int defaultValue)
-		{
-			return ConvertHelper.ParseInt(value, defaultValue);
-		}
-
-		public static bool ParseBool(this object value)
-		{
-			return ConvertHelper.ParseBool(value, false);
-		}
-
-		public static bool ParseBool(this object value, bool defaultValue)
-		{
-			return ConvertHelper.ParseBool(value, defaultValue);
-		}
-
-		public static string ParseString(this object value)
-		{
-			return ConvertHelper.ParseString(value, string.Empty);
-		}
-
-		public static string ParseString(this object value, string defaultValue)
-		{
-			return ConvertHelper.ParseString(value, defaultValue);
-		}
-
 		/// <summary>
 		/// The value of the row's column as int; NULL gives the default.
 		/// </summary>

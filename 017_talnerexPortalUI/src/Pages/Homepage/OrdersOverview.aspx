@@ -1,7 +1,7 @@
 <%@ Page MasterPageFile="~/Portal/MasterPage.master" Language="C#" Inherits="talnerex.Portal.UI.Pages.Homepage.OrdersOverview" CodeBehind="OrdersOverview.aspx.cs" %>
 <%@ Register TagPrefix="uc" TagName="OrdersOverviewSearchPanel" Src="~/Portal/Pages/Homepage/UserControls/OrdersOverviewSearchPanel.ascx" %>
-<%@ Register TagPrefix="uc" TagName="OrdersList" Src="~/Portal/Pages/Workplace/UserControls/OrdersList.ascx" %>
+<%@ Register TagPrefix="uc" TagName="DecideOrdersList" Src="~/Portal/Pages/Homepage/UserControls/DecideOrdersList.ascx" %>
 <asp:Content ContentPlaceHolderID="placeHolderContent" runat="server">
   <uc:OrdersOverviewSearchPanel id="ordersOverviewSearchPanel" runat="server" />
-  <uc:OrdersList id="decideOrdersList" runat="server" />
+  <uc:DecideOrdersList id="decideOrdersList" runat="server" />
 </asp:Content>

@@ -1,4 +1,5 @@
 using Valnonex.BizLogic.Common;
+using Valnonex.Web.UI.Controls;
 using System;
 using System.Web;
 using System.Web.UI;

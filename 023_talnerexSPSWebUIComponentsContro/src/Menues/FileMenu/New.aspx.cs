@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Valnonex.BizLogic.Common.Utility;
 using talnerex.SPS.BizLayer.Common.Tabulators;
 using talnerex.SPS.BizLayer.Utility;
 using talnerex.SPS.DataLayer;

@@ -13,6 +13,7 @@ using talnerex.SPS.Config;
 using talnerex.SPS.Contracts;
 using talnerex.SPS.Contracts.DataContracts;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.DataLayer.ObjectReflector;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Transaction;
 using talnerex.SPS.Engines;

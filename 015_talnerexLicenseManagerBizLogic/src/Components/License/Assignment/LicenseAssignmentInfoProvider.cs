@@ -9,6 +9,7 @@ using talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.MultiTenancy;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.Utility;
 
 namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
 {

@@ -13,6 +13,7 @@ using talnerex.LicenseManager.BizLogic.Components.License;
 using talnerex.LicenseManager.BizLogic.Components.License.Assignment;
 using talnerex.LicenseManager.BizLogic.Components.Utility;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.Utility;
 
 #endregion
 

@@ -8,7 +8,7 @@ namespace talnerex.Portal.UI.Pages.CustomForm.UserControls
 
         protected global::talnerex.Portal.UI.Controls.PortalButton btnSave;
 
-        protected global::System.Web.UI.HtmlControls.HtmlIframe DlgContent;
+        protected global::System.Web.UI.HtmlControls.HtmlContainerControl DlgContent; // the iframe: Mono's System.Web has no HtmlIframe
 
         protected global::System.Web.UI.HtmlControls.HtmlTableCell DlgContentContainer;
 

@@ -57,10 +57,10 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                 if (string.IsNullOrEmpty(InputStringforSearch) && string.IsNullOrEmpty(InputAlhpabetLetter))
                     return string.Empty;
 
-                string className = SearchManager.GetClassName(ContactType.Person);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.Person, ContactAttributeType.Text, UseGlobalColumnStorage);
+                string className = SearchManager.GetClassName(ContactType.Employee);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.Employee, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
 
-                var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.Person, false);
+                var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.Employee, false);
 
                 var optionalFields = GetOptionalFields(className, portalEmployeeFields, portalSettings);
 
@@ -76,7 +76,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                     return string.Empty;
 
                 string className = SearchManager.GetClassName(ContactType.BusinessContact);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessContact, ContactAttributeType.Text, UseGlobalColumnStorage);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessContact, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
 
                 var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.BusinessContact, false);
 
@@ -94,7 +94,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
                     return string.Empty;
 
                 string className = SearchManager.GetClassName(ContactType.BusinessPartner);
-                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessPartner, ContactAttributeType.Text, UseGlobalColumnStorage);
+                List<string> portalEmployeeFields = SearchManager.GetVisibleAttributesByEntryType(ContactType.BusinessPartner, ContactAttributeType.ClassProperty, UseGlobalColumnStorage);
 
                 var portalSettings = SearchManager.GetPortalSettingsParamByEntryType(ContactType.BusinessPartner, false);
 
@@ -137,7 +137,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 
         protected override void OnLoad(EventArgs e)
         {
-            chbEmployees.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.Person);
+            chbEmployees.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.Employee);
             chbBusContacts.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.BusinessContact);
             chbBusPartners.Enabled = SearchManager.GetVisibilityForEntryType(ContactType.BusinessPartner);
             
@@ -165,7 +165,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
 
         protected Dictionary<ContactType, string> GenerateComplexWhereExpression()
         {
-            if (chbEmployees.Checked) WhereDictionary.Add(ContactType.Person, PersonsWhere);
+            if (chbEmployees.Checked) WhereDictionary.Add(ContactType.Employee, PersonsWhere);
             if (chbBusContacts.Checked) WhereDictionary.Add(ContactType.BusinessContact, BusinessContactsWhere);
             if (chbBusPartners.Checked) WhereDictionary.Add(ContactType.BusinessPartner, BusinessPartnersWhere);
 

@@ -87,7 +87,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                 BookingApprovalStatus approvalStatus = DataHelper.GetRowValue<BookingApprovalStatus>(row, "ApprovalStatus");
                 // A declined booking shows the decline reason from the booking history; any other
                 // status shows the booking's own comment, with no title.
-                if (approvalStatus == BookingApprovalStatus.Declined)
+                if (approvalStatus == BookingApprovalStatus.ApprovalDeclined)
                 {
                     Guid bookingObjectId = ConvertHelper.ParseGuid(row["Expression-ObjectID"], Guid.Empty);
                     // Without a valid booking ID, no decline info is loaded and the comment rows

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.SPS.Contracts.Portal.DataContracts;

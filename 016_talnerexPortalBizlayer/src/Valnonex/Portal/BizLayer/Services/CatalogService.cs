@@ -6,7 +6,6 @@ using System.Linq;
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using talnerex.Portal.BizLayer.Components;
 using talnerex.Portal.Common.Components;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
 
 namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts

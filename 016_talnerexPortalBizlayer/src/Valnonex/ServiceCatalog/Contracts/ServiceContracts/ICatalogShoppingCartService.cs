@@ -1,6 +1,5 @@
 using System;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 
 namespace Valnonex.ServiceCatalog.Contracts.ServiceContracts

@@ -90,21 +90,6 @@ namespace talnerex.Portal.Common.DataContracts
 		public static Guid AssetClassBaseID => SPSDataEngineSchemaReader.ClassGetIDFromName(ClassNameSPSAssetClassBase);
 		public static Guid ChangeApprovalClassBaseId => SPSDataEngineSchemaReader.ClassGetIDFromName(ChangeApprovalClassName);
 
-		/// <summary>
-		/// The workflow descriptor (PLWEWorkflowDescriptorClassBase fragment) of a process
-		/// (PLSLWorkflowComponentClassCommon ID), found as the service dialog finds an approval
-		/// process's descriptor; Guid.Empty when the process has none (a XAML workflow component).
-		/// </summary>
-		public static Guid GetWorkflowDescriptorClassId(Guid processId)
-		{
-			if (processId == Guid.Empty)
-				return Guid.Empty;
-			System.Data.DataTable descriptors = FragmentRequestBase.SimpleLoad(
-				SPSDataEngineSchemaReader.ClassGetIDFromName("PLWEWorkflowDescriptorClassBase"), "ID",
-				talnerex.SPS.Utility.AsqlHelper.BuildInCondition("T(PLSLWorkflowComponentClassCommon).ID", new[] { processId }));
-			return descriptors.Rows.Count == 1 ? (Guid)descriptors.Rows[0]["ID"] : Guid.Empty;
-		}
-
 		// Compliance rules the portal raises (reminders); their object ids come from the appSettings
 		// key "PortalConsts.<member>" (Guid.Empty when not set: no rule).
 		public static Guid CR_DeciderManualReninder_Id => Setting(nameof(CR_DeciderManualReninder_Id));

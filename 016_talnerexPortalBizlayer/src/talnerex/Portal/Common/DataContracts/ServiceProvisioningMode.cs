@@ -7,9 +7,6 @@ namespace talnerex.Portal.Common.DataContracts
     public enum ServiceProvisioningMode
     {
         NotSupported = 0,
-        NotUsed = NotSupported,
-        Automatic = 1,
-        // Provisioned by the rollout plan of the service's provisioning form (Uninstallation-/RepairRolloutPlan).
-        RolloutPlan = 2
+        Automatic = 1
     }
 }

@@ -21,11 +21,11 @@ namespace talnerex.Portal.Common.Utility
 		}
 
 		/// <summary>
-		/// The schema attribute of a class by name (its precision, scale ...); null for an unknown attribute.
+		/// The schema attribute of a class by name (its precision, scale ...); null for an unknown class or attribute.
 		/// </summary>
 		public static SPSReaderAttribute GetSchemaAttribute(string className, string attributeName)
 		{
-			return SPSDataEngineSchemaReader.ClassAttributeCollection(className)[attributeName];
+			return SPSDataEngineSchemaReader.ClassGetReaderAttribute(className, attributeName);
 		}
 	}
 }

@@ -54,11 +54,12 @@ namespace Valnonex.ServiceRepository.BizLogic.Components
 
         /// <summary>
         /// The visualization steps of the workflow version the given workflow step (a row of the
-        /// same pickup) belongs to, in step order.
+        /// same pickup) belongs to, in step order; steps named by their id, not numbered, so callers
+        /// match tasks by WorkflowStep.
         /// </summary>
         public static WorkflowVisualStepInfo[] GetWorkflowVersionSteps(Guid workflowStep)
         {
-            return LoadSteps();
+            return LoadSteps().Select(s => new WorkflowVisualStepInfo { Id = s.Id, Name = s.Name, Image = s.Image }).ToArray();
         }
 
         private static ProcessVisualizationStep[] LoadSteps()

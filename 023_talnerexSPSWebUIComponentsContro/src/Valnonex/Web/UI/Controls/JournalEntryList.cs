@@ -62,12 +62,9 @@ namespace Valnonex.Web.UI.Controls
             }
             return new JournalEntryItem
             {
-                Id = entry.Id,
-                EntryType = entry.EntryType,
                 CreatedDate = entry.CreatedDate.HasValue ? entry.CreatedDate.Value.UTCtoLocalTime() : (DateTime?)null,
                 CreatorName = creatorName,
-                Body = entry.Body,
-                VisibleInPortal = entry.VisibleInPortal
+                Body = entry.Body
             };
         }
 

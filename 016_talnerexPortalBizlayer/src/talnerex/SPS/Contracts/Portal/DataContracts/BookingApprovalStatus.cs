@@ -17,6 +17,7 @@ namespace talnerex.SPS.Contracts.Portal.DataContracts
         Denied = Declined,
         NotApproved = Declined,
         AllBookingsRejected = Declined,
+        ApprovalDeclined = Declined,
         Canceled = 5,
         Cancelled = Canceled,
         // Names the portal's order state uses: an open approval waits, a declined one is rejected,

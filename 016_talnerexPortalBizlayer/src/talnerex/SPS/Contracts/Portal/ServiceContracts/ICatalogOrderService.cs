@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
 using talnerex.SPS.Contracts.Portal.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts.CatalogOrder;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
 using AdjustmentOrderInfo = talnerex.SPS.Contracts.Portal.AdjustmentOrderInfo;

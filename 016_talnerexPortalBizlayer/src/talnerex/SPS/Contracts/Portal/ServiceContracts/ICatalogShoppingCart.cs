@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
-using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using talnerex.SPS.Contracts.Portal.DataContracts;
 
 namespace talnerex.SPS.Contracts.Portal.ServiceContracts

@@ -5,11 +5,6 @@ namespace Valnonex.Web.UI.Controls.Journal
     /// <summary>One journal entry as a JournalEntryList shows it.</summary>
     public class JournalEntryItem
     {
-        public Guid Id { get; set; }
-
-        /// <summary>The entry type (the journal's ActivityAction).</summary>
-        public int EntryType { get; set; }
-
         /// <summary>When the entry was written, in the user's local time; null when not stored.</summary>
         public DateTime? CreatedDate { get; set; }
 
@@ -18,7 +13,5 @@ namespace Valnonex.Web.UI.Controls.Journal
 
         /// <summary>The entry's text as stored (HTML).</summary>
         public string Body { get; set; }
-
-        public bool VisibleInPortal { get; set; }
     }
 }

@@ -5,6 +5,8 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using talnerex.SPS.BizLayer.Common.Tabulators;
+using talnerex.SPS.BizLayer.Client.Tabulators;
 
 namespace talnerex.SPS.WebUI.Components.Forms
 {
