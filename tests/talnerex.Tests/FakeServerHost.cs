@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using talnerex.Empirum.Api.Service;
 using talnerex.Empirum.Api.ServiceTestStubs;
@@ -39,12 +42,35 @@ namespace talnerex.Tests
             _host.AddServiceEndpoint(typeof(ISWMService), binding, baseAddress + "/Valnonex.SWMService/SWMService", new Uri(baseAddress));
             _host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 1000, MaxConcurrentSessions = 1000, MaxConcurrentInstances = 1000 });
             _host.Open();
+            KeepNoAcceptedChannels(_host);
             Connection = new ServiceConnectionInfo { Port = port, UserName = "user", Password = "secret", DomainName = "Domain" };
         }
 
         public void Dispose()
         {
             _host.Close();
+        }
+
+        /// <summary>
+        /// Mono's net.tcp listener checks each new connection against the server channels it accepted before; a channel
+        /// that is still closing makes that check throw, the new connection is dropped and its client waits in Open for
+        /// ever. The listener here keeps no such list, so there is nothing for the check to trip on.
+        /// </summary>
+        private static void KeepNoAcceptedChannels(ServiceHost host)
+        {
+            foreach (var dispatcher in host.ChannelDispatchers)
+            {
+                object listener = dispatcher.Listener;
+                listener = listener.GetType().GetField("inner_listener", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(listener) ?? listener;
+                listener.GetType().GetField("accepted_channels", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(listener, new NoAcceptedChannels());
+            }
+        }
+
+        private class NoAcceptedChannels : SynchronizedCollection<IDuplexSessionChannel>
+        {
+            protected override void InsertItem(int index, IDuplexSessionChannel item)
+            {
+            }
         }
     }
 
