@@ -1,4 +1,6 @@
 using System;
+using System.Data.SqlClient;
+using System.Reflection;
 using talnerex.ServiceManager.BizLogic.Services;
 using talnerex.ServiceManager.Common.Profiles;
 using talnerex.SPS.Contracts.ServiceManager.DataContracts;
@@ -20,6 +22,19 @@ namespace talnerex.ServiceManager.BizLogic.Tests
         public void Fulltext_search_term_is_built_and_quoted(string criteria, SearchCriteriaCondition condition, string expected)
         {
             Assert.Equal(expected, SearchHelper.GenerateFulltextContainsSearchCommandString(criteria, condition));
+        }
+
+        [Fact]
+        public void Advanced_kb_search_sends_keywords_subject_and_category_trimmed()
+        {
+            var criteria = new KBSearchAdvanced { Keywords = "  printer toner ", Subject = "Paper jam\t", Category = "   " };
+            var cmd = new SqlCommand();
+            typeof(KBSearchService).GetMethod("AddCommonParameters", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new KBSearchService(), new object[] { criteria, cmd });
+
+            Assert.Equal("printer toner", cmd.Parameters["@Keywords"].Value);
+            Assert.Equal("Paper jam", cmd.Parameters["@Subject"].Value);
+            Assert.Equal(DBNull.Value, cmd.Parameters["@Category"].Value);
         }
 
         [Fact]

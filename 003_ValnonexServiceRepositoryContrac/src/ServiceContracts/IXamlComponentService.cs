@@ -13,11 +13,14 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
     /// Only members marked OperationContract are exposed; GetXaml, GetLastVersionId and
     /// ClearXamlCache are in-process only.
     /// </summary>
+    // The operations under XAML_COMPONENT_DATA_CONTRACTS (not defined) name data contracts that exist in no part.
     [ServiceContract(Namespace = "http://valnonex.com/Services/ServiceRepository/v1")]
     public interface IXamlComponentService
     {
+#if XAML_COMPONENT_DATA_CONTRACTS
         [OperationContract]
         XamlComponentVersionInfo[] GetVersions(Guid componentId);
+#endif
 
         [OperationContract]
         void ReleaseCurrentVersions(Guid[] componentsId);
@@ -39,11 +42,13 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         void DeleteVersion(Guid componentId, Guid versionId);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         [OperationContract]
         XamlComponentVersionInfo GetLatestVersion(Guid componentId);
 
         [OperationContract]
         XamlComponentVersionInfo GetSpecificVersion(Guid componentId, Guid versionId);
+#endif
 
         [OperationContract]
         void RevertToVersion(Guid componentId, Guid targetVersionId);
@@ -64,6 +69,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         void CheckIn(Guid componentId, string comment);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         /// <summary>
         /// SaveChanges declares the same lock fault as CheckOut, so saving depends on the caller's
         /// lock.
@@ -71,6 +77,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         [FaultContract(typeof(ComponentLockedFault))]
         void SaveChanges(UpdateXamlComponentInfo component);
+#endif
 
         /// <summary>
         /// forceUndo is passed through as given; its meaning is set by the implementation.
@@ -78,6 +85,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         void UndoChanges(Guid componentId, bool forceUndo);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         /// <summary>
         /// The search type name is spelled as it stands and forms part of the contract; renaming it
         /// changes the wire name.
@@ -88,6 +96,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         [FaultContract(typeof(ComponentNotFoundFault))]
         XamlComponentInfo GetComponent(Guid componentId);
+#endif
 
         /// <summary>
         /// Takes an array of components but returns a single Guid.
@@ -125,11 +134,13 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [FaultContract(typeof(ComponentInInvalidStateFault))]
         void Deactivate(Guid componentId);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         [OperationContract]
         XamlComponentPendingChangeInfo[] GetPendingChanges();
 
         [OperationContract]
         XamlComponentPendingChangeInfo GetComponentPendingChanges(Guid componentId);
+#endif
 
         /// <summary>
         /// Delete and DeleteWithoutValidation share a signature; the difference is only in the
@@ -150,6 +161,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         ImageInfo[] GetWorkflowImages();
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         [OperationContract]
         WorkflowIntegrationContext[] GetIntegrationContexts();
 
@@ -158,6 +170,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
 
         [OperationContract]
         void UpdateVisualGroupLocalization(Guid componentId, WorkflowVisualStepLocalizedResourceSet visualGroupLocalizedResourceSet);
+#endif
 
         [OperationContract]
         XamlComponentVersionLocalizedResource[] GetComponentLocalizedStrings(Guid componentId);
@@ -165,6 +178,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         XamlComponentVersionLocalizedResource[] GetComponentVersionLocalizedStrings(Guid componentVersionId);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         [OperationContract]
         XamlComponentVersionLocalizedResourceSet GetPendingChangesLocalizedStrings(Guid componentId);
 
@@ -183,6 +197,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
 
         [OperationContract]
         WorkflowArgumentDescriptor[] GetComponentArguments(Guid componentId);
+#endif
 
         [OperationContract]
         Guid[] GetComponentDependencies(Guid componentId);
@@ -190,6 +205,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract]
         Guid[] GetComponentDependedAssemblies(Guid componentId);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         /// <summary>
         /// Culture lookups take LCIDs as Int32 values; each call filters by a different source.
         /// </summary>
@@ -201,6 +217,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
 
         [OperationContract]
         SupportedCultureInfo[] GetSupportedCultureInfos(Int32[] lcids);
+#endif
 
         /// <summary>
         /// No OperationContract, so this is not exposed over the service.
@@ -233,11 +250,13 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         [OperationContract(Name = "Terminate")]
         void Terminate(String workflowName, Guid instanceId, String reason);
 
+#if XAML_COMPONENT_DATA_CONTRACTS
         /// <summary>
         /// Compatibility is checked by the workflow object id, not a version id.
         /// </summary>
         [OperationContract]
         XamlComponentWorkerCompatibility CheckCompatibility(Guid workflowObjectId);
+#endif
 
         Guid GetLastVersionId(string componentName);
 

@@ -105,10 +105,10 @@ namespace talnerex.ServiceManager.BizLogic.Services {
 
         void AddCommonParameters(KBSearchAdvanced advancedCriteria, DbCommand cmd) {
             cmd.AddParameter("@MaxSolutionExcerptLength", MaxSolutionExcerptLength);
-            cmd.AddParameter("@Keywords", SearchHelper.ToValueOrDBNull(advancedCriteria.Keywords, liked: true));
+            cmd.AddParameter("@Keywords", SearchHelper.ToValueOrDBNull(advancedCriteria.Keywords, trimValue: true));
             cmd.AddParameter("@ArticleID", SearchHelper.ToValueOrDBNull(advancedCriteria.ArticleID));
-            cmd.AddParameter("@Subject", SearchHelper.ToValueOrDBNull(advancedCriteria.Subject, liked: true));
-            cmd.AddParameter("@Category", SearchHelper.ToValueOrDBNull(advancedCriteria.Category, liked: true));
+            cmd.AddParameter("@Subject", SearchHelper.ToValueOrDBNull(advancedCriteria.Subject, trimValue: true));
+            cmd.AddParameter("@Category", SearchHelper.ToValueOrDBNull(advancedCriteria.Category, trimValue: true));
             cmd.AddParameter("@State", advancedCriteria.State == -1 ? DBNull.Value : (object)advancedCriteria.State);
             cmd.AddParameter("@Type", advancedCriteria.Type == -1 ? DBNull.Value : (object)advancedCriteria.Type);
             // An operator value outside the enum falls back to And, so the procedure always

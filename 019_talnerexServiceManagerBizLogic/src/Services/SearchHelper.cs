@@ -21,8 +21,10 @@ namespace talnerex.ServiceManager.BizLogic.Services
       return SearchHelper.ToValueOrDBNull(val, false);
     }
 
-    public static object ToValueOrDBNull(this string val, bool liked)
+    public static object ToValueOrDBNull(this string val, bool liked = false, bool trimValue = false)
     {
+      if (trimValue)
+        val = val?.Trim();
       if (string.IsNullOrEmpty(val))
         return DBNull.Value;
       if (liked)

@@ -12,7 +12,8 @@ namespace Valnonex.BizLogic.Common.UserProfile
     /// <summary>
     /// The user's settings of the web UI (grid page size, currency) and the properties the pages keep per user
     /// (key to value; typed values are kept as JSON). Guid.Empty stands for the current user.
-    /// The profiles live in the process; no store writes them to the database.
+    /// Stand-in for the platform's user profile store, which no part holds: the profiles live in the process
+    /// for its lifetime, and saving only marks them as written.
     /// </summary>
     public class UserProfileManager
     {
