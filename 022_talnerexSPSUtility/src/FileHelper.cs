@@ -59,13 +59,16 @@ namespace talnerex.SPS.Utility
         }
 
         /// <summary>
-        /// Makes the browser reload the current page with the temp file name, which then downloads it.
+        /// Makes the browser reload the current page with the temp file name, which then downloads it. Further
+        /// query values of the page may follow the name ("name&amp;key=value"); they stay values of their own.
         /// </summary>
         public static void FlushWizardFileDownloadScript(string tempFileName)
         {
             var context = HttpContext.Current;
             string url = context.Request.RawUrl;
-            url += (url.IndexOf('?') < 0 ? "?" : "&") + DownloadFileNameKey + "=" + HttpUtility.UrlEncode(tempFileName);
+            int query = tempFileName.IndexOf('&');
+            url += (url.IndexOf('?') < 0 ? "?" : "&") + DownloadFileNameKey + "="
+                + (query < 0 ? HttpUtility.UrlEncode(tempFileName) : HttpUtility.UrlEncode(tempFileName.Substring(0, query)) + tempFileName.Substring(query));
             string script = "window.location.href = " + HttpUtility.JavaScriptStringEncode(url, true) + ";";
             var page = context.Handler as Page;
             if (page != null)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web;
 using talnerex.SPS.Engines;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Utility;
@@ -101,6 +103,27 @@ namespace talnerex.SPS.Utility.Tests
             FileHelper.SafeDeleteFile(path);
             Assert.False(File.Exists(path));
             FileHelper.SafeDeleteFile(path);
+        }
+
+        [Fact]
+        public void DownloadReloadReadsTheFileNameApartFromTheValuesAfterIt()
+        {
+            var output = new StringWriter();
+            HttpContext.Current = new HttpContext(new HttpRequest("FinishPage.aspx", "http://localhost/SPS/Wizard.aspx?step=2", "step=2"), new HttpResponse(output));
+            try
+            {
+                // the export wizard's finish page hands the temp name on with the catalog of the file name
+                FileHelper.FlushWizardFileDownloadScript("a b.dat&catalog=42");
+                string url = Regex.Unescape(Regex.Match(output.ToString(), "href = \"([^\"]*)\"").Groups[1].Value);
+                var reload = new HttpRequest("FinishPage.aspx", "http://localhost" + url, url.Substring(url.IndexOf('?') + 1));
+                Assert.Equal("a b.dat", reload.QueryString[FileHelper.DownloadFileNameKey]);
+                Assert.Equal("42", reload.QueryString["catalog"]);
+                Assert.Equal("2", reload.QueryString["step"]);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 

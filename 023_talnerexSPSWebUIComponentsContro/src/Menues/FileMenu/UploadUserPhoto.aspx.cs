@@ -38,6 +38,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
             try
             {
                 imageUrl = string.Format("{0}{1}", UserProfileManager.Instance.UserImageFolder, Path.GetFileName(PathChooser.PostedFile.FileName));
+                Directory.CreateDirectory(Server.MapPath(ImagesRoot + UserProfileManager.Instance.UserImageFolder));
                 PathChooser.PostedFile.SaveAs(Server.MapPath(ImagesRoot + imageUrl));
             }
             catch

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="talnerex.SPS.WebUI.Components.Controls.FeedbackLegacyDialogTemplate" CodeBehind="FeedbackLegacyDialogTemplate.cs" %>
+<%@ Control Language="C#" Inherits="talnerex.SPS.WebUI.Components.Controls.FeedbackLegacyDialogTemplate" CodeBehind="../FeedbackLegacyDialogTemplate.cs" %>
 <%@ Register TagPrefix="c1" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <div id="DescriptionContainer" runat="server"></div>
 <c1:RadSliderItem id="RatingVeryBad" runat="server" />

@@ -1,0 +1,7 @@
+<%@ Page Language="C#" Inherits="talnerex.SPS.WebUI.Components.Controls.Reports.ReportContainer" CodeBehind="ReportContainer.aspx.cs" %>
+<%@ Register TagPrefix="uc" TagName="ReportViewContainer" Src="~/Controls/Reports/ReportViewContainer.ascx" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title></title></head>
+<body><form id="form1" runat="server"><uc:ReportViewContainer id="ReportViewContainer" runat="server" /></form></body>
+</html>
