@@ -2,12 +2,13 @@ namespace talnerex.SPS.Security
 {
 	using System;
 	using System.Security.Principal;
+	using Valnonex.Contracts.Common.Security;
 
 	/// <summary>
 	/// Identität eines SPS Benutzers bzw. des Systems (leere IDs).
 	/// </summary>
 	[Serializable]
-	public class SpsIdentity : IIdentity
+	public class SpsIdentity : IM42Identity
 	{
 		public SpsIdentity(string loginName, Guid userFragmentId, Guid securityFragmentId, Guid businessLogicToken, Guid engineToken)
 		{
@@ -56,6 +57,15 @@ namespace talnerex.SPS.Security
 		public bool IsAuthenticated
 		{
 			get { return !String.IsNullOrEmpty(Name); }
+		}
+
+		/// <summary>
+		/// An SPS identity is the platform's own user (or the system); as the contract says, only
+		/// when authenticated.
+		/// </summary>
+		public bool IsM42User
+		{
+			get { return IsAuthenticated; }
 		}
 	}
 }

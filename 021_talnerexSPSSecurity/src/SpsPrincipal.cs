@@ -3,12 +3,14 @@ namespace talnerex.SPS.Security
 	using System;
 	using System.Security.Principal;
 	using System.Threading;
+	using Valnonex.Contracts.Common.Security;
 
 	/// <summary>
-	/// Principal des SPS. Der aktuelle Principal ist der des Threads (Thread.CurrentPrincipal).
+	/// Principal des SPS. Der aktuelle Principal ist der des Threads (Thread.CurrentPrincipal);
+	/// the data layer reads it as the platform principal (IM42Principal).
 	/// </summary>
 	[Serializable]
-	public class SpsPrincipal : IPrincipal
+	public class SpsPrincipal : IM42Principal
 	{
 		private readonly SpsIdentity _identity;
 		private readonly string[] _roles;
@@ -25,13 +27,32 @@ namespace talnerex.SPS.Security
 		}
 
 		/// <summary>
-		/// Without an interactive principal the new principal is its own interactive principal.
+		/// Without an interactive principal the new principal is its own interactive principal. A
+		/// built-in role, given by its number or name, is kept as its role id.
 		/// </summary>
 		internal SpsPrincipal(SpsIdentity identity, string[] roles, SpsPrincipal interactivePrincipal)
 		{
 			_identity = identity;
-			_roles = roles;
+			_roles = roles == null ? null : Array.ConvertAll(roles, RoleId);
 			_interactivePrincipal = interactivePrincipal ?? this;
+		}
+
+		/// <summary>
+		/// The role id of a built-in role, as the data layer compares it (its SecurityConstants);
+		/// any other role is already a role id.
+		/// </summary>
+		private static string RoleId(string role)
+		{
+			BuiltInRoles builtInRole;
+			if (role == null || !Enum.TryParse(role, out builtInRole))
+				return role;
+			switch (builtInRole)
+			{
+				case BuiltInRoles.Administrators: return "a5d7b682-b211-4d94-a96d-8c57eedafdea";
+				case BuiltInRoles.BizLayerRole: return "c94b9fd8-f594-4720-97b2-99a0edbfc7aa";
+				case BuiltInRoles.AllowSystemPickupUpdate: return "77e96d25-606b-4f38-92dd-223d84bc8bfc";
+				default: return role;
+			}
 		}
 
 		/// <summary>
@@ -50,6 +71,29 @@ namespace talnerex.SPS.Security
 		IIdentity IPrincipal.Identity
 		{
 			get { return _identity; }
+		}
+
+		IM42Identity IM42Principal.M42Identity
+		{
+			get { return _identity; }
+		}
+
+		IM42Principal IM42Principal.InteractivePrincipal
+		{
+			get { return _interactivePrincipal; }
+		}
+
+		/// <summary>
+		/// The SPS identity carries no organisational unit or location; nothing reads them.
+		/// </summary>
+		Guid IM42Principal.OrgUnit
+		{
+			get { return Guid.Empty; }
+		}
+
+		Guid IM42Principal.Location
+		{
+			get { return Guid.Empty; }
 		}
 
 		/// <summary>

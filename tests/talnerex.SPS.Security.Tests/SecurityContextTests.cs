@@ -28,10 +28,10 @@ namespace talnerex.SPS.Security.Tests
         }
 
         [Theory]
-        [InlineData("Biz", BuiltInRoles.BizLayerRole)]
-        [InlineData("Admin", BuiltInRoles.Administrators)]
-        [InlineData("Pickup", BuiltInRoles.AllowSystemPickupUpdate)]
-        public void ContextRunsUnderItsBuiltInRoleAndRestoresTheUser(string context, BuiltInRoles role)
+        [InlineData("Biz", "c94b9fd8-f594-4720-97b2-99a0edbfc7aa")]
+        [InlineData("Admin", "a5d7b682-b211-4d94-a96d-8c57eedafdea")]
+        [InlineData("Pickup", "77e96d25-606b-4f38-92dd-223d84bc8bfc")]
+        public void ContextRunsUnderItsBuiltInRoleIdAndRestoresTheUser(string context, string roleId)
         {
             var user = LogOnUser();
 
@@ -39,7 +39,7 @@ namespace talnerex.SPS.Security.Tests
             {
                 var current = SpsPrincipal.Current;
                 Assert.NotSame(user, current);
-                Assert.Equal(new[] { ((int)role).ToString() }, current.Roles);
+                Assert.Equal(new[] { roleId }, current.Roles);
                 Assert.Same(user.Identity, SpsIdentity.Current);
                 Assert.Same(user, current.InteractivePrincipal);
                 Assert.Equal(UserId, current.InteractivePrincipal.Identity.UserFragmentID);
