@@ -32,6 +32,9 @@ namespace talnerex.Portal.BizLayer.Properties
         {
             // Catalog Order Service
             container.RegisterType<ICatalogOrderService, CatalogOrderService>(false);
+            // The shopping cart and order services that the portal pages call through the service factories
+            container.RegisterType<ICatalogShoppingCartService, CatalogShoppingCartService>(false);
+            container.RegisterType<ICatalogOrderRestService, CatalogOrderRestService>(false);
 
             // Catalog Service
             container.RegisterType<Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogService, Valnonex.Portal.BizLayer.Services.CatalogService>(false);

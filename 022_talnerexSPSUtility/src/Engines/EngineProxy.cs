@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Valnonex.Hosting.Contracts;
 
 namespace talnerex.SPS.Engines
 {
@@ -22,7 +23,8 @@ namespace talnerex.SPS.Engines
         }
 
         /// <summary>
-        /// The worker of the first registered controller whose worker implements <paramref name="serviceType"/>.
+        /// The worker of the first registered controller whose worker implements <paramref name="serviceType"/>;
+        /// where no engine serves the type, the component the container holds for it.
         /// </summary>
         public static object GetWorker(Type serviceType)
         {
@@ -31,9 +33,11 @@ namespace talnerex.SPS.Engines
             {
                 controller = Controllers.FirstOrDefault(c => serviceType.IsAssignableFrom(c.HostedWorkerType));
             }
-            if (controller == null)
-                throw new InvalidOperationException("No engine is registered for " + serviceType.FullName + ".");
-            return controller.GetWorker();
+            if (controller != null)
+                return controller.GetWorker();
+            if (!ContainerFactory.IsRegistered(serviceType))
+                throw new InvalidOperationException("No engine or component is registered for " + serviceType.FullName + ".");
+            return ContainerFactory.Resolver.Get(serviceType);
         }
     }
 }

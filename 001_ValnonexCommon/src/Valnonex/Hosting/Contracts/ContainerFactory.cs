@@ -16,6 +16,11 @@ namespace Valnonex.Hosting.Contracts
 
         public static void Register(IDependencyRegistrator registrator) => registrator.Register(Default, Default);
 
+        /// <summary>
+        /// A module has registered a component for the contract.
+        /// </summary>
+        public static bool IsRegistered(System.Type contract) => Default.Unity.IsRegistered(contract, null);
+
         private static UnityDependencyContainer CreateDefault()
         {
             var container = new UnityDependencyContainer();

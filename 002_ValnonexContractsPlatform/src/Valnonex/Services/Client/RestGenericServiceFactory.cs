@@ -43,12 +43,12 @@ namespace Valnonex.Services.Client
         }
 
         /// <summary>
-        /// Closes channel and factory after the call; on a failure both are aborted and the
-        /// exception goes on to the caller.
+        /// Calls the component registered for the contract, else the service over a channel (see
+        /// GenericServiceFactory.Invoke).
         /// </summary>
         public TResult Execute<TResult>(Func<TService, TResult> func)
         {
-            return GenericServiceFactory.Invoke(CreateFactory(), func);
+            return GenericServiceFactory.Invoke(CreateFactory, func);
         }
 
         private WebChannelFactory<TService> CreateFactory()

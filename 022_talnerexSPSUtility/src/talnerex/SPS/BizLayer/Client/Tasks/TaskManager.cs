@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Client.Tasks.Contexts;
+using talnerex.SPS.DataLayer.DataReader;
+using talnerex.SPS.Utility;
 
 namespace talnerex.SPS.BizLayer.Client.Tasks
 {
@@ -12,6 +14,9 @@ namespace talnerex.SPS.BizLayer.Client.Tasks
     public class TaskManager
     {
         public const string DataContextField = "DataContextID";
+
+        /// <summary>The class whose records are the tasks.</summary>
+        private const string ActionClassName = "SPSActionClassBase";
 
         private static readonly TaskManager _instance = new TaskManager();
 
@@ -68,9 +73,23 @@ namespace talnerex.SPS.BizLayer.Client.Tasks
         public TaskResult Execute(Guid taskID, ITaskDataProvider provider, bool confirmed)
         {
             TaskInfo task;
-            if (!_tasks.TryGetValue(taskID, out task))
+            return Execute(_tasks.TryGetValue(taskID, out task) ? task : LoadTask(taskID), provider, confirmed);
+        }
+
+        /// <summary>A task no one registered: the record of the actions class with the id.</summary>
+        private static TaskInfo LoadTask(Guid taskID)
+        {
+            ClassReaderResult record = ClassReader.GetValues(ActionClassName, taskID, "Name, Url, ConfirmationRequired, ConfirmationText");
+            if (record == null)
                 throw new ArgumentException("Unknown task " + taskID, nameof(taskID));
-            return Execute(task, provider, confirmed);
+            return new TaskInfo
+            {
+                ID = taskID,
+                Name = ConvertHelper.ParseString(record["Name"]),
+                Url = ConvertHelper.ParseString(record["Url"]),
+                ConfirmationRequired = ConvertHelper.ParseBool(record["ConfirmationRequired"], false),
+                ConfirmationText = ConvertHelper.ParseString(record["ConfirmationText"])
+            };
         }
 
         /// <summary>
