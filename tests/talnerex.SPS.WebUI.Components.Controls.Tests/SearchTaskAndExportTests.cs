@@ -41,15 +41,6 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             Assert.Same(page.DataContext, TaskManager.Instance.GetContext(page.DataContext.ID));
         }
 
-        // A task no one registered (the grid's export, the search pages' actions) is read from the
-        // actions class by its id: here the read stops at the data layer (no database).
-        [Fact]
-        public void SearchTask_NotRegistered_IsReadThroughTheDataLayer()
-        {
-            string posted = "{\"Info\":{\"ActionId\":\"cffa5c7e-1bc3-4289-9a41-e997ec6a76a6\"},\"ControlId\":\"grid\"}";
-            Assert.Throws<talnerex.SPS.DataLayer.SPSDataEngineException>(() => SearchTaskExecutionManager.RunTask(posted, new SearchData(), "RunTaskInfo"));
-        }
-
         [Fact]
         public void XmlExport_CurrencyCellsGetOneStylePerCurrency()
         {

@@ -39,10 +39,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
         }
 
         [Fact]
-        public void Execute_UnknownTaskIdThrows_RegisteredTaskRuns()
+        public void Execute_UnregisteredTaskIsReadFromTheDataLayer_RegisteredTaskRuns()
         {
+            // A task no one registered is read from the actions class by its id (here the data layer
+            // stops: no database).
             var task = new TaskInfo { ID = Guid.NewGuid(), Url = "/SPS/Tasks/Open.aspx" };
-            Assert.Throws<ArgumentException>(() => TaskManager.Instance.Execute(task.ID, new ContextBaseGrid(), false));
+            Assert.Throws<talnerex.SPS.DataLayer.SPSDataEngineException>(() => TaskManager.Instance.Execute(task.ID, new ContextBaseGrid(), false));
 
             TaskManager.Instance.RegisterTask(task);
 
