@@ -17,6 +17,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using talnerex.Portal.BizLayer.Components;
+using ServiceHelper = talnerex.Portal.BizLayer.Components.ServiceHelper;
 using talnerex.Portal.BizLayer.Utility;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;

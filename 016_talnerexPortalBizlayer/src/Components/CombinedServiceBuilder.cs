@@ -4,6 +4,7 @@ using OrderCostsInfo = Valnonex.ServiceCatalog.Contracts.DataContracts.OrderCost
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using talnerex.Portal.BizLayer.Components;
+using ServiceHelper = talnerex.Portal.BizLayer.Components.ServiceHelper;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.Utility;

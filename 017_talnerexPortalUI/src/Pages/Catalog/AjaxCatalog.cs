@@ -10,6 +10,7 @@ using System.Text;
 using System.Web.UI;
 using talnerex.Portal.Client;
 using talnerex.Portal.Client.Common;
+using ServiceHelper = talnerex.Portal.Client.Common.ServiceHelper;
 using talnerex.Portal.Common;
 using talnerex.Portal.Common.Components;
 using talnerex.Portal.Common.DataContracts;

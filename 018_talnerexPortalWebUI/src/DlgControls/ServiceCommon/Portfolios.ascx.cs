@@ -12,6 +12,7 @@ using talnerex.Portal.Common;
 using talnerex.Portal.Common.DataContracts;
 using talnerex.Portal.Common.Utility;
 using talnerex.Portal.WebUI.Utility;
+using ServiceHelper = talnerex.Portal.WebUI.Utility.ServiceHelper;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Security;

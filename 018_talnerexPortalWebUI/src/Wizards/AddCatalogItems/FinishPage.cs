@@ -9,6 +9,7 @@ using talnerex.Portal.Common.Utility;
 using talnerex.Portal.WebUI.Controls;
 using talnerex.Portal.WebUI.Controls.CatalogControls;
 using talnerex.Portal.WebUI.Utility;
+using ServiceHelper = talnerex.Portal.WebUI.Utility.ServiceHelper;
 using talnerex.SPS.BizLayer.Client;
 using talnerex.SPS.BizLayer.Services.ObjectWriter;
 using talnerex.SPS.DataLayer;

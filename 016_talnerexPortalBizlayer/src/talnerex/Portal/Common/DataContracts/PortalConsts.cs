@@ -90,6 +90,37 @@ namespace talnerex.Portal.Common.DataContracts
 		public static Guid AssetClassBaseID => SPSDataEngineSchemaReader.ClassGetIDFromName(ClassNameSPSAssetClassBase);
 		public static Guid ChangeApprovalClassBaseId => SPSDataEngineSchemaReader.ClassGetIDFromName(ChangeApprovalClassName);
 
+		// The shipped provisioning workflows: the descriptor type of a legacy workflow (as
+		// GetWorkflowDescriptorClassId gives it); AssignAssetNewCommonId and AirWatchEnrollment are
+		// workflow components (PLSLWorkflowComponentClassCommon ID). Ids chosen here (see README).
+		public static readonly Guid ProvisioningWorkflow_MDMEnrollment = new Guid("ECF95A68-BB28-4708-A50C-1EFC56A35A35");
+		public static readonly Guid ProvisioningWorkflow_AssignAsset = new Guid("627ECD8C-1011-485A-8953-F73EFD57790F");
+		public static readonly Guid ProvisioningWorkflow_AssignAssetNewCommonId = new Guid("B40369E6-9ADD-4946-9E45-D19840C86A93");
+		public static readonly Guid ProvisioningWorkflow_AssignADGroup = new Guid("A436C69F-682F-4561-8744-2BBBB11BA1E7");
+		public static readonly Guid ProvisioningWorkflow_InstallSoftwareEmpirum = new Guid("A30E5CF0-C510-43A6-94C8-1371D7203DF3");
+		public static readonly Guid ProvisioningWorkflow_InstallSoftwareSCCM = new Guid("46F747C7-146C-4607-9D14-D5D3B9038272");
+		public static readonly Guid ProvisioningWorkflow_InstallSoftwareEM = new Guid("604584E9-F7AF-4180-AB5B-CC78403154E0");
+		public static readonly Guid ProvisioningWorkflow_InstallSoftwareEnteo = new Guid("F1E090E3-4454-4857-8AA4-83A19341F25E");
+		public static readonly Guid ProvisioningWorkflow_InstallSoftwareAltiris = new Guid("06D937A6-3B5A-42BD-9D58-FE8BFBEB3AEF");
+		public static readonly Guid ProvisioningWorkflow_AirWatchEnrollment = new Guid("C2119AD1-08A1-48A9-AEE4-D3FE9AC650A8");
+
+		/// <summary>
+		/// The descriptor type (UsedInTypePLWEWorkflowDescriptorType) of a process
+		/// (PLSLWorkflowComponentClassCommon ID), read as the service dialog reads an approval
+		/// process's descriptor; Guid.Empty when the process has none (a XAML workflow component).
+		/// </summary>
+		public static Guid GetWorkflowDescriptorClassId(Guid processId)
+		{
+			if (processId == Guid.Empty)
+				return Guid.Empty;
+			var request = new FragmentRequestBase("PLWEWorkflowDescriptorClassBase", ColumnSelectOption.OnlyColumns, "UsedInTypePLWEWorkflowDescriptorType");
+			request.Where = "T(PLSLWorkflowComponentClassCommon).ID = @ProcessId";
+			request.AsqlParameters.Add("@ProcessId", processId);
+			request.Load();
+			var rows = request.DataSet.Tables[request.SelectTableName].Rows;
+			return rows.Count == 1 ? talnerex.SPS.Utility.ConvertHelper.ParseGuid(rows[0]["UsedInTypePLWEWorkflowDescriptorType"], Guid.Empty) : Guid.Empty;
+		}
+
 		// Compliance rules the portal raises (reminders); their object ids come from the appSettings
 		// key "PortalConsts.<member>" (Guid.Empty when not set: no rule).
 		public static Guid CR_DeciderManualReninder_Id => Setting(nameof(CR_DeciderManualReninder_Id));

@@ -7,6 +7,9 @@ namespace talnerex.Portal.Common.DataContracts
     public enum ServiceProvisioningMode
     {
         NotSupported = 0,
-        Automatic = 1
+        NotUsed = NotSupported,
+        Automatic = 1,
+        // Provisioned by the rollout plan of the service's provisioning form (Uninstallation-/RepairRolloutPlan).
+        RolloutPlan = 2
     }
 }
