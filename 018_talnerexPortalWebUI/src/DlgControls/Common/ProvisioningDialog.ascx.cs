@@ -38,7 +38,7 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
         protected DropDownList MinDeliveryTimeUnit;
         protected TextBox MaxDeliveryTime;
         protected DropDownList MaxDeliveryTimeUnit;
-        protected HtmlIframe ProvisioningDialogContent;
+        protected HtmlContainerControl ProvisioningDialogContent; // the iframe: Mono's System.Web has no HtmlIframe
 
         /// <summary>
         /// Nasty hack to save object session id.

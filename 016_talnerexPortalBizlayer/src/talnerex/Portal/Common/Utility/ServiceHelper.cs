@@ -21,7 +21,9 @@ namespace talnerex.Portal.Common.Utility
 		{
 			var request = new ObjectRequest(service.TypeID, sourceServiceId) { GetAllCultures = true };
 			request.Load();
-			CopyChildRows(request.SpsObject.TypeClassTable.Rows[0], service.TypeClassTable.Rows[0]);
+			// A service that is gone (or not readable) leaves the new service blank, as the dialog's other misses do.
+			if (!request.SpsObject.IsEmpty)
+				CopyChildRows(request.SpsObject.TypeClassTable.Rows[0], service.TypeClassTable.Rows[0]);
 		}
 
 		private static void CopyChildRows(DataRow sourceParent, DataRow targetParent)
