@@ -9,12 +9,8 @@
     void Application_Start(object sender, EventArgs e)
     {
         log4net.Config.XmlConfigurator.Configure();
-        foreach (System.Reflection.Assembly assembly in System.Web.Compilation.BuildManager.GetReferencedAssemblies())
-        {
-            Type type = assembly.GetType(assembly.GetName().Name + ".Properties.DependencyRegistrator", false);
-            if (type != null && typeof(Valnonex.Hosting.Contracts.IDependencyRegistrator).IsAssignableFrom(type))
-                Valnonex.Hosting.Contracts.ContainerFactory.Register((Valnonex.Hosting.Contracts.IDependencyRegistrator)Activator.CreateInstance(type));
-        }
+        Valnonex.Hosting.Contracts.ContainerFactory.RegisterModules(
+            System.Linq.Enumerable.Cast<System.Reflection.Assembly>(System.Web.Compilation.BuildManager.GetReferencedAssemblies()));
         try
         {
             talnerex.SPS.BizLayer.Engines.BusinessInitializer.IniServiceFramework();

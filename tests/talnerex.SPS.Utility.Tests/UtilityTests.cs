@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using talnerex.SPS.Engines;
+using talnerex.SPS.Engines.Workers.History;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.Export;
-using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.Utility.HtmlUtils;
 using Valnonex.Hosting.Contracts;
 using Valnonex.StorageService.Contracts;
@@ -33,12 +33,12 @@ namespace talnerex.SPS.Utility.Tests
     public class EngineTests
     {
         [Fact]
-        public void GlobalConfigurationServiceIsOneSharedWorker()
+        public void HistoryServiceIsOneSharedWorker()
         {
-            EngineProxy.Register(new GlobalConfigurationController());
-            var first = EngineProxy.GetWorker(typeof(IGlobalConfigurationService));
-            Assert.IsType<GlobalConfigurationWorker>(first);
-            Assert.Same(first, EngineProxy.GetWorker(typeof(IGlobalConfigurationService)));
+            EngineProxy.Register(new HistoryController());
+            var first = EngineProxy.GetWorker(typeof(IHistory));
+            Assert.IsType<HistoryWorker>(first);
+            Assert.Same(first, EngineProxy.GetWorker(typeof(IHistory)));
             Assert.Throws<InvalidOperationException>(() => EngineProxy.GetWorker(typeof(IDisposable)));
         }
     }

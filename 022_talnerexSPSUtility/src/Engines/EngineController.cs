@@ -1,4 +1,5 @@
 using System;
+using talnerex.SPS.BizLayer.Engines;
 
 namespace talnerex.SPS.Engines
 {
@@ -35,6 +36,11 @@ namespace talnerex.SPS.Engines
             {
                 if (!_initialized)
                 {
+#pragma warning disable 612
+                    // An engine that needs the data layer gets the data engine set up before its first run.
+                    if (NeedDatalayer || RequiresDataContext)
+                        BusinessInitializer.IniServiceFramework();
+#pragma warning restore 612
                     InitializeEngine();
                     _initialized = true;
                 }

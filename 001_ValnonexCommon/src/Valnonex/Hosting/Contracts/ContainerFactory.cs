@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Valnonex.Common.Collections;
 
 namespace Valnonex.Hosting.Contracts
@@ -15,6 +18,20 @@ namespace Valnonex.Hosting.Contracts
         public static IDependencyResolver Resolver => Default;
 
         public static void Register(IDependencyRegistrator registrator) => registrator.Register(Default, Default);
+
+        /// <summary>
+        /// Runs the module registrator (&lt;assembly&gt;.Properties.DependencyRegistrator) of each given
+        /// assembly that has one, as the host does at its start.
+        /// </summary>
+        public static void RegisterModules(IEnumerable<Assembly> assemblies)
+        {
+            foreach (Assembly assembly in assemblies)
+            {
+                Type type = assembly.GetType(assembly.GetName().Name + ".Properties.DependencyRegistrator", false);
+                if (type != null && typeof(IDependencyRegistrator).IsAssignableFrom(type))
+                    Register((IDependencyRegistrator)Activator.CreateInstance(type));
+            }
+        }
 
         private static UnityDependencyContainer CreateDefault()
         {
