@@ -5,10 +5,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using talnerex.SPS.Engines;
+using talnerex.SPS.Engines.Workers.History;
 using talnerex.SPS.Licensing;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.Export;
-using talnerex.SPS.Utility.GlobalConfiguration;
 using talnerex.SPS.Utility.HtmlUtils;
 using Valnonex.Hosting.Contracts;
 using Valnonex.StorageService.Contracts;
@@ -35,12 +35,12 @@ namespace talnerex.SPS.Utility.Tests
     public class EngineTests
     {
         [Fact]
-        public void GlobalConfigurationServiceIsOneSharedWorker()
+        public void HistoryServiceIsOneSharedWorker()
         {
-            EngineProxy.Register(new GlobalConfigurationController());
-            var first = EngineProxy.GetWorker(typeof(IGlobalConfigurationService));
-            Assert.IsType<GlobalConfigurationWorker>(first);
-            Assert.Same(first, EngineProxy.GetWorker(typeof(IGlobalConfigurationService)));
+            EngineProxy.Register(new HistoryController());
+            var first = EngineProxy.GetWorker(typeof(IHistory));
+            Assert.IsType<HistoryWorker>(first);
+            Assert.Same(first, EngineProxy.GetWorker(typeof(IHistory)));
             Assert.Throws<InvalidOperationException>(() => EngineProxy.GetWorker(typeof(IDisposable)));
         }
     }

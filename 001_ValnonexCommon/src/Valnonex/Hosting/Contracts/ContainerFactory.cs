@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Valnonex.Common.Collections;
 
 namespace Valnonex.Hosting.Contracts
@@ -19,7 +22,21 @@ namespace Valnonex.Hosting.Contracts
         /// <summary>
         /// A module has registered a component for the contract.
         /// </summary>
-        public static bool IsRegistered(System.Type contract) => Default.Unity.IsRegistered(contract, null);
+        public static bool IsRegistered(Type contract) => Default.Unity.IsRegistered(contract, null);
+
+        /// <summary>
+        /// Runs the module registrator (&lt;assembly&gt;.Properties.DependencyRegistrator) of each given
+        /// assembly that has one, as the host does at its start.
+        /// </summary>
+        public static void RegisterModules(IEnumerable<Assembly> assemblies)
+        {
+            foreach (Assembly assembly in assemblies)
+            {
+                Type type = assembly.GetType(assembly.GetName().Name + ".Properties.DependencyRegistrator", false);
+                if (type != null && typeof(IDependencyRegistrator).IsAssignableFrom(type))
+                    Register((IDependencyRegistrator)Activator.CreateInstance(type));
+            }
+        }
 
         private static UnityDependencyContainer CreateDefault()
         {
