@@ -12,7 +12,7 @@ namespace talnerex.LicenseManager.BizLogic.Tests
 
         public enum R { None, Checked, Failed }
 
-        private class MemoryStore : IObjectStateStore
+        internal class MemoryStore : IObjectStateStore
         {
             public readonly Dictionary<Guid, ObjectStateInfo<int, int>> Rows = new Dictionary<Guid, ObjectStateInfo<int, int>>();
 

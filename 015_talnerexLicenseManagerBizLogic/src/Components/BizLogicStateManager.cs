@@ -12,8 +12,7 @@ using talnerex.SPS.Utility.GlobalConfiguration;
 namespace talnerex.LicenseManager.BizLogic.Components
 {
     /// <summary>
-    /// Activates demands, licenses and fingerprints through their state machines, which it
-    /// registers with the state manager.
+    /// Activates demands, licenses and fingerprints through their state machines.
     /// </summary>
     public class BizLogicStateManager
     {
@@ -24,9 +23,18 @@ namespace talnerex.LicenseManager.BizLogic.Components
         public BizLogicStateManager(StateManager stateManager)
         {
             _stateManager = stateManager;
-            _stateManager.RegisterStateMachine(new LicenseDemandStateMachine());
-            _stateManager.RegisterStateMachine(new LicenseStateMachine());
-            _stateManager.RegisterStateMachine(new FingerprintStateMachine());
+        }
+
+        /// <summary>
+        /// Registers the demand, license and fingerprint state machines; StateManager.Instance is
+        /// created with them.
+        /// </summary>
+        public static StateManager RegisterStateMachines(StateManager stateManager)
+        {
+            stateManager.RegisterStateMachine(new LicenseDemandStateMachine());
+            stateManager.RegisterStateMachine(new LicenseStateMachine());
+            stateManager.RegisterStateMachine(new FingerprintStateMachine());
+            return stateManager;
         }
 
         public static BizLogicStateManager Instance

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 {
@@ -608,6 +609,7 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 	{
 	}
 
+	[Serializable]
 	public class ObjectChanges
 	{
 		public ObjectChanges()
@@ -640,6 +642,7 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		Deleted
 	}
 
+	[Serializable]
 	public class AttributeChanges
 	{
 		public AttributeChanges(string name, object oldValue, object newValue)
@@ -656,10 +659,20 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		public object NewValue { get; private set; }
 	}
 
+	[Serializable]
 	public class AttributeChangesCollection : Dictionary<string, AttributeChanges>
 	{
+		public AttributeChangesCollection()
+		{
+		}
+
+		protected AttributeChangesCollection(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
 	}
 
+	[Serializable]
 	public class ClassChanges
 	{
 		public ClassChanges()
@@ -678,6 +691,7 @@ namespace talnerex.LicenseManager.BizLogic.Common.DataContracts
 		public AttributeChangesCollection Changes { get; private set; }
 	}
 
+	[Serializable]
 	public class RelationsChanges
 	{
 		public RelationsChanges()

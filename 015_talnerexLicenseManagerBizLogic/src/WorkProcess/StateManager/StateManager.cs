@@ -13,7 +13,9 @@ namespace Valnonex.WorkProcess.Core.StateManager
 	{
 		private const int MaxActivationDepth = 64;
 
-		private static readonly StateManager _instance = new StateManager();
+		// The shared instance has the licence management's state machines from its first use on.
+		private static readonly Lazy<StateManager> _instance = new Lazy<StateManager>(
+			() => talnerex.LicenseManager.BizLogic.Components.BizLogicStateManager.RegisterStateMachines(new StateManager()));
 
 		private readonly Dictionary<Guid, StateMachine> _machines = new Dictionary<Guid, StateMachine>();
 
@@ -32,7 +34,7 @@ namespace Valnonex.WorkProcess.Core.StateManager
 
 		public static StateManager Instance
 		{
-			get { return _instance; }
+			get { return _instance.Value; }
 		}
 
 		public IObjectStateStore Store { get; set; }
