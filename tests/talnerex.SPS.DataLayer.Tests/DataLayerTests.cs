@@ -181,7 +181,7 @@ namespace talnerex.SPS.DataLayer.Tests
         private static readonly TestSchema S = TestSchema.Instance;
 
         [Theory]
-        [InlineData("State = 1 AND Owner.Name LIKE 'A%'", "(([base].[State] = 1) AND ([base-1].[Name] LIKE N'A%')) | [TestDb].[dbo].[Ticket] AS [base] " +
+        [InlineData("State = 1 AND Owner.Name LIKE N'A%'", "(([base].[State] = 1) AND ([base-1].[Name] LIKE N'A%')) | [TestDb].[dbo].[Ticket] AS [base] " +
             "LEFT JOIN [TestDb].[dbo].[Person] AS [base-1] ON [base].[Owner] = [base-1].[ID]")]
         [InlineData("State IN (1, 2) OR Owner IS NULL", "([base].[State] IN (1, 2) OR [base].[Owner] IS NULL ) | [TestDb].[dbo].[Ticket] AS [base]")]
         [InlineData("JOIN([Person], L.Owner = R.ID).Name = 'x'", "([base-1].[Name] = N'x') | [TestDb].[dbo].[Ticket] AS [base] " +
