@@ -6,7 +6,7 @@ namespace talnerex.LicenseManager.BizLogic.Properties
 {
     /// <summary>
     /// Registers the licence management services against their contracts (the engines resolve them, e.g. the
-    /// inventory demands worker queued after the LIS update), then loads the module configuration file.
+    /// inventory demands worker queued after the LIS update).
     /// </summary>
     public sealed class DependencyRegistrator : DependencyRegistratorBase, IDependencyRegistrator
     {
@@ -25,8 +25,6 @@ namespace talnerex.LicenseManager.BizLogic.Properties
             // The platform's web API client (background notifications), a stand-in here; kept when the host
             // registered the real one first.
             container.RegisterType<IWebApiClient, WebApiClientStandIn>(false);
-
-            LoadModuleConfig(container, "Properties.module.config");
         }
     }
 }
