@@ -79,13 +79,12 @@ namespace talnerex.SPS.BizLayer.Client.Tasks
         /// <summary>A task no one registered: the record of the actions class with the id.</summary>
         private static TaskInfo LoadTask(Guid taskID)
         {
-            ClassReaderResult record = ClassReader.GetValues(ActionClassName, taskID, "Name, Url, ConfirmationRequired, ConfirmationText");
+            ClassReaderResult record = ClassReader.GetValues(ActionClassName, taskID, "Url, ConfirmationRequired, ConfirmationText");
             if (record == null)
                 throw new ArgumentException("Unknown task " + taskID, nameof(taskID));
             return new TaskInfo
             {
                 ID = taskID,
-                Name = ConvertHelper.ParseString(record["Name"]),
                 Url = ConvertHelper.ParseString(record["Url"]),
                 ConfirmationRequired = ConvertHelper.ParseBool(record["ConfirmationRequired"], false),
                 ConfirmationText = ConvertHelper.ParseString(record["ConfirmationText"])
