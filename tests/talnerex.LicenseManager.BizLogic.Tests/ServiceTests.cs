@@ -1,6 +1,5 @@
 using System;
-using System.Collections;
-using System.Reflection;
+using LORDALIX.F4SD.Tests;
 using talnerex.LicenseManager.BizLogic.Common.DataContracts;
 using talnerex.LicenseManager.BizLogic.Common.ServiceContracts;
 using talnerex.LicenseManager.BizLogic.Components.Processes;
@@ -9,8 +8,6 @@ using talnerex.LicenseManager.BizLogic.Processing.WorkDescriptors;
 using talnerex.LicenseManager.BizLogic.Processing.WorkItems;
 using talnerex.LicenseManager.BizLogic.Properties;
 using talnerex.SPS.DataLayer;
-using talnerex.SPS.DataLayer.Persistence.Connector;
-using talnerex.SPS.DataLayer.Schema.Internal;
 using Valnonex.Hosting.Contracts;
 using Valnonex.WorkProcess.Core.Persistance;
 using Valnonex.WorkProcess.Core.Processing;
@@ -26,37 +23,20 @@ namespace talnerex.LicenseManager.BizLogic.Tests
     /// </summary>
     public class ServiceTests
     {
-        private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-        private static readonly bool Hosted = Host();
+        private static readonly bool Hosted = HostedDataEngine.Start(
+            ("LCMLicenseDemandType SPSUserType SPSComputerType SPSOrgUnitType SPSLocationType ASMComplexSystemType SPSAssetTypeLicense " +
+            "SPSSoftwareType SPSApplicationType LCMLicenseDemandRuleType SCIApplicationType SCIApplicationUsageType").Split(' '),
+            ("SPSCommonClassBase SPSComputerClassBase SPSUserClassBase LCMLicenseDemandClassBase LCMLicenseDemandClassSource SPSApplicationClassUsage " +
+            "LCMLicenseModelClassBase LCMDemandEntityClassBase LCMLicenseDemandClassLicenseAssignment LCMCloudSubscriptionClassAccount LCMLicensePoolClassBase " +
+            "SPSAssetClassLicenseState LCMLicenseDemandClassState SPSApplicationClassState SPSOrgUnitClassBase SPSLocationClassBase SPSCostCenterClassBase " +
+            "SPSAssetClassLicense SPSAssetClassLicenseExclusiveUsage SPSAssetClassLicenseBaseLicense SPSAssetClassBase SPSSoftwareClassBase " +
+            "SPSSoftwareClassRelevantLicenseModels SPSApplicationClassBase SpsInventoryClassApplication LCMLicenseDemandRuleClassBase SVCServiceBookingClassBase " +
+            "LISSoftwareProductClassBase LISApplicationMatchEntryClassBase SPSSoftwareClassADGroup SPSSecurityGroupClassAD SPSActivityClassUnitOfWork " +
+            "SCIApplicationClass SCIApplicationUsageClassBase").Split(' '));
 
-        private static bool Host()
+        static ServiceTests()
         {
-            var engine = SPSDataEngine.Instance();
-            var connections = typeof(SPSDataEngine).GetField("_connectionManager", Hidden).GetValue(engine);
-            var creator = (IConnectorCreator)Activator.CreateInstance(typeof(SPSDataEngine).Assembly.GetType("talnerex.SPS.DataLayer.Persistence.Connector.Sql.SqlConnectorCreator"), true);
-            creator.ConnectorName = "DefaultConnector";
-            ((IDictionary)connections.GetType().GetField("_connectorCreatorTable", Hidden).GetValue(connections))["DefaultConnector"] = creator;
-            var managerType = typeof(SPSDataEngine).Assembly.GetType("talnerex.SPS.DataLayer.Schema.Internal.SchemaManager");
-            var manager = Activator.CreateInstance(managerType, Hidden, null, new object[] { "DefaultConnector", null }, null);
-            managerType.GetMethod("ResetSchema", Hidden).Invoke(manager, null);
-            foreach (var name in ("LCMLicenseDemandType SPSUserType SPSComputerType SPSOrgUnitType SPSLocationType ASMComplexSystemType SPSAssetTypeLicense " +
-                "SPSSoftwareType SPSApplicationType LCMLicenseDemandRuleType SCIApplicationType SCIApplicationUsageType").Split(' '))
-            {
-                object types = managerType.GetProperty("ObjectTypes").GetValue(manager);
-                types.GetType().GetMethod("Add", Hidden).Invoke(types, new[] { Activator.CreateInstance(typeof(ObjectType), Hidden, null, new object[] { Guid.NewGuid(), name, manager }, null) });
-            }
-            foreach (var name in ("SPSCommonClassBase SPSComputerClassBase SPSUserClassBase LCMLicenseDemandClassBase LCMLicenseDemandClassSource SPSApplicationClassUsage " +
-                "LCMLicenseModelClassBase LCMDemandEntityClassBase LCMLicenseDemandClassLicenseAssignment LCMCloudSubscriptionClassAccount LCMLicensePoolClassBase " +
-                "SPSAssetClassLicenseState LCMLicenseDemandClassState SPSApplicationClassState SPSOrgUnitClassBase SPSLocationClassBase SPSCostCenterClassBase " +
-                "SPSAssetClassLicense SPSAssetClassLicenseExclusiveUsage SPSAssetClassLicenseBaseLicense SPSAssetClassBase SPSSoftwareClassBase " +
-                "SPSSoftwareClassRelevantLicenseModels SPSApplicationClassBase SpsInventoryClassApplication LCMLicenseDemandRuleClassBase SVCServiceBookingClassBase " +
-                "LISSoftwareProductClassBase LISApplicationMatchEntryClassBase SPSSoftwareClassADGroup SPSSecurityGroupClassAD SPSActivityClassUnitOfWork " +
-                "SCIApplicationClass SCIApplicationUsageClassBase").Split(' '))
-                managerType.GetMethod("AddClass").Invoke(manager, new[] { Activator.CreateInstance(typeof(ObjectClass), Hidden, null, new object[] { Guid.NewGuid(), name, manager }, null) });
-            ((IDictionary)typeof(SPSDataEngine).GetField("_loadedSchemas", Hidden).GetValue(engine))["DefaultConnector"] = manager;
-            typeof(SPSDataEngine).GetField("_isInitialized", Hidden).SetValue(engine, true);
             ContainerFactory.Register(new DependencyRegistrator());
-            return true;
         }
 
         // The LIS update queues the inventory demands worker as engine work; the metering inventory creates its

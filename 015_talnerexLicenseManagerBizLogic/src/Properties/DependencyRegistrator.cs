@@ -8,7 +8,7 @@ namespace talnerex.LicenseManager.BizLogic.Properties
     /// Registers the licence management services against their contracts (the engines resolve them, e.g. the
     /// inventory demands worker queued after the LIS update).
     /// </summary>
-    public sealed class DependencyRegistrator : DependencyRegistratorBase, IDependencyRegistrator
+    public sealed class DependencyRegistrator : IDependencyRegistrator
     {
         public void Register(IDependencyContainer container, IDependencyResolver resolver)
         {
