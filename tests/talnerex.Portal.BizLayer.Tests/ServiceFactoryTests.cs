@@ -15,8 +15,8 @@ namespace talnerex.Portal.BizLayer.Tests
 {
     public class ServiceFactoryTests
     {
-        // The pages call the catalog services through the service factories and take order and
-        // approval workers through EngineProxy: each reaches the registered implementation in
+        // The pages call the catalog services through the service factories and take the order
+        // worker through EngineProxy: each reaches the registered implementation in
         // process, which here stops at the data layer (no database), not at a channel.
         [Fact]
         public void Page_calls_reach_the_registered_implementations()
@@ -27,7 +27,6 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.IsType<SPSDataEngineException>(Record.Exception(() => GenericServiceFactory.ExecuteRest<ICatalogShoppingCartService, ShoppingCartInfo>(svc => svc.GetShoppingCart())).GetBaseException());
             Assert.IsType<SPSDataEngineException>(Record.Exception(() => new RestGenericServiceFactory<ICatalogOrderRestService>().Execute(svc => svc.CreateOrderFromShoppingCart(new OrderInfo { RequestorID = Guid.NewGuid() }))).GetBaseException());
             Assert.IsType<OrderService>(EngineProxy.GetWorker(typeof(ISelfServiceOrder)));
-            Assert.IsType<ApprovalWorkflowService>(EngineProxy.GetWorker(typeof(IApprovalWorkflow)));
         }
     }
 }

@@ -3,4 +3,4 @@
 <c1:SpsTextBoxLink id="SPSArticleClassBaseApprovalProcess1" runat="server" />
 <c1:SpsMultiTextBoxLink id="SPSArticleClassBaseSLAs" runat="server" />
 <c1:SpsDropDown id="SPSCommonClassBaseState" runat="server" />
-<table id="cc_SPSArticleClassBaseServiceClassification" runat="server"><tr><td></td></tr></table>
+<table id="cc_SPSArticleClassBaseServiceClassification" runat="server"></table>
