@@ -67,7 +67,7 @@ namespace Valnonex.Common
                 clause.Append(fieldName);
                 clause.Append(" IN (");
                 // Values are appended as they are; only strings and Guids are quoted, and quotes
-                // inside a string are not doubled here.
+                // inside a quoted string are doubled by Join.
                 Join(clause, ",", values);
                 clause.Append(")");
                 return clause.ToString();
@@ -218,7 +218,14 @@ namespace Valnonex.Common
                 {
                     result.Append("'");
                 }
-                result.Append(value);
+                if (requiredQuotes && value is string)
+                {
+                    result.Append(PrepareString(value as string));
+                }
+                else
+                {
+                    result.Append(value);
+                }
                 if (requiredQuotes)
                 {
                     result.Append("'");

@@ -19,6 +19,12 @@ namespace Valnonex.Common.Tests
         }
 
         [Fact]
+        public void InConditionKeepsQuotedStringsInTheirLiterals()
+        {
+            Assert.Equal("Name IN ('O''Hara','Ann')", AsqlHelper.BuildInCondition<string>("Name", new[] { "O'Hara", "Ann" }));
+        }
+
+        [Fact]
         public void RetryHelperRetriesUntilSuccess()
         {
             int calls = 0;
