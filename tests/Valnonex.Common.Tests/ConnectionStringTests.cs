@@ -32,6 +32,24 @@ namespace Valnonex.Common.Tests
         }
 
         [Theory]
+        [InlineData("yes", true)]
+        [InlineData("no", false)]
+        public void IntegratedSecurityAcceptsYesAndNo(string value, bool expected)
+        {
+            var cs = new ConnectionString("Data Source=s;Initial Catalog=Main;User ID=sa;Password=x;Integrated Security=" + value);
+            Assert.Equal(expected, cs.IntegratedSecurity);
+            Assert.Equal(expected ? null : "sa", cs.Login);
+        }
+
+        [Fact]
+        public void PasswordIsMaskedAlsoWithIntegratedSecurity()
+        {
+            var cs = new ConnectionString("Data Source=s;Initial Catalog=Main;Integrated Security=true");
+            cs.Password = "secret";
+            Assert.DoesNotContain("secret", cs.ToString());
+        }
+
+        [Theory]
         [InlineData("Initial Catalog=Main;User ID=sa", "Data Source required.")]
         [InlineData("Data Source=s;User ID=sa", "Initial Catalog required.")]
         [InlineData("Data Source=s;Initial Catalog=1bad;User ID=sa", "Invalid Initial Catalog value.")]

@@ -166,6 +166,12 @@ namespace Valnonex.Common.Db
                     return true;
                 }
 
+                if (!string.IsNullOrWhiteSpace(value) && value.Equals("yes", StringComparison.OrdinalIgnoreCase))
+                    return true;
+
+                if (!string.IsNullOrWhiteSpace(value) && value.Equals("no", StringComparison.OrdinalIgnoreCase))
+                    return false;
+
                 return GetAt<bool>(Keywords.IntegratedSecurity);
             }
             set
@@ -450,7 +456,7 @@ namespace Valnonex.Common.Db
         public override string ToString()
         {
             // Masks the password in a copy so the live builder keeps the real value.
-            if (!IntegratedSecurity && _builder.ContainsKey("Password") && !string.IsNullOrWhiteSpace(Password))
+            if (_builder.ContainsKey("Password") && !string.IsNullOrWhiteSpace(Password))
             {
                 var sb = new DbConnectionStringBuilder();
                 sb.ConnectionString = _builder.ConnectionString;
