@@ -23,8 +23,7 @@ namespace Valnonex.Common
         /// </summary>
         private readonly Dictionary<(Guid fromID, Guid toID), TEdge> _edges;
         /// <summary>
-        /// Null means not yet computed; the cached value is not reset when nodes or edges are added
-        /// later.
+        /// Null means not yet computed; the cached value is reset when an edge is added later.
         /// </summary>
         private bool? _isAcyclic;
 
@@ -57,8 +56,7 @@ namespace Valnonex.Common
             {
                 if (!_isAcyclic.HasValue)
                 {
-                    // Computed on first read only; reading it and then adding edges can return a
-                    // stale answer.
+                    // Computed on first read after the graph was created or an edge was added.
                     _isAcyclic = CheckIsAcyclic();
                 }
                 return _isAcyclic.Value;
@@ -118,6 +116,7 @@ namespace Valnonex.Common
 
             // A self-loop is accepted and makes IsAcyclic false.
             _edges.Add((startNodeID, endNodeID), edge);
+            _isAcyclic = null;
             return true;
         }
 
