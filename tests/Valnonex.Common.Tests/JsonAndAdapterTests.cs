@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Runtime.Serialization;
 using Valnonex.Common.DomainModel;
 using Valnonex.Common.Json;
 using Xunit;
@@ -11,6 +12,8 @@ namespace Valnonex.Common.Tests
     public class Item { public string Name { get; set; } public Color Color { get; set; } public int Size { get; set; } }
     public class SpecialItem : Item { }
     public class ItemView { public string Name { get; set; } public int Size { get; set; } }
+    [DataContract] public class Address { public string City { get; set; } }
+    public class Person { public string Name { get; set; } public Address Addr { get; set; } }
 
     public class ItemAdapter : IJsonAdapter<Item>
     {
@@ -81,6 +84,23 @@ namespace Valnonex.Common.Tests
             table.Rows.Add("row", 5);
             var fromRow = table.Rows.Cast<DataRow>().ProjectedAs<ItemView>().Single();
             Assert.Equal(("row", 5), (fromRow.Name, fromRow.Size));
+        }
+
+        [Fact]
+        public void NestedDataContractIsMappedFromPrefixedColumns()
+        {
+            var table = PersonTable();
+            table.Rows.Add("Ann", "Bonn");
+            var person = table.Rows.Cast<DataRow>().ProjectedAs<Person>().Single();
+            Assert.Equal(("Ann", "Bonn"), (person.Name, person.Addr?.City));
+        }
+
+        private static DataTable PersonTable()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name", typeof(string));
+            table.Columns.Add("Addr_City", typeof(string));
+            return table;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Valnonex.Common.DomainModel.Adapter
                         // With a prefix, the part after the prefix and one separator character is
                         // taken as the property name. For example, prefix "Addr" and column
                         // "Addr_City" give "City".
-                        var pname = emptyPrefix ? name : name.Substring(p.Name.IndexOf(prefix, StringComparison.OrdinalIgnoreCase) + prefix.Length + 1);
+                        var pname = emptyPrefix ? name : name.Substring(name.IndexOf(prefix, StringComparison.OrdinalIgnoreCase) + prefix.Length + 1);
                         if (string.Compare(p.Name, pname, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             if (p.PropertyType.IsEnum)
