@@ -95,6 +95,14 @@ namespace Valnonex.Common.Tests
             Assert.Equal(("Ann", "Bonn"), (person.Name, person.Addr?.City));
         }
 
+        [Fact]
+        public void NestedDataContractIsMappedToPrefixedColumns()
+        {
+            var row = PersonTable().NewRow();
+            new Person { Name = "Bob", Addr = new Address { City = "Kiel" } }.ProjectedAs(row);
+            Assert.Equal(("Bob", "Kiel"), (row["Name"], row["Addr_City"]));
+        }
+
         private static DataTable PersonTable()
         {
             var table = new DataTable();

@@ -60,7 +60,7 @@ namespace Valnonex.Common.DomainModel.Adapter
                         }
                         // Same rule as in FromDataRowTypeConverter: the part after the prefix and
                         // one separator character is the property name.
-                        var pname = string.IsNullOrEmpty(prefix) ? cname : cname.Substring(fnIt.Name.IndexOf(prefix, StringComparison.Ordinal) + prefix.Length + 1);
+                        var pname = string.IsNullOrEmpty(prefix) ? cname : cname.Substring(cname.IndexOf(prefix, StringComparison.Ordinal) + prefix.Length + 1);
                         if (string.Compare(fnIt.Name, pname, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             var v = fnIt.GetValue(source, null);
