@@ -69,10 +69,10 @@ namespace Valnonex.Common.FileSystem
         /// </summary>
         private static readonly Action<FileSystemEntityChangedEventArgs> MoveFileAction = a =>
         {
-            // File.Move fails if the target exists, so an existing destination file is deleted
-            // first. This makes Move overwrite silently. The delete and the move are two separate
+            // File.Move fails if the target exists, so an existing destination file other than the
+            // source is deleted first. This makes Move overwrite silently. The delete and the move are two separate
             // steps, so a failed move after the delete leaves neither file at the destination.
-            if(File.Exists(a.DestFileName))
+            if(File.Exists(a.DestFileName) && !string.Equals(Path.GetFullPath(a.SourceFileName), Path.GetFullPath(a.DestFileName), StringComparison.OrdinalIgnoreCase))
             File.Delete(a.DestFileName);
             File.Move(a.SourceFileName, a.DestFileName);
         };
