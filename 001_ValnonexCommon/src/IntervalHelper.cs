@@ -15,12 +15,12 @@ namespace Valnonex.Common
         {
             var timeOfDay = utcDate?.TimeOfDay ?? DateTime.UtcNow.TimeOfDay;
 
-            // Minutes since midnight. Leftover seconds count as a started minute, even when
-            // rounding down. At 6:58:30 with interval 10 this is 419, rounded up to 420 (7:00) or
-            // down to 410.
+            // Minutes since midnight. Leftover seconds count as a started minute only when
+            // rounding up. At 6:58:30 with interval 10 this is 419, rounded up to 420 (7:00), or
+            // 418, rounded down to 410.
             var currentIntervalMin = timeOfDay.Hours * 60 + timeOfDay.Minutes;
 
-            if (timeOfDay.Seconds > 0)
+            if (roundUp && timeOfDay.Seconds > 0)
                 currentIntervalMin++;
 
             // Near midnight rounding up can give 1440, which GetDate maps to midnight of the next
