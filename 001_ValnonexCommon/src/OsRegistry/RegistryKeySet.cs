@@ -22,8 +22,8 @@ namespace Valnonex.Common.OsRegistry
                 // For "HKEY_LOCAL_MACHINE\A\B\C", Name is "C" and Path is "A\B": the hive prefix,
                 // its backslash and the trailing "\C" are cut off.
                 Path = path.StartsWith(LocalMachinePath)
-                    ? path.Substring(LocalMachinePath.Length + 1, path.Length - (LocalMachinePath.Length + 1) - Name.Length - 1)
-                    : path.Substring(0, path.Length - Name.Length - 1);
+                    ? path.Substring(Math.Min(LocalMachinePath.Length + 1, path.Length), Math.Max(0, path.Length - (LocalMachinePath.Length + 1) - Name.Length - 1))
+                    : path.Substring(0, Math.Max(0, path.Length - Name.Length - 1));
             }
 
             // Lists always start empty, even when the path is null or empty and Name and Path stay
