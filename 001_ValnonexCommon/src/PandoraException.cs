@@ -90,7 +90,7 @@ namespace Valnonex.Common
         { }
 
         /// <summary>
-        /// A key of two or more dot-separated word segments counts as direct. Any key that is not a
+        /// A key of two or more dot-separated word segments counts as direct. Any other key that is not a
         /// single word counts as legacy and is used as a format string.
         /// </summary>
         public PandoraException(
@@ -99,7 +99,7 @@ namespace Valnonex.Common
             Exception exception,
             params object[] args) : this(
                 Regex.IsMatch(errorKey, @"^(?!.*[.*]{2})[\w]+(?:\.[\w]+)+$", RegexOptions.Singleline),
-                !Regex.IsMatch(errorKey, @"^[\w]+$", RegexOptions.Singleline),
+                !Regex.IsMatch(errorKey, @"^[\w]+(?:\.[\w]+)*$", RegexOptions.Singleline),
                 false, errorKey, message, exception, args)
         { }
 
