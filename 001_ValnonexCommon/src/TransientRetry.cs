@@ -22,6 +22,11 @@ namespace Valnonex.Common
         [ThreadStatic]
         private static string _isActive;
 
+        /// <summary>
+        /// Marks an active async retry loop; it follows the async flow across threads.
+        /// </summary>
+        private static readonly AsyncLocal<string> _isActiveAsync = new AsyncLocal<string>();
+
         private Func<int, int> _retryDelay;
         private int _retryCount;
         /// <summary>
@@ -90,7 +95,7 @@ namespace Valnonex.Common
             Guard.NullArgument(retryAction, nameof(retryAction));
 
             // currently active retry action when we are already in a retry loop, don't re-retry this time.
-            if (!retryCondition || _isActive != null)
+            if (!retryCondition || _isActive != null || _isActiveAsync.Value != null)
             {
                 retryAction();
                 return;
@@ -160,7 +165,7 @@ namespace Valnonex.Common
             Guard.NullArgument(retryFunction, nameof(retryFunction));
 
             // currently active retry action when we are already in a retry loop, don't re-retry this time.
-            if (!retryCondition || _isActive != null)
+            if (!retryCondition || _isActive != null || _isActiveAsync.Value != null)
             {
                 await retryFunction();
                 return;
@@ -169,7 +174,7 @@ namespace Valnonex.Common
             try
             {
                 int count = 0;
-                _isActive = "active";
+                _isActiveAsync.Value = "active";
 
                 while (true)
                 {
@@ -200,7 +205,7 @@ namespace Valnonex.Common
             }
             finally
             {
-                _isActive = null;
+                _isActiveAsync.Value = null;
             }
         }
 
