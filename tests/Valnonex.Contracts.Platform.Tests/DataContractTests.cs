@@ -9,6 +9,7 @@ using Valnonex.Contracts.Platform.Dashboard;
 using Valnonex.Contracts.Platform.Data;
 using Valnonex.Contracts.Platform.DataSource;
 using Valnonex.Contracts.Platform.General;
+using Valnonex.Contracts.Platform.Localization;
 using Xunit;
 
 namespace Valnonex.Contracts.Platform.Tests
@@ -97,6 +98,30 @@ namespace Valnonex.Contracts.Platform.Tests
             var copy = ThroughXml(new ConnectorRunInfo { UserName = "admin", Password = new SecureData("pw") });
             Assert.Equal("admin", copy.UserName);
             Assert.Equal("pw", copy.Password.Value);
+        }
+
+        [Fact]
+        public void LocalizedStringKeepsItsLocalizations()
+        {
+            var copy = ThroughXml(new LocalizedString { Value = "Hello", Localizations = new[] { new LanguageString { Lcid = 1031, Value = "Hallo" } } });
+            var german = Assert.Single(copy.Localizations);
+            Assert.Equal((1031, "Hallo"), (german.Lcid, german.Value));
+        }
+
+        [Fact]
+        public void ConnectorDiagnosisIssueListPassesTheSerializer()
+        {
+            var issue = new ConnectorDiagnosisIssue(Guid.NewGuid(), Guid.NewGuid(), "Server", "unreachable");
+            var copy = ThroughXml(new ConnectorDiagnosisIssueList { issue });
+            Assert.Equal(issue.ConnectorObjectId, Assert.Single(copy).ConnectorObjectId);
+        }
+
+        [Fact]
+        public void DashboardCategoriesAndEditPermissionsAreServiceOperations()
+        {
+            var contract = System.ServiceModel.Description.ContractDescription.GetContract(typeof(IDashboardDataService));
+            Assert.NotNull(contract.Operations.Find("GetDashboardCategories"));
+            Assert.NotNull(contract.Operations.Find("HasEditPermissions"));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Valnonex.Contracts.Platform.Connector
     /// The list type derives from List&lt;ConnectorDiagnosisIssue&gt; and adds no members of its
     /// own.
     /// </summary>
-    [DataContract]
+    [CollectionDataContract]
     public class ConnectorDiagnosisIssueList : List<ConnectorDiagnosisIssue>
     {
     }
