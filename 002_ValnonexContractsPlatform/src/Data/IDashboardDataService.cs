@@ -70,6 +70,7 @@ namespace Valnonex.Contracts.Platform.Data
         /// Get Categories
         /// </summary>
         /// <returns>Categories</returns>
+        [OperationContract]
         [WebGet(UriTemplate = "GetDashboardCategories", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         DashboardCategory[] GetDashboardCategories();
 
@@ -140,6 +141,7 @@ namespace Valnonex.Contracts.Platform.Data
         /// Check if current use has edit permissions
         /// </summary>
         /// <returns>true - if has permissions; false otherwise</returns>
+        [OperationContract]
         [WebGet(UriTemplate = "HasEditPermissions", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         bool HasEditPermissions();
     }
