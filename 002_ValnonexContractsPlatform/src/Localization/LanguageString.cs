@@ -14,8 +14,10 @@ namespace Valnonex.Contracts.Platform.Localization
 	{
 		#region Public Properties
 
+		[DataMember]
 		public int Lcid { get; set; }
 
+		[DataMember]
 		public string Value { get; set; }
 
 		#endregion
