@@ -24,6 +24,18 @@ namespace Valnonex.ServiceRepository.Contracts.Tests
             Assert.Null(XmlSerializedValue.DeserializeValue(new XmlSerializedValue { TypeName = typeof(int).FullName }));
         }
 
+        public class Probe
+        {
+            public string Text { get; set; }
+        }
+
+        [Fact]
+        public void ValueOfATypeFromAnotherAssemblyRoundTrips()
+        {
+            var read = XmlSerializedValue.DeserializeValue(XmlSerializedValue.SerializeValue(new Probe { Text = "t" }));
+            Assert.Equal("t", Assert.IsType<Probe>(read).Text);
+        }
+
         [Theory]
         [InlineData("Id", null, "Id", "Id as Id")]
         [InlineData("Id", "Key", "Key", "Id as Key")]

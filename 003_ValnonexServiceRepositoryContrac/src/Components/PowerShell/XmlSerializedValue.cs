@@ -106,7 +106,11 @@ namespace Valnonex.ServiceRepository.Contracts.Components.PowerShell
                            : ToPsObject(JsonConvert.DeserializeObject<Dictionary<string, object>>(value.Value)));
             }
 
-            Type t = Type.GetType(value.TypeName, true);
+            Type t = Type.GetType(value.TypeName, false)
+                     ?? AppDomain.CurrentDomain.GetAssemblies()
+                            .Select(a => a.GetType(value.TypeName, false))
+                            .FirstOrDefault(x => x != null)
+                     ?? Type.GetType(value.TypeName, true);
             var serializer = new XmlSerializer(t);
 
             using (var stringReader = new StringReader(value.Value))
@@ -142,7 +146,7 @@ namespace Valnonex.ServiceRepository.Contracts.Components.PowerShell
                     if (property is PSAliasProperty)
                     {
                         var aliasProperty = (PSAliasProperty)property;
-                        if (!dict.ContainsKey(aliasProperty.Name))
+                        if (!dict.ContainsKey(aliasProperty.ReferencedMemberName))
                         {
                             dict.Add(aliasProperty.ReferencedMemberName, ToDictionaryValue(aliasProperty));
                             continue;
