@@ -37,6 +37,17 @@ namespace Valnonex.ServiceRepository.Contracts.Tests
         }
 
         [Fact]
+        public void CulturesAssignedLaterReachAResourceMadeWithoutCultures()
+        {
+            var set = new TextSet(null);
+            var title = set.Title;
+
+            set.SupportedCultures = new[] { 1033 };
+
+            Assert.Equal(new[] { 1033 }, Cultures(title));
+        }
+
+        [Fact]
         public void KeyReusedWithOtherTypesFails()
         {
             var set = new TextSet(new[] { 1033 });

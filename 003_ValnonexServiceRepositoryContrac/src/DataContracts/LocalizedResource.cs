@@ -32,9 +32,10 @@ namespace Valnonex.ServiceRepository.Contracts.DataContracts
             get { return ( (ILocalizedResource)ResourceLocalizations ).SupportedCultures; }
             set
             {
-                // Passes the value on only when the collection already holds cultures; otherwise
-                // the value is dropped.
-                if( ( (ILocalizedResource)ResourceLocalizations ).SupportedCultures != null )
+                // Passes the value on to the collection, creating the collection if it is missing.
+                if( ResourceLocalizations == null )
+                    ResourceLocalizations = new ResourceLocalizationCollection<TResource>( value );
+                else
                     ( (ILocalizedResource)ResourceLocalizations ).SupportedCultures = value;
             }
         }
