@@ -4,11 +4,12 @@ using System.Runtime.Serialization;
 namespace Valnonex.ServiceRepository.Contracts.Faults
 {
     /// <summary>
-    /// ComponentId has no DataMember, so it is never serialized.
+    /// ComponentId is a DataMember, so it is serialized.
     /// </summary>
     [DataContract]
     public class ComponentFaultInfo : FaultWithMessage
     {
+        [DataMember]
         public Guid ComponentId { get; set; }       
     }
 }
