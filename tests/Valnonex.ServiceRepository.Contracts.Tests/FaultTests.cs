@@ -25,5 +25,11 @@ namespace Valnonex.ServiceRepository.Contracts.Tests
             var id = Guid.NewGuid();
             Assert.Equal(id, ThroughXml(new ComponentFaultInfo { ComponentId = id }).ComponentId);
         }
+
+        [Fact]
+        public void AssemblyOperationFaultCarriesItsErrorCode()
+        {
+            Assert.Equal(RepositoryAssemblyOperationErrorCode.AssemblyIdNotFound, ThroughXml(new RepositoryAssemblyOperationFault { ErrorCode = RepositoryAssemblyOperationErrorCode.AssemblyIdNotFound }).ErrorCode);
+        }
     }
 }

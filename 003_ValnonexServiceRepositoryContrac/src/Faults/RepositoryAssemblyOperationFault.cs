@@ -4,11 +4,12 @@ using System.Runtime.Serialization;
 namespace Valnonex.ServiceRepository.Contracts.Faults
 {
     /// <summary>
-    /// ErrorCode has no DataMember, so it is not transmitted.
+    /// ErrorCode is a DataMember, so it is transmitted.
     /// </summary>
     [DataContract]
     public class RepositoryAssemblyOperationFault : FaultWithMessage
     {       
+        [DataMember]
         public RepositoryAssemblyOperationErrorCode ErrorCode { get; set; }       
     }
 }
