@@ -31,5 +31,11 @@ namespace Valnonex.ServiceRepository.Contracts.Tests
         {
             Assert.Equal(RepositoryAssemblyOperationErrorCode.AssemblyIdNotFound, ThroughXml(new RepositoryAssemblyOperationFault { ErrorCode = RepositoryAssemblyOperationErrorCode.AssemblyIdNotFound }).ErrorCode);
         }
+
+        [Fact]
+        public void PublishFaultCarriesItsErrorCode()
+        {
+            Assert.Equal(RepositoryPublishErrorCode.AgentNotStarted, ThroughXml(new RepositoryPublishFault { ErrorCode = RepositoryPublishErrorCode.AgentNotStarted }).ErrorCode);
+        }
     }
 }

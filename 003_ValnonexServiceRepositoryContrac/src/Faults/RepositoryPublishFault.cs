@@ -4,11 +4,12 @@ using System.Runtime.Serialization;
 namespace Valnonex.ServiceRepository.Contracts.Faults
 {
     /// <summary>
-    /// ErrorCode has no DataMember, so it is not transmitted.
+    /// ErrorCode is transmitted as a DataMember.
     /// </summary>
     [DataContract]
     public class RepositoryPublishFault : FaultWithMessage
     {       
+        [DataMember]
         public RepositoryPublishErrorCode ErrorCode { get; set; }       
     }
 }
