@@ -162,6 +162,7 @@ namespace Valnonex.Workflows.Activities
         private void ActivateBody(NativeActivityContext context)
         {
             Exception.Set(context, null);
+            ExceptionMessage.Set(context, null);
             _attempIndex.Set(context, _attempIndex.Get(context) + 1);
             _executionFailed.Set(context, false);
             context.ScheduleActivity(Body, OnCompleted, OnFaulted);
