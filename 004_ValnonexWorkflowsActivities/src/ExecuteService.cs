@@ -69,8 +69,28 @@ namespace Valnonex.Workflows.Activities
                     throw new InvalidOperationException("Unable to get workflow name. Activity requires extension WorkflowContextExtension");
                 }
 
-                // Null is passed as parameters, so overrides must accept a null dictionary.
-                this.ExecuteServiceOperation(serviceId, null);
+                // The configured parameters are evaluated and passed by name.
+                var parameters = new Dictionary<String, Object>();
+                foreach (var parameter in this.Parameters)
+                {
+                    parameters.Add(parameter.Key, parameter.Value == null ? null : parameter.Value.Get(context));
+                }
+                this.ExecuteServiceOperation(serviceId, parameters);
+            }
+        }
+
+        protected override void CacheMetadata(NativeActivityMetadata metadata)
+        {
+            base.CacheMetadata(metadata);
+            foreach (var parameter in this.Parameters)
+            {
+                if (parameter.Value == null)
+                {
+                    continue;
+                }
+                var runtimeArgument = new RuntimeArgument(parameter.Key, parameter.Value.ArgumentType, parameter.Value.Direction);
+                metadata.Bind(parameter.Value, runtimeArgument);
+                metadata.AddArgument(runtimeArgument);
             }
         }
 
