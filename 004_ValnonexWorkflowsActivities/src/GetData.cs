@@ -180,8 +180,9 @@ namespace Valnonex.Workflows.Activities
                 var param = _outputs[argumentName];
                 if (param == null)
                 {
-                    // A null output still uses up a column alias in the query, but the index is
-                    // not advanced here, so outputs after it read the column one position earlier.
+                    // A null output still uses up a column alias in the query, so the index is
+                    // advanced here as well.
+                    columnIndex++;
                     continue;
                 }
 
@@ -226,7 +227,7 @@ namespace Valnonex.Workflows.Activities
 
             // Any other conversion goes through Convert.ChangeType and throws if the value cannot
             // be converted.
-            return Convert.ChangeType(value, type);
+            return Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type);
         }
 
         /// <summary>
