@@ -108,16 +108,20 @@ namespace Valnonex.Workflows.Activities
                 {
                     if (data.GetType() != Result.ArgumentType)
                     {
-                        // The one allowed conversion: int to bool, where any positive value is
+                        // Allowed conversions: int to bool, where any positive value is
                         // true; for example 1 gives true and 0 or -3 gives false.
+                        // A boolean (bool or int) read into a string gives its string representation.
                         if (data is int && Result.ArgumentType == typeof(bool))
                         {
                             data = (int)data > 0;
                         }
+                        else if ((data is bool || data is int) && Result.ArgumentType == typeof(string))
+                        {
+                            data = (data is int ? (int)data > 0 : (bool)data).ToString();
+                        }
                         else
                         {
-                            // Any other type mismatch, such as int to string, throws and does not
-                            // convert.
+                            // Any other type mismatch throws and does not convert.
                             throw new WorkflowActivityRuntimeException("GetGlobalConfiguration activity expects data of type '{0}' but gets '{1}' instead", Result.ArgumentType, data.GetType());
                         }
                     }
