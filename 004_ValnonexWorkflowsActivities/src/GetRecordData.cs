@@ -200,7 +200,7 @@ namespace Valnonex.Workflows.Activities
 
         private static string CleanInvalidXmlChars(string text)
         {
-            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+            string re = @"[^\x09\x0A\x0D\x20-\uFFFD]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
             return Regex.Replace(text, re, "");
         }
     }
