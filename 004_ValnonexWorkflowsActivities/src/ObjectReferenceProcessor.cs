@@ -253,7 +253,7 @@ namespace Valnonex.Workflows.Activities
                 {
                     object arg = _internalArgs[pickupRootArgumentKey].Get(Context);
                     // IList support added for #17405
-                    if (IsItemOfTypeCollection(arg))
+                    if (arg != null && IsItemOfTypeCollection(arg))
                     {
                         result.AddRange((arg as IEnumerable).Cast<object>());
                     }
@@ -273,7 +273,7 @@ namespace Valnonex.Workflows.Activities
                 {
                     object arg = _internalArgs[expressionRootArgumentKey].Get(Context);
                     // IList support added for #17405
-                    if (IsItemOfTypeCollection(arg))
+                    if (arg != null && IsItemOfTypeCollection(arg))
                     {
                         result.AddRange((arg as IEnumerable).Cast<object>());
                     }
