@@ -41,11 +41,14 @@ namespace Valnonex.Workflows.Activities.PowerShell
                 return;
             }
 
-            // If there is no operation ID, Complete is never called and both the handle and
-            // callback stay unsignalled.
+            // If there is no operation ID, the request is completed at once with no result.
             if(invokeResult.OperationId!=Guid.Empty)
             {
                 WaitPowerShellResult(executor, invokeResult.OperationId);
+            }
+            else
+            {
+                Complete();
             }
         }
 
@@ -70,6 +73,19 @@ namespace Valnonex.Workflows.Activities.PowerShell
             if(task.Result.Completed)
             {
                 PowerShellResult = task.Result;
+                Complete();
+                return;
+            }
+            if (task.Result.Exception != null || task.Result.ErrorRecords?.Count > 0)
+            {
+                Exception = task.Result.Exception;
+                if (task.Result.ErrorRecords?.Count > 0)
+                {
+                    foreach (var errorRecord in task.Result.ErrorRecords)
+                    {
+                        ErrorRecords.Add(errorRecord);
+                    }
+                }
                 Complete();
                 return;
             }
