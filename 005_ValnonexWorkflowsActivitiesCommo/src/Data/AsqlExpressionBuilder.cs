@@ -173,6 +173,10 @@ namespace Valnonex.Workflows.Activities.Common.Data
 			{
 				return ((decimal)param).ToString("G", CultureInfo.InvariantCulture);
 			}
+			else if (param is double || param is float)
+			{
+				return ((IFormattable)param).ToString(null, CultureInfo.InvariantCulture);
+			}
 			else return param.ToString();
 		}
 
