@@ -40,7 +40,7 @@ namespace Valnonex.Workflows.Activities.Common.Data.DynamicTable
         {
             _dynamicColumn = dynamicColumn;
             _value = value;
-            _fontFamily = fontFamily;
+            FontFamily = fontFamily;
             _foreground = foreground;
             _background = background;
 
@@ -151,7 +151,11 @@ namespace Valnonex.Workflows.Activities.Common.Data.DynamicTable
         public FontFamily FontFamily
         {
             get => _fontFamily;
-            set => _fontFamily = value;
+            set
+            {
+                _fontFamily = value;
+                _fontFamilyStr = value?.Source;
+            }
         }
 
         public string FontFamilyStr
