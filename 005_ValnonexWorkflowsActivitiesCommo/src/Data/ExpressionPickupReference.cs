@@ -14,7 +14,7 @@ namespace Valnonex.Workflows.Activities.Common.Data
             {
                 // The text is computed from Argument only while none is set, and then cached; a
                 // later Argument change is not reflected.
-                if (string.IsNullOrWhiteSpace(_expression) && Argument != null)
+                if (string.IsNullOrWhiteSpace(_expression) && Argument != null && Argument.Expression != null)
                 {
                     var argumentType = Argument.Expression.GetType();
                     ValueSerializer argumentSerializer = ValueSerializer.GetSerializerFor(argumentType);
