@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using Valnonex.Contracts.Platform.Schema.DataContracts;
 using Valnonex.Workflows.Activities.Common.Data;
 using Valnonex.Workflows.Activities.Common.Data.DynamicTable;
@@ -37,6 +39,18 @@ namespace Valnonex.Workflows.Activities.Common.Tests
         public void ColumnTypeFollowsAttributeType(AttributeType attributeType, Type expected)
         {
             Assert.Equal(expected, new DynamicColumn { AttributeType = attributeType }.ColumnType);
+        }
+
+        [Fact]
+        public void ParameterKeepsATypeNameThatCannotBeResolvedYet()
+        {
+            var serializer = new XmlSerializer(typeof(ObjectExpressionParameter));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, new ObjectExpressionParameter { Name = "p", TypeName = "Custom.Ticket, Custom.Model" });
+
+            var read = (ObjectExpressionParameter)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal("Custom.Ticket, Custom.Model", read.TypeName);
         }
 
         [Theory]

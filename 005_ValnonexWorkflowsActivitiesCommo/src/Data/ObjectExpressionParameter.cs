@@ -14,6 +14,9 @@ namespace Valnonex.Workflows.Activities.Common.Data
         [XmlIgnore]
         private Type _variableType;
 
+        [XmlIgnore]
+        private string _typeName;
+
         public string Name { get; set; }
         public string VariableName { get; set; }
         public bool IsExpression { get; set; }
@@ -45,9 +48,13 @@ namespace Valnonex.Workflows.Activities.Common.Data
 
         public string TypeName
         {
-            get => this._variableType == null ? null : this._variableType.AssemblyQualifiedName;
+            get => this._variableType == null ? this._typeName : this._variableType.AssemblyQualifiedName;
             // An empty or null name clears the type rather than attempting resolution.
-            set => this._variableType = string.IsNullOrEmpty(value) ? null : Type.GetType(value);
+            set
+            {
+                this._typeName = value;
+                this._variableType = string.IsNullOrEmpty(value) ? null : Type.GetType(value);
+            }
         }
     }
 }
