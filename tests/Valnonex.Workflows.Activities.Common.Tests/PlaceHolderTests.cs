@@ -105,6 +105,25 @@ namespace Valnonex.Workflows.Activities.Common.Tests
             }
         }
 
+        // HtmlPrototype needs the WPF-based table schema (no Mono runtime), so the table section is cut through the action's handler.
+        private class TableSectionCutter : InjectCustomTableSectionAction
+        {
+            public string Cut(string html) => Regex.Replace(html, "<table[^>]+>[\\s\\S]*?</table>", ReplaceActionHandler);
+        }
+
+        [Fact]
+        public void RowPrototypeStopsAtItsOwnRow()
+        {
+            string cell = "<td class=\"c\"><p class=\"p\"><!--{InlineUIContainer}--><cell_place_holder id=\"TableID_1\">{0}</cell_place_holder><!--{/InlineUIContainer}--></p></td>";
+            string footer = "<tr><td class=\"c\"><p class=\"p\">Sum</p></td></tr>";
+            var cutter = new TableSectionCutter();
+
+            string html = cutter.Cut("<table border=\"1\"><tr>" + cell + cell + "</tr>" + footer + "</table>");
+
+            Assert.Equal("<DYNAMIC_TABLE ID='TableID_1'><table border=\"1\"><ROW_PROTOTYPE></ROW_PROTOTYPE>" + footer + "</table></DYNAMIC_TABLE>", html);
+            Assert.Equal("<tr>" + cell + cell + "</tr>", cutter.DicDynTableRows["TableID_1"]);
+        }
+
         [Fact]
         public void PrototypeIsCachedPerActivityPropertyAndCulture()
         {

@@ -26,7 +26,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
 		/// The row must hold a cell placeholder preceded by the InlineUIContainer marker comment,
 		/// and the row tags must have no attributes.
 		/// </summary>
-		private static readonly string _regCutRowPrototypePattern = string.Format("<tr>(<td[^>]+><p[^>]+><!--{{InlineUIContainer}}-->{0}[.\\s\\S]*{1}[.\\s\\S]*</td>)+</tr>", PlaceHolderReplaceManager.CELL_PLACE_HOLDER_TAG_BEGIN_PATTERN,
+		private static readonly string _regCutRowPrototypePattern = string.Format("<tr>(<td[^>]+><p[^>]+><!--{{InlineUIContainer}}-->{0}[.\\s\\S]*?{1}[.\\s\\S]*?</td>)+</tr>", PlaceHolderReplaceManager.CELL_PLACE_HOLDER_TAG_BEGIN_PATTERN,
 																																PlaceHolderReplaceManager.CELL_PLACE_HOLDER_TAG_END);
 		private static readonly Regex _regCutRowPrototype = new Regex(_regCutRowPrototypePattern, RegexOptions.Compiled);
 
