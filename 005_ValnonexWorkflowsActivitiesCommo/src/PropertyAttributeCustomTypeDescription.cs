@@ -53,9 +53,10 @@ namespace Valnonex.Workflows.Activities.Common
             {
                 if (_propertyNames.Contains(propertyDescriptors[i].Name)) // only change the attributes for these properties
                 {
-                    // The descriptor is rebuilt against the runtime type of the owner, not the
-                    // declared component type.
-                    Type owner = GetPropertyOwner(propertyDescriptors[i]).GetType();
+                    // The descriptor is rebuilt against the runtime type of the owner when there is one,
+                    // otherwise against the declared component type.
+                    object ownerInstance = GetPropertyOwner(propertyDescriptors[i]);
+                    Type owner = ownerInstance != null ? ownerInstance.GetType() : propertyDescriptors[i].ComponentType;
                     propertyDescriptors[i] = TypeDescriptor.CreateProperty(owner, propertyDescriptors[i], UpdateAttributes(propertyDescriptors[i], _createAttribute()));
                 }
             }
