@@ -101,7 +101,11 @@ namespace Valnonex.Workflows.Contracts
 
         protected static object GetValue(string typeName, string value)
         {
-            Type type = Type.GetType(typeName, true);
+            Type type = Type.GetType(typeName, false)
+                        ?? AppDomain.CurrentDomain.GetAssemblies()
+                               .Select(a => a.GetType(typeName, false))
+                               .FirstOrDefault(x => x != null)
+                        ?? Type.GetType(typeName, true);
             XmlSerializer serializer = new XmlSerializer(type);
             using (var reader = new System.IO.StringReader(value))
             using (var xmlReader = XmlReader.Create(reader))

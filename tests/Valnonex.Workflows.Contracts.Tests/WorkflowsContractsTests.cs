@@ -77,6 +77,21 @@ namespace Valnonex.Workflows.Contracts.Tests
             Assert.Null(converter.ReadArgumentsFromJson(converter.CreateArgumentsJson(null)));
         }
 
+        public class Probe
+        {
+            public string Text { get; set; }
+        }
+
+        [Fact]
+        public void BookmarkValueOfATypeFromAnotherAssemblyIsReadBack()
+        {
+            var converter = new ArgumentConverter();
+
+            var read = converter.DeserializeBookmarkArgument(converter.SerializeBookmarkArgument(new Probe { Text = "t" }));
+
+            Assert.Equal("t", Assert.IsType<Probe>(read).Text);
+        }
+
         [Fact]
         public void TrackingSerializerWritesCompactJsonAndRefusesWhatExceedsTheLimit()
         {
