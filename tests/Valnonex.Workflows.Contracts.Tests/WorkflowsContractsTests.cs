@@ -93,6 +93,17 @@ namespace Valnonex.Workflows.Contracts.Tests
         }
 
         [Fact]
+        public void ProcessRecordWithoutInputArgumentsRoundTrips()
+        {
+            ContainerFactory.Container.RegisterType<InputArgumentsConverter, ArgumentConverter>();
+
+            var copy = JsonConvert.DeserializeObject<CommonProcessRecord>(JsonConvert.SerializeObject(new CommonProcessRecord { Name = "Approve" }));
+
+            Assert.Equal("Approve", copy.Name);
+            Assert.Null(copy.InputArguments);
+        }
+
+        [Fact]
         public void TrackingSerializerWritesCompactJsonAndRefusesWhatExceedsTheLimit()
         {
             var variables = new[] { new Variable { Name = "x", VariableType = VariableType.Argument, Value = 1 } };

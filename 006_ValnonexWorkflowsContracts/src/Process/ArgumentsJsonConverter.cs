@@ -23,6 +23,10 @@ namespace Valnonex.Workflows.Contracts.Process
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
             JArray array = JArray.Load(reader);
             return _converter.ReadJson(array);
         }
