@@ -575,9 +575,9 @@ namespace LORDALIX.F4SD
                     M42Asset Asset = null;
                     if (AssetId != Guid.Empty)
                     {
-                        // Unlike other lookups this has no null check, so an asset id with no
-                        // matching asset row throws and the whole call returns null.
-                        Asset = getAssetsByAsql($"ID = '{AssetId}'").First();
+                        // An asset id with no matching asset row leaves Asset null, so the
+                        // ticket is returned without asset data.
+                        Asset = getAssetsByAsql($"ID = '{AssetId}'")?.First();
                     }
 
                     var dataTable3 = FragmentRequestBase.SimpleLoad(SPSCommonClassBaseID,
