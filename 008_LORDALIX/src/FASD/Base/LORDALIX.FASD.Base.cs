@@ -414,9 +414,9 @@ namespace LORDALIX.FASD.Base
                     {
                         // Convert.ToDateTime parses using the current culture.
                         DateTime dt = Convert.ToDateTime(Str);
-                        // SpecifyKind returns a new value, which is not assigned here, so dt keeps
-                        // the Kind produced by parsing.
-                        DateTime.SpecifyKind(dt, DateTimeKind.Utc);
+                        // SpecifyKind returns a new value, which is assigned back to dt so that
+                        // its Kind is Utc.
+                        dt = DateTime.SpecifyKind(dt, DateTimeKind.Utc);
                         ret = dt;
                     }
                 }
