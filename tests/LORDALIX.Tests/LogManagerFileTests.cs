@@ -64,6 +64,17 @@ namespace LORDALIX.Tests
         }
 
         [Fact]
+        public void LogFileThatCannotBeOpenedKeepsTheCurrentLogger()
+        {
+            var FileName = Path.Combine(Dir, "app.log");
+            Directory.CreateDirectory(FileName);
+            var Current = cLogManager.Instance;
+            cLogManagerFile.CreateInstance(FileName);
+            Assert.Same(Current, cLogManager.Instance);
+            cLogManager.LogEntry("still logging");
+        }
+
+        [Fact]
         public void DebugMarkerFileTurnsOnDebugLevel()
         {
             Directory.CreateDirectory(Dir);
@@ -90,6 +101,21 @@ namespace LORDALIX.Tests
             Assert.EndsWith("\tblock two", Assert.Single(ReadLines(FileName)));
             var Old = Assert.Single(Directory.GetFiles(Dir, "app-*.log"));
             Assert.EndsWith("\tblock one", Assert.Single(ReadLines(Old)));
+        }
+
+        [Fact]
+        public void FailingWriteDoesNotBlockLaterProducers()
+        {
+            var LM = Start(Path.Combine(Dir, "app.log"), LogLevels.Info);
+            LM.MaxBuffer = 2;
+            LM.ReleaseBuffer = 1;
+            LM.Close();
+            var Producer = Task.Run(() =>
+            {
+                for (int i = 0; i < 10; i++)
+                    cLogManager.LogEntry("after close " + i);
+            });
+            Assert.True(Producer.Wait(10000));
         }
 
         [Fact]

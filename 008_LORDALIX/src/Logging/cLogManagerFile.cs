@@ -304,7 +304,13 @@ namespace LORDALIX.Logging
                 } while (e != null);
             }
             catch
-            { }
+            {
+                lock (myBuffer)
+                {
+                    myConsumer = null;
+                }
+                MyResetEvent.Set();
+            }
         }
 
         /// <summary>
@@ -413,10 +419,11 @@ namespace LORDALIX.Logging
         }
 
         /// <summary>
-        /// LM can be null when Create failed, which makes GetLogger throw here.
+        /// LM can be null when Create failed; the current instance is then kept.
         /// </summary>
         static private void SetInstance(cLogManagerFile LM)
         {
+            if (LM == null) return;
             cLogManager.Instance = LM;
             cLogManager.DefaultLogger = LM.GetLogger();
         }
