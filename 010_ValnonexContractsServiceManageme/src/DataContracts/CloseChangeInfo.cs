@@ -127,11 +127,10 @@ public class CloseChangeInfo : CloseTicketInfo
     public int IncidentsAssetsAvailability { get; set; }
 
     /// <summary>
-    /// This is linked to the AssetAvailability schema field, even though the property is about
-    /// services.
+    /// This is linked to the ServiceAvailability schema field.
     /// </summary>
     [DataMember]
-    [AssociatedSchemaAttribute("SPSActivityClassBase", "AssetAvailability")]
+    [AssociatedSchemaAttribute("SPSActivityClassBase", "ServiceAvailability")]
     [SchemaRelationAttribute(Name = "SVCServicePickupAvailability", Type = SchemaRelationType.Pickup)]
     [DefaultValue(0)]
     [Required]
