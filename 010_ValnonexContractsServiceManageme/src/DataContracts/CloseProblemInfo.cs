@@ -60,7 +60,7 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
         public Guid IncidentsAffectedService { set; get; }
 
         /// <summary>
-        /// Both availability fields map to AssetAvailability in the schema attribute.
+        /// Each availability field maps to its own availability column in the schema attribute.
         /// </summary>
         [DataMember]
         [AssociatedSchemaAttribute("SPSActivityClassBase", "AssetAvailability")]
@@ -70,7 +70,7 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
         public int IncidentsAssetsAvailability { set; get; }
 
         [DataMember]
-        [AssociatedSchemaAttribute("SPSActivityClassBase", "AssetAvailability")]
+        [AssociatedSchemaAttribute("SPSActivityClassBase", "ServiceAvailability")]
         [SchemaRelation(Name = "SVCServicePickupAvailability", Type = SchemaRelationType.NavigationPropertyListChoice)]
         [System.ComponentModel.DefaultValue(0)]
         [Valnonex.Services.Description.Contracts.Required]
