@@ -7,11 +7,11 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts.SearchTickets
   public class FullTextSearchRequest
   {
     /// <summary>
-    /// DefaultValue is only metadata and does not set the property. An unset Operator is 0, which
-    /// matches neither And nor Or.
+    /// DefaultValue is only metadata and does not set the property. The initializer sets Operator
+    /// to And.
     /// </summary>
     [DefaultValue(SearchLogicalOperator.And)]
-    public SearchLogicalOperator Operator { get; set; }
+    public SearchLogicalOperator Operator { get; set; } = SearchLogicalOperator.And;
 
     /// <summary>
     /// The 100-character limit is enforced only where StringValidation is checked.
