@@ -97,6 +97,14 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
         }
 
         [Fact]
+        public void TrackedTimeStatusIsSentWithItsDuration()
+        {
+            var json = ToJson(new TrackTimeItemStatus { TicketId = "IN-17", StartDate = DateTime.UtcNow.AddMinutes(-2) });
+            Assert.Contains("\"Duration\":1", json);
+            Assert.Equal("IN-17", FromJson<TrackTimeItemStatus>(json).TicketId);
+        }
+
+        [Fact]
         public void ExceptionFormatsItsMessage()
         {
             Assert.Equal("Ticket T1 not found", new ServiceManagerException("Ticket {0} not found", "T1").Message);

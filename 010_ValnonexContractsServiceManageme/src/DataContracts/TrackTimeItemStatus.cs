@@ -26,7 +26,11 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
         /// </summary>
         [DataMember]
         [DefaultValue(-1)]
-        public double Duration => (DateTime.UtcNow - StartDate).TotalSeconds;
+        public double Duration
+        {
+            get => (DateTime.UtcNow - StartDate).TotalSeconds;
+            private set { }
+        }
         [DataMember]
         public string TypeName { get; set; }
         [DataMember]
