@@ -66,7 +66,8 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
             var update = FromJson<UpdateIncidentInfo>("{}");
             Assert.Equal(-1, update.State);
             Assert.Equal(TicketType.Incident, update.ActivityTicketType);
-            Assert.Equal(Guid.Empty, update.Asset);
+            Assert.Null(update.Asset);
+            Assert.Null(update.UserReachableAt);
             Assert.Equal(-1, new UpdateIncidentInfo().State);
         }
 

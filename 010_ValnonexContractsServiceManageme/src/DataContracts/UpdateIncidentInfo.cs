@@ -28,16 +28,15 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
 		public bool SkipRaiseCoRuEvent { get; set; }
 
         /// <summary>
-        /// Runs before members are read. Members missing from the payload arrive as Guid.Empty or
-        /// an empty string, not as null.
+        /// Runs before members are read. Members missing from the payload arrive as null.
         /// </summary>
         [OnDeserializing]
         private void OnDeserializing(StreamingContext context)
         {
-            Asset = Guid.Empty;
-            AffectedAsset = Guid.Empty;
-            AffectedService = Guid.Empty;
-            UserReachableAt = string.Empty;
+            Asset = null;
+            AffectedAsset = null;
+            AffectedService = null;
+            UserReachableAt = null;
             // ActivityTicketType is not a DataMember. Its initializer does not run when
             // deserializing, so it is set here.
             ActivityTicketType = TicketType.Incident;
