@@ -154,5 +154,12 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
             var copy = FromJson<KBArticlesSerachResponse>(ToJson(response));
             Assert.Equal(new[] { "KB-1", "KB-2" }, copy.Articles.ConvertAll(a => a.ArticleId));
         }
+
+        [Fact]
+        public void IncidentServiceExposesQuickCalls()
+        {
+            var contract = System.ServiceModel.Description.ContractDescription.GetContract(typeof(ServiceContracts.IIncidentService));
+            Assert.NotNull(contract.Operations.Find("GetQuickCalls"));
+        }
     }
 }

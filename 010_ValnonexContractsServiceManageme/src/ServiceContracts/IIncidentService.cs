@@ -90,8 +90,9 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		IncidentTicketDetailsInfo[] GetIncidentsForMobile(GetIncidentsInfo getIncidentsInfo);
 
 		/// <summary>
-		/// Without OperationContract this WebInvoke is not exposed by WCF.
+		/// OperationContract is required for WCF to expose this WebInvoke.
 		/// </summary>
+		[OperationContract]
 		[WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json,
 			UriTemplate = "QuickCalls")]
 		QuickCallInfo[] GetQuickCalls(GetQuickCallsInfo info);
