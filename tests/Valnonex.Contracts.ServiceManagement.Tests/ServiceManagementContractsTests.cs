@@ -113,6 +113,34 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
             Assert.Same(inner, new ServiceManagerException("failed", inner).InnerException);
         }
 
+        private sealed class TicketManagement : ServiceContracts.ITicketManagementService
+        {
+            public Guid Create(TicketType ticketType, TicketCreateInfo info) => Guid.Empty;
+            public void Accept(Guid[] ids) { }
+            public void TakeOver(Guid[] ticketIds) { }
+            public void ReturnToRole(Guid ticketId, string comments) { }
+            public void Forward(ForwardTicketsInfo data) { }
+            public void Close(CloseIncidentsInfo data) { }
+            public void Pause(RequestPauseTicketsInfo data) { }
+            public void Reopen(RequestReopenTicketsInfo data) { }
+            public void TrackWorkingTime(TrackTimeTicketsInfo data) { }
+            public void SetDeadline(DeadlineTicketRequest data) { }
+            public void SetRecurrency(RecurrencyTicketRequest data) { }
+            public string GetTicketEntityType(Guid ticketId) => null;
+        }
+
+        [Fact]
+        public void TicketManagementWebHostOpens()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var host = new System.ServiceModel.Web.WebServiceHost(typeof(TicketManagement), new Uri("http://localhost:" + port + "/"));
+            host.Open();
+            host.Close();
+        }
+
         [Fact]
         public void AnnouncementVisibilityMatchesTheStoredVisibleValue()
         {

@@ -30,13 +30,13 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		void TakeOver(Guid[] ticketIds);
 
 		/// <summary>
-		/// The template binds {objectId}, but the parameter is named ticketId, so WCF cannot bind
+		/// The template variable {ticketId} must match the parameter name, so WCF can bind
 		/// it; keep the names identical.
 		/// </summary>
 		[OperationContract]
 		[WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json,
 			UriTemplate
-				= "ReturnToRole?objectId={objectId}", BodyStyle = WebMessageBodyStyle.Bare)]
+				= "ReturnToRole?objectId={ticketId}", BodyStyle = WebMessageBodyStyle.Bare)]
 		void ReturnToRole(Guid ticketId, string comments);
 
 		[OperationContract]
