@@ -276,8 +276,8 @@ Order by t.table_Schema, t.table_name, c.column_name
         {
             _minimalSet = false;
             _scripter = null;
-            return GetSchemasScript() + GetFullTextCatalogsScript() + GetTablesScript() + GetViewScript() + GetStoreProcedureScript() + GetSequenceScript() +
-                   GetUdfScript() + GetConstraintsScript() + GetUdTypesScript();
+            return GetSchemasScript() + GetFullTextCatalogsScript() + GetTablesScript() + GetUdTypesScript() + GetViewScript() + GetStoreProcedureScript() + GetSequenceScript() +
+                   GetUdfScript() + GetConstraintsScript();
         }
 
         /// <summary>
@@ -635,6 +635,9 @@ Order by t.table_Schema, t.table_name, c.column_name
                                                     switch (structure.ColumnTypes[i])
                                                     {
                                                         case "varbinary":
+                                                        case "binary":
+                                                        case "image":
+                                                        case "timestamp":
                                                             byte[] value = reader3.GetValue(i) as byte[];
                                                             // An empty varbinary value produces an empty element
                                                             // without an IsNull marker.
