@@ -56,6 +56,7 @@ namespace talnerex.SPS.Config
         private void WriteTag(XmlNode node1)
         {
             XmlNodeList nodeList;
+            bool isRoot;
             switch (node1.NodeType)
             {
                 case XmlNodeType.Document:
@@ -83,7 +84,12 @@ namespace talnerex.SPS.Config
                     }
                     break;
 
+                case XmlNodeType.Text:
+                    _xmlWriter.WriteString(node1.Value);
+                    break;
+
                 case XmlNodeType.Element:
+                    isRoot = _firstElement;
                     if (_firstElement)
                     {
                         _xmlWriter.WriteStartElement(node1.Name);
@@ -93,9 +99,24 @@ namespace talnerex.SPS.Config
                     nodeList = node1.ChildNodes;
                     if (nodeList.Count != 0)
                     {
+                        if (!isRoot)
+                        {
+                            _xmlWriter.WriteStartElement(node1.Name);
+                            if (node1.Attributes != null)
+                            {
+                                foreach (XmlAttribute attr in node1.Attributes)
+                                {
+                                    _xmlWriter.WriteAttributeString(attr.Name, attr.Value);
+                                }
+                            }
+                        }
                         foreach (XmlNode node in nodeList)
                         {
                             WriteTag(node);
+                        }
+                        if (!isRoot)
+                        {
+                            _xmlWriter.WriteEndElement();
                         }
                     }
                     else //Write Tags
