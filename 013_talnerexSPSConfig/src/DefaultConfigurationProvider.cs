@@ -6,7 +6,9 @@ namespace talnerex.SPS.Config
 {
 	public class DefaultConfigurationProvider : ConfigurationManagerBase, IConfigurationProvider
 	{
-		public static IConfigurationProvider Instance => new DefaultConfigurationProvider();
+		private static readonly Lazy<IConfigurationProvider> _instance = new Lazy<IConfigurationProvider>(() => new DefaultConfigurationProvider());
+
+		public static IConfigurationProvider Instance => _instance.Value;
 
         private readonly Provider _provider = Provider.Instance;
 
