@@ -26,6 +26,13 @@ namespace talnerex.SPS.Config.Tests
         }
 
         [Fact]
+        public void MachineKeyProtectorRoundTripsNonAsciiText()
+        {
+            var protector = new ConfigSecurityMachineKeyProtector();
+            Assert.Equal("Paßwört", protector.Decrypt(protector.Encrypt("Paßwört")));
+        }
+
+        [Fact]
         public void ProtectedSectionRoundTrips()
         {
             var doc = new XmlDocument();

@@ -39,9 +39,9 @@ namespace talnerex.SPS.Config.Encryption.Protectors
       try
       {
         var bytes = Convert.FromBase64String(base64String);
-        // ASCII decoding turns non-ASCII characters into '?', so such values do not survive a
+        // UTF-8 decoding matches the encoding used when encrypting, so all characters survive a
         // round trip.
-        return Encoding.ASCII.GetString(_protector.Decrypt(bytes, null));
+        return Encoding.UTF8.GetString(_protector.Decrypt(bytes, null));
       }
       catch (Exception exception)
       {
@@ -58,7 +58,7 @@ namespace talnerex.SPS.Config.Encryption.Protectors
       }
       try
       {
-        var bytes = Encoding.ASCII.GetBytes(value);
+        var bytes = Encoding.UTF8.GetBytes(value);
         return Convert.ToBase64String(_protector.Encrypt(bytes, null));
       }
       catch (Exception exception)
