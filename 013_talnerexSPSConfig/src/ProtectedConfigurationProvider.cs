@@ -53,7 +53,7 @@ namespace talnerex.SPS.Config
             var document = new XmlDocument { PreserveWhitespace = true };
             document.LoadXml("<foo>" + node.OuterXml + "</foo>");
             var encryptElement = document.DocumentElement;
-            var bytes = Encoding.ASCII.GetBytes(node.OuterXml);
+            var bytes = Encoding.UTF8.GetBytes(node.OuterXml);
             ReplaceElement(encryptElement, Convert.ToBase64String(Protector.Encrypt(bytes, null)));
 
             foreach (XmlNode n in document.ChildNodes)
@@ -83,7 +83,7 @@ namespace talnerex.SPS.Config
             document.LoadXml(encryptedNode.OuterXml);
             
             var encryptedData = Convert.FromBase64String(encryptedNode.InnerText);
-            var str = Encoding.ASCII.GetString(Protector.Decrypt(encryptedData, null));
+            var str = Encoding.UTF8.GetString(Protector.Decrypt(encryptedData, null));
             ReplaceData(document.ChildNodes[0] as XmlElement, str);
             return document.DocumentElement;
         }

@@ -50,6 +50,19 @@ namespace talnerex.SPS.Config.Tests
         }
 
         [Fact]
+        public void ProtectedSectionRoundTripsNonAsciiText()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<connectionStrings><add name=\"db\" connectionString=\"Password=Müller\" /></connectionStrings>");
+            var section = doc.DocumentElement;
+            var provider = new ProtectedConfigurationProvider();
+
+            provider.Encrypt(ProtectedConfigurationProvider.ProviderType.ProtectedConfigurationProvider, section, section);
+            var decrypted = provider.TryDecrypt(section);
+            Assert.Equal("Password=Müller", ((XmlElement)decrypted.FirstChild).GetAttribute("connectionString"));
+        }
+
+        [Fact]
         public void ConfigurationManagerBaseReadsSectionsOfItsFile()
         {
             var file = Path.Combine(Path.GetTempPath(), "sps013-" + Guid.NewGuid().ToString("N") + ".dll.Config");
