@@ -23,9 +23,15 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
             _user = user;
             _password = password;
 
-            // Each value is placed into the connection string exactly as it was passed to the
-            // constructor.
-            _connString = string.Format("Server={0};database={1};user id={2};password={3}", _server, _database, _user, _password);
+            // Each value is placed into the connection string by the builder, which quotes it so
+            // it stays within its own keyword.
+            _connString = new SqlConnectionStringBuilder
+            {
+                DataSource = _server ?? string.Empty,
+                InitialCatalog = _database ?? string.Empty,
+                UserID = _user ?? string.Empty,
+                Password = _password ?? string.Empty
+            }.ConnectionString;
         }
 
         protected override DbConnection GetConnection()
@@ -48,7 +54,12 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
         {
             // No database is named here, so the login's default database is used; sysdatabases is
             // addressed through master explicitly.
-            string connString = string.Format("Server={0};user id={1};password={2}", _server, _user, _password);
+            string connString = new SqlConnectionStringBuilder
+            {
+                DataSource = _server ?? string.Empty,
+                UserID = _user ?? string.Empty,
+                Password = _password ?? string.Empty
+            }.ConnectionString;
             List<string> list = new List<string>();
 
             using (SqlConnection conn = new SqlConnection(connString))
