@@ -49,7 +49,7 @@ namespace talnerex.Empirum.Api.DataAccess.Oracle {
 				// lists discontinued and active packages together.
 				if ( discontinued != null ) {
 					cmd.CommandText += " AND Discontinue = :Discontinued";
-					cmd.Parameters.AddWithValue(":Discontinued" , ( Boolean ) discontinued);
+					cmd.Parameters.AddWithValue(":Discontinued" , ( Boolean ) discontinued ? 1 : 0);
 				}
 
 				List<Software> temp = new List<Software>();
