@@ -48,6 +48,10 @@ namespace talnerex.LicenseManager.BizLogic.Components
 		{
 			// Reuse any existing fingerprint with the same name, manufacturer, version and
 			// language. A new object is written only when none matches.
+			if (info.Lcid < 0)
+			{
+				info.Lcid = 0;
+			}
 			var fragment = LookupFingerprint(info, true);
 			if (fragment == null)
 			{
