@@ -749,6 +749,11 @@ namespace talnerex.LicenseManager.BizLogic.Components
                 entry["SoftwareID"] = softwareRow["SoftwareID"];
                 entry["SoftwareObjID"] = softwareRow["SoftwareObjID"];
             }
+            else
+            {
+                entry["SoftwareID"] = DBNull.Value;
+                entry["SoftwareObjID"] = DBNull.Value;
+            }
 
             return entry;
         }
