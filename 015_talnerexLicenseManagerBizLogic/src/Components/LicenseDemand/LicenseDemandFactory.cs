@@ -257,9 +257,11 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
                 // The expression comes from the licence model, and the count is reset to 1 so that
                 // any different result from the expression causes an update.
                 demandInfo.CountExpression = LicenseModelRepository.GetCountExpression(demandInfo.LicenseModel);
+                var storedCount = demandInfo.Count;
                 demandInfo.Count = 1;
                 int recalculatedCount;
-                if (IsRecalculatedCountDiffers(demandObj.ObjectID, demandInfo, out recalculatedCount))
+                if (IsRecalculatedCountDiffers(demandObj.ObjectID, demandInfo, out recalculatedCount)
+                    || (!string.IsNullOrEmpty(demandInfo.CountExpression) && recalculatedCount != storedCount))
                 {
                     demandObj["LCMLicenseDemandClassBase"]["Count"] = recalculatedCount;
                     demandObj.Update();
