@@ -1759,6 +1759,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
                 {
                     return count;
                 }
+                count = 1;
 
 				// Only re-calculate statistics if needed.
 				if (recalculateStatistics && expression.Contains("LCMLicenseDemandClassServerStatistics"))
