@@ -143,7 +143,10 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
 
         public void MarkDemandsInProgress()
         {
-            MarkDemandsForProcessing(Guid.Empty, Guid.Empty, status: ReconsolidationStatus.InProgress, fullScope: _reconciliationParams.FullScope);
+            if (GlobalLockOwner && !_reconciliationParams.FullScope)
+                MarkFilteredDemandsForProcessing(Guid.Empty, Guid.Empty, ReconsolidationStatus.InProgress);
+            else
+                MarkDemandsForProcessing(Guid.Empty, Guid.Empty, status: ReconsolidationStatus.InProgress, fullScope: _reconciliationParams.FullScope);
         }
         #endregion
 
