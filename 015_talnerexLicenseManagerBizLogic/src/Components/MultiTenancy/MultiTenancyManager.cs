@@ -519,6 +519,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 		internal virtual void CreateTenantSoftwareProducts(Guid tenant)
 		{
             const int batchSize = 500;
+            var failedTemplates = new System.Collections.Generic.HashSet<Guid>();
             var batchCount = 1;
             int currentBatchCount;
 
@@ -526,7 +527,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
             {
                 // query 'batchSize' Software Templates into process
 				var getDataCmd = new FragmentRequestReport(DataSchemaHelper.LISSoftwareProductClassBaseId, "ID AS ID, [Expression-ObjectID] AS ObjID");
-                getDataCmd.TopClause = batchSize;
+                getDataCmd.TopClause = batchSize + failedTemplates.Count;
                 getDataCmd.SuppressSecurityColumns = true;
                 getDataCmd.SuppressTypeIDHelperColumn = true;
 				// Candidate templates exclude PIDs starting with IGN, obsolete templates and
@@ -539,14 +540,15 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 						AND EXISTS(SUBQUERY(SPSSoftwareClassBase AS S2, S2.ID, S2.Template = base.ID AND S2.GlobalSoftware IS NULL))", tenant);
                 getDataCmd.Load();
                 var dataTable = getDataCmd.DataSet.Tables[getDataCmd.SelectTableName];
-                currentBatchCount = dataTable.Rows.Count;
+                var rows = dataTable.Rows.Cast<DataRow>().Where(r => !failedTemplates.Contains((Guid)r["ObjID"])).ToArray();
+                currentBatchCount = rows.Length;
 
                 if (currentBatchCount > 0)
                 {
                     LogHelper.Log.Info("Company Code: batch #{0}, {1} new Software Template(s) were found for tenant '{2}'", batchCount, currentBatchCount, tenant);
 
                     var itemCount = 0;
-                    foreach (DataRow dr in dataTable.Rows)
+                    foreach (DataRow dr in rows)
                     {
 						var templateObjId = (Guid)dr["ObjID"];
 						// Only ArgumentException is caught and logged, so that one template does
@@ -569,6 +571,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 						catch (ArgumentException ae)
 						{
 							LogHelper.Log.Debug("Company Code: Unable to create Software from Template '{0}' for tenant '{1}': {2}", templateObjId, tenant, ae);
+							failedTemplates.Add(templateObjId);
 						}
 						itemCount++;
                     }
