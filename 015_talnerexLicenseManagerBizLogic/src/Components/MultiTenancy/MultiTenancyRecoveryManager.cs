@@ -233,9 +233,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 				o.IsTenant = 1 And  o.OUFor.T(SpsOrgUnitClassBase).=Recursive(OUFor).T(SpsOrgUnitClassBase).Id = base.Id ))");
 
 			var ouIds = new List<Guid>();
-			foreach (DataRow ouRow in ouTable.Rows)
+			if (ouTable != null)
 			{
-				ouIds.Add((Guid)ouRow["ObjId"]);
+				foreach (DataRow ouRow in ouTable.Rows)
+				{
+					ouIds.Add((Guid)ouRow["ObjId"]);
+				}
 			}
 
 			// Called even when no IDs were found. The same list is returned so the caller can
