@@ -183,11 +183,22 @@ namespace talnerex.LicenseManager.BizLogic.Components
         {
             // The cast relies on ActivateProcessAsync passing the delegate as AsyncState.
             ActivateProcess invokerDelegate = (ActivateProcess) ar.AsyncState;
-            // EndInvoke rethrows any exception the process raised, on the callback thread. In that
-            // case neither the wait handle close nor the completion log runs.
-            invokerDelegate.EndInvoke(ar);
-            // Releases the wait handle once the call has finished.
-            ar.AsyncWaitHandle.Close();
+            // EndInvoke rethrows any exception the process raised, on the callback thread. That
+            // exception is logged here and the wait handle is closed in either case.
+            try
+            {
+                invokerDelegate.EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog("Async process " + invokerDelegate.Method.Name + " failed: " + ex, LogType.ERROR);
+                return;
+            }
+            finally
+            {
+                // Releases the wait handle once the call has finished.
+                ar.AsyncWaitHandle.Close();
+            }
 
             LogHelper.WriteLog("Async process " + invokerDelegate.Method.Name + " completed.", LogType.DEBUG);
         }
