@@ -192,13 +192,14 @@ FROM SPSApplicationClassState CS
 INNER JOIN Info ON Info.[Expression-ObjectID] = CS.[Expression-ObjectID]";
 
         /// <summary>
-        /// Only rows with a real installation and a real software object get a journal entry.
-        /// Ignored and unmatched rows normally carry no SoftwareObjID.
+        /// Only rows with a real installation and a real software object get a journal entry, and
+        /// only those linked as Assigned (0); ignored rows carry a SoftwareObjID too.
         /// </summary>
         private readonly string GetClassificationData =
             $@"SELECT AppID, SoftwareObjID FROM {StorageTableName}
 WHERE AppID IS NOT NULL AND AppID > CAST(CAST(0 AS BINARY) AS UNIQUEIDENTIFIER) 
-AND SoftwareObjID IS NOT NULL AND SoftwareObjID > CAST(CAST(0 AS BINARY) AS UNIQUEIDENTIFIER)";
+AND SoftwareObjID IS NOT NULL AND SoftwareObjID > CAST(CAST(0 AS BINARY) AS UNIQUEIDENTIFIER)
+AND ClassificationResult = 0";
 
         private readonly string GetCountSqlCommand = $"SELECT count(*) AS Count FROM {StorageTableName}";
 
@@ -222,11 +223,11 @@ AND SoftwareObjID IS NOT NULL AND SoftwareObjID > CAST(CAST(0 AS BINARY) AS UNIQ
         private bool IsMultitenancy => MultiTenancyManager.Instance.IsCompanyCodeUsed;
 
         /// <summary>
-        /// Runs without taking the mutex and with no owner filter.
+        /// Runs under the same mutex as the owner overload and with no owner filter.
         /// </summary>
         protected override void ExecuteProcess()
         {
-            ProcessUnClassifiedFingerprints(Guid.Empty);
+            ExecuteProcess(Guid.Empty);
         }
 
         public void ExecuteProcess(Guid ownership)
