@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using Valnonex.Common;
 using Valnonex.WorkProcess.Core.StateManager;
@@ -48,13 +49,25 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
         {
             // Keeps reading batches until a query returns no demands with a NULL state. Only a
             // demand that gets a state leaves the query's result set. A demand that fails, or that
-            // UpdateDemand skips, stays in the set, so if a whole batch cannot be processed the
-            // loop never ends.
+            // UpdateDemand skips, stays in the set, so the loop ends once a batch holds only
+            // demands that were already read.
+            var seenDemands = new HashSet<Guid>();
             while (true)
             {
                 var demands = GetNewDemands();
                 var count = demands.Rows.Count;
                 if (count <= 0)
+                {
+                    break;
+                }
+
+                var hasNewDemand = false;
+                foreach (DataRow row in demands.Rows)
+                {
+                    if (seenDemands.Add(ConvertHelper.ParseGuid(row["ObjID"])))
+                        hasNewDemand = true;
+                }
+                if (!hasNewDemand)
                 {
                     break;
                 }
