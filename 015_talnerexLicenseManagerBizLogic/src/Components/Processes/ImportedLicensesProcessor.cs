@@ -135,7 +135,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
             }
             catch (Exception)
             {
-                // The session is unregistered here only on failure, so an aborted run leaves no
+                // The session is unregistered here on failure, so an aborted run leaves no
                 // registration behind. On success it stays open for the activation below.
                 WorkProcessSessionManager.UnregisterProcess(processId);
                 throw;
@@ -145,6 +145,10 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
                 // Runs outside the try, so an exception thrown here does not unregister the
                 // session.
                 BizlogicProcessManager.ActivateDemandWithinProcess(processId);
+            }
+            else
+            {
+                WorkProcessSessionManager.UnregisterProcess(processId);
             }
         }
 
