@@ -78,7 +78,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
         } finally
         {
           // Cleared so progress reads only show a running update; calling GetProgress while no run
-          // is active meets a null field.
+          // is active reports an empty progress.
           _progress = null;
           mutex.ReleaseMutex();
         }
@@ -112,7 +112,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
     [ExcludeFromCodeCoverage]
     public ProcessProgress GetProgress()
     {
-      return _progress.Localize();
+      return (_progress ?? new MultilingualProcessProgress()).Localize();
     }
 
     private void ProcessUpdates()
