@@ -33,7 +33,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Progress
         {
             // Uses the exception text as the resource key, so Localize returns that text unless it
             // happens to match a resource.
-            _messageResId = new ResourceString(ex.Message);
+            _messageResId = new ResourceString(ex.Message.Replace("{", "{{").Replace("}", "}}"));
             // Keeps the full exception, inner exceptions and stack trace included, as details.
             _details = ex.ToString();
         }
