@@ -55,7 +55,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Progress
             get => _progress;
             set
             {
-                if (_progress < 0 || _progress > 100)
+                if (value < 0 || value > 100)
                 {
                     throw new ArgumentOutOfRangeException("Value", "Progress value must be between 0% and 100%");
                 }
