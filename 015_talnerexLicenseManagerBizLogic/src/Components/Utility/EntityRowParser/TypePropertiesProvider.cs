@@ -7,7 +7,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser
     internal class TypePropertiesProvider
     {
         /// <summary>
-        /// A plain Dictionary with no locking, so concurrent first calls can clash on Add.
+        /// A plain Dictionary guarded by a lock, so concurrent first calls do not clash on Add.
         /// </summary>
         private static readonly Dictionary<string, Dictionary<string, PropertyInfo>> TypeProperties =
             new Dictionary<string, Dictionary<string, PropertyInfo>>();
@@ -17,17 +17,20 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser
             var key = typeof(T).FullName;
             Dictionary<string, PropertyInfo> dictionary;
 
-            if (TypeProperties.TryGetValue(key, out dictionary))
+            lock (TypeProperties)
             {
-                return dictionary;
+                if (TypeProperties.TryGetValue(key, out dictionary))
+                {
+                    return dictionary;
+                }
+
+                var propertyDictionary =
+                    typeof(T).GetProperties().ToDictionary(x => x.Name.ToLower(), y => y);
+
+                TypeProperties.Add(key, propertyDictionary);
+
+                return propertyDictionary;
             }
-
-            var propertyDictionary =
-                typeof(T).GetProperties().ToDictionary(x => x.Name.ToLower(), y => y);
-
-            TypeProperties.Add(key, propertyDictionary);
-
-            return propertyDictionary;
         }
     }
 }
