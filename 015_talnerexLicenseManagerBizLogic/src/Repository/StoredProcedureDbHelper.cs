@@ -68,9 +68,9 @@ namespace talnerex.LicenseManager.BizLogic.Repository
                 {
                     LogHelper.WriteStackTrace2Log(
                         $"Adding Microsoft Core Value recalculation to command (last run: {timeSinceLastRun.TotalSeconds:F1}s ago)");
-                    // The command is built and Add is called with the recalculation command as its
-                    // argument, but the result of that call is not kept.
-                    new talnerex.SPS.DataLayer.Command.DirectDbCommand("exec [dbo].[usp_LCM_RecalculateServerMicrosoftCoreValue_All]").Add(command);
+                    // The core value command is appended to the recalculation command, so both run
+                    // together.
+                    command.Add(new talnerex.SPS.DataLayer.Command.DirectDbCommand("exec [dbo].[usp_LCM_RecalculateServerMicrosoftCoreValue_All]"));
                     // The timestamp is recorded when the command is built, not when it runs, so
                     // the window starts even if the command is never executed.
                     _lastMicrosoftCoreValueRecalculationTime = now;
