@@ -295,7 +295,7 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
                     this.AddColumnIfNotContain(result, orderColumn);
                 }
 
-                if (!hasSchemaClassName || !(column is DataQueryReferenceColumn referenceColumn) || referenceColumn.ReferenceTo == null || !queryInfoCache.RelationColumnsDisplayExpressions.TryGetValue(referenceColumn.Id, out string relationDisplayExpression))
+                if (!hasSchemaClassName || !(column is DataQueryReferenceColumn referenceColumn) || referenceColumn.ReferenceTo == null || queryInfoCache.RelationColumnsDisplayExpressions == null || !queryInfoCache.RelationColumnsDisplayExpressions.TryGetValue(referenceColumn.Id, out string relationDisplayExpression))
                 {
                     // skip not relation columns
                     continue;
@@ -505,7 +505,11 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
                                 condition.Operator == QueryFilterOperator.In ||
                                 condition.Operator == QueryFilterOperator.NotIn ||
                                 condition.Operator == QueryFilterOperator.Between ||
-                                condition.Operator == QueryFilterOperator.NotBetween)
+                                condition.Operator == QueryFilterOperator.NotBetween ||
+                                condition.Operator == QueryFilterOperator.GreaterThen ||
+                                condition.Operator == QueryFilterOperator.GreaterThenEqual ||
+                                condition.Operator == QueryFilterOperator.LessThen ||
+                                condition.Operator == QueryFilterOperator.LessThenEqual)
                             {
                                 string byFormat = "day";
                                 bool useTime = true;
@@ -546,6 +550,10 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
                                     //Using UTC times
                                     s = GetParameterValue(dateTime, "yyyy-MM-dd HH:mm:ss");
                                 }
+                                else if (s != "null")
+                                {
+                                    s = "'" + s.Replace("'", "''") + "'";
+                                }
                             }
                             break;
                         case ColumnType.Boolean:
@@ -555,7 +563,7 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
                             var lower = s.Trim().ToLowerInvariant(); ;// @me?
                             switch (lower) {
                                 case "@me": s = !userId.HasValue ? "CurrentUserId()" : string.Format("'{0}'", userId.Value); break;
-                                case "null": s =null; break;
+                                case "null": s = condition.Operator == QueryFilterOperator.Equals || condition.Operator == QueryFilterOperator.NotEqual ? "null" : null; break;
                                 default:
                                     s = "'" + s.Replace("'", "''") + "'";break;
                             }
@@ -708,9 +716,9 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
                             rangeCondition += " AND ";
                         }
                         rangeCondition += "(" + property + " <= " + values[1] + ")";
-                        return "(" + rangeCondition + ")";
+                        return operation == QueryFilterOperator.NotBetween ? "(NOT (" + rangeCondition + "))" : "(" + rangeCondition + ")";
                     }
-                    return "(" + rangeCondition + ")";
+                    return operation == QueryFilterOperator.NotBetween ? "(NOT (" + rangeCondition + "))" : "(" + rangeCondition + ")";
                 default:
                     throw new InvalidOperationException("QueryFilterOperator");
             }
