@@ -177,7 +177,7 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
         public static string GetRequestMainObjectName(this OperationDescriptor operation, string arrayFieldName)
         {
             // The request side has no PathToData. A type named "RequestContract" is used as is;
-            // any other type is looked up in the response UsedTypes and its descriptor "Type"
+            // any other type is looked up in the request UsedTypes and its descriptor "Type"
             // taken.
             var type = operation.GetRequestContractDescriptor()?["Type"];
             var pathToData = type?.ToString() ?? arrayFieldName;
@@ -185,7 +185,7 @@ namespace talnerex.LicenseManager.BizLogic.Services.DataQuery
             if (!string.IsNullOrEmpty(pathToData) && type?.ToString() != "RequestContract")
             {
                 // the request can hold a nested object - descend the tree
-                type = operation.GetUsedTypes()?[type?.ToString() ?? ""]?["Descriptor"]?["Type"];
+                type = operation.ContainsRequestType(type?.ToString()) ? operation.GetRequestUsedTypes()[type.ToString()]?["Descriptor"]?["Type"] : null;
             }
 
             var array = type as JArray;
