@@ -300,15 +300,14 @@ namespace talnerex.Portal.BizLayer.Approval
                     {
                         var createdTaskId = tasksObjectIds[index];
 
-                        foreach (var approvalTaskId in allApprovalTasks)
+                        foreach (var approvalTaskId in allApprovalTaskBookings.Keys)
                         {
                             if (createdPersonalTasks.ContainsKey(createdTaskId))
                             {
                                 var createdTask = createdPersonalTasks[createdTaskId];
 
-                                // allApprovalTasks can hold IDs passed in by the caller, or the
-                                // no-decider task, neither of which is in allApprovalTaskBookings.
-                                // Such an ID would throw KeyNotFoundException at this indexer.
+                                // Only the auto-closed tasks created in this call are visited, and
+                                // each of them has an entry in allApprovalTaskBookings.
                                 if (createdTask.Item1.Any(b => allApprovalTaskBookings[approvalTaskId].Contains(b)))
                                 {
                                     var approvalDbObject = ObjectRequest.GetSPSObject(PortalConsts.ApprovalTypeID, approvalTaskId);
@@ -662,7 +661,7 @@ namespace talnerex.Portal.BizLayer.Approval
             Guid approver = default(Guid))
         {
             return CreateApprovalTask(recipientRoleId, recipientId, info.CreatorID, state, deciderComment,
-                    orderFragmentId, bookings, info.WorkflowID, info.ApprovalStep, false,
+                    orderFragmentId, bookings, info.WorkflowID, info.ApprovalStep, true,
                     info.WorkflowQueueKey, info.BookmarkId, info.CreateForOrder, info, approver);
         }
 
