@@ -152,7 +152,7 @@ namespace talnerex.Portal.BizLayer.Components
                     // The last argument is true only when bookings are given, so an empty booking
                     // list refuses rather than approves.
                     ApproveTasksBookingsGroupedByWorkflow(appTaskForWorkflow.Value.ToArray(), userId, orderDecisionRequest.Comments, 
-                        orderDecisionRequest.DecideBookings, orderDecisionRequest.DecideRelatedBookings, orderDecisionRequest.DecideBookings.Length != 0);
+                        orderDecisionRequest.DecideBookings, orderDecisionRequest.DecideRelatedBookings, orderDecisionRequest.DecideBookings != null && orderDecisionRequest.DecideBookings.Length != 0);
                 }
             }
             else
@@ -232,19 +232,19 @@ namespace talnerex.Portal.BizLayer.Components
         public void ApproveTaskBookings(Guid approvalID, Guid userID, string comments, Guid[] approvedBookings)
         {
 
-            ApproveTasksBookingsGroupedByWorkflow(new Guid[] { approvalID }, userID, comments, approvedBookings, true, approvedBookings.Length != 0);
+            ApproveTasksBookingsGroupedByWorkflow(new Guid[] { approvalID }, userID, comments, approvedBookings, true, approvedBookings != null && approvedBookings.Length != 0);
         }
 
         public void ApproveTaskBookings(Guid approvalId, Guid userId, string comments, Guid[] approvedBookings, bool approveChildBookings)
         {
 
-            ApproveTasksBookingsGroupedByWorkflow(new Guid[] { approvalId }, userId, comments, approvedBookings, approveChildBookings, approvedBookings.Length != 0);
+            ApproveTasksBookingsGroupedByWorkflow(new Guid[] { approvalId }, userId, comments, approvedBookings, approveChildBookings, approvedBookings != null && approvedBookings.Length != 0);
         }
 
         public void ApproveTaskBookings(Guid approvalID, Guid userID, string comments, Guid[] approvedBookings, string attachmentFolder)
         {
             var approvalTaskIDs = new Guid[] { approvalID };
-            ApproveTasksBookingsGroupedByWorkflow(approvalTaskIDs, userID, comments, approvedBookings, true, approvedBookings.Length != 0);
+            ApproveTasksBookingsGroupedByWorkflow(approvalTaskIDs, userID, comments, approvedBookings, true, approvedBookings != null && approvedBookings.Length != 0);
             CopyApprovalAttachments(attachmentFolder, approvalTaskIDs);
         }
 
