@@ -564,7 +564,11 @@ namespace talnerex.Portal.BizLayer.Components
                 sbRow["InstallationBooking"] = info.InstallationBooking.FragmentID;
             }
 
-            if(isOrdered && info.AdjustmentBooking != null)
+            var adjustmentEntry = isOrdered && info.AdjustmentBooking != null
+                ? bookingEntry.Children.FirstOrDefault(be => be.Type == BookingEntryType.AdjustedBooking)
+                : null;
+
+            if(adjustmentEntry != null)
             {
 
                 var parentAdjustmentBookingId =
@@ -572,12 +576,12 @@ namespace talnerex.Portal.BizLayer.Components
 
                 // The adjustment booking is created first so its ID can be written into this row;
                 // its parent is the adjustment booking of this booking's parent, or none.
-                SPSObject adjustmentBooking = CreateServiceBookingObject(bookingEntry.Children.FirstOrDefault(be => be.Type == BookingEntryType.AdjustedBooking),
+                SPSObject adjustmentBooking = CreateServiceBookingObject(adjustmentEntry,
                     parentAdjustmentBookingId, serviceBookings);
 
-                // This dereferences the returned object, so an ordered booking with
-                // AdjustmentBooking set must have an AdjustedBooking child entry, which is only
-                // added when the adjustment service was found in servicesInfo.
+                // This dereferences the returned object; an AdjustedBooking child entry is only
+                // added when the adjustment service was found in servicesInfo, and without one
+                // no adjustment booking is created.
                 Guid adjustmentID = (Guid)adjustmentBooking["SVCServiceBookingClassBase"]["ID"];
                 sbRow["AdjustmentBooking"] = adjustmentID;
                 info.AdjustmentBooking.FragmentID = adjustmentID;
