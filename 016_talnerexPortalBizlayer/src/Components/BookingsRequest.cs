@@ -867,7 +867,8 @@ namespace talnerex.Portal.BizLayer.Components
                     childrenBookingsLoader.Load();
 
                     var children = childrenBookingsLoader.DataSet.Tables[0];
-                    FillInstanceNames(children);
+                    if (!bookingsRequest.MinimalResultSet)
+                        FillInstanceNames(children);
                     FillBookingsFromDataRows(children.Rows, userId, bookingsRequest.UseCatalogFromBookingOrRecipient, allBookingInfos, bookingsRequest);
                 }
             }
@@ -1020,7 +1021,7 @@ namespace talnerex.Portal.BizLayer.Components
                 bookingInfo.RemindAllowed = currentUser == bookingInfo.Recipient && bookingInfo.OrderState == OrderState.InProgress && cfgServiceCatalog.ShowRemindButton;
                 // A mandatory child can only be decided when its parent cannot be. This reads
                 // Parent, so it must run after the hierarchy has been linked.
-                bookingInfo.DecideAllowed = bookingWithActiveApprovals != null && bookingWithActiveApprovals.Contains(bookingInfo.ObjectID) &&
+                bookingInfo.DecideAllowed = bookingWithActiveApprovals != null && bookingWithActiveApprovals.Contains(bookingInfo.FragmentID) &&
                                             bookingInfo.ApprovalStatus == BookingApprovalStatus.InApproval &&
                                             (bookingInfo.Service?.IsMandatory != true ||
                                              (bookingInfo.Service.IsMandatory && !bookingInfo.Parent.DecideAllowed));
