@@ -183,7 +183,9 @@ namespace talnerex.Portal.BizLayer.Components
             // owner.
             calcInfo.ChargeType = InstallationCharge.InstallationChargeOnce;
           
-            ApplyCurrencyRates(serviceInfo, calcInfo, currencyCode);
+            var rateInfo = new CalculationInfo { AdditionalServiceAmount = calcInfo.PaymentAmount };
+            ApplyCurrencyRates(serviceInfo, rateInfo, currencyCode);
+            calcInfo.PaymentAmount = rateInfo.AdditionalServiceAmount;
 
             return calcInfo;
         }
@@ -290,11 +292,9 @@ namespace talnerex.Portal.BizLayer.Components
                     // rather than on this service's own line, so the child's own price still
                     // stands unchanged.
                     case ServicePriceType.ServicePriceFixedSetWithoutText:
-                        // Assumes a parent calculation info is passed whenever ParentService is
-                        // set and not a simple service; the root overload passes null, so a
-                        // root-level service with such a parent and this price type would throw
-                        // here.
-                        parentServiceCalcInfo.Surcharge +=
+                        // The root overload passes no parent calculation info; a root-level
+                        // service then carries the surcharge on its own line.
+                        (parentServiceCalcInfo ?? calcInfo).Surcharge +=
                             serviceInfo.ChargeInSet;
                         break;
                     case ServicePriceType.ServicePriceIncludedInSet:
@@ -320,6 +320,8 @@ namespace talnerex.Portal.BizLayer.Components
         {
             decimal currencyCodeValue = 1;
             string defaultCC = GlobalConfigurationProvider.Instance.GlobalConfiguration.DefaultCurrency.CurrencyCode;
+            if (string.IsNullOrEmpty(currencyCode))
+                currencyCode = defaultCC;
             // Prices are taken to be in the catalog's currency only when PriceAdjusted is set;
             // otherwise they are taken to be in the global default currency.
             string catalogCC = serviceInfo.PriceAdjusted && serviceInfo.Catalog != null ? serviceInfo.Catalog.CurrencyCode : defaultCC;
