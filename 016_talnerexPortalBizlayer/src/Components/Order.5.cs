@@ -57,7 +57,7 @@ namespace talnerex.Portal.BizLayer.Components
 
             string where = string.Concat("Order.Bookings.[Expression-ObjectID] = '", bookingId, "'");
             DataTable dt = FragmentRequestBase.SimpleLoad(PortalConsts.ServiceBookingClassBaseID,
-                "ID, Order.[Expression-ObjectID] As OrderObjID, ApprovalStatus, Consumer, Order.Requestor As Requestor", where);
+                "ID, [Expression-ObjectID] As BookingObjID, Order.[Expression-ObjectID] As OrderObjID, ApprovalStatus, Consumer, Order.Requestor As Requestor", where);
 
             Guid orderID = (Guid)dt.Rows[0]["OrderObjID"];
             if (dt.Rows.Count == bookingIDs.Count)
@@ -66,7 +66,7 @@ namespace talnerex.Portal.BizLayer.Components
                 return true;
             }
             // Check booking allowance for being withdrawn
-            DataRow bookingRow = dt.Rows[0];
+            DataRow bookingRow = dt.Rows.Cast<DataRow>().First(r => ConvertHelper.ParseGuid(r["BookingObjID"], Guid.Empty) == bookingId);
             BookingApprovalStatus approvalStatus = (BookingApprovalStatus)bookingRow["ApprovalStatus"];
             if (approvalStatus != BookingApprovalStatus.Pending) throw new InvalidOperationException("Service Booking/-s cannot be withdrawn as it was already approved");
 
