@@ -162,7 +162,7 @@ namespace talnerex.Portal.BizLayer.Components
                     // rating is disabled keep their comments but never change Average or Count.
                     using (DbDataReader sqlDataReader = talnerex.SPS.DataLayer.Command.DirectDbCommand.ExecuteReader(command =>
                         command.CommandText =
-                            $@"SELECT AVG(R.Rate) as Average, COUNT(R.ID) as RateCount
+                            $@"SELECT AVG(CAST(R.Rate AS float)) as Average, COUNT(R.ID) as RateCount
 FROM SPSRatingClassBase R inner join SVCServiceBookingClassBase B ON R.[Expression-ObjectID] = B.[Expression-ObjectID] 
 WHERE R.Rate > 0 AND B.Service = '{serviceId}'"))
                     {
@@ -171,10 +171,9 @@ WHERE R.Rate > 0 AND B.Service = '{serviceId}'"))
                         // An aggregate query without GROUP BY always returns exactly one row, so
                         // the Read result is not checked. With no ratings, Count is 0.
                         sqlDataReader.Read();
-                        // Average is read with GetInt32, so it must arrive as an integer and only
-                        // whole numbers reach the float. With no counted ratings AVG yields NULL,
-                        // which is stored as 0.
-                        result.Average = (float)(sqlDataReader.IsDBNull(averageOrdinal) ? 0 : sqlDataReader.GetInt32(averageOrdinal));
+                        // Average is computed and read as a floating-point value, so fractions are
+                        // kept. With no counted ratings AVG yields NULL, which is stored as 0.
+                        result.Average = (float)(sqlDataReader.IsDBNull(averageOrdinal) ? 0 : sqlDataReader.GetDouble(averageOrdinal));
                         result.Count = sqlDataReader.GetInt32(countOrdinal);
                     }
                     transaction.Complete();
