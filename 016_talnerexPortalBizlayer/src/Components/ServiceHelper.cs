@@ -1187,7 +1187,7 @@ namespace talnerex.Portal.BizLayer.Components
                 IfColumnExists(row, prefix, "AdditionalUnInstallationCharge", val => info.AdditionalUninstallationCharge = ConvertHelper.ParseDecimal(val, 0));
                 IfColumnExists(row, prefix, "AdditionalRepairCharge", val => info.AdditionalRepairCharge = ConvertHelper.ParseDecimal(val,0));
             }
-            IfColumnExists(row, prefix, "PaymentAmount", val => info.AdditionalServiceAmount = ConvertHelper.ParseDecimal(val, 0));
+            IfColumnExists(row, prefix, "AdditionalServiceAmount", val => info.AdditionalServiceAmount = ConvertHelper.ParseDecimal(val, 0));
             IfColumnExists(row, prefix, "AdditionalInstallationService", val => info.AdditionalInstallationService = ConvertHelper.ParseGuid(val, Guid.Empty));
             IfColumnExists(row, prefix, "AdditionalUninstallationService", val => info.AdditionalUninstallationService = ConvertHelper.ParseGuid(val, Guid.Empty));
             IfColumnExists(row, prefix, "AdditionalRepairService", val => info.AdditionalRepairService = ConvertHelper.ParseGuid(val, Guid.Empty));
@@ -1807,15 +1807,22 @@ namespace talnerex.Portal.BizLayer.Components
                         string.Join(",", (bookingDisplayData.TargetDisplayNameByID != null ? bookingDisplayData.TargetDisplayNameByID.Values.ToArray() : new string[] { })));
                     if (!servicesTargets.ContainsKey(uniqueRequiringID))
                     {
+                        ExcludingServiceInfo entry = requirement;
                         if (requirement.ConsiderTarget)
                         {
-                            // The same ExcludingServiceInfo instance is shared by every key for
-                            // this requiring service. Each assignment here overwrites the
-                            // TargetDisplayNameByID already seen through keys added earlier.
-                            requirement.TargetDisplayNameByID = bookingDisplayData.TargetDisplayNameByID;
+                            // Each key gets its own copy of the requirement, carrying the
+                            // targets of its own booking.
+                            entry = new ExcludingServiceInfo
+                            {
+                                ID = requirement.ID,
+                                Name = requirement.Name,
+                                ConsiderTarget = requirement.ConsiderTarget,
+                                ExcludedServices = requirement.ExcludedServices,
+                                TargetDisplayNameByID = bookingDisplayData.TargetDisplayNameByID
+                            };
                         }
 
-                        servicesTargets.Add(uniqueRequiringID, requirement);
+                        servicesTargets.Add(uniqueRequiringID, entry);
                     }
                 }
             }
