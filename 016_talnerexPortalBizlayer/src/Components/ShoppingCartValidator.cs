@@ -93,12 +93,12 @@ namespace talnerex.Portal.BizLayer.Components
                                     var requiredServicesId = new List<Guid>();
                                     foreach (ServiceInfo requiredService in requiredServicesWithSameTargetType)
                                     {
-                                        // A cart item covers a required service only if all its
-                                        // targets are among the main item's targets; for example
-                                        // targets {A} cover main targets {A, B}, but {A, C} do
-                                        // not. The Contains test keeps the list free of
+                                        // A cart item covers a required service only if all the
+                                        // main item's targets are among its targets; for example
+                                        // targets {A, B, C} cover main targets {A, B}, but {A}
+                                        // does not. The Contains test keeps the list free of
                                         // duplicates.
-                                        if (!items.Any(item => item.Service.ID == requiredService.ID && !(item.TargetData.Select(t => t.TechnicalTargetID).Except(mainServiceCartItem.TargetData.Select(t => t.TechnicalTargetID)).Any()) && !requiredServicesId.Contains(requiredService.ID)))
+                                        if (!items.Any(item => item.Service.ID == requiredService.ID && !(mainServiceCartItem.TargetData.Select(t => t.TechnicalTargetID).Except(item.TargetData.Select(t => t.TechnicalTargetID)).Any()) && !requiredServicesId.Contains(requiredService.ID)))
                                         {
                                             requiredServicesId.Add(requiredService.ID);
                                         }
