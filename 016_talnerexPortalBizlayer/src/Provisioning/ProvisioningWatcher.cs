@@ -324,7 +324,10 @@ namespace talnerex.Portal.BizLayer.Provisioning
 
 				var relParentBookingId = ConvertHelper.ParseGuid(row["TargetBookingId"], Guid.Empty);
 				var relBookingId = ConvertHelper.ParseGuid(row[_id], Guid.Empty);
-				dependencies.AddEdge(relParentBookingId, relBookingId);
+				if (relParentBookingId != Guid.Empty)
+				{
+					dependencies.AddEdge(relParentBookingId, relBookingId);
+				}
 
 				if (targetBookingId.HasValue)
 				{
