@@ -395,10 +395,9 @@ namespace talnerex.Portal.BizLayer.Services
             DecideTasks(assignedApprovalIDs, userFragmentId, comments, approvedBookings, approveChildBookings, isApproved,
                             (tIds, uId, com, bookingIds, approveChild, r) =>
                                 {
-                                    // approvedBookings is read without a null check, so callers
-                                    // must pass an empty array, not null, for a whole-order
+                                    // Null or empty approvedBookings means a whole-order
                                     // decision.
-                                    if(approvedBookings.Length > 0)
+                                    if(approvedBookings != null && approvedBookings.Length > 0)
                                         Components.Approval.ApproveTasksBookingsGroupedByWorkflow(tIds, uId, com, bookingIds, approveChild);
                                     else
                                         Components.Approval.ApproveTasksGroupedByWorkflow(tIds, uId, com, approveChild, isApproved);
