@@ -3,6 +3,7 @@ namespace talnerex.Portal.UI.Components
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Net;
     using talnerex.Portal.UI.Utility;
     using talnerex.SPS.BizLayer;
     using talnerex.SPS.DataLayer;
@@ -75,7 +76,7 @@ namespace talnerex.Portal.UI.Components
 
                     Guid taskRecipient = ConvertHelper.ParseGuid(approvalTaskData["Recipient"], Guid.Empty);
                     Guid taskRecipientRole = ConvertHelper.ParseGuid(approvalTaskData["RecipientRole"], Guid.Empty);
-                    string roleName = approvalTaskData["RoleName"] as string;
+                    string roleName = WebUtility.HtmlEncode(approvalTaskData["RoleName"] as string);
                     Guid proxyUser = ConvertHelper.ParseGuid(approvalTaskData["ProxyUser"], Guid.Empty);
 
                     // loading all users' display strings that may take place in the chain string (dtApprovalTasksData does not hold such information)
@@ -261,7 +262,7 @@ namespace talnerex.Portal.UI.Components
 
                 if (!userNames.ContainsKey(userID))
                 {
-                    userNames.Add(userID, userDisplayName);
+                    userNames.Add(userID, WebUtility.HtmlEncode(userDisplayName));
                 }
             }
 
