@@ -429,11 +429,10 @@ namespace talnerex.Portal.UI.Components
 
                     if (category.Children != null)
                     {
-                        // The counter is passed by ref and never decremented, so it counts every
-                        // recursing sibling, not the depth. Later siblings therefore get fewer
-                        // levels.
-                        currentNestingLevel++;
-                        GetChildCategories(category.Children, ref item, ref currentNestingLevel, maxNestingLevel);
+                        // Each child branch gets its own counter one level deeper, so siblings
+                        // receive the same number of levels.
+                        int childNestingLevel = currentNestingLevel + 1;
+                        GetChildCategories(category.Children, ref item, ref childNestingLevel, maxNestingLevel);
                     }
                 }
             }
@@ -492,8 +491,8 @@ namespace talnerex.Portal.UI.Components
                                            CatalogExpressions.GetPortfolioAudienceWhereClause(userId, false))
                            );
 
-            // Returns true when at least one booking of the order matches the audience clause.
-            return restrictedOrdersT.Rows.Count > 0;
+            // Returns true when no booking of the order matches the audience clause.
+            return restrictedOrdersT.Rows.Count == 0;
         }
     }
 }
