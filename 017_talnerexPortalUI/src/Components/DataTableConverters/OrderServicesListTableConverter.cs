@@ -89,7 +89,7 @@ namespace talnerex.Portal.UI.Components.DataTableConverters
             , new PropertyMapping(){ ColumnName = "AdditionalUnInstallationServicePaymentCycle", ColumnType = typeof(int), PropertyName = "" }
             , new PropertyMapping(){ ColumnName = "AdditionalUnInstallationServicePaymentCycleString", ColumnType = typeof(string), PropertyName = "" }
             , new PropertyMapping(){ ColumnName = "RepairChargeType", ColumnType = typeof(int), PropertyName = "ChargeType" }
-            , new PropertyMapping(){ ColumnName = "RepairChargeDisplay", ColumnType = typeof(decimal), PropertyName = "ChargeTypeDisplayString" }
+            , new PropertyMapping(){ ColumnName = "RepairChargeDisplay", ColumnType = typeof(string), PropertyName = "ChargeTypeDisplayString" }
             , new PropertyMapping(){ ColumnName = "AdditionalRepairCharge", ColumnType = typeof(decimal), PropertyName = "AdditionalInstallationCharge" }
             , new PropertyMapping(){ ColumnName = "RepairServiceAmount", ColumnType = typeof(decimal), PropertyName = "" }
             , new PropertyMapping(){ ColumnName = "RepairServiceID", ColumnType = typeof(Guid), PropertyName = "" }
