@@ -67,7 +67,7 @@ namespace talnerex.Portal.UI.Components.DataTableConverters
                     new PropertyMapping() { ColumnName = "AdditionalUnInstallationServicePaymentCycle", ColumnType = typeof(int), PropertyName = "Service.UnInstallationService.PaymentCycle" },
                     new PropertyMapping() { ColumnName = "AdditionalUnInstallationServicePaymentCycleString", ColumnType = typeof(string), PropertyName = "Service.UnInstallationService.PaymentCycleDisplayString" },
                     new PropertyMapping() { ColumnName = "RepairChargeType", ColumnType = typeof(int), PropertyName = "Service.RepairChargeType" },
-                    new PropertyMapping() { ColumnName = "RepairChargeDisplay", ColumnType = typeof(decimal), PropertyName = "ChargeTypeDisplayString" },
+                    new PropertyMapping() { ColumnName = "RepairChargeDisplay", ColumnType = typeof(string), PropertyName = "ChargeTypeDisplayString" },
                     new PropertyMapping() { ColumnName = "AdditionalRepairCharge", ColumnType = typeof(decimal), PropertyName = "Service.AdditionalRepairCharge" },
                     new PropertyMapping() { ColumnName = "RepairServiceAmount", ColumnType = typeof(decimal), PropertyName = "Service.RepairService.Price" },
                     new PropertyMapping() { ColumnName = "RepairServiceID", ColumnType = typeof(Guid), PropertyName = "Service.RepairService.ID" },
