@@ -104,6 +104,8 @@ namespace talnerex.Portal.UI.Components.DataTableConverters
             foreach (ServiceData serviceData in servicesData)
             {
                 var data = new object[propertiesMapping.Count()];
+                currencyId = Guid.Empty;
+                additionalCurrencyId = Guid.Empty;
 
                 int index = 0;
                 foreach (PropertyMapping mapping in propertiesMapping)
