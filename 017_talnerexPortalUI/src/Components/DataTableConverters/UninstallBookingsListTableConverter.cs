@@ -56,9 +56,8 @@ namespace talnerex.Portal.UI.Components.DataTableConverters
             mappings[24] = new PropertyMapping { ColumnName = "InstallationCharge", ColumnType = typeof(int), PropertyName = "ChargeType" };
             mappings[25] = new PropertyMapping { ColumnName = "ServiceInstallationCharge", ColumnType = typeof(decimal), PropertyName = "AdditionalInstallationCharge" };
             mappings[26] = new PropertyMapping { ColumnName = "UninstallationChargeType", ColumnType = typeof(int), PropertyName = "Service.UninstallationChargeType" };
-            // The column is typed decimal but fed a display string, so adding the row throws
-            // unless that string parses as a decimal.
-            mappings[27] = new PropertyMapping { ColumnName = "UnInstallationChargeDisplay", ColumnType = typeof(decimal), PropertyName = "ChargeTypeDisplayString" };
+            // The column is typed string, as it holds the charge type display string.
+            mappings[27] = new PropertyMapping { ColumnName = "UnInstallationChargeDisplay", ColumnType = typeof(string), PropertyName = "ChargeTypeDisplayString" };
             mappings[28] = new PropertyMapping { ColumnName = "AdditionalUninstallationCharge", ColumnType = typeof(decimal), PropertyName = "Service.AdditionalUninstallationCharge" };
             // Reads the booking's own OrderAmount, not the uninstall service's amount, so this
             // column always equals OrderAmount.
