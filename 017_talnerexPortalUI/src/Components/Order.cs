@@ -180,9 +180,9 @@ namespace talnerex.Portal.UI.Components
 					{
 						//passing real approval ID
 						id = ConvertHelper.ParseGuid(ClassReader.GetValue(
-														PortalConsts.OrderClassBaseID,
+														"SVCApprovalTaskClassBase",
 														approvalID,
-														"[Expression-ObjectID]"), Guid.Empty);
+														"Order.[Expression-ObjectID]"), Guid.Empty);
 					}
 
 					#endregion approval case
@@ -395,7 +395,7 @@ namespace talnerex.Portal.UI.Components
 					EXISTS(SUBQUERY([SchemaRelation-SVCApprovalTaskClassBase2SVCServiceBookingClassBase] as T, T.ID, 
 						T.ApprovalTasks = base.ID AND T.Bookings.T(SPSCommonClassbase).State = {0} AND 
 						T.Bookings[RecipientRole.T(SPSSecurityClassRole)[Members.ID IS NULL OR Members.ID <> '{1}'] OR Recipient <> '{1}']))
-				THEN 1 ELSE 0 END  as ExistsOtherDeciders", ApprovalTaskOpenState, exceptUserID, columnName);
+				THEN 1 ELSE 0 END  as {2}", ApprovalTaskOpenState, exceptUserID, columnName);
 		}
 		#endregion ExistOtherDecidersForBookingSubQuery
 
