@@ -98,7 +98,9 @@ namespace talnerex.Portal.UI.Components
                 if (!image.StartsWith("/SPS/", StringComparison.CurrentCultureIgnoreCase) &&
                     !image.StartsWith("Images", StringComparison.CurrentCultureIgnoreCase))
                     image = "Images/" + image;
-                quickStart.ImageUrl = page.ResolveUrl("~/" + image);
+                quickStart.ImageUrl = image.StartsWith("/SPS/", StringComparison.CurrentCultureIgnoreCase)
+                    ? image
+                    : page.ResolveUrl("~/" + image);
             }
 
             quickStart.HeaderText = tabulatorInfo.Title;
