@@ -334,6 +334,14 @@ namespace talnerex.Portal.UI.Components
                         var mainRow = CreateCartItemFragment(shoppingCartObj, combinedServiceInfo, referencedCustomForms);
                         shoppingCartObj.AddFragment(ItemClassName, mainRow);
 
+                        if (additionalItems.ContainsKey(combinedServiceInfo.ServiceId))
+                        {
+                            // adding related installation service
+                            DataRow mainAdditionalRow = CreateCartItemFragment(shoppingCartObj, additionalItems[combinedServiceInfo.ServiceId], referencedCustomForms);
+                            mainAdditionalRow["ParentItem"] = mainRow["ID"];
+                            shoppingCartObj.AddFragment(ItemClassName, mainAdditionalRow);
+                        }
+
                         innerItemsList.Remove(combinedServiceInfo);
                         // Sorting by position puts each parent before its children, as long as
                         // positions follow the tree order. Otherwise the dictionary lookup below
