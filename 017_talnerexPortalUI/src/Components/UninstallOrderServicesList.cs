@@ -94,7 +94,7 @@ namespace talnerex.Portal.UI.Components
 "Service.CreateMultipleBookings as CreateMultipleBookings," +
 "Subquery(SVCServiceBookingClassBase as bok, bok.ServiceID, base.ID = bok.ParentBooking And bok.AdditionalInstallationService = 1) as UnInstallationServiceArticleID," +
 "Subquery(SVCServiceBookingClassBase as bok, bok.PaymentAmount, base.ID = bok.ParentBooking And bok.AdditionalInstallationService = 1) as UnInstallationServiceAmount," +
-"Service.AdditionalUninstallationCharge as UninstallationCharge," +
+"Service.UninstallationCharge as UninstallationCharge," +
 "AdditionalInstallationCharge as AdditionalUninstallationCharge," +
 "Service.UninstallationCharge.DisplayString as UnInstallationChargeDisplay," +
 "ChargeType as UninstallationChargeType," +
