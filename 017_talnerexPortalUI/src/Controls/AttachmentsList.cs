@@ -119,6 +119,14 @@ namespace talnerex.Portal.UI.Controls
         protected override void OnPreRender(EventArgs e)
         {
             Ajax.Utility.RegisterTypeForAjax(typeof(AttachmentsList), Page);
+            var allowedFolders = GetAllowedFolders();
+            if (allowedFolders != null && !string.IsNullOrEmpty(Folder))
+            {
+                allowedFolders.Add(Folder);
+                var editableFolders = GetEditableFolders();
+                if (!ReadOnly && editableFolders != null)
+                    editableFolders[Folder] = NotRemovedAttachemntIDs;
+            }
             ScriptHelper.RegisterScriptFile("~/Portal/Controls/AttachmentsList.js");
 
 
@@ -239,6 +247,34 @@ namespace talnerex.Portal.UI.Controls
         }
 
 
+        private static HashSet<string> GetAllowedFolders()
+        {
+            var session = HttpContext.Current != null ? HttpContext.Current.Session : null;
+            if (session == null)
+                return null;
+            var set = session["AttachmentsList.AllowedFolders"] as HashSet<string>;
+            if (set == null)
+            {
+                set = new HashSet<string>(StringComparer.Ordinal);
+                session["AttachmentsList.AllowedFolders"] = set;
+            }
+            return set;
+        }
+
+        private static Dictionary<string, string> GetEditableFolders()
+        {
+            var session = HttpContext.Current != null ? HttpContext.Current.Session : null;
+            if (session == null)
+                return null;
+            var map = session["AttachmentsList.EditableFolders"] as Dictionary<string, string>;
+            if (map == null)
+            {
+                map = new Dictionary<string, string>(StringComparer.Ordinal);
+                session["AttachmentsList.EditableFolders"] = map;
+            }
+            return map;
+        }
+
         [AjaxMethod(HttpSessionStateRequirement.ReadWrite)]
         public static bool DeleteAttachment(string fileId)
         {
@@ -249,6 +285,11 @@ namespace talnerex.Portal.UI.Controls
 
             try
             {
+                var editableFolders = GetEditableFolders();
+                if (editableFolders == null || !editableFolders.Any(f => storageService.ListFiles(f.Key).Any(file =>
+                        string.Equals(file.FileGuid.ToString(), id.ToString(), StringComparison.OrdinalIgnoreCase)
+                        && (f.Value ?? string.Empty).IndexOf(";" + file.FileGuid.ToString() + ";") == -1)))
+                    return false;
                 storageService.DeleteFile(id);
             }
             catch (Exception ex)
@@ -276,6 +317,10 @@ namespace talnerex.Portal.UI.Controls
                 nshowHeader = 1;
             }
 
+            var allowedFolders = GetAllowedFolders();
+            if (string.IsNullOrEmpty(folder) || allowedFolders == null || !allowedFolders.Contains(folder))
+                return string.Empty;
+
             var sb = new StringWriter();
             var c = new HtmlTextWriter(sb);
             ReloadAttachments(folder, null, protectedFiles, id, nshowComment == 1, nshowHeader == 1).RenderControl(c);
@@ -288,6 +333,9 @@ namespace talnerex.Portal.UI.Controls
             string[] result = new string[0];
             var storageService = new StorageService();
             if (string.IsNullOrEmpty(folder))
+                return result;
+            var allowedFolders = GetAllowedFolders();
+            if (allowedFolders == null || !allowedFolders.Contains(folder))
                 return result;
 
             try {
