@@ -120,7 +120,7 @@ namespace talnerex.Portal.UI.Controls
         {
             base.PerformDataBinding(dataSource);
             // Bound entries are added to the existing Items; the collection is not cleared first.
-            if (DataSource != null)
+            if (dataSource != null)
             {
                 foreach (object dataItem in dataSource)
                 {
