@@ -28,29 +28,36 @@ namespace talnerex.Portal.UI.Controls
     public int PageSize { get { return _pageSize; } set { _pageSize = value; } }
     /// <summary>
     /// A negative value means the count has not been worked out yet. It is computed lazily only for
-    /// a DataTable or a DataRowCollection and cached after that. Any other source leaves it at -1,
+    /// a DataTable or a DataRowCollection and cached for that source. Any other source leaves it at -1,
     /// so every "&gt; 0" check treats the list as empty unless the setter supplies a total.
     /// </summary>
     public int DataSourceCount
     {
       get
       {
+        if(_countedDataSource != null && !ReferenceEquals(_countedDataSource, DataSource))
+        {
+          _dataSourceCount = -1;
+          _countedDataSource = null;
+        }
         if(_dataSourceCount < 0)
         {
           if(DataSource is System.Data.DataTable)
           {
             _dataSourceCount = (DataSource as System.Data.DataTable).Rows.Count;
+            _countedDataSource = DataSource;
           }
           else if(DataSource is System.Data.DataRowCollection)
           {
             _dataSourceCount = (DataSource as System.Data.DataRowCollection).Count;
+            _countedDataSource = DataSource;
           }
         }
         return _dataSourceCount;
       }
       // Callers can set the full record count here when the DataSource holds only one page. Paging
       // and the found caption both rely on this total.
-      set { _dataSourceCount = value; }
+      set { _dataSourceCount = value; _countedDataSource = null; }
     }
     /// <summary>
     /// When no format is set, it is loaded from resources once and then kept, including across
@@ -73,6 +80,7 @@ namespace talnerex.Portal.UI.Controls
     private string _emptyListImageUrl = null;
     private int _pageSize = _defaultPageSize;
     private int _dataSourceCount = -1;
+    private object _countedDataSource = null;
     private string _emptyListMessage;
     private string _pagerFoundCaptionFormat;
     private string _pagerEntriesPerPageCaption;
