@@ -204,6 +204,7 @@ namespace talnerex.Portal.UI.Controls
 
 				writer.RenderEndTag();
 				writer.RenderEndTag();
+				writer.RenderEndTag();
 
 				writer.RenderBeginTag(HtmlTextWriterTag.Tr);
 				writer.AddAttribute(HtmlTextWriterAttribute.Class, "confirmShadowBottomTable");
@@ -230,7 +231,7 @@ namespace talnerex.Portal.UI.Controls
 				writer.RenderEndTag();
 
 			}
-			// Closes the first row, then the outer table.
+			// Closes the row still open, then the outer table.
 			writer.RenderEndTag();
 
 			writer.RenderEndTag();
