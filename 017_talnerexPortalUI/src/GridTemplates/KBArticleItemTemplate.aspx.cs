@@ -130,9 +130,9 @@ namespace talnerex.Portal.UI.GridTemplates
             DetailsButton.NavigateUrl = KBArticleDetailsUrl;
             ItemTemplateButtonsColorPriority.Add(DetailsButton, 1);
 
-            // The Rate button depends only on the row's AllowRate flag being 1, independent of the
-            // global rating switch.
-            RateButton.Visible = GetValue<int>("AllowRate") == 1;
+            // The Rate button requires the global rating switch to be on and the row's AllowRate
+            // flag to be 1.
+            RateButton.Visible = _isRatingEnabled && GetValue<int>("AllowRate") == 1;
             RateButton.OnClientClick = RateKBArticleJS;
             ItemTemplateButtonsColorPriority.Add(RateButton, 2);
         }
