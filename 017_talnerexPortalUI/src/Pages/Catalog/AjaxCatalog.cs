@@ -290,14 +290,17 @@ namespace talnerex.Portal.UI.Pages.Catalog
 
 
             var requiredServices = Service.GetRequiredServices(bookingInfos);
-            // Mandatory installation services found above are sent only when mutual requirements
-            // are also missing; otherwise requiredResponse is dropped and the items are added
-            // without them.
+            // Mandatory installation services found above are sent together with any missing
+            // mutual requirements; items are added only when neither is outstanding.
             if (requiredServices.DependentMutually.Length > 0
                 && MissingMutualDependencies(requiredServices.DependentMutually,
                                               requestParam.Select(s => s.ServiceId)))
             {
                 FillMutuallyDependentServiceResponse(requiredServices, requiredResponse);
+                return new[] { requiredResponse.ToArray() };
+            }
+            if (requiredResponse.Count > 0)
+            {
                 return new[] { requiredResponse.ToArray() };
             }
 
