@@ -864,11 +864,14 @@ public class ServiceDetailsItems : DataBoundUserControl
     protected override void OnLoad(EventArgs e)
     {
         base.OnLoad(e);
-        // Assumes that the service row exists; Rows[0] throws when ServiceID matches no article,
+        // Attachments are set only when the service row exists; ServiceID may match no article,
         // for example when it is Guid.Empty.
         var data = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "[Expression-ObjectID] as ObjectId, T(SPSCommonClassBase).TypeID as TypeId", String.Format("ID='{0}'", this.ServiceID));
-        this.attachmentsList.ObjectID = ConvertHelper.ParseGuid(data.Rows[0]["ObjectId"], Guid.Empty);
-        this.attachmentsList.ObjectTypeID = ConvertHelper.ParseGuid(data.Rows[0]["TypeId"], Guid.Empty);
+        if (data != null && data.Rows.Count > 0)
+        {
+            this.attachmentsList.ObjectID = ConvertHelper.ParseGuid(data.Rows[0]["ObjectId"], Guid.Empty);
+            this.attachmentsList.ObjectTypeID = ConvertHelper.ParseGuid(data.Rows[0]["TypeId"], Guid.Empty);
+        }
 
         this.LoadAvailableUnitsCount();
     }
