@@ -133,6 +133,9 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
             }
             else
             {
+                // The cost center change event is raised on postbacks after load
+                costCenter.ReferenceChanged += OnCostCenterChanged;
+
                 // Check if post back is caused by client change recipient event
                 if (Page.Request["__EVENTARGUMENT"] == _referenceChangedArgument)
                 {
