@@ -222,7 +222,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
             if (!string.IsNullOrEmpty(letter))
             {
                 wherebyInput = (whereParts.Count > 0 ? string.Format("({0}) AND ", wherebyInput) : "")
-                               + string.Join(" AND ", optionalFields.Select(optionalField => string.Format("{0} like '{1}%'", optionalField, letter)));
+                               + "(" + string.Join(" OR ", optionalFields.Select(optionalField => string.Format("{0} like '{1}%'", optionalField, letter))) + ")";
             }
 
             return wherebyInput;
