@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Resources;
@@ -87,7 +88,7 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
             if (!String.IsNullOrEmpty(this.runningCostsInput.Text))
             {
                 double amount = ConvertHelper.ParseDouble(this.runningCostsInput.Text, 0);
-                filters.Add(String.Format("(PaymentAmount > {0} AND PaymentMethod = {1})",
+                filters.Add(String.Format(CultureInfo.InvariantCulture, "(PaymentAmount > {0} AND PaymentMethod = {1})",
                                           amount,
                                           1));
             }
