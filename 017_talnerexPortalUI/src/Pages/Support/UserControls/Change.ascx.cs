@@ -443,7 +443,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
                 Guid articleId = DataHelper.GetRowValue<Guid>(dr, "ObjID");
                 string link = SupportHelper.GetKBArticleDetailsURL(this.Page, articleId,
                        Constants.TabulatorId_Support_KnowledgeBase, null);
-                sb.AppendFormat("<a href=\"{0}\">{1}</a><br/>", link, dr["DisplayString"]);
+                sb.AppendFormat("<a href=\"{0}\">{1}</a><br/>", link, Server.HtmlEncode(Convert.ToString(dr["DisplayString"], CultureInfo.InvariantCulture)));
             }
 
             kbArticlesContainer.InnerHtml = sb.ToString();
