@@ -370,7 +370,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
                     Guid articleId = row.GetRowValue<Guid>("ObjID");
                     string detailsUrl = SupportHelper.GetKBArticleDetailsURL(this.Page, articleId, Utility.Constants.TabulatorId_Support_KnowledgeBase);
 
-                    sb.AppendFormat(@"<a href=""{0}"">{1}</a><br/>", detailsUrl, row["DisplayString"]);
+                    sb.AppendFormat(@"<a href=""{0}"">{1}</a><br/>", detailsUrl, HttpUtility.HtmlEncode(Convert.ToString(row["DisplayString"])));
                 }
 
                 kbArticlesContainer.InnerHtml = sb.ToString();
@@ -391,7 +391,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
             // check if you are an affected user
             DataTable affectedUsers = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName("SchemaRelation-SPSActivityClassBase2SPSUserClassBase"), "ID",
                 string.Format("AttachedActivities = '{0}' AND AttachedUsers = '{1}'",
-                currentUserFragmentId, _dataSourceRow.GetRowValue<Guid>("ID")));
+                _dataSourceRow.GetRowValue<Guid>("ID"), currentUserFragmentId));
             bool isAffectedUser = (affectedUsers.Rows.Count > 0);
 
             bool isUserAllowedToAddCommen = (isInitiator || isAffectedUser);
