@@ -249,9 +249,9 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
             if (frag.DataSet.Tables[0].Rows.Count > 0)
             {
                 DataRow row = frag.DataSet.Tables[0].Rows[0];
-                // A DBNull ArticleID or Subject makes this cast throw.
-                return (string)row["ArticleID"] + ": "
-                        + (String.IsNullOrWhiteSpace(subject) ? (string)row["Subject"] : subject);
+                // A DBNull ArticleID or Subject becomes an empty string.
+                return System.Convert.ToString(row["ArticleID"]) + ": "
+                        + (String.IsNullOrWhiteSpace(subject) ? System.Convert.ToString(row["Subject"]) : subject);
             }
             return String.Empty;
         }
