@@ -82,12 +82,14 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
             DataTable dataTable = new DataTable("Types");
             dataTable.Columns.Add(new DataColumn("ID", typeof(Guid)));
             dataTable.Columns.Add(new DataColumn("DisplayName", typeof(string)));
+            dataTable.Columns.Add("SortOrder", typeof(int)).DefaultValue = 1;
 
             // "All" goes in with Guid.Empty at index 0; the where clause skips the type filter
             // when index 0 is selected, so this row must stay first after sorting.
             DataRow dataRow = dataTable.NewRow();
             dataRow["ID"] = Guid.Empty;
             dataRow["DisplayName"] = GetPageString("All");
+            dataRow["SortOrder"] = 0;
             dataTable.Rows.Add(dataRow);
 
             // Fixed Software-Asset-Type
@@ -109,9 +111,9 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 
             dataTable.AcceptChanges();
 
-            // The sort is by DisplayName, so the "All" row stays first only while its localized
-            // text sorts ahead of every type name.
-            dataTable.DefaultView.Sort = "DisplayName";
+            // The sort is by SortOrder and then DisplayName, so the "All" row stays first
+            // whatever its localized text.
+            dataTable.DefaultView.Sort = "SortOrder, DisplayName";
             hardwaresTypes.DataMember = "Types";
             hardwaresTypes.DataSource = dataTable.DefaultView;
             hardwaresTypes.DataTextField = "DisplayName";
