@@ -200,13 +200,22 @@ namespace talnerex.Portal.UI.UserControls
 
 			if (userId != Guid.Empty)
 			{
+				DataTable table = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSUserClassBase"), "ProxyPerson",
+					string.Format("ID = '{0}'", userId));
+				Guid prevDelegate = table.Rows.Count == 1 ? ConvertHelper.ParseGuid(table.Rows[0]["ProxyPerson"], Guid.Empty) : Guid.Empty;
+
 				UpdateQueryCommand command = new UpdateQueryCommand(
 					SPSDataEngineSchemaReader.ClassGetIDFromName("SPSUserClassBase"),
-					"ProxyPerson, DelegationStartDate, DelegationEndDate",
-					string.Format("Null as ProxyPerson, Null as DelegationStartDate, Null as DelegationEndDate"),
+					"ProxyPerson, DelegationStartDate, DelegationEndDate, ActualProxyPerson",
+					string.Format("Null as ProxyPerson, Null as DelegationStartDate, Null as DelegationEndDate, Null as ActualProxyPerson"),
 					string.Format("ID = '{0}'", userId));
 
 				command.Execute();
+
+				if (prevDelegate != Guid.Empty)
+				{
+					SessionHelper.ClearUserRepresentativesCache(prevDelegate);
+				}
 			}
 		}
 	}
