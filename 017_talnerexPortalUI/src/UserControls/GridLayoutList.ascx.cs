@@ -586,8 +586,8 @@ namespace talnerex.Portal.UI.UserControls
             }
 
             // When no row asks for sorting, the list is sorted ascending by the column taken from
-            // the first configuration row.
-            if (sortArray.Count == 0)
+            // the first configuration row, if that row produced one.
+            if (sortArray.Count == 0 && firstSortColumn != null)
             {
                 sortArray.Add(firstSortColumn);
                 sortArray.Add("ASC");
