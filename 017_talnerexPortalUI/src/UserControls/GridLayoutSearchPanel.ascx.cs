@@ -218,7 +218,7 @@ namespace talnerex.Portal.UI.UserControls
         #region store and load search fields
         /// <summary>
         /// Format is fields joined by '#' and rows joined by '|', for example
-        /// "Title#0#0#Subject#3". A '#' or '|' inside a display string or tag would split the row
+        /// "Title#0#0#Subject#3". A '|' anywhere, or a '#' inside a tag, would split the row
         /// wrongly on load.
         /// </summary>
         private void SaveSearchConditions()
@@ -248,16 +248,17 @@ namespace talnerex.Portal.UI.UserControls
             foreach (string row in conditionRows)
             {
                 string[] parts = row.Split('#');
-                // Rows with fewer than four parts are dropped, but parts[4] is still read below,
-                // so a row with exactly four parts reaches int.Parse on a missing index.
-                if (parts.Length > 3)
+                // Rows with fewer than five parts are dropped; the last four parts are read from
+                // the end, so extra parts belong to the display string.
+                if (parts.Length > 4)
                 {
+                    int n = parts.Length;
                     SearchAreaConditionRow rowCondition = new SearchAreaConditionRow();
-                    rowCondition.AttributeDisplayString = parts[0];
-                    rowCondition.IsBoolean = parts[1] == "1";
-                    rowCondition.IsPickup = parts[2] == "1";
-                    rowCondition.AttributeTag = parts[3];
-                    rowCondition.ComparerSign = (ComparerOperation)int.Parse(parts[4]);
+                    rowCondition.AttributeDisplayString = string.Join("#", parts, 0, n - 4);
+                    rowCondition.IsBoolean = parts[n - 4] == "1";
+                    rowCondition.IsPickup = parts[n - 3] == "1";
+                    rowCondition.AttributeTag = parts[n - 2];
+                    rowCondition.ComparerSign = (ComparerOperation)int.Parse(parts[n - 1]);
                     _conditionRows.Add(rowCondition);
                 }
             }
@@ -468,6 +469,9 @@ namespace talnerex.Portal.UI.UserControls
                     PrepareForcedCompareSign(row, columnRow);
 
                     PrepareCompareSign(row, searchAttrInfo);
+
+                    if (searchAttrInfo.SPSAttribute == null)
+                        PrepareForcedCompareSign(row, columnRow);
 
                     rows.Add(row);
                 }
