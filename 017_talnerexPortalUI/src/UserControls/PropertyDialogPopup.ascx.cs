@@ -113,7 +113,7 @@ namespace talnerex.Portal.UI.UserControls
 						var customFormPopupControlID = '{0}';
 						{1} = PropertyDialogPopup = new talnerex.PropertyDialogPopup(customFormPopupControlID, {1}.Buttons);
 						var progressFormUrl = '{2}';var PropertyDialogDetailsPopup = {1}; var currentCultureName = '{3}'; var currentLanguageName = '{4}';",
-				this.PropertyDialogControlPopup.ClientID, this.PopupID, this.ResolveUrl("~/Portal/Pages/CustomForm/SPSProgressForm.html"), Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName, Thread.CurrentThread.CurrentUICulture.Name);
+				this.PropertyDialogControlPopup.ClientID, this.PopupID, this.ResolveUrl("~/Portal/Pages/CustomForm/SPSProgressForm.html"), Thread.CurrentThread.CurrentCulture.Name, Thread.CurrentThread.CurrentUICulture.Name);
 
             PageHelper.RegisterStartupJS(this.Page, "FillPropertyDialogPopupVariables", createPopupFunc);
 
