@@ -18,7 +18,21 @@ namespace talnerex.Portal.UI.Utility
         private static int _maxUrlCount = 25;
 
         // The index of the previous visited url.
-        private static int _previousVisitedUrlIndex = -1;
+        private static int _previousVisitedUrlIndex
+        {
+            get
+            {
+                object index = Session != null ? Session[_sessionKey + "Index"] : null;
+                return index is int ? (int)index : -1;
+            }
+            set
+            {
+                if (Session != null)
+                {
+                    Session[_sessionKey + "Index"] = value;
+                }
+            }
+        }
 
         /// <summary>
         /// Gets the last visited url.
@@ -111,6 +125,7 @@ namespace talnerex.Portal.UI.Utility
                         if (visitedUrls.Count > _maxUrlCount)
                         {
                             visitedUrls.RemoveAt(0);
+                            _previousVisitedUrlIndex--;
                         }
                     }
                     else if (_previousVisitedUrlIndex >= 0)
