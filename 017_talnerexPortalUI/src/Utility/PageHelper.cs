@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.UI;
 using talnerex.Portal.Common.Utility;
 using talnerex.SPS.Utility;
@@ -160,7 +161,7 @@ namespace talnerex.Portal.UI.Utility
         {
             if (string.IsNullOrEmpty(text)) return text;
             string result = text.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\n", "\\n")
-                                .Replace("\r", "");
+                                .Replace("\r", "").Replace("</", "<\\/");
 
             if (string.IsNullOrEmpty(result))
             {
@@ -207,7 +208,7 @@ namespace talnerex.Portal.UI.Utility
 
             list.ForEach(listItem =>
             {
-                preparedList.Add(string.Format("'{0}'", listItem));
+                preparedList.Add(string.Format("'{0}'", PrepareScriptString(listItem, false)));
             });
 
             return string.Format("[{0}];", string.Join(",", preparedList.ToArray()));
@@ -262,12 +263,21 @@ namespace talnerex.Portal.UI.Utility
         public static string PrepareHtmlStringWithAnchors(string text)
         {
             if (string.IsNullOrEmpty(text)) return text;
+            text = text.Replace("[^{", "[^&#123;").Replace("}^]", "&#125;^]");
             var anchors = new Regex("<(a[^>]+)>([^<]+)<(/a)>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            text = anchors.Replace(text, "[^{$1}^]$2[^{$3}^]");
+            text = anchors.Replace(text, m => IsUnsafeAnchor(m.Groups[1].Value) ? m.Value : m.Result("[^{$1}^]$2[^{$3}^]"));
             text = PrepareHtmlString(text);
             text = text.Replace("[^{", "<").Replace("}^]", ">");
 
             return text;
+        }
+
+        private static bool IsUnsafeAnchor(string attributes)
+        {
+            string decoded = HttpUtility.HtmlDecode(attributes);
+            string compact = Regex.Replace(decoded, @"[\s\x00-\x1f]", "");
+            return Regex.IsMatch(decoded, @"[\s/""']on\w+\s*=", RegexOptions.IgnoreCase)
+                || Regex.IsMatch(compact, @"script(:|&)|&#", RegexOptions.IgnoreCase);
         }
 
         /// <summary>
