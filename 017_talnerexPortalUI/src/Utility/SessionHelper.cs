@@ -439,7 +439,7 @@ namespace talnerex.Portal.UI.Utility
                     //  and the user cost center so we don't loop
                     //  else nothing has changed, do nothing
                     if (currentEmployeeCostCenter != currentUserCostCenter &&
-                        currentOrderCostCenter == currentUserCostCenter)
+                        currentOrderCostCenter != currentEmployeeCostCenter)
                     {
                         UserProfileManager.Instance.SetProperty(_currentOrderCostCenterCookieName, currentEmployeeCostCenter);
                     }
