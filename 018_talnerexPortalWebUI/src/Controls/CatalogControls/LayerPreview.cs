@@ -193,7 +193,7 @@ namespace talnerex.Portal.WebUI.Controls.CatalogControls
                     row["PaymentMethod"] = PickupBroker.Instance.GetPickupValueString("SVCServicePickupPaymentMethod",
                         "DisplayString", "Value", (int)s.PaymentMethod);
                     row["PaymentCycle"] = PickupBroker.Instance.GetPickupValueString("SVCServicePickupPaymentCycle",
-                        "DisplayString", "Value", (int)s.PaymentMethod);
+                        "DisplayString", "Value", (int)s.PaymentCycle);
                     row["Amount"] = GetFormattedCurrency(currencysymbol, s.Price);
                     row["InstallationCharge"] = GetFormattedCurrency(currencysymbol, s.AdditionalInstallationCharge);
                     row["RepairCharge"] = GetFormattedCurrency(currencysymbol, s.AdditionalRepairCharge);
