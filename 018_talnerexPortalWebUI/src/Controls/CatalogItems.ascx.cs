@@ -779,9 +779,9 @@ TabGrid.ClientID
                         newRow["Visible"] = true;
                         // Services with a group link their middle rows through
                         // "GroupID-CatalogID", matching the body key built in GetHeaderTable; rows
-                        // without a group use their ObjectID, which has no matching middle row.
+                        // without a group use "ObjectID-CatalogID", which has no matching middle row.
                         newRow["UniqueKeyTopMiddle"] = row.Field<Guid>("GroupID").Equals(Guid.Empty)
-                          ? row.Field<Guid>("ObjectID").ToString() : string.Format("{0}-{1}", row.Field<Guid>("GroupID"), row.Field<Guid>("CatalogID"));
+                          ? string.Format("{0}-{1}", row.Field<Guid>("ObjectID"), row.Field<Guid>("CatalogID")) : string.Format("{0}-{1}", row.Field<Guid>("GroupID"), row.Field<Guid>("CatalogID"));
                         newRow["PaymentInSet"] = DBNull.Value;
                     }
                     if (nameTable.Equals(bottomTableName))
