@@ -266,27 +266,19 @@ namespace talnerex.Portal.WebUI.Controls
                 Guid typeID = (Guid)row["TypeID"];
                 Guid objectId = (Guid)row["ObjectID"];
                 Guid serviceId = Guid.Empty;
-                // Only the first non-null of AIS, AUS, ARS is taken as the article's service. If
-                // the installation link matched a non-selected service while the repair link
-                // matched a selected one, that selected service is not added to Key.
-                if (row["AIS"] != DBNull.Value)
+                // Every non-null one of AIS, AUS, ARS is checked, so a selected service is added
+                // to Key whichever of the article's links points at it.
+                foreach (string column in new string[] { "AIS", "AUS", "ARS" })
                 {
-                    serviceId = (Guid)row["AIS"];
-                }
-                else if (row["AUS"] != DBNull.Value)
-                {
-                    serviceId = (Guid)row["AUS"];
-                }
-                else
-                {
-                    serviceId = (Guid)row["ARS"];
-                }
+                    if (row[column] == DBNull.Value) continue;
+                    serviceId = (Guid)row[column];
 
-                // Key is kept free of duplicates and only holds IDs from the current selection, so
-                // its count can be compared with SelectedObjects.Length in ButtonOk_Click.
-                if (!deleteObjectsList.Key.Contains(serviceId) && selectedObjectList.Contains(serviceId))
-                {
-                    deleteObjectsList.Key.Add(serviceId);
+                    // Key is kept free of duplicates and only holds IDs from the current selection, so
+                    // its count can be compared with SelectedObjects.Length in ButtonOk_Click.
+                    if (!deleteObjectsList.Key.Contains(serviceId) && selectedObjectList.Contains(serviceId))
+                    {
+                        deleteObjectsList.Key.Add(serviceId);
+                    }
                 }
 
                 if (deleteObjectsList.Value.ContainsKey(typeID))
