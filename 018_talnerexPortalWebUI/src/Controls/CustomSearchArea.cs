@@ -345,9 +345,9 @@ namespace talnerex.Portal.WebUI.Controls
                     {
                         // Each entry is split on ':' and only the first two pieces are used. A
                         // value that itself contains ':' keeps only the part before it. An entry
-                        // with no value has no second piece, and the index read throws.
+                        // with no ':' has no second piece, and the index read throws.
                         string key = cmd.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[0];
-                        string value = cmd.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1];
+                        string value = cmd.Split(new string[] { ":" }, StringSplitOptions.None)[1];
                         if (key.Equals("Class")) classname = value;
                         // RefFragmentID must be a GUID string, because the Guid constructor throws
                         // on any other text.
