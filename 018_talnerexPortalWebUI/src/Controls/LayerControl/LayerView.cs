@@ -321,9 +321,15 @@ namespace talnerex.Portal.WebUI.Controls.LayerControl
 				{
 					if (l.HeadersVisible)
 					{
+						UltraGridBand band = MainGrid.Bands[l.OrderLayer];
+						if (band == null) continue;
 						foreach (LayerField c in l.Columns)
-							MainGrid.Columns.FromKey(c.Key).HeaderText =
-									 !string.IsNullOrEmpty(c.Caption) ? c.Caption : c.ColumnName;
+						{
+							UltraGridColumn column = band.Columns.FromKey(c.Key);
+							if (column != null)
+								column.HeaderText =
+										 !string.IsNullOrEmpty(c.Caption) ? c.Caption : c.ColumnName;
+						}
 					}
 
 
