@@ -116,13 +116,13 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
                         IsAvailable = rate.Rate > 0
                     };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Any failure is returned to the browser as text rather than thrown, so the page
-                // shows the exception details.
+                // Any failure is returned to the browser as a short text rather than thrown, so the
+                // page shows that the rate could not be retrieved.
                 return new CurrencyRateResponse
                     {
-                        Text = "Error: " + ex,
+                        Text = "Error",
                         IsAvailable = false
                     };
             }
