@@ -404,6 +404,7 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
 
 	    private void LoadRelatedServiceForm(bool provisioningProcessChanged)
 		{
+			bool sspFormTypeFromWorkflow = false;
             if (DataObject["SPSArticleClassBase"]["ProvisioningProcess"] != DBNull.Value)
             {
                 Guid provProcessObjId = (Guid)DataObject["SPSArticleClassBase"]["ProvisioningProcess"];
@@ -493,6 +494,7 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
 						if (rows[0]["SSPFormTypeID"] != DBNull.Value)
 						{
 							this.DataObject["SPSArticleClassBase"]["SSPFormTypeID"] = rows[0]["SSPFormTypeID"];
+							sspFormTypeFromWorkflow = true;
 						}
                     }
                 }
@@ -511,7 +513,8 @@ namespace talnerex.Portal.WebUI.DlgControls.Common
 				// The posted values are read from Request.Form because their change events may not
 				// have run yet at this point.
 				this.DataObject["SPSArticleClassBase"]["InstanceTypeId"] = GetFormControlValue(InstanceTypeDropDown.ClientID); ;
-				this.DataObject["SPSArticleClassBase"]["SSPFormTypeID"] = GetFormControlValue(SSPFormTypeDropDown.ClientID);
+				if (!sspFormTypeFromWorkflow)
+					this.DataObject["SPSArticleClassBase"]["SSPFormTypeID"] = GetFormControlValue(SSPFormTypeDropDown.ClientID);
 			}
 
 			SSPFormTypeDropDown.SelectedValue = ConvertHelper.ParseGuid(DataObject["SPSArticleClassBase"]["SSPFormTypeID"], Guid.Empty).ToString();
