@@ -34,7 +34,7 @@ namespace talnerex.Portal.WebUI.DlgControls.CustomForms.SVCEasyRecoveryOrderForm
                 var readerAttribute = SPSDataEngineSchemaReader.ClassGetReaderAttribute(_className, _attrName);
                 _defaultValue = readerAttribute.DefaultValue;
             }
-            if (_defaultValue.Equals(data[_className][_attrName]))
+            if (Equals(_defaultValue, data[_className][_attrName]))
             {
                 throw new Exception(talnerex.SPS.WebUI.Resources.GRM.GetString(_thisType, "Error.SelectTemplate"));
             }
