@@ -63,8 +63,8 @@ namespace talnerex.Portal.WebUI.DlgControls.SVCApprovalTaskType
 
 					this.StatusList.SelectedValue = row["State"].ToString();
 
-					// A null SubmittedDate arrives as DBNull, and this cast does not accept it.
-					this.Submitted.SelectedDate = (DateTime?)row["SubmittedDate"];
+					// A null SubmittedDate arrives as DBNull and leaves the date empty.
+					this.Submitted.SelectedDate = row["SubmittedDate"] as DateTime?;
 					this.RequestorLink.ReferencedFragmentID = ConvertHelper.ParseGuid(row["Requestor"], Guid.Empty);
 					this.RecipientLink.ReferencedFragmentID = ConvertHelper.ParseGuid(row["RequestFor"], Guid.Empty);
 					this.CostCenterLink.ReferencedFragmentID = ConvertHelper.ParseGuid(row["ICACostCenter"], Guid.Empty);
