@@ -143,6 +143,10 @@ namespace talnerex.Portal.WebUI.DlgControls.SVCServiceType
 
 					this.UpdateAsqlControls(false);
 				}
+				else
+				{
+					this.UpdateAsqlControls(true);
+				}
 			}
 		}
 	}
