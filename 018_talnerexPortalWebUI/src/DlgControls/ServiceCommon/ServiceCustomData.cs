@@ -456,7 +456,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
             }
 
             //Check valid setting of uninstallprogram when canrequestremoval is true
-            if (isSccm && dataObject["SPSArticleClassBase"]["UninstallationMode"] != null && Convert.ToInt16(dataObject["SPSArticleClassBase"]["UninstallationMode"]) != (int)ServiceUninstallationMode.NeverUninstalled
+            if (isSccm && dataObject["SPSArticleClassBase"]["UninstallationMode"] != DBNull.Value && Convert.ToInt16(dataObject["SPSArticleClassBase"]["UninstallationMode"]) != (int)ServiceUninstallationMode.NeverUninstalled
                     && uninstallProgramId == Guid.Empty && !string.IsNullOrEmpty(packageId))
             {
                 throw new ApplicationException(Res.GetTypeString("Error.CanRequestRemovalSetError"));
@@ -678,7 +678,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
             var groupID = ConvertHelper.ParseString(fragment["GroupID"], string.Empty);
             var tokenRequired = ConvertHelper.ParseInt(fragment["TokenRequired"], -1) == 1;
             var groupState = ConvertHelper.ParseInt(fragment["GroupState"], -1);
-            var mdmId = ConvertHelper.ParseInt(fragment["GroupID"], 0);
+            var mdmId = ConvertHelper.ParseInt(fragment["MDMID"], 0);
 
             // Each failure below first sets the service state to 1014 before throwing, so the
             // object carries that state alongside the error.
@@ -688,7 +688,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
                 throw new Exception(string.Format(Res.GetTypeString("Error.MDM.InactiveDeviceConfigurationGroup"), configGroupName));
             }
 
-            // A nonzero numeric value parsed from GroupID skips the token, group ID and activation
+            // A nonzero numeric value parsed from MDMID skips the token, group ID and activation
             // code checks.
             if (mdmId != 0)
                 return; // no check for incomplete office 365 or wifi group
