@@ -472,13 +472,14 @@ public class ServiceElements : ServiceBaseUserControl
                 }
 
                 // When this element is a fragment's only subscriber reference, removing it leaves
-                // none, so TargetSourceType is set to 10 before the reference is dropped.
-                if( DataObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices", i].GetRef( fragmentGuid ).Count == 1 )
+                // none, so TargetSourceType is set to 10 once the reference is dropped.
+                int subscriberRefCount = DataObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices", i].GetRef( fragmentGuid ).Count;
+                DataObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices", i].RemoveRef( serviceElementGuid, fragmentGuid );
+                DataObject.Related["SPSArticleGroupClassArticle", "TargetProvidingServices", i].RemoveRef( serviceElementGuid, fragmentGuid );
+                if( subscriberRefCount == 1 && DataObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices", i].GetRef( fragmentGuid ).Count == 0 )
                 {
                     fragment["TargetSourceType"] = 10;
                 }
-                DataObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices", i].RemoveRef( serviceElementGuid, fragmentGuid );
-                DataObject.Related["SPSArticleGroupClassArticle", "TargetProvidingServices", i].RemoveRef( serviceElementGuid, fragmentGuid );
             }
         }
     }
