@@ -90,7 +90,7 @@ namespace talnerex.Portal.WebUI.Wizards.AddCatalogItems
                 // Restores the selection when the user returns to this page from a later one.
                 if (UserData.CustomData.ServiceRows != null)
                 {
-                    foreach (Guid key in UserData.CustomData.ServiceRows.Keys)
+                    foreach (object key in UserData.CustomData.ServiceRows.Keys)
                     {
                         searchPanelSelect.BrowseSelect.SelectedObjects.Add(key.ParseGuid(Guid.Empty), (SelectedObjectInfo)UserData.CustomData.ServiceRows[key]);
                     }
@@ -98,9 +98,9 @@ namespace talnerex.Portal.WebUI.Wizards.AddCatalogItems
                     // we need to reset the previously selected items so that our CollectPageData will work with this instance (and we will not get duplicates)
                     UserData.CustomData.ServiceRows = null;
                 }
-            }
 
-            DefineCustomPrice.Checked = UserData.CustomData.DefineCustomPrice;
+                DefineCustomPrice.Checked = UserData.CustomData.DefineCustomPrice;
+            }
 
 			base.OnWizardLoad();
 		}
