@@ -35,5 +35,25 @@ namespace talnerex.Portal.WebUI.Tests
             Assert.Empty(info.RequiredServices);
             Assert.Empty(info.ServiceSetServices);
         }
+
+        [Fact]
+        public void RemovingAServiceDropsAChainOfRequiredServices()
+        {
+            var info = new AssignServicesInfo { Bookings = new List<ServiceBookingInfo>() };
+            foreach (Guid id in new[] { Mail, Archive, Office })
+                info.Bookings.Add(new ServiceBookingInfo { ServiceID = id });
+            foreach (var pair in new[] { new[] { Mail, Archive }, new[] { Archive, Office } })
+            {
+                var required = new MutualServicesInfo { ExcludingServiceID = pair[0], ExcludedServiceID = pair[1] };
+                info.RequiredServiceInfos[required.GetHashKey()] = required;
+                info.RequiredServices.Add(pair[1]);
+            }
+
+            info.RemoveServiceAndDependencies(Mail);
+
+            Assert.Empty(info.Bookings);
+            Assert.Empty(info.RequiredServiceInfos);
+            Assert.Empty(info.RequiredServices);
+        }
     }
 }

@@ -291,13 +291,13 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
       // Keys are collected first and removed afterwards, since RequiredServiceInfos cannot be
       // changed while its values are being enumerated.
       var keysToRemove = new List<int>();
-      foreach (MutualServicesInfo requiredServiceInfo in this.RequiredServiceInfos.Values)
+      foreach (MutualServicesInfo requiredServiceInfo in this.RequiredServiceInfos.Values.ToList())
       {
         if (requiredServiceInfo.ExcludingServiceID == serviceID)
         {
           keysToRemove.Add(requiredServiceInfo.GetHashKey());
-          // This recursive call must not remove other entries from RequiredServiceInfos, or the
-          // loop that is enumerating it will throw.
+          // This recursive call may remove other entries from RequiredServiceInfos, since the loop
+          // enumerates a copy of its values.
           this.RemoveServiceAndDependencies(requiredServiceInfo.ExcludedServiceID);
           // The required service is also dropped from RequiredServices, since the service that
           // needed it is gone.
