@@ -509,7 +509,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 							AssignServicesHelper.CreateChildServiceBookingInfo(targetService.Item1, targetService.Item2);
 						childServices.Add(booking);
 						booking.Parent = topBooking;
-						booking.ParentBookingId = serviceID;
+						booking.ParentBookingId = topBooking.FragmentID;
 						directServices.Add(targetService.Item1);
 
 						UpdateServiceSetServices(serviceSetServices, serviceID, targetService.Item1);
