@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Web;
 using System.Web.UI;
 using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
 using Valnonex.Services.Client;
@@ -69,7 +70,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 				data.ServicesWhichAreExcluded.AddRange(alreadyExcluded.Select(info => info.ExcludedServiceID).Distinct());
 
 				sb.AppendFormat(GetResourceString("ExcludingServicesConfirmationMessage"),
-					string.Join("\\n", excludingMessage.Select(FormatExtensions.FormatExcluding)));
+					string.Join("\\n", excludingMessage.Select(info => HttpUtility.JavaScriptStringEncode(info.FormatExcluding()))));
 			}
 
 			if (toBeExcluded.Length > 0)
@@ -78,15 +79,16 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 				// asked again whatever the answer.
 				data.ProcessedMutuallyExcludedServices.AddRange(toBeExcluded.Select(FormatExtensions.GetKey));
 				sb.AppendFormat(GetResourceString("MutuallyExcludingServicesConfirmationMessage"),
-					string.Join("\\n", toBeExcluded.Select(FormatExtensions.Format)));
+					string.Join("\\n", toBeExcluded.Select(info => HttpUtility.JavaScriptStringEncode(info.Format()))));
 			}
 
 			if (sb.Length > 0)
 			{
 				sb.Append(GetResourceString("ConfirmationMessageSuffix"));
 				// The confirm result posts back with the prefix plus 1 or 0, which ProcessPostBack
-				// reads. The message is placed inside single quotes unescaped, and lines are
-				// joined with a literal \n for the JavaScript.
+				// reads. The service names are encoded for JavaScript, the resource texts are placed
+				// inside single quotes as they are, and lines are joined with a literal \n for the
+				// JavaScript.
 				string script = string.Format("if (confirm('{0}')) {{ __doPostBack('__Page','{1}1');}} \r\n\t\t\t\t\t\t\t\t\t\t\t\telse {{ __doPostBack('__Page','{1}0'); }}", sb, _postBackPrefix);
 				Page.ClientScript.RegisterStartupScript(GetType(), "ProcessConfirmation", script, true);
 				// False holds the wizard on this page until the user answers.
