@@ -160,6 +160,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 				{
 					case ServiceTargetType.Account:
 					case ServiceTargetType.Computer:
+						height = 250;
 						break;
 					case ServiceTargetType.AccountOrComputer:
 						height = 250;
