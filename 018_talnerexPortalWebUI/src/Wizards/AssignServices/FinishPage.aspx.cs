@@ -237,7 +237,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 										{0}
 									}}
 								}});";
-			string[] calls = keys.Select(k => string.Format("SPS.AssignServices.addLocalizedText('{0}', '{1}');", k, GetPageString("Confirm." + k))).ToArray();
+			string[] calls = keys.Select(k => string.Format("SPS.AssignServices.addLocalizedText('{0}', '{1}');", k, System.Web.HttpUtility.JavaScriptStringEncode(GetPageString("Confirm." + k)))).ToArray();
 
 			Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "Localization", string.Format(script, string.Join(Environment.NewLine, calls)), true);
 		}
