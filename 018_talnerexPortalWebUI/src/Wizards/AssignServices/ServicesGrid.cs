@@ -28,6 +28,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
     private string _filterExpressionKey = "FilterExpression";
     private const string _totalKey = "Total";
     private const string _pageSizeKey = "PageSize";
+    private Guid _selectedRowsSessionID = Guid.Empty;
     private string SelectedServicesRowsKey
     {
       // Underscores in ClientID are replaced so that two grids on one page get different session
@@ -98,7 +99,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
       {
         var selectedServices = ViewState[_selectedServicesKey] as ServiceData[];
 
-        if (selectedServices == null)
+        if (selectedServices == null && CustomData != null)
         {
           // With ticked rows restored from the session, the full service data is fetched again by
           // id so that selections on other pages keep their details.
@@ -174,7 +175,8 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
       object[] obj = (object[])state;
       // Slot 8 holds the session id written by SaveState; the selected rows are restored from the
       // session rather than from the view state.
-      SelectedRows = SessionDataContainerHelper.GetSessionData<RecordCollection>((Guid)obj[8], SelectedServicesRowsKey);
+      _selectedRowsSessionID = (Guid)obj[8];
+      SelectedRows = SessionDataContainerHelper.GetSessionData<RecordCollection>(_selectedRowsSessionID, SelectedServicesRowsKey);
     }
 
     protected override object SaveViewState()
@@ -188,7 +190,11 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 
       // The id is created once and then kept in view state, so every postback of this grid reads
       // and writes the same session entry under SelectedServicesRowsKey.
-      Guid sessionID = (Guid)(ViewState["SelectedRowsSessionID"] ?? (ViewState["SelectedRowsSessionID"] = SequentialGuid.NewSqlGuid()));
+      if (_selectedRowsSessionID == Guid.Empty)
+      {
+        _selectedRowsSessionID = SequentialGuid.NewSqlGuid();
+      }
+      Guid sessionID = _selectedRowsSessionID;
       // The selected rows in slot 5 are moved to the session here; the view state itself then
       // carries only an empty RecordCollection in that slot, which keeps the page payload small.
       SessionDataContainerHelper.SetSessionData(sessionID, SelectedServicesRowsKey, obj[5] as RecordCollection);
