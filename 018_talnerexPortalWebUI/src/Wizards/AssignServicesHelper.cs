@@ -166,8 +166,7 @@ namespace talnerex.Portal.WebUI.Wizards
                     ? CreateAmountInput(pricing.Quantity.Value)
                     : CreateAmountSpan(pricing.Quantity));
 
-            // There is no branch for hasCustomFormColumn here, so no cell is added for that column
-            // even when the header and the empty row count it.
+            // The target and custom-form cells follow the quantity cell, in the header's order.
             if (hasTargetColumn)
             {
                 td = new HtmlTableCell();
@@ -177,6 +176,16 @@ namespace talnerex.Portal.WebUI.Wizards
                 td.Attributes.Add("align", "center");
                 td.Attributes.Add("class", targetClass);
                 td.Attributes.Add("title", targetName);
+            }
+
+            if (hasCustomFormColumn)
+            {
+                td = new HtmlTableCell();
+                tr.Cells.Add(td);
+                td.Attributes.Add("width", "22px");
+                td.InnerHtml = ConvertValue(0);
+                td.Attributes.Add("align", "center");
+                td.Attributes.Add("class", "groupCell");
             }
 
             td = new HtmlTableCell();
