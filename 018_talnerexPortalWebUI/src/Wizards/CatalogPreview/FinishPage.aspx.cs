@@ -131,13 +131,13 @@ namespace talnerex.Portal.WebUI.Wizards.CatalogPreview
             base.OnLoad(e);
         }
 
-        protected override void OnUnload(EventArgs e)
+        protected override void OnPreRender(EventArgs e)
         {
-            // Saved at unload so the next postback can restore the search that was active on this
-            // one.
+            // Saved before ViewState is persisted so the next postback can restore the search that
+            // was active on this one.
             StoredSearchType = PreviewItemsGrid.SearchType;
-            StoredSearchObjectGuid = PreviewItemsGrid.SearchUserID;     
-            base.OnUnload(e);
+            StoredSearchObjectGuid = PreviewItemsGrid.SearchUserID;
+            base.OnPreRender(e);
         }
 
         protected override void OnComplete()
