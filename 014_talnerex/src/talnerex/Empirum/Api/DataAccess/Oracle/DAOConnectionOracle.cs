@@ -18,7 +18,7 @@ namespace talnerex.Empirum.Api.DataAccess.Oracle {
 			this._server = server;
 			this._user = user;
 			this._password = password;
-			this._connString = String.Format("Data source={0};user id={1};password={2}" , this._server , this._user , this._password);
+			this._connString = new DbConnectionStringBuilder { { "Data source" , this._server ?? String.Empty } , { "user id" , this._user ?? String.Empty } , { "password" , this._password ?? String.Empty } }.ConnectionString;
 		}
 
 
