@@ -39,5 +39,15 @@ namespace talnerex.Portal.WebUI.Tests
             next.Load(state);
             Assert.Same(booking, next.SelectedRows[booking.Id]);
         }
+
+        [Fact]
+        public void EveryPostbackKeepsTheSelectionInTheSameSessionEntry()
+        {
+            var state = (object[])new Grid { ID = "bookings" }.Save();
+            var next = new Grid { ID = "bookings" };
+            next.Load(state);
+
+            Assert.Equal(state[8], ((object[])next.Save())[8]);
+        }
     }
 }

@@ -15,6 +15,7 @@ namespace talnerex.Portal.WebUI.Wizards.DetectMissingServiceBookings
 	{
 		#region Properties
 		private string SelectedMissingBookingsRowsKey { get { return "MissingBookingsGrid" + ClientID.Replace("_", "x") + "SelectedRows"; } }
+		private Guid _recordSessionId = Guid.Empty;
 		#endregion
 
 		#region Methods
@@ -40,7 +41,8 @@ namespace talnerex.Portal.WebUI.Wizards.DetectMissingServiceBookings
 			var baseState = (object[])state;
 			// Index 8 is the session ID that SaveState appends. The selected rows are read back
 			// from session under that ID.
-			SelectedRows = SessionDataContainerHelper.GetSessionData<RecordCollection>((Guid)baseState[8], SelectedMissingBookingsRowsKey);
+			_recordSessionId = (Guid)baseState[8];
+			SelectedRows = SessionDataContainerHelper.GetSessionData<RecordCollection>(_recordSessionId, SelectedMissingBookingsRowsKey);
 		}
 
 		protected override object SaveViewState()
@@ -51,9 +53,11 @@ namespace talnerex.Portal.WebUI.Wizards.DetectMissingServiceBookings
 		private object[] SaveState(object baseSaveObject)
 		{
 			var baseSave = (object[])baseSaveObject;
-			// The session ID is created once and kept in view state, so later postbacks overwrite
-			// the same session entry.
-			var recordSessionId = (Guid)(ViewState["SelectedRowsSessionID"] ?? (ViewState["SelectedRowsSessionID"] = SequentialGuid.NewSqlGuid()));
+			// The session ID is created once and kept in slot 8, so later postbacks overwrite the
+			// same session entry.
+			if (_recordSessionId == Guid.Empty)
+				_recordSessionId = SequentialGuid.NewSqlGuid();
+			var recordSessionId = _recordSessionId;
 			SessionDataContainerHelper.SetSessionData(recordSessionId, SelectedMissingBookingsRowsKey, baseSave[5] as RecordCollection);
 			// Slot 5 holds the selected rows. It is replaced by an empty collection to keep the
 			// page payload small, and the session ID is appended at slot 8.
