@@ -99,9 +99,9 @@ namespace talnerex.Portal.WebUI.Wizards.CopyCatalog
 
         protected override void OnWizardLoad()
         {
-            // Defaults are filled only on the first request; later postbacks keep the user's
+            // Defaults are filled only when the page is first shown; later postbacks keep the user's
             // choices from view state.
-            if (!Page.IsPostBack)
+            if (this.CustomPricesOptionsRadioButtonList.Items.Count == 0)
             {
                 FillControlsByDefault();
             }
