@@ -58,7 +58,7 @@ namespace talnerex.Portal.WebUI.Wizards.Decide
 
         private string _requiredServicesRelationViewStateKey = "RequiredServicesRelations";
 
-        private IEnumerable<object> _approvalCollectionTaskBookingsId;
+        private IEnumerable<object> _approvalCollectionTaskBookingsId = Enumerable.Empty<object>();
 
         #endregion
 
@@ -139,8 +139,8 @@ namespace talnerex.Portal.WebUI.Wizards.Decide
             if (!Page.ClientScript.IsClientScriptBlockRegistered(clientScriptKey))
             {
                 List<string> convertedApprovalBookings = new List<string>();
-                // Throws if _approvalCollectionTaskBookingsId is null, which happens when BindData
-                // skipped loading because ObjectID is empty.
+                // _approvalCollectionTaskBookingsId stays empty when BindData skipped loading
+                // because ObjectID is empty.
                 List<Guid> approvedTaskBooingsId = GetGuidCollection(_approvalCollectionTaskBookingsId, "BookingObjectId");
                 approvedTaskBooingsId.ForEach(bookingId =>
                 {
@@ -160,6 +160,7 @@ namespace talnerex.Portal.WebUI.Wizards.Decide
             {
                 renewButton.Attributes["onclick"] = "";
             }
+            base.OnPreRender(e);
         }
 
         #endregion
