@@ -7,9 +7,9 @@ namespace talnerex.Portal.WebUI.Tests
     public class ServiceInfoDetailTests
     {
         [Fact]
-        public void CloneCopiesServiceAndOrderDataSharesCalculationButNotTarget()
+        public void CloneCopiesServiceOrderAndTargetDataAndSharesCalculation()
         {
-            var source = new ServiceInfoDetail { ID = Guid.NewGuid(), ServiceName = "Mail", CustomFormID = Guid.NewGuid(), Quantity = 3, Payment = "monthly", TargetID = Guid.NewGuid() };
+            var source = new ServiceInfoDetail { ID = Guid.NewGuid(), ServiceName = "Mail", CustomFormID = Guid.NewGuid(), Quantity = 3, Payment = "monthly", TargetID = Guid.NewGuid(), SetAdditionalCharge = 2.5m };
             source.Calculation.OrderAmount = 3;
 
             var clone = (ServiceInfoDetail)source.Clone();
@@ -20,7 +20,8 @@ namespace talnerex.Portal.WebUI.Tests
             Assert.Equal(3, clone.Quantity);
             Assert.Equal("monthly", clone.Payment);
             Assert.Same(source.Calculation, clone.Calculation);
-            Assert.Equal(Guid.Empty, clone.TargetID);
+            Assert.Equal(source.TargetID, clone.TargetID);
+            Assert.Equal(2.5m, clone.SetAdditionalCharge);
         }
     }
 }

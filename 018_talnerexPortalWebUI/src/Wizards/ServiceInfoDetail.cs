@@ -67,6 +67,9 @@ namespace talnerex.Portal.WebUI.Wizards
             newInfoDetailObj.ID = ID;
             newInfoDetailObj.Payment = _payment;
             newInfoDetailObj.Quantity = _quantity;
+            newInfoDetailObj.TargetID = _targetId;
+            newInfoDetailObj.SetPriceType = _setPriceType;
+            newInfoDetailObj.SetAdditionalCharge = _setAdditionalCharge;
             return newInfoDetailObj;
         }
 
