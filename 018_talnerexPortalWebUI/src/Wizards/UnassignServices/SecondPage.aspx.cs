@@ -142,10 +142,11 @@ namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 
 		protected override void OnLoad(EventArgs e)
 		{
-			// Confirmations are cleared on every load, so each full validation asks again about
-			// every booking. The only exception is the one confirmed in this request, which is
-			// added back below.
-			this.UserData.CustomData.ProccessedBookings.Clear();
+			// Confirmations are cleared on every load except a confirmation postback, so each full
+			// validation asks again about every booking. Confirmations given in a chain of confirm
+			// postbacks are kept, and the one confirmed in this request is added below.
+			if (Page.Request["__EVENTARGUMENT"] == null || !Page.Request["__EVENTARGUMENT"].StartsWith("RequiredServicesConfirmation_"))
+				this.UserData.CustomData.ProccessedBookings.Clear();
 			searchPanelSelect.BrowseSelect.LookupGrid.AutoLoad = false;
 			if (!searchPanelSelect.IsControlLoaded)
 			{
