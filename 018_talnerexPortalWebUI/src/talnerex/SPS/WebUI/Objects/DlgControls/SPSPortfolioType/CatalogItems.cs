@@ -211,10 +211,11 @@ namespace talnerex.SPS.WebUI.Objects.DlgControls.SPSPortfolioType
             CustomData.CatalogItemsToDelete.Add(parentId);
         } 
         
-        // Walks backwards so indices not yet visited stay valid when Delete drops newly added rows
+        // Walks a snapshot of the rows so indices stay valid when Delete drops newly added rows
         // from the collection.
-        for (int i = rows.Count - 1; i >= 0; i--) {
-        DataRow row = rows[i];
+        DataRow[] snapshot = rows.Cast<DataRow>().ToArray();
+        for (int i = snapshot.Length - 1; i >= 0; i--) {
+        DataRow row = snapshot[i];
         // The state check runs first because reading fields of a deleted row throws.
         if ((row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Detached) ||
             parentId != ConvertHelper.ParseGuid(row["Parent"], Guid.Empty)) continue;
