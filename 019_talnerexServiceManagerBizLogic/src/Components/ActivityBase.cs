@@ -306,7 +306,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 {
                     SuppressSecurityColumns = true,
                     SuppressTypeIDHelperColumn = true,
-                    Where = @"T(SpsCommonClassBase).[Expression-ObjectID] = [Expression-ObjectID] AND " + AsqlHelper.BuildInCondition("T(SpsCommonClassBase).[ID]", notEmptyIds) + ")"
+                    Where = @"T(SpsCommonClassBase).[Expression-ObjectID] = [Expression-ObjectID] AND (" + AsqlHelper.BuildInCondition("T(SpsCommonClassBase).[ID]", notEmptyIds) + ")"
                 };
                 assetRequest.Load();
                 var idList = assetRequest.DataSet.Tables[assetRequest.SelectTableName].AsEnumerable().Select(id => id.Field<Guid>("ID"));
