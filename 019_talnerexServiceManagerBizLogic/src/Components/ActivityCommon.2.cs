@@ -239,8 +239,8 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     info.Category = row.Field<Guid>(SVMConst.PROP_Category);
                 }
 
-                // A DBNull role here throws, because Field<Guid> does not accept null.
-                roleFromQueue = row.Field<Guid>(SVMConst.PROP_RecipientRole);
+                // A DBNull role is read as Guid.Empty.
+                roleFromQueue = row.Field<Guid?>(SVMConst.PROP_RecipientRole).GetValueOrDefault();
                 spsObject[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_Queue] = info.QueueProfile;
             }
         }   // FillCommonPropertiesQueueProfile
