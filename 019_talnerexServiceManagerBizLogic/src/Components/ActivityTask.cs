@@ -97,7 +97,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             DataTable tbl = FragmentRequestBase.SimpleLoad(
                     SPSDataEngineSchemaReader.ClassGetIDFromName("SchemaRelation-SPSCommonClassBase2SPSActivityClassBase"),
                     "Tasks.[Expression-ObjectID] As RelatedActivityObjID, ConfigurationItems.[Expression-ObjectID] as TaskObjID, Tasks.T(SPSCommonClassBase).TypeID As TypeID, ConfigurationItems.T(SPSCommonClassBase).State as TaskState",
-                    string.Format("Tasks[T(SPSActivityClassBase).CloseOnTasksCompletion = 1 AND T(SPSCommonClassBase).Tasks.[Expression-ObjectID] = '{0}' AND (T(SPSCommonClassBase).State <> {1} OR T(SPSCommonClassBase).State <> {2})]", ticket.ObjectID, 204, 10013));
+                    string.Format("Tasks[T(SPSActivityClassBase).CloseOnTasksCompletion = 1 AND T(SPSCommonClassBase).Tasks.[Expression-ObjectID] = '{0}' AND (T(SPSCommonClassBase).State <> {1} AND T(SPSCommonClassBase).State <> {2})]", ticket.ObjectID, 204, 10013));
 
             // Per parent ticket: Key is true only while the ticket passed in is its sole open
             // task; Value is the parent's type id.
@@ -108,7 +108,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 var taskObjID = (Guid)row["TaskObjID"];
                 var typeID = (Guid)row["TypeID"];
                 var relID = (Guid)row["RelatedActivityObjID"];
-                bool taskIsComplete = (int)row["TaskState"] == 204;
+                bool taskIsComplete = (int)row["TaskState"] == 204 || (int)row["TaskState"] == 10013;
                 bool isTicketFromParam = ticket.ObjectID == taskObjID;
 
                 // Completed sibling tasks never block auto-close, so they are skipped; the
