@@ -489,7 +489,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     ActivityTicketType = info.TargetTypeName == _incidentTypeName
                         ? TicketType.Incident
                         : TicketType.ServiceRequest,
-                    SkipRaiseCoRuEvent = true
+                    SkipRaiseCoRuEvent = skipRaiseCoRuEvent
                 };
 
                 Update(updateInfo);
