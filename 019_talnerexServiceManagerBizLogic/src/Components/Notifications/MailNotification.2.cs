@@ -86,7 +86,7 @@ namespace talnerex.ServiceManager.BizLogic.Components.Notifications
         }
 
         /// <summary>
-        /// Not used in SendEmail; the descriptor sender is always emailInfo.SendersEmailAddress.
+        /// Sender used when emailInfo.SendersEmailAddress is empty.
         /// </summary>
         protected virtual string GetDefaultSender(TEmailInfo emailInfo)
         {
@@ -193,7 +193,7 @@ namespace talnerex.ServiceManager.BizLogic.Components.Notifications
 
             return new EmailDescriptorSendInfo
             {
-                From = emailInfo.SendersEmailAddress,
+                From = string.IsNullOrEmpty(emailInfo.SendersEmailAddress) ? GetDefaultSender(emailInfo) : emailInfo.SendersEmailAddress,
                 To = GetEmailReceptionKindInfo(toUsers, toRoles, tos),
                 CC = GetEmailReceptionKindInfo(ccUsers, ccRoles, emails),
                 BCC = GetEmailReceptionKindInfo(bccUsers, bccRoles, bccs),
