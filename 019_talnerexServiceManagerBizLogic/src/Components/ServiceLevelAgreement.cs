@@ -230,9 +230,14 @@ OR {noneUserExpression})"
 		A.Assets = {{1}}T(SVCServiceLevelAgreementClassBase).ID AND A.SLAs = '{assetID}'
 ))
 OR EXISTS(SUBQUERY(
-		[SchemaRelation-SVCServiceLevelAgreementClassBase2SPSAssetClassBase] AS A,
-		A.ID, 
-		A.Assets = {{1}}T(SVCServiceLevelAgreementClassBase).ID AND A.SLAs = '{assetID}'
+		[SchemaRelation-SVCServiceLevelAgreementClassBase2SPSStockKeepingUnitClassBase] AS S,
+		S.ID, 
+		S.SKUs = {{1}}T(SVCServiceLevelAgreementClassBase).ID
+			AND EXISTS(SUBQUERY(
+					SPSAssetClassBase AS SA,
+					SA.ID,
+					SA.ID = '{assetID}' AND SA.SKU = S.SLAs
+				))
 ))
 OR {noneAssetExpression})"
 					: noneAssetExpression),
