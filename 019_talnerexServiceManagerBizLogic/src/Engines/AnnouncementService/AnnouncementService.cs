@@ -23,7 +23,7 @@ namespace talnerex.ServiceManager.BizLogic.Engines.AnnouncementService
             // optional From/Until window. Restricted items need a direct user match, a shared org
             // unit or role, or the all-users role.
             string conditions = (string.Format(@"(Visible = 1 OR (Visible = 2 AND (VisibleFrom IS NULL OR VisibleFrom < GetDate()) AND (VisibleUntil IS NULL OR VisibleUntil > GetDate()))) AND 
-                                                 (Restricted IS NULL OR Restricted = 0 OR (Restricted = 1 AND Users.ID = '{0}' OR EXISTS(SUBQUERY(SPSUserClassBase As U, U.ID, U.ID = '{0}' AND (U.T(SPSCommonClassBase).OU.ID = base.OrgUnits.ID OR U.MemberOf.ID = base.Roles.ID OR base.Roles.ID = '{2}'))))) {1}", SpsIdentity.Current.UserFragmentID, String.IsNullOrEmpty(additionalFilter) ? "" : " AND " + additionalFilter, ALL_USERS_GROUP_OBJECT_ID));
+                                                 (Restricted IS NULL OR Restricted = 0 OR (Restricted = 1 AND Users.ID = '{0}' OR EXISTS(SUBQUERY(SPSUserClassBase As U, U.ID, U.ID = '{0}' AND (U.T(SPSCommonClassBase).OU.ID = base.OrgUnits.ID OR U.MemberOf.ID = base.Roles.ID OR base.Roles.ID = '{2}'))))) {1}", SpsIdentity.Current.UserFragmentID, String.IsNullOrEmpty(additionalFilter) ? "" : " AND (" + additionalFilter + ")", ALL_USERS_GROUP_OBJECT_ID));
 
             var info = new FragmentRequestBase("SVMAnnouncementClassBase", ColumnSelectOption.Basic|ColumnSelectOption.List, "MessageHTML as Message, CreatedDate, Subject");
             info.Where = conditions;
