@@ -101,7 +101,7 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
             const string tableName = "SVMCalendarHolidayClass";
             var frq = new FragmentRequestBase(tableName, ColumnSelectOption.List, "DateFrom, DateTo")
             {
-                Where = $"Holiday.Country = {Country} AND Holiday.UseInEscalationManager = 1 AND DateFrom IS NOT NULL AND DateFrom >= {PrepareDate(_startDate)} AND DateFrom <= {PrepareDate(_endDate)}"
+                Where = $"Holiday.Country = {Country} AND Holiday.UseInEscalationManager = 1 AND DateFrom IS NOT NULL AND (DateFrom >= {PrepareDate(_startDate)} OR DateTo >= {PrepareDate(_startDate)}) AND DateFrom <= {PrepareDate(_endDate)}"
             };
 
             frq.AddExtension(new FragmentRequestExtensionOrdered(0, 0, new[] { "DateFrom", "ASC" }));
