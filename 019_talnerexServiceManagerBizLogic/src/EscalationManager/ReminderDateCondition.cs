@@ -69,7 +69,7 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
 
 			if(objectDescriptors.Count > 0)
 			{
-				_complianceRuleRaise.RaiseCoruEvent(SVMConst.CR_Ticket_ReminderDate_Reached, objectDescriptors);
+				_complianceRuleRaise?.RaiseCoruEvent(SVMConst.CR_Ticket_ReminderDate_Reached, objectDescriptors);
 			}
 		}
 	}
