@@ -34,7 +34,7 @@ CREATE TABLE #Files
 INSERT INTO #Files (ObjectID, TypeID, UniqueFileId, Keep)
 SELECT ObjectId, ObjectTypeID, UniqueFileId, 1
 FROM DWPFileInfo
-WHERE DATEDIFF(DAY, UpdatedOn, GETUTCDATE()) >= 1 
+WHERE UpdatedOn <= DATEADD(DAY, -1, GETUTCDATE())
 
 DECLARE @tablename nvarchar(max)
 DECLARE @TypeID uniqueidentifier
