@@ -18,7 +18,7 @@ namespace talnerex.ServiceManager.BizLogic.Tests
         [InlineData("printer toner", SearchCriteriaCondition.Coordinated, "\"printer toner*\"")]
         [InlineData("it's \"down\"", SearchCriteriaCondition.And, "\"it''s*\" AND \"''down''*\"")]
         [InlineData("R&D lab", SearchCriteriaCondition.Or, "\"R&D lab*\"")]
-        [InlineData("net mail", SearchCriteriaCondition.InFLECTIONAL, "FORMSOF(THESAURUS, \"net\", \"mail\")")]
+        [InlineData("net mail", SearchCriteriaCondition.InFLECTIONAL, "FORMSOF(INFLECTIONAL, \"net\", \"mail\")")]
         public void Fulltext_search_term_is_built_and_quoted(string criteria, SearchCriteriaCondition condition, string expected)
         {
             Assert.Equal(expected, SearchHelper.GenerateFulltextContainsSearchCommandString(criteria, condition));

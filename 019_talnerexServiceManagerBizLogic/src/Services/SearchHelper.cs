@@ -72,8 +72,8 @@ namespace talnerex.ServiceManager.BizLogic.Services
             str = string.Join(" AND ", stringList);
             break;
           case SearchCriteriaCondition.InFLECTIONAL:
-            // Despite the condition name, the expansion uses THESAURUS forms.
-            str = "FORMSOF(THESAURUS, " + string.Join(", ", stringList) + ")";
+            // The expansion uses INFLECTIONAL forms, matching the condition name.
+            str = "FORMSOF(INFLECTIONAL, " + string.Join(", ", stringList) + ")";
             break;
           default:
             str = string.Empty;
