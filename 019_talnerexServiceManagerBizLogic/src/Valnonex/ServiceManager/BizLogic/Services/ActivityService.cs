@@ -636,6 +636,8 @@ T(SPSActivityClassBase).CreatedDate AS CreatedDate " + ticketFields,
 					int impact = -1, urgency = -1, priority = -1;
 					if (queueId == Guid.Empty)
 					{
+						category = Guid.Empty;
+						role = Guid.Empty;
 						// The initiator's organisational data is used only when the setting allows
 						// it. Otherwise the creator's is used, and failing both, the fixed ids.
 						var inheritFromInitiator = settings.InheritTicketOwnershipFromInitiator ? 1 : 0;
@@ -731,7 +733,7 @@ T(SPSActivityClassBase).CreatedDate AS CreatedDate " + ticketFields,
 
 					// Tasks keep their own priority. The other types need impact and urgency. If
 					// either is missing, all three are taken from the category defaults.
-					if ((isTask && priority < 0) || impact < 0 || urgency < 0)
+					if (isTask ? priority < 0 : (impact < 0 || urgency < 0))
 					{
 						(impact, urgency, priority) = _dbProvider.GetData("SPSScCategoryClassBase",
 							"DefaultImpact, DefaultUrgency, DefaultPriority", $"ID = '{category}'",
