@@ -231,8 +231,8 @@ namespace talnerex.SPS.DataLayer.Command
         }
 
         /// <summary>
-        /// The setter dereferences the builder, so a builder must be assigned before a transaction
-        /// is set. The setter also pushes the transaction down through all children.
+        /// The setter attaches the transaction to the builder when one is assigned. The setter also
+        /// pushes the transaction down through all children.
         /// </summary>
         internal SPSTransaction SPSTransaction
         {
@@ -243,7 +243,8 @@ namespace talnerex.SPS.DataLayer.Command
             set
             {
                 _spsTransaction = value;
-                _commandBuilder.AttachTransaction(value);
+                if (_commandBuilder != null)
+                    _commandBuilder.AttachTransaction(value);
 
                 for (int i = 0; i < _commandBaseList.Count; i++)
                 {
