@@ -86,7 +86,7 @@ namespace talnerex.SPS.DataLayer.Command
                 // Only reference records with no matching result-set row are inserted; this runs
                 // after the removal step so that a row removed here is not added back in the same
                 // job.
-                insertNewQuery = whereStatement + " AND ResultSet_" + resClass.Name + ".<ID IS NULL";
+                insertNewQuery = "(" + whereStatement + ") AND ResultSet_" + resClass.Name + ".<ID IS NULL";
             }
             else
             {
