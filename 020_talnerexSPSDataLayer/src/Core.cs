@@ -631,6 +631,8 @@ namespace talnerex.SPS.DataLayer
         /// <returns>The generated XML Schema.</returns>
         public XmlSchema GetSchema()
         {
+            if (_serializationManager == null)
+                _serializationManager = new SerializationManager(this);
             return _serializationManager.GetSchema();
         }
 
