@@ -127,7 +127,7 @@ namespace talnerex.SPS.DataLayer
                 if (quotes) result.Append("'");
                 // Convert.ToString turns a null item into an empty string, so it becomes '' rather
                 // than being dropped.
-                result.Append(quotes ? Convert.ToString(v).Replace("'", "''") : (object)v);
+                result.Append(quotes ? Convert.ToString(v).Replace("'", "''") : Convert.ToString(v, CultureInfo.InvariantCulture));
                 if (quotes) result.Append("'");
                 jPos++;
             }

@@ -1,0 +1,32 @@
+using System;
+using System.Data;
+using System.Globalization;
+using System.Text;
+using System.Threading;
+using talnerex.SPS.DataLayer.Persistence;
+using talnerex.SPS.DataLayer.Persistence.Connector.Sql;
+using talnerex.SPS.DataLayer.Security;
+using talnerex.SPS.DataLayer.Staging;
+using talnerex.SPS.DataLayer.Transaction;
+using Xunit;
+
+namespace talnerex.SPS.DataLayer.Tests
+{
+    public class CultureTests
+    {
+        [Fact]
+        public void InCondition_WritesNumbersInvariantUnderAnyCulture()
+        {
+            CultureInfo before = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("Amount IN (1.5,2.25)", DALHelper.BuildInCondition("Amount", new[] { 1.5m, 2.25m }));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+            }
+        }
+    }
+}
