@@ -44,11 +44,11 @@ namespace talnerex.SPS.DataLayer
 
         public DataRow[] GetDataList(Guid classId, string columns, int? culture, string whereExpression = null, string[] orderBy = null)
         {
-            System.Globalization.CultureInfo culturecurrentculture = null;
-            System.Globalization.CultureInfo cultureuiculture = null;
+            System.Globalization.CultureInfo culturecurrentculture = Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo cultureuiculture = Thread.CurrentThread.CurrentUICulture;
 
-            // The thread cultures are saved only when a culture is given and differs from the
-            // current one. In that case alone, the finally block restores them.
+            // The thread cultures are saved before any change, and the finally block
+            // restores them.
             if (culture.HasValue && Thread.CurrentThread.CurrentCulture.LCID != culture)
             {
                 culturecurrentculture = Thread.CurrentThread.CurrentCulture;
@@ -57,8 +57,8 @@ namespace talnerex.SPS.DataLayer
             
             try
             {
-                // With no culture given, LCID 9 is used. The cultures set here then remain on the
-                // thread afterwards, because nothing was saved to restore.
+                // With no culture given, LCID 9 is used. The cultures set here are restored
+                // afterwards.
                 Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(culture ?? 9);
                 return InternalGetDataList(classId, columns, whereExpression, orderBy);
             }

@@ -28,5 +28,25 @@ namespace talnerex.SPS.DataLayer.Tests
                 Thread.CurrentThread.CurrentCulture = before;
             }
         }
+
+        [Fact]
+        public void DataList_RestoresTheThreadCulturesWhenNoneIsGiven()
+        {
+            CultureInfo before = Thread.CurrentThread.CurrentCulture, beforeUi = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+            try
+            {
+                // Without a database the read stops in the data layer; the cultures must be back.
+                Record.Exception(() => new DataReaderProvider(null).GetDataList(Guid.NewGuid(), "ID", (int?)null));
+
+                Assert.Equal("de-DE", Thread.CurrentThread.CurrentCulture.Name);
+                Assert.Equal("de-DE", Thread.CurrentThread.CurrentUICulture.Name);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+                Thread.CurrentThread.CurrentUICulture = beforeUi;
+            }
+        }
     }
 }
