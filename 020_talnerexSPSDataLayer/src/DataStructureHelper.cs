@@ -101,11 +101,10 @@ namespace talnerex.SPS.DataLayer
 				return;
 
 			// Added and detached targets have no stored state to keep, so values are copied
-			// straight across; note that this call passes the rows in the opposite order to the
-			// other branches.
+			// straight across.
 			if (targetRow.RowState == DataRowState.Added || targetRow.RowState == DataRowState.Detached)
 			{
-				SetValues(newColumns, targetRow, sourceRow);
+				SetValues(newColumns, sourceRow, targetRow);
 			}
 			else if (targetRow.RowState == DataRowState.Unchanged)
 			{
@@ -114,10 +113,13 @@ namespace talnerex.SPS.DataLayer
 				SetValues(newColumns, sourceRow, targetRow);
 				targetRow.AcceptChanges();
 			}
-			else if (targetRow.RowState == DataRowState.Detached)
+			else if (targetRow.RowState == DataRowState.Deleted)
 			{
+				// The moved values are accepted before the row is deleted again, so they become
+				// its original values.
 				targetRow.RejectChanges();
 				SetValues(newColumns, sourceRow, targetRow);
+				targetRow.AcceptChanges();
 				targetRow.Delete();
 			}
 			else if (targetRow.RowState == DataRowState.Modified)
@@ -491,7 +493,7 @@ namespace talnerex.SPS.DataLayer
 		{
 			DataTable languageTable = GetLanguageTable(baseRow, attributeName);
 
-			int lcidUsedToStore = lcid;
+			int lcidUsedToStore = SPSDataEngine.Instance().GetLcidUsedToStore(lcid);
 
 			// If it is an invariant culture return value set to class row
 			if (lcidUsedToStore == SPSDataEngine.Instance().InvariantCulture.LCID)
@@ -707,7 +709,7 @@ namespace talnerex.SPS.DataLayer
 					Where =
 						String.Format("LCID in ({0}) And ", lcid) +
 						"Owner in ('" +
-						string.Join("', '", RowsToArray(baseTable.Rows, dr => dr["Id"].ToString())) +
+						string.Join("', '", RowsToArray(baseTable.Rows, dr => dr["Id", dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default].ToString())) +
 						"')",
 					IsSecured = IsSecured.Unsecured,
 					TableDepthForFragmentTable = DataItemPropertyHelper.GetTableDepthForDataTable(languageTable)
@@ -810,14 +812,18 @@ namespace talnerex.SPS.DataLayer
 							languageTable.Rows.Add(newLanguageRow);
 						}
 					}
+					else
+					{
+						continue;
+					}
 				}
 				// An existing single row that already has pending changes is left as it is, so
 				// local edits are kept.
 				if (foundRows.Length == 1)
 				{
 					newLanguageRow = foundRows[0];
-					// Note that newLanguageRow still holds the row from an earlier loop pass when
-					// nothing matched, and that row may be written again.
+					// When nothing matched, newLanguageRow holds the row created above for this
+					// base row.
 					if (newLanguageRow.RowState != DataRowState.Unchanged)
 					{
 						continue;
