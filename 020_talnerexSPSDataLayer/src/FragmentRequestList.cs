@@ -375,7 +375,7 @@ namespace talnerex.SPS.DataLayer
             }
 
             ISelectQueryBuilder selectCommandBuilder = this.BuildCommand(createParameters);
-            return new RequestSql(string.Empty, selectCommandBuilder.GetSql(), selectCommandBuilder.SpsParameters);
+            return new RequestSql(string.Empty, selectCommandBuilder?.GetSql() ?? string.Empty, selectCommandBuilder?.SpsParameters ?? new Persistence.Connector.Sql.SPSParameterCollection());
         }
 
         #endregion public get sql
