@@ -361,10 +361,14 @@ namespace talnerex.SPS.DataLayer
 				}
 			}
 
-			foreach (DataRow row2 in AssocTableDBSet.Select("", "", DataViewRowState.CurrentRows))
+			foreach (DataRow row2 in AssocTableDBSet.Select(filterExpr, "", DataViewRowState.CurrentRows))
 			{
+				if (row2.IsNull(this._assocTableOuterAttributeName))
+				{
+					continue;
+				}
 				DataRow[] deleteRows = this.UpdateTable.Select(filterExpr + " AND [" + this._assocTableOuterAttributeName + "]=Convert('" + row2[this._assocTableOuterAttributeName] + "', 'System.Guid')");
-				if (deleteRows.Length != 0 || row2.IsNull(this._assocTableOuterAttributeName))
+				if (deleteRows.Length != 0)
 				{
 					continue;
 				}
