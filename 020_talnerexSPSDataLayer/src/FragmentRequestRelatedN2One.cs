@@ -72,7 +72,7 @@ namespace talnerex.SPS.DataLayer
                             if ((dr.IsNull(relationColumn, DataRowVersion.Current)) && (derAssoc != null)) {
                                 RemoveRef((Guid)derAssoc[AssocTableOuterAttributeName], innerGuid);
                             }
-                            else if (derAssoc != null && !derAssoc[AssocTableInnerAttributeName].Equals(dr[ObjectAttribute.Name, DataRowVersion.Current])) {
+                            else if (derAssoc != null && !derAssoc[AssocTableOuterAttributeName].Equals(dr[ObjectAttribute.Name, DataRowVersion.Current])) {
                                 AddRef((Guid)dr[relationColumn, DataRowVersion.Current], innerGuid);
                             }
                         }
