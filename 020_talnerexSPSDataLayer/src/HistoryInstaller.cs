@@ -54,7 +54,7 @@ namespace talnerex.SPS.DataLayer {
                 return;
 
             //Only if history enableded and alredy initialized
-            if (schemaManager == null || schemaManager.VersionMain < 1 || schemaManager.VersionMinor < 20)
+            if (schemaManager == null || schemaManager.VersionMain < 1 || (schemaManager.VersionMain == 1 && schemaManager.VersionMinor < 20))
                 return;
 
             // Serializable isolation inside a process-wide lock, so two schema changes cannot
@@ -97,7 +97,7 @@ namespace talnerex.SPS.DataLayer {
                 return;
 
             //Only if history enableded and alredy initialized
-            if (schemaManager == null || schemaManager.VersionMain < 1 || schemaManager.VersionMinor < 20)
+            if (schemaManager == null || schemaManager.VersionMain < 1 || (schemaManager.VersionMain == 1 && schemaManager.VersionMinor < 20))
                 throw new SPSDataEngineException(typeof(SPSDataEngine), "HistoryWithoutInitialize");
             var defaultConnector = _connectionManager.GetDefaultConnector();
             lock (typeof(SPSDataEngine)) {
