@@ -327,6 +327,8 @@ namespace talnerex.SPS.DataLayer
 				throw new SPSDataEngineException(typeof(ObjectRequest), "InvalidSPSObject");
 			}
 
+			_fragmentRequestList = new FragmentRequestList(_schemaManager);
+			_fragmentRequestList.ListContainer = new FragmentRequestObjectListObserver(this);
 			_fragmentSelectOption = FragmentSelectOption.All;
 			_spsObject = spsObject;
 		}
