@@ -42,7 +42,10 @@ namespace talnerex.SPS.DataLayer.Persistence
         {
             foreach (string key in fromBuilder._connectorTable.Keys)
                 if (!_connectorTable.ContainsKey(key))
+                {
+                    fromBuilder._connectorTable[key].AttachTransaction(_spsTransaction);
                     _connectorTable.Add(key, fromBuilder._connectorTable[key]);
+                }
         }
 
         #endregion
