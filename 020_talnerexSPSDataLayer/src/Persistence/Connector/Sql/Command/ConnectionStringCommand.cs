@@ -32,7 +32,9 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
         /// </summary>
         public override DbCommand GetDbCommand()
         {
-            return Command ??= _connection.CreateCommand();
+            var command = Command ??= _connection.CreateCommand();
+            command.Connection = _connection;
+            return command;
         }
 
         protected override void PreAction()
