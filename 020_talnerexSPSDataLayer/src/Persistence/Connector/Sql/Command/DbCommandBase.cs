@@ -106,8 +106,8 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
         }
 
         /// <summary>
-        /// The command is disposed after every call. Subclasses that cache it in Command hand the
-        /// disposed instance to later calls.
+        /// A command not held in Command is disposed after every call; one cached in Command is
+        /// left open for later calls.
         /// </summary>
         private T RunActionInDbContext<T>(string commandText, DbParameter[] parameters, Func<DbCommand, T> action)
         {
@@ -150,7 +150,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
             }
             finally
             {
-                command?.Dispose();
+                if (!ReferenceEquals(command, Command))
+                {
+                    command?.Dispose();
+                }
             }
         }
 
