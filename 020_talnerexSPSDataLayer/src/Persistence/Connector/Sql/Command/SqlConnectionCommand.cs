@@ -30,10 +30,11 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
             return Command ??= _connection.CreateCommand();
         }
         /// <summary>
-        /// Left empty, so added parameters stay on the cached command.
+        /// Clears the parameters so the cached command can be reused.
         /// </summary>
         protected override void PostCommand(DbCommand command)
         {
+            command.Parameters.Clear();
         }
     }
 }
