@@ -39,6 +39,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
 
         public DataCommandSqlBuilder() {
             _commandBuilder = new StringBuilder();
+            _parameters = new SPSParameterCollection();
             _singleAdapterCommand = false;
         }
 
@@ -48,7 +49,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
         }
 
         /// <summary>
-        /// Each Prepare method resets _singleAdapterCommand and _changedRows, so after
+        /// Each Prepare method resets _singleAdapterCommand, and _changedRows when its instruction has changed rows, so after
         /// PrepareCommandsFromInstructions they describe only the last instruction that had changed
         /// rows, and _tableMapping is its mapping.
         /// </summary>
@@ -214,10 +215,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
             if (_insertInstruction == null)
                 return;
 
-            _changedRows = _insertInstruction.GetChangedRows();
-
-            if (0 == _changedRows.Length )
+            if (0 == _insertInstruction.GetChangedRows().Length )
                 return;
+
+            _changedRows = _insertInstruction.GetChangedRows();
 
             // InsertProtectedAttribute is evaluated twice, once for the test and once for the
             // message.
@@ -304,10 +305,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
 
             if (_deleteinstruction == null)
                 return;
-            _changedRows = _deleteinstruction.GetChangedRows();
-
-            if (0 == _changedRows.Length)
+            if (0 == _deleteinstruction.GetChangedRows().Length)
                 return;
+
+            _changedRows = _deleteinstruction.GetChangedRows();
 
             if (!String.IsNullOrEmpty(_deleteinstruction.DeleteProtectedAttribute)) {
                 throw new SPSSecurityException(typeof(DataCommandSqlBuilder), "SecurityTableColumn", _deleteinstruction.DeleteProtectedAttribute, _deleteinstruction.TableName);
@@ -347,12 +348,12 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
 
         public override void Visit(DataCommandDataTableDelete instruction) {
             _deleteinstruction = instruction;
-            _singleAdapterCommand = _deleteinstruction.GetChangedRows().Length != 0;
+            _singleAdapterCommand = _singleAdapterCommand || _deleteinstruction.GetChangedRows().Length != 0;
         }
 
         public override void Visit(DataCommandDataTableInsert instruction) {
             _insertInstruction = instruction;
-            _singleAdapterCommand = _insertInstruction.GetChangedRows().Length != 0;
+            _singleAdapterCommand = _singleAdapterCommand || _insertInstruction.GetChangedRows().Length != 0;
         }
 
         public override void Visit(DataCommand instruction) {
