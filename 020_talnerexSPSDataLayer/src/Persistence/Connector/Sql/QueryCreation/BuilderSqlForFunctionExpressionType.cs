@@ -281,10 +281,12 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
             if (expressionType.IsLiteralList)
             {
                 // The list becomes a bound parameter either when it has more literals than the
-                // configured limit or when its first literal is itself a GUID list. Every literal
+                // configured limit and all of them are GUIDs or GUID lists, or when its first
+                // literal is itself a GUID list. Every literal
                 // on this path is cast to Guid, so a literal that is neither a GUID nor a GUID
                 // list throws an InvalidCastException.
-                if (expressionType.LiteralList.Length > DataLayerConfigurationManager.QueryOptimization.GuidListAutoParametrization ||
+                if ((expressionType.LiteralList.Length > DataLayerConfigurationManager.QueryOptimization.GuidListAutoParametrization &&
+                     expressionType.LiteralList.All(l => l.AttributeType == AttributeType.GuidType || l.AttributeType == AttributeType.GuidTypeList)) ||
                     (expressionType.LiteralList.Length > 0 && expressionType.LiteralList[0].AttributeType == AttributeType.GuidTypeList))
                 {
                     // Without a parameter collection nothing is bound and null is returned, so the
@@ -467,6 +469,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 
             StringBuilder orderByprefix = new StringBuilder();
             StringBuilder createOrderBy = new StringBuilder();
+            bool paged = false;
 
             if (OperatorExpression.Parameter[3] != null)
             {
@@ -495,6 +498,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
                     if (orderBy.Count != 0)
                     {
                         orderByprefix.AppendFormat(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", orderBy.Start, orderBy.Count);
+                        paged = true;
                     }
                 }
             }
@@ -515,7 +519,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
             {
                 // This form opens two SELECTs. The inner one is closed by ") [aliasInner]" at line
                 // 482, which is written only when orderByprefix is non-empty.
-                _columnExpressionVisitor.ColumnSqlBuilder.AppendFormat(" (SELECT {3} [{0}Base] FROM (SELECT {3} {1} AS [{0}Base]{2}", tableAlias, columnSql, createOrderBy, top);
+                _columnExpressionVisitor.ColumnSqlBuilder.AppendFormat(" (SELECT {3} [{0}Base] FROM (SELECT {4} {1} AS [{0}Base]{2}", tableAlias, columnSql, createOrderBy, top, paged ? "" : top);
             }
             else
             {
