@@ -49,4 +49,29 @@ namespace talnerex.SPS.DataLayer.Tests
             }
         }
     }
+
+    public class ParameterCollectionTests
+    {
+        [Fact]
+        public void DistinctValues_GetTheirOwnParameters()
+        {
+            var parameters = new SPSParameterCollection();
+            var at = new DateTime(2020, 1, 2, 3, 4, 5);
+
+            Assert.NotEqual(parameters.Add(DbType.DateTime, at), parameters.Add(DbType.DateTime, at.AddMilliseconds(500)));
+            Assert.NotEqual(parameters.Add(DbType.String, ""), parameters.Add(DbType.String, null));
+        }
+
+        [Fact]
+        public void Clear_ForgetsListParameters()
+        {
+            var parameters = new SPSParameterCollection();
+            parameters.MarkAsListParameter(parameters.Add(DbType.String, "a"), "nvarchar");
+
+            parameters.Clear();
+            parameters.Add(DbType.String, "b");
+
+            Assert.Equal("", parameters.GetSqlForParameters());
+        }
+    }
 }

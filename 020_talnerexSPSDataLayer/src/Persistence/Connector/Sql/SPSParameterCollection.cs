@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Valnonex.DataLayer.Common;
@@ -113,6 +114,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
         internal void Clear()
         {
             this._internalDictionary.Clear();
+            this._listParameters.Clear();
         }
 
         internal string GetParameterName(string key)
@@ -212,9 +214,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
 
         private string CreateKey(DbType sqlType, object parameterValue)
         {
-            // A null value gives the key "Type;", so all nulls of one type share a parameter.
+            // A null value gives the key "Type" without separator, so all nulls of one type share a parameter.
+            if (parameterValue == null) return sqlType.ToString();
             return sqlType + ";" +
-                   (parameterValue != null ? parameterValue.ToString() : null);
+                   (parameterValue is DateTime dateTime ? dateTime.ToString("o", CultureInfo.InvariantCulture) : parameterValue.ToString());
         }
 
         private void CheckSize()
