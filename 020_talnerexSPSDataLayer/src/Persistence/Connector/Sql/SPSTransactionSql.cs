@@ -278,6 +278,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
             {
                 this._sqlTransaction = this._sqlConnection.BeginTransaction(this._isolationLevel);
             }
+            else
+            {
+                this._sqlTransaction = null;
+            }
 
             // The started flag is set even when no DbTransaction exists, so that Commit and
             // Rollback still close the connection.
@@ -599,11 +603,11 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
 
             // The TransactionID is remembered so SetTransactionContext can tell whether a closed
             // context belongs to the current one.
-            this._transactionId = this._historyContext.TransactionID;
+            this._transactionId = this._historyContext != null ? this._historyContext.TransactionID : Guid.Empty;
             this._contextIsSet = true;
             // A context that already reports IsClosed counts as closed right away, so the next
             // SetTransactionContext call with the same TransactionID throws.
-            this._contextIsClosed = newContext.IsClosed;
+            this._contextIsClosed = newContext != null && newContext.IsClosed;
         }
 
         /// <summary>
