@@ -212,10 +212,11 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.SchemaCommand
                                              "\twhere i.TypeID = '{3}' and a.id is null))\r\n" +
                                              "\tBEGIN\r\n" +
                                              "\tRAISERROR(' {4} column has no corresponding id value in the {2} table', 16,10)\r\n" +
-                                             "\tRETURN\r\n" +
+                                             "{5}\tRETURN\r\n" +
                                              "\tEND\r\nEND\r\n",
                                               
-                                              flagItem, flagValue, ccType.ClassTable, ccType.ID, _usedInTypeColumnName);
+                                              flagItem, flagValue, ccType.ClassTable, ccType.ID, _usedInTypeColumnName,
+                                              _isForInsert ? "" : "\tROLLBACK TRANSACTION\r\n");
                 // The flag index only grows, so a new DECLARE and a new SUM(DISTINCT CASE ...)
                 // clause are opened exactly when the index moves on to the next variable.
                 if (startItem != flagItem)
