@@ -140,6 +140,8 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.SchemaCommandExecutio
             var secondExpressionBuilder = new ExpressionStatementBuilder("inserted", null, "dbo", AliasName, DbContext.NoAdd);
             secondExpressionBuilder.JoinStringBuilder.Length = 0;
             _parentUsedInTypeCondition = secondExpressionBuilder.BuildStatement(_treeStructureData.ParentUsedInTypeConditionExpression).ToString();
+            secondExpressionBuilder.ReInit();
+            secondExpressionBuilder.JoinStringBuilder.Length = 0;
             secondExpressionBuilder.BuildStatement(_treeStructureData.BaseParentIdExpression);
             _nodeIdFromCondition = secondExpressionBuilder.JoinStringBuilder.ToString();
             // ReInit and the cleared join text keep the parent expression's joins apart from those
