@@ -224,6 +224,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
 				_connectString = _connectString,
 				_databaseName = _databaseName,
 				_databaseSchema = _databaseSchema,
+				_historyDatabaseName = _historyDatabaseName,
 				_ansi = _ansi
 			};
 		}
