@@ -1211,6 +1211,9 @@ reader =>
             string allAttributes = columnInfo.DataType.ToUpper();
             switch (allAttributes)
             {
+                case "CHAR":
+                case "NCHAR":
+                case "BINARY":
                 case "VARCHAR":
                     // A length of -1 in the catalog stands for MAX.
                     command = (columnInfo.TypeLength == -1) ? "ALTER TABLE [dbo].[" + tableName + "] ALTER COLUMN [" + columnName + "] " + columnInfo.DataType + "(MAX)" : string.Format(@"ALTER TABLE [dbo].[{0}] ALTER COLUMN [{1}] {2}({3})", tableName, columnName, columnInfo.DataType, columnInfo.TypeLength);
