@@ -525,6 +525,7 @@ AND ((fst.[ScalarLessThanEqual] = lst.[ScalarLessThanEqual]) OR (fst.[ScalarLess
 			// each one works on the output of the previous pass.
 			for (var i = 0; i < temporaryTables.Length - 1; i++)
 			{
+				var columnSlot = i == temporaryTables.Length - 2 ? _viewDefinition.Hierarchie.Count : i;
 				foreach (var attributeType in new[] { "Read", "Write", "Delete", "Insert" })
 				{
 					queryBuilder.AppendFormat(@"
@@ -543,7 +544,7 @@ AND fst.[{2}] = lst.[{2}]
 {6}
 )
 "
-						, temporaryTables[i + 1], temporaryTables[i], attributeType, unfillableColumns, queryInsertToColumns, temporaryKeyPredicates[i], tempPredicateColumns, insertListRelationColumns[i], insertHierarchieColumns[i]);
+						, temporaryTables[i + 1], temporaryTables[i], attributeType, unfillableColumns, queryInsertToColumns, temporaryKeyPredicates[i], tempPredicateColumns, insertListRelationColumns[columnSlot], insertHierarchieColumns[columnSlot]);
 				}
 				// The list-column pruning is repeated after every pass, because widening the
 				// hierarchies can create new pairs where one row is covered by a broader one.
