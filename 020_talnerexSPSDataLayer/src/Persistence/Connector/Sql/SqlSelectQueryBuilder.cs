@@ -59,6 +59,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
                 selectStatement = this.CalculateSqlStringClassQuery(newStatementNumber, expressionQuery, createParameter);
             }
             this._expressionQueryList.Add(selectStatement);
+            this.AddTableMapping(expressionQuery, newStatementNumber);
 
             return newStatementNumber;
         }
