@@ -194,10 +194,9 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
         {
             DbCommand co = _transaction.SqlConnection.CreateCommand();
 
-            // The index and object views come from the target database, but sys.schemas has no
-            // database prefix and is read from the connection's current database.
+            // The index, object and schema views all come from the target database.
             co.CommandText = @"select i.name from [" + QuoteName(database) + @"].sys.indexes i inner join [" + QuoteName(database) + @"].sys.objects o on i.object_id=o.object_id
-inner join sys.schemas s on o.schema_id=s.schema_id
+inner join [" + QuoteName(database) + @"].sys.schemas s on o.schema_id=s.schema_id
 where o.type='U' and o.name=@tableName and i.name is not null and s.name=@databaseSchema";
             AddParameter(co, "@tableName", tableName);
             AddParameter(co, "@databaseSchema", databaseSchema);
