@@ -303,9 +303,9 @@ namespace talnerex.SPS.DataLayer.Persistence
                 var row = table.NewRow();
                 foreach (var column in _columnMapping)
                 {
-                    // Named sources are resolved by name for each row; the stored ordinal is only
-                    // used for fields the reader returned without a name.
-                    int ordinal = column.Item1 != string.Empty ? reader.GetOrdinal(column.Item1) : column.Item3;
+                    // A stored ordinal is used as it stands; sources mapped without one (-1) are
+                    // resolved by name for each row.
+                    int ordinal = column.Item3 >= 0 ? column.Item3 : reader.GetOrdinal(column.Item1);
                     if (reader.IsDBNull(ordinal))
                     {
                         row[column.Item2] = DBNull.Value;
