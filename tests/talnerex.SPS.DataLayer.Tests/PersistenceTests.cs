@@ -74,4 +74,18 @@ namespace talnerex.SPS.DataLayer.Tests
             Assert.Equal("", parameters.GetSqlForParameters());
         }
     }
+
+    public class ExpressionQueryTests
+    {
+        [Fact]
+        public void TypeRestriction_WithNoQualifyingType_MatchesNothing()
+        {
+            var query = new ExpressionQuery(TestSchema.Instance.Ticket, new DataSetMaterializer(), IsSecured.Unsecured);
+            query.SetRestrictToTypeIds(new[] { Guid.NewGuid() });
+
+            query.PrepareWhereCondition();
+
+            Assert.Equal("(1 = 0)", query.WhereExpression?.CalculatedQuery);
+        }
+    }
 }

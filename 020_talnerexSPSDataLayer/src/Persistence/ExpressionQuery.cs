@@ -83,11 +83,16 @@ namespace talnerex.SPS.DataLayer.Persistence
                 }
                 // The type filter is ANDed in only when fewer types are covered than the class is
                 // used in. When all types are requested it would be redundant. When none match,
-                // fullTypeRestriction stays null and the combine step receives null.
+                // the always-false comparison 1 = 0 is combined instead, so no rows are returned.
                 if (numCoveredTypes != QueryObjectClass.UsedInTypeTable.Count)
                 {
                     // only add the constraint if the query is restricted to less types than present in schema.
                     // this also handles the case of !QueryObjectClass.HasMultipleTypes
+                    fullTypeRestriction = fullTypeRestriction ?? new BinaryOperatorExpression(OperatorType.Compare, BinaryOperatorSubType.Equal)
+                    {
+                        LeftExpression = new LiteralExpression(1, AttributeType.IntType),
+                        RightExpression = new LiteralExpression(0, AttributeType.IntType)
+                    };
                     _whereExpression = BaseExpression.AndLogicalCombineExpressions(_whereExpression, fullTypeRestriction);
                 }
             }
