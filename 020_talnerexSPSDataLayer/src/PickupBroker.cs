@@ -37,9 +37,9 @@ namespace talnerex.SPS.DataLayer
 		/// </summary>
 		private const string _whereCombineFormat = "(({0}) AND {1})";
 		/// <summary>
-		/// The hh specifier is the 12-hour clock, so a UTC time of 15:04:05 is written as 03:04:05.
+		/// The HH specifier is the 24-hour clock, so a UTC time of 15:04:05 is written as 15:04:05.
 		/// </summary>
-		private const string Iso8601UtcDateTimeFormat = "yyyy-MM-ddThh:mm:ssZ";
+		private const string Iso8601UtcDateTimeFormat = "yyyy-MM-ddTHH:mm:ssZ";
 
 		private readonly object _syncRoot = new object();
 		private readonly object _eventLock = new object();
