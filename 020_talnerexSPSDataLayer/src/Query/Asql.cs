@@ -57,8 +57,7 @@ namespace talnerex.SPS.DataLayer.Query
             {
                 int iCount = serializer.DeSerializeInt(value, ref pos);
                 // Only these four element types are rebuilt as lists. For any other type, Value
-                // stays null, but the items are not read, so later reads start at the wrong
-                // position.
+                // stays null and the items are read and skipped.
                 switch (this.ParameterType)
                 {
                     case AttributeType.DateType:
@@ -72,6 +71,12 @@ namespace talnerex.SPS.DataLayer.Query
                         break;
                     case AttributeType.StringType:
                         this.DeserializeListValue<string>(value, ref pos, iCount, serializer);
+                        break;
+                    default:
+                        for (int index = 0; index < iCount; index++)
+                        {
+                            serializer.DeSerializeString(value, ref pos);
+                        }
                         break;
                 }
             }
@@ -153,10 +158,12 @@ namespace talnerex.SPS.DataLayer.Query
                 foreach (var item in list)
                 {
                     iCount++;
-                    // Each item is written through ToString(). The reading side turns it back with
-                    // GetValueFromString, so both sides must agree on the text form for the
-                    // parameter's type.
-                    serializer.Serialize(tempSb, item.ToString());
+                    // Each item is written through ToString(), dates with the exact pattern. The
+                    // reading side turns it back with GetValueFromString, so both sides must agree
+                    // on the text form for the parameter's type.
+                    serializer.Serialize(tempSb, item is DateTime
+                        ? ((DateTime)item).ToString("yyyyMMddHHmmssfffffffzzz", System.Globalization.CultureInfo.InvariantCulture)
+                        : item.ToString());
                 }
                 serializer.Serialize(sb, iCount);
                 sb.Append(tempSb);
@@ -261,8 +268,7 @@ namespace talnerex.SPS.DataLayer.Query
 
         /// <summary>
         /// Scalar checks come before the IEnumerable checks, so a string is typed as StringType and
-        /// not treated as a sequence. A single DateTime value and a null value match no branch and
-        /// reach the exception.
+        /// not treated as a sequence. A null value matches no branch and reaches the exception.
         /// </summary>
         private static AttributeType GetTypeFromValue(object value)
         {
@@ -299,6 +305,10 @@ namespace talnerex.SPS.DataLayer.Query
             if (value is bool)
             {
                 return AttributeType.BoolType;
+            }
+            if (value is DateTime)
+            {
+                return AttributeType.DateType;
             }
             if (value is IEnumerable<Guid>)
             {
