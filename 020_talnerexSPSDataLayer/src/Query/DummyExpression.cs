@@ -90,8 +90,8 @@ namespace talnerex.SPS.DataLayer.Query
 		/// </remarks>
 		internal override BaseExpression Clone(int stackDepth = 0)
 		{
-			// Cloning yields null, so a tree cloned through this node loses it.
-			return null;
+			// The node holds no state, so a fresh instance is a full copy.
+			return new DummyExpression();
 		}
 
 		/// <summary>
