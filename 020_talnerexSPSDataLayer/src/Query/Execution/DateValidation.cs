@@ -205,11 +205,11 @@ namespace talnerex.SPS.DataLayer.Query.Execution
         /// <summary>
         /// Accepts the SQL datepart names and abbreviations, matched without regard to case. The
         /// weekday and ISO week names are accepted only when forDatePartFn is set, and any other
-        /// name throws UnknownDatePart. A null value throws on ToUpper.
+        /// name throws UnknownDatePart. A null value throws on ToUpperInvariant.
         /// </summary>
         private static DatePartType GetDatePartEnum(string value, bool forDatePartFn = false)
         {
-            switch (value.ToUpper())
+            switch (value.ToUpperInvariant())
             {
                 case "YEAR":
                 case "YY":
