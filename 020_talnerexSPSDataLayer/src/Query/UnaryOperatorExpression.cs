@@ -114,11 +114,13 @@ namespace talnerex.SPS.DataLayer.Query
                     AttributeType = AttributeType.BoolExpression;
                     break;
                 case OperatorType.Minus:
-                    // Minus takes only decimal, float, int or long operands and keeps the operand
-                    // type, e.g. int stays int.
+                    // Minus takes only decimal, float, double, int, short or long operands and keeps
+                    // the operand type, e.g. int stays int.
                     if (Expression.AttributeType != AttributeType.DecimalType &&
                         Expression.AttributeType != AttributeType.FloatType &&
+                        Expression.AttributeType != AttributeType.DoubleType &&
                         Expression.AttributeType != AttributeType.IntType &&
+                        Expression.AttributeType != AttributeType.ShortType &&
                         Expression.AttributeType != AttributeType.LongType)
                     {
                         throw ExpressionParserException.BuildException("MinusOpUnexpectedType");

@@ -68,6 +68,7 @@ namespace talnerex.SPS.DataLayer.Query.Execution
             // that type tag rather than the value.
             if (_currentValue == null || _currentValue == DBNull.Value)
             {
+                _currentValue = null;
                 expression.AttributeType = AttributeType.Null;
                 return expression;
             }
@@ -103,6 +104,14 @@ namespace talnerex.SPS.DataLayer.Query.Execution
             else if (childType == typeof(Guid))
             {
                 expression.AttributeType = AttributeType.GuidType;
+            }
+            else if (childType == typeof(decimal))
+            {
+                expression.AttributeType = AttributeType.DecimalType;
+            }
+            else if (childType == typeof(bool))
+            {
+                expression.AttributeType = AttributeType.BoolType;
             }
             else
             {
@@ -347,6 +356,12 @@ namespace talnerex.SPS.DataLayer.Query.Execution
                         case AttributeType.DecimalType:
                             _currentValue = currentV is decimal decimalValue ? (object)(-decimalValue) : null;
                             break;
+                        case AttributeType.ShortType:
+                            _currentValue = currentV is short shortValue ? (object)(short)(-shortValue) : null;
+                            break;
+                        case AttributeType.DoubleType:
+                            _currentValue = currentV is double doubleValue ? (object)(-doubleValue) : null;
+                            break;
                         case AttributeType.Null:
                             _currentValue = null;
                             break;
@@ -473,7 +488,8 @@ namespace talnerex.SPS.DataLayer.Query.Execution
                     if (expression.OperatorType == OperatorType.CaseSearch)
                     {
                         // A searched CASE takes the first branch that produced a result. If none
-                        // did, _currentValue is left as the last parameter's value.
+                        // did, the result is null.
+                        _currentValue = null;
                         for (var i = 0; i < parameters.Length; i++)
                         {
                             if (!hasResults[i])
@@ -486,12 +502,13 @@ namespace talnerex.SPS.DataLayer.Query.Execution
 
                     if (expression.OperatorType == OperatorType.CaseSimple)
                     {
-                        // A simple CASE has the operand first and ELSE last, with the WHEN/THEN
-                        // branches between them. The loop compares the operand with each branch's
-                        // saved WHEN value.
+                        // A simple CASE has the operand first and an optional ELSE last, with the
+                        // WHEN/THEN branches between them. The loop compares the operand with each
+                        // branch's saved WHEN value.
                         var checkValue = parameters[0];
                         var foundEqualValue = false;
-                        for (var i = 1; i < parameters.Length - 1; i++)
+                        var hasElse = expression.Parameter[parameters.Length - 1] is UnaryOperatorExpression elseExpression && elseExpression.OperatorType == OperatorType.Else;
+                        for (var i = 1; i < parameters.Length - (hasElse ? 1 : 0); i++)
                         {
                             var equalResult = CastValueMatrix.Equal(checkValue, checkValues[i], expression.Parameter[0].AttributeType, checkValueTypes[i]);
                             // Only an explicit false skips a branch. A null or non-bool comparison
@@ -504,11 +521,11 @@ namespace talnerex.SPS.DataLayer.Query.Execution
                             break;
                         }
 
-                        // With no match the last parameter is used. That is the ELSE value only
-                        // when an ELSE is present, otherwise it is the last branch.
+                        // With no match the ELSE value is used when an ELSE is present, otherwise
+                        // the result is null.
                         if (!foundEqualValue)
                         {
-                            _currentValue = parameters[parameters.Length - 1];
+                            _currentValue = hasElse ? parameters[parameters.Length - 1] : null;
                         }
                     }
 
