@@ -99,7 +99,7 @@ public class InFunctionExpressionType : FunctionExpressionType {
         var result = "";
         foreach (BaseExpression baseExpression in functionOperatorExpression.Parameter) {
             if (first) {
-                result = result + " " + baseExpression.CalculatedQuery + "IN (";
+                result = result + " " + baseExpression.CalculatedQuery + " IN (";
                 first = false;
                 second = true;
             } else if (second) {
