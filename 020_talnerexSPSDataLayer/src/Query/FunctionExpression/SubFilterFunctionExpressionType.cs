@@ -79,10 +79,12 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			}
 			
 			string result = "SubFilter(";
-			result = result + subFiterOperatorExpression.Parameter[0].CalculatedQuery + ", " ;
-			// Parameter[1] is read without a count check, so only the two-argument form can be
-			// rendered here.
-			result += subFiterOperatorExpression.Parameter[1].CalculatedQuery;
+			result = result + subFiterOperatorExpression.Parameter[0].CalculatedQuery;
+			// Parameter[1] is optional and is rendered only in the two-argument form.
+			if (subFiterOperatorExpression.Parameter.Count == 2)
+			{
+				result += ", " + subFiterOperatorExpression.Parameter[1].CalculatedQuery;
+			}
 			result += ")";
 			return result;
 
