@@ -400,7 +400,8 @@ namespace talnerex.SPS.DataLayer.Query
 		{
 			_fromClass = null;
 			_toClass = null;
-			_toClass = null;
+			_childExpression = null;
+			_joinType = default(JoinType);
 			_joinName = null;
 			base.Reset (containingFunctionExpression);
 		}
