@@ -103,11 +103,12 @@ namespace talnerex.SPS.DataLayer.Query
       set
       {
         // Unlike the getter, the setter throws for an index out of range.
-        OnSet(key, _members[key], value);
+        BaseExpression old = _members[key];
+        OnSet(key, old, value);
         _members[key] = value;
-        // By this point the slot already holds the new value, so the "old" argument of the
-        // completion hook equals the new one and the previous expression is not passed on.
-        OnSetComplete(key, _members[key], value);
+        // The previous expression is captured before the slot is overwritten, so the completion
+        // hook receives it as the "old" argument.
+        OnSetComplete(key, old, value);
       }
     }
     #endregion
