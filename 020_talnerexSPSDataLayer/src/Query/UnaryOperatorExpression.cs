@@ -195,9 +195,10 @@ namespace talnerex.SPS.DataLayer.Query
                             return string.Format(" {0} IS NOT NULL ", Expression.CalculatedQuery);
                         else
                             return string.Format(" {0} IS NULL ", Expression.CalculatedQuery);
+                    case OperatorType.Minus:
+                        return string.Format(" -({0}) ", Expression.CalculatedQuery);
                 }
-                // Minus has no SQL form here and ends up as this marker text, like any other
-                // unhandled operator.
+                // Any unhandled operator ends up as this marker text.
                 return " notSupported ";
             }
         }
