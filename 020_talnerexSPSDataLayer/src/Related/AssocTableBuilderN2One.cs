@@ -58,7 +58,7 @@ namespace talnerex.SPS.DataLayer.Related
             {
             }
             else if (assocTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", (object) this.fragmentRequestRelated.AssocTableInnerAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName], (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableOuterAttributeName])).Length == 0)
-              assocTable.Rows.Add((object) dataRow);
+              assocTable.Rows.Add(dataRow);
             ++num2;
           }
           ArrayList arrayList1 = new ArrayList();
