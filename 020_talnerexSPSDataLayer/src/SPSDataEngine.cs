@@ -89,7 +89,7 @@ namespace talnerex.SPS.DataLayer
 			internal get {
 				if (_currencyCode == null)
 					LoadDefaultCurrency();
-				return _currencyCode;
+				return _currencyCode ?? "EUR";
 			}
 			set {
 				// Codes must be exactly three characters, such as "EUR".
@@ -107,7 +107,7 @@ namespace talnerex.SPS.DataLayer
 		public event SPSSecurityReReadEventHandler SecurityReRead;
 
 		private bool _useAlwaysNeutralCultures;
-		private string _currencyCode = "EUR";
+		private string _currencyCode;
 		private Guid[] _preloadClassIds;
 		private Guid[] _preloadTypeIds;
 		private int[] _cultureIds;
@@ -550,7 +550,9 @@ namespace talnerex.SPS.DataLayer
 					ReInitialize(null);
 					// Only allow updates of the database when fully initialized
 					if (mode == InitializationModes.FullInitialization ||
-						mode == InitializationModes.FullInitializationNoHistory)
+						mode == InitializationModes.FullInitializationNoHistory ||
+						mode == InitializationModes.FullInitializationWithUpdate ||
+						mode == InitializationModes.FullInitializationWithUpdateNoHistory)
 					{
 						UpdateInternalSchema();
 					}
