@@ -818,7 +818,7 @@ namespace talnerex.SPS.DataLayer
 
                     // Rows that are already deleted are skipped, because calling Delete on them
                     // again would throw. AcceptChanges then removes all master rows from memory.
-                    foreach (DataRow rowPendingDelete in MasterTable.Rows)
+                    foreach (DataRow rowPendingDelete in MasterTable.Rows.Cast<DataRow>().ToList())
                     {
                         if (rowPendingDelete.RowState != DataRowState.Deleted)
                             rowPendingDelete.Delete();
