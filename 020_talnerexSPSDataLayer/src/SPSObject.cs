@@ -824,7 +824,7 @@ namespace talnerex.SPS.DataLayer
                 // nothing.
                 assocChildTableRows[0][dataRelation.ChildColumns[0]] = DBNull.Value;
             }
-            else
+            else if (newReferencedFragmentRow != null)
             {
                 // Rows.Find works on the primary key, so the data parent table must have one. The
                 // referenced fragment is only brought into the object's data set if its ID is not
@@ -1010,17 +1010,20 @@ namespace talnerex.SPS.DataLayer
                 return;
             }
 
-            DataRow dataRow = dataRelation.ParentTable.NewRow();
-
-            // copy all data from newDataRow to dataRow: begin
-            foreach (DataColumn column in newReferencedFragmentRow.Table.Columns)
+            if (dataRelation.ParentTable.Rows.Find(newReferencedFragmentRow["ID"]) == null)
             {
-                if (dataRow.Table.Columns.Contains(column.ColumnName))
-                    dataRow[column.ColumnName] = newReferencedFragmentRow[column];
-            }
+                DataRow dataRow = dataRelation.ParentTable.NewRow();
 
-            // copy all data from newDataRow to dataRow: end
-            dataRelation.ParentTable.Rows.Add(dataRow);
+                // copy all data from newDataRow to dataRow: begin
+                foreach (DataColumn column in newReferencedFragmentRow.Table.Columns)
+                {
+                    if (dataRow.Table.Columns.Contains(column.ColumnName))
+                        dataRow[column.ColumnName] = newReferencedFragmentRow[column];
+                }
+
+                // copy all data from newDataRow to dataRow: end
+                dataRelation.ParentTable.Rows.Add(dataRow);
+            }
             DataRow assocRow = assocTable.NewRow();
             // As with SetRefByRelations, a new ID is written only into an ID column that is not
             // also a link column.
@@ -1071,7 +1074,7 @@ namespace talnerex.SPS.DataLayer
             DataRelation dataRelation = null;
             LoadRelations(ref dataRelation, ref assocRelation, className, attributeName);
 
-            for (int i = 0; i < assocRelation.ParentTable.Rows.Count; i++)
+            for (int i = assocRelation.ParentTable.Rows.Count - 1; i >= 0; i--)
             {
                 assocRelation.ParentTable.Rows[i].Delete();
             }
