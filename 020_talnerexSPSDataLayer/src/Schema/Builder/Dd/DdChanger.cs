@@ -192,9 +192,10 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
 
             Manager.AddClass(currentClass);
             Manager.DataTableTable.Add(currentClass.FirstTable);
-            // The table is added to StoredIn here without the null check used for the removal
+            // The table is added to StoredIn here with the same null check used for the removal
             // above.
-            currentClass.FirstTable.StoredIn.DataTables.Add(currentClass.FirstTable);
+            if (currentClass.FirstTable.StoredIn != null)
+                currentClass.FirstTable.StoredIn.DataTables.Add(currentClass.FirstTable);
 
             // The old name is restored for a moment so RemoveOnlyFromCollection finds the entry by
             // its old key, and then the entry is added again under the new key.
