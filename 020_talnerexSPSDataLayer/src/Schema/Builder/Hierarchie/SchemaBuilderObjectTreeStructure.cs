@@ -72,8 +72,11 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Hierarchie
             // The parent-child data is prepared after the path procedures exist and runs the root
             // query a second time; the two results match only while the root data is unchanged in
             // between.
-            DbTreeParentChildStructureData treeParentChildStructureData = PrepareDbTreeParentChildStructureData();
-            CreateParentChildStructureConstraints(treeParentChildStructureData, _objectTreeStructure.ParentObjectAttribute, _objectTreeStructure.ParentChildClass);
+            if (_objectTreeStructure.ParentChildClass != null)
+            {
+                DbTreeParentChildStructureData treeParentChildStructureData = PrepareDbTreeParentChildStructureData();
+                CreateParentChildStructureConstraints(treeParentChildStructureData, _objectTreeStructure.ParentObjectAttribute, _objectTreeStructure.ParentChildClass);
+            }
         }
 
         #endregion
