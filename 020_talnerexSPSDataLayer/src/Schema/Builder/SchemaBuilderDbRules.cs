@@ -231,7 +231,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                 i++;
             }
 
-            if (!fieldExists)
+            if (forceContraintDeletion)
             {
                 //Add Field check constraint (to make sure that type contains type id)
                 const string fieldCheckConstraintStr = "CK_CommonClass_TypeID_UsedInType_";
