@@ -94,7 +94,8 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                                         }
                                     }
                                     // remove from internal group
-                                    objectGroupMember.PrimaryGroup.PrimaryMembers.Remove(objectGroupMember.ID);
+                                    if (objectGroupMember.PrimaryGroup.PrimaryMembers.Contains(objectGroupMember.ID))
+                                        RemoveMemberFromGroup(objectGroupMember.ID, objectGroupMember.PrimaryGroup, GroupMembershipType.Primary);
                                 }
                                 // The member's primary group is switched before the member is
                                 // added to the new group's PrimaryMembers.
