@@ -632,7 +632,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
                 //
             }
             SPSAttribute rightRelationAttribute = new SPSAttribute(SequentialGuid.NewSqlGuid(), 
-                newSPSRelation.RightAttributeName, allowNull, attType, 0,
+                newSPSRelation.RightAttributeName, allowNull, attType, attLength,
                 AttributeProxyRole.ForProxy, internalType, false);
             // DefaultValue stays null unless a default parent ID was applied.
             rightRelationAttribute.DefaultValue = defaultValue;
