@@ -375,12 +375,14 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 				//add new groups to user
 				foreach (Guid originalGroupID in originalGroupIDs)
 				{
-					SPSGroup tempGroup = SchemaBuilder.Groups[originalGroupID];
-					// The check is made with the group ID, not the member ID; when it matches, the
-					// method throws instead of adding.
-					if (!tempGroup.SecondaryMembers.Contains(originalGroupID))
+					// A member already in the group is skipped; an unknown group ID throws.
+					if (SchemaBuilder.Groups.Contains(originalGroupID))
 					{
-						tempGroup.SecondaryMembers.Add(member);
+						SPSGroup tempGroup = SchemaBuilder.Groups[originalGroupID];
+						if (!tempGroup.SecondaryMembers.Contains(member.ID))
+						{
+							tempGroup.SecondaryMembers.Add(member);
+						}
 					}
 					else
 						throw new SPSSchemaBuilderException(
