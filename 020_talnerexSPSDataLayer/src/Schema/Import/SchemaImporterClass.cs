@@ -122,9 +122,9 @@ namespace talnerex.SPS.DataLayer.Schema.Import
             DataSet.EnforceConstraints = false;
 
             // Constraints were switched off just above so the read does not fail on partial or
-            // out-of-order data; the dataset is populated from the document's inline schema and
-            // rows, and defaults for missing columns are filled right after.
-            DataSet.ReadXml(xmlReader, XmlReadMode.ReadSchema);
+            // out-of-order data; the dataset is populated from the document's rows into the
+            // prepared schema, and defaults for missing columns are filled right after.
+            DataSet.ReadXml(xmlReader, XmlReadMode.IgnoreSchema);
             SetMissingDefaultValues();
             var classDataTable = DataSet.Tables["BasicSchemaObjectClass"];
             if (classDataTable == null)
@@ -180,6 +180,8 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                             // methods read the current class ID from it instead of taking it as a
                             // parameter.
                             _classId = (Guid) rowClass["ID"];
+                            _spsClass = null;
+                            _updateGroupMembership = true;
                             switch (actionOnClass)
                             {
                                 // Deletion is refused in the pre-phase and only runs in the final
@@ -215,10 +217,8 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                                 default:
                                     throw new SPSSchemaBuilderException(typeof(SchemaImporter), "UnknownActionClassAttribute", actionOnClass);
                             }
-                            // _spsClass keeps the value from the previous row when the current
-                            // action does not set it, and _updateGroupMembership is never reset to
-                            // true once UpdateClass has cleared it, so both carry over across rows
-                            // of the same import.
+                            // _spsClass and _updateGroupMembership are reset for every row, so
+                            // neither carries over across rows of the same import.
                             if (_spsClass != null && _updateGroupMembership)
                             {
                                 UpdateGroupMemberShip(_spsClass, classDataTable, rowClass);
@@ -250,6 +250,8 @@ namespace talnerex.SPS.DataLayer.Schema.Import
                 // The lookup by ID needs the attribute to be in the table built by
                 // GetObjectClassFromRow, which skips internal attributes such as ID and TIMESTAMP;
                 // rows for those attributes have no entry there.
+                if (IsInternalAttribute(rowClass, rowClassAttribute))
+                    continue;
                 var importedAttribute = importedClass.AttributeTable[(Guid)rowClassAttribute["ID"]];
                 if(_spsClass.AttributeCollection.ContainsKey(importedAttribute.ID))
                 {
