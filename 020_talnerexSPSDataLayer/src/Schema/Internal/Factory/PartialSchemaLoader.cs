@@ -914,6 +914,8 @@ drop table #ids";
             {
                 if (!schemaManager.ObjectClasses.DontLoad(c => c.Contains(reader.GetGuid(2))))
                     continue;
+                if (schemaManager.ObjectAttributes.TryGetValueFromLoaded(reader.GetGuid(0), out ObjectAttribute _))
+                    continue;
 
                 var attribute = new ObjectAttribute(reader.GetGuid(0), reader.GetString(1),
                     schemaManager.ObjectClasses.DontLoad(c => c[reader.GetGuid(2)]),
