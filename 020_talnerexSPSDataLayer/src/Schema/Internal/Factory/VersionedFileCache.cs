@@ -65,7 +65,7 @@ public sealed class VersionedFileCache<T>
 
         // Held until the method returns. It serialises building, writing and cleanup across
         // processes on this machine.
-        using var mutex = AcquireMutex();
+        using var mutex = new MutexRelease(AcquireMutex());
 
         // Re-check within lock to avoid duplicate builds
         version = getCurrentVersion();
@@ -96,7 +96,7 @@ public sealed class VersionedFileCache<T>
     }
 
     /// <summary>
-    /// Returns an owned mutex that the caller must dispose. An abandoned mutex still counts as
+    /// Returns an owned mutex that the caller must release and dispose. An abandoned mutex still counts as
     /// acquired, and a timeout throws TimeoutException.
     /// </summary>
     private Mutex AcquireMutex()
@@ -220,5 +220,24 @@ public sealed class VersionedFileCache<T>
         return RuntimeInformation.IsOSPlatform(OSPlatform.Windows)
             ? @"Local\" + baseName
             : baseName;
+    }
+
+    private sealed class MutexRelease : IDisposable
+    {
+        private readonly Mutex _m;
+
+        public MutexRelease(Mutex m) => _m = m;
+
+        public void Dispose()
+        {
+            try
+            {
+                _m.ReleaseMutex();
+            }
+            finally
+            {
+                _m.Dispose();
+            }
+        }
     }
 }

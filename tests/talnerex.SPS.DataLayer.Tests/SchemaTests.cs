@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using talnerex.SPS.DataLayer.Schema.Internal;
+using talnerex.SPS.DataLayer.Schema.Internal.Factory;
+using Xunit;
+
+namespace talnerex.SPS.DataLayer.Tests
+{
+    public class SchemaStoreTests
+    {
+        [Fact]
+        public void FileCache_FreesItsLockForTheNextBuild()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "schemacache-" + Guid.NewGuid().ToString("N"));
+            var cache = new VersionedFileCache<string>(dir, "cache", "cache-" + Guid.NewGuid().ToString("N"), TimeSpan.FromSeconds(2));
+            bool Load(string version) => cache.TryLoadFromCacheOrBuildFromDb(() => version, () => (version, version), File.ReadAllText,
+                (data, stream) => stream.Write(Encoding.UTF8.GetBytes(data), 0, data.Length), out _);
+            try
+            {
+                Assert.False(Load("1"));
+                // Another thread finds no file for version 2 and has to take the lock to build it.
+                Assert.False(Task.Run(() => Load("2")).Result);
+                Assert.True(Load("2"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+    }
+}
