@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
 using talnerex.SPS.DataLayer.Schema.Internal.Factory;
 using Xunit;
@@ -30,5 +31,12 @@ namespace talnerex.SPS.DataLayer.Tests
             }
         }
 
+        [Fact]
+        public void BitDefault_IsReadBackAsSaved()
+        {
+            // A bit default is saved as "1" or "0".
+            Assert.Equal(1, ObjectAttribute.GetDefaultFromString("1", AttributeType.BitType));
+            Assert.Equal(0, ObjectAttribute.GetDefaultFromString("0", AttributeType.BitType));
+        }
     }
 }

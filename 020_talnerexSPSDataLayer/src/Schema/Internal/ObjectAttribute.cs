@@ -156,9 +156,10 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                                 def = 1;
                             break;
                         case AttributeType.BitType:
-                            // Only "True" or "False" text is accepted, in any letter case, and the
-                            // result is stored as the int 1 or 0.
-                            if (Boolean.Parse(defaultTemp))
+                            // Numeric text or "True"/"False" text in any letter case is accepted,
+                            // and the result is stored as the int 1 or 0.
+                            int bitTemp;
+                            if (int.TryParse(defaultTemp, out bitTemp) ? bitTemp != 0 : Boolean.Parse(defaultTemp))
                                 def = 1;
                             else
                                 def = 0;
@@ -394,6 +395,8 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 case AttributeType.BitType:
                     if (_defaultValue is bool)
                         return ((bool)_defaultValue) ? "1" : "0";
+                    if (_defaultValue is int)
+                        return ((int)_defaultValue) != 0 ? "1" : "0";
                     break;
             }
             return null;
