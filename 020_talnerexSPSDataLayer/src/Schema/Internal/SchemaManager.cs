@@ -572,9 +572,9 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
         internal SchemaDataConnector GetHistoryConnector()
         {
             SchemaDataConnector result = null;
-            // The history connector is used only from schema version 1.20; both parts are tested
-            // separately, so a version such as 2.5 returns null.
-            if (VersionMain >= 1 && VersionMinor >= 20 && _dataConnectorTable.Contains(HistoryConnectorName))
+            // The history connector is used only from schema version 1.20; a higher main version
+            // qualifies regardless of the minor part.
+            if ((VersionMain > 1 || (VersionMain == 1 && VersionMinor >= 20)) && _dataConnectorTable.Contains(HistoryConnectorName))
             {
                 result = _dataConnectorTable[HistoryConnectorName];
             }
