@@ -151,7 +151,7 @@ namespace talnerex.SPS.DataLayer.Schema
         {
             Dictionary.Add(value.ID, value);
             // The name index is filled only after the ID insert succeeded; a name already present
-            // makes the second Add throw.
+            // is rejected in OnInsert before the insert hooks run.
             if (_withNames)
             {
                 _nameItems.Add(value.Name, value);
@@ -450,6 +450,9 @@ namespace talnerex.SPS.DataLayer.Schema
 
                     InsertCheck(objectKey, objectValue);
                 }
+
+                if (_withNames && _nameItems.ContainsKey(value.Name))
+                    throw new ArgumentException("An item with the same name has already been added.", "objectValue");
 
                 if (InsertLayer != null)
                 {
