@@ -203,15 +203,17 @@ namespace talnerex.SPS.DataLayer.Schema {
                 throw new SPSSchemaBuilderException(typeof(SPSClass), "ClassRenameIllegal");
             }
 
-            // The name is set before the protection check, so a rejected rename on an attached
-            // class still leaves the new name in this object.
+            // The protection check runs before the name is set, so a rejected rename on an
+            // attached class leaves the old name in this object.
+            if (SchemaObjectClass != null) {
+                ProtectionManager.CheckClassRenameAllowed(ID);
+            }
             Name = newName;
             if (SchemaObjectClass == null) {
                 //Only if class was created
                 return;
             }
 
-            ProtectionManager.CheckClassRenameAllowed(ID);
             SetProperty();
         }
 
@@ -233,15 +235,17 @@ namespace talnerex.SPS.DataLayer.Schema {
                 throw new SPSSchemaBuilderException(typeof(SPSClass), "ChangeToClassTypeIllegal");
             }
 
-            // As with renaming, the type is set before ChangeClassTypeAllowed, so a throw there
-            // keeps the new type.
+            // As with renaming, ChangeClassTypeAllowed runs before the type is set, so a throw
+            // there keeps the old type.
+            if (SchemaObjectClass != null) {
+                ProtectionManager.ChangeClassTypeAllowed(ID);
+            }
             _classType = newClassType;
             if (SchemaObjectClass == null) {
                 //If class was created only
                 return;
             }
 
-            ProtectionManager.ChangeClassTypeAllowed(ID);
             SetProperty();
         }
 
