@@ -176,6 +176,13 @@ namespace talnerex.SPS.DataLayer.Schema
                     throw new SPSSchemaBuilderException(typeof(SPSGroupMember), "GroupAddMemberNotInSchema");
                 }
 
+                // The old primary group's copy drops the member; the schema side is updated when
+                // the new group takes it.
+                if (this.primaryGroup != null && this.primaryGroup != value && this.primaryGroup.PrimaryMembers.Contains(this.ID))
+                {
+                    this.primaryGroup.PrimaryMembers.RemoveOnlyFromCollection(this.ID);
+                }
+
                 // Adds this member to the group's primary members unless its ID is already there,
                 // so assigning the same group again adds no duplicate.
                 if (!value.PrimaryMembers.Contains(this.ID))
@@ -288,7 +295,7 @@ namespace talnerex.SPS.DataLayer.Schema
         {
             if (this.InternalObject == null)
             {
-                new SPSSchemaBuilderException(typeof(SPSGroupMember), "GroupAddMemberNotInSchema");
+                throw new SPSSchemaBuilderException(typeof(SPSGroupMember), "GroupAddMemberNotInSchema");
             }
         }
 
