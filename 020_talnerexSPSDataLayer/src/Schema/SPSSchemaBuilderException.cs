@@ -28,9 +28,13 @@ namespace talnerex.SPS.DataLayer.Schema {
             : base(ResourceHelper.GetStringByName(resourceName, args)) {
         }
 
+        private SPSSchemaBuilderException(string message, Exception innerException)
+            : base(message, innerException) {
+        }
+
         internal static SPSSchemaBuilderException ConstructFromTypeName(string typeName, string key, params object[] args)
         {
-            return new SPSSchemaBuilderException(ResourceHelper.GetString(typeName, key, args));
+            return new SPSSchemaBuilderException(ResourceHelper.GetString(typeName, key, args), (Exception)null);
         }
 
         /// <summary>
