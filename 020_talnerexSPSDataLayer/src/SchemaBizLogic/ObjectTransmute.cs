@@ -409,7 +409,7 @@ namespace talnerex.SPS.DataLayer.SchemaBizLogic
             else
             {
                 //Delete dataset
-                var dataTable = _spsObject.ObjectDataSet.Tables[_sourceObjectType.Name];
+                var dataTable = _spsObject.ObjectDataSet.Tables[_sourceObjectType.SchemaObjectClass.Name];
                 foreach (DataRow objectRow in dataTable.Rows)
                 {
                     objectRow.Delete();
