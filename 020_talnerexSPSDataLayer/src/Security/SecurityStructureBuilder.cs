@@ -75,9 +75,9 @@ namespace talnerex.SPS.DataLayer.Security
                         throw new SPSSchemaBuilderException(typeof(Schema.Builder.SchemaBuilderDb), "ListDimensionAttributeNotInType", securityAttribute.AttributeId);
                     }
 
-                    // Never true after the Count == 0 check above, so only the first type is ever
-                    // used.
-                    if (attribute.RelationOtherSide.UsedInTypeTable.Count < 1)
+                    // More than one type makes the choice ambiguous, so only a single type is
+                    // accepted.
+                    if (attribute.RelationOtherSide.UsedInTypeTable.Count > 1)
                     {
                         throw new SPSSchemaBuilderException(typeof(Schema.Builder.SchemaBuilderDb), "ListDimensionAttributeAmbigousType", securityAttribute.AttributeId);
                     }
