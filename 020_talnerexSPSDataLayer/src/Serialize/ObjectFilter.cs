@@ -378,9 +378,9 @@ namespace talnerex.SPS.DataLayer.Serialize
                 StringBuilder sb = new StringBuilder();
                 foreach (string s in this._attributes.Keys)
                 {
-                    if (s.Contains(className + "_"))
+                    if (s.StartsWith(className + "_", StringComparison.Ordinal))
                     {
-                        sb.Append("[" + s.Replace(className + "_", "") + "]" + ",");
+                        sb.Append("[" + s.Substring(className.Length + 1) + "]" + ",");
                     }
                 }
 
@@ -388,9 +388,9 @@ namespace talnerex.SPS.DataLayer.Serialize
 
                 foreach (string s in this._relatedAttributes.Keys)
                 {
-                    var name = s.Replace(className + "_", "");
+                    var name = s.StartsWith(className + "_", StringComparison.Ordinal) ? s.Substring(className.Length + 1) : s;
 
-                    if (s.Contains(className + "_") && (table[name].AttributeValueType != DataLayer.Schema.AttributeType.VirtualRelationEnd))
+                    if (s.StartsWith(className + "_", StringComparison.Ordinal) && (table[name].AttributeValueType != DataLayer.Schema.AttributeType.VirtualRelationEnd))
                     {
                         sb.Append(name + ",");
                     }
