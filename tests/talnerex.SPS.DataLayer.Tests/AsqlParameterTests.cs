@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
+using System.Threading;
 using talnerex.SPS.DataLayer.Query;
 using Xunit;
 
@@ -45,6 +47,21 @@ namespace talnerex.SPS.DataLayer.Tests
 
             Assert.Equal(AttributeType.DateType, parameter.ParameterType);
             Assert.Equal(date, RoundTrip(parameter).Value);
+        }
+
+        [Fact]
+        public void DoubleValue_IsReadBackUnderACommaCulture()
+        {
+            CultureInfo before = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5f, RoundTrip(new AsqlParameter("@f", AttributeType.FloatType, 1.5)).Value);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+            }
         }
     }
 }

@@ -67,6 +67,8 @@ namespace talnerex.SPS.DataLayer.Serialize
                 Serialize(sb, new string[] { ((float)o).ToString(CultureInfo.InvariantCulture) });
             else if (o is decimal)
                 Serialize(sb, new string[] { ((decimal)o).ToString(CultureInfo.InvariantCulture) });
+            else if (o is double)
+                Serialize(sb, new string[] { ((double)o).ToString(CultureInfo.InvariantCulture) });
             else
                 Serialize(sb, new string[] { o.ToString() });
         }
