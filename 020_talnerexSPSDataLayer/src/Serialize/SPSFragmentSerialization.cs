@@ -66,11 +66,12 @@ namespace talnerex.SPS.DataLayer.Serialize
             if (_fragment.ObjectID != Guid.Empty)
                 additionalAttributes.Add("objectID", _fragment.ObjectID.ToString());
 
-            // Row 0 must exist when the table is set; FragmentTable is used unchecked just below.
+            // Row 0 must exist when the table is set; the column scan below is skipped when FragmentTable is null.
             if (_fragment.FragmentTable != null && _fragment.FragmentTable.Rows[0].RowState == DataRowState.Added)
                 additionalAttributes.Add("state", "created");
 
             string usedInType = "";
+            if (_fragment.FragmentTable != null)
             foreach (DataColumn col in _fragment.FragmentTable.Columns)
             {
                 if (col.ColumnName.StartsWith("UsedInType") && _fragment[col.ColumnName] != DBNull.Value && _fragment[col.ColumnName] != null && ((Guid)_fragment[col.ColumnName]) != Guid.Empty)
