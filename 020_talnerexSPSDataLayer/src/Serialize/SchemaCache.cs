@@ -71,7 +71,7 @@ namespace talnerex.SPS.DataLayer.Serialize
         public XmlSchema GetSchema(string key)
         {
             SchemaItem si = cache[key];
-            if (si.Created.AddMinutes(this.Lifetime).CompareTo(System.DateTime.Now) < 0)
+            if (this.Lifetime == -1 || si.Created.AddMinutes(this.Lifetime).CompareTo(System.DateTime.Now) >= 0)
                 return si.Schema;
             else
                 return null;
@@ -82,7 +82,7 @@ namespace talnerex.SPS.DataLayer.Serialize
             if (cache.ContainsKey(key))
             {
                 SchemaItem si = cache[key];
-                if (si.Created.AddMinutes(this.Lifetime).CompareTo(System.DateTime.Now) < 0)
+                if (this.Lifetime == -1 || si.Created.AddMinutes(this.Lifetime).CompareTo(System.DateTime.Now) >= 0)
                     return true;
                 else
                     return false;
@@ -95,7 +95,7 @@ namespace talnerex.SPS.DataLayer.Serialize
         {
             if (!this.SchemaExists(key))
             {
-                cache.Add(key, new SchemaItem(schema));
+                cache[key] = new SchemaItem(schema);
             }
         }
     }
