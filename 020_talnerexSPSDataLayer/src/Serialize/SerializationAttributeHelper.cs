@@ -302,7 +302,7 @@ namespace talnerex.SPS.DataLayer.Serialize
                                 }
                                 // Only dateInvariant is read back on import; InnerText uses the
                                 // current culture and is for display.
-                                xmlTypeAttribute.Value = dateVal.ToString(InvariantString);
+                                xmlTypeAttribute.Value = dateVal.ToString(InvariantString, CultureInfo.InvariantCulture);
                                 propertyNode.InnerText = dateVal.ToString();
                             }
                             else
