@@ -216,14 +216,13 @@ namespace talnerex.SPS.DataLayer.Serialize
                 else
                 {
                     // If the IDs are different remove old and add new one!
-                    if (id != (Guid)reference[0])
+                    if (id != (Guid)reference[0] && id != Guid.Empty)
                     {
                         dataRelObject.Related[className, attr.Name].RemoveRef((Guid)reference[0], (Guid)fragment["ID"]);
                         dataRelObject.Related[className, attr.Name].AddRef(id, (Guid)fragment["ID"]);
                     }
 
-                    // An empty ID first replaces the old link with an empty one, then removes the
-                    // old link again.
+                    // An empty ID removes the old link.
                     if (id == Guid.Empty)
                     {
                         // It is a delete request!!
