@@ -88,4 +88,17 @@ namespace talnerex.SPS.DataLayer.Tests
             Assert.Equal("(1 = 0)", query.WhereExpression?.CalculatedQuery);
         }
     }
+
+    public class StagingTests
+    {
+        [Fact]
+        public void BuilderOfAMissingClass_WritesNoUpdateColumns()
+        {
+            StringBuilder production = new StringBuilder(), staging = new StringBuilder(), condition = new StringBuilder();
+
+            new AsqlBuilderType().BuildUpdateAttributesAsql(production, staging, condition);
+
+            Assert.Equal("", production.ToString() + staging + condition);
+        }
+    }
 }

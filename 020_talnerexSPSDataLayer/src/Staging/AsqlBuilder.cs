@@ -481,6 +481,13 @@ ELSE {5} END",
         public override void BuildCommonClassAsqlAttributes(StringBuilder productionAttributes, StringBuilder stagingAttributes)
         {
         }
+
+        public override void BuildUpdateAttributesAsql(
+            StringBuilder productionAttributes,
+            StringBuilder stagingAttributes,
+            StringBuilder attributeChangeCondition)
+        {
+        }
     }
 
     /// <summary>
