@@ -171,7 +171,7 @@ namespace talnerex.SPS.DataLayer.Staging
 				{
 					commandQueue = InsertTypeBased(commandQueue);
 				}
-				else if (_classCrossReference != null)
+				else if (_classCrossReference != null && action != ImportAction.Delete)
 				{
 					commandQueue = InsertCrBased(commandQueue, action);
 				}
