@@ -345,7 +345,7 @@ namespace talnerex.SPS.DataLayer.Staging
         /// <returns>The command queue.</returns>
         private CommandBase Insert(CommandBase commandQueue, bool typeBased)
         {
-            // Nothing is queued only when both inserts and updates are ignored. Inserts are
+            // Nothing is queued here when both inserts and updates are ignored. Inserts are
             // ignored if this relation or the type container says so; updates are ignored if any
             // of the relation, class container or type container says so.
             if ((IgnoreOnInsert || Container.IgnoreOnInsert) &&
@@ -410,8 +410,10 @@ namespace talnerex.SPS.DataLayer.Staging
                 }
 
                 // The "(" is opened only when the first allowed combination is found, so this
-                // closes it only in that case. If every combination is ignored, no action clause
-                // is added, and the page range below still applies.
+                // closes it only in that case. If every combination is ignored, nothing is
+                // queued.
+                if (firstOne)
+                    return commandQueue;
                 if (!firstOne)
                     whereExpression.Append(")");
 
