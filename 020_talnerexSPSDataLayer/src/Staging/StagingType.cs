@@ -204,7 +204,7 @@ namespace talnerex.SPS.DataLayer.Staging
             ResetCrossReferences();
 
             CommandBase check = GetImportDataCheckCommand();
-            PrepareImport(check);
+            PrepareImport(ref check);
 
             // The check and prepare queue runs with history disabled, so only the data changes
             // written later get logged under the import context.
@@ -411,7 +411,7 @@ select staging from _maxId
         /// it and the following steps append to it. New IDs get filled before the insert
         /// preparation.
         /// </summary>
-        private void PrepareImport(CommandBase importCommand)
+        private void PrepareImport(ref CommandBase importCommand)
         {
             foreach (CrossReference cr in ClassCrossReferences)
                 importCommand = cr.UpdateNewID(importCommand);
