@@ -101,4 +101,21 @@ namespace talnerex.SPS.DataLayer.Tests
             Assert.Equal("", production.ToString() + staging + condition);
         }
     }
+
+    public class TransactionScopeTests
+    {
+        [Fact]
+        public void SuppressScope_HidesTheTransactionUntilItEnds()
+        {
+            using (new SPSTransactionScope())
+            {
+                SPSTransaction outer = SPSTransaction.Current;
+                using (new SPSTransactionScope(SPSTransactionScopeOption.Suppress))
+                {
+                    Assert.Null(SPSTransaction.Current);
+                }
+                Assert.Same(outer, SPSTransaction.Current);
+            }
+        }
+    }
 }

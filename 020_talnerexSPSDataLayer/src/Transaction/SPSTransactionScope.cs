@@ -199,7 +199,8 @@ namespace talnerex.SPS.DataLayer.Transaction
                 _isDisposed = false;
             }
 
-            DisableHistory = false;
+            if (ContextData.CurrentData.CurrentTransaction != null)
+                DisableHistory = false;
         }
 
         public void Dispose()
