@@ -143,6 +143,20 @@ namespace talnerex.SPS.Utility.Tests
             }
             Assert.Null(helper.ToLists(new MemoryStream(new byte[] { 1, 2, 3 })));
         }
+
+        [Fact]
+        public void ValuesAreReadFromTheirHeadersColumnPastABlankHeader()
+        {
+            var helper = new ExcelHelper();
+            var rows = new List<List<string>> { new List<string> { "1", "note", "a" } };
+            using (var stream = helper.GenerateExcel(new[] { "Id", "", "Name" }, rows))
+            {
+                stream.Position = 0;
+                var read = helper.ToLists(stream);
+                Assert.Equal(new[] { "Id", "Name" }, read.Item1);
+                Assert.Equal(new List<string> { "1", "a" }, read.Item2[0]);
+            }
+        }
     }
 
     public class AttachmentDuplicatorTests

@@ -33,6 +33,7 @@ namespace talnerex.SPS.Utility.Export
         public Tuple<IList<string>, List<List<string>>> ToLists(Stream stream)
         {
             List<string> columnNames = new List<string>();
+            List<int> columnIndices = new List<int>();
             List<List<string>> result = new List<List<string>>();
 
             try
@@ -62,6 +63,7 @@ namespace talnerex.SPS.Utility.Export
                         if (!string.IsNullOrWhiteSpace(columnName))
                         {
                             columnNames.Add(columnName);
+                            columnIndices.Add(columnIndex);
                         }
                     }
 
@@ -69,13 +71,11 @@ namespace talnerex.SPS.Utility.Export
                     for (var rowIndex = startRow + 1; rowIndex <= endRow; rowIndex++)
                     {
                         List<string> row = new List<string>();
-                        columnNames.ForEach(column =>
+                        columnIndices.ForEach(colIndex =>
                         {
-                            // Reads column position from the header list index plus one, which
-                            // assumes headers start in column 1 with no blank gaps; otherwise
-                            // values shift relative to their names. Duplicate header names resolve
-                            // to the first match.
-                            object item = workSheet.Cells[rowIndex, columnNames.IndexOf(column) + 1].Value;
+                            // Reads each value from the worksheet column in which its header was
+                            // found, so values stay aligned with their names.
+                            object item = workSheet.Cells[rowIndex, colIndex].Value;
 
                             string value = item == null ? string.Empty : item.ToString().Trim();
                             row.Add(value);
