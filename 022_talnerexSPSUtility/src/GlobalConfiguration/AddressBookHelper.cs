@@ -116,9 +116,9 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                 else
                 {
                     widgetStatuses = statusSectionStart + " and (" + widgetStatuses + ")" + statusSectionEnd;
-                    // An expression already wrapped in parentheses is not wrapped again. "(a) or
-                    // (b)" passes this check too and is left unwrapped.
-                    if (widgetExpression.TrimStart().StartsWith("(") && widgetExpression.TrimEnd().EndsWith(")"))
+                    // An expression already wrapped in one outer pair of parentheses is not wrapped
+                    // again. "(a) or (b)" is wrapped.
+                    if (IsWrappedInParentheses(widgetExpression))
                     {
                         widgetExpression += widgetStatuses;
                     }
@@ -136,6 +136,20 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
             // Returns the widget's ObjectId from the row read earlier, not the fixed widget id.
             return dataTable.Rows[0].
                    GetField<Guid>("ObjectId");
+        }
+
+        private static bool IsWrappedInParentheses(string expression)
+        {
+            var trimmed = expression.Trim();
+            if (!trimmed.StartsWith("(") || !trimmed.EndsWith(")")) return false;
+            var depth = 0;
+            for (var i = 0; i < trimmed.Length; i++)
+            {
+                if (trimmed[i] == '(') depth++;
+                else if (trimmed[i] == ')') depth--;
+                if (depth == 0 && i < trimmed.Length - 1) return false;
+            }
+            return depth == 0;
         }
     }
 }
