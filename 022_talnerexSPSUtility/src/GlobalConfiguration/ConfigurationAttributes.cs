@@ -50,7 +50,7 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
         private Result<Boolean> _openDialogIfNoPreview;
         private Dictionary<int,Result<string>> _defaultWindowTitles;
         private Result<decimal> _defaultTaxRate;
-        private Result<int> _conversionBankRate;
+        private Result<decimal> _conversionBankRate;
         private Result<string> _customizingOption;
         private Result<int> _workflowEngineType;
         private Result<bool> _showGridsObjectCount;
@@ -265,9 +265,9 @@ namespace talnerex.SPS.Utility.GlobalConfiguration
                 _openDialogIfNoPreview = row.GetBoolean(OpenDialogIfNoPreviewKey, false);
                 _customizingOption = row.GetString(CustomizingOptionKey, string.Empty);
                 _workflowEngineType = row.GetInt32(WorkflowEngineTypeKey, 0);
-                // Read as an integer even though the property exposes a decimal, so fractional
-                // rates are not kept.
-                _conversionBankRate = row.GetInt32(ConversionBankRateKey, 0);
+                // Converted to a decimal, matching the property, so fractional rates are kept
+                // whichever numeric type the column holds.
+                _conversionBankRate = Valnonex.Common.DataRowExtensions.GetValue<object>(row, ConversionBankRateKey, 0.0M).ConvertTo(Convert.ToDecimal);
                 _showGridsObjectCount = row.GetBoolean(ShowGridsObjectsCountKey, false);
                 _enableTabsAutoRefresh = row.GetBoolean(EnableTabsAutoRefreshKey, true);
                 _automaticallyApplyPersonOwnershipToAccounts = row.GetBoolean(AutomaticallyApplyPersonOwnershipToAccountsKey, true);
