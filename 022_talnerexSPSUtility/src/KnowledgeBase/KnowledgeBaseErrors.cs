@@ -283,12 +283,11 @@ namespace talnerex.SPS.Utility.KnowledgeBase
         /// <param name="innerException">Inner exception.</param>
         public Exception CreateAccountAuthenticationException(string errorMessage = null, Exception innerException = null)
         {
-            // innerException is passed as a format argument, not as the inner exception, so the
-            // result has no InnerException.
+            // innerException is passed both as a format argument and as the inner exception.
             return
                     !String.IsNullOrEmpty(errorMessage)
-                     ? new KnowledgeBaseBaseException(AccountAuthentication, GetMessage("Error_AccountAuthentication_ErrorMessage", errorMessage, innerException))
-                     : new KnowledgeBaseBaseException(AccountAuthentication, GetMessage("Error_AccountAuthentication", innerException));
+                     ? new KnowledgeBaseBaseException(AccountAuthentication, GetMessage("Error_AccountAuthentication_ErrorMessage", errorMessage, innerException), innerException)
+                     : new KnowledgeBaseBaseException(AccountAuthentication, GetMessage("Error_AccountAuthentication", innerException), innerException);
         }
 
         public Exception CreateAccountPermissionsException(string account = null, Exception innerException = null)
