@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Web;
 using talnerex.SPS.Engines;
@@ -10,6 +11,7 @@ using talnerex.SPS.Licensing;
 using talnerex.SPS.Utility;
 using talnerex.SPS.Utility.Export;
 using talnerex.SPS.Utility.HtmlUtils;
+using talnerex.SPS.Utility.KnowledgeBase;
 using Valnonex.Hosting.Contracts;
 using Valnonex.StorageService.Contracts;
 using Xunit;
@@ -155,6 +157,24 @@ namespace talnerex.SPS.Utility.Tests
                 var read = helper.ToLists(stream);
                 Assert.Equal(new[] { "Id", "Name" }, read.Item1);
                 Assert.Equal(new List<string> { "1", "a" }, read.Item2[0]);
+            }
+        }
+    }
+
+    public class KnowledgeBaseWarningTests
+    {
+        [Fact]
+        public void WarningSurvivesBinarySerialization()
+        {
+            var warning = new KnowledgeBaseWarning("0200", "Title", "Text");
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, warning);
+                stream.Position = 0;
+                var copy = (KnowledgeBaseWarning)formatter.Deserialize(stream);
+                Assert.Equal("Title", copy.Title);
+                Assert.Equal(warning.HelpLink, copy.HelpLink);
             }
         }
     }

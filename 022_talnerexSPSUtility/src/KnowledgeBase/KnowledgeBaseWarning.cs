@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using ResType = Valnonex.Resources.ResHelper;
 using GRM = Valnonex.Resources.GRM;
 
@@ -51,7 +52,14 @@ namespace talnerex.SPS.Utility.KnowledgeBase
         public IKnowledgeBaseUrlWrapper KnowledgeBaseUrlWrapper { get { return _knowledgeBaseUrlWrapper; } set { _knowledgeBaseUrlWrapper = value; } }
         
         #region Privates
+        [NonSerialized]
         private IKnowledgeBaseUrlWrapper _knowledgeBaseUrlWrapper = talnerex.SPS.Utility.KnowledgeBase.KnowledgeBaseUrlWrapper.Instance;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _knowledgeBaseUrlWrapper = talnerex.SPS.Utility.KnowledgeBase.KnowledgeBaseUrlWrapper.Instance;
+        }
         #endregion
     }
 
