@@ -63,7 +63,7 @@ namespace talnerex.SPS.Utility.Security
           AccountManagementHelper._log.Info((object) "Computer name and specified domain should match for local groups");
           return (GroupPrincipal) null;
         }
-        return GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, name);
+        return GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, name.Substring(parts[0].Length + 1));
       }
       catch (Exception ex)
       {
@@ -205,7 +205,7 @@ namespace talnerex.SPS.Utility.Security
         return (UserPrincipal) null;
       }
       string domain = AccountManagementHelper.FixDomain(parts[0]);
-      string accountName = user.Substring(domain.Length + 1);
+      string accountName = user.Substring(parts[0].Length + 1);
       UserPrincipal userPrincipal = (UserPrincipal) null;
       try
       {
