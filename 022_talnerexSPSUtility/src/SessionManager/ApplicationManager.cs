@@ -25,12 +25,14 @@ namespace talnerex.SPS.Utility.SessionManager
         public static V GetValue(string collectionKey, K key)
         {
             CheckApplicationCollection();
-            H container = (H)Application[collectionKey];
-            // Reads take no lock, so they may run at the same time as a SetValue or Delete on the
-            // same dictionary.
-            if (container == null || !container.ContainsKey(key)) return default(V);
-            V retVal = container[key];
-            return retVal;
+            lock (_padlock)
+            {
+                H container = (H)Application[collectionKey];
+                // Reads take the same lock as SetValue and Delete on the same dictionary.
+                if (container == null || !container.ContainsKey(key)) return default(V);
+                V retVal = container[key];
+                return retVal;
+            }
         }
 
         /// <summary>
