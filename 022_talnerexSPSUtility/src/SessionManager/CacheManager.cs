@@ -18,13 +18,16 @@ namespace talnerex.SPS.Utility.SessionManager
 
     public static V GetValue(string collectionKey, K key)
     {
-      H collection = (H) HttpRuntime.Cache[collectionKey];
-      // A missing collection and a missing key both return default(V), so a stored default looks
-      // the same as an absent key.
-      if (collection == null || !collection.ContainsKey(key))
-        return default (V);
-      V obj = collection[key];
-      return obj;
+      lock (CacheManager<H, K, V>._padlock)
+      {
+        H collection = (H) HttpRuntime.Cache[collectionKey];
+        // A missing collection and a missing key both return default(V), so a stored default looks
+        // the same as an absent key.
+        if (collection == null || !collection.ContainsKey(key))
+          return default (V);
+        V obj = collection[key];
+        return obj;
+      }
     }
 
     public static H GetCollection(string collectionKey)
