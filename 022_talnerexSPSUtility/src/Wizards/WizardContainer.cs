@@ -570,7 +570,7 @@ namespace talnerex.SPS.Utility.Wizards
       // btnCancel
       // 
       this.btnCancel.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
-      this.btnCancel.DialogResult = DialogResult.Cancel;
+      this.btnCancel.DialogResult = DialogResult.None;
       this.btnCancel.Location = new Point(583, 17);
       this.btnCancel.Margin = new Padding(2);
       this.btnCancel.Name = "btnCancel";
