@@ -66,6 +66,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
 					FileHelper.SafeDeleteFile(tempFile);
 				}
 			
+				if (databaseFile == null)
+				{
+					return result;
+				}
 				var databaseFiles = string.Empty;
 				if (context.Session["DatabaseFile"] != null)
 				{
