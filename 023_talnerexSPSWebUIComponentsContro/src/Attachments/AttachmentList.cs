@@ -478,10 +478,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
 
             // Set DropDownList-|UploadButton-state (if UploadLimit is reached)
             int checkedAttachments = AttachmentGrid.DisplayLayout.SelectedRows.Count;
-            ActionToolbar.Items.FromKeyButton("Upload").Enabled =
+            ActionToolbar.Items.FromKeyButton("Upload").Enabled = !ReadOnly &&
                 ((MaxFileCount == 0) || (MaxFileCount > AttachmentGrid.TotalRows));
 
-            ActionToolbar.Items.FromKeyButton("Compress").Enabled = checkedAttachments > 0;
+            ActionToolbar.Items.FromKeyButton("Compress").Enabled = !ReadOnly && checkedAttachments > 0;
             _uploadControl.MaxFileCount = (MaxFileCount > AttachmentGrid.TotalRows) ? MaxFileCount - AttachmentGrid.TotalRows : 0;
            
             base.OnPreRender(e);
@@ -499,6 +499,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
 
                 Guid id = Guid.Parse(match.Result("${id}"));
                 string comment = match.Result("${comment}");
+                if (ReadOnly || !new DatabaseFileCollection(storageService.ListFiles(Folder, null)).Any(f => f.FileGuid == id)) return;
 
                 try
                 {
@@ -643,8 +644,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
                     try
                     {
                         DatabaseFile file = storageService.GetFileInfo(id);
-                        removeFiles.Add(file.Name);
-                        using (FileStream fileToZip = File.Create(companyDirectory + file.Name))
+                        string entryName = removeFiles.Contains(file.Name, StringComparer.OrdinalIgnoreCase) ? id + "_" + file.Name : file.Name;
+                        removeFiles.Add(entryName);
+                        using (FileStream fileToZip = File.Create(companyDirectory + entryName))
                         {
                             using (System.IO.Stream fileContent = storageService.ReadFileData(id))
                             {
@@ -684,6 +686,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
                     fileReader.Close();
                 }
                 Directory.Delete(companyDirectory, true);
+                response.End();
             }
             #endregion
             #region PAGE_case
