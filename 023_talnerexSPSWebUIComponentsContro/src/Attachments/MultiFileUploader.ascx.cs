@@ -218,13 +218,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
             //Set the Handler Url
             RadAsyncUploadMFU1.HttpHandlerUrl = HttpHandlerUrl;
 
-            // Button binding and postback triggers run only on first load; on postbacks the
-            // uploader's triggers come back from view state, so adding them again would duplicate
-            // the trigger.
-            if (!IsPostBack)
-            {
-                Initialization();
-            }
+            // Button binding runs on every load; postback triggers are added only on first load, since
+            // on postbacks the uploader's triggers come back from view state, so adding them again
+            // would duplicate the trigger.
+            Initialization();
         }
 
 
@@ -277,7 +274,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
             }
 
             //Register Post back trigger if user set it as a property
-            if (!string.IsNullOrEmpty(_postbackTriggerButton))
+            if (!IsPostBack && !string.IsNullOrEmpty(_postbackTriggerButton))
             {
                 // Copies the trigger array, grows it by one and assigns it back, then writes the
                 // new button into the last slot, keeping any triggers set in markup.
