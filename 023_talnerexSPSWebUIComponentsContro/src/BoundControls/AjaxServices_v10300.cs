@@ -471,7 +471,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 Unwrap(references[0], references, expressions, linkInfo);
             }
 
-            if (mode == TreeViewDisplayMode.Standard)
+            if (mode == TreeViewDisplayMode.Standard && references.Count > 0)
             {
                 //we have to cut up to end.
                 Guid lastRef = references[references.Count -1];
