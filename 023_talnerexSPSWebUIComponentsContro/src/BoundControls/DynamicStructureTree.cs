@@ -262,7 +262,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
                     Node node               = parentNode.Nodes.Add(node1.Text);
                     node.HiliteClass        = "TreeHiliteClass";
-                    if(!string.IsNullOrEmpty(oldLeafNodeImageUrl))
+                    if(!string.IsNullOrEmpty(node1.ImageUrl))
                         this.LeafNodeImageUrl = oldLeafNodeImageUrl;
                     node.Tag                = node1.Tag;
                     node.DataKey            = node1.DataKey;
