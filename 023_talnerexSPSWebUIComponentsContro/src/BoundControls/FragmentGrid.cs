@@ -843,7 +843,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
                             // A width of "0" or "0px" (spaces and case ignored) hides the column
                             // while keeping it bound.
-                            if (!string.IsNullOrEmpty(row.ColumnWidth) && (row.ColumnWidth == "0" || row.ColumnWidth.Replace(" ", "").ToUpper() == "0PX")) { column.Hidden = true; }
+                            if (column != null && !string.IsNullOrEmpty(row.ColumnWidth) && (row.ColumnWidth == "0" || row.ColumnWidth.Replace(" ", "").ToUpper() == "0PX")) { column.Hidden = true; }
 
                             if (column != null && sortIndicator != SortIndicator.None && sortIndicator != SortIndicator.Disabled)
                             {
