@@ -477,14 +477,14 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                     if (sDispExpr != "")
                     {
                         string dispExprClause = sDispExpr + " LIKE '%" + searchKeyword.Replace("'", "''") + "%'";
-                        int lastParenthesis = this._effectiveWhereClause.LastIndexOf(")");
+                        int lastParenthesis = String.IsNullOrEmpty(this._effectiveWhereClause) ? -1 : this._effectiveWhereClause.LastIndexOf(")");
                         if (lastParenthesis > 0)
                         {
                             this._effectiveWhereClause = this._effectiveWhereClause.Substring(0, lastParenthesis) + " OR " + dispExprClause + this._effectiveWhereClause.Substring(lastParenthesis);
                         }
                         else
                         {
-                            this._effectiveWhereClause = this._effectiveWhereClause + " AND " + dispExprClause;
+                            this._effectiveWhereClause = String.IsNullOrEmpty(this._effectiveWhereClause) ? dispExprClause : this._effectiveWhereClause + " AND " + dispExprClause;
                         }
                     }
                 }
