@@ -1920,16 +1920,20 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 get { return string.Format("{0}-{1}", KeyCG, System.Threading.Thread.CurrentThread.CurrentUICulture.Name); }
             }
             public static string KeyCG = "CG-ExpressionAttributesCollection";
+            static readonly object _padlock = new object();
 
             public static SPSAttributeInfo GetSchemaAttribute(Guid classID, string expression)
             {
-                Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[_keyCG];
-                // Null means "not cached" for any of three reasons: no map for this culture, no
-                // entry for the class, or no entry for the expression. Callers fall back to
-                // parsing the expression.
-                if (cc == null || !cc.ContainsKey(classID) || !cc[classID].ContainsKey(expression))
-                    return null;
-                return cc[classID][expression];
+                lock (_padlock)
+                {
+                    Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[_keyCG];
+                    // Null means "not cached" for any of three reasons: no map for this culture, no
+                    // entry for the class, or no entry for the expression. Callers fall back to
+                    // parsing the expression.
+                    if (cc == null || !cc.ContainsKey(classID) || !cc[classID].ContainsKey(expression))
+                        return null;
+                    return cc[classID][expression];
+                }
             }
 
             /// <summary>
@@ -1942,18 +1946,21 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             /// <param name="attribute"></param>
             public static void AddSchemaAttribute(Guid classID, string expression, SPSAttributeInfo attribute)
             {
-                Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[_keyCG];
-                Dictionary<string, SPSAttributeInfo> th = null;
+                lock (_padlock)
+                {
+                    Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[_keyCG];
+                    Dictionary<string, SPSAttributeInfo> th = null;
 
-                // The shared map is created lazily on first store and pinned as NotRemovable. It
-                // must be cleared explicitly through DeleteSchemaAttribute or
-                // DeleteSchemaAttributeAllCultures.
-                if (cc == null) HttpRuntime.Cache.Add(_keyCG, cc = new Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>(), null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
-                if (cc.ContainsKey(classID)) th = cc[classID];
-                else cc[classID] = th = new Dictionary<string, SPSAttributeInfo>();
-                // Same replace-only-on-difference rule as ComplexCacheManager.SetValue, keyed by
-                // class and then by the literal expression text.
-                if (!th.ContainsKey(expression) || !th[expression].Equals(attribute)) th[expression] = attribute;
+                    // The shared map is created lazily on first store and pinned as NotRemovable. It
+                    // must be cleared explicitly through DeleteSchemaAttribute or
+                    // DeleteSchemaAttributeAllCultures.
+                    if (cc == null) HttpRuntime.Cache.Add(_keyCG, cc = new Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>(), null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+                    if (cc.ContainsKey(classID)) th = cc[classID];
+                    else cc[classID] = th = new Dictionary<string, SPSAttributeInfo>();
+                    // Same replace-only-on-difference rule as ComplexCacheManager.SetValue, keyed by
+                    // class and then by the literal expression text.
+                    if (!th.ContainsKey(expression) || !th[expression].Equals(attribute)) th[expression] = attribute;
+                }
             }
 
 
@@ -1965,9 +1972,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
             private static void DeleteSchemaAttribute(Guid classID, string key)
             {
-                Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[key];
-                if (cc != null && cc.ContainsKey(classID))
-                    cc.Remove(classID);
+                lock (_padlock)
+                {
+                    Dictionary<Guid, Dictionary<string, SPSAttributeInfo>> cc = (Dictionary<Guid, Dictionary<string, SPSAttributeInfo>>)HttpRuntime.Cache[key];
+                    if (cc != null && cc.ContainsKey(classID))
+                        cc.Remove(classID);
+                }
             }
 
             public static void DeleteSchemaAttributeAllCultures(Guid classID)
