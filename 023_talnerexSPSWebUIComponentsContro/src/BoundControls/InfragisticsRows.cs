@@ -30,7 +30,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         /// </summary>
         protected InfragisticsRows(SerializationInfo info, StreamingContext context)
         {
-            Rows = (DataRow[])info.GetValue("Rows", typeof(DataRow[]));
+            DataTable table = (DataTable)info.GetValue("Rows", typeof(DataTable));
+            if (table != null)
+            {
+                Rows = new DataRow[table.Rows.Count];
+                table.Rows.CopyTo(Rows, 0);
+            }
         }
         #region ISerializable Members
 
@@ -43,8 +48,18 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
        SerializationFormatter = true)]
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // Stores the whole array under a single key; the constructor above reads it back.
-            info.AddValue("Rows", Rows);
+            // Stores the whole array as one table under a single key; the constructor above reads it back.
+            DataTable table = null;
+            if (Rows != null)
+            {
+                table = Rows.Length > 0 ? Rows[0].Table.Clone() : new DataTable();
+                table.RemotingFormat = SerializationFormat.Binary;
+                foreach (DataRow row in Rows)
+                {
+                    table.ImportRow(row);
+                }
+            }
+            info.AddValue("Rows", table);
         }
 
         #endregion
