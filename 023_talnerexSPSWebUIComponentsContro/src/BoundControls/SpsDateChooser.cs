@@ -116,7 +116,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
       }
       else
       {
+        object postedValue = Value;
         LoadDate();
+        // A date posted on this postback is kept so the change event still sees the user's edit.
+        if (Page.IsPostBack && !string.IsNullOrEmpty(Page.Request.Form[UniqueID + "_hidden"]))
+          Value = postedValue;
         // Security is applied after the date is loaded; a load failure leaves the field editable
         // with an error tooltip.
         ReadOnly = SPSBoundControlsContainerHelper.GetContainer(this).CheckSecurity(this);
