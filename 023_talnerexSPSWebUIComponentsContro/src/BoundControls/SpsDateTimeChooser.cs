@@ -341,8 +341,6 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
                 Attributes.Add("GlobalVar",$"g_{SpsClass}_{SpsAttribute}");
             }
-
-            base.OnPreRender(e);
         }
         #endregion
     }
