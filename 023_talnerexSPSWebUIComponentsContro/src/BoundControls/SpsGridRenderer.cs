@@ -543,7 +543,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 				var cellId = el.attr('cellId');
 				var dataKey = el.attr('dataKeyGuid');
 
-				$('table.imageLink{1}SelectionTable #' + cellId + '_previewImageIcon').attr('src', el.val());
+				$('#' + cellId + '_previewImageIcon').attr('src', el.val());
 
 				var cell = igtbl_getCellById(cellId);
 				// Find correct cell by specified dataKey because after grid sorting objects changed
@@ -589,9 +589,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 			// The argument order must match placeholders {0} to {4} in the template; asyncEvents
 			// picks whether alignment waits for each AJAX page load.
 			string script = string.Format(scriptTemplate, column.Band.Grid.ClientID, column.BaseColumnName, asyncEvents ? "1" : "0", EmptyImageLink, controlRows);
-			// Registered once per container, so two image-link columns in one container share one
-			// script block.
-			gridContainer.Page.ClientScript.RegisterClientScriptBlock(gridContainer.GetType(), "AlignImageLinkTextBoxes" + gridContainer.ClientID, script, true);
+			// Registered once per container and column, so each image-link column in a container
+			// gets its own script block.
+			gridContainer.Page.ClientScript.RegisterClientScriptBlock(gridContainer.GetType(), "AlignImageLinkTextBoxes" + gridContainer.ClientID + "_" + column.BaseColumnName, script, true);
 		}
 
 		/// <summary>
