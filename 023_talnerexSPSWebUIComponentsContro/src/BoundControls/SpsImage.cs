@@ -152,7 +152,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 				r = new TableRow();
 				TableCell c2 = new TableCell();
 				Literal lit = new Literal();
-				lit.Text = String.Format("<IFRAME WIDTH=\"100\" SRC=\"/SPS/Pipes/BlobPipe.aspx?ObjectID={0}&ObjectTypeID={1}&Class={2}&Attribute={3}\"/>", DataObject.ID, DataObject.TypeID, SpsClass, SpsAttribute);
+				lit.Text = String.Format("<IFRAME WIDTH=\"100\" SRC=\"/SPS/Pipes/BlobPipe.aspx?ObjectID={0}&ObjectTypeID={1}&Class={2}&Attribute={3}\"></IFRAME>", DataObject.ID, DataObject.TypeID, SpsClass, SpsAttribute);
 				c2.Controls.Add(lit);
 				r.Cells.Add(c2);
 				Rows.Add(r);
