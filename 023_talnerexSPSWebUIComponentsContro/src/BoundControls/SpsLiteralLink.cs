@@ -272,9 +272,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 		}
 
 		/// <summary>
-		/// Walks from the first row of the owning class table through the association relation to
-		/// the link row, then up the "-Data" relation to the referenced row. Only row 0 is used,
-		/// whatever FragmentIndex is.
+		/// Walks from the row at FragmentIndex of the owning class table through the association
+		/// relation to the link row, then up the "-Data" relation to the referenced row.
 		/// </summary>
 		protected DataRow GetReferencedFragmentRow()
 		{
@@ -292,11 +291,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 			}
             dataRelation = DataObject.ObjectDataSet.Relations[string.Format("{0}.{1}-Data", objectClassName, objectAttributeName)];
 
-            DataRow[] rows = DataObject.ObjectDataSet.Tables[objectClassName].Rows[0].GetChildRows(assocRelation);
+            DataRow[] rows = DataObject.ObjectDataSet.Tables[objectClassName].Rows[FragmentIndex].GetChildRows(assocRelation);
             // With no link row, referencedRow keeps whatever value it had before this call.
             if(rows.Length > 0)
             {
-                referencedRow = DataObject.ObjectDataSet.Tables[objectClassName].Rows[0].GetChildRows(assocRelation)[0].GetParentRow(dataRelation);
+                referencedRow = rows[0].GetParentRow(dataRelation);
             }
 
 			return referencedRow;
