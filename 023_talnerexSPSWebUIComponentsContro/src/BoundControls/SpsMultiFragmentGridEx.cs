@@ -347,6 +347,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 				}
 				else
 				{
+					_toolbar.Enabled = true;
 					TBarButton newBtn = AddButton;
 					TBarButton editBtn = RemoveButton;
 					TBarButton deleteBtn = DeleteButton;
@@ -957,8 +958,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 					NewButtonMode = "wizard";
 
 					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExWizardID_" + this.ClientID, string.Format("<script>var {0}_WizardID = '{1}';</script>", this._objectGrid.ClientScriptID, NewWizardID));
-					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExWizardName_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_WizardName = '" + WizardName + "';</script>");
-					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExWizardTitle_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_WizardTitle = '" + WizardTitle + "';</script>");
+					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExWizardName_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_WizardName = '" + System.Web.HttpUtility.JavaScriptStringEncode(WizardName) + "';</script>");
+					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExWizardTitle_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_WizardTitle = '" + System.Web.HttpUtility.JavaScriptStringEncode(WizardTitle) + "';</script>");
 				}
 				Boolean UseWizardForEditing = (EditWizardID != Guid.Empty);//edit wizard mode
 				if (UseWizardForEditing)
@@ -969,8 +970,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
 					Grid.DisplayLayout.ClientSideEvents.DblClickHandler = String.IsNullOrEmpty(DblClickHandler) ? "OnMultiGridRowDblClickWizard" : DblClickHandler;
 					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExEditWizardID_" + this.ClientID, string.Format("<script>var {0}_EditWizardID = '{1}';</script>", this._objectGrid.ClientScriptID, EditWizardID));
-					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExEditWizardName_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_EditWizardName = '" + EditWizardName + "';</script>");
-					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExEditWizardTitle_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_EditWizardTitle = '" + EditWizardTitle + "';</script>");
+					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExEditWizardName_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_EditWizardName = '" + System.Web.HttpUtility.JavaScriptStringEncode(EditWizardName) + "';</script>");
+					Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MultiFragmentGridExEditWizardTitle_" + this.ClientID, "<script>var " + this._objectGrid.ClientScriptID + "_EditWizardTitle = '" + System.Web.HttpUtility.JavaScriptStringEncode(EditWizardTitle) + "';</script>");
 				}
 				Boolean UseCustomControl = (!String.IsNullOrEmpty(CustomEditControl));//custom control mode
 				if (UseCustomControl)
