@@ -634,7 +634,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             ScriptHelper.RegisterScriptFile(Page, "/SPS/Controls/BoundControls/SpsMultiTextBoxLink.js", true,
                 new[] { "_resGridBrowseTitle" }, new[] { _res.GetAsmString("BrowseObject.Title") });
 
-            Page.ClientScript.RegisterClientScriptBlock(GetType(), "initControl",
+            Page.ClientScript.RegisterClientScriptBlock(GetType(), "initControl_" + ClientID,
                 $@"<script>$(document).ready(function () {{initMultiTextBoxLink(""{ClientID}"")}});</script>");
 
             Guid clientClassId = SPSDataEngineSchemaReader.ClassGetIDFromName(_objectClassName);
