@@ -214,11 +214,16 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 			SelectedIndexChanged	+= new EventHandler(SpsRadioButtonList_SelectedIndexChanged);
 
 			// initialize the pickup items provider
+			if (!IsValid)
+			{
+				ReadOnly = true;
+				return;
+			}
 			ObjectAttribute attr = SPSDataEngineSchemaReader.ObjectClasses[objectClassName].AttributeTable[objectAttributeName];
 			// A provider is created only for attributes that relate to another class; for any
 			// other attribute _itemsProvider stays null and the Load handler fails when the list
 			// is empty.
-			if (attr.RelationOtherSide != null)
+			if (attr != null && attr.RelationOtherSide != null)
 			{
 				// initialize the provider
 				_itemsProvider = new ListControlPickupItemsProvider(this, attr);
