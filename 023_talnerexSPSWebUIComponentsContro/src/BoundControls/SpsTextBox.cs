@@ -657,6 +657,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
             // last stored value alongside the error.
             bool forceValueRollBack = true;
 
+            if (DataObject == null)
+            {
+                return;
+            }
+
             // Constraints are switched off on the whole data set before writing, so an
             // intermediate invalid value can be stored and reported through RowError instead of
             // throwing.
@@ -680,7 +685,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                 {
                     WriteTextBoxValueRollBack();
                 }
-                SetDataSetError(strError);
+                if (!object.Equals(objectClassName, null))
+                {
+                    SetDataSetError(strError);
+                }
                 Trace.WriteLine(string.Format("Failed to update data. CtrlID = {0}, Class = {1}, Attribute = {2}. {3}.", ID, SpsClass, SpsAttribute, ex.Message), "BOUNDCONTROL");
                 ToolTip = $"Error evaluating expression:{HtmlEncoder.HtmlEncode(ex.Message)}";
             }
@@ -740,7 +748,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                     {
                         try
                         {
-                            userValue = DateTime.Parse(text);
+                            DateTime formatted;
+                            userValue = !string.IsNullOrEmpty(dateTimeFormat) && DateTime.TryParseExact(text, dateTimeFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out formatted) ? formatted : DateTime.Parse(text);
                         }
                         catch
                         {
