@@ -458,21 +458,21 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
                 if (control is SpsTextBox)
                 {
-                    ((SpsTextBox) control).Text = defaultValueObj.ToString();
+                    ((SpsTextBox) control).Text = Convert.ToString(defaultValueObj);
                     continue;
                 }
 
                 if (control is System.Web.UI.WebControls.TextBox)
                 {
-                    ((System.Web.UI.WebControls.TextBox) control).Text = defaultValueObj.ToString();
+                    ((System.Web.UI.WebControls.TextBox) control).Text = Convert.ToString(defaultValueObj);
                     continue;
                 }
 
                 // An empty value leaves the linked control's reference unchanged rather than
                 // parsing an empty Guid.
-                if (control is SpsTextBoxLink &&defaultValueObj.ToString() != string.Empty)
+                if (control is SpsTextBoxLink &&Convert.ToString(defaultValueObj) != string.Empty)
                 {
-                    ((SpsTextBoxLink) control).ReferencedFragmentID = new Guid(defaultValueObj.ToString());
+                    ((SpsTextBoxLink) control).ReferencedFragmentID = new Guid(Convert.ToString(defaultValueObj));
                     continue;
                 }
 
@@ -508,7 +508,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
                 if (control is SpsDropDown)
                 {
-                    ((SpsDropDown)control).SelectedValue = defaultValueObj.ToString();
+                    ((SpsDropDown)control).SelectedValue = Convert.ToString(defaultValueObj);
                     continue;
                 }
             }
@@ -564,9 +564,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
         protected override void OnPreRender(EventArgs e)
         {
-            // In OnChange mode defaults are refreshed on every render unless this postback already
-            // did it in OnReferencedObjectChanged.
+            // In OnChange mode defaults are refreshed only on the first load, unless disabled or
+            // this postback already did it in OnReferencedObjectChanged.
             if (RelatedDefaultValuesMode == RelatedDefaultValuesMode.OnChange
+                && FirstLoad && !DisableRelatedDefaultsOnLoad
                 && !_referenceChangedThisPostback)
                 UpdateRelatedDefaults();
 
