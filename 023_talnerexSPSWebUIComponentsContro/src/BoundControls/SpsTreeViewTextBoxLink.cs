@@ -98,13 +98,16 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             {
                 if (IsValid)
                 {
-                    // A null or DBNull value leaves SpsFragmentID unchanged instead of clearing
-                    // it.
+                    // A null or DBNull value clears SpsFragmentID.
                     object val = DataObject[_objectClassName][_objectAttributeName];
                     if ((val != null) && (!(val is DBNull)))
                     {
                         // A value that does not parse as a Guid becomes Guid.Empty.
                         SpsFragmentID = ConvertHelper.ParseGuid(val, System.Guid.Empty);
+                    }
+                    else
+                    {
+                        SpsFragmentID = System.Guid.Empty;
                     }
                 }
                 else
