@@ -740,8 +740,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                     else
                     {
                         // Non-Broadcrump modes render only the last node, and its text is taken
-                        // from the same position in displaysText.
-                        TreeViewTextBoxLinkItem item = new TreeViewTextBoxLinkItem(displaysText[fragmentIDs.Count - 1], fragmentIDs[fragmentIDs.Count - 1], false, info.ReferencedClassName, info.ItemCSSClassInfo, info.LinkControlInfo.ClientID, container.Controls.Count);
+                        // from the last entry of displaysText.
+                        TreeViewTextBoxLinkItem item = new TreeViewTextBoxLinkItem(displaysText[displaysText.Count - 1], fragmentIDs[fragmentIDs.Count - 1], false, info.ReferencedClassName, info.ItemCSSClassInfo, info.LinkControlInfo.ClientID, container.Controls.Count);
                         item.ReadOnly = info.ReadOnly;
                         item.AllowNavigation = info.AllowNavigation;
 

@@ -1,0 +1,55 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Xml;
+using Infragistics.WebUI.UltraWebGrid;
+using talnerex.SPS.WebUI.Components.Controls.BoundControls;
+using talnerex.SPS.WebUI.Components.Controls.DateChooser;
+using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
+using talnerex.SPS.WebUI.Components.Controls.Grids;
+using talnerex.SPS.WebUI.Components.Controls.Grids.ExportData;
+using talnerex.SPS.WebUI.Components.Controls.Quickstart;
+using Valnonex.Web.UI.Controls;
+using Xunit;
+
+namespace talnerex.SPS.WebUI.Components.Controls.Tests
+{
+    public class EditorsExportAndNavigationTests
+    {
+        private static T FindControl<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                T found = child as T ?? FindControl<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void TreeViewTextBoxLink_StandardModeShowsTheSelectedNodesText()
+        {
+            Guid root = Guid.NewGuid(), leaf = Guid.NewGuid();
+            var link = new TreeViewTextBoxLink { DisplayMode = TreeViewDisplayMode.Standard };
+            link.SPSFragmentIDs.AddRange(new[] { root, leaf });
+            link.SPSDisplaysText.AddRange(new[] { "Hardware", "Printers" });
+            link.SpsFragmentID = leaf;
+
+            TreeViewTextBoxLinkItem item = FindControl<TreeViewTextBoxLinkItem>(link);
+
+            Assert.Equal(leaf, item.ReferencedFragmentID);
+            Assert.Equal("Printers", item.Text);
+        }
+    }
+}
