@@ -35,17 +35,22 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
 
             _attribute = attribute;
 
+            _referencedClassName = attribute != null ? attribute.ReferencedClassName : null;
+            _referencedAttributeName = attribute != null ? attribute.ReferencedAttributeName : null;
+
             _columnOptions = columnOptions;
 
         }
 
         private readonly RelationObjectsUnitOfWork _temporaryRelationObjects;
         /// <summary>
-        /// This field is skipped by serialization, so after deserialization Attribute is null and
-        /// BuildExcludeExpression would fail when exclude logics are on.
+        /// This field is skipped by serialization, so after deserialization Attribute is null;
+        /// the referenced names needed by BuildExcludeExpression are kept in separate fields.
         /// </summary>
         [NonSerialized]
         private readonly talnerex.SPS.DataLayer.SPSReaderAttribute _attribute;
+        private readonly string _referencedClassName;
+        private readonly string _referencedAttributeName;
         private readonly ColumnOptions _columnOptions;
         private readonly Guid _objectID;
         string _whereExcludeExpression;
@@ -114,11 +119,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 // added fragments end up inside the string with placeholders still present; the
                 // caller fills them later.
                 stringBuilder.AppendFormat("(ID NOT IN SUBQUERY({0} AS RC, RC.ID, RC.{1}.[Expression-ObjectID] = '{2}' {3} {{0}}) {4} {{1}})",
-                                                        (object)_attribute.ReferencedClassName, 
-                                                        (object)this._attribute.ReferencedAttributeName, 
+                                                        (object)this._referencedClassName, 
+                                                        (object)this._referencedAttributeName, 
                                                         (object)this._objectID, 
                                                         (object)this._temporaryRelationObjects.GetDeletedASQLExpression(), 
-                                                        (object)this._temporaryRelationObjects.GetAddedASQLExpression(this._attribute.ReferencedClassName));
+                                                        (object)this._temporaryRelationObjects.GetAddedASQLExpression(this._referencedClassName));
             }
             // When there are no allowed types and no exclude logics, the result is an empty string
             // rather than null.
