@@ -157,7 +157,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 				// string test below run without a null check and leaves the selection list
 				// unchanged.
 				if (e.Cell.Value == null) e.Cell.Value = "false";
-				if (e.Cell.Value.ToString() == "true")
+				if (string.Equals(e.Cell.Value.ToString(), "true", StringComparison.OrdinalIgnoreCase))
 				{
 					List<DataRow> selectedRows = GetSessionData<List<DataRow>>(_selectedDataKey);
 					// Ticked rows are only recorded when the caller has already put a list under
@@ -186,6 +186,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 		private void PrepareColumns()
 		{
 			DataTable dtData = GetSessionData<DataTable>(_dataKey);
+			if (dtData == null) return;
 
 			int visibleCols = 0;
 			foreach (DataColumn dc in dtData.Columns)
