@@ -282,11 +282,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
                             whereClause = Request["BrowseWhere"].Replace("%27", "'");
                         else if (!string.IsNullOrEmpty(Request["Where"])) 
                             whereClause = Request["Where"].Replace("%27", "'");
+                        if (!string.IsNullOrEmpty(whereClause))
+                            WhereExpressionParser.Validate(this.BrowseSelect.ObjectClassID, whereClause);
                         string protectedWhereClause = ProtectedCIHelper.AddProtectedItemFilter(this.BrowseSelect.ObjectClassID, GetSessionData<string>(ObjectSessionID, WhereClauseSessionID));
 
                         if (!string.IsNullOrEmpty(whereClause) && !string.IsNullOrEmpty(protectedWhereClause))
                         {
-                            whereClauseObject = string.Format("({0}) AND {1}", whereClause, protectedWhereClause);
+                            whereClauseObject = string.Format("({0}) AND ({1})", whereClause, protectedWhereClause);
                         }
                         else
                         {
