@@ -365,13 +365,15 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 
 			if (singleSelection) return;
 
-			foreach (SelectedObjectInfo selInfo in SelectedObjects.Values) 
+			IDictionaryEnumerator en = SelectedObjects.GetEnumerator();
+			while (en.MoveNext()) 
 			{
+				SelectedObjectInfo selInfo = (SelectedObjectInfo)en.Value;
 				SelectedObjectsCtrl.InnerHtml += String.Format(CultureInfo.CurrentCulture, 
 @"<span objectID=""{0}""><a href=""javascript:OnCancelSelection('{0}');"">
 							<img border=""0"" align=""absmiddle"" src=""/SPS/Images/selection_delete.gif"">
 							</a>{1}</span>", 
-					selInfo.ObjectClassID.ToString(),
+					en.Key.ToString(),
 				    HtmlEncoder.HtmlEncode(selInfo.DisplayString));
 			}
 		}
