@@ -77,7 +77,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
                 object value = ViewState["Value"];
                 // Null, DBNull or an empty string reads back as Double.NaN rather than null, so
                 // callers must test for NaN; anything else is converted to decimal.
-                return (value != null && value != System.DBNull.Value && !String.IsNullOrEmpty(value.ToString())) ? Convert.ToDecimal(value) : Double.NaN;
+                return (value != null && value != System.DBNull.Value && !(value is double && Double.IsNaN((double)value)) && !String.IsNullOrEmpty(value.ToString())) ? Convert.ToDecimal(value) : Double.NaN;
             }
             set
             {
@@ -213,7 +213,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
         /// </summary>
         private void WebCurrencyEdit_ValueChange(object sender, ValueChangeEventArgs e)
         {
-            var array = e.Value.ToString().Split('.');
+            var array = Convert.ToString(e.Value, System.Globalization.CultureInfo.InvariantCulture).Split('.');
             int precision = array[0].Length;
             int decimalPlaces = array.Length > 1 ? array[1].Length : 0;
             // A rejected value cancels the change, keeps the previous Value and sets _valueInvalid

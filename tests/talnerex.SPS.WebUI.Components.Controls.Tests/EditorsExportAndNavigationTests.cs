@@ -51,5 +51,16 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             Assert.Equal(leaf, item.ReferencedFragmentID);
             Assert.Equal("Printers", item.Text);
         }
+
+        [Fact]
+        public void CurrencyEditor_TakesBackTheEmptyValueItReads()
+        {
+            object empty = new CurrencyEditor().Value;
+            var editor = new CurrencyEditor { Value = 12.5m };
+
+            editor.Value = empty;
+
+            Assert.True(double.IsNaN((double)editor.Value));
+        }
     }
 }
