@@ -62,5 +62,22 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
 
             Assert.True(double.IsNaN((double)editor.Value));
         }
+
+        private class PrintPanel : Panel, IPrintContainer
+        {
+        }
+
+        [Fact]
+        public void DateTimeChooser_PrintsAClearedValueAsEmptyText()
+        {
+            var chooser = new DateTimeChooser();
+            new PrintPanel().Controls.Add(chooser);
+            chooser.Value = DBNull.Value;
+
+            var text = new StringWriter();
+            chooser.RenderControl(new HtmlTextWriter(text));
+
+            Assert.Equal("<div class=\"dateTimeChooserPrintView\"></div>", text.ToString());
+        }
     }
 }

@@ -447,7 +447,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.DateChooser
 			var divPanel = new HtmlGenericControl("div");
 			divPanel.Attributes["class"] = "dateTimeChooserPrintView";
 			// Shows the stored UTC value in local time; a null value prints as empty text.
-			divPanel.InnerText = this.Value == null ? string.Empty : ConvertHelper.UTCtoLocalTime((DateTime)this.Value).ToString();
+			divPanel.InnerText = !(this.Value is DateTime) ? string.Empty : ConvertHelper.UTCtoLocalTime((DateTime)this.Value).ToString();
 
 			var sb = new StringBuilder();
 			var tempWriter = new HtmlTextWriter(new StringWriter(sb));
