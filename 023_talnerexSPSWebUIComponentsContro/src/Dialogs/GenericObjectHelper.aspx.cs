@@ -328,17 +328,33 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 		}
 		private int GetRecordCount(Guid classID, string asqlExpression, Guid[] restrictToTypeIds)
 		{
-			// Count query without security or type helper columns; it reads a single Result value.
-			FragmentRequestBase fragment = new FragmentRequestBase(classID, ColumnSelectOption.Count, "COUNT(base.*) as Result");
-			fragment.SuppressSecurityColumns = true;
-			fragment.SuppressTypeIDHelperColumn = true;
-			fragment.Where = asqlExpression;
-			if (restrictToTypeIds != null)
+			SchemaContextScope schemaContextScope = null;
+
+			try
 			{
-				fragment.RestrictToTypeIds = restrictToTypeIds;
+				if (_asqlItem.UseArchivedData)
+				{
+					schemaContextScope = new SchemaContextScope(ArchiveContext.Archive);
+				}
+				// Count query without security or type helper columns; it reads a single Result value.
+				FragmentRequestBase fragment = new FragmentRequestBase(classID, ColumnSelectOption.Count, "COUNT(base.*) as Result");
+				fragment.SuppressSecurityColumns = true;
+				fragment.SuppressTypeIDHelperColumn = true;
+				fragment.Where = asqlExpression;
+				if (restrictToTypeIds != null)
+				{
+					fragment.RestrictToTypeIds = restrictToTypeIds;
+				}
+				fragment.Load();
+				return (int)fragment.DataSet.Tables[0].Rows[0]["Result"];
 			}
-			fragment.Load();
-			return (int)fragment.DataSet.Tables[0].Rows[0]["Result"];
+			finally
+			{
+				if (schemaContextScope != null)
+				{
+					schemaContextScope.Dispose();
+				}
+			}
 		}
 	}
 	#endregion
