@@ -38,7 +38,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.Ownership
             else
                 _customData = GetCustomData() as OwnershipCustomData;
 
-            if (_customData != null)
+            if (_customData != null && this.DlgPage != null)
                 _customData.CurrentAction = this.DlgPage.Action;
 
 
