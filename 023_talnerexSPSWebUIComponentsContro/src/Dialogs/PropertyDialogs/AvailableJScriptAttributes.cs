@@ -151,6 +151,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
 				return;
 			}
 
+			if (objectType.MetaInfo.ContainsKey("AvailableJScriptAttrCounter"))
+			{
+				this._clasters = Math.Max(this._clasters, ConvertHelper.ParseInt(objectType.MetaInfo["AvailableJScriptAttrCounter"].Value, 0));
+			}
+
 			// reset all existing entries
 			for (int i = 1; i <= this._clasters; i++)
 			{
