@@ -79,5 +79,23 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
 
             Assert.Equal("<div class=\"dateTimeChooserPrintView\"></div>", text.ToString());
         }
+
+        [Fact]
+        public void DataRequestHelper_PassesOnlyNamedQueryValuesOn()
+        {
+            var page = new Page();
+            var request = new HttpRequest("PropertyDialogContainer.aspx", "http://localhost/PropertyDialogContainer.aspx",
+                "ObjectTypeID=" + Guid.NewGuid() + "&EnableCreateNewObject=false&ServiceID=abc&print");
+            HttpContext.Current = new HttpContext(request, new HttpResponse(TextWriter.Null));
+            typeof(Page).GetField("_request", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, request);
+            try
+            {
+                Assert.Equal("ServiceID=abc", new DataRequestHelper(page).PropertyDialogInfo.AdditionalQueryString);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
     }
 }

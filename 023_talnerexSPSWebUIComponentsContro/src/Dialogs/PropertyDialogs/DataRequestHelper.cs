@@ -183,7 +183,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
             {
                 // The match uses the dictionary's case-sensitive comparer, so a query key has to
                 // be written exactly like the dictionary key to be skipped.
-                if (basicParameters.ContainsKey(key))
+                if (key == null || basicParameters.ContainsKey(key))
                 {
                     continue;
                 }
