@@ -865,8 +865,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
         }
         /// <summary>
         /// Snapshots dialog property collections, strips values that cannot be serialized, and
-        /// writes the whole state as a single blob. The in-memory state is cleared afterwards even
-        /// if storing failed; restoring it requires RestoreFromDB.
+        /// writes the whole state as a single blob. The in-memory state is cleared afterwards only
+        /// if storing succeeded; restoring it requires RestoreFromDB. On failure the error is
+        /// rethrown and the in-memory state is kept.
         /// </summary>
         public void StoreToDB(List<Guid> sessionIDs)
         {
@@ -894,6 +895,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                     catch (Exception ex)
                     {
                         Trace.TraceError(ex.ToString());
+                        throw;
                     }
                 }
                 _collectionCompose.Clear();
