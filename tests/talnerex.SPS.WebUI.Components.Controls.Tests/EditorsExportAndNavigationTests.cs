@@ -97,5 +97,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
                 HttpContext.Current = null;
             }
         }
+
+        [Fact]
+        public void CsvExport_KeepsEachRecordOnOneLine()
+        {
+            var table = new DataTable("Row");
+            table.Columns.Add("Note", typeof(string));
+            table.Rows.Add("first line\nsecond line");
+            table.Rows.Add("first line\rsecond line");
+            var columns = new ColumnsCollection { new UltraGridColumn("Note", "Note", 0, null) { BaseColumnName = "Note", DataType = "System.String" } };
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement("Root");
+                XmlTableWriter.WriteTable(writer, table, columns, TransformType.Csv);
+                writer.WriteEndElement();
+            }
+
+            var doc = new XmlDocument();
+            doc.LoadXml(text.ToString());
+            Assert.Equal(new[] { "first line second line", "first line second line" }, doc.SelectNodes("//Row/Note").Cast<XmlNode>().Select(n => n.InnerText));
+        }
     }
 }

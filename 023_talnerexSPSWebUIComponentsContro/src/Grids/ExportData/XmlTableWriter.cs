@@ -186,7 +186,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids.ExportData {
 										{
 											// For CSV, line breaks, semicolons and commas become
 											// spaces; quotes are left as they are.
-											value = value.Replace("\r\n", " ").Replace(";", " ").Replace(",", " ");
+											value = value.Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " ").Replace(";", " ").Replace(",", " ");
 										}
 									}
 
