@@ -118,5 +118,25 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             doc.LoadXml(text.ToString());
             Assert.Equal(new[] { "first line second line", "first line second line" }, doc.SelectNodes("//Row/Note").Cast<XmlNode>().Select(n => n.InnerText));
         }
+
+        [Fact]
+        public void RecordCollection_KeepsEachValueWithItsKeyAcrossSerialization()
+        {
+            var records = new RecordCollection();
+            records["a"] = "1";
+            records["b"] = "2";
+            records["c"] = "3";
+            object emptied = records.Keys.Cast<object>().First();
+            records[emptied] = null;
+
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, records);
+            stream.Position = 0;
+            var copy = (RecordCollection)formatter.Deserialize(stream);
+
+            foreach (string key in new[] { "a", "b", "c" })
+                Assert.Equal(records[key], copy[key]);
+        }
     }
 }

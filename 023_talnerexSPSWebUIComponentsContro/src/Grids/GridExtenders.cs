@@ -53,13 +53,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Grids {
 		#endregion Constructors
 
 		/// <summary>
-		/// Null values are skipped and later items shift left, so a null value leaves its slot at
-		/// the end and the keys and values arrays can fall out of pairing.
+		/// Null values keep their slot, so the keys and values arrays stay paired by index.
 		/// </summary>
 		private void CopyToArray(Array array, ICollection values) {
 			int i = 0;
 			foreach (object value in values) {
-				if (value != null) array.SetValue(value, i++);
+				array.SetValue(value, i++);
 				}
 			}
 
