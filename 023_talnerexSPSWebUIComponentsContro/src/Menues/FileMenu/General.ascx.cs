@@ -228,7 +228,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (!IsPostBack)
+            if (!IsPostBack || Menu == null)
             {
                 CreateMenu();
 
