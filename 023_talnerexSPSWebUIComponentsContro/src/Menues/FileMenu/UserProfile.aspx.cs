@@ -89,6 +89,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
 			var currencies =
 				GlobalConfigurationProvider.Instance.GlobalConfiguration.ActiveCurrencies.Select(
 					currency => new ListItem(currency.CurrencyName, currency.CurrencyCode));
+			Currency.Items.Clear();
 			Currency.Items.AddRange(currencies.ToArray());
 
 			MailLanguage.ImagedComboBoxItems = SupportedMailLanguages.Select(language => new ImagedComboBoxItem(AdjustFlagImage(language.FlagImagePath), language.Name, EncodeLanguage(language)));
@@ -98,6 +99,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
 			// Sorted so FillControls can find the insertion point for a custom size by counting
 			// smaller values.
 			var pageSizeValues = new[] {10, 25, 50, 75, 100}.OrderBy(value => value);
+			ResultsPerPage.Items.Clear();
 			foreach (int pageSizeValue in pageSizeValues)
 			{
 				ResultsPerPage.Items.Add(pageSizeValue.ToString());
@@ -105,6 +107,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
 
 			// Start and end lists get the same values, the TimeSpan string such as "01:30:00",
 			// which FillControls selects directly.
+			WorkingDayStart.Items.Clear();
+			WorkingDayEnd.Items.Clear();
 			for (var workingHourValue = TimeSpan.Zero; workingHourValue.TotalHours < 24; workingHourValue += WorkingHoursStep)
 			{
 				WorkingDayStart.Items.Add(new ListItem(workingHourValue.ToString("hh\\:mm"), workingHourValue.ToString()));
@@ -205,7 +209,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.FileMenu
 
 			var sb = new StringBuilder();
 			sb.Append(@"<table>");
-			sb.AppendFormat("<caption>{0}</caption>", userProfile.Username);
+			sb.AppendFormat("<caption>{0}</caption>", userProfile.Username.HtmlEncode());
 			sb.Append(@"<colgroup><col></colgroup>");
 			// Profile values are HTML-encoded because they are written as raw InnerHtml.
 			sb.AppendFormat("<tr><td>{0}:</td><td>{1}</td></tr>", GetPageString("DetailsTable.PositionHeader"), userProfile.Position.HtmlEncode());
