@@ -61,7 +61,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
             }
 
 
-            if (DefaultTypes != null)
+            if (DefaultTypes != null && DefaultTypes.Length > 0)
             {
                 TypeMetaInfo[] infos = TypesHelper.GetMetaInfo(DefaultTypes);
                 // As in the base menu, only the first default type is checked for missing
