@@ -211,7 +211,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
                     }
                     else
                     {
-                        userstructureparent.Items.Add(r["Name"].ToString(), r["ID"]);
+                        userstructureparent.Items.Add(talnerex.SPS.Utility.HtmlEncoder.HtmlEncode(r["Name"].ToString()), r["ID"]);
                     }
                 }
                 // Assumes the first top-level item exists, which is always true in this branch.
@@ -255,8 +255,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
 
         void StructureTreeMenu_MenuItemClicked(object sender, WebMenuItemEventArgs e)
         {
-            // The item tag must be a Guid; the placeholder and action items carry string tags.
-            this.LoadStructure((Guid)e.Item.Tag);
+            // Only structure items carry a Guid tag; the placeholder, separator and action items
+            // load nothing.
+            if (e.Item.Tag is Guid)
+                this.LoadStructure((Guid)e.Item.Tag);
         }
 
         protected override void OnPreRender(EventArgs e)
