@@ -47,12 +47,30 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.TabSettings
             SPSDataEngineSchemaReader.TypeGetIDFromName(GridLayout_Type);
 
         public const string GridLayout_Type = "SPSContentTypeGridLayoutEx";
-        private static Guid _baseColumnSetting;
 
-        private static Guid _customColumnSettingId = Guid.Empty;
+        private static Guid _customColumnSettingId
+        {
+            get { return GetSessionGuid("TabSettingsPage.CustomColumnSettingId"); }
+            set { System.Web.HttpContext.Current.Session["TabSettingsPage.CustomColumnSettingId"] = value; }
+        }
 
-        private static Guid _tabId = Guid.Empty;
-        private static Guid _userFragmentId = Guid.Empty;
+        private static Guid _tabId
+        {
+            get { return GetSessionGuid("TabSettingsPage.TabId"); }
+            set { System.Web.HttpContext.Current.Session["TabSettingsPage.TabId"] = value; }
+        }
+
+        private static Guid _userFragmentId
+        {
+            get { return GetSessionGuid("TabSettingsPage.UserFragmentId"); }
+            set { System.Web.HttpContext.Current.Session["TabSettingsPage.UserFragmentId"] = value; }
+        }
+
+        private static Guid GetSessionGuid(string key)
+        {
+            object value = System.Web.HttpContext.Current.Session[key];
+            return value is Guid ? (Guid)value : Guid.Empty;
+        }
         #endregion
 
         #region protected  
@@ -109,7 +127,6 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.TabSettings
                     _userFragmentId = Guid.Empty;
                 }
 
-                _baseColumnSetting = GetSearchPageBaseGridLayout(tabId);
                 CancelBtn.Value = GetPageString("CancelBtn.Text");
                 OkBtn.Value = GetPageString("OkBtn.Text");
                 tdHeader1.InnerText = String.Format(GetPageString("DialogTitle.Text"));
@@ -233,7 +250,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.TabSettings
             return tabulatorBaseData.Rows.Count > 0 ? ConvertHelper.ParseString(tabulatorBaseData.Rows[0][GridLayoutBase_Name]) : tabulatorId.ToString();
         }
 
-        private Guid GetSearchPageBaseGridLayout(Guid tabId)
+        private static Guid GetSearchPageBaseGridLayout(Guid tabId)
         {
             DataTable data = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSContentClassSearchTab"), "GridLayout.[Expression-ObjectID] as ObjId", string.Format("[Expression-ObjectID] = '{0}'", tabId));           
             return data.Rows.Count > 0 ? ConvertHelper.ParseGuid(data.Rows[0]["ObjId"], Guid.Empty) : Guid.Empty;
@@ -269,7 +286,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues.TabSettings
         [Ajax.AjaxMethod(Ajax.HttpSessionStateRequirement.ReadWrite)]
         public static string CreateGridlayoutCopy(string tabId)
         {
-            SPSObject spsObject = ObjectRequest.GetSPSObject(_gridlayoutTypeID, _baseColumnSetting);
+            SPSObject spsObject = ObjectRequest.GetSPSObject(_gridlayoutTypeID, GetSearchPageBaseGridLayout(ConvertHelper.ParseGuid(tabId)));
             SPSObject copyObject;
             if (spsObject.ObjectID == Guid.Empty)
             {
