@@ -9,6 +9,7 @@ using Infragistics.WebUI.WebDataInput;
 using talnerex.SPS.Config;
 using talnerex.SPS.WebUI.Components.Logic;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.Utility;
 
 namespace talnerex.SPS.WebUI.Components.Controls
 {
@@ -144,12 +145,12 @@ namespace talnerex.SPS.WebUI.Components.Controls
             {
                 string curIteamID = current.ClientID + "_" + i.ToString();
 
-                current.Items[i].Attributes.Add("onclick", string.Format("javascript:checkBoxChanged('{0}:{1}:{2}',{3})", curIteamID, current.Items[i].Text, current.Items[i].Value, _dropDownControl.ClientID));
+                current.Items[i].Attributes.Add("onclick", string.Format("javascript:checkBoxChanged('{0}:{1}:{2}',{3})", curIteamID, current.Items[i].Text.JavaScriptStringEncode(), current.Items[i].Value.JavaScriptStringEncode(), _dropDownControl.ClientID));
 
                 if (current.Items[i].Selected)
                 {
                     checkedItems.AppendFormat("{0};", current.Items[i].Text);
-                    checkedItemsArrayJSscript.Append(string.Format("checkedBoxesArray['{3}'][checkedBoxesArray['{3}'].length+1] = '{0}:{1}:{2}';", curIteamID, current.Items[i].Text, current.Items[i].Value, _cbListContainer.ClientID));
+                    checkedItemsArrayJSscript.Append(string.Format("checkedBoxesArray['{3}'][checkedBoxesArray['{3}'].length+1] = '{0}:{1}:{2}';", curIteamID, current.Items[i].Text.JavaScriptStringEncode(), current.Items[i].Value.JavaScriptStringEncode(), _cbListContainer.ClientID));
                     checkedCount++;
                 }
             }
