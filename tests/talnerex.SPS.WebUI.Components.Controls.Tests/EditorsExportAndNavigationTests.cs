@@ -138,5 +138,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             foreach (string key in new[] { "a", "b", "c" })
                 Assert.Equal(records[key], copy[key]);
         }
+
+        private class Crumb : IBreadcrumpsTreeItem
+        {
+            public IBreadcrumpsTreeItem Parent { get; set; }
+
+            public string Title { get; set; }
+
+            public string Url { get; set; }
+        }
+
+        [Fact]
+        public void Breadcrumb_LinksToAUrlWithAnApostrophe()
+        {
+            var reports = new Crumb { Title = "Bob's reports", Url = "/SPS/Forms/QuickStart.aspx?title=Bob's reports" };
+            var crumb = new Broadcrump(new Crumb { Parent = reports, Title = "Monthly" });
+
+            var text = new StringWriter();
+            crumb.RenderControl(new HtmlTextWriter(text));
+
+            Assert.Contains("href=\"javascript:ChangeContentFrameSrc('/SPS/Forms/QuickStart.aspx?title=Bob\\u0027s reports')\">Bob&#39;s reports</a>", text.ToString());
+        }
     }
 }

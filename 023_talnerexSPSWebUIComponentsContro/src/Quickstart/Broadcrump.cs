@@ -104,10 +104,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
                                     template = _noUnderlineTemplate;
 
                                 // The Title is HTML-encoded. The Url is placed between single
-                                // quotes inside the ChangeContentFrameSrc call.
+                                // quotes inside the ChangeContentFrameSrc call: it is
+                                // JavaScript-encoded, its '%' escaped because a javascript: href
+                                // is percent-decoded, and attribute-encoded for the href.
                                 return string.Format(
                                     template,
-                                    string.Format("ChangeContentFrameSrc('{0}')", item.Url),
+                                    string.Format("ChangeContentFrameSrc('{0}')", HtmlEncoder.HtmlAttributeEncode(item.Url.JavaScriptStringEncode().Replace("%", "\\u0025"))),
                                     HtmlEncoder.HtmlEncode(item.Title));
                             }
                             else
