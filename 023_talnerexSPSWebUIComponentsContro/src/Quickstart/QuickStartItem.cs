@@ -43,7 +43,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
                // Cuts off the root folder plus its trailing slash and then the final "/Name",
                // leaving the subfolder path with backslashes for the mapping lookup.
                var path = item.Path.Substring(item.Path.IndexOf(ReportHelper.RootFolder) + ReportHelper.RootFolder.Length + 1);
-               path = path.Substring(0, path.Length - (item.Name.Length + 1));
+               path = path.Substring(0, Math.Max(0, path.Length - (item.Name.Length + 1)));
                path = path.Replace('/', '\\');
 
                var report = ReportHelper.GetReportsMapping().FindByAssembly(path, item.Name);
