@@ -34,7 +34,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Reports
             string serverRootFolder = ReportHelper.RootFolder;
             if (!string.IsNullOrEmpty(nodesFilter))
             {
-                serverRootFolder += "/" +
+                serverRootFolder = serverRootFolder.TrimEnd('/') + "/" +
                                     nodesFilter.TrimStart(new[]
                                                           {
                                                               '/'
@@ -81,7 +81,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Reports
         private static void LoadReports(CatalogItem[] reportItems,string folder, Infragistics.WebUI.UltraWebNavigator.Node treeParent)
             {                
                 foreach (CatalogItem item in
-                       reportItems.Where(item => ((!item.Hidden) && (String.Equals(item.Path,folder + "/" + item.Name,StringComparison.CurrentCultureIgnoreCase)) )))
+                       reportItems.Where(item => ((!item.Hidden) && (String.Equals(item.Path,folder.TrimEnd('/') + "/" + item.Name,StringComparison.CurrentCultureIgnoreCase)) )))
                 {
                     switch (item.Type) 
                     { 
