@@ -102,8 +102,8 @@ namespace talnerex.SPS.DataLayer
                 var quotes = RequiredQuotes(type);
                 if (quotes) result.Append("'");
                 // Single quotes inside string and Guid values are doubled so each value stays one
-                // quoted literal; other types are appended as their plain ToString text.
-                result.Append(quotes ? v.ToString().Replace("'", "''") : v);
+                // quoted literal; other types are appended as their invariant text.
+                result.Append(quotes ? v.ToString().Replace("'", "''") : Convert.ToString(v, CultureInfo.InvariantCulture));
                 if (quotes) result.Append("'");
                 jPos++;
             }
