@@ -54,10 +54,11 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
             _connection.Dispose();
         }
         /// <summary>
-        /// Left empty so that parameters are not cleared after execution.
+        /// Clears the parameters so the cached command can be reused.
         /// </summary>
         protected override void PostCommand(DbCommand command)
         {
+            command.Parameters.Clear();
         }
     }
 }
