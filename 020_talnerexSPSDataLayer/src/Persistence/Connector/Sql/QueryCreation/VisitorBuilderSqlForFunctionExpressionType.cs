@@ -507,6 +507,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 
           var queryOrderBy = new StringBuilder();
           var queryAs = new StringBuilder();
+          var paged = false;
           if (OperatorExpression.Parameter[3] is OrderByExpression orderByExpression)
           {
             queryOrderBy.Append(" ORDER BY ");
@@ -531,6 +532,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
             if (orderByExpression.Count != 0)
             {
                 queryOrderBy.AppendFormat(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", orderByExpression.Start, orderByExpression.Count);
+                paged = true;
             }
           }
             
@@ -550,7 +552,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
           // the order aliases; it is closed after the ORDER BY with "[<alias>Inner]".
           if (queryAs.Length > 0)
           {
-              _columnExpressionVisitor.ColumnSqlBuilder.AppendFormat(" (SELECT {3} [{0}Base] FROM (SELECT {3} {1} AS [{0}Base]{2}", aliasTable, queryColumn, queryAs, useTopClause);
+              _columnExpressionVisitor.ColumnSqlBuilder.AppendFormat(" (SELECT {3} [{0}Base] FROM (SELECT {4} {1} AS [{0}Base]{2}", aliasTable, queryColumn, queryAs, useTopClause, paged ? "" : useTopClause);
           }
           else
           {
