@@ -398,10 +398,10 @@ namespace talnerex.SPS.DataLayer.Serialize
 
                 foreach (string s in this._additionalColumns.Keys)
                 {
-                    if (s.Contains(className + "_"))
+                    if (s.StartsWith(className + "_", StringComparison.Ordinal))
                     {
                         sb.Append(this._additionalColumns[s] + " as ");
-                        sb.Append(s.Replace(className + "_", "") + ",");
+                        sb.Append(s.Substring(className.Length + 1) + ",");
                     }
                 }
 
@@ -418,10 +418,10 @@ namespace talnerex.SPS.DataLayer.Serialize
                 StringBuilder sb = new StringBuilder();
                 foreach (string s in this._additionalColumns.Keys)
                 {
-                    if (s.Contains(className + "_"))
+                    if (s.StartsWith(className + "_", StringComparison.Ordinal))
                     {
                         sb.Append(this._additionalColumns[s] + " as ");
-                        sb.Append(s.Replace(className + "_", "") + ",");
+                        sb.Append(s.Substring(className.Length + 1) + ",");
                     }
                 }
 
