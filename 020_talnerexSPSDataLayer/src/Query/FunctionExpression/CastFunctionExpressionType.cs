@@ -13,7 +13,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 
 		private AttributeType GetAttributeType(string parameter)
 		{
-			switch (parameter.ToUpper())
+			switch (parameter.ToUpperInvariant())
 			{
 				case "INTEGER": return AttributeType.IntType;
 				case "STRING": return AttributeType.StringType;
