@@ -2016,10 +2016,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             /// <returns></returns>
             public static V GetValue(string collectionKey, Guid id)
             {
-                H cc = (H)HttpRuntime.Cache[BuildKeyCGCulture(collectionKey)];
-                if (cc == null || !cc.ContainsKey(id))
-                    return default(V);
-                return cc[id];
+                lock (_padlock)
+                {
+                    H cc = (H)HttpRuntime.Cache[BuildKeyCGCulture(collectionKey)];
+                    if (cc == null || !cc.ContainsKey(id))
+                        return default(V);
+                    return cc[id];
+                }
             }
 
             /// <summary>
