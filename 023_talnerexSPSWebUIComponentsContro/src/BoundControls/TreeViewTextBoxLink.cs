@@ -390,9 +390,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 else
                 {
                     // In non-Broadcrump modes an empty list gives last = -1, and indexing
-                    // fragmentIDs then throws. Callers must pass at least one id.
+                    // fragmentIDs then throws. Callers must pass at least one id. The text is the
+                    // last entry of displaysText, as in CreateControl.
                     int last = fragmentIDs.Count - 1;
-                    sb.AppendFormat("{0}:{1}", fragmentIDs[last], displaysText.Count > last ? displaysText[last] : string.Empty);
+                    sb.AppendFormat("{0}:{1}", fragmentIDs[last], displaysText.Count > 0 ? displaysText[displaysText.Count - 1] : string.Empty);
                 }
 
                 return sb.ToString();
