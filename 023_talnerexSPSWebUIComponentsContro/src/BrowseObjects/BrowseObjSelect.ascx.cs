@@ -536,7 +536,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 
 				Guid id = (Guid)e.Cell.Row.Cells.FromKey(UniqueIDColumnName).Value;
 
-				if (e.Cell.Value != null && e.Cell.Value.ToString() == "true") {
+				if (e.Cell.Value != null && string.Equals(e.Cell.Value.ToString(), "true", StringComparison.OrdinalIgnoreCase)) {
 
 					// don't synchronize with postback deselected objects
 					// if row is selected from clilent but deleted inbetween
