@@ -272,7 +272,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 if (e.Cell.Value == null)
                     e.Cell.Value = "false";
 
-                if (e.Cell.Value.ToString() == "true")
+                if (string.Equals(e.Cell.Value.ToString(), "true", StringComparison.OrdinalIgnoreCase))
                 {
                     if (SingleSelection)
                     {
