@@ -152,9 +152,9 @@ namespace talnerex.Portal.WebUI.Wizards.CopyCatalog
 
         protected void CustomPricesOptionsRadioButtonList_PreRender(object sender, EventArgs e)
         {
-            // The client ID of the option list is exposed only on the first render, together with
-            // the other defaults.
-            if (!Page.IsPostBack)
+            // The client ID of the option list is exposed only on the first render of this page,
+            // together with the other defaults.
+            if (!IsPagePostBack)
             {
                 this.Page.ClientScript.RegisterClientScriptBlock(
                     GetType(),
