@@ -236,7 +236,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 // written to info, not to the row; UpdateCommonProperties copies it later.
                 if (ConvertHelper.ParseGuid(spsObject[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_Category]) == Guid.Empty)
                 {
-                    info.Category = row.Field<Guid>(SVMConst.PROP_Category);
+                    info.Category = row.Field<Guid?>(SVMConst.PROP_Category).GetValueOrDefault();
                 }
 
                 // A DBNull role is read as Guid.Empty.
