@@ -156,9 +156,12 @@ namespace talnerex.SPS.Utility.SessionManager
         {
             CheckApplicationCollection();
 
-            H container = (H)Application[collectionKey];
-            if (container == null) return false;
-            return container.ContainsKey(key);
+            lock (_padlock)
+            {
+                H container = (H)Application[collectionKey];
+                if (container == null) return false;
+                return container.ContainsKey(key);
+            }
         }
     }// end of class ApplicationManager
 }
