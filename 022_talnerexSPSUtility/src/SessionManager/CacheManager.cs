@@ -102,10 +102,13 @@ namespace talnerex.SPS.Utility.SessionManager
 
     public static bool ContainsKey(string collectionKey, K key)
     {
-      H collection = (H) HttpRuntime.Cache[collectionKey];
-      if (collection == null)
-        return false;
-      return collection.ContainsKey(key);
+      lock (CacheManager<H, K, V>._padlock)
+      {
+        H collection = (H) HttpRuntime.Cache[collectionKey];
+        if (collection == null)
+          return false;
+        return collection.ContainsKey(key);
+      }
     }
   }
 }
