@@ -66,7 +66,7 @@ namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 				// ToString call below from failing.
 				if (e.Cell.Value == null)
 					e.Cell.Value = "false";
-				if (e.Cell.Value.ToString() == "false")
+				if (string.Equals(e.Cell.Value.ToString(), "false", StringComparison.OrdinalIgnoreCase))
 				{
 					// When a booking is unchecked, it is removed together with its dependency list
 					// and its confirmed state. A later re-selection is then checked from scratch.
