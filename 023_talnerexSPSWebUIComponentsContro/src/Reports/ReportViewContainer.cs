@@ -190,7 +190,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Reports
 		{
 			base.OnPreRender(e);
 			// Holds the prompts of DateTime parameters, e.g. "[Start],[End]".
-			this.DatePickers.Value = string.Join(",", GetDateParameters().ToList());
+			if (this.ReportViewerControl.Visible)
+				this.DatePickers.Value = string.Join(",", GetDateParameters().ToList());
 		}
 
 		private IList<ReportParameter> InitializeReportParameters()
