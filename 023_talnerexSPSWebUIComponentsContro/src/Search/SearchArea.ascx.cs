@@ -999,13 +999,19 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 						}
 
 						// The comparer is passed by reference and may be changed by the clause
-						// builder. An empty result resets isFirstRecord so the next row's operator
-						// is not prefixed.
+						// builder. An empty result takes back the operator added for this row, or
+						// otherwise resets isFirstRecord so the next row's operator is not prefixed.
 						string whereItem = GridLayoutManager.BuildKeywordLikeClause(this.ObjectClassID, GridLayoutID, this.TabulatorId, attributeValue, attributeExpression, ref conditionRow.ComparerSign, AllowedTypes.ToArray());
 						if (!string.IsNullOrEmpty(whereItem))
 							whereClause += whereItem;
 						else
-							isFirstRecord = true;
+						{
+							string separator = " " + LogicalConcatenationOperator + " ";
+							if (whereClause.EndsWith(separator))
+								whereClause = whereClause.Substring(0, whereClause.Length - separator.Length);
+							else
+								isFirstRecord = true;
+						}
 					}
 				}
 				else
@@ -1031,7 +1037,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 
 
 
-					whereClause += GridLayoutManager.BuildKeywordLikeClause(this.ObjectClassID, GridLayoutID, attributeValue, scopeAttributes, ref conditionRow.ComparerSign);
+					// A keyword that matches no column takes back the operator added for this row.
+					string keywordItem = GridLayoutManager.BuildKeywordLikeClause(this.ObjectClassID, GridLayoutID, attributeValue, scopeAttributes, ref conditionRow.ComparerSign);
+					if (string.IsNullOrEmpty(keywordItem) && whereClause.EndsWith(" " + LogicalConcatenationOperator + " "))
+						whereClause = whereClause.Substring(0, whereClause.Length - LogicalConcatenationOperator.Length - 2);
+					else
+						whereClause += keywordItem;
 				}
 			}
 			return whereClause;
@@ -1477,7 +1488,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 				if (timeStamp == cookiesTimestamp)
 				{
 					String cookiesAndOr = sl["AndOr"] as string;
-					if (cookiesAndOr != null && rblUseOrOperator.Items.Count > 1) rblUseOrOperator.Items[1].Selected = Boolean.Parse(cookiesAndOr);
+					if (cookiesAndOr != null && rblUseOrOperator.Items.Count > 1) this.UseOrOperator = Boolean.Parse(cookiesAndOr);
 					// TimeStamp and AndOr are control entries, not conditions, so they are taken
 					// out before the rest is turned into rows.
 					list.Remove("TimeStamp");
