@@ -74,9 +74,14 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 
             ContentGridColumnSorting sorting = GridLayoutManager.GetColumns(spsClassGuid);
             System.Collections.SortedList sortedList = new System.Collections.SortedList();
-            // SortedList orders items by display name; two columns with the same display name make
-            // Add throw.
-            foreach (ContentGridColumnSorting.ContentGridColumnPositionRow row in sorting.ContentGridColumnPosition.Rows) sortedList.Add(row.DisplayColumnName, row);
+            // SortedList orders items by display name; columns sharing a display name get a padded
+            // key so each one keeps its entry.
+            foreach (ContentGridColumnSorting.ContentGridColumnPositionRow row in sorting.ContentGridColumnPosition.Rows)
+            {
+                string sortKey = row.DisplayColumnName;
+                while (sortedList.ContainsKey(sortKey)) sortKey += " ";
+                sortedList.Add(sortKey, row);
+            }
             foreach (ContentGridColumnSorting.ContentGridColumnPositionRow row in sortedList.Values)
             {
                 string column = row.InternalColumnName;
