@@ -244,7 +244,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
         /// <summary>
         /// Returns true when the control was loaded the first time.
         /// </summary>
-        public bool IsControlLoaded { get { return (ViewState["IsControlLoaded"] != null && (bool)ViewState["IsControlLoaded"]); } private set {if (ViewState["IsControlLoaded"] == null || (value != (bool)ViewState["IsControlLoaded"] && value)) _firstLoad = true; ViewState["IsControlLoaded"] = value;} }
+        public bool IsControlLoaded { get { return (ViewState["IsControlLoaded"] != null && (bool)ViewState["IsControlLoaded"]); } private set {if (ViewState["IsControlLoaded"] == null || value) _firstLoad = true; ViewState["IsControlLoaded"] = value;} }
 
         protected override void OnPreRender(EventArgs e)
         {
@@ -252,8 +252,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
             // clause; on other postbacks the existing rows are kept.
             if (ReloadGridView || tlbNewObject.IsWhereClauseChanged)
             {
-                // The quick, state and id columns are added only on the first load after
-                // IsControlLoaded turns true, so repeated reloads do not add them twice.
+                // The quick, state and id columns are added only after a load call, which resets
+                // the columns, so reloads without a load call do not add them twice.
                 if (_firstLoad)
                 {
                     AddQuickColumn(resultGrid);
@@ -429,9 +429,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
             }
 
             // Single quotes in the descriptions are replaced by backticks so they do not end the
-            // quoted strings inside the SQL expression; the three-part text is not replaced.
+            // quoted strings inside the SQL expression.
             string sqlFilter = BaseSearchPage.GetQuickFilterWhereClause(high, medium, low, 
-                String.Format(GRM.GetString("QuickFilter.High.Medium.Low"), string.Format("{0} {3} {1} {3} {2}", highDesc, mediumDesc, lowDesc, GRM.GetString("QuickFilter.And"))),
+                String.Format(GRM.GetString("QuickFilter.High.Medium.Low"), string.Format("{0} {3} {1} {3} {2}", highDesc, mediumDesc, lowDesc, GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
                 String.Format(GRM.GetString("QuickFilter.High.Medium"), string.Format("{0} {2} {1}", highDesc, mediumDesc, GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
                 String.Format(GRM.GetString("QuickFilter.High.Low"), string.Format("{0} {2} {1}", highDesc, lowDesc, GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
                 String.Format(GRM.GetString("QuickFilter.Medium.Low"),  string.Format("{0} {2} {1}", mediumDesc, lowDesc, GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
