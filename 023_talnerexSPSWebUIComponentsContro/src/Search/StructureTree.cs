@@ -246,11 +246,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
                 string whereClause = null;
                 int position = 0;
                 string orderBy = null;
-                if (dataRow["WhereClause"] != DBNull.Value)
+                if (dataRow != null && dataRow["WhereClause"] != DBNull.Value)
                     whereClause= (string) dataRow["WhereClause"];
-                if (dataRow["Position"] != DBNull.Value)
+                if (dataRow != null && dataRow["Position"] != DBNull.Value)
                     position = (Int32)dataRow["Position"];
-                if (dataRow["OrderBy"] != DBNull.Value)
+                if (dataRow != null && dataRow["OrderBy"] != DBNull.Value)
                     orderBy = (string)dataRow["OrderBy"];
 
                 // The orderBy value read above is not passed on; the event gets null in that slot.
@@ -657,8 +657,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
             var selectNode = Find(defaultFolderID.ToString());
             if (selectNode == null)
                 selectNode = this.Find(defaultFolderID);
-            if (selectNode == null && this.Nodes[0] != null && this.Nodes[0].Nodes != null &&
-                this.Nodes[0].Nodes[0] != null && new Guid(this.Nodes[0].Nodes[0].Tag.ToString()) == defaultFolderID)
+            if (selectNode == null && this.Nodes.Count > 0 && this.Nodes[0] != null && this.Nodes[0].Nodes != null &&
+                this.Nodes[0].Nodes.Count > 0 && this.Nodes[0].Nodes[0] != null && new Guid(this.Nodes[0].Nodes[0].Tag.ToString()) == defaultFolderID)
                 selectNode = this.Nodes[0].Nodes[0];
             if (selectNode != null)
             {
@@ -1095,18 +1095,21 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
             // which is the shape that ExportTree writes.
             var xmlNodeList = xmlDoc.DocumentElement.FirstChild.SelectNodes("Nodes/Node");
 
-            // GetFragmentCount is read again on every pass while rows are being deleted. Rows
-            // removed together with a parent's subtree are already marked deleted or detached when
-            // the loop reaches them.
+            // The IDs are collected first, because each delete removes rows from the table and
+            // would shift the indexes of the rows still to be visited. IDs of rows already removed
+            // together with a parent's subtree are skipped, because the delete finds no row.
+            var rowIdsToDelete = new List<object>();
             for (int i = 0; i < this.SpsObject.GetFragmentCount("SPSContentClassStructureNodeStatic"); i++)
             {
                 if (
                     this.SpsObject["SPSContentClassStructureNodeStatic", i].RowState != DataRowState.Deleted)
                 {
                     DataRow row = this.SpsObject["SPSContentClassStructureNodeStatic", i];
-                    DeleteRowFromSPSObjectTables(row["ID"], null);
+                    rowIdsToDelete.Add(row["ID"]);
                 }
             }
+            foreach (var rowId in rowIdsToDelete)
+                DeleteRowFromSPSObjectTables(rowId, null);
 
             ImportTreeNodes(xmlNodeList, null);
             BuildStructureTree();
