@@ -142,7 +142,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
         {
             if (dataRow != null)
             {
-                if (this.tbPosition.Text != "") dataRow["Position"] = int.Parse(this.tbPosition.Text);
+                int position;
+                if (this.tbPosition.Text != "" && int.TryParse(this.tbPosition.Text, out position)) dataRow["Position"] = position;
             }
         }
 
