@@ -204,7 +204,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 
         protected override void OnPreRender(EventArgs e)
         {
-            if (this.Action.ToUpper() == "DELETE")
+            if (this.Action != null && this.Action.ToUpper() == "DELETE")
             {
                 this.OnOK();
             }
