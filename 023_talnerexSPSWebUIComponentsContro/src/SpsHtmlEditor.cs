@@ -75,6 +75,8 @@ namespace talnerex.SPS.WebUI.Components.Controls
         /// <returns></returns>
         private static bool IsAttrLocalizable(SPSReaderAttribute schemaAttribute)
         {
+            if (schemaAttribute == null)
+                return false;
             var cls = SPSDataEngineSchemaReader.ObjectClasses[schemaAttribute.BelongsToClassID];
             var attr = cls.AttributeTable[schemaAttribute.Name];
             return attr.LanguageDependent == LanguageDependent.LanguageDependent;
