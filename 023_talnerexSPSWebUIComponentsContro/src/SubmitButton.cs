@@ -24,7 +24,7 @@ namespace talnerex.SPS.WebUI.Components.Controls {
         /// its own onclick; it is emitted as the __onclick attribute instead.
         /// </summary>
         public override string OnClientClick {
-            get { return _onClientClick; }
+            get { return base.OnClientClick; }
             set { _onClientClick = value; }
         }
        
@@ -49,7 +49,7 @@ namespace talnerex.SPS.WebUI.Components.Controls {
             }
 
             // Change the value of the button
-            script.AppendFormat("this.value = '{0}';", _waitText);            
+            script.AppendFormat("this.value = '{0}';", System.Web.HttpUtility.JavaScriptStringEncode(_waitText));            
             // Runs the caller's script stored in the __onclick attribute; any error it throws is
             // swallowed so the button still disables and posts back.
             script.Append("try{eval($(this).attr('__onclick'));}catch(ex){};");
