@@ -442,8 +442,8 @@ namespace talnerex.SPS.WebUI.Components.Controls
 
 						columns.Add(string.Format("{{'ID':'{0}','DisplayName':'{1}','ClassName':'{2}','AttributeName':'{3}','AttributeType':'{4}','ClassID':'{5}'}}",
 							fieldAttribute.ID,
-							fieldAttribute.CultureInfo(),
-							SPSDataEngineSchemaReader.ClassGetCultureInfo(ownerClassID),
+							HttpUtility.JavaScriptStringEncode(fieldAttribute.CultureInfo()),
+							HttpUtility.JavaScriptStringEncode(SPSDataEngineSchemaReader.ClassGetCultureInfo(ownerClassID)),
 							fieldAttribute.Name,
 							attributeType,
 							ownerClassID));
