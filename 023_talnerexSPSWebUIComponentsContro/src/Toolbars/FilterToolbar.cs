@@ -36,7 +36,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
 
                 foreach (DataRow row in filtersDataTable.Rows)
                 {
-                    AddFilter((string)row["Text"], (string)row["Tag"]);
+                    AddFilter(Convert.ToString(row["Text"]), (string)row["Tag"]);
                 }
             }
 		}
