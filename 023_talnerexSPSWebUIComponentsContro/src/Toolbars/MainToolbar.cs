@@ -321,8 +321,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
         private void UpdateQuickFilterCounter()
         {
             // If main where expression changed (user filter or user defined filter returned new where clause) update quick filter counters.
-            string additionalPartWhiereClause = string.Format("{0}"
-                                                                , AdditionalExpression);
+            string additionalPartWhiereClause = string.Format("{0}|{1}|{2}"
+                                                                , AdditionalExpression, WhereClause, ClassID);
             //We cache only the part of where clause that is not containing quick filter.
             string newPartialWhereClauseHash = getHash(additionalPartWhiereClause);
             if (newPartialWhereClauseHash != PartialWhereClauseHash)
@@ -491,7 +491,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
 
         private String getHash(String value)
         {
-            return BitConverter.ToString(new MD5CryptoServiceProvider().ComputeHash(System.Text.Encoding.ASCII.GetBytes(value))).Replace("-", "");
+            return BitConverter.ToString(new MD5CryptoServiceProvider().ComputeHash(System.Text.Encoding.UTF8.GetBytes(value))).Replace("-", "");
         }
     }
 }
