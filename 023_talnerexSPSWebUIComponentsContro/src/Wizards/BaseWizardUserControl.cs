@@ -414,8 +414,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Wizards
 					this.GetType(),
 					"ObjectIDVariables",
 					"<script>" +
-					"var SpsObjectModifiedID = \"" + ObjectID.ToString() + "\";" +
-					"var SpsObjectModifiedTypeID = \"" + ObjectTypeID.ToString() + "\";" +
+					"var SpsObjectModifiedID = \"" + (spsObject != null ? ObjectID : Guid.Empty).ToString() + "\";" +
+					"var SpsObjectModifiedTypeID = \"" + (spsObject != null ? ObjectTypeID : Guid.Empty).ToString() + "\";" +
 					"</script>"
 				);
 			base.OnPreRender(e);
