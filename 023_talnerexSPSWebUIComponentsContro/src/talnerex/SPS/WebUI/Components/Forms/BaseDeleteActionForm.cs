@@ -376,6 +376,8 @@ namespace talnerex.SPS.WebUI.Components.Forms
                                     // still called afterwards on the scope.
                                     transaction.DbTransaction.Rollback();
                                 }
+                                objectIds.Clear();
+                                objectTypes.Clear();
                                 break;
                             }
                             lock (_lock)
@@ -433,8 +435,11 @@ namespace talnerex.SPS.WebUI.Components.Forms
                         if (DeletingProcesses.ContainsKey(_processId.Value)) DeletingProcesses.Remove(_processId.Value);
                     }
                 }
-                ClientSideReturnValue = String.Empty;
-                RegisterWindowClose(true);
+                if (_processId == null)
+                {
+                    ClientSideReturnValue = String.Empty;
+                    RegisterWindowClose(true);
+                }
             }
         }
 
