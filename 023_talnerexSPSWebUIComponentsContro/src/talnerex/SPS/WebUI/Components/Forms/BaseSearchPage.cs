@@ -490,8 +490,16 @@ $(function(){{
                     {
                         objectTagExpression.AppendFormat("'{0}',", objectsData[i].ObjectId);
                     }
-                    objectTagExpression.Remove(objectTagExpression.Length - 1, 1);
-                    objectTagExpression.Append(")");
+                    if (objectsData.Count > 0)
+                    {
+                        objectTagExpression.Remove(objectTagExpression.Length - 1, 1);
+                        objectTagExpression.Append(")");
+                    }
+                    else
+                    {
+                        // An empty object list matches no object.
+                        objectTagExpression.Append("1 <> 1");
+                    }
                     if (objectTagExpression.Length > 0)
                     {
                         AdditionalExpression = objectTagExpression.ToString();
