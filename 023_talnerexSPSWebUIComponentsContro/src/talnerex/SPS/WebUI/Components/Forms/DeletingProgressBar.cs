@@ -6,6 +6,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
     using Ajax;
     using Valnonex.BizLogic.Common;
     using Valnonex.Contracts.Platform;
+    using talnerex.SPS.Utility;
 
     /// <summary>
     /// Delitting progrtess bar.
@@ -60,7 +61,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
             if (progress < 100)
             {
 	            Utility.RegisterTypeForAjax(typeof (BaseDeleteActionForm), Page);
-                ClientScript.RegisterStartupScript(typeof (DeletingProgressBar), "ProcessId", String.Format("var ProcessId = '{0}';PriteViagressBar();", processId), true);
+                ClientScript.RegisterStartupScript(typeof (DeletingProgressBar), "ProcessId", String.Format("var ProcessId = '{0}';PriteViagressBar();", processId.JavaScriptStringEncode()), true);
                 // Completed and remaining widths always add up to 100 percent, for example 35% and
                 // 65%.
                 PercentageContainer.InnerText = CompletedBar.Width = progress.ToString() + "%";
