@@ -372,7 +372,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
             resultGrid.DisplayLayout.Pager.PageCount = totalPages;
 
             if (totalPages <= resultGrid.DisplayLayout.Pager.CurrentPageIndex)
-                resultGrid.DisplayLayout.Pager.CurrentPageIndex = totalPages;
+                resultGrid.DisplayLayout.Pager.CurrentPageIndex = Math.Max(totalPages, 1);
 
             this.LoadFragmentList(TabulatorInfo.ObjectClassID, resultGrid.DisplayLayout.Pager.PageSize, (resultGrid.DisplayLayout.Pager.CurrentPageIndex - 1) * resultGrid.DisplayLayout.Pager.PageSize);
         }
@@ -478,7 +478,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
         {
             base.RegisterScripts();
                 RegisterScriptFile("/SPS/Forms/Search.js", false, new[] { "totalRows", "headerValue", "useArchivedData" },
-                                   new[] { resultGrid.TotalRows.ToString(), _showBreadCrump ? Request.QueryString["quickStartItemId"] : StringHtmlEncodeExtender.HtmlEncode(TabName), TabulatorInfo.UseArchivedData.ToString().ToLower() });
+                                   new[] { resultGrid.TotalRows.ToString(), _showBreadCrump ? StringHtmlEncodeExtender.HtmlEncode(Request.QueryString["quickStartItemId"]) : StringHtmlEncodeExtender.HtmlEncode(TabName), TabulatorInfo.UseArchivedData.ToString().ToLower() });
             RegisterScriptFile("/SPS/Forms/ExecuteResult.js", false);
 
             RegisterScriptFile("/SPS/Workspaces/md5Crypt.js", false);
