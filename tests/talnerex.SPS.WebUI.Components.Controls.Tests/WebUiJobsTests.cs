@@ -1,9 +1,13 @@
 using System;
+using System.Security.Principal;
+using System.Threading;
 using System.Web.UI.WebControls;
 using Valnonex.BizLogic.Common.UserProfile;
 using Valnonex.Web.UI.Controls;
 using Valnonex.Web.UI.Controls.Utility;
+using talnerex.SPS.Security;
 using talnerex.SPS.WebUI.Components.Logic;
+using talnerex.SPS.WebUI.Components.Logic.UserProfile;
 using Xunit;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Tests
@@ -40,6 +44,30 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
             Assert.True(profiles.ContainsKey(user, "Tab.Autorefresh"));
             Assert.False(profiles.ContainsKey(other, "Tab.Autorefresh"));
             Assert.Equal(20, profiles.GetUserProfile(other).GridPageSize);
+        }
+
+        [Fact]
+        public void AjaxUserProfile_ReadsAndWritesOnlyTheCallersOwnProfile()
+        {
+            Guid me = Guid.NewGuid();
+            Guid other = Guid.NewGuid();
+            UserProfileManager.Instance.SetProperty(other, "Tab.Autorefresh", "true");
+            IPrincipal previous = Thread.CurrentPrincipal;
+            Thread.CurrentPrincipal = new SpsPrincipal(new SpsIdentity("me", me, Guid.Empty, Guid.Empty, Guid.Empty));
+            try
+            {
+                var ajax = new AjaxUserProfile();
+                ajax.SetPropertyByUserID(me, "Tab.Autorefresh", "false");
+
+                Assert.Equal("false", ajax.GetPropertyByUserID(Guid.Empty, "Tab.Autorefresh"));
+                Assert.Throws<UnauthorizedAccessException>(() => ajax.GetPropertyByUserID(other, "Tab.Autorefresh"));
+                Assert.Throws<UnauthorizedAccessException>(() => ajax.SetPropertyByUserID(other, "Tab.Autorefresh", "false"));
+                Assert.Equal("true", UserProfileManager.Instance.GetProperty(other, "Tab.Autorefresh"));
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = previous;
+            }
         }
 
         [Fact]

@@ -10,12 +10,16 @@ namespace talnerex.SPS.WebUI.Components.Logic.UserProfile
         [AjaxMethod(HttpSessionStateRequirement.ReadWrite)]
         public string GetPropertyByUserID(Guid userId, string key)
         {
+            if (userId != Guid.Empty && userId != CurrentUserId)
+                throw new UnauthorizedAccessException();
             return UserProfileManager.Instance.GetProperty(userId, key);
         }
 
         [AjaxMethod(HttpSessionStateRequirement.ReadWrite)]
         public string SetPropertyByUserID(Guid userId, string key, string value)
         {
+            if (userId != Guid.Empty && userId != CurrentUserId)
+                throw new UnauthorizedAccessException();
             return UserProfileManager.Instance.SetProperty(userId, key, value);
         }
 
