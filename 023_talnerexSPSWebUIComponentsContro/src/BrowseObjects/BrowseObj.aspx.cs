@@ -670,7 +670,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
             }
             string whereClause = BaseSearchPage.GetQuickFilterWhereClause(qfHigh, qfMedium, qfLow,
                 string.Format(Resources.GRM.GetString("QuickFilter.High.Medium.Low"),
-                string.Format("{0} {3} {1} {3} {2}", qfHiD, qfMD, qfHD, Resources.GRM.GetString("QuickFilter.And"))),
+                string.Format("{0} {3} {1} {3} {2}", qfHiD, qfMD, qfHD, Resources.GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
                 string.Format(Resources.GRM.GetString("QuickFilter.High.Medium"),
                 string.Format("{0} {2} {1}", qfHiD, qfMD, Resources.GRM.GetString("QuickFilter.And")).Replace('\'', '`')),
                 string.Format(Resources.GRM.GetString("QuickFilter.High.Low"),
