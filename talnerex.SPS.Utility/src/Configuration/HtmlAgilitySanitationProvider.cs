@@ -40,16 +40,16 @@ namespace talnerex.SPS.Utility.Configuration
               {
                 foreach (HtmlAgilitySanitizerValidTagConfiguration tag in (ConfigurationElementCollection) htmlSanitizer.WhiteList.Tags)
                 {
-                  List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute> list = new List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
+                  List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute> tagAttributes = new List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
                   if (tag.AllowStyle)
-                    list.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("style", false, true, false));
+                    tagAttributes.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("style", false, true, false));
                   if (tag.AllowClass)
-                    list.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("class", false, false, false));
+                    tagAttributes.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("class", false, false, false));
                   if (tag.AllowTitle)
-                    list.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("title", false, false, false));
+                    tagAttributes.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute("title", false, false, false));
                   foreach (HtmlAgilitySanitizerValidTagAttributeConfiguration attribute in tag.Attributes)
-                    list.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute(attribute.Name, attribute.ValidateJavascript, attribute.ValidateInlineStyles, attribute.IsRequired));
-                  conf.HtmlTags.Add(tag.Name, list);
+                    tagAttributes.Add(new HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute(attribute.Name, attribute.ValidateJavascript, attribute.ValidateInlineStyles, attribute.IsRequired));
+                  conf.HtmlTags.Add(tag.Name, tagAttributes);
                 }
                 foreach (HtmlAgilitySanitizerValidStyleConfiguration style in (ConfigurationElementCollection) htmlSanitizer.WhiteList.Styles)
                 {
@@ -103,40 +103,40 @@ namespace talnerex.SPS.Utility.Configuration
       HtmlNode documentNode = html.DocumentNode;
       HashSet<string> allowedTags = htmlTags.Select<KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>>, string>((Func<KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>>, string>) (kv => kv.Key)).Distinct<string>().ToHashSet<string>();
       HtmlAgilitySanitationProvider.CleanNodes(documentNode, allowedTags);
-      Dictionary<string, IGrouping<string, HtmlNode>> dictionary = documentNode.DescendantsAndSelf().GroupBy<HtmlNode, string>((Func<HtmlNode, string>) (k => k.Name)).ToDictionary<IGrouping<string, HtmlNode>, string>((Func<IGrouping<string, HtmlNode>, string>) (k => k.Key));
-      IGrouping<string, HtmlNode> grouping;
-      if (dictionary.TryGetValue("code", out grouping))
-        HtmlAgilitySanitationProvider.RemoveCodeAttrs((IEnumerable<HtmlNode>) grouping);
+      Dictionary<string, IGrouping<string, HtmlNode>> nodesByName = documentNode.DescendantsAndSelf().GroupBy<HtmlNode, string>((Func<HtmlNode, string>) (k => k.Name)).ToDictionary<IGrouping<string, HtmlNode>, string>((Func<IGrouping<string, HtmlNode>, string>) (k => k.Key));
+      IGrouping<string, HtmlNode> codeNodes;
+      if (nodesByName.TryGetValue("code", out codeNodes))
+        HtmlAgilitySanitationProvider.RemoveCodeAttrs((IEnumerable<HtmlNode>) codeNodes);
       HashSet<HtmlNode> nodesToRemove = new HashSet<HtmlNode>();
-      foreach (KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>> keyValuePair1 in htmlTags)
+      foreach (KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>> tagEntry in htmlTags)
       {
-        string key1 = keyValuePair1.Key;
-        HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute[] array = keyValuePair1.Value.Where<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>((Func<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute, bool>) (attr => attr.IsRequired)).ToArray<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
-        IGrouping<string, HtmlNode> grouping1;
-        if (dictionary.TryGetValue(key1, out grouping1))
+        string tagName = tagEntry.Key;
+        HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute[] requiredAttributes = tagEntry.Value.Where<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>((Func<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute, bool>) (attr => attr.IsRequired)).ToArray<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
+        IGrouping<string, HtmlNode> tagNodes;
+        if (nodesByName.TryGetValue(tagName, out tagNodes))
         {
-          foreach (HtmlNode node in grouping1)
+          foreach (HtmlNode node in tagNodes)
           {
             if (node.HasAttributes)
             {
-              HtmlAttribute[] array1 = node.Attributes.ToArray<HtmlAttribute>();
-              bool flag = false;
-              foreach (HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute htmlTagAttribute in array)
+              HtmlAttribute[] nodeAttributes = node.Attributes.ToArray<HtmlAttribute>();
+              bool isMissingRequired = false;
+              foreach (HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute htmlTagAttribute in requiredAttributes)
               {
                 HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute whiteHtmlAttrRequired = htmlTagAttribute;
-                bool flag1 = ((IEnumerable<HtmlAttribute>) array1).Any<HtmlAttribute>((Func<HtmlAttribute, bool>) (attrNode => attrNode.Name == whiteHtmlAttrRequired.Name));
-                if (!flag1)
+                bool hasRequiredAttribute = ((IEnumerable<HtmlAttribute>) nodeAttributes).Any<HtmlAttribute>((Func<HtmlAttribute, bool>) (attrNode => attrNode.Name == whiteHtmlAttrRequired.Name));
+                if (!hasRequiredAttribute)
                 {
-                  flag = true;
+                  isMissingRequired = true;
                   nodesToRemove.Add(node);
                   break;
                 }
               }
-              if (!flag)
+              if (!isMissingRequired)
               {
-                foreach (HtmlAttribute htmlAttribute in array1)
+                foreach (HtmlAttribute htmlAttribute in nodeAttributes)
                 {
-                  HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute tagAttribute = keyValuePair1.Value.Find((Predicate<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>) (attr => htmlAttribute.Name == attr.Name));
+                  HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute tagAttribute = tagEntry.Value.Find((Predicate<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>) (attr => htmlAttribute.Name == attr.Name));
                   if (tagAttribute == null)
                   {
                     htmlAttribute.Remove();
@@ -147,13 +147,13 @@ namespace talnerex.SPS.Utility.Configuration
                     {
                       if (tagAttribute.ValidateJavascript)
                       {
-                        string str = HttpUtility.HtmlDecode(htmlAttribute.Value).Trim().Replace("\t", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
-                        htmlAttribute.Value = HtmlEncoder.HtmlAttributeEncode(HtmlAgilitySanitationProvider.ClearAttributeJsInjection(str));
+                        string decodedValue = HttpUtility.HtmlDecode(htmlAttribute.Value).Trim().Replace("\t", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
+                        htmlAttribute.Value = HtmlEncoder.HtmlAttributeEncode(HtmlAgilitySanitationProvider.ClearAttributeJsInjection(decodedValue));
                       }
                       else if (tagAttribute.ValidateInlineStyles)
                       {
-                        string str = HttpUtility.HtmlDecode(htmlAttribute.Value).Trim();
-                        MatchCollection matchCollection = HtmlAgilitySanitationProvider.InlineStylesRegex.Matches(str);
+                        string styleText = HttpUtility.HtmlDecode(htmlAttribute.Value).Trim();
+                        MatchCollection matchCollection = HtmlAgilitySanitationProvider.InlineStylesRegex.Matches(styleText);
                         StringBuilder stringBuilder = new StringBuilder();
                         foreach (Match match in matchCollection)
                         {
@@ -164,10 +164,10 @@ namespace talnerex.SPS.Utility.Configuration
                             if (HtmlAgilitySanitationProvider.WhiteListConfiguration.InlineStyles.Contains(lower))
                             {
                               string styleValue = match.Value.Substring(length + 1).Replace(";", string.Empty);
-                              string str1 = HtmlAgilitySanitationProvider.StylesCommentsRegex.Replace(styleValue, string.Empty).Trim();
+                              string cleanStyleValue = HtmlAgilitySanitationProvider.StylesCommentsRegex.Replace(styleValue, string.Empty).Trim();
                               stringBuilder.Append(lower);
                               stringBuilder.Append(':');
-                              stringBuilder.Append(HtmlEncoder.HtmlAttributeEncode(HtmlAgilitySanitationProvider.ClearAttributeJsInjection(str1)));
+                              stringBuilder.Append(HtmlEncoder.HtmlAttributeEncode(HtmlAgilitySanitationProvider.ClearAttributeJsInjection(cleanStyleValue)));
                               stringBuilder.Append(';');
                             }
                           }
@@ -205,11 +205,11 @@ namespace talnerex.SPS.Utility.Configuration
 
     private static string ClearAttributeJsInjection(string value, string injection, ref bool jsFound)
     {
-      int num = value.IndexOf(injection, StringComparison.Ordinal);
+      int injectionIndex = value.IndexOf(injection, StringComparison.Ordinal);
       int start = 0;
       while (start < value.Length && value[start] <= ' ')
         ++start;
-      if (num > -1 && num - start < 10)
+      if (injectionIndex > -1 && injectionIndex - start < 10)
       {
         value = value.Replace(injection, string.Empty);
         jsFound = true;
@@ -221,21 +221,21 @@ namespace talnerex.SPS.Utility.Configuration
     {
       string lower = value.ToLower();
       bool jsFound = false;
-      string injection3 = lower;
+      string cleaned = lower;
       string previous;
       do
       {
-        previous = injection3;
-        string str = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(injection3, "javascript", ref jsFound);
+        previous = cleaned;
+        string withoutJavascript = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(cleaned, "javascript", ref jsFound);
         string injection1 = "eval";
         ref bool local1 = ref jsFound;
-        string str1 = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(str, injection1, ref local1);
+        string withoutEval = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutJavascript, injection1, ref local1);
         string injection2 = "expression";
         ref bool local2 = ref jsFound;
-        injection3 = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(str1, injection2, ref local2);
+        cleaned = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutEval, injection2, ref local2);
       }
-      while (injection3 != previous);
-      return !jsFound ? value : injection3;
+      while (cleaned != previous);
+      return !jsFound ? value : cleaned;
     }
 
     private static void CleanNodes(HtmlNode rootNode, HashSet<string> whitelist)
