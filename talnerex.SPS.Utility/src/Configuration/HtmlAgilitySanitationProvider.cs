@@ -227,12 +227,8 @@ namespace talnerex.SPS.Utility.Configuration
       {
         previous = cleaned;
         string withoutJavascript = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(cleaned, "javascript", ref jsFound);
-        string injection1 = "eval";
-        ref bool local1 = ref jsFound;
-        string withoutEval = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutJavascript, injection1, ref local1);
-        string injection2 = "expression";
-        ref bool local2 = ref jsFound;
-        cleaned = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutEval, injection2, ref local2);
+        string withoutEval = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutJavascript, "eval", ref jsFound);
+        cleaned = HtmlAgilitySanitationProvider.ClearAttributeJsInjection(withoutEval, "expression", ref jsFound);
       }
       while (cleaned != previous);
       return !jsFound ? value : cleaned;
