@@ -24,19 +24,19 @@ namespace talnerex.SPS.Utility.HtmlUtils
     {
       HtmlDocument htmlDocument = new HtmlDocument();
       htmlDocument.LoadHtml(html);
-      bool flag = false;
+      bool imagesCopied = false;
       StorageService storageService = new StorageService();
       foreach (HtmlNode descendant in htmlDocument.DocumentNode.Descendants(_img))
       {
         string attributeValue = descendant.GetAttributeValue(_src, string.Empty);
         if (!string.IsNullOrEmpty(attributeValue))
         {
-          string[] strArray = attributeValue.Split('?');
-          if (strArray.Length > 1 && strArray[0].EndsWith("/SPS/Forms/AttachmentHandler.ashx") && !string.IsNullOrEmpty(strArray[1]))
+          string[] srcParts = attributeValue.Split('?');
+          if (srcParts.Length > 1 && srcParts[0].EndsWith("/SPS/Forms/AttachmentHandler.ashx") && !string.IsNullOrEmpty(srcParts[1]))
           {
-            NameValueCollection queryString = HttpUtility.ParseQueryString(HttpUtility.HtmlDecode(strArray[1]));
-            string[] array = queryString.Keys.Cast<string>().ToArray<string>();
-            if (Array.IndexOf<string>(array, "FileID") >= 0 && Guid.TryParse(queryString["FileID"], out Guid fileID) && (Array.IndexOf<string>(array, "ObjectID") >= 0 && Guid.TryParse(queryString["ObjectID"], out Guid objectID) && (Array.IndexOf<string>(array, "TypeID") >= 0 && Guid.TryParse(queryString["TypeID"], out Guid typeID))) && (typeID != targetTypeID || objectID != targetObjectID))
+            NameValueCollection queryString = HttpUtility.ParseQueryString(HttpUtility.HtmlDecode(srcParts[1]));
+            string[] queryKeys = queryString.Keys.Cast<string>().ToArray<string>();
+            if (Array.IndexOf<string>(queryKeys, "FileID") >= 0 && Guid.TryParse(queryString["FileID"], out Guid fileID) && (Array.IndexOf<string>(queryKeys, "ObjectID") >= 0 && Guid.TryParse(queryString["ObjectID"], out Guid objectID) && (Array.IndexOf<string>(queryKeys, "TypeID") >= 0 && Guid.TryParse(queryString["TypeID"], out Guid typeID))) && (typeID != targetTypeID || objectID != targetObjectID))
             {
               Tuple<Guid, Guid>[] source = storageService.CopyFiles((IEnumerable<Guid>) new Guid[1]
               {
@@ -46,12 +46,12 @@ namespace talnerex.SPS.Utility.HtmlUtils
               queryString["ObjectID"] = targetObjectID.ToString("D");
               queryString["TypeID"] = targetTypeID.ToString("D");
               descendant.SetAttributeValue("src", "/SPS/Forms/AttachmentHandler.ashx?" + queryString?.ToString());
-              flag = true;
+              imagesCopied = true;
             }
           }
         }
       }
-      if (flag)
+      if (imagesCopied)
       {
         StringBuilder sb = new StringBuilder();
         using (StringWriter stringWriter = new StringWriter(sb))
