@@ -79,7 +79,7 @@ namespace talnerex.SPS.Utility.Security
     public static bool AddUserToGroup(string user, string group, out Exception exception)
     {
       exception = (Exception) null;
-      bool flag = false;
+      bool isMember = false;
       try
       {
         using (PrincipalContext principalContext = new PrincipalContext(ContextType.Machine, (string) null))
@@ -93,7 +93,7 @@ namespace talnerex.SPS.Utility.Security
           {
             if (userPrincipal.IsMemberOf(byIdentity))
             {
-              flag = true;
+              isMember = true;
             }
             else
             {
@@ -102,7 +102,7 @@ namespace talnerex.SPS.Utility.Security
               // The group is disposed here, in the added branch only.
               byIdentity.Dispose();
               AccountManagementHelper._log.Info((object) string.Format("User '{0}' was added to group '{1}' successfully.", (object) user, (object) group));
-              flag = true;
+              isMember = true;
             }
           }
         }
@@ -112,7 +112,7 @@ namespace talnerex.SPS.Utility.Security
         exception = ex;
         AccountManagementHelper._log.Info((object) string.Format("Cannot add user '{0}' to group '{1}'", (object) user, (object) group), (Exception) ex);
       }
-      return flag;
+      return isMember;
     }
 
     public static bool CheckUserBelongsToGroup(string user, string group, bool isDomainGroup, out Exception exception)
@@ -128,8 +128,8 @@ namespace talnerex.SPS.Utility.Security
           AccountManagementHelper._log.Info((object) string.Format("User or group not found. User: {0}, Group: {1}", (object) user, (object) groupPrincipal));
           return false;
         }
-        bool flag = userPrincipal.IsMemberOf(groupPrincipal);
-        if (!flag)
+        bool isMember = userPrincipal.IsMemberOf(groupPrincipal);
+        if (!isMember)
         {
           string[] parts = user.Split('\\');
           string domain = AccountManagementHelper.FixDomain(parts[0]);
@@ -147,9 +147,9 @@ namespace talnerex.SPS.Utility.Security
           {
             foreach (string propertyName in searchResult.Properties.PropertyNames)
             {
-              foreach (object obj in searchResult.Properties[propertyName])
+              foreach (object propertyValue in searchResult.Properties[propertyName])
               {
-                string input = obj.ToString();
+                string input = propertyValue.ToString();
                 // Takes the first RDN of each DN, for example "CN=Admins,OU=x" becomes "admins",
                 // and compares it to the group name without regard to case.
                 string commonName = input.Substring(0, input.IndexOf(",", 0)).ToLower().Replace("cn=", "").Trim();
@@ -159,7 +159,7 @@ namespace talnerex.SPS.Utility.Security
             }
           }
         }
-        return flag;
+        return isMember;
       }
       catch (Exception ex)
       {
