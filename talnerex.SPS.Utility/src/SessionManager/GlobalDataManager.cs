@@ -9,19 +9,19 @@ namespace talnerex.SPS.Utility.SessionManager
   {
     public static T GetData<T>(string key)
     {
-      object obj = CacheManager<Dictionary<string, object>, string, object>.GetValue("GlobalData", key);
-      if (obj == null)
+      object storedValue = CacheManager<Dictionary<string, object>, string, object>.GetValue("GlobalData", key);
+      if (storedValue == null)
         return default (T);
       // Throws InvalidCastException when the stored value is not a T.
-      return (T) obj;
+      return (T) storedValue;
     }
 
     public static T SetData<T>(string key, T globalData)
     {
-      object obj = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData);
-      if (obj == null)
+      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData);
+      if (storedValue == null)
         return default (T);
-      return (T) obj;
+      return (T) storedValue;
     }
 
     /// <summary>
@@ -30,10 +30,10 @@ namespace talnerex.SPS.Utility.SessionManager
     /// </summary>
     public static T SetData<T>(string key, T globalData, int expiration)
     {
-      object obj = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData, expiration);
-      if (obj == null)
+      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData, expiration);
+      if (storedValue == null)
         return default (T);
-      return (T) obj;
+      return (T) storedValue;
     }
 
     public static bool ClearData(string key)
