@@ -17,11 +17,11 @@ namespace talnerex.SPS.Utility
         public static string Serialize<T>(T control)
         {
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
-            System.IO.StringWriter str = new System.IO.StringWriter();
+            System.IO.StringWriter stringWriter = new System.IO.StringWriter();
             // The writer drops the xmlns:xsi and xmlns:xsd declarations the serializer adds to the
             // root element.
-            serializer.Serialize(new NonXsiTextWriter(str), control);
-            return str.ToString();
+            serializer.Serialize(new NonXsiTextWriter(stringWriter), control);
+            return stringWriter.ToString();
         }
 
         /// <summary>
