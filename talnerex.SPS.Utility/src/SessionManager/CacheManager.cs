@@ -25,8 +25,7 @@ namespace talnerex.SPS.Utility.SessionManager
         // the same as an absent key.
         if (collection == null || !collection.ContainsKey(key))
           return default (V);
-        V obj = collection[key];
-        return obj;
+        return collection[key];
       }
     }
 

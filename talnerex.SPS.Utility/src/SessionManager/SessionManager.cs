@@ -18,8 +18,7 @@ namespace talnerex.SPS.Utility.SessionManager
       H collection = (H) HttpContext.Current.Session[collectionKey];
       if (collection == null || !collection.ContainsKey(key))
         return default (V);
-      V obj = collection[key];
-      return obj;
+      return collection[key];
     }
 
     public static V SetValue(string collectionKey, K key, V value)
