@@ -84,11 +84,11 @@ namespace talnerex.SPS.Utility.SessionManager
     {
       // The collection is read before the lock is taken, so an entry can be removed from a
       // collection the cache has just expired.
-      H iDictionary = (H) HttpRuntime.Cache[collectionKey];
+      H collection = (H) HttpRuntime.Cache[collectionKey];
       lock (CacheManager<H, K, V>._padlock)
       {
-        if (iDictionary != null && iDictionary.ContainsKey(key))
-          return iDictionary.Remove(key);
+        if (collection != null && collection.ContainsKey(key))
+          return collection.Remove(key);
       }
       return false;
     }

@@ -37,11 +37,11 @@ namespace talnerex.SPS.Utility.SessionManager
 
     public static bool Delete(string collectionKey, K key)
     {
-      H iDictionary = (H) HttpContext.Current.Session[collectionKey];
+      H collection = (H) HttpContext.Current.Session[collectionKey];
       lock (SessionManager<H, K, V>._padlock)
       {
-        if (iDictionary != null && iDictionary.ContainsKey(key))
-          return iDictionary.Remove(key);
+        if (collection != null && collection.ContainsKey(key))
+          return collection.Remove(key);
       }
       return false;
     }
