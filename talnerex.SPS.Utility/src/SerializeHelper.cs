@@ -40,12 +40,12 @@ namespace talnerex.SPS.Utility
         public static string SerializeToJosn<T>(T objectToSerialize)
         {
             string serializedObject = null;
-            using (var stream1 = new System.IO.MemoryStream())
+            using (var stream = new System.IO.MemoryStream())
             {
                 var ser = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(T));
-                ser.WriteObject(stream1, objectToSerialize);
-                stream1.Position = 0;
-                using (System.IO.StreamReader sr = new System.IO.StreamReader(stream1))
+                ser.WriteObject(stream, objectToSerialize);
+                stream.Position = 0;
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(stream))
                 {
                     serializedObject = sr.ReadToEnd();
                     sr.Close();
