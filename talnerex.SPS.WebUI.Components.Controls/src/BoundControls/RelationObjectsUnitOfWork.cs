@@ -146,26 +146,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         private string GetASQL(IdentityMap data, string refClass, ExcludeSign excludeSign)
         {
 
-            bool flag = true;
+            bool isFirst = true;
             // Example: two ids with refClass "X" and IN give "T(X).ID IN ('a','b')".
             StringBuilder sb = new StringBuilder(string.Format("{0}ID {1} (", string.IsNullOrEmpty(refClass) ? "rc." : string.Format("T({0}).",refClass), excludeSign == ExcludeSign.IN ? "IN" : "NOT IN"));
 
             foreach (Guid id in data)
             {
-                if (!flag)
+                if (!isFirst)
                 {
                     sb.Append(",");
                 }
                 sb.Append(string.Format("'{0}'", id));
 
-                flag = false;
+                isFirst = false;
             }
 
             sb.Append(")");
 
-            // flag stays true only when no id was written, so an empty list yields an empty string
+            // isFirst stays true only when no id was written, so an empty list yields an empty string
             // rather than "ID IN ()".
-            if (!flag)
+            if (!isFirst)
             {
                 return sb.ToString();
             }
