@@ -481,10 +481,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.DateChooser
 				}
 				return val;
 			}
-			string str = val.ToString().Trim();
-			if (str.Length > 0)
+			string text = val.ToString().Trim();
+			if (text.Length > 0)
 			{
-				if (str.Equals(NullDateLabel.Trim()))
+				if (text.Equals(NullDateLabel.Trim()))
 				{
 					if (fix && !AllowNull)
 					{
@@ -496,7 +496,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.DateChooser
 				{
 					// Parsed with the current thread culture, not the UI culture used to pick the
 					// client parser script.
-					DateTime time = DateTime.Parse(str, Culture);
+					DateTime time = DateTime.Parse(text, Culture);
 					if (fix)
 					{
 						time = ValidateLimits(time);
@@ -507,7 +507,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.DateChooser
 				{
 					// Any parse failure turns into DateFormatException, which carries the text
 					// that failed.
-					throw new DateFormatException(str);
+					throw new DateFormatException(text);
 				}
 			}
 			if (fix && !AllowNull)
