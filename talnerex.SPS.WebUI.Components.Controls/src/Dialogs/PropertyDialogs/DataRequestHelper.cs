@@ -178,7 +178,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
         /// </summary>
         private static String PrepareAdditionalQueryString(Dictionary<string, object> basicParameters, NameValueCollection queryCollection)
         {
-            var str = new StringBuilder();
+            var additionalQuery = new StringBuilder();
             foreach (string key in queryCollection.Keys)
             {
                 // The match uses the dictionary's case-sensitive comparer, so a query key has to
@@ -187,13 +187,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
                 {
                     continue;
                 }
-                if (str.Length > 0)
+                if (additionalQuery.Length > 0)
                 {
-                    str.Append("&");
+                    additionalQuery.Append("&");
                 }
-                str.AppendFormat("{0}={1}", key, queryCollection[key].HtmlEncode());
+                additionalQuery.AppendFormat("{0}={1}", key, queryCollection[key].HtmlEncode());
             }
-            return str.ToString();
+            return additionalQuery.ToString();
         }
     }
 }
