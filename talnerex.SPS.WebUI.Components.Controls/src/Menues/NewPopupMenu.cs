@@ -157,7 +157,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
 	    {
             TypeList list = new TypeList(types);
             list.Sort(new TypeMetaInfoComparer());
-		    int num = 0;
+		    int addedTypeCount = 0;
 		    foreach (TypeMetaInfo info in list)
 		    {
 			    if (((info == null) || (info.TypeID == Guid.Empty)) || lstTypes.Contains(info.TypeID))
@@ -165,7 +165,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
 				    continue;
 			    }
 			    lstTypes.Add(info.TypeID);
-			    if ((num == 0) && (this.Items.Count > 0))
+			    if ((addedTypeCount == 0) && (this.Items.Count > 0))
 			    {
 				    Item item = new Item();
 				    item.Separator = true;
@@ -187,7 +187,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
 			    }
 			    string strFormat = "'{0}':[{1}, {2}, '{3}', '{4}', {5}, {6}, {7}, {8}]";
 			    output.AppendFormat(strFormat, new object[] { info.TypeID, info.IsMultipleObjects.ToString().ToLower(), info.IsDisplayWizard.ToString().ToLower(), (info.WizardID == Guid.Empty) ? string.Empty : info.WizardID.ToString(), info.TypeDisplayName.JavaScriptStringEncode(false),  isMainTable.ToString().ToLower(), info.IsExtendedDialog.ToString().ToLower(), info.IsNoDialog.ToString().ToLower(), info.DisableUINew.ToString().ToLower()});
-			    num++;
+			    addedTypeCount++;
 		    }
 	    }
 
