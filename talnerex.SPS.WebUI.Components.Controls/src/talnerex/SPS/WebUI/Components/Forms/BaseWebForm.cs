@@ -747,9 +747,9 @@ namespace talnerex.SPS.WebUI.Components.Forms
             if (string.IsNullOrEmpty(msg))
                 return "null";
 
-            var str = msg.JavaScriptStringEncode(false);
+            var encoded = msg.JavaScriptStringEncode(false);
 
-            return string.IsNullOrEmpty(str) ? "null" : encloseWithinQuotes ? "\"" + str + "\"" : str;
+            return string.IsNullOrEmpty(encoded) ? "null" : encloseWithinQuotes ? "\"" + encoded + "\"" : encoded;
         }
         #endregion
 
@@ -839,11 +839,11 @@ namespace talnerex.SPS.WebUI.Components.Forms
 
         public DataContext ParseInputContext()
         {
-            var str = Request.QueryString[TaskManager.DataContextField];
-            if (string.IsNullOrEmpty(str))
+            var contextId = Request.QueryString[TaskManager.DataContextField];
+            if (string.IsNullOrEmpty(contextId))
                 return null;
 
-            return TaskManager.Instance.GetContext(new Guid(str));
+            return TaskManager.Instance.GetContext(new Guid(contextId));
         }
 
         public TaskResult RunTask(TaskInfo task, bool confirmed)
