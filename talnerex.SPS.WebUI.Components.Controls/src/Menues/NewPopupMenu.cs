@@ -178,8 +178,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
                     // Names are HTML-encoded for the menu and JavaScript-encoded for the script
                     // table.
                     parentItem.Text = info.TypeDisplayName.HtmlEncode();
-                    Item item3 = parentItem;                    
-                    this.Items.Add(item3);                    
+                    this.Items.Add(parentItem);                    
                 }
 			    if (output.Length > 0)
 			    {
