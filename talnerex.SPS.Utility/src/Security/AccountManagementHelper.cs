@@ -30,14 +30,14 @@ namespace talnerex.SPS.Utility.Security
     /// </summary>
     private static GroupPrincipal GetGroup(string name, bool isDomainGroup, out Exception exception)
     {
-      exception = (Exception) null;
+      exception = null;
       try
       {
         string[] parts = name.Split('\\');
         if (parts.Length < 2)
         {
-          AccountManagementHelper._log.Info((object) "Group should contain domain name and group name.");
-          return (GroupPrincipal) null;
+          AccountManagementHelper._log.Info("Group should contain domain name and group name.");
+          return null;
         }
         string domainName = AccountManagementHelper.FixDomain(parts[0]);
         if (isDomainGroup)
@@ -47,8 +47,8 @@ namespace talnerex.SPS.Utility.Security
           // is rejected here.
           if (string.Compare(domainName, netbiosName, true) != 0)
           {
-            AccountManagementHelper._log.Info((object) string.Format("Invalid domain name. Domain: {0}, NetBiosName: {1}", (object) domainName, (object) netbiosName));
-            return (GroupPrincipal) null;
+            AccountManagementHelper._log.Info(string.Format("Invalid domain name. Domain: {0}, NetBiosName: {1}", domainName, netbiosName));
+            return null;
           }
           // Takes the name after the first backslash, using the length of the prefix after
           // FixDomain. If FixDomain replaced BUILTIN with a machine name of a different length,
@@ -60,8 +60,8 @@ namespace talnerex.SPS.Utility.Security
         // A local group must be prefixed with this machine's name.
         if (string.Compare(principalContext.ConnectedServer, domainName, true) != 0)
         {
-          AccountManagementHelper._log.Info((object) "Computer name and specified domain should match for local groups");
-          return (GroupPrincipal) null;
+          AccountManagementHelper._log.Info("Computer name and specified domain should match for local groups");
+          return null;
         }
         return GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, name.Substring(parts[0].Length + 1));
       }
@@ -69,7 +69,7 @@ namespace talnerex.SPS.Utility.Security
       {
         exception = ex;
       }
-      return (GroupPrincipal) null;
+      return null;
     }
 
     /// <summary>
@@ -78,7 +78,7 @@ namespace talnerex.SPS.Utility.Security
     /// </summary>
     public static bool AddUserToGroup(string user, string group, out Exception exception)
     {
-      exception = (Exception) null;
+      exception = null;
       bool isMember = false;
       try
       {
@@ -101,7 +101,7 @@ namespace talnerex.SPS.Utility.Security
               byIdentity.Save();
               // The group is disposed here, in the added branch only.
               byIdentity.Dispose();
-              AccountManagementHelper._log.Info((object) string.Format("User '{0}' was added to group '{1}' successfully.", (object) user, (object) group));
+              AccountManagementHelper._log.Info(string.Format("User '{0}' was added to group '{1}' successfully.", user, group));
               isMember = true;
             }
           }
@@ -110,7 +110,7 @@ namespace talnerex.SPS.Utility.Security
       catch (Exception ex)
       {
         exception = ex;
-        AccountManagementHelper._log.Info((object) string.Format("Cannot add user '{0}' to group '{1}'", (object) user, (object) group), (Exception) ex);
+        AccountManagementHelper._log.Info(string.Format("Cannot add user '{0}' to group '{1}'", user, group), ex);
       }
       return isMember;
     }
@@ -125,7 +125,7 @@ namespace talnerex.SPS.Utility.Security
         UserPrincipal userPrincipal = AccountManagementHelper.GetUser(user, out exception);
         if (userPrincipal == null || groupPrincipal == null)
         {
-          AccountManagementHelper._log.Info((object) string.Format("User or group not found. User: {0}, Group: {1}", (object) user, (object) groupPrincipal));
+          AccountManagementHelper._log.Info(string.Format("User or group not found. User: {0}, Group: {1}", user, groupPrincipal));
           return false;
         }
         bool isMember = userPrincipal.IsMemberOf(groupPrincipal);
@@ -142,7 +142,7 @@ namespace talnerex.SPS.Utility.Security
           };
           directorySearcher.PropertiesToLoad.Add("MemberOf");
           SearchResult searchResult = directorySearcher.FindOne();
-          AccountManagementHelper._log.Info((object) string.Format("Find MemberOf. Is found: {0}", (object) (searchResult != null)));
+          AccountManagementHelper._log.Info(string.Format("Find MemberOf. Is found: {0}", (object) (searchResult != null)));
           if (searchResult.Properties != null && searchResult.Properties.PropertyNames != null)
           {
             foreach (string propertyName in searchResult.Properties.PropertyNames)
@@ -164,7 +164,7 @@ namespace talnerex.SPS.Utility.Security
       catch (Exception ex)
       {
         exception = ex;
-        AccountManagementHelper._log.Info((object) "Cannot CheckUserBelongsToGroup", ex);
+        AccountManagementHelper._log.Info("Cannot CheckUserBelongsToGroup", ex);
       }
       return false;
     }
@@ -197,16 +197,16 @@ namespace talnerex.SPS.Utility.Security
     /// </summary>
     public static UserPrincipal GetUser(string user, out Exception exception)
     {
-      exception = (Exception) null;
+      exception = null;
       string[] parts = user.Split('\\');
       if (parts.Length < 2)
       {
-        AccountManagementHelper._log.Info((object) string.Format("User name parts count is invalid. Count: {0}", (object) parts.Length));
-        return (UserPrincipal) null;
+        AccountManagementHelper._log.Info(string.Format("User name parts count is invalid. Count: {0}", (object) parts.Length));
+        return null;
       }
       string domain = AccountManagementHelper.FixDomain(parts[0]);
       string accountName = user.Substring(parts[0].Length + 1);
-      UserPrincipal userPrincipal = (UserPrincipal) null;
+      UserPrincipal userPrincipal = null;
       try
       {
         // A domain lookup failure is recorded in exception but does not stop the local lookup.
@@ -214,17 +214,17 @@ namespace talnerex.SPS.Utility.Security
       }
       catch (Exception ex)
       {
-        AccountManagementHelper._log.Info((object) "Cannot FindDomainUserByIdentity", ex);
+        AccountManagementHelper._log.Info("Cannot FindDomainUserByIdentity", ex);
         exception = ex;
       }
       if (userPrincipal == null)
       {
-        AccountManagementHelper._log.Info((object) "Try to find local user");
+        AccountManagementHelper._log.Info("Try to find local user");
         PrincipalContext principalContext = new PrincipalContext(ContextType.Machine);
         if (string.Compare(principalContext.ConnectedServer, domain, true) != 0)
         {
-          AccountManagementHelper._log.Info((object) string.Format("User is not local because Computer name differs from specified user domain. Domain: {0}, Computer: {1}", (object) domain, (object) principalContext.ConnectedServer));
-          return (UserPrincipal) null;
+          AccountManagementHelper._log.Info(string.Format("User is not local because Computer name differs from specified user domain. Domain: {0}, Computer: {1}", domain, principalContext.ConnectedServer));
+          return null;
         }
         userPrincipal = UserPrincipal.FindByIdentity(principalContext, IdentityType.SamAccountName, accountName);
       }
@@ -247,7 +247,7 @@ namespace talnerex.SPS.Utility.Security
       }
       catch (Exception ex)
       {
-        AccountManagementHelper._log.Info((object) "Cannot retrieve info whether current machine is domain controller.", ex);
+        AccountManagementHelper._log.Info("Cannot retrieve info whether current machine is domain controller.", ex);
         return false;
       }
     }
@@ -263,8 +263,8 @@ namespace talnerex.SPS.Utility.Security
       }
       catch (Exception ex)
       {
-        AccountManagementHelper._log.Info((object) "Cannot retrieve current domain name.", ex);
-        return (string) null;
+        AccountManagementHelper._log.Info("Cannot retrieve current domain name.", ex);
+        return null;
       }
     }
 
@@ -274,10 +274,10 @@ namespace talnerex.SPS.Utility.Security
     /// </summary>
     public static bool CheckDomainExistance(string userOrGroup, out string domainName, out Exception exception)
     {
-      exception = (Exception) null;
-      Exception machineException = (Exception) null;
-      Exception domainException = (Exception) null;
-      domainName = (string) null;
+      exception = null;
+      Exception machineException = null;
+      Exception domainException = null;
+      domainName = null;
       string[] parts = userOrGroup.Split('\\');
       if (parts.Length < 2)
         return false;
@@ -325,19 +325,19 @@ namespace talnerex.SPS.Utility.Security
       DirectoryEntry rootEntry = new DirectoryEntry("LDAP://RootDSE");
       // RootDSE is the default domain of this server, so the partitions search runs in the forest
       // of the current machine.
-      DirectoryEntry partitionsEntry = new DirectoryEntry("LDAP://cn=Partitions," + (object) rootEntry.Properties["configurationNamingContext"].Value);
+      DirectoryEntry partitionsEntry = new DirectoryEntry("LDAP://cn=Partitions," + rootEntry.Properties["configurationNamingContext"].Value);
       DirectoryEntry directoryEntry = domain.GetDirectoryEntry();
       int lastSlashIndex = directoryEntry.Path.LastIndexOf('/');
       string namingContext = directoryEntry.Path.Substring(lastSlashIndex + 1);
       DirectorySearcher directorySearcher = new DirectorySearcher(partitionsEntry);
-      directorySearcher.Filter = string.Format("(&(objectCategory=crossRef)(ncName={0}))", (object) namingContext);
+      directorySearcher.Filter = string.Format("(&(objectCategory=crossRef)(ncName={0}))", namingContext);
       directorySearcher.SearchScope = SearchScope.Subtree;
-      AccountManagementHelper._log.Info((object) string.Format("directorySearcher.Filter: {0}", (object) directorySearcher.Filter));
+      AccountManagementHelper._log.Info(string.Format("directorySearcher.Filter: {0}", directorySearcher.Filter));
       directorySearcher.PropertiesToLoad.Add("nETBIOSName");
       SearchResultCollection all = directorySearcher.FindAll();
-      AccountManagementHelper._log.Info((object) string.Format("directorySearcher.Count: {0}", (object) all.Count));
+      AccountManagementHelper._log.Info(string.Format("directorySearcher.Count: {0}", (object) all.Count));
       if (all.Count == 0)
-        return (string) null;
+        return null;
       return all[0].Properties["nETBIOSName"][0].ToString();
     }
 
@@ -350,7 +350,7 @@ namespace talnerex.SPS.Utility.Security
       if (string.Compare(domain, BuiltInDomainName, true) == 0)
       {
         string connectedServer = new PrincipalContext(ContextType.Machine).ConnectedServer;
-        AccountManagementHelper._log.Info((object) string.Format("Fixed domain from '{0}' to '{1}'", (object) domain, (object) connectedServer));
+        AccountManagementHelper._log.Info(string.Format("Fixed domain from '{0}' to '{1}'", domain, connectedServer));
         return connectedServer;
       }
       return domain;
@@ -367,7 +367,7 @@ namespace talnerex.SPS.Utility.Security
       }
       catch (Exception ex)
       {
-        AccountManagementHelper._log.Info((object) "Cannot find domain group", ex);
+        AccountManagementHelper._log.Info("Cannot find domain group", ex);
       }
       // Falls back to a context whose container is the domain's naming context.
       PrincipalContext domainPrincipalContext = AccountManagementHelper.GetDomainPrincipalContext(domainName);
@@ -379,22 +379,22 @@ namespace talnerex.SPS.Utility.Security
       PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, domainName);
       try
       {
-        AccountManagementHelper._log.Info((object) string.Format("FindDomainUserByIdentity. Domain: {0}, User: {1}", (object) domainName, (object) userName));
+        AccountManagementHelper._log.Info(string.Format("FindDomainUserByIdentity. Domain: {0}, User: {1}", domainName, userName));
         UserPrincipal byIdentity = UserPrincipal.FindByIdentity(principalContext, IdentityType.SamAccountName, userName);
         if (byIdentity != null)
           return byIdentity;
-        AccountManagementHelper._log.Info((object) string.Format("Cannot FindDomainUserByIdentity by SamAccountName. Domain: {0}, User: {1}", (object) domainName, (object) userName));
+        AccountManagementHelper._log.Info(string.Format("Cannot FindDomainUserByIdentity by SamAccountName. Domain: {0}, User: {1}", domainName, userName));
         DirectoryContext context = new DirectoryContext(DirectoryContextType.Domain, domainName);
         string[] pathParts = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(context).GetDirectoryEntry().Path.Split('/');
         string internal_domain_name = pathParts[pathParts.Length - 2];
-        byIdentity = UserPrincipal.FindByIdentity(principalContext, IdentityType.UserPrincipalName, string.Format("{0}@{1}", (object) userName, (object) internal_domain_name));
+        byIdentity = UserPrincipal.FindByIdentity(principalContext, IdentityType.UserPrincipalName, string.Format("{0}@{1}", userName, internal_domain_name));
         if (byIdentity != null)
           return byIdentity;
-        AccountManagementHelper._log.Info((object) string.Format("Cannot FindDomainUserByIdentity by UserPrincipalName. Domain: {0}, User: {1}", (object) internal_domain_name, (object) userName));
+        AccountManagementHelper._log.Info(string.Format("Cannot FindDomainUserByIdentity by UserPrincipalName. Domain: {0}, User: {1}", internal_domain_name, userName));
       }
       catch (Exception ex)
       {
-        AccountManagementHelper._log.Info((object) "Cannot find domain user", ex);
+        AccountManagementHelper._log.Info("Cannot find domain user", ex);
       }
       PrincipalContext domainPrincipalContext = AccountManagementHelper.GetDomainPrincipalContext(domainName);
       // The fallback runs when nothing is found and also after an exception, and it can throw to
