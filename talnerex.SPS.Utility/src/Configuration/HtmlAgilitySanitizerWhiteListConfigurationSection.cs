@@ -13,7 +13,7 @@ namespace talnerex.SPS.Utility.Configuration
       }
       set
       {
-        this["tags"] = (object) value;
+        this["tags"] = value;
       }
     }
 
@@ -26,7 +26,7 @@ namespace talnerex.SPS.Utility.Configuration
       }
       set
       {
-        this["styles"] = (object) value;
+        this["styles"] = value;
       }
     }
   }
