@@ -77,7 +77,7 @@ namespace talnerex.SPS.Utility.SessionManager
       HttpContext current = HttpContext.Current;
       current.Response.Clear();
       bool isAjaxCall = WebRequestHelper.IsAjaxCall(current);
-      string script = string.Format("authSessionExpired('{0}','/SPS/Logon/AuthLogon.aspx?EndSession=1');", (object) StringHtmlEncodeExtender.JavaScriptStringEncode(Resource.GetTypeString("SessionAbsoluteTimeoutMessage"), false));
+      string script = string.Format("authSessionExpired('{0}','/SPS/Logon/AuthLogon.aspx?EndSession=1');", StringHtmlEncodeExtender.JavaScriptStringEncode(Resource.GetTypeString("SessionAbsoluteTimeoutMessage"), false));
       // An AJAX caller gets the bare script to run. A normal page request gets a minimal HTML page
       // that loads jQuery and runs the script when the page is ready.
       if (isAjaxCall)
@@ -89,7 +89,7 @@ namespace talnerex.SPS.Utility.SessionManager
         // The doubled braces in "{{{0}}}" become literal braces around the inserted script after
         // string.Format.
         string page = "<!DOCTYPE HTML>" + "\r\n\t\t\t\t\t\t<html><head>" + "\r\n\t\t\t\t\t\t\t<script src='/SPS/_Scripts/jquery.js' type='text/javascript'></script>" + "\r\n\t\t\t\t\t\t\t<script src='/SPS/_Scripts/Global.js' type='text/javascript'></script>" + "\r\n\t\t\t\t\t\t\t<title>Loading ...</title></head>" + "\r\n\t\t\t\t\t\t<body>" + "\r\n\t\t\t\t\t\t\t<script type=\"text/javascript\" language=\"javascript\">\r\n " + "\t\t\t\t\t\t\t\t$(function(){{{0}}});" + "\r\n\t\t\t\t\t\t\t</script>" + "\r\n\t\t\t\t\t\t</body>" + "\r\n\t\t\t\t\t</html>";
-        current.Response.Write(string.Format(page, (object) script));
+        current.Response.Write(string.Format(page, script));
       }
       // End throws ThreadAbortException to stop the request, so the Flush after it does not run.
       current.Response.End();
