@@ -248,26 +248,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         {
             if (arr.Count > 0)
             {
-                foreach (Node node1 in arr)
+                foreach (Node sourceNode in arr)
                 {
                     // LeafNodeImageUrl is swapped in before parentNode.Nodes.Add and put back
                     // after it, so the new node takes the source node's image. Keep the Add
                     // between the swap and the restore.
                     string oldLeafNodeImageUrl = null;
-                    if (!string.IsNullOrEmpty(node1.ImageUrl))
+                    if (!string.IsNullOrEmpty(sourceNode.ImageUrl))
                     {
                         oldLeafNodeImageUrl     = this.LeafNodeImageUrl;
-                        this.LeafNodeImageUrl   = node1.ImageUrl;
+                        this.LeafNodeImageUrl   = sourceNode.ImageUrl;
                     }
 
-                    Node node               = parentNode.Nodes.Add(node1.Text);
+                    Node node               = parentNode.Nodes.Add(sourceNode.Text);
                     node.HiliteClass        = "TreeHiliteClass";
-                    if(!string.IsNullOrEmpty(node1.ImageUrl))
+                    if(!string.IsNullOrEmpty(sourceNode.ImageUrl))
                         this.LeafNodeImageUrl = oldLeafNodeImageUrl;
-                    node.Tag                = node1.Tag;
-                    node.DataKey            = node1.DataKey;
+                    node.Tag                = sourceNode.Tag;
+                    node.DataKey            = sourceNode.DataKey;
                     
-                    string tagString        = node1.Tag != null ? node1.Tag.ToString() : null;
+                    string tagString        = sourceNode.Tag != null ? sourceNode.Tag.ToString() : null;
                     if (tagString != null)
                     {
                         // The Tag is read as "id:rest". Only the part before the first ':' is
@@ -296,22 +296,22 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                                 checkedNodesTag.Add(string.Format("{0}:{1}", id, node.Text));
                             }
                             else
-                                this.RegisterJScriptSelectVariable(node1);
+                                this.RegisterJScriptSelectVariable(sourceNode);
                         }
                     }
 
                     // Only nodes with a target URL open in ContentFrame. Other nodes keep the
                     // tree's default link behaviour.
-                    if(!string.IsNullOrEmpty(node1.TargetUrl))
+                    if(!string.IsNullOrEmpty(sourceNode.TargetUrl))
                     {
                         node.TargetFrame = "ContentFrame";
-                        node.TargetUrl = node1.TargetUrl;
+                        node.TargetUrl = sourceNode.TargetUrl;
                     }
 
                     // Recursion depth follows the depth of the built tree.
-                    if (node1.Nodes != null && node1.Nodes.Count > 0)
+                    if (sourceNode.Nodes != null && sourceNode.Nodes.Count > 0)
                     {
-                        this.LoadTreeNodes(node1.Nodes, node, ref checkedNodesTag);
+                        this.LoadTreeNodes(sourceNode.Nodes, node, ref checkedNodesTag);
                     }
                 }
             }
