@@ -87,13 +87,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
             var enableCreateNewObject = query["EnableCreateNewObject"];
             // With no explicit parameter, creation stays allowed unless the type's metadata says
             // otherwise. If no metadata comes back, the value remains true.
-            bool? enableCreateNewObject1 = true;
+            bool? isCreateNewObjectEnabled = true;
             if (string.IsNullOrEmpty(enableCreateNewObject))
             {
                 var objectTypeIDs = new[] { (Guid)basicParameters["ObjectTypeID"] };
                 var infos = TypesHelper.GetMetaInfo(objectTypeIDs);
                 if (infos != null && infos.Length != 0)
-                    enableCreateNewObject1 = infos[0] != null && !infos[0].DisableUINew;
+                    isCreateNewObjectEnabled = infos[0] != null && !infos[0].DisableUINew;
             }
             else
             {
@@ -101,9 +101,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
                 // Any text other than "true" or "false" gives false here, so a malformed value
                 // turns creation off.
                 bool.TryParse(enableCreateNewObject.ToLower(), out parsedEnableCreateNewObject);
-                enableCreateNewObject1 = parsedEnableCreateNewObject;
+                isCreateNewObjectEnabled = parsedEnableCreateNewObject;
             }
-            basicParameters["EnableCreateNewObject"] = enableCreateNewObject1;
+            basicParameters["EnableCreateNewObject"] = isCreateNewObjectEnabled;
 
             var fromActivity = query["FromActivity"];
             // The same rule holds for FromActivity, FromIncident, FromTemplate and State. An
@@ -111,33 +111,33 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs
             // for example "abc" becomes 0.
             if (!string.IsNullOrEmpty(fromActivity))
             {
-                int fromActivity1;
-                int.TryParse(fromActivity, out fromActivity1);
-                basicParameters["FromActivity"] = fromActivity1;
+                int parsedFromActivity;
+                int.TryParse(fromActivity, out parsedFromActivity);
+                basicParameters["FromActivity"] = parsedFromActivity;
             }
 
             var fromIncident = query["FromIncident"];
             if (!string.IsNullOrEmpty(fromIncident))
             {
-                int fromIncident1;
-                int.TryParse(fromIncident, out fromIncident1);
-                basicParameters["FromIncident"] = fromIncident1;
+                int parsedFromIncident;
+                int.TryParse(fromIncident, out parsedFromIncident);
+                basicParameters["FromIncident"] = parsedFromIncident;
             }
 
             var fromTemplate = query["FromTemplate"];
             if (!string.IsNullOrEmpty(fromTemplate))
             {
-                int fromTemplate1;
-                int.TryParse(fromTemplate, out fromTemplate1);
-                basicParameters["FromTemplate"] = fromTemplate1;
+                int parsedFromTemplate;
+                int.TryParse(fromTemplate, out parsedFromTemplate);
+                basicParameters["FromTemplate"] = parsedFromTemplate;
             }
 
             var state = query["State"];
             if (!string.IsNullOrEmpty(state))
             {
-                int state1;
-                int.TryParse(state, out state1);
-                basicParameters["State"] = state1;
+                int parsedState;
+                int.TryParse(state, out parsedState);
+                basicParameters["State"] = parsedState;
             }
 
             // The query string is passed whole. Only the keys that are not already in
