@@ -160,21 +160,21 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
 
 			Table contaierTable;
 
-			// row+cell1 contains container
-			TableRow row0;
-			TableCell cell1;
+			// row+cell contains container
+			TableRow row;
+			TableCell cell;
 
 			// create a container
-			row0 = new TableRow();
-			row0.Attributes.Add("class", "alignLeft");
+			row = new TableRow();
+			row.Attributes.Add("class", "alignLeft");
 			// One item per selected row, indexed from 0 in list order.
 			foreach (MultiTextBoxLinkItem item in GetSelectedItems(SelectedObjects, keyMember, displayMember, valueMember, controlClienID, readOnly))
 				tb.Controls.Add(item);
 
-			cell1 = new TableCell();
-			cell1.Attributes.Add("class", "treelinkView");
-			cell1.Controls.Add(tb);
-			row0.Cells.Add(cell1);
+			cell = new TableCell();
+			cell.Attributes.Add("class", "treelinkView");
+			cell.Controls.Add(tb);
+			row.Cells.Add(cell);
 
 			if (!readOnly) {
 				HtmlButton btnSelect = new HtmlButton();
@@ -184,19 +184,19 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls {
                 // The client ID is placed into a script string unescaped, so it must not contain
                 // quotes.
                 btnSelect.Attributes.Add("onclick", "BrowseForDataObjects('" + controlClienID + "');");
-				cell1 = new TableCell();
-				cell1.CssClass = "lookupButtonCell";
-				cell1.Controls.Add(btnSelect);
+				cell = new TableCell();
+				cell.CssClass = "lookupButtonCell";
+				cell.Controls.Add(btnSelect);
 			}
 
 			contaierTable = new Table();
 			contaierTable.Attributes.Add("class", "treelinkView");
 
-			// When read-only, cell1 still refers to the content cell, so that cell is added to the
+			// When read-only, cell still refers to the content cell, so that cell is added to the
 			// row a second time.
-			row0.Cells.Add(cell1);
+			row.Cells.Add(cell);
 
-			contaierTable.Rows.Add(row0);
+			contaierTable.Rows.Add(row);
 
 			return contaierTable;
 		}
