@@ -92,14 +92,14 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
 		    }
 		    if (this._defaultTypes != null && this._defaultTypes.Length != 0)
 		    {
-			    TypeMetaInfo[] infoArray2 = TypesHelper.GetMetaInfo(this.DefaultTypes);
+			    TypeMetaInfo[] defaultTypeInfos = TypesHelper.GetMetaInfo(this.DefaultTypes);
 			    // Only the first entry is checked: when it has no metadata, DefaultTypes is
 			    // cleared, but the current array is still rendered.
-			    if (infoArray2[0] == null)
+			    if (defaultTypeInfos[0] == null)
 			    {
 				    this.DefaultTypes = null;
 			    }
-			    this.RenderTypesTable(infoArray2, builder, lstTypes, false);
+			    this.RenderTypesTable(defaultTypeInfos, builder, lstTypes, false);
 		    }
 		    // The type table is wrapped into a JavaScript object literal, or null when no type was
 		    // written.
