@@ -229,12 +229,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                                                                             cei, this.CustomDataContainerAtt);
 
             }
-            ControlEventInfo cei2 = new ControlEventInfo(this.PendingControlEvent.Initiator, this.PendingControlEvent.FireEvent,
+            ControlEventInfo mainControlEvent = new ControlEventInfo(this.PendingControlEvent.Initiator, this.PendingControlEvent.FireEvent,
                                                     this.PendingControlEvent.SourceAction, this.PendingControlEvent.SpsObject);
             // The main object uses UpdateOrder and the attachment UpdateOrder + 1, so the manager
             // handles the main object first.
-            ObjectUpdateInfo oui2 = new ObjectUpdateInfo(this.GlobalSessionId, ObjectSessionID,
-                                this.UpdateOrder, cei2, this.CustomDataContainer);
+            ObjectUpdateInfo mainObjectUpdate = new ObjectUpdateInfo(this.GlobalSessionId, ObjectSessionID,
+                                this.UpdateOrder, mainControlEvent, this.CustomDataContainer);
             
             if (this.IsUsedInTransaction)
             {
@@ -245,8 +245,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                     oui.PendingControlEvent.SpsObject = null;
                     SessionUpdateObjectsManager.Instance.MarkAsSaved(oui);
                 }
-                oui2.PendingControlEvent.SpsObject = null;
-                SessionUpdateObjectsManager.Instance.MarkAsSaved(oui2);
+                mainObjectUpdate.PendingControlEvent.SpsObject = null;
+                SessionUpdateObjectsManager.Instance.MarkAsSaved(mainObjectUpdate);
             }
             else
             {
@@ -255,17 +255,17 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                     oui.PendingControlEvent.SpsObject = this.SpsObjectAtt;
                     SessionUpdateObjectsManager.Instance.MarkAsSaved(oui);
                 }
-                oui2.PendingControlEvent.SpsObject = this.SpsObject;
-                SessionUpdateObjectsManager.Instance.MarkAsSaved(oui2);
+                mainObjectUpdate.PendingControlEvent.SpsObject = this.SpsObject;
+                SessionUpdateObjectsManager.Instance.MarkAsSaved(mainObjectUpdate);
                 // Outside a transaction both marked updates are saved together in one call for the
                 // global session.
                 SessionUpdateObjectsManager.Instance.Save(GlobalSessionId, false);
-                oui2.Result.IsMainObject = true;
+                mainObjectUpdate.Result.IsMainObject = true;
             }
 
             if (!this.IsUsedInTransaction)
             {
-                ParseResult(oui2);
+                ParseResult(mainObjectUpdate);
             }
             else
                 this.updateDataResult = UpdateDataResult.MarkedAsSaved;
