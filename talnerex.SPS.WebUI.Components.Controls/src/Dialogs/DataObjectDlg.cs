@@ -327,9 +327,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                 // uses. An exception is only traced and then handled as a missing object.
                 obj = ObjectWriter.Instance.GetSessionObject(sessionID, 10000);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.RetrievingSession.Message") + ex1, "CONSOLE");
+                System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.RetrievingSession.Message") + ex, "CONSOLE");
             }
 
             // A missing object is treated as an expired session, for example after a long pause
@@ -464,26 +464,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                             LoadSpsObject();
                         }
                     }
-                    catch (SPSObjectLoadException ex3)
+                    catch (SPSObjectLoadException ex)
                     {
-                        System.Diagnostics.Trace.WriteLine(ex3.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex.ToString());
                         throw;
                     }
-                    catch (SPSSecurityException ex3)
+                    catch (SPSSecurityException ex)
                     {
-                        System.Diagnostics.Trace.WriteLine(ex3.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex.ToString());
 
                         if (!this.Page.IsCallback)
-						TransferError(_resource.GetTypeString("Text290"), _resource.GetTypeString("Text291"), _resource.GetTypeString("Text292"), ex3);
+						TransferError(_resource.GetTypeString("Text290"), _resource.GetTypeString("Text291"), _resource.GetTypeString("Text292"), ex);
                         else
                             throw;
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        System.Diagnostics.Trace.WriteLine(ex2.ToString());
+                        System.Diagnostics.Trace.WriteLine(ex.ToString());
 
                         if (!this.Page.IsCallback)
-						TransferError(_resource.GetTypeString("Text293"), _resource.GetTypeString("Text294"), _resource.GetTypeString("Text295"), ex2);
+						TransferError(_resource.GetTypeString("Text293"), _resource.GetTypeString("Text294"), _resource.GetTypeString("Text295"), ex);
                         else
                             throw;
                     }
