@@ -511,14 +511,14 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
                     UltraGridRow row = AttachmentGrid.Rows.FromKey(id.ToString());
                     if (row != null) row.Cells.FromKey("Comment").Value = HtmlEncoder.HtmlEncode(comment);
                 }
-                catch (DatabaseFileNotFoundException ex1)
+                catch (DatabaseFileNotFoundException ex)
                 {
-                    Page.RegisterStartupAlert(GetLocalizedString("FailedToEdit"), GetLocalizedString("FailedToEditNotFound"), ex1);
+                    Page.RegisterStartupAlert(GetLocalizedString("FailedToEdit"), GetLocalizedString("FailedToEditNotFound"), ex);
                     return;
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Page.RegisterStartupAlert(GetLocalizedString("FailedToEdit"), GetLocalizedString("FailedToEditUnknown"), ex2);
+                    Page.RegisterStartupAlert(GetLocalizedString("FailedToEdit"), GetLocalizedString("FailedToEditUnknown"), ex);
                     return;
                 }
             }
