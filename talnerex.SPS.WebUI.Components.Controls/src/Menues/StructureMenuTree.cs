@@ -103,17 +103,17 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
         {
             base.OnLoad(e);
 
-            HtmlTableRow row1 = new HtmlTableRow();
-            HtmlTableRow row2 = new HtmlTableRow();
+            HtmlTableRow menuRow = new HtmlTableRow();
+            HtmlTableRow treeRow = new HtmlTableRow();
 
             this.tableCell1 = new HtmlTableCell();
             this.tableCell2 = new HtmlTableCell();
             
-            this.Rows.Add(row1);
-            this.Rows.Add(row2);
+            this.Rows.Add(menuRow);
+            this.Rows.Add(treeRow);
             
-            row1.Height = "24px";
-            row2.Height = "100%";
+            menuRow.Height = "24px";
+            treeRow.Height = "100%";
 
             this.menu.MenuStyle = MenuStyle.SubMenu;
             this.menu.ID = "StructureTreeMenu";
@@ -123,8 +123,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Menues
             tableCell1.Controls.Add(menu);
             tableCell2.Controls.Add(structureTreeEx);
             
-			row1.Cells.Add(tableCell1);
-            row2.Cells.Add(tableCell2);
+			menuRow.Cells.Add(tableCell1);
+            treeRow.Cells.Add(tableCell2);
         }
 
         /// <summary>
