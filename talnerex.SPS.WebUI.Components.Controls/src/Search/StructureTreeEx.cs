@@ -145,26 +145,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
         {
             base.OnLoad(e);
 
-            TableRow tableRow1 = new TableRow();
-            TableRow tableRow2 = new TableRow();
-            TableRow tableRow3 = new TableRow();
+            TableRow toolbarRow = new TableRow();
+            TableRow treeRow = new TableRow();
+            TableRow popupMenuRow = new TableRow();
                         
             this.tableCell1 = new TableCell();
             this.tableCell2 = new TableCell();
             this.tableCell3 = new TableCell();
             
-            tableRow1.Cells.Add(this.tableCell1);
-            tableRow2.Cells.Add(tableCell2);
-            tableRow3.Cells.Add(tableCell3);
+            toolbarRow.Cells.Add(this.tableCell1);
+            treeRow.Cells.Add(tableCell2);
+            popupMenuRow.Cells.Add(tableCell3);
 
-            this.Rows.Add(tableRow1);            
-            this.Rows.Add(tableRow2);
-            this.Rows.Add(tableRow3);
+            this.Rows.Add(toolbarRow);            
+            this.Rows.Add(treeRow);
+            this.Rows.Add(popupMenuRow);
 
-            tableRow1.Height = Unit.Parse("24px");
-            tableRow2.Height = Unit.Parse("100%");
+            toolbarRow.Height = Unit.Parse("24px");
+            treeRow.Height = Unit.Parse("100%");
                         
-            tableRow1.Visible = this.showToolbar;
+            toolbarRow.Visible = this.showToolbar;
 
             if (showToolbar == true)
             {
