@@ -523,9 +523,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 value = new object[param.Length];
                 for (int i = 0; i < param.Length; i ++)
                 {
-                    Regex r1 = new Regex(string.Format(@"{0}:[^:,()]+", param[i].Name.ToLower()));
-                    string a = r1.Matches(sb.ToString())[0].ToString();
-                    value[i] = a.Split(new char[] { ':' })[1];
+                    Regex parameterRegex = new Regex(string.Format(@"{0}:[^:,()]+", param[i].Name.ToLower()));
+                    string parameterText = parameterRegex.Matches(sb.ToString())[0].ToString();
+                    value[i] = parameterText.Split(new char[] { ':' })[1];
                 }
                 return cons.Invoke(value);
             }
