@@ -119,11 +119,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 // added fragments end up inside the string with placeholders still present; the
                 // caller fills them later.
                 stringBuilder.AppendFormat("(ID NOT IN SUBQUERY({0} AS RC, RC.ID, RC.{1}.[Expression-ObjectID] = '{2}' {3} {{0}}) {4} {{1}})",
-                                                        (object)this._referencedClassName, 
-                                                        (object)this._referencedAttributeName, 
+                                                        this._referencedClassName, 
+                                                        this._referencedAttributeName, 
                                                         (object)this._objectID, 
-                                                        (object)this._temporaryRelationObjects.GetDeletedASQLExpression(), 
-                                                        (object)this._temporaryRelationObjects.GetAddedASQLExpression(this._referencedClassName));
+                                                        this._temporaryRelationObjects.GetDeletedASQLExpression(), 
+                                                        this._temporaryRelationObjects.GetAddedASQLExpression(this._referencedClassName));
             }
             // When there are no allowed types and no exclude logics, the result is an empty string
             // rather than null.
@@ -157,11 +157,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         private string GetAllowedTypesWhereExpression()
         {
             if (this._columnOptions == null || string.IsNullOrEmpty(this._columnOptions.AllowedTypes))
-                return (string)null;
+                return null;
             // For AllowedTypes "A,,B" the empty entry is dropped and the condition is built from
             // the type IDs of A and B.
             return string.Format("(T(SPSCommonClassBase).ID IS NOT NULL AND {0})",
-                (object)AsqlHelper.BuildInCondition("T(SPSCommonClassBase).TypeID",
+                AsqlHelper.BuildInCondition("T(SPSCommonClassBase).TypeID",
                         this._columnOptions.AllowedTypes.Split(new char[1]
                 {
                   ','
