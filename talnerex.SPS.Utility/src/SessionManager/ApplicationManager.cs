@@ -30,8 +30,7 @@ namespace talnerex.SPS.Utility.SessionManager
                 H container = (H)Application[collectionKey];
                 // Reads take the same lock as SetValue and Delete on the same dictionary.
                 if (container == null || !container.ContainsKey(key)) return default(V);
-                V retVal = container[key];
-                return retVal;
+                return container[key];
             }
         }
 
