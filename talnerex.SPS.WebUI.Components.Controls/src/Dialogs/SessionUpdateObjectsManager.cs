@@ -97,8 +97,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
                 if (!ContainsKey(parentKey)) return default(V);
                 Dictionary<K, V> dictionary = this[parentKey];
                 if (dictionary == null || !dictionary.ContainsKey(key)) return default(V);
-                V val = dictionary[key];
-                return val;
+                return dictionary[key];
             }
 
             /// <summary>
