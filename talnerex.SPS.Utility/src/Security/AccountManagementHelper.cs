@@ -406,8 +406,7 @@ namespace talnerex.SPS.Utility.Security
     {
       // The last path segment is the naming context, used as the container of the context.
       string internal_domain_name = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, domainName)).GetDirectoryEntry().Path.Split('/').Last<string>();
-      PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, domainName, internal_domain_name);
-      return principalContext;
+      return new PrincipalContext(ContextType.Domain, domainName, internal_domain_name);
     }
 
     /// <summary>
