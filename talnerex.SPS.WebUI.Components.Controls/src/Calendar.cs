@@ -196,11 +196,11 @@ namespace talnerex.SPS.WebUI.Components.Controls
         {
             // ShowFooter is switched off while the base builds its children, so only the custom
             // footer below is created, then restored so the property keeps its value.
-            var temp = ShowFooter;
+            var showFooter = ShowFooter;
             ShowFooter = false;
             base.CreateChildControls();
 
-            if (temp)
+            if (showFooter)
             {
                 HtmlGenericControl footer = new HtmlGenericControl("div");
                 footer.Attributes["class"] = "rsFooter";
@@ -208,7 +208,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
                 TopWrapControl.Controls.Add(footer);
             }
 
-            ShowFooter = temp;
+            ShowFooter = showFooter;
 
             // Runs after base.CreateChildControls, because the appointment controls exist only
             // after that call.
