@@ -23,20 +23,20 @@ namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
         /// </summary>
         public ReportContentItem(CatalogItem item, Guid parentId)
         {
-           var temp = new TabulatorInfo(parentId, Guid.Empty, Guid.Empty);
+           var tabulatorInfo = new TabulatorInfo(parentId, Guid.Empty, Guid.Empty);
 
            if (item.Type == ItemTypeEnum.Folder)
            {               
-               temp.ItemType = QuickStartItemType.Container;  // Folder
-               temp.Icon = "icons/48x48/folders.png";
-               temp.Title = item.Name;
-               temp.Name = item.Name;
-               temp.Description = item.Description; 
-               temp.Url = string.Format("/SPS/Forms/QuickStart.aspx?parent={0}", parentId);
+               tabulatorInfo.ItemType = QuickStartItemType.Container;  // Folder
+               tabulatorInfo.Icon = "icons/48x48/folders.png";
+               tabulatorInfo.Title = item.Name;
+               tabulatorInfo.Name = item.Name;
+               tabulatorInfo.Description = item.Description; 
+               tabulatorInfo.Url = string.Format("/SPS/Forms/QuickStart.aspx?parent={0}", parentId);
                // The filter is the folder path relative to the report root, so the path must begin
                // with the root folder.
-               temp.UrlParameter = string.Format("reportContainer=true&reportFilter={0}", item.Path.Substring(ReportHelper.RootFolder.Length));
-               temp.ShowInContainer = false;
+               tabulatorInfo.UrlParameter = string.Format("reportContainer=true&reportFilter={0}", item.Path.Substring(ReportHelper.RootFolder.Length));
+               tabulatorInfo.ShowInContainer = false;
            }
            else
            {
@@ -51,26 +51,26 @@ namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
                // generic chart icon.
                if (report == null)
                {
-                   temp.Title = item.Name;
-                   temp.Name = item.Name;
-                   temp.Description = item.Description;
-                   temp.Icon = "icons/48x48/chart_line.png";
+                   tabulatorInfo.Title = item.Name;
+                   tabulatorInfo.Name = item.Name;
+                   tabulatorInfo.Description = item.Description;
+                   tabulatorInfo.Icon = "icons/48x48/chart_line.png";
                }
                else
                {
-                   temp.Name = report.Name;
-                   temp.Title = report.Name;
-                   temp.ShortDescription = report.ShortDescription;
-                   temp.Description = report.Description;
-                   temp.Icon = report.Icon;
+                   tabulatorInfo.Name = report.Name;
+                   tabulatorInfo.Title = report.Name;
+                   tabulatorInfo.ShortDescription = report.ShortDescription;
+                   tabulatorInfo.Description = report.Description;
+                   tabulatorInfo.Icon = report.Icon;
                }
-               temp.ItemType = QuickStartItemType.Report;  // Report
-               temp.Url = item.Path;
-               temp.ShowInContainer = true;
+               tabulatorInfo.ItemType = QuickStartItemType.Report;  // Report
+               tabulatorInfo.Url = item.Path;
+               tabulatorInfo.ShowInContainer = true;
            }
 
-           temp.ParentID = parentId;
-           Fill(temp);
+           tabulatorInfo.ParentID = parentId;
+           Fill(tabulatorInfo);
        }
    }
 }
