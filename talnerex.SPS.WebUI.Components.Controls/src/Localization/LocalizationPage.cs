@@ -249,23 +249,23 @@ namespace talnerex.SPS.WebUI.Components.Controls.Localization
 		{
 			if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
 			{
-				AttributeCultureInfo obj = (AttributeCultureInfo)e.Item.DataItem;
+				AttributeCultureInfo attributeCulture = (AttributeCultureInfo)e.Item.DataItem;
 
 				HtmlGenericControl imageContainer = (HtmlGenericControl)e.Item.FindControl("divImageContainer");
 
 				// These attributes are written in lower case ("true"/"false", culture code) so the
 				// client script can compare them directly.
-				imageContainer.Attributes["current"] = Convert.ToString(DataBinder.Eval(obj, "CurrentCulture")).ToLower();
-				imageContainer.Attributes["culture"] = Convert.ToString(DataBinder.Eval(obj, "CultureIso")).ToLower();
+				imageContainer.Attributes["current"] = Convert.ToString(DataBinder.Eval(attributeCulture, "CurrentCulture")).ToLower();
+				imageContainer.Attributes["culture"] = Convert.ToString(DataBinder.Eval(attributeCulture, "CultureIso")).ToLower();
 
-				if (!string.IsNullOrEmpty(Convert.ToString(DataBinder.Eval(obj,"AttributeValue"))))
+				if (!string.IsNullOrEmpty(Convert.ToString(DataBinder.Eval(attributeCulture,"AttributeValue"))))
 				{
 					// An empty "check" attribute marks cultures that already have a value, and
 					// only those.
 					imageContainer.Attributes["check"] = string.Empty;
 				}
 
-				if (Convert.ToBoolean(DataBinder.Eval(obj, "CurrentCulture")))
+				if (Convert.ToBoolean(DataBinder.Eval(attributeCulture, "CurrentCulture")))
 				{
 					imageContainer.Attributes["userCulture"] = Boolean.TrueString.ToLower();
 				}
@@ -273,10 +273,10 @@ namespace talnerex.SPS.WebUI.Components.Controls.Localization
 				Image imageLangFlag = (Image)e.Item.FindControl("cultureFlag");
 				if (imageLangFlag != null)
 				{
-					imageLangFlag.ImageUrl = Convert.ToString(DataBinder.Eval(obj, "IconPath"));
+					imageLangFlag.ImageUrl = Convert.ToString(DataBinder.Eval(attributeCulture, "IconPath"));
 					// CultureIso has to be a culture name that CultureInfo recognises, otherwise
 					// the constructor throws.
-					imageLangFlag.ToolTip = new CultureInfo(Convert.ToString(DataBinder.Eval(obj, "CultureIso"))).DisplayName;
+					imageLangFlag.ToolTip = new CultureInfo(Convert.ToString(DataBinder.Eval(attributeCulture, "CultureIso"))).DisplayName;
 				}
 
 				Image imageOk = (Image)e.Item.FindControl("okImage");
@@ -288,7 +288,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Localization
 				HiddenField hndText = (HiddenField)e.Item.FindControl("hdnText");
 				if (hndText != null)
 				{
-					hndText.Value = Convert.ToString(DataBinder.Eval(obj, "AttributeValue"));
+					hndText.Value = Convert.ToString(DataBinder.Eval(attributeCulture, "AttributeValue"));
 				}
 			}
 		}
