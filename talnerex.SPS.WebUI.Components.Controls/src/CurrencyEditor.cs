@@ -213,9 +213,9 @@ namespace talnerex.SPS.WebUI.Components.Controls
         /// </summary>
         private void WebCurrencyEdit_ValueChange(object sender, ValueChangeEventArgs e)
         {
-            var array = Convert.ToString(e.Value, System.Globalization.CultureInfo.InvariantCulture).Split('.');
-            int precision = array[0].Length;
-            int decimalPlaces = array.Length > 1 ? array[1].Length : 0;
+            var valueParts = Convert.ToString(e.Value, System.Globalization.CultureInfo.InvariantCulture).Split('.');
+            int precision = valueParts[0].Length;
+            int decimalPlaces = valueParts.Length > 1 ? valueParts[1].Length : 0;
             // A rejected value cancels the change, keeps the previous Value and sets _valueInvalid
             // so OnPreRender can stop the pending dialog event.
             if (decimalPlaces > DecimalPlaces || precision + decimalPlaces > Precision)
