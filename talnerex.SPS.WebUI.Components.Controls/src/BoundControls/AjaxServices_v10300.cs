@@ -429,12 +429,12 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         [AjaxMethod]
         public static void RemoveMultiTextBoxLinkItem(string sessionKey, string selectedKey, string keyID, string value)
         {
-            List<DataRow> list = SessionDataContainerHelper.GetSessionData<List<DataRow>>(new Guid(sessionKey), selectedKey);
-            for (int i = list.Count; i > 0; i--)
+            List<DataRow> selectedRows = SessionDataContainerHelper.GetSessionData<List<DataRow>>(new Guid(sessionKey), selectedKey);
+            for (int i = selectedRows.Count; i > 0; i--)
             {
-                if (list[i - 1][keyID].ToString() == value)
+                if (selectedRows[i - 1][keyID].ToString() == value)
                 {
-                    list.Remove(list[i - 1]);
+                    selectedRows.Remove(selectedRows[i - 1]);
                 }
             }
         }
