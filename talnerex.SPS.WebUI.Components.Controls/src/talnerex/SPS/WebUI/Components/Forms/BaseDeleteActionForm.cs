@@ -339,15 +339,15 @@ namespace talnerex.SPS.WebUI.Components.Forms
                         // type is deleted as a fragment.
                         if (SPSDataEngineSchemaReader.ObjectTypes.Contains(typeId))
                         {
-                            SPSObject obj = ObjectRequest.GetSPSObject(typeId, objectId);
+                            SPSObject spsObject = ObjectRequest.GetSPSObject(typeId, objectId);
 
                             // The delete event goes out even when the object was not found, so a
-                            // null obj can reach SendOnDeleteEvent.
-                            EventService.Instance.SendOnDeleteEvent(obj);
+                            // null spsObject can reach SendOnDeleteEvent.
+                            EventService.Instance.SendOnDeleteEvent(spsObject);
 
-                            if (obj != null)
+                            if (spsObject != null)
                             {
-                                obj.Delete(transaction);
+                                spsObject.Delete(transaction);
 
                                 // Only objects that were actually deleted are recorded, and these
                                 // lists drive the attachment cleanup and the completion event.
