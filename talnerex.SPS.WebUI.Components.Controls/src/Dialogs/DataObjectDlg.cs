@@ -319,13 +319,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
         
         protected SPSObject LoadSPSObjectFromSession(Guid sessionID)
         {
-            SPSObject obj = null;
+            SPSObject sessionObject = null;
 
             try
             {
                 // Waits up to 10000 for the session object, in whatever unit the ObjectWriter
                 // uses. An exception is only traced and then handled as a missing object.
-                obj = ObjectWriter.Instance.GetSessionObject(sessionID, 10000);
+                sessionObject = ObjectWriter.Instance.GetSessionObject(sessionID, 10000);
             }
             catch (Exception ex)
             {
@@ -334,14 +334,14 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 
             // A missing object is treated as an expired session, for example after a long pause
             // followed by back navigation, and the user is sent to the error page.
-            if (obj == null)
+            if (sessionObject == null)
             {
                 //Die Session ist abgelaufen => Auslöseurlsache: nach langem Timeout und Rücknavigation
                 System.Diagnostics.Trace.WriteLine(_resource.GetTypeString("Error.sessionTimeOut.Message"), "CONSOLE");
                 TransferError(_resource.GetTypeString("Error.TimeOut.Title"), "Console", _resource.GetTypeString("Error.TimeOut.Message"), new Exception(GRM.GetString("ErrorMessage67")));
             }
 
-            return obj;
+            return sessionObject;
         }
 
         protected virtual void ReleaseSession()
