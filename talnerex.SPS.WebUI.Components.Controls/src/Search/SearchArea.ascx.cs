@@ -136,15 +136,15 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
 		{
 			get
 			{
-				var obj = ViewState["AllowedTypes"];
-				if (obj == null)
+				var allowedTypes = ViewState["AllowedTypes"];
+				if (allowedTypes == null)
 				{
 					// Stores a new empty list in ViewState so later additions to the returned list
 					// are kept.
-					obj = AllowedTypes = new List<string>();
+					allowedTypes = AllowedTypes = new List<string>();
 				}
 
-				return (List<string>)obj;
+				return (List<string>)allowedTypes;
 			}
 			set
 			{
