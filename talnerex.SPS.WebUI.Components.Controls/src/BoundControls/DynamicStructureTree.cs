@@ -73,11 +73,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         {
             get
             {
-                object obj = this.ViewState[this._spsClassViewStateKey];
+                object spsClass = this.ViewState[this._spsClassViewStateKey];
                 // Falls back to the string form of Guid.Empty when no class was set.
-                if (obj == null)
-                    obj = Guid.Empty.ToString();
-                return (string)obj;
+                if (spsClass == null)
+                    spsClass = Guid.Empty.ToString();
+                return (string)spsClass;
             }
             set
             {
