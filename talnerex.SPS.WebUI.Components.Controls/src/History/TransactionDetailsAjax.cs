@@ -217,11 +217,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.History
                 // fixed argument of 1; the affected count is not used.
                 AffectedObject[] objects = historyEngine.QueryTransactionAffectedObjects(transactionID, objectID, 1, out affected);
 
-                foreach (AffectedObject obj in objects)
+                foreach (AffectedObject affectedObject in objects)
                 {
                     // Logs are fetched and rendered per affected object and joined into one row
                     // list.
-                    sb.Append(RenderLogs(historyEngine.QueryTransactionLogs(obj.ID)));
+                    sb.Append(RenderLogs(historyEngine.QueryTransactionLogs(affectedObject.ID)));
                 }
 
                 p.GridContent = RenderTransactionGrid(sb.ToString());
