@@ -382,27 +382,27 @@ namespace talnerex.SPS.WebUI.Components.Controls.DateChooser
 		/// <summary>
 		/// Converts a string into a date based on the "yyyyxMxd" format.
 		/// </summary>
-		/// <param name="str">
+		/// <param name="postedValue">
 		/// The string to convert
 		/// </param>
 		/// <returns>
 		/// The converted string as <see cref="DateTime"/> if the specified <see cref="string"/> was valid; otherwise, <see cref="DateTime.MinValue"/>
 		/// </returns>
-		private static DateTime PostStringToDate(string str)
+		private static DateTime PostStringToDate(string postedValue)
 		{
 			// Five characters is the shortest string of the form "1x1x1".
-			if (str != null && str.Length >= 5)
+			if (postedValue != null && postedValue.Length >= 5)
 			{
 				// Example: "2024x3x15" becomes 15 March 2024, and parts after the third are
 				// ignored. An unparsable part or out-of-range date gives MinValue.
-				string[] data = str.Trim().Split('x');
-				if (data.Length > 2)
+				string[] dateParts = postedValue.Trim().Split('x');
+				if (dateParts.Length > 2)
 				{
 					try
 					{
-						return new DateTime(Convert.ToInt32(data[0]),
-							Convert.ToInt32(data[1]),
-							Convert.ToInt32(data[2]));
+						return new DateTime(Convert.ToInt32(dateParts[0]),
+							Convert.ToInt32(dateParts[1]),
+							Convert.ToInt32(dateParts[2]));
 					}
 					catch (ArgumentOutOfRangeException)
 					{
