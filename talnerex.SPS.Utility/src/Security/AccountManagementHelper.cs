@@ -84,23 +84,23 @@ namespace talnerex.SPS.Utility.Security
       {
         using (PrincipalContext principalContext = new PrincipalContext(ContextType.Machine, (string) null))
         {
-          GroupPrincipal byIdentity = GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, group);
-          if (byIdentity == null)
+          GroupPrincipal groupPrincipal = GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, group);
+          if (groupPrincipal == null)
             return false;
           // Returns false without an exception when the user is not found.
           UserPrincipal userPrincipal = AccountManagementHelper.GetUser(user, out exception);
           if (userPrincipal != null)
           {
-            if (userPrincipal.IsMemberOf(byIdentity))
+            if (userPrincipal.IsMemberOf(groupPrincipal))
             {
               isMember = true;
             }
             else
             {
-              byIdentity.Members.Add(userPrincipal);
-              byIdentity.Save();
+              groupPrincipal.Members.Add(userPrincipal);
+              groupPrincipal.Save();
               // The group is disposed here, in the added branch only.
-              byIdentity.Dispose();
+              groupPrincipal.Dispose();
               AccountManagementHelper._log.Info(string.Format("User '{0}' was added to group '{1}' successfully.", user, group));
               isMember = true;
             }
@@ -334,11 +334,11 @@ namespace talnerex.SPS.Utility.Security
       directorySearcher.SearchScope = SearchScope.Subtree;
       AccountManagementHelper._log.Info(string.Format("directorySearcher.Filter: {0}", directorySearcher.Filter));
       directorySearcher.PropertiesToLoad.Add("nETBIOSName");
-      SearchResultCollection all = directorySearcher.FindAll();
-      AccountManagementHelper._log.Info(string.Format("directorySearcher.Count: {0}", (object) all.Count));
-      if (all.Count == 0)
+      SearchResultCollection searchResults = directorySearcher.FindAll();
+      AccountManagementHelper._log.Info(string.Format("directorySearcher.Count: {0}", (object) searchResults.Count));
+      if (searchResults.Count == 0)
         return null;
-      return all[0].Properties["nETBIOSName"][0].ToString();
+      return searchResults[0].Properties["nETBIOSName"][0].ToString();
     }
 
     /// <summary>
@@ -361,9 +361,9 @@ namespace talnerex.SPS.Utility.Security
       PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, domainName);
       try
       {
-        GroupPrincipal byIdentity = GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, groupName);
-        if (byIdentity != null)
-          return byIdentity;
+        GroupPrincipal groupPrincipal = GroupPrincipal.FindByIdentity(principalContext, IdentityType.Name, groupName);
+        if (groupPrincipal != null)
+          return groupPrincipal;
       }
       catch (Exception ex)
       {
@@ -380,16 +380,16 @@ namespace talnerex.SPS.Utility.Security
       try
       {
         AccountManagementHelper._log.Info(string.Format("FindDomainUserByIdentity. Domain: {0}, User: {1}", domainName, userName));
-        UserPrincipal byIdentity = UserPrincipal.FindByIdentity(principalContext, IdentityType.SamAccountName, userName);
-        if (byIdentity != null)
-          return byIdentity;
+        UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(principalContext, IdentityType.SamAccountName, userName);
+        if (userPrincipal != null)
+          return userPrincipal;
         AccountManagementHelper._log.Info(string.Format("Cannot FindDomainUserByIdentity by SamAccountName. Domain: {0}, User: {1}", domainName, userName));
         DirectoryContext context = new DirectoryContext(DirectoryContextType.Domain, domainName);
         string[] pathParts = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(context).GetDirectoryEntry().Path.Split('/');
         string internal_domain_name = pathParts[pathParts.Length - 2];
-        byIdentity = UserPrincipal.FindByIdentity(principalContext, IdentityType.UserPrincipalName, string.Format("{0}@{1}", userName, internal_domain_name));
-        if (byIdentity != null)
-          return byIdentity;
+        userPrincipal = UserPrincipal.FindByIdentity(principalContext, IdentityType.UserPrincipalName, string.Format("{0}@{1}", userName, internal_domain_name));
+        if (userPrincipal != null)
+          return userPrincipal;
         AccountManagementHelper._log.Info(string.Format("Cannot FindDomainUserByIdentity by UserPrincipalName. Domain: {0}, User: {1}", internal_domain_name, userName));
       }
       catch (Exception ex)
