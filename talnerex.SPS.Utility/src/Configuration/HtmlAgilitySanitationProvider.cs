@@ -106,7 +106,7 @@ namespace talnerex.SPS.Utility.Configuration
       Dictionary<string, IGrouping<string, HtmlNode>> nodesByName = documentNode.DescendantsAndSelf().GroupBy<HtmlNode, string>((Func<HtmlNode, string>) (k => k.Name)).ToDictionary<IGrouping<string, HtmlNode>, string>((Func<IGrouping<string, HtmlNode>, string>) (k => k.Key));
       IGrouping<string, HtmlNode> codeNodes;
       if (nodesByName.TryGetValue("code", out codeNodes))
-        HtmlAgilitySanitationProvider.RemoveCodeAttrs((IEnumerable<HtmlNode>) codeNodes);
+        HtmlAgilitySanitationProvider.RemoveCodeAttrs(codeNodes);
       HashSet<HtmlNode> nodesToRemove = new HashSet<HtmlNode>();
       foreach (KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>> tagEntry in htmlTags)
       {
@@ -124,7 +124,7 @@ namespace talnerex.SPS.Utility.Configuration
               foreach (HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute htmlTagAttribute in requiredAttributes)
               {
                 HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute whiteHtmlAttrRequired = htmlTagAttribute;
-                bool hasRequiredAttribute = ((IEnumerable<HtmlAttribute>) nodeAttributes).Any<HtmlAttribute>((Func<HtmlAttribute, bool>) (attrNode => attrNode.Name == whiteHtmlAttrRequired.Name));
+                bool hasRequiredAttribute = nodeAttributes.Any<HtmlAttribute>((Func<HtmlAttribute, bool>) (attrNode => attrNode.Name == whiteHtmlAttrRequired.Name));
                 if (!hasRequiredAttribute)
                 {
                   isMissingRequired = true;
@@ -185,7 +185,7 @@ namespace talnerex.SPS.Utility.Configuration
         }
       }
       if (nodesToRemove != null && nodesToRemove.Count<HtmlNode>() > 0)
-        HtmlAgilitySanitationProvider.RemoveNodes(documentNode, (ISet<HtmlNode>) nodesToRemove);
+        HtmlAgilitySanitationProvider.RemoveNodes(documentNode, nodesToRemove);
       return this.StripLineBreaks ? HtmlAgilitySanitationProvider.DoStripLineBreaks(documentNode.InnerHtml) : documentNode.InnerHtml;
     }
 
