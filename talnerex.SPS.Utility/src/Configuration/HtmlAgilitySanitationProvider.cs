@@ -59,20 +59,20 @@ namespace talnerex.SPS.Utility.Configuration
                   switch (style.Splitting)
                   {
                     case HtmlAgilitySanitizerValidStyleConfiguration.SplittingType.Axes:
-                      inlineStyles.Add(string.Format(format, (object) "-x"));
-                      inlineStyles.Add(string.Format(format, (object) "-y"));
+                      inlineStyles.Add(string.Format(format, "-x"));
+                      inlineStyles.Add(string.Format(format, "-y"));
                       continue;
                     case HtmlAgilitySanitizerValidStyleConfiguration.SplittingType.BoxSides:
-                      inlineStyles.Add(string.Format(format, (object) "-top"));
-                      inlineStyles.Add(string.Format(format, (object) "-right"));
-                      inlineStyles.Add(string.Format(format, (object) "-bottom"));
-                      inlineStyles.Add(string.Format(format, (object) "-left"));
+                      inlineStyles.Add(string.Format(format, "-top"));
+                      inlineStyles.Add(string.Format(format, "-right"));
+                      inlineStyles.Add(string.Format(format, "-bottom"));
+                      inlineStyles.Add(string.Format(format, "-left"));
                       continue;
                     case HtmlAgilitySanitizerValidStyleConfiguration.SplittingType.BoxCorners:
-                      inlineStyles.Add(string.Format(format, (object) "-top-left"));
-                      inlineStyles.Add(string.Format(format, (object) "-top-right"));
-                      inlineStyles.Add(string.Format(format, (object) "-bottom-right"));
-                      inlineStyles.Add(string.Format(format, (object) "-bottom-left"));
+                      inlineStyles.Add(string.Format(format, "-top-left"));
+                      inlineStyles.Add(string.Format(format, "-top-right"));
+                      inlineStyles.Add(string.Format(format, "-bottom-right"));
+                      inlineStyles.Add(string.Format(format, "-bottom-left"));
                       continue;
                     default:
                       continue;
