@@ -144,9 +144,9 @@ namespace talnerex.SPS.WebUI.Components.Controls.Toolbars
             if (pressedButton.Key == "ALL")
             {
                 // make ALL button up even if the user ticked it.
-                    ICollection items1 = Items;
+                    ICollection items = Items;
                     //Search all filter buttons inside Filter toolbar.
-                    foreach (TBObject tbObject in items1)
+                    foreach (TBObject tbObject in items)
                     {
                         if (tbObject.GetType() == typeof(TBarButton))
                         {
