@@ -160,7 +160,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Wizards.WizardTemplates
 
             var factory = new WorkflowFactory(workflowName);
 
-            var dependencies = context.Select(context1 => new ObjectReference { ObjectId = context1.ID, TypeId = context1.CI, Type = ObjectReference.ReferenceType.Reference }).ToArray();
+            var dependencies = context.Select(contextItem => new ObjectReference { ObjectId = contextItem.ID, TypeId = contextItem.CI, Type = ObjectReference.ReferenceType.Reference }).ToArray();
             if (IsWorkflowBusinessContext)
             {
                 using (new SpsBizLogicSecurityContext())
