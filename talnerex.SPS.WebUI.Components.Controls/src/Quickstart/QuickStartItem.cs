@@ -1,122 +1,168 @@
-#region Using Directives
 using System;
-using System.Web;
-using talnerex.SPS.WebUI.Components.ReportingService2008;
-using talnerex.SPS.BizLayer.Common;
-using Valnonex.ReportingServices.Services.MappingSchema;
-using talnerex.SPS.WebUI.Components.Controls.Reports;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.ComponentModel;
+using System.Security.Permissions;
 using talnerex.SPS.BizLayer.Common.Tabulators;
-using talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters;
+using talnerex.SPS.WebUI.Components.Logic;
+using talnerex.SPS.BizLayer.Client.Tabulators;
+using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
-#endregion
+using talnerex.SPS.BizLayer.Client;
 
 namespace talnerex.SPS.WebUI.Components.Controls.Quickstart
 {
     /// <summary>
-    /// Объект для среды управления контента
+    /// A clickable tile laid out as a table. The icon cell spans all three rows, so the title and
+    /// description cells of rows two and three sit beside it.
     /// </summary>
-    public class ReportContentItem : ContentItem
+    [DefaultProperty("Text"),
+    ToolboxData("<{0}:QuickStartItem runat=server></{0}:InfoTable>")]
+    public class QuickStartItem : Table
     {
-        /// <summary>
-        /// Builds a quick start tile from a report server catalog item: folders become containers,
-        /// everything else a report.
-        /// </summary>
-        public ReportContentItem(CatalogItem item, Guid parentId)
+        private readonly Guid _tabulatorId;
+        private string _title;
+        private string _description;
+        private string _iconUrl;
+        private string _onClick;
+        private string _shortDescription;
+
+      
+
+
+        protected override void CreateChildControls()
         {
-           var tabulatorInfo = new TabulatorInfo(parentId, Guid.Empty, Guid.Empty);
+            base.CreateChildControls();
 
-           if (item.Type == ItemTypeEnum.Folder)
-           {               
-               tabulatorInfo.ItemType = QuickStartItemType.Container;  // Folder
-               tabulatorInfo.Icon = "icons/48x48/folders.png";
-               tabulatorInfo.Title = item.Name;
-               tabulatorInfo.Name = item.Name;
-               tabulatorInfo.Description = item.Description; 
-               tabulatorInfo.Url = string.Format("/SPS/Forms/QuickStart.aspx?parent={0}", parentId);
-               // The filter is the folder path relative to the report root, so the path must begin
-               // with the root folder.
-               tabulatorInfo.UrlParameter = string.Format("reportContainer=true&reportFilter={0}", item.Path.Substring(ReportHelper.RootFolder.Length));
-               tabulatorInfo.ShowInContainer = false;
-           }
-           else
-           {
-               // Cuts off the root folder plus its trailing slash and then the final "/Name",
-               // leaving the subfolder path with backslashes for the mapping lookup.
-               var path = item.Path.Substring(item.Path.IndexOf(ReportHelper.RootFolder) + ReportHelper.RootFolder.Length + 1);
-               path = path.Substring(0, Math.Max(0, path.Length - (item.Name.Length + 1)));
-               path = path.Replace('/', '\\');
+            CellPadding = 0;
+            CellSpacing = 0;
+            CssClass = "QuickStartItemContainer";
+            // onclick always calls QuickStartItemMouseClick with the element. The caller's script
+            // is stored separately in the _onclick attribute, and the tab id in _tabulatorId.
+            Attributes.Add("onclick", "QuickStartItemMouseClick(this);");
+            Attributes.Add("_onclick", OnClick);
+            Attributes.Add("onmouseover", "QuickStartItemMouseOver(this);");
+            Attributes.Add("onmouseout", "QuickStartItemMouseOut(this);");
+            Attributes.Add("_tabulatorId", TabulatorId.ToString());
+ 
 
-               var report = ReportHelper.GetReportsMapping().FindByAssembly(path, item.Name);
-               // Reports without a mapping entry fall back to catalog name, description and a
-               // generic chart icon.
-               if (report == null)
-               {
-                   tabulatorInfo.Title = item.Name;
-                   tabulatorInfo.Name = item.Name;
-                   tabulatorInfo.Description = item.Description;
-                   tabulatorInfo.Icon = "icons/48x48/chart_line.png";
-               }
-               else
-               {
-                   tabulatorInfo.Name = report.Name;
-                   tabulatorInfo.Title = report.Name;
-                   tabulatorInfo.ShortDescription = report.ShortDescription;
-                   tabulatorInfo.Description = report.Description;
-                   tabulatorInfo.Icon = report.Icon;
-               }
-               tabulatorInfo.ItemType = QuickStartItemType.Report;  // Report
-               tabulatorInfo.Url = item.Path;
-               tabulatorInfo.ShowInContainer = true;
-           }
+            TableRow row = new TableRow();
+            TableCell cell = new TableCell();
+            cell.Controls.Add(GetImage(cell));
+            row.Cells.Add(cell);
+            Rows.Add(row);
 
-           tabulatorInfo.ParentID = parentId;
-           Fill(tabulatorInfo);
-       }
-   }
-}
+            // The full Description becomes the tooltip of both text cells, so the shortened text
+            // below can still be read on hover.
+            string tooltip = Description;
 
+            row = new TableRow();
+            cell = new TableCell();
+            cell.Controls.Add(GetTitle(cell,tooltip));
+            row.Cells.Add(cell);
+            Rows.Add(row);
 
-namespace talnerex.SPS.WebUI.Components.Controls.Quickstart.UrlFormatters
-{
-    /// <summary>
-    /// Builds the report viewer url around the report's full server path.
-    /// </summary>
-    public class ReportFormatter : UrlFormatter
-    {
-        public ReportFormatter(ContentItem tabulator)
-            : base(tabulator)
+            row = new TableRow();
+            cell = new TableCell();           
+            cell.Controls.Add(GetDescription(cell, tooltip));
+            row.Cells.Add(cell);
+            Rows.Add(row);
+        }
+
+        private Control GetDescription(TableCell cell, string toolTip)
+        {         
+            cell.VerticalAlign = VerticalAlign.Top;
+            cell.CssClass = "QuickStartItemDescriptionContainer";
+            cell.ToolTip = toolTip;
+
+            HtmlGenericControl describtionLabel = new HtmlGenericControl("label");
+            // The text is encoded before the ellipsis is added, because InnerHtml would otherwise
+            // render markup contained in the description.
+            describtionLabel.InnerHtml = StringFormatter.AddEllipsisCharecter(HtmlEncoder.HtmlEncode(Description));
+            return describtionLabel;
+        }
+
+        private Control GetTitle(TableCell cell, string toolTip)
+        {     
+            cell.CssClass = "QuickStartItemTitleContainer";
+            cell.ToolTip = toolTip;
+
+            HtmlAnchor anchor = new HtmlAnchor();
+            // InnerText makes HtmlAnchor encode the title itself.
+            anchor.InnerText = Title;
+            return anchor;
+        }
+
+        private Control GetImage(TableCell cell)
         {
+             cell.RowSpan = 3;
+             cell.HorizontalAlign = HorizontalAlign.Center;
+             cell.VerticalAlign = VerticalAlign.Middle;
+             cell.CssClass = "QuickStartItemImageContainer";
 
+            System.Web.UI.WebControls.Image image = new System.Web.UI.WebControls.Image();
+            image.ImageUrl = IconUrl;
+            // Only the width is fixed at 48 pixels, so the height follows the image's proportions.
+            image.Width = Unit.Pixel(48);
+            image.CssClass = "QuickStartItemImage";
+            return image;
         }
 
         /// <summary>
-        /// Checks tabulator url and shows appropriate form to display content.
+        /// item.Tabulator must be set. An item created without a tab record throws here.
         /// </summary>
-        /// <returns></returns>
-        protected override string TakeUrl()
+        public QuickStartItem(ContentItem item, string onClick)
         {
-            // Reports always open inside the container, whatever the item said.
-            Tabulator.Tabulator.ShowInContainer = true;
-            var url = Tabulator.Tabulator.Url;
-            if (!url.StartsWith(talnerex.SPS.WebUI.Components.Controls.Reports.ReportHelper.RootFolder, StringComparison.CurrentCultureIgnoreCase))
-            {
-                // Paths not already under the root folder are placed under it, with leading
-                // slashes removed so no double slash appears.
-                url = talnerex.SPS.WebUI.Components.Controls.Reports.ReportHelper.RootFolder + url.TrimStart(new [] {'/'});
-            }
-            return String.Format("/SPS/Reports/SSRS/ReportContainer.aspx?Name={0}&Path={1}&HideHeader=true&Parent={2}", Fix(Tabulator.Title), Fix(url), Tabulator.ParentObjectId);
+            _tabulatorId = item.Tabulator.TabulatorID;
+            Title = item.Title;
+            Description = item.Description;
+            ShortDescription = item.ShortDescription;
+            IconUrl = item.ImgPath;
+            OnClick = onClick;
         }
 
-        /// <summary>
-        /// Replace ' => %27
-        /// </summary>
-        private static string Fix(string value)
+        public string Title
         {
-            // Quotes are also escaped because the url ends up inside a single-quoted window.open
-            // script.
-            return value == null
-                ? string.Empty
-                : HtmlEncoder.UrlEncode(value).Replace("'", "%27");
+            get { return _title; }
+            set { _title = value; }
+        }
+
+        public string Description
+        {
+            get { return _description; }
+            set { _description = value; }
+        }
+
+        public string IconUrl
+        {
+            get { return _iconUrl; }
+            set { _iconUrl = value; }
+        }
+
+        public string OnClick
+        {
+            get { return _onClick; }
+            set { _onClick = value; }
+        }
+
+        public string ShortDescription
+        {
+            get { return _shortDescription; }
+            set { _shortDescription = value; }
+        }
+
+        public Guid TabulatorId
+        {
+            get { return _tabulatorId; }
+        }
+
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            // Registers the script file that the mouse-event attributes above call into.
+            ScriptHelper.RegisterScriptFile("/SPS/Controls/Quickstart/QuickStartItem.js");
+            base.OnPreRender(e);
         }
     }
 }
