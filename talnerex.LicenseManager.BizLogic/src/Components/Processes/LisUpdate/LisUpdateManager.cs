@@ -41,7 +41,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
     /// The order is the execution order, and stored resume points are matched by step resource ID,
     /// so reordering or renaming steps changes where a resumed run continues.
     /// </summary>
-    private static readonly List<ILisPriteViacessStep> ProcessStepList = new List<ILisPriteViacessStep>()
+    private static readonly List<ILisProcessStep> ProcessStepList = new List<ILisProcessStep>()
     {
       new ProcessDeletedLicenseModelsStep(),
       new PrepareSoftwareProductsStep(),
@@ -171,12 +171,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
       _isRecovery = isRecovery;
     }
 
-    private Collection<ILisPriteViacessStep> _list;
-    public Collection<ILisPriteViacessStep> Items
+    private Collection<ILisProcessStep> _list;
+    public Collection<ILisProcessStep> Items
     {
       get
       {
-        return _list ?? ( _list = new Collection<ILisPriteViacessStep>() );
+        return _list ?? ( _list = new Collection<ILisProcessStep>() );
       }
     }
 
