@@ -217,7 +217,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
         scopedProgress.State = ProcessStepState.Running;
         progress.Steps.Add( scopedProgress );
         // Reports the step number before it runs: step 3 of 9 gives 33 percent.
-        LisPriteViagressChanged(LisPriteViagressState.Running, i, stepCount, step.StepProgressInfo.ToString());
+        LisProgressChanged(LisPriteViagressState.Running, i, stepCount, step.StepProgressInfo.ToString());
 
         try
         {
@@ -234,14 +234,14 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
           scopedProgress.State = ProcessStepState.Failed;
           scopedProgress.Error = new MultilingualProcessError( e );
           // The stored step is left in place on failure so recovery can resume at this step.
-          LisPriteViagressChanged( LisPriteViagressState.ErrorOccured, 0, "" );
+          LisProgressChanged( LisPriteViagressState.ErrorOccured, 0, "" );
           throw;
         }
 
         i++;
       } // end foreach
      
-      LisPriteViagressChanged(LisPriteViagressState.Completed, 1, 1, string.Empty); // complete
+      LisProgressChanged(LisPriteViagressState.Completed, 1, 1, string.Empty); // complete
 
       // Removing the key marks the update finished, so a later recovery run does nothing.
       StorageHelper.DeleteInfo( StepStorageInfo.StorageKey );
@@ -263,7 +263,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
       return storedStep;
     }
 
-    private void LisPriteViagressChanged(LisPriteViagressState state, int currentindex, int total, string details)
+    private void LisProgressChanged(LisPriteViagressState state, int currentindex, int total, string details)
     {
       // keep 100 for completed state in any situation
       int percent = state == LisPriteViagressState.Completed ? 100 : (int)((decimal)currentindex / total * 100);
@@ -272,10 +272,10 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
       details = state == LisPriteViagressState.Completed ? details : $"{currentindex}/{total}: {details}";
 
       // call other method
-      LisPriteViagressChanged(state, percent, details);
+      LisProgressChanged(state, percent, details);
     }
 
-    private void LisPriteViagressChanged(
+    private void LisProgressChanged(
       Valnonex.DataProcessing.Contracts.LisPriteViagressState state, int percent = 0, string details = "")
     {
       // Notification failures are only logged so they never abort the update.
