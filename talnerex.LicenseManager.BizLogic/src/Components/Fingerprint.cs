@@ -282,7 +282,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 			{
 				var fingerprints = reportAs[softwareObjId];
 
-				//PBI181625 - Raising an unassign journal entry only if the fingerprint was assigned
+				//Raising an unassign journal entry only if the fingerprint was assigned
 				JournalEntryParameterCollection journalParameters = new JournalEntryParameterCollection
 				{
 					new JournalEntryResourceStringParameter("linkState", "Unlinked", typeof(Software)),
@@ -332,7 +332,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 			{
 				var fingerprints = reportAs[softwareObjId];
 
-				//PBI181625 - Raising an unassign journal entry only if the fingerprint was assigned
+				//Raising an unassign journal entry only if the fingerprint was assigned
 				JournalEntryParameterCollection journalParameters = new JournalEntryParameterCollection
 				{
 					new JournalEntryResourceStringParameter("linkState", "Unlinked", typeof(Software)),

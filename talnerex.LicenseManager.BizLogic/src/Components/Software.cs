@@ -712,7 +712,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 
 			if (MultiTenancy.MultiTenancyManager.Instance.IsCompanyCodeUsed)
 			{
-				//DCM-11878 default values need for custom software product
+				//default values need for custom software product
 				MultiTenancy.MultiTenancyRecoveryManager.Instance.NormalizationCustomSoftwareProduct(changes.ObjectID);
 			}
 		}
@@ -735,7 +735,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 		{
 			if (MultiTenancy.MultiTenancyManager.Instance.IsCompanyCodeUsed)
 			{
-				//DCM-11878 default values need for custom software product
+				//default values need for custom software product
 				MultiTenancy.MultiTenancyRecoveryManager.Instance.NormalizationCustomSoftwareProduct(softwareObjId);
 			}
 		}

@@ -92,7 +92,6 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.Assignment
 
             DataLayerHelper.AppendCommand(cmd, deleteCmd);
 
-            // log stack trace because of Axon.ID.30081
             LogHelper.WriteStackTrace2Log(processId, false);
 
             // License statistics are recalculated after the delete so that they count the

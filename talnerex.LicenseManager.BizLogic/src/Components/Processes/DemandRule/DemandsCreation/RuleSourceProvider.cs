@@ -55,7 +55,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
             // EffectiveStatuses is pasted into the IN list as text, so it must already be a valid
             // comma-separated ASQL list; an empty value makes the clause invalid.
             var whereWhereClause = $"( {filter} ) AND T(LCMLicenseDemandClassState).State IN ({ruleSettings.EffectiveStatuses})";
-            // BUG-9034: for LRQ the source demand maybe the target demand of another rule
+            // for LRQ the source demand maybe the target demand of another rule
             //     now avoid this situation in the query
             whereWhereClause += @" AND NOT EXISTS(Subquery(LCMLicenseDemandClassBase as d, d.id,
 						  d.Software = @targetSoftware AND (d.Target = base.Target OR (d.[Anonymous] = 1 AND base.[Anonymous] = 1) )
@@ -150,7 +150,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
         {
             // Matches on [Expression-ObjectID] and returns internal IDs, turning object IDs into
             // entity IDs.
-            var request = new FragmentRequestBase("LCMDemandEntityClassBase", ColumnSelectOption.InternalID, "ID"); // NMM-9004: Avoid using @typename
+            var request = new FragmentRequestBase("LCMDemandEntityClassBase", ColumnSelectOption.InternalID, "ID"); // Avoid using @typename
 
             request.Where = DataLayerHelper.BuildInCondition("[Expression-ObjectID]", objIdList);
             request.SuppressSecurityColumns = true;
@@ -339,7 +339,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
             // one from this rule.
             targets = this.FilterDimensionSourceDemands(ruleSettings, targets);
 
-            // BUG-11662: For OrgUnit-, CostCenter- and Location- demand query types, condition on ID/[Expression-ObjectID] does not work
+            // For OrgUnit-, CostCenter- and Location- demand query types, condition on ID/[Expression-ObjectID] does not work
             //            because RLM demand entity is base (SPSCommonClassBase).
             var where = DataLayerHelper.BuildInCondition("[Expression-ObjectID]", targets) ?? "";
 
