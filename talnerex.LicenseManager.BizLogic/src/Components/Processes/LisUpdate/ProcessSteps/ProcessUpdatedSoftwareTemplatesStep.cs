@@ -158,8 +158,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
             var updateSoftwareVersionCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.UpdateSoftwareVersion);
             DataLayerHelper.ExecuteCommand(updateSoftwareVersionCommand);
 
-            var priteViaductFamilyCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.UpdateSoftwareProductFamily);
-            DataLayerHelper.ExecuteCommand(priteViaductFamilyCommand);
+            var updateProductFamilyCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.UpdateSoftwareProductFamily);
+            DataLayerHelper.ExecuteCommand(updateProductFamilyCommand);
 
             var createLicenseModelChangedTableCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.CreateLicenseModelChangedTable);
             // The license-model change table must exist before UpdateSoftwareLicenseModel runs, so
@@ -177,8 +177,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
             // manufacturer is still unset after the regular update.
             DataLayerHelper.ExecuteCommand(updateMissingManufacturerCommand);
 
-            var priteViaductGroupCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.UpdateSoftwareProductGroup);
-            DataLayerHelper.ExecuteCommand(priteViaductGroupCommand);
+            var updateProductGroupCommand = new DirectDbCommand(UpdateSoftwareFromTemplateQueries.UpdateSoftwareProductGroup);
+            DataLayerHelper.ExecuteCommand(updateProductGroupCommand);
 
             // Reads the license-model change table, so it has to run after every attribute update
             // has finished.
