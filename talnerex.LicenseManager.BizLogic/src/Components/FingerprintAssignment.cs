@@ -212,10 +212,10 @@ namespace talnerex.LicenseManager.BizLogic.Components
                     LogHelper.LogDebug(String.Format("Fingerprint Assignment: Actual match entry was found (id = '{0}')", matchId));
 
                     // A missing IgnoreReason parses as 0, which is taken as None.
-                    FingerprintStateReason i_reason = (FingerprintStateReason)ConvertHelper.ParseInt(match["IgnoreReason"], 0);
-                    if (i_reason != FingerprintStateReason.None)
+                    FingerprintStateReason ignoreReason = (FingerprintStateReason)ConvertHelper.ParseInt(match["IgnoreReason"], 0);
+                    if (ignoreReason != FingerprintStateReason.None)
                     {
-                        switch (i_reason)
+                        switch (ignoreReason)
                         {
                             case FingerprintStateReason.IgnoredManually:
                                 result = FingerprintClassificationResult.IgnoredManually;
@@ -229,7 +229,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
                             // An unknown reason leaves result at NoMatch, so the check below skips
                             // the ClassifiedUsing update.
                             default:
-                                LogHelper.Log.Warning("Fingerprint Assignment: Unknown ignore reason '{0}'", i_reason);
+                                LogHelper.Log.Warning("Fingerprint Assignment: Unknown ignore reason '{0}'", ignoreReason);
                                 break;
                         }
 
