@@ -287,13 +287,13 @@ namespace talnerex.LicenseManager.BizLogic.Components
                             // The journal entry targets the software object id, so it is looked up
                             // from the software id.
                             Guid objId = ConvertHelper.ParseGuid (ClassReader.GetValue("SPSSoftwareClassBase", softwareId, "[Expression-ObjectID]"));
-                            JournalEntryParameterCollection journalParam2 = new JournalEntryParameterCollection();
-                            journalParam2.Add(new JournalEntryResourceStringParameter("linkState", "Linked",
+                            JournalEntryParameterCollection linkedJournalParam = new JournalEntryParameterCollection();
+                            linkedJournalParam.Add(new JournalEntryResourceStringParameter("linkState", "Linked",
                                                                                             typeof(Software)));
-                            journalParam2.Add(new JournalEntryDataObjectParameter("assignedFingerprint", DataSchemaHelper.SPSApplicationClassBaseId, appId));
+                            linkedJournalParam.Add(new JournalEntryDataObjectParameter("assignedFingerprint", DataSchemaHelper.SPSApplicationClassBaseId, appId));
 
                             DataLayerHelper.AddEntryToJournal(DataSchemaHelper.SPSSoftwareTypeId, objId, ActivityAction.FingerprintLinkedToSoftware,
-                                                     SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID, journalParam2);
+                                                     SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID, linkedJournalParam);
 
                             LogHelper.WriteLog("Fingerprint Assignment: Application is successfully associated with Software", LogType.DEBUG);
                             result = FingerprintClassificationResult.Success;
