@@ -2053,14 +2053,14 @@ namespace talnerex.LicenseManager.BizLogic.Components
 			loader.Load();
 			DataTable table = loader.DataSet.Tables[loader.SelectTableName];
 
-			Dictionary<Guid, bool> old_valus = new Dictionary<Guid, bool>();
+			Dictionary<Guid, bool> oldAutoSyncValues = new Dictionary<Guid, bool>();
 
 			if (table.Rows.Count > 0)
 			{
 				//store old values
 				foreach (DataRow row in table.Rows)
 				{
-					old_valus.Add(ConvertHelper.ParseGuid(row["SoftwareObjID"]), ConvertHelper.ParseBool(row["LISAutoSync"]));
+					oldAutoSyncValues.Add(ConvertHelper.ParseGuid(row["SoftwareObjID"]), ConvertHelper.ParseBool(row["LISAutoSync"]));
 				}
 			}
 			// write the new value for LIS auto sync
@@ -2078,7 +2078,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 			foreach (Guid key in softwareObjIds)
 			{
 				// Ids without a loaded row and unchanged values write no journal entry.
-				if ((old_valus.Keys.Contains(key)) && old_valus[key] != lisAutoSync)
+				if ((oldAutoSyncValues.Keys.Contains(key)) && oldAutoSyncValues[key] != lisAutoSync)
 				{
 					var jEntryParameters = new JournalEntryParameterCollection();
 					jEntryParameters.Add(new JournalEntryResourceStringParameter("optionState", lisAutoSync ? "SwitchOn" : "SwitchOff", typeof(Software)));
