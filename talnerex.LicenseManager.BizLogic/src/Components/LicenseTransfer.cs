@@ -495,7 +495,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 						{
 							if (id != updateLicense.Id)
 							{
-								ReAssignBaseLicenseToUpdate((DataRow)baseLicense.FragmentTable.Rows[0], licenseObjectId, updateLicense.Id, baseCount, factor);
+								ReAssignBaseLicenseToUpdate(baseLicense.FragmentTable.Rows[0], licenseObjectId, updateLicense.Id, baseCount, factor);
 							}
 							else
 							{
@@ -835,12 +835,12 @@ namespace talnerex.LicenseManager.BizLogic.Components
 						if (purchasedCountIsEqual)
 						{
 							TransferLicenseComplete(processContext, processId, baseLicObjectId, transferLicense);
-							ReAssignBaseLicenseToUpdate((DataRow)baseLicense.FragmentTable.Rows[0], updateLicense.Info.ObjectId);
+							ReAssignBaseLicenseToUpdate(baseLicense.FragmentTable.Rows[0], updateLicense.Info.ObjectId);
 						}
 						else
 						{
 							var transferredLicenses = TransferLicensePartly(processContext, processId, baseLicObjectId, transferLicense);
-							ReAssignBaseLicenseToUpdate((DataRow)baseLicense.FragmentTable.Rows[0], updateLicense.Info.ObjectId, transferredLicenses[0].Id, count, factor);
+							ReAssignBaseLicenseToUpdate(baseLicense.FragmentTable.Rows[0], updateLicense.Info.ObjectId, transferredLicenses[0].Id, count, factor);
 						}
 
 						updateLicense.Quantity -= licenseCount;
