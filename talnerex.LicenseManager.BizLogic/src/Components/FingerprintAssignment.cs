@@ -668,9 +668,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
                 // An empty entry column gives "^$", so an entry without a version or publisher
                 // never matches an application that has one.
                 string regexPattern = ConvertLikeToRegex(nullOrPattern);
-                var result = Regex.Match(value.Trim(), regexPattern, RegexOptions.IgnoreCase).Success;
-
-                return result;
+                return Regex.Match(value.Trim(), regexPattern, RegexOptions.IgnoreCase).Success;
             }
                 
             

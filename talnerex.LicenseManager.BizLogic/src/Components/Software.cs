@@ -2602,9 +2602,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 		/// <returns></returns>
 		internal Guid GetSoftwareFragmentID(Guid softwareObjId)
 		{
-			var ret = (Guid)ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.ID");
-
-			return ret;
+			return (Guid)ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.ID");
 		}
 
 		#endregion Denormalization

@@ -132,8 +132,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
                         .First();
                 }
             }
-            var result = GetLicenseAssignmentInfo(row);
-            return result;
+            return GetLicenseAssignmentInfo(row);
         }
         #endregion
         #region Non-Public methods (including private/guard methods).

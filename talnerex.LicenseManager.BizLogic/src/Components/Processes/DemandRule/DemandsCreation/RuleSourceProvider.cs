@@ -328,9 +328,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.DemandRule.Deman
 
             // existedDemands is a List, so each Contains call scans it; cost grows with targets
             // times existing demands.
-            var result = targets.Where(x => !existedDemands.Contains(x)).ToList();
-
-            return result;
+            return targets.Where(x => !existedDemands.Contains(x)).ToList();
         }
 
         private List<SourceDemandInfo> GetDimensionSourceDemands(DemandRuleSettings ruleSettings, List<Guid> targets)
