@@ -64,9 +64,9 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 			// empty array.
 			if (companyCodes != null)
 			{
-				foreach (DataRow ustanovaRow in companyCodes.Rows)
+				foreach (DataRow companyCodeRow in companyCodes.Rows)
 				{
-					companyCodeIds.Add((Guid)ustanovaRow["Expression-ObjectId"]);
+					companyCodeIds.Add((Guid)companyCodeRow["Expression-ObjectId"]);
 				}
 
 				MultiTenancyManager.Instance.EnableTenants(new MultiTenancyInfo(companyCodeIds.ToArray()));
