@@ -130,7 +130,7 @@ And Exists(Subquery(SpsCommonClassBase as b,b.Id, b.TypeId = '{DataSchemaHelper.
 		{
 			// First pass tags demands under a moved branch with processId0, skipping demands whose
 			// target inventory was already handled under the reset process.
-			var setI = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
+			var tagMovedDemandsCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 				"SourceProcess",
 				$"'{processId0}' AS SourceProcess",
 				$@"T(LCMLicenseDemandClassBase).Target.T(SpsCommonClassBase)[SourceProcess is null OR SourceProcess <> '{resetInventoryprocessProcessId}']
@@ -139,15 +139,15 @@ And Exists(Subquery(SpsCommonClassBase as b,b.Id, b.TypeId = '{DataSchemaHelper.
 				);
 			// Second pass narrows the tagged set to changed or selected incomplete demands, resets
 			// them to incomplete with all licenses missing and moves them to processId1.
-			var setIII = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
+			var resetTaggedDemandsCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 				"State, Reason, SourceProcess, MissingLicensesCount, AssignedLicensesCount",
 				$@"{(Int32)DemandState.IncompleteCalculated} AS State, {(Int32) DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount", 
 				$@"SourceProcess = '{processId0}' AND ( (State = {(Int32)DemandState.IncompleteCalculated} AND Reason IN ({(Int32)DemandReason.NOInClassificationForCancel}, {(Int32)DemandReason.IncompleteByLicenseCalculated}) ) OR State = {(Int32)DemandState.Changed} )");
-			setI.Add(setIII);
+			tagMovedDemandsCommand.Add(resetTaggedDemandsCommand);
 			// Assignments for processId1 demands are removed in the same command so counts and
 			// assignments stay consistent.
-			setI.Add(UnAssignmentLicenseDemandManager.Instance.GetRemoveAllAssignmentsQuery(processId1));
-			DataLayerHelper.ExecuteCommand(setI);
+			tagMovedDemandsCommand.Add(UnAssignmentLicenseDemandManager.Instance.GetRemoveAllAssignmentsQuery(processId1));
+			DataLayerHelper.ExecuteCommand(tagMovedDemandsCommand);
 		}
 
 		private static void RemoveDemandsForInventory(Guid resetInventoryprocessProcessId)
@@ -215,11 +215,11 @@ And Exists(Subquery(LcmLicenseDemandClassBase as d, d.id, d.Target.=ID = base.T(
 						"\t\t\t\t\t\t\t\t\tAnd  l.=Recursive(LocationFor).T(SpsLocationClassBase).ID = base.T(SPSCommonClassBase).Location))"
 						);
 
-				var setIII = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
+				var resetTaggedDemandsCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 									"State, Reason, SourceProcess, MissingLicensesCount, AssignedLicensesCount",
 									$@"{(Int32)DemandState.IncompleteCalculated} AS State, {(Int32) DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount",
 									$@"SourceProcess = '{processId}' AND ( (State = {(Int32)DemandState.IncompleteCalculated} AND Reason IN ({(Int32)DemandReason.NOInClassificationForCancel}, {(Int32)DemandReason.IncompleteByLicenseCalculated}) ) OR State = {(Int32)DemandState.Changed} )");
-				resetDemands.Add(setIII);
+				resetDemands.Add(resetTaggedDemandsCommand);
 				resetDemands.Add(UnAssignmentLicenseDemandManager.Instance.GetRemoveAllAssignmentsQuery(processId1));
 				DataLayerHelper.ExecuteCommand(resetDemands);
 			}
