@@ -1114,9 +1114,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 		/// <returns></returns>
 		public Guid GetLicenseModel(Guid softwareObjId)
 		{
-			Guid objId = ConvertHelper.ParseGuid(ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.LicenseModel"), Guid.Empty);
-
-			return objId;
+			return ConvertHelper.ParseGuid(ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.LicenseModel"), Guid.Empty);
 		}
 
 		/// <summary>
@@ -1192,9 +1190,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 		/// <returns></returns>
 		public bool GetReportingMode(Guid softwareObjId)
 		{
-			bool mode = ConvertHelper.ParseBool(ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.ToLicense"), false);
-
-			return mode;
+			return ConvertHelper.ParseBool(ObjectReader.GetValue(DataSchemaHelper.SPSSoftwareTypeId, softwareObjId, "RelatedSPSSoftwareClassBase.ToLicense"), false);
 		}
 
 		/// <summary>

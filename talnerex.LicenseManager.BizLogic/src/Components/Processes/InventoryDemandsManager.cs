@@ -278,8 +278,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
                 Where = GetComputerInventoryDemandSourcesWhereExpression(filterType, sourceIds)
             };
             request.Load();
-            DataTable cloneTable = request.DataSet.Tables[request.SelectTableName];
-            return cloneTable;
+            return request.DataSet.Tables[request.SelectTableName];
         }
 
         private void AppendIdsFilter(StringBuilder whereExpression, InventoryFilterType filterType, ICollection<Guid> ids)
