@@ -575,13 +575,13 @@ namespace talnerex.LicenseManager.BizLogic.Components
             foreach (var row in matchRows)
             {
                 var swTemp = ConvertHelper.ParseGuid(row["SoftwareTemplateID"]);
-                var ignoreReason = ConvertHelper.ParseInt(row["IgnoreReason"], 0) > 0;
+                var hasIgnoreReason = ConvertHelper.ParseInt(row["IgnoreReason"], 0) > 0;
 
                 if (!productMap.Contains(swTemp))
                 {
                     productMap.Add(row);
                 }
-                else if (ignoreReason)
+                else if (hasIgnoreReason)
                 {
                     var index = productMap.IndexOf(swTemp);
                     productMap[index] = row;
@@ -592,8 +592,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 
             foreach (var row in productMap)
             {
-                var ignoreReason = ConvertHelper.ParseInt(row["IgnoreReason"], 0) > 0;
-                if (ignoreReason)
+                var hasIgnoreReason = ConvertHelper.ParseInt(row["IgnoreReason"], 0) > 0;
+                if (hasIgnoreReason)
                 {
                     return row;
                 }
