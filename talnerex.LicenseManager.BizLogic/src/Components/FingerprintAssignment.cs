@@ -574,16 +574,16 @@ namespace talnerex.LicenseManager.BizLogic.Components
 
             foreach (var row in matchRows)
             {
-                var swTemp = ConvertHelper.ParseGuid(row["SoftwareTemplateID"]);
+                var softwareTemplateId = ConvertHelper.ParseGuid(row["SoftwareTemplateID"]);
                 var hasIgnoreReason = ConvertHelper.ParseInt(row["IgnoreReason"], 0) > 0;
 
-                if (!productMap.Contains(swTemp))
+                if (!productMap.Contains(softwareTemplateId))
                 {
                     productMap.Add(row);
                 }
                 else if (hasIgnoreReason)
                 {
-                    var index = productMap.IndexOf(swTemp);
+                    var index = productMap.IndexOf(softwareTemplateId);
                     productMap[index] = row;
                 }
             }
