@@ -15,13 +15,13 @@ namespace talnerex.LicenseManager.BizLogic.Components.Utility.EntityRowParser
         internal static Dictionary<string, PropertyInfo> GetTypeProperties<T>()
         {
             var key = typeof(T).FullName;
-            Dictionary<string, PropertyInfo> dictionary;
+            Dictionary<string, PropertyInfo> cachedProperties;
 
             lock (TypeProperties)
             {
-                if (TypeProperties.TryGetValue(key, out dictionary))
+                if (TypeProperties.TryGetValue(key, out cachedProperties))
                 {
-                    return dictionary;
+                    return cachedProperties;
                 }
 
                 var propertyDictionary =
