@@ -375,11 +375,11 @@ namespace talnerex.LicenseManager.BizLogic.Components
 
 			Guid swObjectId = SequentialGuid.NewSqlGuid();
 
-			SPSObject obj = ObjectRequest.CreateObject(SPSDataEngineSchemaReader.TypeGetIDFromName("SPSSoftwareType"), swObjectId);
+			SPSObject softwareObj = ObjectRequest.CreateObject(SPSDataEngineSchemaReader.TypeGetIDFromName("SPSSoftwareType"), swObjectId);
 
-			obj["SPSSoftwareClassBase"]["Template"] = ConvertHelper.ParseGuid(templateRow["ID"]);
-			obj["SPSSoftwareClassBase"]["ToLicense"] = false;
-			obj["SPSSoftwareClassBase"]["AutomaticApproval"] = false;
+			softwareObj["SPSSoftwareClassBase"]["Template"] = ConvertHelper.ParseGuid(templateRow["ID"]);
+			softwareObj["SPSSoftwareClassBase"]["ToLicense"] = false;
+			softwareObj["SPSSoftwareClassBase"]["AutomaticApproval"] = false;
 
 			NameValueCollection values = new NameValueCollection();
 			values.Add("Name", templateRow["Name"]);
@@ -400,8 +400,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				// When several global rows match, the first row returned is used.
 				if (globalSoftwareDataAdapter.DataSet.Tables[0].Rows.Count > 0)
 				{
-					obj["SPSSoftwareClassBase"]["GlobalSoftware"] = globalSoftwareDataAdapter.DataSet.Tables[0].Rows[0]["ID"];
-					obj["SpsCommonClassBase"]["OU"] = ownership;
+					softwareObj["SPSSoftwareClassBase"]["GlobalSoftware"] = globalSoftwareDataAdapter.DataSet.Tables[0].Rows[0]["ID"];
+					softwareObj["SpsCommonClassBase"]["OU"] = ownership;
 				}
 				else
 				{
@@ -409,15 +409,15 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				}
 			}
 
-			SoftwareClassBaseHelper.Instance.Attributes.UpdateAttributes(obj, values);
+			SoftwareClassBaseHelper.Instance.Attributes.UpdateAttributes(softwareObj, values);
 			// Freshly created software starts as UpToDate, while a merge sets Merged.
-			obj["SPSSoftwareClassBase"]["LisState"] = (int)LisState.UpToDate;
+			softwareObj["SPSSoftwareClassBase"]["LisState"] = (int)LisState.UpToDate;
 
-			obj.Update();
+			softwareObj.Update();
 
 			// The name placeholder appears twice in the message, so the name is logged twice.
 			LogHelper.Log.Debug("Software Templates: Software '{0}'  '{0}, ver. {1}' is successfully created", softwareName, swVersion);
-			return (Guid)obj["SPSSoftwareClassBase"]["ID"];
+			return (Guid)softwareObj["SPSSoftwareClassBase"]["ID"];
 		}
 
 		/// <summary>
