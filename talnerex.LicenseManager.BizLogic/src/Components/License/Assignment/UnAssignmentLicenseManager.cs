@@ -51,24 +51,24 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
             command.AsqlParameters.Add("@Process", processId);
             command.AsqlParameters.Add("@IDs", licenseObjIds);
 
-            UpdateQueryCommand command2 = new UpdateQueryCommand(
+            UpdateQueryCommand stampLicensesCommand = new UpdateQueryCommand(
                 SPSDataEngineSchemaReader.ClassGetIDFromName("SPSAssetClassLicenseState"),
                 "SourceProcess",
                 "@Process AS SourceProcess",
                 "[Expression-ObjectID] in (@IDs)"
             );
-            command2.AsqlParameters.Add("@Process", processId);
-            command2.AsqlParameters.Add("@IDs", licenseObjIds);
-            command.Add(command2);
+            stampLicensesCommand.AsqlParameters.Add("@Process", processId);
+            stampLicensesCommand.AsqlParameters.Add("@IDs", licenseObjIds);
+            command.Add(stampLicensesCommand);
 
             // Deletes the assignment rows themselves, after both state updates have used them to
             // find their targets.
-            DeleteQueryCommand command3 = new DeleteQueryCommand(
+            DeleteQueryCommand deleteAssignmentsCommand = new DeleteQueryCommand(
                 SPSDataEngineSchemaReader.ClassGetIDFromName("LCMLicenseDemandClassLicenseAssignment"),
                 "AssignedLicense.[Expression-ObjectID] in (@IDs)"
             );
-            command3.AsqlParameters.Add("@IDs", licenseObjIds);
-            command.Add(command3);
+            deleteAssignmentsCommand.AsqlParameters.Add("@IDs", licenseObjIds);
+            command.Add(deleteAssignmentsCommand);
 
             // Statistics are recalculated last, so they count the assignments as already removed.
             command.Add(LicenseDemandStatistics.GetRecalculateStatisticsQuery(processId));
