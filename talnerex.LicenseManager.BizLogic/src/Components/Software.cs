@@ -1876,12 +1876,12 @@ namespace talnerex.LicenseManager.BizLogic.Components
 					{
 						// The excepted software stays linked to the template, and its LIS state is
 						// reset as well.
-						UpdateQueryCommand command2 = new UpdateQueryCommand(
+						UpdateQueryCommand exceptSoftwareCommand = new UpdateQueryCommand(
 							DataSchemaHelper.SPSSoftwareClassBaseId,
 							"Template, LisState",
 							string.Format("'{0}' as Template, {1} as LisState", templateId, (int)LISState.Undefined),
 							string.Format("[Expression-ObjectID] = '{0}'", exceptSoftwareObjId));
-						command.Add(command2);
+						command.Add(exceptSoftwareCommand);
 
 						//required also to update the missing links. It could be, that for tenant software at first the global software is assigned and later it is moved into its OU.
 						if (tenantOU == LicenseTransfer.GlobalOrgUnitID)
