@@ -636,14 +636,14 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
 
                 resetCommand.Add(demandRelatedResetCommand);
 
-                UpdateQueryCommand resetCommand2 = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId, "State, Reason",
+                UpdateQueryCommand resetStateCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId, "State, Reason",
                     string.Format(@"{0} AS State, {1} AS Reason", (int)LicenseDemandState.Examination,
                                     (int)LicenseDemandStateReason.ResetOfConsolidation),
                     string.Format("SourceProcess = '{0}' AND State > {1} AND State <> {2} AND NOT(State = {3} AND Reason = {4})",
                         processId, (int)LicenseDemandState.Examination, (int)LicenseDemandState.Completed,
                         (int)LicenseDemandState.Unable, (int)LicenseDemandStateReason.ProcessingError));
 
-                resetCommand.Add(resetCommand2);
+                resetCommand.Add(resetStateCommand);
 
                 UpdateQueryCommand demandDetailsCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("LCMLicenseDemandClassBase"),
                     "Ignored, IgnoreReason, BaseDemand",
