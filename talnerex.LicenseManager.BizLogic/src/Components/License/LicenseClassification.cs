@@ -251,8 +251,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.License
                 "T(SPSAssetClassOrder).ManufacturerOrderNumber as OrderNumber";
             FragmentRequestBase fragmentRequest = new FragmentRequestBase(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSAssetClassLicense"), ColumnSelectOption.OnlyOnce | ColumnSelectOption.AddPrimaryKey, aColumnSelect);
             aRequest.FragmentRequestList.Add(fragmentRequest);
-            FragmentRequestBase others2 = new FragmentRequestBase(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSAssetClassBase"), ColumnSelectOption.OnlyOnce | ColumnSelectOption.AddPrimaryKey, "Name");
-            aRequest.FragmentRequestList.Add(others2);
+            FragmentRequestBase assetBaseRequest = new FragmentRequestBase(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSAssetClassBase"), ColumnSelectOption.OnlyOnce | ColumnSelectOption.AddPrimaryKey, "Name");
+            aRequest.FragmentRequestList.Add(assetBaseRequest);
             aRequest.Load();
             if (fragmentRequest.DataSet.Tables[fragmentRequest.ClassName].Rows.Count == 0)
             {
