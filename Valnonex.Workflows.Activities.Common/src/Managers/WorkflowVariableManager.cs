@@ -67,12 +67,12 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         public Guid GetWorkflowComponentId()
         {
             //get all available variables
-            Dictionary<string, ReferenceItem> dictionary = this.GetAllVariables();
+            Dictionary<string, ReferenceItem> variables = this.GetAllVariables();
             Guid retVal = Guid.NewGuid();
             ReferenceItem referenceItem;
             // The variable is looked up by literal name, while creation and error messages use the
             // constant; both must name the same variable.
-            if (dictionary.TryGetValue("_m42WorkflowComponentId", out referenceItem))
+            if (variables.TryGetValue("_m42WorkflowComponentId", out referenceItem))
             {
                 var variable = referenceItem.GetCurrentValue() as Variable<string>;
                 if (variable == null)
@@ -125,7 +125,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         /// </summary>
         public Dictionary<string, ReferenceItem> GetVariables(ArgumentDirection? argumentDirection = null, Type filterValueType = null, bool includeTechnicalVariables = false)
         {
-            Dictionary<string, ReferenceItem> dictionary = new Dictionary<string, ReferenceItem>();
+            Dictionary<string, ReferenceItem> variables = new Dictionary<string, ReferenceItem>();
             for (ModelItem current = ActivityModelItem; current != null; current = current.Parent)
             {
                 ModelProperty property = current.Properties["Variables"];
@@ -137,20 +137,20 @@ namespace Valnonex.Workflows.Activities.Common.Managers
                         if (variable == null) continue;
                         // A null filter type accepts every variable.
                         if (!TypeMatches(filterValueType, variable.Type)) continue;
-                        ModelProperty property2 = modelItem.Properties["Name"];
-                        if ((property2 != null) && (property2.Value != null) && !dictionary.ContainsKey(property2.Value.ToString()))
+                        ModelProperty nameProperty = modelItem.Properties["Name"];
+                        if ((nameProperty != null) && (nameProperty.Value != null) && !variables.ContainsKey(nameProperty.Value.ToString()))
                         {
-                            dictionary.Add(property2.Value.ToString(), new VariableReference(modelItem));
+                            variables.Add(nameProperty.Value.ToString(), new VariableReference(modelItem));
                         }
                     }
                 }
                 if (current.ItemType.IsGenericType && (current.ItemType.GetGenericTypeDefinition() == typeof(ActivityAction<>)))
                 {
-                    foreach (ModelProperty property3 in current.Properties)
+                    foreach (ModelProperty actionProperty in current.Properties)
                     {
-                        if (property3.PropertyType.IsGenericType && (property3.PropertyType.GetGenericTypeDefinition() == typeof(DelegateInArgument<>)))
+                        if (actionProperty.PropertyType.IsGenericType && (actionProperty.PropertyType.GetGenericTypeDefinition() == typeof(DelegateInArgument<>)))
                         {
-                            DelegateArgument delegateArgument = property3.ComputedValue as DelegateArgument;
+                            DelegateArgument delegateArgument = actionProperty.ComputedValue as DelegateArgument;
                             if (delegateArgument != null)
                             {
                                 // Delegate arguments are listed only when a direction is asked
@@ -167,9 +167,9 @@ namespace Valnonex.Workflows.Activities.Common.Managers
                                 {
                                     continue;
                                 }
-                                if (TypeMatches(filterValueType, delegateArgument.Type) && !dictionary.ContainsKey(delegateArgument.Name))
+                                if (TypeMatches(filterValueType, delegateArgument.Type) && !variables.ContainsKey(delegateArgument.Name))
                                 {
-                                    dictionary.Add(delegateArgument.Name, new DelegateArgumentReference(delegateArgument));
+                                    variables.Add(delegateArgument.Name, new DelegateArgumentReference(delegateArgument));
                                 }
                             }
                         }
@@ -178,27 +178,27 @@ namespace Valnonex.Workflows.Activities.Common.Managers
             }
             // Workflow arguments come after all scoped names, so a variable shadows an argument
             // with the same name.
-            this.AddArguments(dictionary, argumentDirection, filterValueType);
+            this.AddArguments(variables, argumentDirection, filterValueType);
             if (!includeTechnicalVariables)
             {
                 foreach (string technicalVariableName in _technicalVariableNames)
                 {
-                    if (dictionary.ContainsKey(technicalVariableName))
+                    if (variables.ContainsKey(technicalVariableName))
                     {
-                        dictionary.Remove(technicalVariableName);
+                        variables.Remove(technicalVariableName);
                     }
                 }
             }
-            return dictionary;
+            return variables;
         }
 
         public Type GetVariableValueType(string variableName)
         {
             // InOut is passed so arguments of every direction are included; technical variables
             // are excluded, so their type is never returned here.
-            Dictionary<string, ReferenceItem> dictionary = this.GetVariables(new ArgumentDirection?(ArgumentDirection.InOut), null, false);
+            Dictionary<string, ReferenceItem> variables = this.GetVariables(new ArgumentDirection?(ArgumentDirection.InOut), null, false);
             ReferenceItem referenceItem;
-            if (dictionary.TryGetValue(variableName, out referenceItem))
+            if (variables.TryGetValue(variableName, out referenceItem))
             {
                 Type variableValueType = referenceItem.GetValueType();
                 return variableValueType;
@@ -211,7 +211,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         /// Reads the arguments declared on the root ActivityBuilder; nothing is added when no
         /// direction is given or the root is not an ActivityBuilder.
         /// </summary>
-        private void AddArguments(IDictionary<string, ReferenceItem> dictionary, ArgumentDirection? argumentDirection, Type filterValueType)
+        private void AddArguments(IDictionary<string, ReferenceItem> variables, ArgumentDirection? argumentDirection, Type filterValueType)
         {
             if (!(ActivityModelItem != null && argumentDirection.HasValue)) return;
 
@@ -223,21 +223,21 @@ namespace Valnonex.Workflows.Activities.Common.Managers
 
             foreach (DynamicActivityProperty dynamicActivityProperty in activityBuilder.Properties)
             {
-                if (dictionary.ContainsKey(dynamicActivityProperty.Name))
+                if (variables.ContainsKey(dynamicActivityProperty.Name))
                 {
                     continue;
                 }
 
-                ArgumentDirection? argumentDirection2 = GetArgumentDirection(dynamicActivityProperty.Type);
-                if (!argumentDirection2.HasValue)
+                ArgumentDirection? propertyDirection = GetArgumentDirection(dynamicActivityProperty.Type);
+                if (!propertyDirection.HasValue)
                 {
                     continue;
                 }
-                if ((argumentDirection.Value == ArgumentDirection.In) && (argumentDirection2.Value == ArgumentDirection.Out))
+                if ((argumentDirection.Value == ArgumentDirection.In) && (propertyDirection.Value == ArgumentDirection.Out))
                 {
                     continue;
                 }
-                if ((argumentDirection.Value == ArgumentDirection.Out) && (argumentDirection2.Value == ArgumentDirection.In))
+                if ((argumentDirection.Value == ArgumentDirection.Out) && (propertyDirection.Value == ArgumentDirection.In))
                 {
                     continue;
                 }
@@ -245,7 +245,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
                 // argument wrapper type.
                 if (TypeMatches(filterValueType, dynamicActivityProperty.Type.GetGenericArguments()[0]))
                 {
-                    dictionary.Add(dynamicActivityProperty.Name, new DynamicActivityPropertyReference(dynamicActivityProperty));
+                    variables.Add(dynamicActivityProperty.Name, new DynamicActivityPropertyReference(dynamicActivityProperty));
                 }
             }
         }
@@ -283,30 +283,30 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         /// </summary>
         public static bool TypeMatches(Type requiredType, Type actualType)
         {
-            Type type = null;
+            Type requiredInterface = null;
             if ((requiredType != null) && requiredType.IsInterface)
             {
-                type = requiredType;
+                requiredInterface = requiredType;
             }
-            bool flag = false;
-            if (type != null)
+            bool implementsInterface = false;
+            if (requiredInterface != null)
             {
                 // The interface is found by name only, so a same-named interface from another
                 // namespace or with another arity can match.
-                Type type2 = actualType.GetInterface(type.Name);
-                if (type2 != null)
+                Type implementedInterface = actualType.GetInterface(requiredInterface.Name);
+                if (implementedInterface != null)
                 {
-                    if (type.IsGenericType)
+                    if (requiredInterface.IsGenericType)
                     {
-                        flag = type2.GetGenericArguments()[0] == type.GetGenericArguments()[0];
+                        implementsInterface = implementedInterface.GetGenericArguments()[0] == requiredInterface.GetGenericArguments()[0];
                     }
                     else
                     {
-                        flag = true;
+                        implementsInterface = true;
                     }
                 }
             }
-            return (requiredType == null) || (actualType == requiredType) || flag;
+            return (requiredType == null) || (actualType == requiredType) || implementsInterface;
         }
 
         /// <summary>
