@@ -200,8 +200,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
             ReferenceItem referenceItem;
             if (variables.TryGetValue(variableName, out referenceItem))
             {
-                Type variableValueType = referenceItem.GetValueType();
-                return variableValueType;
+                return referenceItem.GetValueType();
             }
             else return null;
         }
