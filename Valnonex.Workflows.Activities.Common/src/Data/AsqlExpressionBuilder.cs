@@ -103,8 +103,7 @@ namespace Valnonex.Workflows.Activities.Common.Data
 			}
 
 			List<Match> matches = GetParameterMatches(Expression.ExpressionTemplate);
-			string expression = Replace(Expression.ExpressionTemplate, matches, evaluatedParameters);
-			return expression;
+			return Replace(Expression.ExpressionTemplate, matches, evaluatedParameters);
 		}
 
 		protected string GenerateSourceColumnsInternal(ActivityContext context, IDictionary<string, InArgument> internalArgs, string paramValuesKeyPrefix = null)
@@ -113,8 +112,7 @@ namespace Valnonex.Workflows.Activities.Common.Data
 
 			// Each value is rendered as a literal aliased by its parameter name, e.g. "'a' AS
 			// Name, 1 AS Qty".
-			string columns = string.Join(", ", updateColumns.Select(item => string.Format("{0} AS {1}", SerializeParameterPrimitiveValue(item.Value), item.Key)));
-			return columns;
+			return string.Join(", ", updateColumns.Select(item => string.Format("{0} AS {1}", SerializeParameterPrimitiveValue(item.Value), item.Key)));
 		}
 
 		private string SerializeParameterValue(object param)

@@ -44,8 +44,7 @@ namespace Valnonex.Workflows.Activities.Common.Data.DynamicTable
 
         private DynamicCell CreateDynamicCell(DynamicColumn dynamicColumn, DynamicCellFontSize cellFontSizeVm, FontFamily fontFamily)
         {
-            var dynamicCell = new DynamicCell(dynamicColumn, cellFontSizeVm, fontFamily);
-            return dynamicCell;
+            return new DynamicCell(dynamicColumn, cellFontSizeVm, fontFamily);
         }
 
         public string Alias { get; set; }
@@ -127,8 +126,7 @@ namespace Valnonex.Workflows.Activities.Common.Data.DynamicTable
         /// </summary>
         public override object Clone()
         {
-            var dynamicColumnClone = this.DeepCloneXml();
-            return dynamicColumnClone;
+            return this.DeepCloneXml();
         }
     }
 }
