@@ -94,8 +94,7 @@ namespace Valnonex.Workflows.Activities
             }
 
             // Guid.Empty entries are removed, so callers never receive them.
-            var result = relatedObjectIds.Where(o => o != Guid.Empty).ToArray();
-            return result;
+            return relatedObjectIds.Where(o => o != Guid.Empty).ToArray();
         }
 
         public IEnumerable<Guid> GetMultipleObjectIds(ObjectReference relatedObject, IEnumerable<Guid> dynamicContextObjectIds = null)
@@ -433,8 +432,7 @@ namespace Valnonex.Workflows.Activities
 
         public Guid[] GetReferencedObjectIds(IEnumerable<ObjectReference> objectReferences)
         {
-            Guid[] result = this.GetMultipleObjectIds(objectReferences);
-            return result;
+            return this.GetMultipleObjectIds(objectReferences);
         }
 
         public string GenerateObjectExpression(
@@ -669,8 +667,7 @@ namespace Valnonex.Workflows.Activities
                 // For example, table ID 5 gives the prefix "5_". This keeps one table's parameter
                 // keys apart from another's.
                 string paramValuesKeyPrefix = string.Format("{0}_", schemaTable.ID);
-                var result = this.Context.GetExtension<IExtensionExecutor>().Get<IDataReaderProvider>().GetDataList(schemaTable.ShemaObjectName, allExpressions.ToString(), culture, this.GenerateObjectExpression(schemaTable.ObjectWhereExpression, paramValuesKeyPrefix), orderByArr);
-                return result;
+                return this.Context.GetExtension<IExtensionExecutor>().Get<IDataReaderProvider>().GetDataList(schemaTable.ShemaObjectName, allExpressions.ToString(), culture, this.GenerateObjectExpression(schemaTable.ObjectWhereExpression, paramValuesKeyPrefix), orderByArr);
             }
         }
 

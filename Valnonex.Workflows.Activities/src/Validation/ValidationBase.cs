@@ -60,8 +60,7 @@ namespace Valnonex.Workflows.Activities.Validation
             // The DisplayName attribute is preferred so messages match the designer label, falling
             // back to the member name.
             DisplayNameAttribute dna = propertyInfo.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault();
-            string propertyName = dna == null ? propertyInfo.Name : dna.DisplayName;
-            return propertyName;
+            return dna == null ? propertyInfo.Name : dna.DisplayName;
         }
 
         /// <summary>
