@@ -251,7 +251,7 @@ namespace Valnonex.Workflows.Activities
                 if (_internalArgs.ContainsKey(pickupRootArgumentKey))
                 {
                     object arg = _internalArgs[pickupRootArgumentKey].Get(Context);
-                    // IList support added for #17405
+                    // IList support added
                     if (arg != null && IsItemOfTypeCollection(arg))
                     {
                         result.AddRange((arg as IEnumerable).Cast<object>());
@@ -271,7 +271,7 @@ namespace Valnonex.Workflows.Activities
                 if (_internalArgs.ContainsKey(expressionRootArgumentKey))
                 {
                     object arg = _internalArgs[expressionRootArgumentKey].Get(Context);
-                    // IList support added for #17405
+                    // IList support added
                     if (arg != null && IsItemOfTypeCollection(arg))
                     {
                         result.AddRange((arg as IEnumerable).Cast<object>());
@@ -801,7 +801,7 @@ namespace Valnonex.Workflows.Activities
             return htmlPrototype;
         }
 
-        // IList support added for #17405
+        // IList support added
         public static bool IsItemOfTypeCollection(object item)
         {
             // The item must not be null, because its runtime type is inspected.
