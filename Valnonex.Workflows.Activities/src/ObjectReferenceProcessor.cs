@@ -416,7 +416,7 @@ namespace Valnonex.Workflows.Activities
                 // The first query's IDs are checked again against the result schema's filter. Only
                 // IDs that come back from this second query survive.
                 sqlCondition = AsqlHelper.BuildInCondition("ID", lastObjIdList);
-                DataRow[] rows2 = dataReader.GetDataList(
+                DataRow[] filteredRows = dataReader.GetDataList(
                     relatedObject.ResultSchemaObject.SchemaObjectName,
                     "ID As ObjID",
                     sqlCondition);
@@ -424,7 +424,7 @@ namespace Valnonex.Workflows.Activities
                 lastObjIdList.Clear();
                 // The list is replaced wholesale, so its order follows the second query.
                 // Duplicates are not removed again here.
-                lastObjIdList.AddRange((rows2.Cast<DataRow>().Where(row => row["ObjID"] is Guid).Select(row => (Guid)row["ObjID"])));
+                lastObjIdList.AddRange((filteredRows.Cast<DataRow>().Where(row => row["ObjID"] is Guid).Select(row => (Guid)row["ObjID"])));
             }
 
             return lastObjIdList.ToArray();
