@@ -60,7 +60,7 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
                 UserID = _user ?? string.Empty,
                 Password = _password ?? string.Empty
             }.ConnectionString;
-            List<string> list = new List<string>();
+            List<string> databaseNames = new List<string>();
 
             using (SqlConnection conn = new SqlConnection(connString))
             {
@@ -70,12 +70,12 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
                 {
                     while (reader.Read())
                     {
-                        list.Add(reader.GetString(0));
+                        databaseNames.Add(reader.GetString(0));
                     }
                 }
             }
 
-            return list;
+            return databaseNames;
         }
 
     }

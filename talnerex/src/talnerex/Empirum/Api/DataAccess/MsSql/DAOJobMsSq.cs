@@ -56,15 +56,15 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
                     // so it must be unboxed as decimal before the conversion to int.
                     int id = (int)(decimal)cmd.ExecuteScalar();
 
-                    foreach (JobParameter i in parameters.Keys)
+                    foreach (JobParameter parameter in parameters.Keys)
                     {
                         // One row is written per parameter. An empty dictionary still queues the
                         // job, with no parameters.
-                        SqlCommand cmd2 = new SqlCommand(@"INSERT INTO EmpTaskParam (ID_EmpTaskQueue, Name, Value) VALUES (@JobId, @name, @value)", conn, transaction);
-                        cmd2.Parameters.AddWithValue("@JobId", id);
-                        cmd2.Parameters.AddWithValue("@Name", i.ToString());
-                        cmd2.Parameters.AddWithValue("@Value", parameters[i]);
-                        cmd2.ExecuteNonQuery();
+                        SqlCommand paramCmd = new SqlCommand(@"INSERT INTO EmpTaskParam (ID_EmpTaskQueue, Name, Value) VALUES (@JobId, @name, @value)", conn, transaction);
+                        paramCmd.Parameters.AddWithValue("@JobId", id);
+                        paramCmd.Parameters.AddWithValue("@Name", parameter.ToString());
+                        paramCmd.Parameters.AddWithValue("@Value", parameters[parameter]);
+                        paramCmd.ExecuteNonQuery();
                     }
 
                     transaction.Commit();

@@ -64,13 +64,13 @@ namespace talnerex.Empirum.Api.DataAccess.Oracle
 
                     // Parameter values here are the ones already rewritten by
                     // FixParameterReferences.
-                    foreach (JobParameter i in parameters.Keys)
+                    foreach (JobParameter parameter in parameters.Keys)
                     {
-                        OracleCommand cmd2 = new OracleCommand(@"INSERT INTO EmpTaskParam (ID_EmpTaskQueue, Name, Value) VALUES (:JobId, :name, :value)", conn, transaction);
-                        cmd2.Parameters.AddWithValue(":JobId", id);
-                        cmd2.Parameters.AddWithValue(":Name", i.ToString());
-                        cmd2.Parameters.AddWithValue(":Value", parameters[i]);
-                        cmd2.ExecuteNonQuery();
+                        OracleCommand paramCmd = new OracleCommand(@"INSERT INTO EmpTaskParam (ID_EmpTaskQueue, Name, Value) VALUES (:JobId, :name, :value)", conn, transaction);
+                        paramCmd.Parameters.AddWithValue(":JobId", id);
+                        paramCmd.Parameters.AddWithValue(":Name", parameter.ToString());
+                        paramCmd.Parameters.AddWithValue(":Value", parameters[parameter]);
+                        paramCmd.ExecuteNonQuery();
                     }
 
                     transaction.Commit();
