@@ -44,7 +44,7 @@ namespace talnerex.Empirum.Api.DataAccess.MsSql
                 }
 
                 List<Software> ret = new List<Software>();
-                using (SqlDataReader reader = (SqlDataReader)cmd.ExecuteReader())
+                using (SqlDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
                     {
