@@ -499,7 +499,7 @@ namespace Valnonex.Workflows.Activities
 
             ResourceLocalizationCollection<string> allLocs = Valnonex.Workflows.Activities.Components.XamlComponentLocalizationManager.GetComponentVersionResouceLocalizations(componentVersionId, resource.Key.ToString(), this.Context);
 
-            ResourceLocalizationCollection<string> result_new = new ResourceLocalizationCollection<string>();
+            ResourceLocalizationCollection<string> localizations = new ResourceLocalizationCollection<string>();
             bool cultureExistInMatrixData = false;
             // Only the supported cultures are kept. Each localization object is added and then has
             // its Localization overwritten in place with the rendered text.
@@ -507,7 +507,7 @@ namespace Valnonex.Workflows.Activities
             {
                 lock (_sync)
                 {
-                    result_new.Add(resourceLocalization);
+                    localizations.Add(resourceLocalization);
                     resourceLocalization.Localization = GenerateFinalHtml(resourceLocalization.Localization, resourceLocalization.Culture, activityPropertyName, getPlainText, normalizeHtml);
                     if (resourceLocalization.Culture == defaulLanguage)
                     {
@@ -523,11 +523,11 @@ namespace Valnonex.Workflows.Activities
                 lock (_sync)
                 {
                     var value = GenerateFinalHtml(resource.Value, defaulLanguage, activityPropertyName, getPlainText, normalizeHtml);
-                    result_new.Add(new ResourceLocalization<string>() { Culture = defaulLanguage, Localization = value });
+                    localizations.Add(new ResourceLocalization<string>() { Culture = defaulLanguage, Localization = value });
                 }
             }
 
-            return result_new;
+            return localizations;
         }
 
         private string FillDynamicTables(HtmlPrototype prototype, int culture)
