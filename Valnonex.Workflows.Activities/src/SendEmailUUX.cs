@@ -187,11 +187,11 @@ namespace Valnonex.Workflows.Activities
                     Guid[] dbObjIds = rows.Cast<DataRow>().Select(row => (Guid)row["ObjId"]).ToArray();
                     // Ids the references resolved to that have no row of the requested class, such
                     // as a deleted user or an object of another class.
-                    var disobey = objIds.Except(dbObjIds).ToList();
+                    var missingIds = objIds.Except(dbObjIds).ToList();
 
-                    if (disobey.Any())
+                    if (missingIds.Any())
                     {
-                        string receptors = string.Join(", ", disobey.Select(item => string.Format("'{0}'", item)));
+                        string receptors = string.Join(", ", missingIds.Select(item => string.Format("'{0}'", item)));
                         LogManager.Log.Warning("Can not find users for {0}. Users: {1}", receptionKind, receptors);
                     }
 
