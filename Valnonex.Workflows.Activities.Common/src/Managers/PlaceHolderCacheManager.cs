@@ -24,13 +24,13 @@ namespace Valnonex.Workflows.Activities.Common.Managers
 
         public static HtmlPrototype GetHtmlPrototypeForPropertyByLocale(Guid key, string propertyName, int culture)
         {
-            HtmlPrototype dics = null;
+            HtmlPrototype htmlPrototype = null;
             PlaceHolderCacheItem placeHolderItem = (PlaceHolderCacheItem)_cache[key.ToString()];
             if (placeHolderItem != null)
             {
-                dics = placeHolderItem.GetHtmlPrototypeForLocale(propertyName, culture);
+                htmlPrototype = placeHolderItem.GetHtmlPrototypeForLocale(propertyName, culture);
             }
-            return dics;
+            return htmlPrototype;
         }
 
         public static bool Contains(Guid key, string propertyName, int culture)
