@@ -52,7 +52,7 @@ namespace talnerex.Empirum.Api.DataAccess.Oracle {
 					cmd.Parameters.AddWithValue(":Discontinued" , ( Boolean ) discontinued ? 1 : 0);
 				}
 
-				List<Software> temp = new List<Software>();
+				List<Software> result = new List<Software>();
 				using ( OracleDataReader reader = cmd.ExecuteReader() ) {
 					while ( reader.Read() ) {
 						try {
@@ -60,14 +60,14 @@ namespace talnerex.Empirum.Api.DataAccess.Oracle {
 
 							this.FillSoftware(soft , reader);
 
-							temp.Add(soft);
+							result.Add(soft);
 						} catch ( InvalidCastException e ) {
 							throw new EmpirumInvalidDataException(e);
 						}
 					}
 				}
 
-				return temp;
+				return result;
 			}
 		}
 
