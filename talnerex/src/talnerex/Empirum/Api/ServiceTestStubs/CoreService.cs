@@ -102,9 +102,9 @@ namespace talnerex.Empirum.Api.ServiceTestStubs {
 		public GetTaskStatusResponse GetTaskStatus(GetTaskStatusRequest Request) {
 			GetTaskStatusResponse response = new GetTaskStatusResponse();
 
-			int i = trackingIds[Request.TaskID];
+			int pollCount = trackingIds[Request.TaskID];
 
-			switch ( i ) {
+			switch ( pollCount ) {
 				case 0:
 				response.StatusCode = ResponseStatusCode.Success;
 				response.Status = new TaskStatusResult();
@@ -122,7 +122,7 @@ namespace talnerex.Empirum.Api.ServiceTestStubs {
 				break;
 			}
 
-			trackingIds[Request.TaskID] = i + 1;
+			trackingIds[Request.TaskID] = pollCount + 1;
 			return response;
 		}
 
