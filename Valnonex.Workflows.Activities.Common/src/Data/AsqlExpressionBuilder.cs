@@ -217,7 +217,7 @@ namespace Valnonex.Workflows.Activities.Common.Data
 
 		private static string Replace(string expression, List<System.Text.RegularExpressions.Match> matches, Dictionary<string, string> arguments)
 		{
-			var sb = expression;
+			var result = expression;
 
 			// Replaces from the last match to the first, so the indexes of earlier matches stay
 			// valid.
@@ -225,10 +225,10 @@ namespace Valnonex.Workflows.Activities.Common.Data
 			{
 				System.Text.RegularExpressions.Match currentMatch = matches[i];
 				// A template parameter with no evaluated value throws KeyNotFoundException.
-				sb = string.Format("{0}{1}{2}", sb.Substring(0, currentMatch.Index), arguments[currentMatch.Groups[1].Value.ToLower()], sb.Substring(currentMatch.Index + currentMatch.Value.Length));
+				result = string.Format("{0}{1}{2}", result.Substring(0, currentMatch.Index), arguments[currentMatch.Groups[1].Value.ToLower()], result.Substring(currentMatch.Index + currentMatch.Value.Length));
 			}
 
-			return sb;
+			return result;
 		}
 
 		private static List<System.Text.RegularExpressions.Match> GetParameterMatches(string expression)
