@@ -45,27 +45,27 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
             FormatProvider = new HtmlFormatProvider();
             FormatExportingProvider = new HtmlFormatProvider();
 
-            foreach (HtmlFormatProvider format in new[] { FormatProvider, FormatExportingProvider })
+            foreach (HtmlFormatProvider formatProvider in new[] { FormatProvider, FormatExportingProvider })
             {
-                HtmlExportSettings provider = format.ExportSettings;
-                if (provider == null)
+                HtmlExportSettings exportSettings = formatProvider.ExportSettings;
+                if (exportSettings == null)
                 {
-                    provider = new HtmlExportSettings
+                    exportSettings = new HtmlExportSettings
                     {
                         DocumentExportLevel = DocumentExportLevel.Fragment
                     };
-                    format.ExportSettings = provider;
+                    formatProvider.ExportSettings = exportSettings;
                 }
 
                 // Styles are not exported as a style repository, so formatting must end up inline
                 // on each element.
-                provider.StyleRepositoryExportMode = StyleRepositoryExportMode.DontExportStyles;
+                exportSettings.StyleRepositoryExportMode = StyleRepositoryExportMode.DontExportStyles;
 
-                HtmlImportSettings importSettings = format.ImportSettings;
+                HtmlImportSettings importSettings = formatProvider.ImportSettings;
 
                 if (importSettings == null)
                 {
-                    format.ImportSettings = importSettings = new HtmlImportSettings();
+                    formatProvider.ImportSettings = importSettings = new HtmlImportSettings();
                 }
 
                 importSettings.UseDefaultStylesheetForFontProperties = true;
