@@ -143,9 +143,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
             if (!isTable)
             {
 
-                var replaceContent = $"[{PlaceHolderReplaceManager.GetPlaceHolderVariableName(Convert.ToString(textBlock.Tag).Trim())}]";
-
-                e.HtmlContent = replaceContent;
+                e.HtmlContent = $"[{PlaceHolderReplaceManager.GetPlaceHolderVariableName(Convert.ToString(textBlock.Tag).Trim())}]";
             }
 
             e.CommentContent = string.Empty;
