@@ -91,9 +91,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
 		public override HtmlPrototype Run(System.Guid activityId, string propertyName, int culture, string htmlPrototype)
 		{
 			var replaceHtml = _regGetCustomSection.Replace(htmlPrototype, new MatchEvaluator(ReplaceActionHandler));
-			HtmlPrototype prototype = new HtmlPrototype(activityId, propertyName, culture, _dicDynTableRows, replaceHtml);
-
-			return prototype;
+			return new HtmlPrototype(activityId, propertyName, culture, _dicDynTableRows, replaceHtml);
 		}
 
 		public Dictionary<string, string> DicDynTableRows => _dicDynTableRows;

@@ -58,29 +58,20 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         /// </summary>
         public static HtmlPrototype PrepareHtmlPrototypeTables(Guid activityId, string propertyName, int culture, string radHtml)
         {
-            HtmlPrototype prototype = null;
             ReplaceAction action = new InjectCustomTableSectionAction();
-            prototype = action.Run(activityId, propertyName, culture, radHtml);
-
-            return prototype;
+            return action.Run(activityId, propertyName, culture, radHtml);
         }
 
         public static string ReplacePlaceHoldersByValues(Dictionary<string, string> dicVariableValues, string htmlPrototype)
         {
-            string result = null;
             ReplaceAction action = new ReplacePlaceHolderAction(dicVariableValues);
-            result = action.Run(htmlPrototype);
-
-            return result;
+            return action.Run(htmlPrototype);
         }
 
         public static string ReplaceDynamicTableRowPrototypesByValues(string htmlPrototype, Dictionary<string, string> dicTableFilledRows)
         {
-            string result = String.Empty;
             ReplaceAction action = new ReplaceDynTablePrototypeRowsAction(dicTableFilledRows);
-            result = action.Run(htmlPrototype);
-
-            return result;
+            return action.Run(htmlPrototype);
         }
 
         /// <summary>

@@ -99,11 +99,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
         /// </summary>
         public override string Run(string htmlPrototype)
         {
-            string retVal = string.Empty;
-
-            retVal = _regGetDynamicTableSection.Replace(htmlPrototype, ReplaceActionHandler);
-
-            return retVal;
+            return _regGetDynamicTableSection.Replace(htmlPrototype, ReplaceActionHandler);
         }
     }
 }

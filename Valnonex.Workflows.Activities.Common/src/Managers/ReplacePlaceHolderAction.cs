@@ -78,11 +78,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers
 
         public override string Run(string htmlPrototype)
         {
-            string retVal = string.Empty;
-
-            retVal = _regGetCustomSection.Replace(htmlPrototype, ReplaceActionHandler);
-
-            return retVal;
+            return _regGetCustomSection.Replace(htmlPrototype, ReplaceActionHandler);
         }
     }
 }

@@ -224,10 +224,8 @@ namespace Valnonex.Workflows.Activities.Common.Data.DynamicTable
         /// </summary>
         public static List<DynamicTable> DesirializeCustomSectionData(string html)
         {
-            var dynamicTables = new List<DynamicTable>();
             var dynamicTableData = RegDynamicTablesData.Match(html ?? string.Empty).Value;
-            dynamicTables = DeserializeCustomDataWithTables(dynamicTableData);
-            return dynamicTables;
+            return DeserializeCustomDataWithTables(dynamicTableData);
         }
 
         /// <summary>

@@ -113,9 +113,7 @@ namespace Valnonex.Workflows.Activities.Common.Managers.PlaceHolderManager
                 previousSibling = previousSibling.PreviousSibling;
             }
 
-            IElement retVal = previousSibling as IElement;
-
-            return retVal;
+            return previousSibling as IElement;
         }
 
         private static string ConstructReplacementText(INode node, out bool success)
