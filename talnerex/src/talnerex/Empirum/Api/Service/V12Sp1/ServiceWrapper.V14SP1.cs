@@ -91,7 +91,6 @@ namespace talnerex.Empirum.Api.Service.V12Sp1
                 GetResponse<GetTaskStatusRequest, GetTaskStatusResponse>(CoreService.GetTaskStatus, request,
                     GRM.GetString(typeof(IServiceWrapperCore), "FailedtoGetTaskStatus"));
 
-            ServiceTaskStatus status;
             TaskStatus taskStatus;
 
             switch (response.Status.StatusCode)
@@ -115,9 +114,7 @@ namespace talnerex.Empirum.Api.Service.V12Sp1
                     throw new ArgumentOutOfRangeException();
             }
 
-            status = new ServiceTaskStatus(response.Status.ErrorText, response.Status.FinishTime, taskStatus);
-            
-            return status;
+            return new ServiceTaskStatus(response.Status.ErrorText, response.Status.FinishTime, taskStatus);
         }
 
         public ResponseStatusCode DeleteTask(string taskId)
