@@ -40,10 +40,10 @@ namespace Valnonex.Workflows.Activities.Common
             }
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                var formatter = new XmlSerializer(typeof(T));
-                formatter.Serialize(memoryStream, source);
+                var serializer = new XmlSerializer(typeof(T));
+                serializer.Serialize(memoryStream, source);
                 memoryStream.Position = 0;
-                return (T)formatter.Deserialize(memoryStream);
+                return (T)serializer.Deserialize(memoryStream);
             }
         }
     }
