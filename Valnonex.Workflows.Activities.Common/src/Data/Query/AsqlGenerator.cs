@@ -35,18 +35,18 @@ namespace Valnonex.Workflows.Activities.Common.Data.Query
 
         public override void Visit(ConditionGroup conditionGroup)
         {
-            var first = false;
+            var hasPrevious = false;
             foreach (var condition in conditionGroup.Conditions)
             {
                 // The operator goes between items only: conditions A, B with And give "(A) And
                 // (B)".
-                if (first)
+                if (hasPrevious)
                 {
                     this._whereBuilder.AppendFormat(" {0} ", conditionGroup.Operator);
                 }
                 else
                 {
-                    first = true;
+                    hasPrevious = true;
                 }
 
                 // Each child is wrapped in parentheses so nested groups keep their precedence.
