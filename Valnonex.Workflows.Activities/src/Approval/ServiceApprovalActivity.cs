@@ -242,29 +242,29 @@ namespace Valnonex.Workflows.Activities.Approval
 
                 // The conditions are joined with OR; the list holds a single IN condition over all
                 // task ids.
-                DataRow[] dr = dataReaderProvider.GetDataList("SVCApprovalTaskClassBase", column, String.Join(" OR ", conditions));
+                DataRow[] taskRows = dataReaderProvider.GetDataList("SVCApprovalTaskClassBase", column, String.Join(" OR ", conditions));
                 // One notification is sent per distinct order. Order-level fields are read from
                 // the first row of that order, since every row of an order carries the same order
                 // data.
-                Guid[] orders = dr.Select(r => r.Field<Guid>("OrderObjectId")).Distinct().ToArray();
+                Guid[] orders = taskRows.Select(r => r.Field<Guid>("OrderObjectId")).Distinct().ToArray();
                 foreach (var orderObjectId in orders)
                 {
-                    DataRow[] r = dr.Where(row => row.Field<Guid>("OrderObjectId") == orderObjectId).ToArray();
-                    string orderType = ConvertHelper.ParseString(r[0]["OrderType"], string.Empty);
-                    string orderRequestor = ConvertHelper.ParseString(r[0]["OrderRequestorName"], string.Empty);
-                    string orderRecipient = ConvertHelper.ParseString(r[0]["OrderRecipientName"], string.Empty);
-                    string orderCostCenter = ConvertHelper.ParseString(r[0]["OrderCostCenterName"], string.Empty);
+                    DataRow[] orderRows = taskRows.Where(row => row.Field<Guid>("OrderObjectId") == orderObjectId).ToArray();
+                    string orderType = ConvertHelper.ParseString(orderRows[0]["OrderType"], string.Empty);
+                    string orderRequestor = ConvertHelper.ParseString(orderRows[0]["OrderRequestorName"], string.Empty);
+                    string orderRecipient = ConvertHelper.ParseString(orderRows[0]["OrderRecipientName"], string.Empty);
+                    string orderCostCenter = ConvertHelper.ParseString(orderRows[0]["OrderCostCenterName"], string.Empty);
                     // A missing or unparsable submit date falls back to the local current time.
-                    DateTime orderCreatedDate = ConvertHelper.ParseDateTime(r[0]["OrderCreatedDate"], DateTime.Now);
-                    string orderTicketNumber = ConvertHelper.ParseString(r[0]["OrderTicketNumber"], string.Empty);
+                    DateTime orderCreatedDate = ConvertHelper.ParseDateTime(orderRows[0]["OrderCreatedDate"], DateTime.Now);
+                    string orderTicketNumber = ConvertHelper.ParseString(orderRows[0]["OrderTicketNumber"], string.Empty);
 
-                    BookingsResponseInfo bookingsRequest = context.GetExtension<IExtensionExecutor>().ExecuteRest<ICatalogOrderRestService, BookingsResponseInfo>((svc) =>
+                    BookingsResponseInfo bookingsResponse = context.GetExtension<IExtensionExecutor>().ExecuteRest<ICatalogOrderRestService, BookingsResponseInfo>((svc) =>
                         svc.GetBookings(new BookingsRequestInfo { OrderObjectId = orderObjectId, CostsCurrencyCode = defaultCurrencyCode }));
 
                     // Each user and role is listed once per order; empty ids are skipped.
                     List<Guid> deciders = new List<Guid>();
                     List<Guid> deciderRoles = new List<Guid>();
-                    foreach (var row in r)
+                    foreach (var row in orderRows)
                     {
                         Guid deciderUserId = ConvertHelper.ParseGuid(row["DeciderUserId"], Guid.Empty);
                         Guid deciderRoleId = ConvertHelper.ParseGuid(row["DeciderRoleId"], Guid.Empty);
@@ -278,7 +278,7 @@ namespace Valnonex.Workflows.Activities.Approval
                         {
                             // The title is the first booking's service name. When it is blank, the
                             // alert is left null and only the data payload is sent.
-                            string title = bookingsRequest.Bookings.Length > 0 ? bookingsRequest.Bookings[0].ServiceName : "";
+                            string title = bookingsResponse.Bookings.Length > 0 ? bookingsResponse.Bookings[0].ServiceName : "";
 
                             return svc.SendNotification(new PushNotificationInfo
                             {
@@ -295,7 +295,7 @@ namespace Valnonex.Workflows.Activities.Approval
                                         { "receiver", orderRecipient },
                                         { "requestor", orderRequestor },
                                         { "costcenter", orderCostCenter },
-                                        { "price", FormatPrice(bookingsRequest.InstallCosts.Total, defaultCurrencyCode) },
+                                        { "price", FormatPrice(bookingsResponse.InstallCosts.Total, defaultCurrencyCode) },
                                         { "orderDate", orderCreatedDate.ToString(CultureInfo.InvariantCulture) }
                                     },
                                     Event = "approvals",
