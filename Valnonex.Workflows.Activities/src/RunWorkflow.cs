@@ -192,20 +192,20 @@ namespace Valnonex.Workflows.Activities
 
         private void OnReadComplete(NativeActivityContext context, Bookmark bookmark, object state)
         {
-            var resultDataSet = state as IWorkflowArgument[];
+            var resultArguments = state as IWorkflowArgument[];
             // Starts as not failed; set to true only when a failure is reported and IgnoreFailure
             // is on.
             this.IsFailed.Set(context, false);
 
-            if (resultDataSet != null)
+            if (resultArguments != null)
             {
-                foreach (var row in resultDataSet)
+                foreach (var resultArgument in resultArguments)
                 {
-                    if (String.Compare(row.Name, "ThrowExceptionParam", StringComparison.CurrentCultureIgnoreCase) == 0)
+                    if (String.Compare(resultArgument.Name, "ThrowExceptionParam", StringComparison.CurrentCultureIgnoreCase) == 0)
                     {
                         // An exception object is always rethrown even with IgnoreFailure; only
                         // string messages can be ignored.
-                        switch (row.Value)
+                        switch (resultArgument.Value)
                         {
                             case Exception ex:
                                 throw ex;
@@ -218,9 +218,9 @@ namespace Valnonex.Workflows.Activities
                         }
                     }
 
-                    if (String.Compare(row.Name, "ThrowTerminateException", StringComparison.CurrentCultureIgnoreCase) == 0)
+                    if (String.Compare(resultArgument.Name, "ThrowTerminateException", StringComparison.CurrentCultureIgnoreCase) == 0)
                     {
-                        var messageObject = row.Value;
+                        var messageObject = resultArgument.Value;
 
                         var message = messageObject == null ? null : messageObject.ToString();
                         if (IgnoreFailure)
@@ -236,20 +236,20 @@ namespace Valnonex.Workflows.Activities
 
                     // Returned values are only applied to Out or InOut arguments; names are
                     // matched with the dictionary's comparer.
-                    if (Arguments.ContainsKey(row.Name))
+                    if (Arguments.ContainsKey(resultArgument.Name))
                     {
-                        var arg = Arguments[row.Name];
+                        var arg = Arguments[resultArgument.Name];
                         if (arg.Direction == ArgumentDirection.Out ||
                             arg.Direction == ArgumentDirection.InOut)
                         {
-                            arg.Set(context, row.Value);
+                            arg.Set(context, resultArgument.Value);
                         }
                     }
                 }
             }
 
             // Derived classes get the raw resumed data, which may be null.
-            ProcessResumedData(context, resultDataSet);
+            ProcessResumedData(context, resultArguments);
         }
 
         protected virtual void ProcessResumedData(NativeActivityContext context, IWorkflowArgument[] args){}
