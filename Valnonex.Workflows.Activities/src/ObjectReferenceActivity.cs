@@ -56,14 +56,14 @@ namespace Valnonex.Workflows.Activities
             // context.
             using (executor.CreateContextScope(context))
             {
-                bool exists = false;
+                bool instanceMissing = false;
                 if (verifyExistingRecords)
                 {
                     var rows = dataProvider.GetDataList("PLSLWorkflowProcessInstanceClassBase", "InstanceID", string.Format("InstanceID = '{0}'", context.WorkflowInstanceId));
-                    exists = rows.Length == 0;
+                    instanceMissing = rows.Length == 0;
                 }
 
-                if (!exists)
+                if (!instanceMissing)
                 {
                     Guid processId = GetWfProcessId(context);
                     // No process record for this workflow instance means there is nothing to
