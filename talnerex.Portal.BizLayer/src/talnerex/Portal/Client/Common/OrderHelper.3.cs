@@ -106,7 +106,7 @@ namespace talnerex.Portal.Client.Common
         }
 
         // Tasks and change requests not yet finished or discarded whose configuration items hold a
-        // booking, or that a workflow of a booking started (as Order.5 finds them for cancelling).
+        // booking, or that a workflow of a booking started (as Order.Commands finds them for cancelling).
         private static string ActivitiesOfBookingsExpression(string bookingsExpr)
         {
             return $@"(ConfigurationItems.T(SVCServiceBookingClassBase).{bookingsExpr}
