@@ -225,7 +225,6 @@ namespace talnerex.Portal.BizLayer.Components
 					ICACostCenterID = ConvertHelper.ParseGuid(row["ICACostCenter"], Guid.Empty),
 					CostCenterID = ConvertHelper.ParseGuid(row["CostCenter"], Guid.Empty),
 					//use recipient for uninstallation as an instller
-					//mantis#0028149
 					RecipientID = ConvertHelper.ParseGuid(row["Consumer"], Guid.Empty)
 				};
 
@@ -345,7 +344,6 @@ namespace talnerex.Portal.BizLayer.Components
 
 			//Recipient and CostCenter for order takes from bookings
 			//if recipient and cost center for all bookings are equals
-			//issue #0033761
 			if (recipientEquals)
 			{
 				uninstallOrderInfo.RecipientID = recipient;
@@ -477,7 +475,6 @@ namespace talnerex.Portal.BizLayer.Components
 							costCenterFromBooking = bookingInfo.CostCenter;
 						}
 						//We need to clear comments on rebooking
-						//issue #0033761
 						bookingInfo.Comment = string.Empty;
 					});
 					// With both values given, one order is built for all bookings and honours
