@@ -53,9 +53,9 @@ namespace talnerex.Portal.BizLayer.Components
                     throw new ApplicationException("Available asset was not found");
                 }
 
-                Guid typeId = ConvertHelper.ParseGuid((object)ClassReader.GetValue(_assetClassName, assetId, @"T(SPSCommonClassBase).TypeID"));
-                Guid objectId = ConvertHelper.ParseGuid((object)ClassReader.GetValue(_assetClassName, assetId, @"[Expression-ObjectID]"));
-                Guid taskObjectId = ConvertHelper.ParseGuid((object)ObjectReader.GetValue("SVMChangeRequestType", changeID, @"RelatedSPSActivityClassBase.ID"));
+                Guid typeId = ConvertHelper.ParseGuid(ClassReader.GetValue(_assetClassName, assetId, @"T(SPSCommonClassBase).TypeID"));
+                Guid objectId = ConvertHelper.ParseGuid(ClassReader.GetValue(_assetClassName, assetId, @"[Expression-ObjectID]"));
+                Guid taskObjectId = ConvertHelper.ParseGuid(ObjectReader.GetValue("SVMChangeRequestType", changeID, @"RelatedSPSActivityClassBase.ID"));
                 var spsObject = ObjectRequest.GetSPSObject(typeId, objectId);
 
                 if (isInstall)
