@@ -50,7 +50,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
 
       FragmentRequestBase fragment = fragmentRequestBase;
       // Planned dates are compared in UTC, so the parameter is converted from local time.
-      fragment.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
+      fragment.AsqlParameters.Add("@date", AttributeType.DateType, DateTime.Now.ToUniversalTime());
       fragment.Load();
       DataRowCollection rows = fragment.DataSet.Tables[0].Rows;
       if (rows.Count == 0)
@@ -61,8 +61,8 @@ namespace talnerex.ServiceManager.BizLogic.Services
       {
         // ObjectID feeds the communication and flag updates. ID is the value matched against the
         // relation's Services column. The two arrays line up row by row.
-        var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ObjectID") ?? Guid.Empty)).ToArray<Guid>();
-        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ID") ?? Guid.Empty)).ToArray<Guid>();
+        var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ObjectID") ?? Guid.Empty).ToArray<Guid>();
+        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
         this.AddCommunication(idArray, 11, GRM.GetString(typeof (ChangeRequestManagerService), "ChangeStartedCommunication"));
         // The communication is written before the flag. If the flag update fails, the next run
         // finds the same requests again and adds a second note.
@@ -86,7 +86,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
 	AND T({_changeClassName}).EndDateChange IS NOT NULL AND T({_changeClassName}).EndDateChange < @date";
 
       FragmentRequestBase fragment = fragmentRequestBase;
-      fragment.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
+      fragment.AsqlParameters.Add("@date", AttributeType.DateType, DateTime.Now.ToUniversalTime());
       fragment.Load();
       DataRowCollection rows = fragment.DataSet.Tables[0].Rows;
       if (rows.Count == 0)
@@ -95,8 +95,8 @@ namespace talnerex.ServiceManager.BizLogic.Services
       }
       else
       {
-        var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ObjectID") ?? Guid.Empty)).ToArray<Guid>();
-        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ID") ?? Guid.Empty)).ToArray<Guid>();
+        var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ObjectID") ?? Guid.Empty).ToArray<Guid>();
+        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
         this.AddCommunication(idArray, 12, GRM.GetString(typeof (ChangeRequestManagerService), "ChangeEndedCommunication"));
         this.MarkChangeOnDateAsSet(idArray, "ServiceStatusOnChangeEndIsSet");
         this.UpdateServiceHealthStatus(array, 10);
@@ -107,9 +107,9 @@ namespace talnerex.ServiceManager.BizLogic.Services
     {
       // The message is embedded as a literal, so single quotes are doubled. A null message becomes
       // an empty string.
-      var insertQueryCommand = new InsertQueryCommand(SVMConst.CommunicationClassId, "Message, Status, CreatedDate, UsedInTypeSVMChangeRequestType", true, SVMConst.ActivityClassBaseId, "'" + (message ?? string.Empty).Replace("'", "''") + "' AS Message, " + string.Format("{0} AS Status, ", (object) status) + "@date AS CreatedDate, [Expression-ObjectID] AS UsedInTypeSVMChangeRequestType", "[Expression-ObjectID] IN (@IDs)");
-      insertQueryCommand.AsqlParameters.Add("@IDs", (object) objectIds);
-      insertQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
+      var insertQueryCommand = new InsertQueryCommand(SVMConst.CommunicationClassId, "Message, Status, CreatedDate, UsedInTypeSVMChangeRequestType", true, SVMConst.ActivityClassBaseId, "'" + (message ?? string.Empty).Replace("'", "''") + "' AS Message, " + string.Format("{0} AS Status, ", status) + "@date AS CreatedDate, [Expression-ObjectID] AS UsedInTypeSVMChangeRequestType", "[Expression-ObjectID] IN (@IDs)");
+      insertQueryCommand.AsqlParameters.Add("@IDs", objectIds);
+      insertQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, DateTime.Now.ToUniversalTime());
       insertQueryCommand.Execute();
     }
 
@@ -117,17 +117,17 @@ namespace talnerex.ServiceManager.BizLogic.Services
     {
       // The column name is also concatenated into the value expression, so it must be a plain
       // column name.
-      new UpdateQueryCommand(this._changeClassID, dateColumn ?? "", "1 AS " + dateColumn, AsqlHelper.BuildInCondition("[Expression-ObjectID]", (System.Collections.Generic.IEnumerable<Guid>) objectIds)).Execute();
+      new UpdateQueryCommand(this._changeClassID, dateColumn ?? "", "1 AS " + dateColumn, AsqlHelper.BuildInCondition("[Expression-ObjectID]", objectIds)).Execute();
     }
 
     private void UpdateServiceHealthStatus(Guid[] ids, int status)
     {
       // Finds the relation rows whose Services match the change IDs and takes the related ID from
       // each. A null ID becomes Guid.Empty and stays in the list.
-      Guid[] array = FragmentRequestBase.SimpleLoad(this._changeServiceRelationClassID, "[RelatedTickets] AS ID", AsqlHelper.BuildInCondition("Services", (System.Collections.Generic.IEnumerable<Guid>) ids) ?? "").Rows?.Cast<DataRow>()?.Select<DataRow, Guid>((Func<DataRow, Guid>) (row => row.Field<Guid?>("ID") ?? Guid.Empty)).ToArray<Guid>();
+      Guid[] array = FragmentRequestBase.SimpleLoad(this._changeServiceRelationClassID, "[RelatedTickets] AS ID", AsqlHelper.BuildInCondition("Services", ids) ?? "").Rows?.Cast<DataRow>()?.Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
       // All matched records get the same status and the same UTC timestamp in one update.
-      UpdateQueryCommand updateQueryCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "CurrentAvailability, HealthStatusLastUpdate", string.Format("{0} AS CurrentAvailability, @date AS HealthStatusLastUpdate", (object) status), AsqlHelper.BuildInCondition("ID", (System.Collections.Generic.IEnumerable<Guid>) array) ?? "");
-      updateQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, (object) DateTime.Now.ToUniversalTime());
+      UpdateQueryCommand updateQueryCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "CurrentAvailability, HealthStatusLastUpdate", string.Format("{0} AS CurrentAvailability, @date AS HealthStatusLastUpdate", status), AsqlHelper.BuildInCondition("ID", array) ?? "");
+      updateQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, DateTime.Now.ToUniversalTime());
       updateQueryCommand.Execute();
     }
   }
