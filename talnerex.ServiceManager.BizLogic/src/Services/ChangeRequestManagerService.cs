@@ -62,13 +62,13 @@ namespace talnerex.ServiceManager.BizLogic.Services
         // ObjectID feeds the communication and flag updates. ID is the value matched against the
         // relation's Services column. The two arrays line up row by row.
         var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ObjectID") ?? Guid.Empty).ToArray<Guid>();
-        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
+        Guid[] changeIds = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
         this.AddCommunication(idArray, 11, GRM.GetString(typeof (ChangeRequestManagerService), "ChangeStartedCommunication"));
         // The communication is written before the flag. If the flag update fails, the next run
         // finds the same requests again and adds a second note.
         this.MarkChangeOnDateAsSet(idArray, "ServiceStatusOnChangeStartIsSet");
         // Availability on start is 30. On end it goes back to 10.
-        this.UpdateServiceHealthStatus(array, 30);
+        this.UpdateServiceHealthStatus(changeIds, 30);
       }
     }
 
@@ -96,10 +96,10 @@ namespace talnerex.ServiceManager.BizLogic.Services
       else
       {
         var idArray = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ObjectID") ?? Guid.Empty).ToArray<Guid>();
-        Guid[] array = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
+        Guid[] changeIds = rows.Cast<DataRow>().Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
         this.AddCommunication(idArray, 12, GRM.GetString(typeof (ChangeRequestManagerService), "ChangeEndedCommunication"));
         this.MarkChangeOnDateAsSet(idArray, "ServiceStatusOnChangeEndIsSet");
-        this.UpdateServiceHealthStatus(array, 10);
+        this.UpdateServiceHealthStatus(changeIds, 10);
       }
     }
 
@@ -124,9 +124,9 @@ namespace talnerex.ServiceManager.BizLogic.Services
     {
       // Finds the relation rows whose Services match the change IDs and takes the related ID from
       // each. A null ID becomes Guid.Empty and stays in the list.
-      Guid[] array = FragmentRequestBase.SimpleLoad(this._changeServiceRelationClassID, "[RelatedTickets] AS ID", AsqlHelper.BuildInCondition("Services", ids) ?? "").Rows?.Cast<DataRow>()?.Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
+      Guid[] serviceIds = FragmentRequestBase.SimpleLoad(this._changeServiceRelationClassID, "[RelatedTickets] AS ID", AsqlHelper.BuildInCondition("Services", ids) ?? "").Rows?.Cast<DataRow>()?.Select<DataRow, Guid>(row => row.Field<Guid?>("ID") ?? Guid.Empty).ToArray<Guid>();
       // All matched records get the same status and the same UTC timestamp in one update.
-      UpdateQueryCommand updateQueryCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "CurrentAvailability, HealthStatusLastUpdate", string.Format("{0} AS CurrentAvailability, @date AS HealthStatusLastUpdate", status), AsqlHelper.BuildInCondition("ID", array) ?? "");
+      UpdateQueryCommand updateQueryCommand = new UpdateQueryCommand(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSArticleClassBase"), "CurrentAvailability, HealthStatusLastUpdate", string.Format("{0} AS CurrentAvailability, @date AS HealthStatusLastUpdate", status), AsqlHelper.BuildInCondition("ID", serviceIds) ?? "");
       updateQueryCommand.AsqlParameters.Add("@date", AttributeType.DateType, DateTime.Now.ToUniversalTime());
       updateQueryCommand.Execute();
     }
