@@ -28,8 +28,8 @@ namespace talnerex.ServiceManager.BizLogic.Services
       if (string.IsNullOrEmpty(val))
         return DBNull.Value;
       if (liked)
-        return (object)("%" + val + "%");
-      return (object)val;
+        return "%" + val + "%";
+      return val;
     }
 
     /// <summary>
@@ -44,9 +44,9 @@ namespace talnerex.ServiceManager.BizLogic.Services
       string str;
       // A coordinated search, or text containing '&', is searched as one phrase instead of being
       // split into words.
-      if (condition == SearchCriteriaCondition.Coordinated || SearchHelper.reservedChars.Any<char>((Func<char, bool>) (r => criteria.Contains<char>(r))))
+      if (condition == SearchCriteriaCondition.Coordinated || SearchHelper.reservedChars.Any<char>(r => criteria.Contains<char>(r)))
       {
-        str = string.Format(format, (object) criteria);
+        str = string.Format(format, criteria);
       }
       else
       {
@@ -57,7 +57,7 @@ namespace talnerex.ServiceManager.BizLogic.Services
         foreach (Match match in matchCollection)
         {
           if (match.Value.Length >= 2)
-            stringList.Add(string.Format(format, (object) match.Value));
+            stringList.Add(string.Format(format, match.Value));
         }
         switch (condition)
         {
