@@ -41,12 +41,12 @@ namespace talnerex.ServiceManager.BizLogic.Services
     {
       criteria = (criteria ?? string.Empty).Trim().Replace("'", "''").Replace("\"", "''");
       string format = condition == SearchCriteriaCondition.InFLECTIONAL ? "\"{0}\"" : "\"{0}*\"";
-      string str;
+      string searchCommand;
       // A coordinated search, or text containing '&', is searched as one phrase instead of being
       // split into words.
       if (condition == SearchCriteriaCondition.Coordinated || SearchHelper.reservedChars.Any<char>(r => criteria.Contains<char>(r)))
       {
-        str = string.Format(format, criteria);
+        searchCommand = string.Format(format, criteria);
       }
       else
       {
@@ -62,25 +62,25 @@ namespace talnerex.ServiceManager.BizLogic.Services
         switch (condition)
         {
           case SearchCriteriaCondition.Or:
-            str = string.Join(" OR ", stringList);
+            searchCommand = string.Join(" OR ", stringList);
             break;
           case SearchCriteriaCondition.OnlyCriteria:
             // OnlyCriteria joins terms with NEAR. For example, "ab cd" becomes "ab*" NEAR "cd*".
-            str = string.Join(" NEAR ", stringList);
+            searchCommand = string.Join(" NEAR ", stringList);
             break;
           case SearchCriteriaCondition.And:
-            str = string.Join(" AND ", stringList);
+            searchCommand = string.Join(" AND ", stringList);
             break;
           case SearchCriteriaCondition.InFLECTIONAL:
             // The expansion uses INFLECTIONAL forms, matching the condition name.
-            str = "FORMSOF(INFLECTIONAL, " + string.Join(", ", stringList) + ")";
+            searchCommand = "FORMSOF(INFLECTIONAL, " + string.Join(", ", stringList) + ")";
             break;
           default:
-            str = string.Empty;
+            searchCommand = string.Empty;
             break;
         }
       }
-      return str;
+      return searchCommand;
     }
 
     public static string ReaderToString(this IDataReader reader, int ordinal)
