@@ -221,8 +221,8 @@ Category.T(SPSScCategorySSPConfigurationClassBase).EnableCategory AS CategoryEna
 ErrorType AS ErrorType,
 NotifyResponsible";
 
-				var tmp = _dbProvider.GetData("SPSActivityTemplateClassBase", _query, $"T(SPSQuickCallClassBase).ID = '{quickCallId}'").Rows.Cast<DataRow>().FirstOrDefault();
-				return tmp != null ? tmp.ProjectedAs<QuickCallTemplateInfo>() : null;
+				var templateRow = _dbProvider.GetData("SPSActivityTemplateClassBase", _query, $"T(SPSQuickCallClassBase).ID = '{quickCallId}'").Rows.Cast<DataRow>().FirstOrDefault();
+				return templateRow != null ? templateRow.ProjectedAs<QuickCallTemplateInfo>() : null;
 			}
 		}
 
@@ -233,16 +233,16 @@ NotifyResponsible";
 				return new TaskTemplateInfo();
 			}
 
-			var tmp = ActivityHelper.GetTaskTemplate(fragmentId);
-			if (tmp == null)
+			var templateData = ActivityHelper.GetTaskTemplate(fragmentId);
+			if (templateData == null)
 			{
 				return new TaskTemplateInfo();
 			}
 
-			var result = tmp.ProjectedAs<TaskTemplateInfo>();
-			result.Description = tmp.DescriptionHTML;
-			result.Solution = tmp.SolutionHTML;
-			result.RecipientRole = tmp.RecipientRoleID;
+			var result = templateData.ProjectedAs<TaskTemplateInfo>();
+			result.Description = templateData.DescriptionHTML;
+			result.Solution = templateData.SolutionHTML;
+			result.RecipientRole = templateData.RecipientRoleID;
 			return result;
 		}
 
@@ -253,22 +253,22 @@ NotifyResponsible";
 				return new ChangeTemplateInfo();
 			}
 
-			var tmp = ActivityHelper.GetChangeTemplate(fragmentId);
-			if (tmp == null)
+			var templateData = ActivityHelper.GetChangeTemplate(fragmentId);
+			if (templateData == null)
 			{
 				return new ChangeTemplateInfo();
 			}
 
-			var result = tmp.ProjectedAs<ChangeTemplateInfo>();
-			result.Description = tmp.DescriptionHTML;
-			result.Solution = tmp.SolutionHTML;
-			result.CostEstimation = tmp.CostEstimationHtml;
-			result.Counteractions = tmp.CounteractionsHtml;
-			result.KnownRisks = tmp.KnownRisksHtml;
-			result.RequiredRessources = tmp.RequiredRessourcesHtml;
-			result.RollbackStrategy = tmp.RollbackStrategyHtml;
-			result.Timeline = tmp.TimelineHtml;
-			result.RecipientRole = tmp.RecipientRoleID;
+			var result = templateData.ProjectedAs<ChangeTemplateInfo>();
+			result.Description = templateData.DescriptionHTML;
+			result.Solution = templateData.SolutionHTML;
+			result.CostEstimation = templateData.CostEstimationHtml;
+			result.Counteractions = templateData.CounteractionsHtml;
+			result.KnownRisks = templateData.KnownRisksHtml;
+			result.RequiredRessources = templateData.RequiredRessourcesHtml;
+			result.RollbackStrategy = templateData.RollbackStrategyHtml;
+			result.Timeline = templateData.TimelineHtml;
+			result.RecipientRole = templateData.RecipientRoleID;
 			return result;
 		}
 
