@@ -545,7 +545,7 @@ Parent.Parent as ParentParentCategory", $"ID = '{categoryId}'").Rows.Cast<DataRo
 
 			using (new SpsBizLogicSecurityContext())
 			{
-				var list = _dbProvider.GetData("SpsCommonClassBase",
+				return _dbProvider.GetData("SpsCommonClassBase",
 						@"
 TypeID AS TypeId,
 State AS State,
@@ -562,8 +562,6 @@ T(SPSActivityClassBase).Impact AS Impact,
 T(SPSActivityClassBase).Urgency AS Urgency,
 T(SPSActivityClassBase).CreatedDate AS CreatedDate " + ticketFields,
 						AsqlHelper.BuildInCondition("[Expression-ObjectId]", objectIds)).Rows.Cast<DataRow>().ProjectedAs<ActivityTicketInfo>().ToList();
-
-				return list;
 			}
 		}
 
