@@ -160,41 +160,41 @@ namespace talnerex.ServiceManager.BizLogic.Components
         /// </returns>
         public static Guid Create(ChangeApprovalTaskRecord record)
         {
-            SPSObject obj = ObjectRequest.CreateObject(SVMConst.ChangeApprovalTypeId);
-            obj[ChangeApprovalClassName]["CreatedDate"] = DateTime.UtcNow;
+            SPSObject approvalObject = ObjectRequest.CreateObject(SVMConst.ChangeApprovalTypeId);
+            approvalObject[ChangeApprovalClassName]["CreatedDate"] = DateTime.UtcNow;
             // Guid.Empty means the value was not supplied, so the field is left unset. The same
             // rule applies to the optional fields below.
             if (record.Recipient != Guid.Empty)
             {
-                obj[ChangeApprovalClassName]["Recipient"] = record.Recipient;
+                approvalObject[ChangeApprovalClassName]["Recipient"] = record.Recipient;
                 // The initial decider keeps the first assignee. Decide later overwrites Recipient
                 // with whoever actually decided.
-                obj[ChangeApprovalClassName]["InitialDecider"] = record.Recipient;
+                approvalObject[ChangeApprovalClassName]["InitialDecider"] = record.Recipient;
             }
             if (record.RecipientRole != Guid.Empty)
             {
-                obj[ChangeApprovalClassName]["RecipientRole"] = record.RecipientRole;
-                obj[ChangeApprovalClassName]["InitialDeciderRole"] = record.RecipientRole;
+                approvalObject[ChangeApprovalClassName]["RecipientRole"] = record.RecipientRole;
+                approvalObject[ChangeApprovalClassName]["InitialDeciderRole"] = record.RecipientRole;
             }
             // New approvals start as Running, the only state in which Decide accepts a decision.
-            obj["SPSCommonClassBase"]["State"] = ApprovalTaskState.Running;
+            approvalObject["SPSCommonClassBase"]["State"] = ApprovalTaskState.Running;
             if (record.ChangeOU != Guid.Empty)
             {
-                obj["SPSCommonClassBase"]["OU"] = record.ChangeOU;
+                approvalObject["SPSCommonClassBase"]["OU"] = record.ChangeOU;
             }
             if (record.ChangeCostCenter != Guid.Empty)
             {
-                obj["SPSCommonClassBase"]["CostCenter"] = record.ChangeCostCenter;
+                approvalObject["SPSCommonClassBase"]["CostCenter"] = record.ChangeCostCenter;
             }
             if (record.ChangeLocation != Guid.Empty)
             {
-                obj["SPSCommonClassBase"]["Location"] = record.ChangeLocation;
+                approvalObject["SPSCommonClassBase"]["Location"] = record.ChangeLocation;
             }
-            obj[ChangeApprovalClassName]["Change"] = record.Change;
+            approvalObject[ChangeApprovalClassName]["Change"] = record.Change;
             // The flag is stored as 1 or 0, which Decide reads back with ParseBool.
-            obj[ChangeApprovalClassName]["AllRelatedMustBeDecided"] = (record.AllRelatedMustBeDecided ? 1 : 0);
-            obj.Update();
-            return obj.ID;
+            approvalObject[ChangeApprovalClassName]["AllRelatedMustBeDecided"] = (record.AllRelatedMustBeDecided ? 1 : 0);
+            approvalObject.Update();
+            return approvalObject.ID;
         }
 
         /// <summary>

@@ -74,65 +74,65 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     typeId = SVMConst.IncidentTypeId;
                     break;
             }
-            SPSObject obj = ObjectRequest.GetSPSObject(typeId, (info.Id));
-            if (obj == null)
+            SPSObject spsObject = ObjectRequest.GetSPSObject(typeId, (info.Id));
+            if (spsObject == null)
             {
                 return;
             }
 
             // The OLA is read before the common properties are applied so a changed OLA can be
             // detected afterwards.
-            var oldOLA = obj["SPSActivityClassBase"].Field<Guid?>("OLA") ?? Guid.Empty;
+            var oldOLA = spsObject["SPSActivityClassBase"].Field<Guid?>("OLA") ?? Guid.Empty;
 
             TaskInfo baseInfo = new TaskInfo();
             Task.FillTaskInfoFromTicketBaseInfo(baseInfo, info);
-            UpdateCommonProperties(baseInfo, info, obj);
+            UpdateCommonProperties(baseInfo, info, spsObject);
 
-            int? state = obj["SPSCommonClassBase"].Field<int?>("State");
-            bool escalationActive = (obj["SPSActivityClassBase"].Field<int?>("EscalationStopped") ?? -1) == 0;
+            int? state = spsObject["SPSCommonClassBase"].Field<int?>("State");
+            bool escalationActive = (spsObject["SPSActivityClassBase"].Field<int?>("EscalationStopped") ?? -1) == 0;
             // Escalation points are skipped only for state 203 with escalation not active; a
             // missing EscalationStopped counts as -1, which is not active.
             if ((state != 203) || escalationActive)
             {
-                Guid? newOLA = obj["SPSActivityClassBase"].Field<Guid?>("OLA");
+                Guid? newOLA = spsObject["SPSActivityClassBase"].Field<Guid?>("OLA");
                 // A new non-null OLA that differs from the old one causes a recalculation;
                 // otherwise, including when the OLA is cleared, the points are reset.
-                ActivityCommon.SetEscalationPoints(obj, (newOLA.HasValue && newOLA.Value != oldOLA) ? EscalationPointCalculations.Recalculation : EscalationPointCalculations.Reset);
+                ActivityCommon.SetEscalationPoints(spsObject, (newOLA.HasValue && newOLA.Value != oldOLA) ? EscalationPointCalculations.Recalculation : EscalationPointCalculations.Reset);
             }
-            var inci = obj["SPSActivityClassIncident"];
+            var incidentRow = spsObject["SPSActivityClassIncident"];
             // A null value leaves the field untouched, while Guid.Empty clears it to DBNull; the
             // same rule holds for the affected asset and service.
             if (info.Asset != null)
             {
-                inci["Asset"] = (info.Asset.Value == (Guid.Empty)) ? DBNull.Value : (object)info.Asset.Value;
+                incidentRow["Asset"] = (info.Asset.Value == (Guid.Empty)) ? DBNull.Value : (object)info.Asset.Value;
             }
             if (info.AffectedAsset != null)
             {
-                inci["AssetAffected"] = (info.AffectedAsset.Value == (Guid.Empty)) ? DBNull.Value : (object)info.AffectedAsset.Value;
+                incidentRow["AssetAffected"] = (info.AffectedAsset.Value == (Guid.Empty)) ? DBNull.Value : (object)info.AffectedAsset.Value;
             }
             if (info.AffectedService != null)
             {
-                inci["ServiceAffected"] = (info.AffectedService.Value == (Guid.Empty)) ? DBNull.Value : (object)info.AffectedService.Value;
+                incidentRow["ServiceAffected"] = (info.AffectedService.Value == (Guid.Empty)) ? DBNull.Value : (object)info.AffectedService.Value;
             }
             // A negative EntryBy means "not given" and keeps the stored value.
             if (info.EntryBy >= 0)
             {
-                inci["EntryBy"] = info.EntryBy;
+                incidentRow["EntryBy"] = info.EntryBy;
             }
             if (info.Template != (Guid.Empty))
             {
-                inci["QuickCall"] = (info.Template);
+                incidentRow["QuickCall"] = (info.Template);
             }
             // Null keeps the stored value, and an empty string clears it.
             if (info.UserReachableAt != null)
             {
-                inci["UserReachableAt"] = (info.UserReachableAt.Length > 0) ? (object)info.UserReachableAt : DBNull.Value;
+                incidentRow["UserReachableAt"] = (info.UserReachableAt.Length > 0) ? (object)info.UserReachableAt : DBNull.Value;
             }
 
             // The modifying event is raised before UpdateTicket so handlers see the final field
             // values.
-            FireModifyingDataObjectEvent(obj);
-            UpdateTicket(obj, info, GetTicketCreator(baseInfo));
+            FireModifyingDataObjectEvent(spsObject);
+            UpdateTicket(spsObject, info, GetTicketCreator(baseInfo));
         }
 
         /// <summary>

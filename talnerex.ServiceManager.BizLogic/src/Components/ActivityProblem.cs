@@ -102,10 +102,10 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 info.ObjectID = Guid.NewGuid();
             }
 
-            SPSObject obj = ObjectBroker.CreateObject(SVMConst.ProblemTypeId, info.ObjectID);
-            var pr = obj["SPSActivityClassGroupTicket"];
+            SPSObject spsObject = ObjectBroker.CreateObject(SVMConst.ProblemTypeId, info.ObjectID);
+            var problemRow = spsObject["SPSActivityClassGroupTicket"];
 
-            FillCommonProperties(info, obj);
+            FillCommonProperties(info, spsObject);
 
             // The check runs after FillCommonProperties, so an empty subject is rejected before
             // anything is saved.
@@ -113,26 +113,26 @@ namespace talnerex.ServiceManager.BizLogic.Components
             {
                 throw new ArgumentException("Subject is a mandatory for a Problem");
             }
-            pr["EntryBy"] = info.EntryBy;
+            problemRow["EntryBy"] = info.EntryBy;
 
             if (info.ActivityAction == ActivityAction.CreatedFromAnnouncement || info.SkipSettingOwner)
             {
                 this.SkipSettingOwner = true;
             }
-            this.ObjectId = obj.ObjectID;
-            this.OnCreate(obj);
+            this.ObjectId = spsObject.ObjectID;
+            this.OnCreate(spsObject);
 
-            FireModifyingDataObjectEvent(obj);
-            obj.Update();
+            FireModifyingDataObjectEvent(spsObject);
+            spsObject.Update();
             // Problems created from an announcement get no creation journal entry.
             if (info.ActivityAction != ActivityAction.CreatedFromAnnouncement)
             {
-                var je = new JournalEntry(this.ObjectId, SVMConst.ProblemTypeId, (int)info.ActivityAction)
+                var journalEntry = new JournalEntry(this.ObjectId, SVMConst.ProblemTypeId, (int)info.ActivityAction)
                 {
                     Comments = info.SolutionHTML,
                     Creator = GetTicketCreator(info),
                 };
-                JournalManager.AddJournalEntry(je);
+                JournalManager.AddJournalEntry(journalEntry);
             }
 
 

@@ -45,39 +45,39 @@ namespace talnerex.ServiceManager.BizLogic.Components
             if (info.ObjectID == Guid.Empty)
                 info.ObjectID = Guid.NewGuid();
 
-            SPSObject obj = ObjectBroker.CreateObject(TypeId, info.ObjectID);
-            FillCommonProperties(info, obj);
+            SPSObject spsObject = ObjectBroker.CreateObject(TypeId, info.ObjectID);
+            FillCommonProperties(info, spsObject);
             if (string.IsNullOrEmpty(info.Subject))
                 throw new ArgumentException("Subject is a mandatory for a Ticket");
 
-            DataTable incidentTable = obj.ObjectDataSet.Tables[_incidentClassName];
+            DataTable incidentTable = spsObject.ObjectDataSet.Tables[_incidentClassName];
             if (incidentTable != null && incidentTable.Rows.Count > 0)
             {
-                DataRow inci = incidentTable.Rows[0];
-                inci["EntryBy"] = (int)(info.EntryBy ?? (info.ActivityAction == ActivityAction.CreateFromSSP ? IncidentEntry.SSP : IncidentEntry.Recipient));
+                DataRow incidentRow = incidentTable.Rows[0];
+                incidentRow["EntryBy"] = (int)(info.EntryBy ?? (info.ActivityAction == ActivityAction.CreateFromSSP ? IncidentEntry.SSP : IncidentEntry.Recipient));
                 if (info.Template != Guid.Empty)
-                    inci["QuickCall"] = info.Template;
+                    incidentRow["QuickCall"] = info.Template;
                 if (info is IncidentInfo incident)
                 {
                     if (incident.Asset.GetValueOrDefault() != Guid.Empty)
-                        inci["Asset"] = incident.Asset.Value;
+                        incidentRow["Asset"] = incident.Asset.Value;
                     if (incident.AffectedAsset.GetValueOrDefault() != Guid.Empty)
-                        inci["AssetAffected"] = incident.AffectedAsset.Value;
+                        incidentRow["AssetAffected"] = incident.AffectedAsset.Value;
                     if (incident.AffectedService.GetValueOrDefault() != Guid.Empty)
-                        inci["ServiceAffected"] = incident.AffectedService.Value;
+                        incidentRow["ServiceAffected"] = incident.AffectedService.Value;
                     if (!string.IsNullOrEmpty(incident.UserReachableAt))
-                        inci["UserReachableAt"] = incident.UserReachableAt;
+                        incidentRow["UserReachableAt"] = incident.UserReachableAt;
                 }
             }
 
             if (info.ActivityAction == ActivityAction.Register || info.SkipSettingOwner)
                 SkipSettingOwner = true;
 
-            ObjectId = obj.ObjectID;
-            OnCreate(obj);
-            SetEscalationPoints(obj, EscalationPointCalculations.Sla);
-            FireModifyingDataObjectEvent(obj);
-            obj.Update();
+            ObjectId = spsObject.ObjectID;
+            OnCreate(spsObject);
+            SetEscalationPoints(spsObject, EscalationPointCalculations.Sla);
+            FireModifyingDataObjectEvent(spsObject);
+            spsObject.Update();
 
             if (info.ActivityAction != ActivityAction.Register)
             {
