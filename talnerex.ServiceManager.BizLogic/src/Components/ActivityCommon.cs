@@ -306,22 +306,22 @@ namespace talnerex.ServiceManager.BizLogic.Components {
             }
 
             if (info.SetCategoryAndRole) {
-                var val1 = dataRow.IsNull("Category") ? "NULL as Category" : $"'{(Guid)dataRow["Category"]}' as Category";
-                var val2 = dataRow.IsNull("RecipientRole") ? "NULL as RecipientRole" : $"'{(Guid)dataRow["RecipientRole"]}' as RecipientRole";
+                var categoryValue = dataRow.IsNull("Category") ? "NULL as Category" : $"'{(Guid)dataRow["Category"]}' as Category";
+                var recipientRoleValue = dataRow.IsNull("RecipientRole") ? "NULL as RecipientRole" : $"'{(Guid)dataRow["RecipientRole"]}' as RecipientRole";
                 var updateCommand = new UpdateQueryCommand(SVMConst.ActivityClassBaseId,
                     "Category, RecipientRole",
-                    val1 + ", " + val2,
+                    categoryValue + ", " + recipientRoleValue,
                     spsObject.ConfigurationItem.DefaultUsedInTypeColumnName.BuildInCondition(info.ObjectIds));
                 updateCommand.Execute();
             }
             if (info.CopySolution) {
                 // Text values are inlined into the query. Doubling single quotes keeps them
                 // literal, so O'Neil becomes 'O''Neil'.
-                var val1 = dataRow.IsNull("Solution") ? "NULL as Solution" : "'" + ((string)dataRow["Solution"])?.Replace("'", "''") + "' as Solution";
-                var val2 = dataRow.IsNull("SolutionHTML") ? "NULL as SolutionHTML" : "'" + ((string)dataRow["SolutionHTML"])?.Replace("'", "''") + "' as SolutionHTML";
+                var solutionValue = dataRow.IsNull("Solution") ? "NULL as Solution" : "'" + ((string)dataRow["Solution"])?.Replace("'", "''") + "' as Solution";
+                var solutionHtmlValue = dataRow.IsNull("SolutionHTML") ? "NULL as SolutionHTML" : "'" + ((string)dataRow["SolutionHTML"])?.Replace("'", "''") + "' as SolutionHTML";
                 var updateCommand = new UpdateQueryCommand(SVMConst.ActivityClassBaseId,
                     "Solution, SolutionHTML",
-                    val1 + "," + val2,
+                    solutionValue + "," + solutionHtmlValue,
                     spsObject.ConfigurationItem.DefaultUsedInTypeColumnName.BuildInCondition(info.ObjectIds));
                 updateCommand.Execute();
             }

@@ -117,9 +117,9 @@ namespace talnerex.ServiceManager.BizLogic.Services
 
         public void Forward(Guid roleID, Guid userID, Guid olaID, ObjectDescriptor[] selectedObjects, string commentHtml)
         {
-            foreach (ObjectDescriptor obj in selectedObjects)
+            foreach (ObjectDescriptor selectedObject in selectedObjects)
             {
-                ActivityBase activity = ActivityFactory.GetTypedActivity(obj);
+                ActivityBase activity = ActivityFactory.GetTypedActivity(selectedObject);
                 if (activity == null)
                     continue;
 
