@@ -530,8 +530,8 @@ AND NOT EXISTS(SUBQUERY(SVCServiceBookingClassBase AS b, b.ID, b.Order = base.ID
 
             foreach (var taskId in approvalTasksObjectId)
             {
-                var obj = ObjectRequest.GetSPSObject(SVMConst.ApprovalTaskTypeId, taskId);
-                obj.Delete();
+                var approvalTask = ObjectRequest.GetSPSObject(SVMConst.ApprovalTaskTypeId, taskId);
+                approvalTask.Delete();
             }
         }
     }
