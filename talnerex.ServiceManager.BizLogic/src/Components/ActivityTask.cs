@@ -137,10 +137,8 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             // Only parents whose one remaining open task is the passed-in one are returned, e.g.
             // tasks A (passed in) and B complete gives the parent; A plus open C does not.
-            ObjDescr[] ret = statuses.Where(pair => pair.Value.Key)
+            return statuses.Where(pair => pair.Value.Key)
                 .Select(pair => new ObjDescr(pair.Key, pair.Value.Value)).ToArray();
-
-            return ret;
         }
 
         public Guid[] Close(SPSTicketCloseInfo info)
