@@ -328,7 +328,7 @@ namespace talnerex.Portal.BizLayer.Components
             // parent in the result set.
             foreach (var pair in itemsInfo)
             {
-                foreach (var kv in ((IEnumerable<ShoppingCartItemInfoDetails>)allItems).Where(shoppingCartItem => shoppingCartItem.ID == pair.Key))
+                foreach (var kv in allItems.Where(shoppingCartItem => shoppingCartItem.ID == pair.Key))
                 {
                     kv.Items = pair.Value.ToArray();
                 }
