@@ -328,9 +328,9 @@ namespace talnerex.Portal.BizLayer.Components
             // parent in the result set.
             foreach (var pair in itemsInfo)
             {
-                foreach (var kv in allItems.Where(shoppingCartItem => shoppingCartItem.ID == pair.Key))
+                foreach (var parentItem in allItems.Where(shoppingCartItem => shoppingCartItem.ID == pair.Key))
                 {
-                    kv.Items = pair.Value.ToArray();
+                    parentItem.Items = pair.Value.ToArray();
                 }
             }
 
