@@ -212,10 +212,10 @@ namespace talnerex.Portal.BizLayer.Components
 
         private static ShoppingCartItemInfoDetails[] GetItemsInfo(ShoppingCartRequestInfo shoppingCartRequest, Guid cartObjectId)
         {
-            var ret = new List<ShoppingCartItemInfoDetails>();
+            var result = new List<ShoppingCartItemInfoDetails>();
             if (cartObjectId == Guid.Empty)
             {
-                return ret.ToArray();
+                return result.ToArray();
             }
 
             // Loads the service columns twice: once plainly and once with an
@@ -235,7 +235,6 @@ namespace talnerex.Portal.BizLayer.Components
                 $"[Expression-ObjectID] = '{cartObjectId}'");
             var itemsInfo = new Dictionary<Guid, List<ShoppingCartItemInfoDetails>>();
             var allItems = new List<ShoppingCartItemInfoDetails>();
-            var result = ret;
             foreach (DataRow row in dt.Rows)
             {
                 var parentAdditionalServiceId = ConvertHelper.ParseGuid(row["ParentAdditionalService"], Guid.Empty);
