@@ -46,8 +46,7 @@ namespace talnerex.Portal.BizLayer.Approval
             // array.
             if (info.SkipTasksWithoutRecipients && (approvalTaskInfo.RecipientUsers == null || !approvalTaskInfo.RecipientUsers.Any()) && (approvalTaskInfo.RecipientRoles == null || !approvalTaskInfo.RecipientRoles.Any()))
             {
-                var res = new CreateApprovalTasksResult() {TaskObjectIds = Array.Empty<Guid>()};
-                return res;
+                return new CreateApprovalTasksResult() {TaskObjectIds = Array.Empty<Guid>()};
             }
 
             FillApprovalStep(approvalTaskInfo);
