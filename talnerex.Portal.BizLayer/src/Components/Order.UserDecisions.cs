@@ -54,14 +54,14 @@ namespace talnerex.Portal.BizLayer.Components
         static void CheckCancelOrdersAllowed(IEnumerable<System.Guid> objectsId)
         {
             // check which orders are OK for cancel
-            var res = new FragmentRequestBase(PortalConsts.OrderClassName, ColumnSelectOption.OnlyItems, "TicketNumber")
+            var ordersRequest = new FragmentRequestBase(PortalConsts.OrderClassName, ColumnSelectOption.OnlyItems, "TicketNumber")
             {
                 Where = string.Format("{0} AND {1}", AsqlHelper.BuildInCondition("[Expression-ObjectID]", objectsId),
                                                      AsqlHelper.BuildInCondition("T(SPSCommonClassBase).State NOT", new int[] { (int)OrderState.Deleted, (int)OrderState.Approved, (int)OrderState.Rejected }))
             };
-            res.Load();
+            ordersRequest.Load();
             var notAllowedOrderIds = new List<string>();
-            foreach(DataRow row in res.DataSet.Tables[0].Rows)
+            foreach(DataRow row in ordersRequest.DataSet.Tables[0].Rows)
             {
                 notAllowedOrderIds.Add(ConvertHelper.ParseString(row["TicketNumber"]));
             }
@@ -77,14 +77,14 @@ namespace talnerex.Portal.BizLayer.Components
         static void CheckCancelBookingsAllowed(IEnumerable<Guid> objectsId)
         {
             // check which orders are OK for cancel
-            var res = new FragmentRequestBase(PortalConsts.ServiceBookingClassName, ColumnSelectOption.OnlyItems, "BookingID")
+            var bookingsRequest = new FragmentRequestBase(PortalConsts.ServiceBookingClassName, ColumnSelectOption.OnlyItems, "BookingID")
             {
                 Where = string.Format("{0} AND {1}", AsqlHelper.BuildInCondition("[Expression-ObjectID]", objectsId),
                                                      AsqlHelper.BuildInCondition("T(SPSCommonClassBase).State NOT", new int[] { (int)OrderState.Deleted, (int)OrderState.Approved, (int)OrderState.Rejected }))
             };
-            res.Load();
+            bookingsRequest.Load();
             var notAllowedBookingIds = new List<string>();
-            foreach (DataRow row in res.DataSet.Tables[0].Rows)
+            foreach (DataRow row in bookingsRequest.DataSet.Tables[0].Rows)
             {
                 notAllowedBookingIds.Add(ConvertHelper.ParseString(row["BookingID"]));
             }

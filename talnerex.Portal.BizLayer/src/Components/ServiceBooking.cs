@@ -494,10 +494,10 @@ namespace talnerex.Portal.BizLayer.Components
 
                 if (tableResult != null && (tableResult.Rows != null && tableResult.Rows.Count > 0))
                 {
-                    var res = tableResult.Rows;
-                    for (int i = 0; i < res.Count; i++)
+                    var rows = tableResult.Rows;
+                    for (int i = 0; i < rows.Count; i++)
                     {
-                        DataRow row = res[i];
+                        DataRow row = rows[i];
                         Guid id = ConvertHelper.ParseGuid(row["ID"], Guid.Empty);
                         decimal additionalRatesForBooking = ConvertHelper.ParseDecimal(row["AdditionalInstallationCharge"], decimal.Zero);
                         decimal additionalRatesForUnbooking = ConvertHelper.ParseDecimal(row["AdditionalUninstallationCharge"], decimal.Zero);

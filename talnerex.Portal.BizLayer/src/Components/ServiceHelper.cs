@@ -1473,10 +1473,10 @@ namespace talnerex.Portal.BizLayer.Components
 
         public static string[] GetSspFormRestrictedServiceNames(Guid[] serviceIDs)
         {
-            var res = FragmentRequestBase.SimpleLoad(PortalConsts.ServiceClassBaseID,
+            var servicesTable = FragmentRequestBase.SimpleLoad(PortalConsts.ServiceClassBaseID,
                 $"ID, ISNULL(SSPName, Name) AS Name", $"ServiceFormMode = {(int)ServiceFormMode.CustomForm} AND " +
                 AsqlHelper.BuildInCondition(_id, serviceIDs));
-            return res.Rows.Cast<DataRow>().Select(r => r.Field<string>("Name")).ToArray();
+            return servicesTable.Rows.Cast<DataRow>().Select(r => r.Field<string>("Name")).ToArray();
         }
 
         /// <summary>
