@@ -538,17 +538,17 @@ namespace talnerex.Portal.BizLayer.Approval
         {
             var bookingFragments = new List<Guid>();
 
-            var sb = FragmentRequestBase.SimpleLoad(PortalConsts.ServiceBookingClassBaseID, "ID, Order.[Expression-ObjectID] As OrderObjId, Order.CommonApprovalProcessIsProcessed as CommonApprovalProcessIsProcessed, Order, WorkflowID As BookingWorkflowID", AsqlHelper.BuildInCondition("[Expression-ObjectID]", bookingObjectIds));
-            if (sb.Rows.Count == 0)
+            var bookingsTable = FragmentRequestBase.SimpleLoad(PortalConsts.ServiceBookingClassBaseID, "ID, Order.[Expression-ObjectID] As OrderObjId, Order.CommonApprovalProcessIsProcessed as CommonApprovalProcessIsProcessed, Order, WorkflowID As BookingWorkflowID", AsqlHelper.BuildInCondition("[Expression-ObjectID]", bookingObjectIds));
+            if (bookingsTable.Rows.Count == 0)
             {
                 throw new CatalogOrderApprovalException("Bookings not found in Database");
             }
 
-            var orderObjId = ConvertHelper.ParseGuid(sb.Rows[0]["OrderObjId"], Guid.Empty);
-            var commonApprovalIsFinished = ConvertHelper.ParseBool(sb.Rows[0]["CommonApprovalProcessIsProcessed"], false);
+            var orderObjId = ConvertHelper.ParseGuid(bookingsTable.Rows[0]["OrderObjId"], Guid.Empty);
+            var commonApprovalIsFinished = ConvertHelper.ParseBool(bookingsTable.Rows[0]["CommonApprovalProcessIsProcessed"], false);
             var missingBookingWorkflows = new List<Guid>();
 
-            foreach (DataRow row in sb.Rows)
+            foreach (DataRow row in bookingsTable.Rows)
             {
                 if (ConvertHelper.ParseGuid(row["OrderObjId"], Guid.Empty) != orderObjId)
                 {

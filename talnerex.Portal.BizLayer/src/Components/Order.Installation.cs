@@ -78,18 +78,18 @@ namespace talnerex.Portal.BizLayer.Components
 
                 foreach (DataRow bookingRow in bookings.Rows)
                 {
-                    Guid? bKey = bookingRow.Field<Guid?>("Expression-ObjectID");
+                    Guid? bookingObjectId = bookingRow.Field<Guid?>("Expression-ObjectID");
 
-                    if (bKey != null)
+                    if (bookingObjectId != null)
 					{
-                        allOrderBookingIds.Add((Guid)bKey);
+                        allOrderBookingIds.Add((Guid)bookingObjectId);
 					}
                     
                     // The first row for a booking id decides its service name; later duplicate
                     // rows keep the name already stored.
-                    if (bKey != null && !bookingServiceNames.ContainsKey((Guid)bKey))
+                    if (bookingObjectId != null && !bookingServiceNames.ContainsKey((Guid)bookingObjectId))
                     {
-                        bookingServiceNames.Add((Guid)bKey, bookingRow["ServiceName"].ToString());
+                        bookingServiceNames.Add((Guid)bookingObjectId, bookingRow["ServiceName"].ToString());
                     }
                 }
 
