@@ -84,10 +84,10 @@ namespace talnerex.Portal.BizLayer.Components
                 if (isInstall)
                 {
                     // write journal entry for change with information about the assigned asset
-                    string assetId2 = ConvertHelper.ParseString(spsObject[_assetClassName]["ObjectID"], string.Empty);
+                    string assetObjectId = ConvertHelper.ParseString(spsObject[_assetClassName]["ObjectID"], string.Empty);
                     string inventoryNumber = ConvertHelper.ParseString(spsObject[_assetClassName]["InventoryNumber"], string.Empty);
                     string assetName = ConvertHelper.ParseString(spsObject[_assetClassName]["Name"], string.Empty);
-                    string journalEntryText = string.Format(GRM.GetString(typeof(AssetFromStock), @"ChangeJournalEntry"), assetId2, assetName, inventoryNumber);
+                    string journalEntryText = string.Format(GRM.GetString(typeof(AssetFromStock), @"ChangeJournalEntry"), assetObjectId, assetName, inventoryNumber);
                     string htmlEncodedText = HtmlConverter.ConvertPlainTextToHtml(journalEntryText);
                     var journalEntry = new JournalEntry(changeID, SVMConst.ChangeRequestTypeId, 0) { Comments = htmlEncodedText };
                     JournalManager.AddJournalEntry(journalEntry);

@@ -1129,14 +1129,14 @@ namespace talnerex.Portal.BizLayer.Components
                 where.Append(")");
             }
 
-            String where2 = where.ToString();
+            String whereExpression = where.ToString();
 
             var requiredServicesTable = FragmentRequestBase.SimpleLoad(
                 SPSDataEngineSchemaReader.ClassGetIDFromName("SchemaRelation-SPSArticleClassBase2SPSArticleClassBase0"),
                 String.Format(ServiceInfoColumnsWithPrefix, "RelatedRequiredServices.", String.Empty) + "," +
                 String.Format(ServiceInfoColumnsWithPrefix, "RelatedRequiredServices.AdditionalInstallationService.", "InstallationService") + ", " +
                 "RequiredServices As ParentServiceID, RequiredServices.Name as ParentServiceName",
-                where2);
+                whereExpression);
 
             return requiredServicesTable;
         }

@@ -171,17 +171,17 @@ namespace talnerex.Portal.BizLayer.Components
                 Where = $"{AsqlHelper.BuildInCondition("ID", servicesId)} AND TargetType <> 0 AND RequiredServices.ID IS NOT NULL"
             };
             servicesRequest.Load();
-            var servicesId2 = new List<Guid>();
+            var foundServiceIds = new List<Guid>();
             foreach (DataRow dr in servicesRequest.DataSet.Tables[0].Rows)
             {
                 Guid serviceId = ConvertHelper.ParseGuid(dr["ID"], Guid.Empty);
-                if (serviceId != Guid.Empty && !servicesId2.Contains(serviceId))
+                if (serviceId != Guid.Empty && !foundServiceIds.Contains(serviceId))
                 {
-                    servicesId2.Add(serviceId);
+                    foundServiceIds.Add(serviceId);
                 }
             }
 
-            return servicesId2.ToArray();
+            return foundServiceIds.ToArray();
         }
     }
 }

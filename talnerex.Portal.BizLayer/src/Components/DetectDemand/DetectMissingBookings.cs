@@ -148,7 +148,7 @@ namespace talnerex.Portal.BizLayer.Components.DetectDemand
 
 		private static DataTable GetServiceData(Guid serviceId)
 		{
-			string field1 = $@"ID, [Expression-ObjectID] as ObjectId, Name, ProvisioningProcess, AccountingStatus, ApplyCostCenterFrom, 
+			string columns = $@"ID, [Expression-ObjectID] as ObjectId, Name, ProvisioningProcess, AccountingStatus, ApplyCostCenterFrom, 
 									ASQLFilterStatement, ASQLInstanceStatement, ASQLTargetStatement, ASQLBookingConsumerStatement, 
 									ASQLCustomCommentStatement, ASQLCustomPriceStatement, AutoCreateUninstallationBookings,
 									ServiceForm.T({PortalConsts.CreateWFChangeServiceFormClassName}).InstallationChangeTemplate AS ChangeTemplate,
@@ -169,7 +169,7 @@ namespace talnerex.Portal.BizLayer.Components.DetectDemand
 				// run, which accepts Automatic or Manual.
 				sb.AppendFormat("[Expression-ObjectID] = '{0}' AND UsageDetectionMode IN ({1}, {2})", serviceId, (int)DemandDetectionType.Custom, (int)DemandDetectionType.Manual);
 			}
-			return FragmentRequestBase.SimpleLoad(PortalConsts.ServiceClassBaseID, field1, sb.ToString());
+			return FragmentRequestBase.SimpleLoad(PortalConsts.ServiceClassBaseID, columns, sb.ToString());
 		}
 	}
 }
