@@ -70,9 +70,9 @@ namespace talnerex.ServiceManager.BizLogic.Components
             ticket.SendMailToAttachedUsers = closeChangeInfo.SendMailToUsers;
             ticket.SendMailToInitiator = closeChangeInfo.SendMailToInitiator;
             ticket.InformFurtherUsers = closeChangeInfo.InformFurtherUsers;
-            var c2 = TypeAdapterFactory.CreateAdapter().Adapt<talnerex.SPS.Contracts.ServiceManager.DataContracts.ChangeCloseInfo>(closeChangeInfo);
+            var adaptedCloseInfo = TypeAdapterFactory.CreateAdapter().Adapt<talnerex.SPS.Contracts.ServiceManager.DataContracts.ChangeCloseInfo>(closeChangeInfo);
 
-            var results = ticket.Close(c2);
+            var results = ticket.Close(adaptedCloseInfo);
 
             // Approvals and tasks are closed after the ticket itself. They receive the caller's
             // close info, not the adapted copy passed to Close.

@@ -367,9 +367,9 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
             var counter = 0;
             // Holds the periods of the last working day that was counted, used to cap the time of
             // day below.
-            IReadOnlyList<WorkingPeriod> lastWorkingDants = Array.Empty<WorkingPeriod>();
-            var days1 = 0;
-            while (days1 < days)
+            IReadOnlyList<WorkingPeriod> lastWorkingDayPeriods = Array.Empty<WorkingPeriod>();
+            var countedDays = 0;
+            while (countedDays < days)
             {
                 date = date.AddDays(1);
                 var workingPeriods = GetDayWorkingHours(date);
@@ -377,8 +377,8 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
                 // off are skipped.
                 if (workingPeriods is { Count: > 0 })
                 {
-                    days1++;
-                    lastWorkingDants = workingPeriods;
+                    countedDays++;
+                    lastWorkingDayPeriods = workingPeriods;
                 }
 
                 if (counter++ > _maxAttemptCount)
@@ -390,7 +390,7 @@ namespace talnerex.ServiceManager.BizLogic.EscalationManager
             var dayTime = date.GetDayTime();
             // If the carried-over time of day falls after that day's last period end, the overflow
             // is added as working minutes.
-            var maxEnd = lastWorkingDants.Max(period => period.EndTime);
+            var maxEnd = lastWorkingDayPeriods.Max(period => period.EndTime);
 
             // Passing true for allowEnd lets the result sit exactly at a period end.
             var result = dayTime > maxEnd ? AddWorkingMinutes(date, dayTime - maxEnd) : GetNextWorkingTime(date, true);

@@ -186,11 +186,11 @@ namespace talnerex.ServiceManager.BizLogic.Services {
 											CASE WHEN (CreatedBy IS NULL OR CreatedBy <> '{0}') AND (LastRevisedBy IS NULL OR LastRevisedBy <> '{0}') AND NOT EXISTS(SUBQUERY(SPSRatingClassBase As R, R.ID, R.[Expression-ObjectID] = base.[Expression-ObjectID] AND R.User = '{0}')) THEN 1 ELSE 0 END as AllowRating", request.UserId) :
                     @"[Expression-ObjectID] as ObjectId, Subject, SolutionText, Solution, Type.DisplayString as TypeName,
 										CreatedOn, ArticleID, T(SPSCommonClassBase).TypeID as TypeId, CreatedBy.LastName as CreatorLastName, CreatedBy.FirstName as CreatorFirstName";
-            FragmentRequestBase request2;
+            FragmentRequestBase articlesRequest;
             // Paging needs a positive page size and non-negative index; skip is size times index,
             // e.g. size 20, index 2 skips 40 rows.
             if (request.PageSize > 0 && request.PageIndex >= 0) {
-                request2 = new FragmentRequestBase(
+                articlesRequest = new FragmentRequestBase(
                         SVMConst.KbArticleClassId,
                         ColumnSelectOption.List,
                         select,
@@ -199,23 +199,23 @@ namespace talnerex.ServiceManager.BizLogic.Services {
                         orderBy);
             }
             else {
-                request2 = new FragmentRequestBase(
+                articlesRequest = new FragmentRequestBase(
                         SVMConst.KbArticleClassId,
                         ColumnSelectOption.List,
                         select);
                 // Without paging, the ordered extension with 0 and 0 still carries the sort order.
-                request2.AddExtension(
+                articlesRequest.AddExtension(
                     new FragmentRequestExtensionOrdered(
                         0,
                         0,
                         orderBy));
             }
 
-            request2.Where = where;
-            request2.Load();
+            articlesRequest.Where = where;
+            articlesRequest.Load();
 
             // The projection is lazy; rows are read only when AddArticles enumerates it.
-            var artciles = request2.DataSet.Tables[request2.SelectTableName].Rows.Cast<System.Data.DataRow>().Select(row => new KBArticleData {
+            var articles = articlesRequest.DataSet.Tables[articlesRequest.SelectTableName].Rows.Cast<System.Data.DataRow>().Select(row => new KBArticleData {
                 AllowRating = isRatingEnabled ? ConvertHelper.ParseInt(row["AllowRating"]) : 0,
                 CreatedOn = ConvertHelper.ParseDateTime(row["CreatedOn"]),
                 RatingAverage = isRatingEnabled ? (float)ConvertHelper.ParseDouble(row["RatingAverage"], 0) : 0f,
@@ -231,7 +231,7 @@ namespace talnerex.ServiceManager.BizLogic.Services {
             });
 
             var response = new KBArticlesSerachResponse();
-            response.AddArticles(artciles);	// AddArticles just supports argument of typ IEnumerable		
+            response.AddArticles(articles);	// AddArticles just supports argument of typ IEnumerable		
 
             return response;
         }
