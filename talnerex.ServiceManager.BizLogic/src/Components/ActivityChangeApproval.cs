@@ -137,8 +137,8 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     // already Closed, so the state filter leaves it out.
                     foreach (DataRow item in otherChanges.Rows)
                     {
-                        var ob = ObjectRequest.GetSPSObject(SVMConst.ChangeApprovalTypeId, (Guid) item["ObjId"]);
-                        ob.Delete();
+                        var otherApproval = ObjectRequest.GetSPSObject(SVMConst.ChangeApprovalTypeId, (Guid) item["ObjId"]);
+                        otherApproval.Delete();
                     }
                 }
             }
