@@ -106,21 +106,21 @@ namespace talnerex.ServiceManager.BizLogic.Components
             // comment, so both get the same cleaned HTML.
             if (!string.IsNullOrEmpty(solutionHtml))
                 solutionHtml = HtmlSanitizer.SanitizeHtml(solutionHtml);
-            SPSObject o = GetObjectWithSolutions(TypeId, ObjectId, dataSetFilter, true);
+            SPSObject spsObject = GetObjectWithSolutions(TypeId, ObjectId, dataSetFilter, true);
             // The recipient is kept, and the error type is reset to none.
-            PrepareToClosing(o, new PrepareClosingInfo { Reason = reason, ErrorType = (int)ErrorCategory.None, ResetRecipient = false, Solution = solution, SolutionHtml = solutionHtml });
+            PrepareToClosing(spsObject, new PrepareClosingInfo { Reason = reason, ErrorType = (int)ErrorCategory.None, ResetRecipient = false, Solution = solution, SolutionHtml = solutionHtml });
             // Listeners are notified before Update so that they can still change the data that is
             // saved.
-            FireModifyingDataObjectEvent(o);
-            o.Update();
+            FireModifyingDataObjectEvent(spsObject);
+            spsObject.Update();
 
             // Resume Workflow
-            if (o["SPSActivityClassBase"]["BookmarkId"] is Guid)
+            if (spsObject["SPSActivityClassBase"]["BookmarkId"] is Guid)
             {
-                _logger.Debug("Resuming Workflow related to Change ID = {0}", o.ObjectID);
+                _logger.Debug("Resuming Workflow related to Change ID = {0}", spsObject.ObjectID);
                 IWorkflowBookmark bookmark = ServiceLocator.Current.GetInstance<IWorkflowBookmark>();
                 // Runs after Update so the resumed workflow sees the withdrawn state.
-                bookmark.CloseObjectRelatedBookmarks(o.ObjectID, null);
+                bookmark.CloseObjectRelatedBookmarks(spsObject.ObjectID, null);
             }
 
             // Add Journal Entry
@@ -145,7 +145,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             // The journal entry is written before the ticket is reloaded. A failure while updating
             // the ticket therefore still leaves the comment in the journal.
-            JournalEntry je = new JournalEntry(ObjectId, TypeId, (int)JournalEntryTypes.Comment)
+            JournalEntry journalEntry = new JournalEntry(ObjectId, TypeId, (int)JournalEntryTypes.Comment)
             {
                 Creator = contact,
                 Comments = HtmlConverter.IsHtml(comment) ? HtmlSanitizer.SanitizeHtml(comment) : HtmlConverter.ConvertPlainTextToHtml(comment),
@@ -157,11 +157,11 @@ namespace talnerex.ServiceManager.BizLogic.Components
             {
                 foreach (var param in parameters)
                 {
-                    je.Parameters.Add(param);
+                    journalEntry.Parameters.Add(param);
                 }
             }
 
-            JournalManager.AddJournalEntry(je);
+            JournalManager.AddJournalEntry(journalEntry);
 
             // Set NewInformationReceived and reactivate work ticket
             string[][] dataSetFilter =
@@ -181,29 +181,29 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 new [] { SVMConst.CLASS_SPSActivityClassBase, $"{SVMConst.PROP_OlaPausedMinutes}" },
             };
 
-            SPSObject o = GetObjectWithSolutions(TypeId, ObjectId, dataSetFilter.ToArray(), true);
+            SPSObject spsObject = GetObjectWithSolutions(TypeId, ObjectId, dataSetFilter.ToArray(), true);
 
             // A comment on a closed ticket reopens it: the reminder is cleared, the state is set
             // to in progress and the close reason is removed.
-            if ((int)o[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_State] == GetActionStateValue(ActivityAction.Close))
+            if ((int)spsObject[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_State] == GetActionStateValue(ActivityAction.Close))
             {
-                o[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_ReminderDate] = DBNull.Value; // delete reminder
-                SetState(o, 202); // in progress
-                o[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_Reason] = DBNull.Value;
+                spsObject[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_ReminderDate] = DBNull.Value; // delete reminder
+                SetState(spsObject, 202); // in progress
+                spsObject[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_Reason] = DBNull.Value;
             }
 
             // Set new info
             ServiceDeskConfigurationAttributes globalConfigurationDto = ServiceDeskConfiguration;
-            bool isResponsible = ActivityHelper.IsUserResponsible(contact, o);
+            bool isResponsible = ActivityHelper.IsUserResponsible(contact, spsObject);
             // Whether the new-information flag is set depends on two configuration switches, one
             // for responsible users and one for all other users.
             if ((globalConfigurationDto.SetNewInfoOnNewJournalEntryAdd && !isResponsible) ||
                 (globalConfigurationDto.SetNewInfoOnNewJournalEntryResponsibleAdd && isResponsible))
             {
-                o[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_NewInformationReceived] = 1;
+                spsObject[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_NewInformationReceived] = 1;
             }
 
-            o.Update();
+            spsObject.Update();
 
             // The compliance event is raised only for comments the customer can see in the portal.
             if (visibleInPortal)
