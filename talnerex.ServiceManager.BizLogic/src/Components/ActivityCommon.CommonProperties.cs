@@ -188,7 +188,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             if ((int)spsObject[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_State] == GetActionStateValue(ActivityAction.Close))
             {
                 spsObject[SVMConst.CLASS_SPSActivityClassBase][SVMConst.PROP_ReminderDate] = DBNull.Value; // delete reminder
-                SetState(spsObject, 202); // in progress
+                SetState(spsObject, (int)ActivityState.InProcess); // in progress
                 spsObject[SVMConst.CLASS_SPSCommonClassBase][SVMConst.PROP_Reason] = DBNull.Value;
             }
 

@@ -92,7 +92,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             bool escalationActive = (spsObject["SPSActivityClassBase"].Field<int?>("EscalationStopped") ?? -1) == 0;
             // Escalation points are skipped only for state 203 with escalation not active; a
             // missing EscalationStopped counts as -1, which is not active.
-            if ((state != 203) || escalationActive)
+            if ((state != (int)ActivityState.Paused) || escalationActive)
             {
                 Guid? newOLA = spsObject["SPSActivityClassBase"].Field<Guid?>("OLA");
                 // A new non-null OLA that differs from the old one causes a recalculation;
