@@ -640,8 +640,8 @@ namespace talnerex.Portal.BizLayer.Components
         {
             if (result.ContainsKey(key))
             {
-                var l = new List<Guid>(result[key]) { value };
-                result[key] = l.ToArray();
+                var values = new List<Guid>(result[key]) { value };
+                result[key] = values.ToArray();
             }
             else
             {

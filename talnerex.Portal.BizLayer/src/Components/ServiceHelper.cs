@@ -271,15 +271,15 @@ namespace talnerex.Portal.BizLayer.Components
 
             string model = SPSDataEngineSchemaReader.ClassGetMetaInfo("SPSComputerClassBase", Valnonex.Contracts.Platform.DataContracts.SPSClassMetaInfo.DisplayExpression);
 
-            var td = GetServiceTargetFilters(serviceId);
+            var targetFilters = GetServiceTargetFilters(serviceId);
             string combinedFilterForExcluded = CombineTargetFilters(
                 config.TechnicalTargetFilterComputers,
-                td.TargetComputerFilter,
-                td.CombineMode);
+                targetFilters.TargetComputerFilter,
+                targetFilters.CombineMode);
             string combinedFilterForShowAll = CombineTargetFilters(
                 config.TechnicalTargetFilterAllComputers,
-                td.TargetAllComputerFilter,
-                td.CombineMode);
+                targetFilters.TargetAllComputerFilter,
+                targetFilters.CombineMode);
 
             // The {service} and {recipient} placeholders are replaced before the filter is joined
             // into the query.
