@@ -373,7 +373,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             //---related assets
             if (info.RelatedAssets != null && info.RelatedAssets.Length > 0)
             {
-                FragmentRequestBase xr = new FragmentRequestBase(SVMConst.CLASS_SPSAssetClassBase,
+                FragmentRequestBase assetsRequest = new FragmentRequestBase(SVMConst.CLASS_SPSAssetClassBase,
                     ColumnSelectOption.List,
                     $"T({SVMConst.CLASS_SPSCommonClassBase}).{SVMConst.PROP_ID} as CommonID"
                 )
@@ -382,10 +382,10 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     SuppressTypeIDHelperColumn = true,
                     Where = DALHelper.BuildInCondition(SVMConst.PROP_ID, info.RelatedAssets)
                 };
-                xr.Load();
+                assetsRequest.Load();
 
-                DataRowCollection drc = xr.DataSet.Tables[xr.SelectTableName].Rows;
-                ciFromAssets.AddRange(drc.Cast<DataRow>().Select(row => ConvertHelper.ParseGuid(row["CommonID"])));
+                DataRowCollection assetRows = assetsRequest.DataSet.Tables[assetsRequest.SelectTableName].Rows;
+                ciFromAssets.AddRange(assetRows.Cast<DataRow>().Select(row => ConvertHelper.ParseGuid(row["CommonID"])));
             }
 
 
