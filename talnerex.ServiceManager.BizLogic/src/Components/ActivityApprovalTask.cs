@@ -50,7 +50,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             var journalAction = roleId.HasValue && userId.HasValue ? ActivityAction.Assign : (roleId.HasValue ? ActivityAction.AssignRole : ActivityAction.AssignSelf);
 
             // The creator is the interactive principal's user, not the forwarding target.
-            var je = new JournalEntry(this.ObjectId, this.TypeId, (int)journalAction)
+            var journalEntry = new JournalEntry(this.ObjectId, this.TypeId, (int)journalAction)
             {
                 Creator = SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID,
                 Comments = comments
@@ -59,12 +59,12 @@ namespace talnerex.ServiceManager.BizLogic.Components
             // Role and user are each added as a parameter only when present, with the class ID of
             // their object type.
             if (roleId.HasValue)
-                je.Parameters.Add(new JournalEntryDataObjectParameter("role", SPSDataEngineSchemaReader.ClassGetIDFromName("SPSScRoleClassBase"), roleId.Value));
+                journalEntry.Parameters.Add(new JournalEntryDataObjectParameter("role", SPSDataEngineSchemaReader.ClassGetIDFromName("SPSScRoleClassBase"), roleId.Value));
 
             if (userId.HasValue)
-                je.Parameters.Add(new JournalEntryDataObjectParameter("user", SPSDataEngineSchemaReader.ClassGetIDFromName("SPSUserClassBase"), userId.Value));
+                journalEntry.Parameters.Add(new JournalEntryDataObjectParameter("user", SPSDataEngineSchemaReader.ClassGetIDFromName("SPSUserClassBase"), userId.Value));
 
-            JournalManager.AddJournalEntry(je);
+            JournalManager.AddJournalEntry(journalEntry);
         }
     }
 }

@@ -103,12 +103,12 @@ namespace talnerex.ServiceManager.BizLogic.Components
             LogHelper.InfoFormat("CHM: Change Approval (Object Id = {0}) has been decided.", ObjectId);
 
             // CHM: journal entry
-            var jel = new JournalEntry(decisionInfo.ChangeApprovalObjectId, TypeId, (int)(decisionInfo.Agreed ? ActivityAction.Approved : ActivityAction.Denied))
+            var journalEntry = new JournalEntry(decisionInfo.ChangeApprovalObjectId, TypeId, (int)(decisionInfo.Agreed ? ActivityAction.Approved : ActivityAction.Denied))
             {
                 Comments = HtmlConverter.ConvertPlainTextToHtml(decisionInfo.Comments),
                 Creator = SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID
             };
-            JournalManager.AddJournalEntry(jel);
+            JournalManager.AddJournalEntry(journalEntry);
 
             // These values come from the load made before the update. A missing
             // AllRelatedMustBeDecided counts as false, and a missing OpenCount counts as 0.

@@ -634,7 +634,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             // HTML.
             if (ticketInfo is ITicketInfoJournalEntryAdd && !string.IsNullOrEmpty(((ITicketInfoJournalEntryAdd)ticketInfo).JournalEntry))
             {
-                JournalEntry je = new JournalEntry(ObjectId, TypeId, (int)JournalEntryTypes.Comment)
+                JournalEntry journalEntry = new JournalEntry(ObjectId, TypeId, (int)JournalEntryTypes.Comment)
                 {
                     Comments = HtmlConverter.IsHtml(((ITicketInfoJournalEntryAdd)ticketInfo).JournalEntry)
                         ? HtmlSanitizer.SanitizeHtml(((ITicketInfoJournalEntryAdd)ticketInfo).JournalEntry)
@@ -642,7 +642,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     VisibleInPortal = ((ITicketInfoJournalEntryAdd)ticketInfo).JournalEntryVisibleInPortal,
                     Creator = creator
                 };
-                JournalManager.AddJournalEntry(je);
+                JournalManager.AddJournalEntry(journalEntry);
             }
 
             // The category and role entries are written after the optional comment entry and only
@@ -668,7 +668,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
         /// <returns>The journal entry with the old and new value, or null if the value did not change.</returns>
         public static JournalEntry GetJournalEntryIfValueChanged(SPSObject spsObject, string className, int entryType, string propertyName)
         {
-            JournalEntry je = null;
+            JournalEntry journalEntry = null;
             // Always reads the first row of the activity table, whatever class name is passed in.
             // The class name is only used to type the journal parameters.
             DataRow row = spsObject.ObjectDataSet.Tables[SVMConst.CLASS_SPSActivityClassBase].Rows[0];
@@ -684,16 +684,16 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 Guid newGuid = (Guid)row[propertyName];
                 if (oldGuid != newGuid)
                 {
-                    je = new JournalEntry(spsObject.ObjectID, spsObject.TypeID, entryType)
+                    journalEntry = new JournalEntry(spsObject.ObjectID, spsObject.TypeID, entryType)
                     {
                         Creator = SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID
                     };
-                    je.Parameters.Add(new JournalEntryDataObjectParameter("old", className, oldGuid));
-                    je.Parameters.Add(new JournalEntryDataObjectParameter("new", className, newGuid));
+                    journalEntry.Parameters.Add(new JournalEntryDataObjectParameter("old", className, oldGuid));
+                    journalEntry.Parameters.Add(new JournalEntryDataObjectParameter("new", className, newGuid));
                 }
             }
 
-            return je;
+            return journalEntry;
         }
         #endregion
     }

@@ -228,7 +228,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                     break;
             }
 
-            var jee = new JournalEntry(activity.ObjectId, activity.TypeId, (int)activityAction)
+            var journalEntry = new JournalEntry(activity.ObjectId, activity.TypeId, (int)activityAction)
             {
                 Creator = SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID
             };
@@ -240,11 +240,11 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 var targetType = SPSDataEngineSchemaReader.ObjectTypes[targetTypeName] as BasicSchemaPublicClass;
                 var targetTypeDisplayName = targetType.CurrentCultureDisplayName;
 
-                jee.Parameters.Add(new JournalEntryParameter("sourceTypeName", sourceTypeDisplayName));
-                jee.Parameters.Add(new JournalEntryParameter("targetTypeName", targetTypeDisplayName));
+                journalEntry.Parameters.Add(new JournalEntryParameter("sourceTypeName", sourceTypeDisplayName));
+                journalEntry.Parameters.Add(new JournalEntryParameter("targetTypeName", targetTypeDisplayName));
             }
 
-            JournalManager.AddJournalEntry(jee);
+            JournalManager.AddJournalEntry(journalEntry);
         }
 
         private static ActivityTicketCommon GetGenericTicketActivity(Guid objectId, string entityType)
