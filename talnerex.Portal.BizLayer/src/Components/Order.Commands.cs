@@ -99,15 +99,15 @@ namespace talnerex.Portal.BizLayer.Components
                 (int)BookingProvisioningStatus.NotStarted, 
                 (int)acceptanceStatus);
             string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow, true);
-            UpdateQueryCommand uq = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,      // Bookings: AcceptanceStatus, AcceptedDate
+            UpdateQueryCommand updateCommand = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,      // Bookings: AcceptanceStatus, AcceptedDate
                 "AcceptanceStatus, AcceptedDate",
                 string.Format("{0} as AcceptanceStatus, {1} as AcceptedDate", (int)acceptanceStatus, p),
                 where);
-            uq.Execute();
+            updateCommand.Execute();
 
             // Rate bookings
-            RateBookingService rbs = new RateBookingService();
-            rbs.RateBookings(bookingIDs.ToArray(), rate, comments); 
+            RateBookingService rateBookingService = new RateBookingService();
+            rateBookingService.RateBookings(bookingIDs.ToArray(), rate, comments); 
         }
 
         #region Accept and Deny
@@ -153,12 +153,12 @@ namespace talnerex.Portal.BizLayer.Components
             // Update order status
             lock (_lockObject)
             {
-                SPSObject sps = ObjectRequest.GetSPSObject(PortalConsts.OrderTypeID, orderId);
+                SPSObject orderObject = ObjectRequest.GetSPSObject(PortalConsts.OrderTypeID, orderId);
 
                 bool allRateParameterApplyToEachBooking = GlobalConfigurationProvider.Instance.ServiceCatalogConfiguration.DisableOrderRating;
 
                 // Illegal order item safe fix
-                if (sps == null)
+                if (orderObject == null)
                 {
                     return;
                 }
@@ -167,17 +167,17 @@ namespace talnerex.Portal.BizLayer.Components
                 switch (acceptanceStatus)
                 {
                     case BookingAcceptanceStatus.Accepted:
-                        sps["SPSCommonClassBase"]["State"] = (int)OrderState.Approved;
+                        orderObject["SPSCommonClassBase"]["State"] = (int)OrderState.Approved;
                         break;
                     case BookingAcceptanceStatus.Deny:
-                        sps["SPSCommonClassBase"]["State"] = (int)OrderState.Denied;
+                        orderObject["SPSCommonClassBase"]["State"] = (int)OrderState.Denied;
                         break;
                 }
 
-                RateBookingService rbs = new RateBookingService();
-                rbs.AddRatingFragment(sps,
+                RateBookingService rateBookingService = new RateBookingService();
+                rateBookingService.AddRatingFragment(orderObject,
                     allRateParameterApplyToEachBooking ? 0 : rate, comments, false);
-                sps.Update();
+                orderObject.Update();
             }
         }
 
@@ -271,8 +271,8 @@ namespace talnerex.Portal.BizLayer.Components
         /// <param name="rateInfo">Rating information</param>
         public static void RateBooking(RatingInfo rateInfo)
         {
-            RateBookingService rbs = new RateBookingService();
-            rbs.RateBookings(new [] {rateInfo.Id}, (int)rateInfo.Rate, rateInfo.Comments);
+            RateBookingService rateBookingService = new RateBookingService();
+            rateBookingService.RateBookings(new [] {rateInfo.Id}, (int)rateInfo.Rate, rateInfo.Comments);
         }
 
         /// <summary>
@@ -296,14 +296,14 @@ namespace talnerex.Portal.BizLayer.Components
                     {
                         Guid objectId = (Guid)dataRow["ApprovalTaskObjID"];
 
-                        EventItem ei = new EventItem(PortalConsts.ApprovalTypeID, objectId, DateTime.UtcNow);
-                        EventItemData eid = new EventItemData("DisplayStringOfUserWhoTriggeredTheAction", userDisplayString);
-                        ei.Data.Add(eid);
+                        EventItem eventItem = new EventItem(PortalConsts.ApprovalTypeID, objectId, DateTime.UtcNow);
+                        EventItemData eventItemData = new EventItemData("DisplayStringOfUserWhoTriggeredTheAction", userDisplayString);
+                        eventItem.Data.Add(eventItemData);
 
-                        eid = new EventItemData("MessageUserEnteredDuringReminderAction", remindMessage);
-                        ei.Data.Add(eid);
+                        eventItemData = new EventItemData("MessageUserEnteredDuringReminderAction", remindMessage);
+                        eventItem.Data.Add(eventItemData);
                         
-                        eventContext.Items.Add(ei);
+                        eventContext.Items.Add(eventItem);
                     }
                     try
                     {
@@ -363,7 +363,7 @@ namespace talnerex.Portal.BizLayer.Components
             {
                 if (typeId == SVMConst.ChangeRequestTypeId)
                 {
-                    CloseChangeInfo cci = new CloseChangeInfo
+                    CloseChangeInfo closeChangeInfo = new CloseChangeInfo
                     {
                         Id = objectId,
                         Reason = 10013,
@@ -371,18 +371,18 @@ namespace talnerex.Portal.BizLayer.Components
                         TerminateWorkflow = true
                     };
                     IChangeService changeService = Valnonex.Hosting.Contracts.DependencyResolver.ServiceLocator.Current.GetInstance<IChangeService>();
-                    changeService.Close(cci);
+                    changeService.Close(closeChangeInfo);
                 }
                 else if (typeId == SVMConst.TaskTypeId)
                 {
-                    CloseTicketInfo cti = new CloseTicketInfo
+                    CloseTicketInfo closeTicketInfo = new CloseTicketInfo
                     {
                         Id = objectId,
                         Reason = 411,
                         ActivityAction = (int)ActivityActionEnum.Cancel
                     };
                     ITaskService taskService = Valnonex.Hosting.Contracts.DependencyResolver.ServiceLocator.Current.GetInstance<ITaskService>();
-                    taskService.Close(cti);
+                    taskService.Close(closeTicketInfo);
                 }
             });
         }
@@ -451,19 +451,19 @@ T(SPSCommonClassBase).TypeID IN ('{5}', '{6}')",
 
             // Bookings - Cancel - If "Approved" in Audit & Approval, then close them
             string updateOrderBookingsIds = AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingApprovalStatuses.Where(item => item.Value != (int)BookingApprovalStatus.Pending).Select(item => item.Key));
-            UpdateQueryCommand uq = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,
+            UpdateQueryCommand updateCommand = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,
                 "ProvisioningStatus, AcceptanceStatus, AccountingStatus",
                 string.Concat("'", (int)BookingProvisioningStatus.Cancelled, "' as ProvisioningStatus, '", (int)BookingAcceptanceStatus.Cancelled, "' as AcceptanceStatus, '", (int)BookingAccountStatus.Cancelled, "' as AccountingStatus"), updateOrderBookingsIds);
-            uq.Execute();
+            updateCommand.Execute();
 
             // Case when pending
             updateOrderBookingsIds = AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingApprovalStatuses.Where(item => item.Value == (int)BookingApprovalStatus.Pending).Select(item => item.Key));
-            uq = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,
+            updateCommand = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,
                 "ApprovalStatus, ProvisioningStatus, AcceptanceStatus, AccountingStatus",
                 string.Concat("'", (int)BookingApprovalStatus.Cancelled, "' as ApprovalStatus, '", (int)BookingProvisioningStatus.Cancelled, "' as ProvisioningStatus, '",
                     (int)BookingAcceptanceStatus.Cancelled, "' as AcceptanceStatus, '", (int)BookingAccountStatus.Cancelled, "' as AccountingStatus"),
                 updateOrderBookingsIds);
-            uq.Execute();
+            updateCommand.Execute();
             
             // Update booking status in order
             UpdateBookingsStatus(AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingApprovalStatuses.Keys), OrderState.Cancelled);
@@ -493,7 +493,7 @@ T(SPSCommonClassBase).TypeID IN ('{5}', '{6}')",
                 Guid approvalId = ConvertHelper.ParseGuid(row["ObjID"], Guid.Empty);
                 if (approvalId != Guid.Empty)
                 {
-                    SPSObject sps = ObjectRequest.GetSPSObject(PortalConsts.ApprovalTypeID, approvalId);
+                    SPSObject approvalObject = ObjectRequest.GetSPSObject(PortalConsts.ApprovalTypeID, approvalId);
 
                     JournalEntry journalEntry = new JournalEntry(approvalId, PortalConsts.ApprovalTypeID, (int) JournalAction.FinishApprovalTask)
                     {
@@ -502,7 +502,7 @@ T(SPSCommonClassBase).TypeID IN ('{5}', '{6}')",
                     };
                     JournalManager.AddJournalEntry(journalEntry);
 
-                    ApprovalTask.CompletelyApproveApprovalTask(sps, closeText);
+                    ApprovalTask.CompletelyApproveApprovalTask(approvalObject, closeText);
                 }
             }
 
