@@ -353,9 +353,9 @@ Parent.Parent as ParentParentCategory", $"ID = '{categoryId}'").Rows.Cast<DataRo
 				var durationData = _dbProvider.GetData<(Guid ActivityID, Guid? SLA, int Priority)>(_activityClassBase,
 					"SLA, Priority, [Expression-ObjectID] as ActivityID",
 					$"'{activityId}' IN ([Expression-ObjectID], ID)",
-					row => (ActivityID: ((DataRow)row).Field<Guid>("ActivityID"),
-						SLA: ((DataRow)row).Field<Guid?>("SLA"),
-						Priority: ((DataRow)row).Field<int>("Priority"))).FirstOrDefault();
+					row => (ActivityID: row.Field<Guid>("ActivityID"),
+						SLA: row.Field<Guid?>("SLA"),
+						Priority: row.Field<int>("Priority"))).FirstOrDefault();
 
 				if (durationData.SLA.HasValue)
 				{
