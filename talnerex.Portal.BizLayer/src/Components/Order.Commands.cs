@@ -98,10 +98,10 @@ namespace talnerex.Portal.BizLayer.Components
                 AsqlHelper.BuildInCondition("[Expression-ObjectId]", bookingIDs), 
                 (int)BookingProvisioningStatus.NotStarted, 
                 (int)acceptanceStatus);
-            string p = AsqlHelper.PrepareDateTime(DateTime.UtcNow, true);
+            string acceptedDate = AsqlHelper.PrepareDateTime(DateTime.UtcNow, true);
             UpdateQueryCommand updateCommand = new UpdateQueryCommand(PortalConsts.ServiceBookingClassBaseID,      // Bookings: AcceptanceStatus, AcceptedDate
                 "AcceptanceStatus, AcceptedDate",
-                string.Format("{0} as AcceptanceStatus, {1} as AcceptedDate", (int)acceptanceStatus, p),
+                string.Format("{0} as AcceptanceStatus, {1} as AcceptedDate", (int)acceptanceStatus, acceptedDate),
                 where);
             updateCommand.Execute();
 

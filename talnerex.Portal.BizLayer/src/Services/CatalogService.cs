@@ -245,8 +245,8 @@ namespace talnerex.Portal.BizLayer.Services
 
             // The copy is ranked after all existing catalogs. With a current maximum of 7 it gets
             // 8. If the table holds no rankings, MAX returns NULL, which parses to 0 and gives 1.
-            object o = DirectDbCommand.ExecuteScalar("SELECT MAX(Ranking) AS MaxRanking FROM " + "SPSPortfolioClassbase");
-            int newRanking = ConvertHelper.ParseInt(o, 0) + 1;
+            object maxRanking = DirectDbCommand.ExecuteScalar("SELECT MAX(Ranking) AS MaxRanking FROM " + "SPSPortfolioClassbase");
+            int newRanking = ConvertHelper.ParseInt(maxRanking, 0) + 1;
 
             // The base name takes the invariant-culture suffix. Each language row below takes the
             // suffix of its own LCID.
