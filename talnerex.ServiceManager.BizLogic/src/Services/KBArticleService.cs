@@ -61,17 +61,17 @@ namespace talnerex.ServiceManager.BizLogic.Services {
 
             // The new task is only persisted by Update below; the fields must be set on its
             // activity row before that call.
-            SPSObject o_task = task.CreateNew();
+            SPSObject taskObject = task.CreateNew();
 
-            var dr = o_task["SPSActivityClassBase"];
-            dr["Description"] = description;
+            var activityRow = taskObject["SPSActivityClassBase"];
+            activityRow["Description"] = description;
             // Category and responsible role come from configuration, so the request lands in the
             // default task queue for that role.
-            dr["Category"] = GlobalConfigurationProvider.Instance.ServiceDeskConfiguration.DefaultCategoryTasks;
-            dr["RecipientRole"] = GeneralSettings.DefaultTaskResponsibleRole;
-            dr["Subject"] = "Request new KB article";
+            activityRow["Category"] = GlobalConfigurationProvider.Instance.ServiceDeskConfiguration.DefaultCategoryTasks;
+            activityRow["RecipientRole"] = GeneralSettings.DefaultTaskResponsibleRole;
+            activityRow["Subject"] = "Request new KB article";
 
-            o_task.Update();
+            taskObject.Update();
         }
         /// <summary>
         /// Rate the KB Article
