@@ -195,8 +195,7 @@ namespace talnerex.Portal.BizLayer.Components
             System.Data.DataTable fragmentTable = adGroup.ObjectDataSet.Tables["SPSSecurityGroupClassMember"];
             // Values are put straight into the filter text, and they are Guids, which hold no
             // quote characters.
-            var fragmentRows = fragmentTable.Select(string.Format("[Expression-ObjectID] = '{0}' and [ObjectID]='{1}'", adGroupObjectId, accountValues["Expression-ObjectID"]));
-            return fragmentRows;
+            return fragmentTable.Select(string.Format("[Expression-ObjectID] = '{0}' and [ObjectID]='{1}'", adGroupObjectId, accountValues["Expression-ObjectID"]));
         }
     }
 }

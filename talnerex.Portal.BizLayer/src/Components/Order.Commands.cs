@@ -570,8 +570,7 @@ T(SPSCommonClassBase).TypeID IN ('{5}', '{6}')",
                 OrderBy = ordersRequestInfo.OrderBy,
                 MinimalResultSet = ordersRequestInfo.MinimalResultSet
             };
-            OrdersResponseInfo response = GetOrdersDetails(request);
-            return response;
+            return GetOrdersDetails(request);
         }
 
         /// <summary>

@@ -116,9 +116,7 @@ namespace talnerex.Portal.BizLayer.Components
 
             var bookingsFragmentIDString = AsqlHelper.BuildInCondition("[Expression-ObjectID]", bookingObjectIds);
 
-			var bookingInfos = GetBookingsInfos(bookingsFragmentIDString, null,action);
-
-            return bookingInfos;
+			return GetBookingsInfos(bookingsFragmentIDString, null,action);
 		}
 
         /// <summary>

@@ -126,8 +126,7 @@ namespace talnerex.Portal.BizLayer.Components
 					OrgUnitId = previewInfo.OrgUnitId
 				});
 			ServiceRequestInfo requestInfo = new ServiceRequestInfo { ServiceId = previewInfo.ServiceId, UserIDs = new[] { previewInfo.UserId } };
-			ServiceInfoDetail service = GetServiceDetails(requestInfo, Array.ConvertAll(catalogs, cat => cat.Id), false);
-			return service;
+			return GetServiceDetails(requestInfo, Array.ConvertAll(catalogs, cat => cat.Id), false);
 		}
 
 		public OrderPricingDetails GetOrderPricing(OrderInfo orderInfo, ServiceBookingInfo[] bookingInfos)

@@ -112,8 +112,7 @@ namespace Valnonex.Portal.BizLayer.Services
 
 		public ServicesSearchResponse GetServices(ServicesSearchRequest request)
 		{
-			var services = LegacyCatalogService.GetServices(request);
-			return services;
+			return LegacyCatalogService.GetServices(request);
 		}
 
 		public ServiceData[] GetServicesPreview(ServicesPreviewInfo previewInfo)

@@ -45,8 +45,7 @@ namespace Valnonex.Portal.BizLayer.Services
 
         public DataContracts.ShoppingCartInfo GetShoppingCart(ShoppingCartRequestInfo shoppingCartRequest)
         {
-            var info = LegacyShoppingCartService.GetShoppingCart(shoppingCartRequest);
-            return info;
+            return LegacyShoppingCartService.GetShoppingCart(shoppingCartRequest);
         }
 
         public DataContracts.ShoppingCartItemDescriptor[] RemoveItems(Guid[] cartItemsId)
