@@ -314,8 +314,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
         protected override TicketCloseInfo CreateSpecificCloseInfo()
         {
-            TicketCloseInfo closeInfo = new ChangeCloseInfo();
-            return closeInfo;
+            return new ChangeCloseInfo();
         }
 
         /// <summary>

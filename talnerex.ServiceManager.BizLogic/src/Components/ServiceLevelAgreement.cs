@@ -511,8 +511,7 @@ OR {noneExpression})"
 				if (isCorrect)
 					correctOlas.Add(group.Key);
 			}
-			var resultOlas = correctOlas.ToArray();
-			return resultOlas;
+			return correctOlas.ToArray();
 		}
 
 		#region Private helpers: Calculation
