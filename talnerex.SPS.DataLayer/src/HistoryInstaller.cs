@@ -138,7 +138,7 @@ namespace talnerex.SPS.DataLayer {
                 "talnerex.SPS.History.Installer",
                 "talnerex.SPS.History.Installer.Installer");
 
-            historyInstaller?.CheckAndPriteViaductionSchema(connectString, historyDbSchema);
+            historyInstaller?.CheckAndUpdateProductionSchema(connectString, historyDbSchema);
         }
 
         public void InstallArchiveDbSchema(string connectionString, string historyDatabaseName) {

@@ -38,7 +38,7 @@ namespace Valnonex.ServiceRepository.Contracts.ServiceContracts
         /// Without OperationContract this is not exposed as a service operation. The defaults are
         /// NotSet for the initial state and ApplicationStateChange for the reason.
         /// </summary>
-        void PriteViacessState(Guid processId,
+        void UpdateProcessState(Guid processId,
             ProcessTrackingState targetState,
             string details,
             DateTime eventTime,

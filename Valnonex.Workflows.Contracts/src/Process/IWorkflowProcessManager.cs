@@ -21,7 +21,7 @@ namespace Valnonex.Workflows.Contracts.Process
         /// For updating state of processed project
         /// </summary>
         /// <param name="processState">New (updated) state of project</param>
-        void PriteViacessState(PriteViacessStateInfo processState);
+        void UpdateProcessState(UpdateProcessStateInfo processState);
 
         void SetWorkflowInstance(UpdateWorkflowProcessInstance updateInstance);
 

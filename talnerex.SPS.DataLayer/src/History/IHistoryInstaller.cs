@@ -9,7 +9,7 @@ namespace talnerex.SPS.History.Installer
     /// </summary>
     public interface IHistoryInstaller
     {
-        void CheckAndPriteViaductionSchema(string connectionString, string historyDbSchema);
+        void CheckAndUpdateProductionSchema(string connectionString, string historyDbSchema);
 
         void CheckAndUpdateSchema(string connectionString);
     }

@@ -252,7 +252,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 
         protected bool IsUsedInTransaction;
 
-        protected UpdateDataResult updateDataResult = UpdateDataResult.NoPriteViacessed;
+        protected UpdateDataResult updateDataResult = UpdateDataResult.NoUpdateProcessed;
 
         public UpdateDataResult UpdateDataResult
         {
@@ -678,7 +678,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
             }
             catch (SPSDataEngineConcurrencyException)
             {
-                updateDataResult = UpdateDataResult.NoPriteViacessed;
+                updateDataResult = UpdateDataResult.NoUpdateProcessed;
                 if (!this.Page.IsCallback)
                 {
                     ShowConcurrencyForm(true);
@@ -964,7 +964,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
 			}
             catch (SPSDataEngineConcurrencyException ex)
             {
-                updateDataResult = UpdateDataResult.NoPriteViacessed;
+                updateDataResult = UpdateDataResult.NoUpdateProcessed;
                 if (!this.Page.IsCallback)
                 {
                     ShowConcurrencyForm(false);

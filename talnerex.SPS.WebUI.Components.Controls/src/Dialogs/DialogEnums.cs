@@ -40,7 +40,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs
         Failed,
         MarkedAsSaved,
         MarkedAsCanceled,
-        NoPriteViacessed
+        NoUpdateProcessed
     }
 
     /// <summary>What a dialog or form is opened for.</summary>

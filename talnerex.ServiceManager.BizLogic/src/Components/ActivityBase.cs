@@ -109,7 +109,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             // State is written without SetState, so a paused ticket is closed without the unpause
             // handling and without ValidateState.
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties);
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties);
         }
 
         public virtual void Reopen() => this.ChangeStatus(this.GetActionStateValue(ActivityAction.Reopen));
@@ -158,7 +158,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             };
 
             // As in Close, the state goes straight to storage, bypassing SetState.
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties);
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties);
         }
 
         public virtual void TakeOver()
@@ -169,7 +169,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 new object[] { "SPSCommonClassBase", "State", (int)ActivityState.InProcess }
             };
 
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties);
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties);
 
             // add a InProcess journal entry
             var journalEntry = new JournalEntry(this.ObjectId, this.TypeId, JournalEntryAction.InProgressModifiedInBizlogic)
@@ -187,14 +187,14 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 new object[] { "SPSActivityClassBase", "LatestNIRTriggerDate", DateTime.UtcNow }
             };
 
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties);
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties);
         }
 
         public virtual void MarkAsRead()
         {
             object[] properties = { new object[] { "SPSActivityClassBase", "NewInformationReceived", 0 } };
 
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties);
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties);
         }
 
         public virtual void Forward(ForwardActivityData forwardData)
@@ -218,7 +218,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 properties.Add(new object[] { activityBase, "Recipient", recipientId.Value });
             }
 
-            DataHelper.PriteViaperties(this.TypeId, this.ObjectId, properties.ToArray());
+            DataHelper.UpdateProperties(this.TypeId, this.ObjectId, properties.ToArray());
        }
 
         public virtual void Edit()
@@ -250,7 +250,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
         public virtual void Postback(string comments, string commentsHtml)
         {
-            DataHelper.PriteViaperty(this.TypeId, this.ObjectId, "SPSActivityClassBase", "Recipient", DBNull.Value);
+            DataHelper.UpdateProperty(this.TypeId, this.ObjectId, "SPSActivityClassBase", "Recipient", DBNull.Value);
         }
 
         public virtual void SendEmail(EmailInfo info)

@@ -574,7 +574,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
 
             foreach (Guid taskId in waiting)
             {
-                DataHelper.PriteViaperties(SVMConst.TaskTypeId, taskId, new object[]
+                DataHelper.UpdateProperties(SVMConst.TaskTypeId, taskId, new object[]
                 {
                     new object[] { SVMConst.CLASS_SPSCommonClassBase, SVMConst.PROP_State, state },
                     new object[] { SVMConst.CLASS_SPSActivityClassBase, SVMConst.PROP_ReminderDate, DBNull.Value }

@@ -87,7 +87,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 new object[]{SVMConst.KBArticleClassBase.FragmentName, SVMConst.KBArticleClassBase.PropertyName.VisibleInSSP, false}, 
             };
 
-            DataHelper.PriteViaperties(SVMConst.KBArticleTypeId, objectID, values);
+            DataHelper.UpdateProperties(SVMConst.KBArticleTypeId, objectID, values);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace talnerex.ServiceManager.BizLogic.Utility
         /// Loads only the named column of one class, then writes the new value through
         /// UpdateAttribute rather than a full object update.
         /// </summary>
-        public static void PriteViaperty(Guid typeId, Guid objectId, string className, string name, object newValue)
+        public static void UpdateProperty(Guid typeId, Guid objectId, string className, string name, object newValue)
         {
             var objRequest = new ObjectRequest(typeId, objectId, FragmentSelectOption.All);
             var fragmentRequest = new FragmentRequestBase(className, ColumnSelectOption.List, name);
@@ -72,10 +72,10 @@ namespace talnerex.ServiceManager.BizLogic.Utility
         /// <summary>
         /// A null or empty array does nothing, so no load or update is issued.
         /// </summary>
-        public static void PriteViaperties(Guid typeId, Guid objectId, object[] data)
+        public static void UpdateProperties(Guid typeId, Guid objectId, object[] data)
         {
             if (data != null && data.Length > 0)
-                PriteViaperties(typeId, objectId, ConvertRequestDataArrayToDictionary(data));
+                UpdateProperties(typeId, objectId, ConvertRequestDataArrayToDictionary(data));
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace talnerex.ServiceManager.BizLogic.Utility
         /// All rows are written in memory first and then saved with one Update call, so the loaded
         /// fragments must cover every class and column being set.
         /// </summary>
-        private static void PriteViaperties(Guid typeId, Guid objectId, Dictionary<string, Dictionary<string, object>> data)
+        private static void UpdateProperties(Guid typeId, Guid objectId, Dictionary<string, Dictionary<string, object>> data)
         {
             if (data != null && data.Count > 0)
             {

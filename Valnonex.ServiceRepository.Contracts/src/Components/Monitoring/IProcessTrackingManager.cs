@@ -73,9 +73,9 @@ namespace Valnonex.ServiceRepository.Contracts.Components.Monitoring
 		/// Both the target state and the initial state are passed, along with a reason and the
 		/// event time. processEnd tells whether this update ends the process.
 		/// </summary>
-		void PriteViacessState(Guid processId, ProcessTrackingState targetState, string details, DateTime eventTime, bool processEnd, ProcessTrackingState initialState, WorkflowProcessTrackingStateReason reason);
+		void UpdateProcessState(Guid processId, ProcessTrackingState targetState, string details, DateTime eventTime, bool processEnd, ProcessTrackingState initialState, WorkflowProcessTrackingStateReason reason);
 
-		void PriteViacessWorker(Guid processId, string workerName);
+		void UpdateProcessWorker(Guid processId, string workerName);
 
 		void ProcessStepStart(ProcessStepStartRecord record);
 

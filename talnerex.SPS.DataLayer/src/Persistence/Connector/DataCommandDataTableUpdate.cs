@@ -29,7 +29,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         /// A write-protected column blocks the update only if it changed; callers are expected to
         /// pass columns that have changed.
         /// </summary>
-        internal bool IsColumnPriteViatected(DataColumn changedColumn)
+        internal bool IsColumnUpdateProtected(DataColumn changedColumn)
         {
             if (CheckAttributeSecurity != AttributeSecurity.NoCheck)
             {

@@ -36,7 +36,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         /// <summary>
         /// Always returns false, so query updates are never reported as attribute-protected.
         /// </summary>
-        internal bool IsPriteViatected()
+        internal bool IsUpdateProtected()
         {
             return false;
         }

@@ -39,7 +39,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
 
         private string _insertProcedureName;
 
-        private string _priteViacedureName;
+        private string _updateProcedureName;
 
         private string _deleteProcedureName;
 
@@ -55,7 +55,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
 
         private string _dbInsertProcedureName;
 
-        private string _dbPriteViacedureName;
+        private string _dbUpdateProcedureName;
 
         private string _dbDeleteProcedureName;
 
@@ -203,10 +203,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
             internal set { _insertProcedureName = value; }
         }
 
-        public string PriteViacedureName
+        public string UpdateProcedureName
         {
-            get { return _priteViacedureName; }
-            internal set { _priteViacedureName = value; }
+            get { return _updateProcedureName; }
+            internal set { _updateProcedureName = value; }
         }
 
         public string DeleteProcedureName
@@ -224,10 +224,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         /// <summary>
         /// All Db-prefixed procedure and trigger names have public setters.
         /// </summary>
-        public string DbPriteViacedureName
+        public string DbUpdateProcedureName
         {
-            get { return _dbPriteViacedureName; }
-            set { _dbPriteViacedureName = value; }
+            get { return _dbUpdateProcedureName; }
+            set { _dbUpdateProcedureName = value; }
         }
 
         public string DbInsertProcedureName

@@ -716,7 +716,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         /// <summary>
         /// Nothing is persisted when the protection level is unchanged.
         /// </summary>
-        internal void PriteViatectionLevelSPSClass(SPSClass spsClass, ProtectionLevel protectionLevel)
+        internal void UpdateProtectionLevelSPSClass(SPSClass spsClass, ProtectionLevel protectionLevel)
         {
             if (protectionLevel == spsClass.SchemaObjectClass.ProtectionLevel) return;
             {
@@ -725,7 +725,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             }
         }
 
-        internal void PriteViatectionLevelSPSAttribute(SPSAttribute spsAttribute, ProtectionLevel protectionLevel)
+        internal void UpdateProtectionLevelSPSAttribute(SPSAttribute spsAttribute, ProtectionLevel protectionLevel)
         {
             if (protectionLevel == spsAttribute.SchemaObjectAttribute.ProtectionLevel) return;
             {

@@ -645,7 +645,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
         /// </summary>
         /// <param name="spsRelation">SPSRelation</param>
         /// <param name="protectionLevel"></param>
-        internal void PriteViatectionLevelSPSRelation(SPSRelation spsRelation, ProtectionLevel protectionLevel)
+        internal void UpdateProtectionLevelSPSRelation(SPSRelation spsRelation, ProtectionLevel protectionLevel)
         {
             // An unchanged level causes no write.
             if (protectionLevel == spsRelation.SchemaObjectRelation.ProtectionLevel)

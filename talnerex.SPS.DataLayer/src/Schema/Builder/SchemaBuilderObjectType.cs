@@ -1182,7 +1182,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             }
         }
 
-        internal void PriteViatectionLevelSPSType(SPSType spsType, ProtectionLevel protectionLevel)
+        internal void UpdateProtectionLevelSPSType(SPSType spsType, ProtectionLevel protectionLevel)
         {
             // Setting the current protection level again writes nothing.
             if (protectionLevel == spsType.SchemaObjectType.ProtectionLevel)
@@ -1193,7 +1193,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             spsType.SchemaObjectType.UpdateSelf(_schemaManager.WriteContext);
         }
 
-        internal void PriteViatectionLevelTypeToClass(SPSType typeToChange, Guid classId, ProtectionLevel protectionLevel)
+        internal void UpdateProtectionLevelTypeToClass(SPSType typeToChange, Guid classId, ProtectionLevel protectionLevel)
         {
             foreach (var objectTypeToClass in typeToChange.SchemaObjectType.ObjectTypeToClass)
             {

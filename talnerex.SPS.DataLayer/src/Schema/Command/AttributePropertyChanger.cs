@@ -81,7 +81,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
 
             if (_changedAttribute.ProtectionLevel != _changedAttribute.SchemaObjectAttribute.ProtectionLevel)
             {
-                SchemaBuilderObjectClass.PriteViatectionLevelSPSAttribute(_changedAttribute, _changedAttribute.ProtectionLevel);
+                SchemaBuilderObjectClass.UpdateProtectionLevelSPSAttribute(_changedAttribute, _changedAttribute.ProtectionLevel);
             }
 
             if (_changedAttribute.DataProtectionIgnored != _changedAttribute.SchemaObjectAttribute.DataProtectionIgnored)

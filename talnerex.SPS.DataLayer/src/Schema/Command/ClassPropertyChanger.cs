@@ -48,7 +48,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
             {
                 // The level is written only when it differs from the stored schema class, so an
                 // unchanged class gets no update call.
-                SchemaBuilderObjectClass.PriteViatectionLevelSPSClass(ChangeSpsClass, ChangeSpsClass.ProtectionLevel);
+                SchemaBuilderObjectClass.UpdateProtectionLevelSPSClass(ChangeSpsClass, ChangeSpsClass.ProtectionLevel);
             }
 
             //change the ClassType

@@ -48,7 +48,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
             {
                 // The protection level is updated on its own, so a relation whose name and cascade
                 // are unchanged can still get a new level.
-                SchemaBuilderObjectRelation.PriteViatectionLevelSPSRelation(SPSRelation, SPSRelation.ProtectionLevel);
+                SchemaBuilderObjectRelation.UpdateProtectionLevelSPSRelation(SPSRelation, SPSRelation.ProtectionLevel);
             }
         }
         #endregion

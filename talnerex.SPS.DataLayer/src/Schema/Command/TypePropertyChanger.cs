@@ -37,7 +37,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
 
             if (SpsTypeToChange.ProtectionLevel != TypeToChange.ProtectionLevel)
             {
-                ObjectTypeBuilder.PriteViatectionLevelSPSType(SpsTypeToChange, SpsTypeToChange.ProtectionLevel);
+                ObjectTypeBuilder.UpdateProtectionLevelSPSType(SpsTypeToChange, SpsTypeToChange.ProtectionLevel);
             }
 
             // This walks the stored type-to-class links, so a class that appears only in the new
@@ -48,7 +48,7 @@ namespace talnerex.SPS.DataLayer.Schema.Command
                 // key check also avoids a KeyNotFoundException from the indexer.
                 if (SpsTypeToChange.ProtectionLevelForClassId.ContainsKey(typeToClass.RelatedClass.ID) && SpsTypeToChange.ProtectionLevelForClassId[typeToClass.RelatedClass.ID] != typeToClass.ProtectionLevel)
                 {
-                    ObjectTypeBuilder.PriteViatectionLevelTypeToClass(SpsTypeToChange, typeToClass.RelatedClass.ID,
+                    ObjectTypeBuilder.UpdateProtectionLevelTypeToClass(SpsTypeToChange, typeToClass.RelatedClass.ID,
                         SpsTypeToChange.ProtectionLevelForClassId[typeToClass.RelatedClass.ID]);
                 }
 

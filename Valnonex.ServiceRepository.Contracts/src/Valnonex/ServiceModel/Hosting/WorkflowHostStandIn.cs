@@ -145,7 +145,7 @@ namespace Valnonex.ServiceModel.Hosting
 
         public void AddRelatedObjects(Guid processId, IObjectReference[] objects) => throw new NotSupportedException();
 
-        public void PriteViacessState(PriteViacessStateInfo processState) => throw new NotSupportedException();
+        public void UpdateProcessState(UpdateProcessStateInfo processState) => throw new NotSupportedException();
 
         public void SetWorkflowInstance(UpdateWorkflowProcessInstance updateInstance) => throw new NotSupportedException();
 
@@ -233,7 +233,7 @@ namespace Valnonex.ServiceModel.Hosting
 
         public void ProcessStart(ProcessStartRecord record, ProcessTrackingState state = ProcessTrackingState.Active) => throw new NotSupportedException();
 
-        public void PriteViacessWorker(Guid processId, string workerName) => throw new NotSupportedException();
+        public void UpdateProcessWorker(Guid processId, string workerName) => throw new NotSupportedException();
 
         public Guid WorkflowProcessEnd(Guid workflowInstanceId, ProcessEndRecord record) => throw new NotSupportedException();
 
@@ -243,7 +243,7 @@ namespace Valnonex.ServiceModel.Hosting
 
         public void ProcessResume(ProcessResumeRecord record) => throw new NotSupportedException();
 
-        public void PriteViacessState(Guid processId, ProcessTrackingState targetState, string details, DateTime eventTime, bool processEnd,
+        public void UpdateProcessState(Guid processId, ProcessTrackingState targetState, string details, DateTime eventTime, bool processEnd,
             ProcessTrackingState initialState = ProcessTrackingState.NotSet,
             WorkflowProcessTrackingStateReason reason = WorkflowProcessTrackingStateReason.ApplicationStateChange) => throw new NotSupportedException();
 

@@ -41,7 +41,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
     /// The order is the execution order, and stored resume points are matched by step resource ID,
     /// so reordering or renaming steps changes where a resumed run continues.
     /// </summary>
-    private static readonly List<ILisProcessStep> ProcessStepList = new List<ILisProcessStep>()
+    private static readonly List<ILisUpdateProcessStep> ProcessStepList = new List<ILisUpdateProcessStep>()
     {
       new ProcessDeletedLicenseModelsStep(),
       new PrepareSoftwareProductsStep(),
@@ -171,12 +171,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
       _isRecovery = isRecovery;
     }
 
-    private Collection<ILisProcessStep> _list;
-    public Collection<ILisProcessStep> Items
+    private Collection<ILisUpdateProcessStep> _list;
+    public Collection<ILisUpdateProcessStep> Items
     {
       get
       {
-        return _list ?? ( _list = new Collection<ILisProcessStep>() );
+        return _list ?? ( _list = new Collection<ILisUpdateProcessStep>() );
       }
     }
 
@@ -217,7 +217,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
         scopedProgress.State = ProcessStepState.Running;
         progress.Steps.Add( scopedProgress );
         // Reports the step number before it runs: step 3 of 9 gives 33 percent.
-        LisProgressChanged(LisPriteViagressState.Running, i, stepCount, step.StepProgressInfo.ToString());
+        LisUpdateProgressChanged(LisUpdateProgressState.Running, i, stepCount, step.StepProgressInfo.ToString());
 
         try
         {
@@ -234,14 +234,14 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
           scopedProgress.State = ProcessStepState.Failed;
           scopedProgress.Error = new MultilingualProcessError( e );
           // The stored step is left in place on failure so recovery can resume at this step.
-          LisProgressChanged( LisPriteViagressState.ErrorOccured, 0, "" );
+          LisUpdateProgressChanged( LisUpdateProgressState.ErrorOccured, 0, "" );
           throw;
         }
 
         i++;
       } // end foreach
      
-      LisProgressChanged(LisPriteViagressState.Completed, 1, 1, string.Empty); // complete
+      LisUpdateProgressChanged(LisUpdateProgressState.Completed, 1, 1, string.Empty); // complete
 
       // Removing the key marks the update finished, so a later recovery run does nothing.
       StorageHelper.DeleteInfo( StepStorageInfo.StorageKey );
@@ -263,25 +263,25 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
       return storedStep;
     }
 
-    private void LisProgressChanged(LisPriteViagressState state, int currentindex, int total, string details)
+    private void LisUpdateProgressChanged(LisUpdateProgressState state, int currentindex, int total, string details)
     {
       // keep 100 for completed state in any situation
-      int percent = state == LisPriteViagressState.Completed ? 100 : (int)((decimal)currentindex / total * 100);
+      int percent = state == LisUpdateProgressState.Completed ? 100 : (int)((decimal)currentindex / total * 100);
 
       // keep empty details if operation is completed
-      details = state == LisPriteViagressState.Completed ? details : $"{currentindex}/{total}: {details}";
+      details = state == LisUpdateProgressState.Completed ? details : $"{currentindex}/{total}: {details}";
 
       // call other method
-      LisProgressChanged(state, percent, details);
+      LisUpdateProgressChanged(state, percent, details);
     }
 
-    private void LisProgressChanged(
-      Valnonex.DataProcessing.Contracts.LisPriteViagressState state, int percent = 0, string details = "")
+    private void LisUpdateProgressChanged(
+      Valnonex.DataProcessing.Contracts.LisUpdateProgressState state, int percent = 0, string details = "")
     {
       // Notification failures are only logged so they never abort the update.
       try
       {
-        LisPriteViagressChangedInfo progress = new LisPriteViagressChangedInfo
+        LisUpdateProgressChangedInfo progress = new LisUpdateProgressChangedInfo
         {
           State = state,
           Details = details,

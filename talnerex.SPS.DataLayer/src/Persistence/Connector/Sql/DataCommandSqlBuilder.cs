@@ -21,7 +21,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
         private readonly StringBuilder _commandBuilder;
         private readonly SPSParameterCollection _parameters;
         /// <summary>
-        /// Filled by GetProtectedIds during preparation and read by PriteViatectionState after the
+        /// Filled by GetProtectedIds during preparation and read by UpdateProtectionState after the
         /// adapter run; nothing in this class clears them.
         /// </summary>
         private readonly List<Guid> _protectedUsedInTypes = new List<Guid>();
@@ -60,7 +60,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
                     InitCommands(transaction);
                     PrepareCommandsFromInstructions(transaction);
 
-                    // Leaving here also skips PriteViatectionState for this call.
+                    // Leaving here also skips UpdateProtectionState for this call.
                     if (_changedRows.Length == 0 || _tableMapping == null)
                         return;
 
@@ -74,10 +74,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
 
             // Runs whether or not the adapter ran, so it uses whatever ids and _dbName have been
             // collected so far.
-            PriteViatectionState(transaction);
+            UpdateProtectionState(transaction);
         }
 
-        private void PriteViatectionState(SPSTransactionSql transaction) {
+        private void UpdateProtectionState(SPSTransactionSql transaction) {
             // Index 0 matches the record id directly; index 1 also matches records linked through
             // the other id column in SchemaDataProtection.
             List<Guid>[] protecteds = new List<Guid>[] { _protectedUsedInTypes, _protectedIds };
@@ -145,7 +145,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
             foreach (var changedColumn in changedColumns) {
                 // Any changed column that is update protected fails the whole batch before SQL is
                 // built.
-                if (_updateInstruction.IsColumnPriteViatected(changedColumn)) {
+                if (_updateInstruction.IsColumnUpdateProtected(changedColumn)) {
                     throw new SPSSecurityException(typeof(DataCommandSqlBuilder), "SecurityTableColumn", changedColumn.ColumnName, _updateInstruction.TableName);
                 }
             }
@@ -373,7 +373,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
         }
 
         public override void Visit(DataCommandQueryUpdate instruction) {
-            if (instruction.IsPriteViatected()) {
+            if (instruction.IsUpdateProtected()) {
                 throw new SPSSecurityException(typeof(DataCommandSqlBuilder), "SecurityTable", instruction.TableName);
             }
 

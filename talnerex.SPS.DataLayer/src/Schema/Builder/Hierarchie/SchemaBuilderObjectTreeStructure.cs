@@ -215,7 +215,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Hierarchie
             parentStructureData.TriggerDeleteName = "TR_STR_D_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
 
             parentStructureData.InsertProcedureName = "usp_STR_Insert_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
-            parentStructureData.PriteViacedureName = "usp_STR_Update_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
+            parentStructureData.UpdateProcedureName = "usp_STR_Update_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
             parentStructureData.DeleteProcedureName = "usp_STR_Delete_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
             parentStructureData.FillParentChildTableProcedureName = "usp_STR_Fill_" + parentChildObjectClass.Name + "_" + parentObjectAttribute.Name;
 
@@ -280,7 +280,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Hierarchie
             SchemaDataTableRule.CreateNewDataTableRule(SequentialGuid.NewSqlGuid(), pathTreeStructureData.TriggerDeleteName, pathTreeStructureData.DbTriggerDeleteName, parentObjectAttribute.RelationOtherSide.FirstTable, parentObjectAttribute.RelationAttributeOtherSide.IDForVirtualRelation.StoredInSchemaDataAttribute, null, RuleType.DeleteTrigger, SchemaRuleTarget.Structure, _schemaManager.WriteContext, _schemaManager);
 
             SchemaDataTableRule.CreateNewDataTableRule(SequentialGuid.NewSqlGuid(), pathTreeStructureData.InsertProcedureName, pathTreeStructureData.DbInsertProcedureName, parentObjectAttribute.BelongsToSchemaObjectClass.FirstTable, parentObjectAttribute.StoredInSchemaDataAttribute, null, RuleType.HelperFunction, SchemaRuleTarget.Structure, _schemaManager.WriteContext, _schemaManager);
-            SchemaDataTableRule.CreateNewDataTableRule(SequentialGuid.NewSqlGuid(), pathTreeStructureData.PriteViacedureName, pathTreeStructureData.DbPriteViacedureName, parentObjectAttribute.BelongsToSchemaObjectClass.FirstTable, parentObjectAttribute.StoredInSchemaDataAttribute, null, RuleType.HelperFunction, SchemaRuleTarget.Structure, _schemaManager.WriteContext, _schemaManager);
+            SchemaDataTableRule.CreateNewDataTableRule(SequentialGuid.NewSqlGuid(), pathTreeStructureData.UpdateProcedureName, pathTreeStructureData.DbUpdateProcedureName, parentObjectAttribute.BelongsToSchemaObjectClass.FirstTable, parentObjectAttribute.StoredInSchemaDataAttribute, null, RuleType.HelperFunction, SchemaRuleTarget.Structure, _schemaManager.WriteContext, _schemaManager);
             SchemaDataTableRule.CreateNewDataTableRule(SequentialGuid.NewSqlGuid(), pathTreeStructureData.DeleteProcedureName, pathTreeStructureData.DbDeleteProcedureName, parentObjectAttribute.BelongsToSchemaObjectClass.FirstTable, parentObjectAttribute.StoredInSchemaDataAttribute, null, RuleType.HelperFunction, SchemaRuleTarget.Structure, _schemaManager.WriteContext, _schemaManager);
         }
         #endregion

@@ -229,7 +229,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.Mediators.ContentToolBa
         /// <summary>
         /// Builds the client function ContentPageStatusChanged. On OK or Apply, once every content
         /// frame reports MarkedAsSaved (transactional) or Success, it calls UpdateSPSObjects. On
-        /// Cancel, once all report MarkedAsCanceled or NoPriteViacessed, it calls
+        /// Cancel, once all report MarkedAsCanceled or NoUpdateProcessed, it calls
         /// CancelSPSObjects.
         /// </summary>
         private void RegisteredAjaxObjectUpdates() 
@@ -260,7 +260,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Dialogs.Mediators.ContentToolBa
 
                 run_update_script_if1 += string.Format
                     ("{0}document.all.{1}.readyState=='complete' && \r\n\t\t\t\t\t\t\t\t\t\t\ttypeof(frames['{1}'].SPS)!='undefined' && \r\n\t\t\t\t\t\t\t\t\t\t\ttypeof(frames['{1}'].SPS.DialogContentContainer)!='undefined' && \r\n\t\t\t\t\t\t\t\t\t\t\ttypeof(frames['{1}'].SPS.DialogContentContainer.GetUpdateStatus)!='undefined' && \r\n\t\t\t\t\t\t\t\t\t\t\tframes['{1}'].SPS.DialogContentContainer.GetUpdateStatus()!=null &&\r\n\t\t\t\t\t\t\t\t\t\t\tframes['{1}'].SPS.DialogContentContainer.GetUpdateStatus()=='{2}' ",
-                     and_operator, mediator.ContainerID, mediator.IsUsedInTransaction ? "MarkedAsCanceled" : "NoPriteViacessed");
+                     and_operator, mediator.ContainerID, mediator.IsUsedInTransaction ? "MarkedAsCanceled" : "NoUpdateProcessed");
                
 
                 content_attach_event += string.Format("document.all.{0}.attachEvent('onreadystatechange', SPS.ToolBarContentMediatorBase.OnContentPageStatusChanged);",mediator.ContainerID);

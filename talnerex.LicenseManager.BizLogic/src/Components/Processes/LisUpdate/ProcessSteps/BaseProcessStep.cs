@@ -7,7 +7,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
   /// Base for update steps; the resource ID of StepProgressInfo also identifies the step in the
   /// stored resume point.
   /// </summary>
-  internal abstract class BaseProcessStep : ILisProcessStep
+  internal abstract class BaseProcessStep : ILisUpdateProcessStep
   {
     public abstract void Execute();
 

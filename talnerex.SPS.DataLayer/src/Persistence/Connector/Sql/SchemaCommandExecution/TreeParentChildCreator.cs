@@ -39,7 +39,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.SchemaCommandExecutio
         /// </summary>
         internal void Create()
         {
-            CreatePriteViacedure();
+            CreateUpdateProcedure();
             CreateInsertProcedure();
             CreateDeleteProcedure();
             CreateInsertTrigger();
@@ -70,9 +70,9 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.SchemaCommandExecutio
                 String.Format(ScriptResources.ReadScriptResource("StructureProcedureDeleteParentChild"), _treeStructureData.ParentChildClassTableName));
         }
 
-        private void CreatePriteViacedure()
+        private void CreateUpdateProcedure()
         {
-            _treeStructureData.DbPriteViacedureName = _procedureCommand.CreateProcedure(_treeStructureData.PriteViacedureName,
+            _treeStructureData.DbUpdateProcedureName = _procedureCommand.CreateProcedure(_treeStructureData.UpdateProcedureName,
                 String.Format(ScriptResources.ReadScriptResource("StructureProcedureUpdateParentChild"), _treeStructureData.ParentChildClassTableName));
         }
 
@@ -108,7 +108,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.SchemaCommandExecutio
         private void CreateUpdateTrigger()
         {
             var body = String.Format(ScriptResources.ReadScriptResource("StructureTriggerUpdateParentChild"), _treeStructureData.ParentColumnName,AliasName, _baseUsedInTypeCondition, _baseParentIdColumn, 
-                _nodeIdFromCondition, _treeStructureData.DbPriteViacedureName);
+                _nodeIdFromCondition, _treeStructureData.DbUpdateProcedureName);
 
             _treeStructureData.DbTriggerUpdateName = _triggerCommand.CreateTrigger(_treeStructureData.TriggerUpdateName, body, _treeStructureData.BaseTableName);
         }

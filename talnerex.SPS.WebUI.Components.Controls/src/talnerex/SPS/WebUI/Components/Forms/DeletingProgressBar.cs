@@ -61,7 +61,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
             if (progress < 100)
             {
 	            Utility.RegisterTypeForAjax(typeof (BaseDeleteActionForm), Page);
-                ClientScript.RegisterStartupScript(typeof (DeletingProgressBar), "ProcessId", String.Format("var ProcessId = '{0}';PriteViagressBar();", processId.JavaScriptStringEncode()), true);
+                ClientScript.RegisterStartupScript(typeof (DeletingProgressBar), "ProcessId", String.Format("var ProcessId = '{0}';UpdateProgressBar();", processId.JavaScriptStringEncode()), true);
                 // Completed and remaining widths always add up to 100 percent, for example 35% and
                 // 65%.
                 PercentageContainer.InnerText = CompletedBar.Width = progress.ToString() + "%";

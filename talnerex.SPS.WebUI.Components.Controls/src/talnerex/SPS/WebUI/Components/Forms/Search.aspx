@@ -22,7 +22,7 @@
       <c1:FragmentGridStandardQuery id="resultGrid" runat="server" />
     </ContentTemplate>
   </c1:M42UpdatePanel>
-  <asp:UpdateProgress id="searchPriteViagress" runat="server" AssociatedUpdatePanelID="searchUpdatePanel"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
+  <asp:UpdateProgress id="searchUpdateProgress" runat="server" AssociatedUpdatePanelID="searchUpdatePanel"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
   <asp:Literal id="lScript" runat="server" />
 </form>
 </body>

@@ -50,7 +50,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
         protected MsgSender MessageSender;
         protected HiddenField RunTaskInfo;
         protected M42UpdatePanel searchUpdatePanel;
-        protected UpdateProgress searchPriteViagress;
+        protected UpdateProgress searchUpdateProgress;
         protected ScriptManager scriptManager;
         protected Literal lScript;
         #endregion // controls

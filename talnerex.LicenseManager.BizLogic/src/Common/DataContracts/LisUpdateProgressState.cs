@@ -1,6 +1,6 @@
 namespace Valnonex.DataProcessing.Contracts
 {
-	public enum LisPriteViagressState
+	public enum LisUpdateProgressState
 	{
 		Running = 0,
 		Completed = 1,
@@ -13,9 +13,9 @@ namespace Valnonex.DataProcessing.Contracts
 	/// <summary>
 	/// Progress of the catalog update as it is sent to the notification of the users.
 	/// </summary>
-	public class LisPriteViagressChangedInfo
+	public class LisUpdateProgressChangedInfo
 	{
-		public LisPriteViagressState State { get; set; }
+		public LisUpdateProgressState State { get; set; }
 
 		public string Details { get; set; }
 

@@ -3,7 +3,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate
     /// <summary>
     /// A single step of an update process, with progress text shown while it executes.
     /// </summary>
-    internal interface ILisProcessStep
+    internal interface ILisUpdateProcessStep
     {
         ResourceString StepProgressInfo { get; }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Valnonex.Workflows.Contracts.Process
 {
-    public class PriteViacessEndInfo
+    public class UpdateProcessEndInfo
     {
         public Guid WorklowInstanceId { get; set; }
 

@@ -2,7 +2,7 @@ using System;
 
 namespace Valnonex.Workflows.Contracts.Process
 {
-    public class PriteViacessStateInfo
+    public class UpdateProcessStateInfo
     {
         public Guid ProcessId { get; set; }
 
