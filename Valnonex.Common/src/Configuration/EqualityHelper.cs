@@ -23,22 +23,22 @@ namespace Valnonex.Common.Configuration
                 return false;
             }
 
-            foreach (var kv_1 in dictionary1)
+            foreach (var entry in dictionary1)
             {
-                TValue value_2;
+                TValue otherValue;
 
-                if (!dictionary2.TryGetValue(kv_1.Key, out value_2))
+                if (!dictionary2.TryGetValue(entry.Key, out otherValue))
                 {
                     return false;
                 }
 
                 // A null value matches only a null value under the same key.
-                if (kv_1.Value == null && value_2 == null)
+                if (entry.Value == null && otherValue == null)
                 {
                     continue;
                 }
 
-                if (kv_1.Value == null || value_2 == null || !kv_1.Value.Equals(value_2))
+                if (entry.Value == null || otherValue == null || !entry.Value.Equals(otherValue))
                 {
                     return false;
                 }
@@ -61,8 +61,8 @@ namespace Valnonex.Common.Configuration
             var result = 0;
             var enumerable = dictionary.Select(p =>
             {
-                var num = (p.Key.GetHashCode() * 593);
-                return num ^ (p.Value?.GetHashCode() ?? 0);
+                var keyHash = (p.Key.GetHashCode() * 593);
+                return keyHash ^ (p.Value?.GetHashCode() ?? 0);
             });
 
             // Per-pair hashes are sorted first, so the result does not depend on the dictionary's
