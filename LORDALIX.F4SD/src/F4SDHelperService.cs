@@ -305,18 +305,18 @@ namespace LORDALIX.F4SD
 
                     // State is read with a separate query per row, so the cost grows with the
                     // number of tickets found.
-                    var dataTable1 = FragmentRequestBase.SimpleLoad(SPSCommonClassBaseID,
+                    var stateTable = FragmentRequestBase.SimpleLoad(SPSCommonClassBaseID,
                         "State.Value as State, State.DisplayString as StateDisp",
                         $"[Expression-ObjectID] = '{EOID}'");
 
-                    if (dataTable1?.Rows == null || dataTable1.Rows.Count < 1)
+                    if (stateTable?.Rows == null || stateTable.Rows.Count < 1)
                     {
                         cLogManager.LogEntry($"SPSCommonClassBase fragment not found: ClassId={SPSCommonClassBaseID}, ObjectId={EOID}");
                         continue;
                     }
 
-                    var Status = getIntFromObject(dataTable1.Rows[0]["State"]);
-                    var StatusDisp = getStringFromObject(dataTable1.Rows[0]["StateDisp"]);
+                    var Status = getIntFromObject(stateTable.Rows[0]["State"]);
+                    var StatusDisp = getStringFromObject(stateTable.Rows[0]["StateDisp"]);
 
                     cLogManager.LogEntry($"Activity found {i+1}/{dataRows.Count}: ObjectID={EOID}, TicketNumber={TicketNumber}, Subject={Summary}, State={Status}");
 
@@ -526,16 +526,16 @@ namespace LORDALIX.F4SD
                     // line still prints the previous value.
                     asql = $"Recursive(Children).T(SPSScCategoryClassBase).Id='{CategoryId}'";
 
-                    var dataTable1 = FragmentRequestBase.SimpleLoad(SPSScCategoryClassBaseID, "Name", asql);
+                    var categoryTable = FragmentRequestBase.SimpleLoad(SPSScCategoryClassBaseID, "Name", asql);
                     // A failed category lookup aborts the whole list with null rather than
                     // skipping one ticket.
-                    if (dataTable1 == null)
+                    if (categoryTable == null)
                     {
                         cLogManager.LogEntry($"no Category entry list found with Initiator='{CategoryId}'", LogLevels.Warning);
                         return null;
                     }
-                    var dataRows1 = dataTable1.Rows;
-                    if (dataRows1 == null)
+                    var categoryRows = categoryTable.Rows;
+                    if (categoryRows == null)
                     {
                         cLogManager.LogEntry($"no rows in Category entry list found with Initiator='{CategoryId}'", LogLevels.Warning);
                         return null;
@@ -545,9 +545,9 @@ namespace LORDALIX.F4SD
                     var CategorySeparator = " > ";
                     // The recursive query is walked backwards to build the path from root to leaf,
                     // e.g. rows "Printer","Hardware" give "Hardware > Printer".
-                    for (var i = dataRows1.Count - 1; i >= 0; --i)
+                    for (var i = categoryRows.Count - 1; i >= 0; --i)
                     {
-                        CategoryHierarchical += dataRows1[i]["Name"]?.ToString() + CategorySeparator;
+                        CategoryHierarchical += categoryRows[i]["Name"]?.ToString() + CategorySeparator;
                     }
                     // Removes the trailing separator left by the loop; an empty result stays
                     // empty.
@@ -556,20 +556,20 @@ namespace LORDALIX.F4SD
                         CategoryHierarchical = CategoryHierarchical.Remove(CategoryHierarchical.LastIndexOf(CategorySeparator));
                     }
 
-                    var dataTable2 = FragmentRequestBase.SimpleLoad(SPSActivityClassIncidentID,
+                    var incidentTable = FragmentRequestBase.SimpleLoad(SPSActivityClassIncidentID,
                         "EntryBy as EntryBy, EntryBy.DisplayString as EntryByDisp, COALESCE(AssetAffected, Asset) as Asset, COALESCE(COALESCE(AssetAffected.T(SPSComputerClassBase).Name, AssetAffected.T(SPSAssetClassSIMCard).PhoneNumber, AssetAffected.Name, AssetAffected.objectid), COALESCE(Asset.T(SPSComputerClassBase).Name, Asset.T(SPSAssetClassSIMCard).PhoneNumber, Asset.Name, Asset.objectid)) as AssetName",
                         $"[Expression-ObjectID] = '{EOID}'");
 
-                    if (dataTable2?.Rows == null || dataTable2.Rows.Count < 1)
+                    if (incidentTable?.Rows == null || incidentTable.Rows.Count < 1)
                     {
                         cLogManager.LogEntry($"SPSActivityClassIncident fragment not found: ClassId={SPSActivityClassIncidentID}, ObjectId={EOID}");
                         continue;
                     }
 
-                    var AssetId = getGuidFromObject(dataTable2.Rows[0]["Asset"]);
-                    var AssetName = getStringFromObject(dataTable2.Rows[0]["AssetName"]);
-                    var CreationSourceId = getIntFromObject(dataTable2.Rows[0]["EntryBy"]);
-                    var CreationSource = getStringFromObject(dataTable2.Rows[0]["EntryByDisp"]);
+                    var AssetId = getGuidFromObject(incidentTable.Rows[0]["Asset"]);
+                    var AssetName = getStringFromObject(incidentTable.Rows[0]["AssetName"]);
+                    var CreationSourceId = getIntFromObject(incidentTable.Rows[0]["EntryBy"]);
+                    var CreationSource = getStringFromObject(incidentTable.Rows[0]["EntryByDisp"]);
 
 
                     M42Asset Asset = null;
@@ -580,19 +580,19 @@ namespace LORDALIX.F4SD
                         Asset = getAssetsByAsql($"ID = '{AssetId}'")?.First();
                     }
 
-                    var dataTable3 = FragmentRequestBase.SimpleLoad(SPSCommonClassBaseID,
+                    var stateTable = FragmentRequestBase.SimpleLoad(SPSCommonClassBaseID,
                         "State, State.DisplayString as StateDisp, SUBQUERY(BasicSchemaObjectType AS t, t.Name, t.ID=base.TypeID) as CIName",
                         $"[Expression-ObjectID] = '{EOID}'");
 
-                    if (dataTable3?.Rows == null || dataTable3.Rows.Count < 1)
+                    if (stateTable?.Rows == null || stateTable.Rows.Count < 1)
                     {
                         cLogManager.LogEntry($"SPSCommonClassBase fragment not found: ClassId={SPSCommonClassBaseID}, ObjectId={EOID}");
                         continue;
                     }
 
-                    var Status = getIntFromObject(dataTable3.Rows[0]["State"]);
-                    var StatusDisp = getStringFromObject(dataTable3.Rows[0]["StateDisp"]);
-                    var CIName = getStringFromObject(dataTable3.Rows[0]["CIName"]);
+                    var Status = getIntFromObject(stateTable.Rows[0]["State"]);
+                    var StatusDisp = getStringFromObject(stateTable.Rows[0]["StateDisp"]);
+                    var CIName = getStringFromObject(stateTable.Rows[0]["CIName"]);
 
                     var actionParams = new {
                         objectId = EOID,
