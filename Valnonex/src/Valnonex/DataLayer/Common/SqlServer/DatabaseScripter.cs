@@ -319,8 +319,8 @@ Order by t.table_Schema, t.table_name, c.column_name
             {
                 var rgChildren = Scripter.DiscoverDependencies(views, true);
                 DependencyWalker dw = new DependencyWalker();
-                var rgChildren2 = dw.WalkDependencies(rgChildren);
-                foreach (DependencyCollectionNode dcn in rgChildren2)
+                var orderedDependencies = dw.WalkDependencies(rgChildren);
+                foreach (DependencyCollectionNode dcn in orderedDependencies)
                 {
                     if (dcn.Urn.Type == "View")
                     {
@@ -581,15 +581,15 @@ Order by t.table_Schema, t.table_name, c.column_name
                             Console.WriteLine("Table: " + structure.Name);
                             // A second connection is used for each table because the first one is
                             // still busy with the open schema reader.
-                            using (var connection2 = fabric.CreateConnection())
+                            using (var tableConnection = fabric.CreateConnection())
                             {
-                                connection2.Open();
-                                var command2 = connection2.CreateCommand();
-                                command2.CommandText = "SELECT COUNT(*) FROM [" + QuoteIdentifier(structure.Schema) + "].[" + QuoteIdentifier(structure.Name) + "]";
+                                tableConnection.Open();
+                                var countCommand = tableConnection.CreateCommand();
+                                countCommand.CommandText = "SELECT COUNT(*) FROM [" + QuoteIdentifier(structure.Schema) + "].[" + QuoteIdentifier(structure.Name) + "]";
                                 // The row count is checked without the WHERE filter, so a table
                                 // whose filter returns no rows still produces an empty Data
                                 // element.
-                                if ((int)command2.ExecuteScalar() > 0)
+                                if ((int)countCommand.ExecuteScalar() > 0)
                                 {
                                     writer.WriteStartElement("Table");
                                     writer.WriteAttributeString("Name", structure.Name);
@@ -613,11 +613,11 @@ Order by t.table_Schema, t.table_name, c.column_name
                                         // whereCondition is inserted into the SQL as raw text.
                                         commandSelect.AppendFormat(" WHERE {0}", whereCondition);
                                     }
-                                    var command3 = connection2.CreateCommand();
-                                    command3.CommandText = commandSelect.ToString();
-                                    using (var reader3 = command3.ExecuteReader())
+                                    var selectCommand = tableConnection.CreateCommand();
+                                    selectCommand.CommandText = commandSelect.ToString();
+                                    using (var dataReader = selectCommand.ExecuteReader())
                                     {
-                                        while (reader3.Read())
+                                        while (dataReader.Read())
                                         {
                                             writer.WriteStartElement("Row");
                                             for (int i = 0; i < structure.ColumnNames.Count; i++)
@@ -625,7 +625,7 @@ Order by t.table_Schema, t.table_name, c.column_name
                                                 writer.WriteStartElement("C" + i.ToString());
                                                 // NULL is marked with IsNull="true", which keeps it
                                                 // distinct from an empty string.
-                                                if (reader3.IsDBNull(i))
+                                                if (dataReader.IsDBNull(i))
                                                 {
                                                     writer.WriteAttributeString("IsNull", "true");
                                                     writer.WriteString("");
@@ -638,7 +638,7 @@ Order by t.table_Schema, t.table_name, c.column_name
                                                         case "binary":
                                                         case "image":
                                                         case "timestamp":
-                                                            byte[] value = reader3.GetValue(i) as byte[];
+                                                            byte[] value = dataReader.GetValue(i) as byte[];
                                                             // An empty varbinary value produces an empty element
                                                             // without an IsNull marker.
                                                             if (value != null && value.Length > 0)
@@ -649,18 +649,18 @@ Order by t.table_Schema, t.table_name, c.column_name
                                                         case "datetime":
                                                             // Millisecond ISO format without a time zone, for
                                                             // example 2020-01-05T14:03:09.120.
-                                                            var dtime = reader3.GetDateTime(i);
+                                                            var dtime = dataReader.GetDateTime(i);
                                                             writer.WriteString(
                                                                        String.Format(dtime.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff")));
                                                             break;
                                                         case "decimal":
-                                                            var decval = reader3.GetDecimal(i);
+                                                            var decval = dataReader.GetDecimal(i);
                                                             // Uses en-US so the decimal separator is always '.',
                                                             // for example 12.50.
                                                             writer.WriteString(String.Format(decval.ToString(CultureInfo.CreateSpecificCulture("en-US"))));
                                                             break;
                                                         default:
-                                                            string res = reader3.GetValue(i).ToString();
+                                                            string res = dataReader.GetValue(i).ToString();
                                                             writer.WriteString(res);
                                                             break;
                                                     }
