@@ -660,8 +660,7 @@ Order by t.table_Schema, t.table_name, c.column_name
                                                             writer.WriteString(String.Format(decval.ToString(CultureInfo.CreateSpecificCulture("en-US"))));
                                                             break;
                                                         default:
-                                                            string res = dataReader.GetValue(i).ToString();
-                                                            writer.WriteString(res);
+                                                            writer.WriteString(dataReader.GetValue(i).ToString());
                                                             break;
                                                     }
                                                     
