@@ -52,15 +52,15 @@ namespace talnerex.SPS.Config
         /// The first element becomes the root element, elements without children are written
         /// with their attributes on separate lines.
         /// </summary>
-        /// <param name="node1">Current node that needs to be processed</param>
-        private void WriteTag(XmlNode node1)
+        /// <param name="currentNode">Current node that needs to be processed</param>
+        private void WriteTag(XmlNode currentNode)
         {
             XmlNodeList nodeList;
             bool isRoot;
-            switch (node1.NodeType)
+            switch (currentNode.NodeType)
             {
                 case XmlNodeType.Document:
-                    foreach (XmlNode node in node1.ChildNodes)
+                    foreach (XmlNode node in currentNode.ChildNodes)
                     {
                         WriteTag(node);
                     }
@@ -74,37 +74,37 @@ namespace talnerex.SPS.Config
                     if (!_firstComment)
                     {
                         _xmlWriter.WriteWhitespace("\t");
-                        _xmlWriter.WriteComment(node1.Value);
+                        _xmlWriter.WriteComment(currentNode.Value);
                         _xmlWriter.WriteWhitespace("\r\n");
                     }
                     else
                     {
-                        _xmlWriter.WriteComment(node1.Value);
+                        _xmlWriter.WriteComment(currentNode.Value);
                         _firstComment = false;
                     }
                     break;
 
                 case XmlNodeType.Text:
-                    _xmlWriter.WriteString(node1.Value);
+                    _xmlWriter.WriteString(currentNode.Value);
                     break;
 
                 case XmlNodeType.Element:
                     isRoot = _firstElement;
                     if (_firstElement)
                     {
-                        _xmlWriter.WriteStartElement(node1.Name);
+                        _xmlWriter.WriteStartElement(currentNode.Name);
                         _xmlWriter.WriteWhitespace("\r\n\r\n");
                         _firstElement = false;
                     }
-                    nodeList = node1.ChildNodes;
+                    nodeList = currentNode.ChildNodes;
                     if (nodeList.Count != 0)
                     {
                         if (!isRoot)
                         {
-                            _xmlWriter.WriteStartElement(node1.Name);
-                            if (node1.Attributes != null)
+                            _xmlWriter.WriteStartElement(currentNode.Name);
+                            if (currentNode.Attributes != null)
                             {
-                                foreach (XmlAttribute attr in node1.Attributes)
+                                foreach (XmlAttribute attr in currentNode.Attributes)
                                 {
                                     _xmlWriter.WriteAttributeString(attr.Name, attr.Value);
                                 }
@@ -121,11 +121,11 @@ namespace talnerex.SPS.Config
                     }
                     else //Write Tags
                     {
-                        if (node1.Attributes != null)
+                        if (currentNode.Attributes != null)
                         {
                             _xmlWriter.WriteWhitespace("\t");
-                            _xmlWriter.WriteStartElement(node1.Name);
-                            foreach (XmlAttribute attr in node1.Attributes)
+                            _xmlWriter.WriteStartElement(currentNode.Name);
+                            foreach (XmlAttribute attr in currentNode.Attributes)
                             {
                                 _xmlWriter.WriteAttributeString("\r\n\t\t" + attr.Name, attr.Value);
                             }
