@@ -60,11 +60,11 @@ namespace talnerex.SPS.Config
             {
                 if (n.NodeType == XmlNodeType.Element)
                 {
-                    foreach (XmlNode n1 in n.ChildNodes)
+                    foreach (XmlNode childNode in n.ChildNodes)
                     {
-                        if (n1.NodeType == XmlNodeType.Element)
+                        if (childNode.NodeType == XmlNodeType.Element)
                         {
-                            return n1;
+                            return childNode;
                         }
                     }
                 }
@@ -83,8 +83,8 @@ namespace talnerex.SPS.Config
             document.LoadXml(encryptedNode.OuterXml);
             
             var encryptedData = Convert.FromBase64String(encryptedNode.InnerText);
-            var str = Encoding.UTF8.GetString(Protector.Decrypt(encryptedData, null));
-            ReplaceData(document.ChildNodes[0] as XmlElement, str);
+            var decryptedData = Encoding.UTF8.GetString(Protector.Decrypt(encryptedData, null));
+            ReplaceData(document.ChildNodes[0] as XmlElement, decryptedData);
             return document.DocumentElement;
         }
 
@@ -189,11 +189,11 @@ namespace talnerex.SPS.Config
 
         private static void RemoveAllChildren(XmlElement inputElement)
         {
-            XmlNode node;
-            for (var node1 = inputElement.FirstChild; node1 != null; node1 = node)
+            XmlNode nextSibling;
+            for (var child = inputElement.FirstChild; child != null; child = nextSibling)
             {
-                node = node1.NextSibling;
-                inputElement.RemoveChild(node1);
+                nextSibling = child.NextSibling;
+                inputElement.RemoveChild(child);
             }
         }
 
