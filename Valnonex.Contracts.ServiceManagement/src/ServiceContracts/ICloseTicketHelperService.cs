@@ -27,10 +27,8 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 
 		CloseChangeInitInfo GetChangeInitInfo(IEnumerable<Guid> objectIds);
 
-		// SDM-35822 [SM] [Global.ticket] Add support for global.ticket additional functionality
 		Guid[] GetInitiators(List<Guid> ticketIds);
 
-		// SDM - 35822 get attached users
 		Guid[] GetAttachedUsers(List<Guid> ticketIds, bool includeInitiator);
 
 		AffectedByIncident GetAffectedAssetAndService(IEnumerable<Guid> incidentIds);

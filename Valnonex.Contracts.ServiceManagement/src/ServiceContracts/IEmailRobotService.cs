@@ -36,7 +36,6 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		/// <returns>Nohing - it is just platform crap-method contract.</returns>
 		Task ImportMessageFromFileAsync(string fileName, int mailboxIndex = 0, string id = null);
 
-		// 56590: [SM] Support Exchange Connector Record homogenously for both fetching and exporting
 		/// <summary>Exports processed emails to *.eml files in specified location for debug.</summary>
 		/// <param name="info">Info about export.</param>
 		/// <returns>Nothing - it is just platform crap-method contract.</returns>

@@ -25,7 +25,6 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		SelectComputerInfo GetRecoverSelectedComputerInfo(Guid ticketObjectId);
 		RecoverComputerImageInfo GetBackupImages(Guid computerObjectID);
 		void RecoverComputer(RecoverComputerInfo data);
-		// 56934: [SM.App] Add relationships to portal ticket detail view
 		DependencyInfo[] GetDependencies(Guid objID);
 	}
 }

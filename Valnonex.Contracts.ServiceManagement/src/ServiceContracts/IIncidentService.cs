@@ -109,7 +109,6 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		/// </summary>
 		Guid[] GetQuickCalls(); 
 		string GetEmpirumAssetId(Guid assetId);
-		// 52296: [SM.xBase] Cirrus 2.0 - implement MobileStatus Service App Part 2
 		string GetSilverbackAssetId(Guid assetId);
 	}
 }

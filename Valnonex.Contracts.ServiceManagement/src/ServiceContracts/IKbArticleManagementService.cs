@@ -12,12 +12,10 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 	/// </summary>
 	public interface IKbArticleManagementService
 	{
-		// 51606: Confluence Connector doesn't get ID of created KB now
 		void CreateKbArticleForClosedActivities(Guid[] activityObjectIds);
 		KbArticleSearchResult Search(KbArticleSearchRequest data);
 		KbArticleSearchPortalResult SearchInPortal(KbArticleSearchPortalRequest data);
 		KbArticleCheckResult Check(string data);
-		// 52046 [SM] Incorrect display of the KBA preview in "Search by KB" window
 		KbArticleSolutionDetailsResult GetSolutionDetails(Guid id);
 		/// <summary>
 		/// An overload of GetSolutionDetails(Guid) that takes a request object.

@@ -61,8 +61,6 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 		[WebInvoke(Method = "PUT", RequestFormat = WebMessageFormat.Json)]
 		void Withdraw(WithdrawIncidentInfo info);
 
-		// 44240 Support Mobile Device activation in portal
-
 		bool ClearPasscode(Guid incidentObjectId, Guid mobileDeviceId); //AIRWATCH
 		bool FullWipe(Guid incidentObjectId, Guid mobileDeviceId); //AIRWATCH
 		bool CorporateWipe(Guid incidentObjectId, Guid mobileDeviceId); //AIRWATCH
@@ -79,8 +77,6 @@ namespace Valnonex.Contracts.ServiceManagement.ServiceContracts
 			MobileDeviceManagementAction activity, string messageText,
 			bool airWatchDataProviderIsUsed, bool silverbackDataProviderIsUsed,
 			Guid connectorConfigurationId, string connectorPassword);
-
-		// 44240 Support Mobile Device activation in portal ##ended
 
 		void AddComment(Guid incidentObjectId, string comment, bool visibleInPortal);
 		Guid GetAccountForObject(string objectType, Guid objectId);
