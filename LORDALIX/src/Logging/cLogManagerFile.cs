@@ -24,7 +24,7 @@ namespace LORDALIX.Logging
         /// Size in bytes (16 MiB) above which the file is rotated at the next block start; raised
         /// to at least DefMaxFileSizeDebug when a "debug" marker file sits next to the log.
         /// </summary>
-        public long MaxFileSize = 16777216;
+        public long MaxFileSize = DefMaxFileSize;
         public const int DefMaxBuffer = 256;
         /// <summary>
         /// Producers block once this many entries are queued and resume when the consumer has
