@@ -24,18 +24,15 @@ namespace Valnonex.DataLayer.Common {
       if (_connectionString == null)
         throw new Exception ("You must initialize the fabric before using it.");
 
-      var connection = new SqlConnection (_connectionString);
-      return connection;
+      return new SqlConnection (_connectionString);
     }
 
     public DbCommand CreateCommand () {
-      var cmd = new SqlCommand ();
-      return cmd;
+      return new SqlCommand ();
     }
 
     public DbDataAdapter GetDataAdapter () {
-      var cmd = new SqlDataAdapter ();
-      return cmd;
+      return new SqlDataAdapter ();
     }
 
     public DbCommandBuilder GetCommandBuilder (DbDataAdapter adapter) {
@@ -55,7 +52,7 @@ namespace Valnonex.DataLayer.Common {
     /// Builds a table-valued parameter; typeName must name a user-defined table type on the server.
     /// </summary>
     public DbParameter GetStructuredParameter (string parameterName, string typeName, Object value) {
-      var parameter =
+      return
         new SqlParameter {
           ParameterName = parameterName,
           SqlDbType = System.Data.SqlDbType.Structured,
@@ -63,7 +60,6 @@ namespace Valnonex.DataLayer.Common {
           Value = value,
           Direction = ParameterDirection.Input
         };
-      return parameter;
     }
     /// <summary>
     /// Clears every pool in the process, not just the one for this connection string.
