@@ -36,9 +36,9 @@ namespace Valnonex.DataLayer.Common {
     }
 
     public DbCommandBuilder GetCommandBuilder (DbDataAdapter adapter) {
-      var cmd = new SqlCommandBuilder ();
-      cmd.DataAdapter = (SqlDataAdapter) adapter;
-      return cmd;
+      var commandBuilder = new SqlCommandBuilder ();
+      commandBuilder.DataAdapter = (SqlDataAdapter) adapter;
+      return commandBuilder;
     }
 
     /// <summary>
