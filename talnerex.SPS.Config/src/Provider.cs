@@ -220,10 +220,9 @@ namespace talnerex.SPS.Config
 
         // Before initialization the folder of this assembly is used instead of the base path plus
         // "bin".
-        var value = Instance.IsInitialized
+        return Instance.IsInitialized
           ? Path.Combine(Instance.ApplicationBasePath, "bin")
           : Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        return value;
       }
     }
 
