@@ -190,8 +190,7 @@ AND so.name=@tableName AND sc.name = @column_name
             var database = srv.Databases[_database];
             var table = database.Tables[tableName];
             var index = table.Indexes[indexName];
-            var strScript = index.Script(option);
-            return strScript[0];
+            return index.Script(option)[0];
         }
 
 
