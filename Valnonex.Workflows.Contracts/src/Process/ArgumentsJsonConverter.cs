@@ -27,8 +27,7 @@ namespace Valnonex.Workflows.Contracts.Process
             {
                 return null;
             }
-            JArray array = JArray.Load(reader);
-            return _converter.ReadJson(array);
+            return _converter.ReadJson(JArray.Load(reader));
         }
 
         public override bool CanConvert(Type objectType)
