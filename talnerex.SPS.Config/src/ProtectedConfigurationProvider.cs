@@ -213,8 +213,8 @@ namespace talnerex.SPS.Config
             {
                 var decryptedDoc = new XmlDocument { PreserveWhitespace = true };
                 decryptedDoc.LoadXml(decryptedData);
-                var newChild = inputElement.OwnerDocument.ImportNode((XmlNode) decryptedDoc.DocumentElement, true);
-                parentNode.RemoveChild((XmlNode) inputElement);
+                var newChild = inputElement.OwnerDocument.ImportNode(decryptedDoc.DocumentElement, true);
+                parentNode.RemoveChild(inputElement);
                 parentNode.AppendChild(newChild);
             }
             else
@@ -238,7 +238,7 @@ namespace talnerex.SPS.Config
                 {
                     parentNode.RemoveChild(dummyElement);
                 }
-                parentNode.RemoveChild((XmlNode) inputElement);
+                parentNode.RemoveChild(inputElement);
             }
         }
 
