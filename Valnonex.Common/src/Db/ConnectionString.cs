@@ -344,7 +344,7 @@ namespace Valnonex.Common.Db
             Guard.NullArgument(info, "info");
 
             // Restores only the string; NoTrustServerCertificate is not serialized.
-            _builder.ConnectionString = (String)info.GetString("ConStr");
+            _builder.ConnectionString = info.GetString("ConStr");
         }
 
 
