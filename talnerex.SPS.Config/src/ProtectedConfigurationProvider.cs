@@ -227,10 +227,10 @@ namespace talnerex.SPS.Config
                     dummyElement.InnerXml = decryptedData;
                     var nextChild = dummyElement.FirstChild;
                     var insertBeforeNode = inputElement.NextSibling;
-                    XmlNode node;
-                    for (; nextChild != null; nextChild = node)
+                    XmlNode nextSibling;
+                    for (; nextChild != null; nextChild = nextSibling)
                     {
-                        node = nextChild.NextSibling;
+                        nextSibling = nextChild.NextSibling;
                         parentNode.InsertBefore(nextChild, insertBeforeNode);
                     }
                 }
