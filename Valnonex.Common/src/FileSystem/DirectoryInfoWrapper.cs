@@ -11,54 +11,54 @@ namespace Valnonex.Common.FileSystem
     internal class DirectoryInfoWrapper : IDirectoryInfo
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly DirectoryInfo bg;
+        private readonly DirectoryInfo _directoryInfo;
 
         public DirectoryInfoWrapper(DirectoryInfo info)
-            => bg = info;
+            => _directoryInfo = info;
 
         public string Name
-            => bg.Name;
+            => _directoryInfo.Name;
 
         public string FullName
-            => bg.FullName;
+            => _directoryInfo.FullName;
         
         /// <summary>
         /// Null at the root, matching DirectoryInfo.Parent.
         /// </summary>
         public IDirectoryInfo Parent
-            => bg.Parent != null ? new DirectoryInfoWrapper(bg.Parent) : null;
+            => _directoryInfo.Parent != null ? new DirectoryInfoWrapper(_directoryInfo.Parent) : null;
 
         public IDirectoryInfo Root
-            => new DirectoryInfoWrapper(bg.Root);
+            => new DirectoryInfoWrapper(_directoryInfo.Root);
 
         /// <summary>
         /// Deletes only an empty directory, since the non-recursive overload is used.
         /// </summary>
         public void Delete()
-            => bg.Delete();
+            => _directoryInfo.Delete();
 
         public bool Exists
-            => bg.Exists;
+            => _directoryInfo.Exists;
 
         public void MoveTo(string destDirName)
-            => bg.MoveTo(destDirName);
+            => _directoryInfo.MoveTo(destDirName);
 
         /// <summary>
         /// Lazy: wrappers are made while enumerating, so IO errors can surface during iteration.
         /// </summary>
         public IEnumerable<IDirectoryInfo> EnumerateDirectories()
-            => bg.EnumerateDirectories().Select(di => new DirectoryInfoWrapper(di));
+            => _directoryInfo.EnumerateDirectories().Select(di => new DirectoryInfoWrapper(di));
 
         public IEnumerable<IFileInfo> EnumerateFiles()
-            => bg.EnumerateFiles().Select(fi => new FileInfoWrapper(fi));
+            => _directoryInfo.EnumerateFiles().Select(fi => new FileInfoWrapper(fi));
 
         /// <summary>
         /// Eager: the whole listing is read and wrapped before returning.
         /// </summary>
         public IDirectoryInfo[] GetDirectories()
-            => bg.GetDirectories().Select(d => new DirectoryInfoWrapper(d)).ToArray();
+            => _directoryInfo.GetDirectories().Select(d => new DirectoryInfoWrapper(d)).ToArray();
 
         public IFileInfo[] GetFiles()
-            => bg.GetFiles().Select(f => new FileInfoWrapper(f)).ToArray();
+            => _directoryInfo.GetFiles().Select(f => new FileInfoWrapper(f)).ToArray();
     }
 }
