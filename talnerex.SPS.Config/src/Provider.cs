@@ -57,7 +57,7 @@ namespace talnerex.SPS.Config
       _systemConfigurationReader = new DefaultSystemConfigurationReader();
       // Lazy so the installation type is read once, on first use of IsContainer, not during
       // construction when no file is loaded yet.
-      _isContainerLazy = new Lazy<bool>(() => GetInt(MatrixInstallationType, 0) == 2);
+      _isContainerLazy = new Lazy<bool>(() => GetInt(MatrixInstallationType, 0) == (int)InstallationType.Container);
     }
 
     private IDictionary<string, string> Data
