@@ -575,12 +575,12 @@ namespace talnerex.SPS.Config
     private bool WriteHashToXml(XmlElement baseElement, IDictionary<string, string> newData, bool isRemove)
     {
       var result = false;
-      foreach (var node in newData.Keys)
+      foreach (var key in newData.Keys)
       {
         // Splits at the first '-' only; the rest of the key, dashes included, becomes the
         // attribute name.
-        var elementName = node.Split(new[] { '-' }, 2)[0];
-        var attributeName = node.Split(new[] { '-' }, 2)[1];
+        var elementName = key.Split(new[] { '-' }, 2)[0];
+        var attributeName = key.Split(new[] { '-' }, 2)[1];
         var foundElements = baseElement.GetElementsByTagName(elementName);
 
         XmlElement xmlElement;
@@ -610,7 +610,7 @@ namespace talnerex.SPS.Config
         }
         else
         {
-          var newValue = newData[node];
+          var newValue = newData[key];
           if (ConfigUseEncryption)
           {
             // value encryption
