@@ -380,7 +380,7 @@ namespace talnerex.SPS.Config
         {
           // A system value takes precedence over the file and is decrypted with the cryptography
           // key rather than the machine key.
-          var registryValue = _systemConfigurationReader.GetString(key, (string)null);
+          var registryValue = _systemConfigurationReader.GetString(key, null);
 
           if (registryValue != null)
           {
