@@ -107,7 +107,7 @@ namespace Valnonex.Common
             // The value is read as int?, so the column must hold an Int32; any integer is cast to
             // T even if no member has that value.
             return row.GetValue<int?>(columnName)
-                .ConvertTo(num => num == null ? defaultValue : (T) (object) num.Value);
+                .ConvertTo(intValue => intValue == null ? defaultValue : (T) (object) intValue.Value);
         }
     }
 }
