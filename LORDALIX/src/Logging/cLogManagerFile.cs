@@ -471,7 +471,7 @@ namespace LORDALIX.Logging
         /// </summary>
         private void GetProducerLock()
         {
-            Boolean WaitForBufferFlush = false;
+            Boolean lockAcquired = false;
             do
             {
                 Monitor.Enter(myBuffer);
@@ -485,9 +485,9 @@ namespace LORDALIX.Logging
                         MyResetEvent.Wait();
                     }
                     else
-                        WaitForBufferFlush = true;
+                        lockAcquired = true;
                 }
-            } while (!WaitForBufferFlush);
+            } while (!lockAcquired);
         }
 
         /// <summary>
