@@ -10,10 +10,10 @@ namespace Valnonex.Workflows.Contracts.Data
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             writer.WriteStartArray();
-            IObjectReference[] objs = value as IObjectReference[];
-            foreach (IObjectReference obj in objs)
+            IObjectReference[] objectReferences = value as IObjectReference[];
+            foreach (IObjectReference objectReference in objectReferences)
             {
-                serializer.Serialize(writer, obj);
+                serializer.Serialize(writer, objectReference);
             }
 
             writer.WriteEndArray();
