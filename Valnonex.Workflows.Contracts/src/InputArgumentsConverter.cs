@@ -147,8 +147,8 @@ namespace Valnonex.Workflows.Contracts
             if (string.IsNullOrEmpty(serializedArguments))
                 return null;
 
-            var ba = JsonConvert.DeserializeObject<BookmarkArgument>(serializedArguments);
-            return DeserializeBookmarkArgument(ba.SerializedValue, ba.ValueType);
+            var bookmarkArgument = JsonConvert.DeserializeObject<BookmarkArgument>(serializedArguments);
+            return DeserializeBookmarkArgument(bookmarkArgument.SerializedValue, bookmarkArgument.ValueType);
         }
 
         protected virtual object DeserializeBookmarkArgument(string serializedValue, string valueType)
