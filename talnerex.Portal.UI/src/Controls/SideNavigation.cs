@@ -312,7 +312,7 @@ namespace talnerex.Portal.UI.Controls
 
         private static string ConvertChildItemsXMLToHTML(XmlDocument xmlDoc, XsltArgumentList xsltArgs)
         {
-            // #59818: The code is modified to comply with .NET 4.0 API. HtmlTextWriter is not inherited from StringWriter anymore.
+            // The code is modified to comply with .NET 4.0 API. HtmlTextWriter is not inherited from StringWriter anymore.
             // So it is not possible some change routed by it (like "BranchMap") so use a StringWriter.
             StringWriter writer = new StringWriter();
             if (xmlDoc != null)
