@@ -235,21 +235,21 @@ namespace talnerex.Portal.UI.Components
                                 {
                                     if (param.StartsWith("CatalogPageIndex="))
                                     {
-                                        int num;
+                                        int pageIndex;
                                         // Values that do not parse are skipped. The parsed number
                                         // is not range-checked, so a negative or zero value is
                                         // passed on as it is.
-                                        if (int.TryParse(param.Substring("CatalogPageIndex=".Length), out num))
+                                        if (int.TryParse(param.Substring("CatalogPageIndex=".Length), out pageIndex))
                                         {
-                                            dataList.CurrentPage = num;
+                                            dataList.CurrentPage = pageIndex;
                                         }
                                     }
                                     else if (param.StartsWith("CatalogPageSize="))
                                     {
-                                        int num;
-                                        if (int.TryParse(param.Substring("CatalogPageSize=".Length), out num))
+                                        int pageSize;
+                                        if (int.TryParse(param.Substring("CatalogPageSize=".Length), out pageSize))
                                         {
-                                            dataList.PageSize = num;
+                                            dataList.PageSize = pageSize;
                                         }
                                     }
                                 }
