@@ -258,13 +258,13 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
         {
             TextBoxLink boundControl = sender as TextBoxLink;
             AssignServicesInfo assignInfo = UserData.CustomData;
-            var flag = false;
+            var catalogChanged = false;
 
             if (boundControl != null)
             {
                 // Compared before the assignment below; a postback that reselects the same catalog
                 // keeps the current selection.
-                flag = assignInfo.SelectedCatalogID != boundControl.ReferencedFragmentID;
+                catalogChanged = assignInfo.SelectedCatalogID != boundControl.ReferencedFragmentID;
                 assignInfo.SelectedCatalogID = boundControl.ReferencedFragmentID;
                 // Cached services are dropped and the grid reloaded even when the catalog is
                 // unchanged.
@@ -272,7 +272,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
                 AssignServicesGrid.ReloadData();
             }
 
-            if (flag)
+            if (catalogChanged)
             {
                 // A different catalog makes earlier picks invalid, so selections, bookings and
                 // services are cleared; null collections are skipped.

@@ -172,10 +172,10 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
     protected override void LoadViewState(object state)
     {
       base.LoadViewState(state);
-      object[] obj = (object[])state;
+      object[] baseState = (object[])state;
       // Slot 8 holds the session id written by SaveState; the selected rows are restored from the
       // session rather than from the view state.
-      _selectedRowsSessionID = (Guid)obj[8];
+      _selectedRowsSessionID = (Guid)baseState[8];
       SelectedRows = SessionDataContainerHelper.GetSessionData<RecordCollection>(_selectedRowsSessionID, SelectedServicesRowsKey);
     }
 
@@ -186,7 +186,7 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
 
     private object[] SaveState(object baseSaveObject)
     {
-      object[] obj = (object[])baseSaveObject;
+      object[] baseState = (object[])baseSaveObject;
 
       // The id is created once and then kept in view state, so every postback of this grid reads
       // and writes the same session entry under SelectedServicesRowsKey.
@@ -197,18 +197,18 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
       Guid sessionID = _selectedRowsSessionID;
       // The selected rows in slot 5 are moved to the session here; the view state itself then
       // carries only an empty RecordCollection in that slot, which keeps the page payload small.
-      SessionDataContainerHelper.SetSessionData(sessionID, SelectedServicesRowsKey, obj[5] as RecordCollection);
+      SessionDataContainerHelper.SetSessionData(sessionID, SelectedServicesRowsKey, baseState[5] as RecordCollection);
       // The base layout of nine slots must be kept: slot 5 is blanked and slot 8 carries the
       // session id that LoadViewState reads back.
       return new object[]{
-      obj[0],
-      obj[1],
-      obj[2],
-      obj[3],
-      obj[4],
+      baseState[0],
+      baseState[1],
+      baseState[2],
+      baseState[3],
+      baseState[4],
       new RecordCollection(),
-      obj[6],
-      obj[7],
+      baseState[6],
+      baseState[7],
       sessionID
       };
     }
