@@ -177,8 +177,8 @@ namespace talnerex.Portal.UI.Pages.Homepage
 
         private void RegisterAvailableTabsJS(String[] availableTabs)
         {
-            string array = String.Format("var AvailableDecideTabs = [{0}];", String.Join(",", availableTabs));
-            PageHelper.RegisterStartupJS(this.Page, "AvailableDecideTabs", array);
+            string script = String.Format("var AvailableDecideTabs = [{0}];", String.Join(",", availableTabs));
+            PageHelper.RegisterStartupJS(this.Page, "AvailableDecideTabs", script);
         }
 
         private void InitDataList()

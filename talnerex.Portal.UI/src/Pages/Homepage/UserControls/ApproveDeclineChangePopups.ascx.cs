@@ -125,9 +125,9 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
         public static void SubmitDecideRequest(string argumentsJson)
         {
             DataContractJsonSerializer serializer = new DataContractJsonSerializer();
-            ApproveDeclineChangeParams obj = serializer.GetJsonData<ApproveDeclineChangeParams>(argumentsJson);
+            ApproveDeclineChangeParams approveDeclineParams = serializer.GetJsonData<ApproveDeclineChangeParams>(argumentsJson);
             
-            DoApproveDecline(obj);
+            DoApproveDecline(approveDeclineParams);
         }
 
         /// <summary>
