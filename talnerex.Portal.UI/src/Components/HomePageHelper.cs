@@ -114,13 +114,13 @@ namespace talnerex.Portal.UI.Components
             whereClauses.Add(GetCurrentUserApprovalTasksWhereExpression());
 
             // One COUNT row is expected. A value that does not parse counts as 0.
-            DataTable dt1 = FragmentRequestReport.SimpleLoad(PortalConsts.ApprovalClassBaseID, "COUNT(ALL, base.*) as number" , string.Join(" AND ", whereClauses.ToArray()));
-            int count = Convert.ParseInt(dt1.Rows[0][0], 0);
+            DataTable orderApprovalCountTable = FragmentRequestReport.SimpleLoad(PortalConsts.ApprovalClassBaseID, "COUNT(ALL, base.*) as number" , string.Join(" AND ", whereClauses.ToArray()));
+            int count = Convert.ParseInt(orderApprovalCountTable.Rows[0][0], 0);
 
             // The same where clause is applied to change approvals, and their count is added to
             // the order approval count.
-            DataTable dt2 = FragmentRequestReport.SimpleLoad(PortalConsts.ChangeApprovalClassBaseId, "COUNT(ALL, base.*) as number", string.Join(" AND ", whereClauses.ToArray()));
-            count += Convert.ParseInt(dt2.Rows[0][0], 0);
+            DataTable changeApprovalCountTable = FragmentRequestReport.SimpleLoad(PortalConsts.ChangeApprovalClassBaseId, "COUNT(ALL, base.*) as number", string.Join(" AND ", whereClauses.ToArray()));
+            count += Convert.ParseInt(changeApprovalCountTable.Rows[0][0], 0);
 
             return count;
         }
