@@ -339,8 +339,8 @@ namespace talnerex.Portal.UI.Controls
                 return result;
 
             try {
-                var l1 = storageService.ListFiles(folder);
-                result = l1.Select(l => l.Name).ToArray();
+                var files = storageService.ListFiles(folder);
+                result = files.Select(l => l.Name).ToArray();
             }
             catch (Exception ex)
             {
