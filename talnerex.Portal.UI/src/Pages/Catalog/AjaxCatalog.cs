@@ -307,11 +307,11 @@ namespace talnerex.Portal.UI.Pages.Catalog
             // Reached only when no prompt, exclusion or missing requirement remains; the response
             // holds the key, the new cart count, then one name, id, service id triple per item.
             ShoppingCartHelper.AddToShoppingCart(requestParam);
-            var result1 = new List<object> { ResponseKey_ServiceAdded,
+            var serviceAddedResponse = new List<object> { ResponseKey_ServiceAdded,
                                      ShoppingCartHelper.ShoppingCartItemsCount.ToString()
                                    };
 
-            result1.AddRange(requestParam.Select(info => new object[]
+            serviceAddedResponse.AddRange(requestParam.Select(info => new object[]
                                                                 {
                                                                     info.ServiceName,
 // ReSharper disable once PossiblyMistakenUseOfParamsMethod
@@ -320,7 +320,7 @@ namespace talnerex.Portal.UI.Pages.Catalog
                                                                     info.ServiceId
                                                                 }
                                        ));
-            return new[] { result1.ToArray() };
+            return new[] { serviceAddedResponse.ToArray() };
         }
 
         /// <summary>
@@ -697,7 +697,7 @@ namespace talnerex.Portal.UI.Pages.Catalog
             if (!isAdded && SessionHelper.SelectedServices.Any(item => item.ServiceId == itemId))
             {
                 List<SelectedServiceInfo> currentList = SessionHelper.SelectedServices;
-                currentList.RemoveAll(listItem1 => listItem1.ServiceId == itemId);
+                currentList.RemoveAll(selectedService => selectedService.ServiceId == itemId);
                 SessionHelper.SelectedServices = currentList;
             }
             else if (isAdded && SessionHelper.SelectedServices.All(item => item.ServiceId != itemId))
