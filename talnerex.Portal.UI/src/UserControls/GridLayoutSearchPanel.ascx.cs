@@ -85,12 +85,12 @@ namespace talnerex.Portal.UI.UserControls
             // view state; AND is selected by default.
             if (rblUseOrOperator.Items.Count == 0)
             {
-                ListItem li1 = new ListItem(GetPageString("Operator.AND"), "0");
-                li1.Selected = true;
-                rblUseOrOperator.Items.Add(li1);
+                ListItem andItem = new ListItem(GetPageString("Operator.AND"), "0");
+                andItem.Selected = true;
+                rblUseOrOperator.Items.Add(andItem);
 
-                ListItem li2 = new ListItem(GetPageString("Operator.OR"), "1");
-                rblUseOrOperator.Items.Add(li2);
+                ListItem orItem = new ListItem(GetPageString("Operator.OR"), "1");
+                rblUseOrOperator.Items.Add(orItem);
             }
 
             base.OnLoad(e);
