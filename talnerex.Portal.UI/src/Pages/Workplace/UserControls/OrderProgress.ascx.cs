@@ -218,12 +218,12 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                 btnRemind.OnClientClick = string.Format("RemindOrder('{0}',unescape('{1}')); return false;", this.OrderID, Microsoft.JScript.GlobalObject.escape(this.Name));
                 btnAccept.OnClientClick = Components.Order.GetAcceptOrderJsCode(OrderID, State);
 
-                var condition1 = OrderType == SelfServiceOrderType.ServiceCatalog;
-                var condition2 = Components.Order.GetOrderStatesForReorderAction().Contains(State);
-                var condition3 = TabulatorId == Constants.TabulatorId_Workplace || TabulatorId == Constants.TabulatorID_Workplace_Orders;
+                var isServiceCatalogOrder = OrderType == SelfServiceOrderType.ServiceCatalog;
+                var isReorderableState = Components.Order.GetOrderStatesForReorderAction().Contains(State);
+                var isWorkplaceTabulator = TabulatorId == Constants.TabulatorId_Workplace || TabulatorId == Constants.TabulatorID_Workplace_Orders;
                 // Reorder needs all four conditions: a service catalog order, a reorderable state,
                 // a workplace tabulator and all services operational.
-                var btnReorderIsVisible = condition1 && condition2 && condition3 && AllServicesOperational;
+                var btnReorderIsVisible = isServiceCatalogOrder && isReorderableState && isWorkplaceTabulator && AllServicesOperational;
 
                 this.btnReorder.Visible = btnReorderIsVisible;
 
