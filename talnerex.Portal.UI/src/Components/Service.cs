@@ -57,14 +57,12 @@ namespace talnerex.Portal.UI.Components
 		{
 			// Excluded and required lookups are both scoped to the current recipient and shopping
 			// cart.
-			var result = PortalServices.GetOrderService().GetExcludedServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
-			return result;
+			return PortalServices.GetOrderService().GetExcludedServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
 		}
 
 		public static DependentServiceResponse GetRequiredServices(BookingTargetInfo[] bookings)
 		{
-			var result = PortalServices.GetOrderService().GetRequiredServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
-			return result;
+			return PortalServices.GetOrderService().GetRequiredServices(bookings, new[] { SessionHelper.CurrentOrderRecipient }, SessionHelper.ShoppingCartId);
 		}
 
 		/// <summary>
@@ -76,8 +74,7 @@ namespace talnerex.Portal.UI.Components
 		{
 			// Builds the where clause from the same service ids and recipient as the dictionary
 			// lookup above.
-			string result = WorkplaceExpressions.GetWhereClauseOfUserServicesExcludingForService(serviceIds.ToArray(), SessionHelper.CurrentOrderRecipient);
-			return result;
+			return WorkplaceExpressions.GetWhereClauseOfUserServicesExcludingForService(serviceIds.ToArray(), SessionHelper.CurrentOrderRecipient);
 		}
 
 		/// <summary>
@@ -131,8 +128,7 @@ namespace talnerex.Portal.UI.Components
 			// Leaves out required services already in the current shopping cart.
 			string whereClause = string.Format("(NOT EXISTS(SUBQUERY(SVCShoppingCartClassItem AS S, S.ID, S.[Expression-ObjectID] = '{0}' AND S.Service = base.RelatedRequiredServices)))", ShoppingCartHelper.GetShoppingCartId());
 
-			var result = PortalServices.GetOrderService().GetMissingRequiredServices(serviceIds.ToArray(), SessionHelper.CurrentOrderRecipient, whereClause);
-			return result;
+			return PortalServices.GetOrderService().GetMissingRequiredServices(serviceIds.ToArray(), SessionHelper.CurrentOrderRecipient, whereClause);
 		}
 
 		/// <summary>

@@ -93,8 +93,7 @@ namespace talnerex.Portal.UI.Controls
 
         public object SaveViewState()
         {
-            Triplet tmp = new Triplet(_text, _selected, _key);
-            return tmp;
+            return new Triplet(_text, _selected, _key);
         }
 
         public void TrackViewState()

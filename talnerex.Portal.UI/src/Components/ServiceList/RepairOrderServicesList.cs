@@ -40,8 +40,7 @@ namespace talnerex.Portal.UI.Components.ServiceList
 		#region GetDataSource
 		public override System.Data.DataTable GetDataSource(NameValueCollection parameters)
 		{
-			System.Data.DataTable result = base.GetDataSource(parameters);
-			return result;
+			return base.GetDataSource(parameters);
 		}
 		#endregion GetDataSource
 

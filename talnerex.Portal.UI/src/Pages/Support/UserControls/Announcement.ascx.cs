@@ -83,8 +83,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
         {
             get
             {
-                string result = HtmlSanitizer.SanitizeHtml(GetDataString("MessageHTML", false));
-                return result;
+                return HtmlSanitizer.SanitizeHtml(GetDataString("MessageHTML", false));
             }
         }
 

@@ -172,8 +172,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
         {
             get
             {
-                string result = HtmlSanitizer.SanitizeHtml(GetDataString("DescriptionHTML", false));
-                return result;
+                return HtmlSanitizer.SanitizeHtml(GetDataString("DescriptionHTML", false));
             }
         }
 
