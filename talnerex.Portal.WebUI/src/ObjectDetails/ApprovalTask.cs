@@ -242,8 +242,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
 				  RelatedSVCApprovalTaskClassBase.Order.Type as OrderType,
                   RelatedSVCApprovalTaskClassBase.InitialDecider[{0}] as InitialDecider, RelatedSVCApprovalTaskClassBase.InitialDeciderRole.T(SPSSecurityClassRole).Name as InitialDeciderRole", displayColumnName);
 
-			ObjectDetailsResult result = base.Generate();
-			return result;
+			return base.Generate();
 		}
 
 		/// <summary>

@@ -141,8 +141,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
             AdditionalColumns = string.Format(@"RelatedSPSArticleClassBase.ServiceType.DisplayString as ServiceType, RelatedSPSArticleClassBase.ArticleID as ArticleNumber, 
         		  RelatedSPSArticleClassBase.Name as Name, RelatedSPSArticleClassBase.Owner[{0}] As OwnerName, RelatedSPSArticleClassBase.TechnicalOwner[{0}] As TechOwnerName", displayColumnName);
 
-            ObjectDetailsResult result = base.Generate();
-            return result;
+            return base.Generate();
         }
 
         /// <summary>

@@ -86,8 +86,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
             this.AdditionalColumns = @"RelatedSPSArticleCategoryClassBase.Name as Name,
                   RelatedSPSArticleCategoryClassBase.Description as Description,
                   RelatedSPSArticleCategoryClassBase.Parent.Name as ParentCategory";
-            ObjectDetailsResult Result = base.Generate();
-            return Result;
+            return base.Generate();
         }
     }
 }

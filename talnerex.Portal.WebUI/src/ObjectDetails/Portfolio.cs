@@ -123,8 +123,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
                 + "RelatedSPSPortfolioClassBase.InternalContact[" + userDisplayExpression + "] as InternalContact,"
                 + "RelatedSPSPortfolioClassBase.ResponsibleRole.Name as ResponsibleRole,"
                 + "RelatedSPSPortfolioClassBase.IsUnrestricted as IsUnrestricted"; 
-            ObjectDetailsResult Result =  base.Generate();
-            return Result;
+            return base.Generate();
         }
 
         /// <summary>

@@ -467,8 +467,7 @@ namespace talnerex.Portal.WebUI.ObjectDetails
 				RelatedSVCServiceBookingClassBase.OrderType as BookingOrderType",
                 userFieldExpress, costCenterFieldExpress);
 
-            ObjectDetailsResult def = base.Generate();
-            return def;
+            return base.Generate();
         }
 
     }
