@@ -99,7 +99,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
                 {
                     if (_dataSourceRow != null)
                     {
-                        _isClosed = ((int)_dataSourceRow["State"] == 10013); ;
+                        _isClosed = ((int)_dataSourceRow["State"] == (int)talnerex.SPS.Contracts.ServiceManager.DataContracts.ChangeState.Closed); ;
                     }
                     else
                         _isClosed = false;
