@@ -30,7 +30,7 @@ namespace talnerex.Portal.UI.Components
                     ? "0 AS AllowRating"
                     : "CASE WHEN (T(SPSCommonClassBase)[State = {1} AND Reason <> {2}] AND NOT EXISTS(SUBQUERY(SPSRatingClassBase As R, R.ID, R.[Expression-ObjectID] = base.[Expression-ObjectID] AND R.User = '{0}' AND base.ClosedDate < R.CreatedDate))) THEN 1 ELSE 0 END AS AllowRating",
                 SpsPrincipal.Current.InteractivePrincipal.Identity.UserFragmentID,
-                204,
+                (int)ActivityState.Closed,
                 10001);
 
             return sql;
