@@ -453,7 +453,7 @@ namespace talnerex.Portal.UI.GridTemplates
             bool isReOrderAction = orderType == 10 
                 && Order.GetOrderStatesForReorderAction().Contains(orderState)
                 && (TabulatorId == Constants.TabulatorId_Workplace || TabulatorId == Constants.TabulatorID_Workplace_Orders)
-                && Order.GetBookingsInfoFromDataRows(OrderBookings).Any(info => info.ServiceState == 1012 && info.ParentBookingId == Guid.Empty);
+                && Order.GetBookingsInfoFromDataRows(OrderBookings).Any(info => info.ServiceState == (int)ArticleState.BvActive && info.ParentBookingId == Guid.Empty);
             ReorderButton.Visible = isReOrderAction;
             ReorderButton.OnClientClick = ReorderButton.Visible ? ReorderOrderScript : string.Empty;
 

@@ -85,7 +85,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
                 ColumnSelectOption.CoreTables,
                 "ID, T(SPSArticleClassBase).Name as ServiceName");
             // Only combined services in state 1012 are collected.
-            request.Where = string.Format("Article.[Expression-ObjectId]= '{0}' and T(SPSCommonClassBase).State = {1}", serviceObjectId, 1012);
+            request.Where = string.Format("Article.[Expression-ObjectId]= '{0}' and T(SPSCommonClassBase).State = {1}", serviceObjectId, (int)ArticleState.BvActive);
             request.Load();
 
             foreach (DataRow dr in request.DataSet.Tables[0].Rows)
@@ -279,7 +279,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 
             // Moving to state 1012 is always allowed. Any other new state is blocked while
             // combined services in state 1012 still reference this service.
-            if (currentState == 1012)
+            if (currentState == (int)ArticleState.BvActive)
                 return;
 
             Dictionary<Guid, string> serviceDictionary = CombinedServicesWhereServiceIsUsed(dataObject.ObjectID);

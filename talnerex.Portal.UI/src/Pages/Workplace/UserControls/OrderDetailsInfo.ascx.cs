@@ -335,7 +335,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 		/// <returns>true - at least one service state belongs to the state category Operational.</returns>
 		private bool IsServiceStateOperational(Guid orderId)
 		{
-			int operationalState = 1012; //Operational
+			int operationalState = (int)ArticleState.BvActive; //Operational
 			// Counts only top-level bookings of this order (ParentBooking IS NULL) in the given
 			// state.
 			string expression = string.Format("Service.T(SPSCommonClassBase).State={0} AND ParentBooking IS NULL AND Order.[Expression-ObjectID]='{1}'", operationalState, orderId);
