@@ -499,7 +499,7 @@ namespace talnerex.Portal.WebUI.Controls
                 strAttrTypeArrayScript += "\":";
                 // An AttributeType whose numeric value is 200 is written to the client map as 0.
                 // Every other type is written as its own numeric value.
-                strAttrTypeArrayScript += (int)elem.AttributeType != 200 ? ((int)elem.AttributeType).ToString() : "0";
+                strAttrTypeArrayScript += (int)elem.AttributeType != (int)AttributeType.Unknown ? ((int)elem.AttributeType).ToString() : "0";
 
                 bool fillattribute = false;
                 strPickupItemsArrayScript += fillattribute.ToString().ToLower();
