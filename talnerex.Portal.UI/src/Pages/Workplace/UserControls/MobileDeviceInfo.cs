@@ -102,11 +102,11 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 
 		private void InitButtonsPriority()
 		{
-			Dictionary<PortalButton, int> dictionary = new Dictionary<PortalButton, int>();
-			dictionary.Add(BackButtonControl, 1);
-			dictionary.Add(ButtonIncident, 2);
-			dictionary.Add(ButtonManageMobile, 3);
-			ButtonsHelper.ColorButtonWithHighestPriority(dictionary);
+			Dictionary<PortalButton, int> buttonPriorities = new Dictionary<PortalButton, int>();
+			buttonPriorities.Add(BackButtonControl, 1);
+			buttonPriorities.Add(ButtonIncident, 2);
+			buttonPriorities.Add(ButtonManageMobile, 3);
+			ButtonsHelper.ColorButtonWithHighestPriority(buttonPriorities);
 		}
 
 		private void InitButtonsUrl(DataRow dataRow)
@@ -160,12 +160,12 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 		public string GetIncidentUrl(Guid assetId)
 		{
 			string url = ResolveUrl("~/Portal/Pages/Support/EditIncident.aspx");
-			List<string> list = new List<string>();
+			List<string> queryParameters = new List<string>();
 			if (assetId != Guid.Empty)
 			{
-				list.Add($"AssetFragmentID={assetId}");
+				queryParameters.Add($"AssetFragmentID={assetId}");
 			}
-			return $"{url}?{string.Join("&", list.ToArray())}";
+			return $"{url}?{string.Join("&", queryParameters.ToArray())}";
 		}
 	}
 }
