@@ -74,12 +74,12 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 		protected override void RegisterScripts()
 		{
 			base.RegisterScripts();
-			List<string> list = new List<string>();
+			List<string> activityNoteEntries = new List<string>();
 			foreach (KeyValuePair<MobileDeviceManagementAction, string> activitiesNote in ActivitiesNotes)
 			{
-				list.Add(string.Format("{{\"activity\":{0}, \"notes\": unescape(\"{1}\")}}", ((Enum)activitiesNote.Key).ToString("d"), GlobalObject.escape(activitiesNote.Value)));
+				activityNoteEntries.Add(string.Format("{{\"activity\":{0}, \"notes\": unescape(\"{1}\")}}", ((Enum)activitiesNote.Key).ToString("d"), GlobalObject.escape(activitiesNote.Value)));
 			}
-			string script = $"var _activitiesNotes = {string.Format("[{0}]", string.Join(",", list.ToArray()))}; var _activityNotesTableRowId = '{ActivityNotesRow.ClientID}'; \r\n\t\t\t\t\tvar _activitySelectId = '{ActivityDropDown.ClientID}'; var _activitySendMessageId = '{((Enum)MobileDeviceManagementAction.SendMessage).ToString("d")}';\r\n\t\t\t\t\tvar _activitySendMessageTextRow = '{ActivitySendMessageTextRow.ClientID}'; var _activitySendMessageContentTextBoxId = '{ActivitySendMessageContentTextBox.ClientID}';\t\t\t\t\t\t\t\t\t\r\n\t\t\t\t\t{ManageMobilePopup.ID} = ManageMobilePopup = new talnerex.ManageMobilePopup('{ManageMobilePopup.ClientID}', '{MobileDeviceNameCell.ClientID}', unescape('{GlobalObject.escape(GetPageString("MobileDeviceNameFormat"))}'), {ManageMobilePopup.ID}.Buttons);\r\n\t\t\t\t\tvar _mdmActivityEnum = {PageHelper.ConvertEnumToJsObject<MobileDeviceManagementAction>()};";
+			string script = $"var _activitiesNotes = {string.Format("[{0}]", string.Join(",", activityNoteEntries.ToArray()))}; var _activityNotesTableRowId = '{ActivityNotesRow.ClientID}'; \r\n\t\t\t\t\tvar _activitySelectId = '{ActivityDropDown.ClientID}'; var _activitySendMessageId = '{((Enum)MobileDeviceManagementAction.SendMessage).ToString("d")}';\r\n\t\t\t\t\tvar _activitySendMessageTextRow = '{ActivitySendMessageTextRow.ClientID}'; var _activitySendMessageContentTextBoxId = '{ActivitySendMessageContentTextBox.ClientID}';\t\t\t\t\t\t\t\t\t\r\n\t\t\t\t\t{ManageMobilePopup.ID} = ManageMobilePopup = new talnerex.ManageMobilePopup('{ManageMobilePopup.ClientID}', '{MobileDeviceNameCell.ClientID}', unescape('{GlobalObject.escape(GetPageString("MobileDeviceNameFormat"))}'), {ManageMobilePopup.ID}.Buttons);\r\n\t\t\t\t\tvar _mdmActivityEnum = {PageHelper.ConvertEnumToJsObject<MobileDeviceManagementAction>()};";
 			Page.ClientScript.RegisterStartupScript(Page.GetType(), Page.GetType().ToString(), script, addScriptTags: true);
 			PageHelper.RegisterClientScriptInclude(Page, ResolveUrl("~/Portal/Pages/Workplace/UserControls/ManageMobile.js"));
 			Ajax.Utility.RegisterTypeForAjax(typeof(ManageMobile));
@@ -151,7 +151,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 			{
 				return new List<string>();
 			}
-			List<string> list = new List<string>();
+			List<string> forbiddenActions = new List<string>();
 			bool isConnectorConfiguration = false;
 			bool isSilverbackLocation = false;
 			using (new SpsBizLogicSecurityContext())
@@ -162,7 +162,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 			}
 			if (isConnectorConfiguration)
 			{
-				list = (from s in new List<int>
+				forbiddenActions = (from s in new List<int>
 				{
 					0,
 					5
@@ -171,9 +171,9 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
 			}
 			if (!isSilverbackLocation)
 			{
-				list.Add(8.ToString());
+				forbiddenActions.Add(8.ToString());
 			}
-			return list;
+			return forbiddenActions;
 		}
 
 		private static Guid GetDeviceLocationId(Guid deviceObjectId, out bool isNewConnector)
