@@ -92,7 +92,7 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
         {
             get
             {
-                string descriptionIndex = "RecipientDescription";
+                string descriptionKey = "RecipientDescription";
 
                 // Combinations without Recipient cannot arise since the field starts with
                 // Recipient and bits are only ever added; such a value would keep the default
@@ -101,15 +101,15 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
                 {
                     case RecipientsSet.Recipient:
                     case RecipientsSet.Recipient | RecipientsSet.Portfolio:
-                        descriptionIndex = "RecipientDescription";
+                        descriptionKey = "RecipientDescription";
                         break;
                     case RecipientsSet.Recipient | RecipientsSet.CostCenter:
                     case RecipientsSet.Recipient | RecipientsSet.CostCenter | RecipientsSet.Portfolio:
-                        descriptionIndex = "RecipientCostCenterDescription";
+                        descriptionKey = "RecipientCostCenterDescription";
                         break;
                 }
 
-                return GetPageString(descriptionIndex);
+                return GetPageString(descriptionKey);
             }
         }
         #endregion
