@@ -45,7 +45,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 				}
 			}
 
-			((SpsTextBoxLink)SPSArticleClassBaseApprovalProcess1).EnableCreateNewObject = false;
+			SPSArticleClassBaseApprovalProcess1.EnableCreateNewObject = false;
 
 			// Offers workflow descriptors of context 1 and XAML components of type 4 with
 			// integration context 1, both only in state 10102.
@@ -54,8 +54,8 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 				String.Format("(T(PLWEWorkflowDescriptorClassBase).Context = '{0}' AND T(SPSCommonClassBase).State = '10102')", 1)
 				, String.Format("(T(PLSLComponentClassBase).Type = {0} AND T(PLSLXamlComponentClassBase).IntegrationContext = '{1}' AND T(SPSCommonClassBase).State = '10102')", 4, 1)
 			};
-			((SpsTextBoxLink)SPSArticleClassBaseApprovalProcess1).DisplayNameColumnHidden = true;
-			((SpsTextBoxLink)SPSArticleClassBaseApprovalProcess1).WhereClause = String.Join(" OR ", whereClause.ToArray());
+			SPSArticleClassBaseApprovalProcess1.DisplayNameColumnHidden = true;
+			SPSArticleClassBaseApprovalProcess1.WhereClause = String.Join(" OR ", whereClause.ToArray());
 
 			// only visible for service
 			cc_SPSArticleClassBaseServiceClassification.Visible = DataObject.TypeID == PortalConsts.ServiceTypeID;

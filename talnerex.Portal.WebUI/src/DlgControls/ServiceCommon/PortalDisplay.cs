@@ -17,7 +17,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 
 			if(isVirtual)
 			{
-				((SPSImageSelector) SPSArticleClassBaseSSPImagePath).ReadOnly = true;
+				SPSArticleClassBaseSSPImagePath.ReadOnly = true;
 			}
 
 			base.OnLoad(e);
