@@ -162,7 +162,7 @@ namespace talnerex.Portal.UI.Components
                     splitted.Add(currentUserName);
 
                     // создание переменной chain
-                    chain = string.Join((string)divider, splitted.ToArray());
+                    chain = string.Join(divider, splitted.ToArray());
 
                 }
 
