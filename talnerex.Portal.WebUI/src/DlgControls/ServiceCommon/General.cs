@@ -51,8 +51,8 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 			// integration context 1, both only in state 10102.
 			var whereClause = new List<string>
 			{
-				String.Format("(T(PLWEWorkflowDescriptorClassBase).Context = '{0}' AND T(SPSCommonClassBase).State = '10102')", 1)
-				, String.Format("(T(PLSLComponentClassBase).Type = {0} AND T(PLSLXamlComponentClassBase).IntegrationContext = '{1}' AND T(SPSCommonClassBase).State = '10102')", 4, 1)
+				String.Format("(T(PLWEWorkflowDescriptorClassBase).Context = '{0}' AND T(SPSCommonClassBase).State = '10102')", (int)Valnonex.ServiceRepository.Contracts.DataContracts.XamlComponentIntegrationContext.ServiceApproval)
+				, String.Format("(T(PLSLComponentClassBase).Type = {0} AND T(PLSLXamlComponentClassBase).IntegrationContext = '{1}' AND T(SPSCommonClassBase).State = '10102')", (int)ManagableComponentType.Workflow, (int)Valnonex.ServiceRepository.Contracts.DataContracts.XamlComponentIntegrationContext.ServiceApproval)
 			};
 			SPSArticleClassBaseApprovalProcess1.DisplayNameColumnHidden = true;
 			SPSArticleClassBaseApprovalProcess1.WhereClause = String.Join(" OR ", whereClause.ToArray());
