@@ -222,19 +222,19 @@ namespace talnerex.Portal.UI
 
         protected void OnDataSubmitting(object data)
         {
-            ISubmitDataAdapter f = CustomizingAdapter as ISubmitDataAdapter;
-            if (f != null)
+            ISubmitDataAdapter submitAdapter = CustomizingAdapter as ISubmitDataAdapter;
+            if (submitAdapter != null)
             {
-                f.OnSubmitting(data);
+                submitAdapter.OnSubmitting(data);
             }
         }
 
         protected void OnDataSubmitted(object data)
         {
-            ISubmitDataAdapter f = CustomizingAdapter as ISubmitDataAdapter;
-            if (f != null)
+            ISubmitDataAdapter submitAdapter = CustomizingAdapter as ISubmitDataAdapter;
+            if (submitAdapter != null)
             {
-                f.OnSubmitted(data);
+                submitAdapter.OnSubmitted(data);
             }
         }
 
@@ -248,8 +248,8 @@ namespace talnerex.Portal.UI
             bool isValid = this.OnValidate(data);
             if (isValid)
             {
-                ISubmitDataAdapter f = CustomizingAdapter as ISubmitDataAdapter;
-                isValid = f != null ? f.Validate(data) : true;
+                ISubmitDataAdapter submitAdapter = CustomizingAdapter as ISubmitDataAdapter;
+                isValid = submitAdapter != null ? submitAdapter.Validate(data) : true;
             }
             return isValid;
         }
