@@ -209,10 +209,10 @@ namespace talnerex.Portal.WebUI.Controls.LayerControl
 
 			foreach (LayerBase l in layerCollection.OrderBy(b => b.OrderLayer))
 			{
-				DataTable k = l.GetTable(); //retrieve tables data
+				DataTable layerTable = l.GetTable(); //retrieve tables data
 
-				if (k != null)
-					mainSet.Tables.Add(k);
+				if (layerTable != null)
+					mainSet.Tables.Add(layerTable);
 				else
 				{
 					// A top layer with no data still gets an empty table, so the grid has a root
