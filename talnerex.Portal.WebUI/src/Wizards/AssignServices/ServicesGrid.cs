@@ -83,13 +83,13 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
       {
         // A missing or zero value falls back to the configured grid page size, defaulting to 15,
         // and the result is cached.
-        int s = ViewState[_pageSizeKey] != null ? (int)ViewState[_pageSizeKey] : 0;
-        if (s == 0)
+        int pageSize = ViewState[_pageSizeKey] != null ? (int)ViewState[_pageSizeKey] : 0;
+        if (pageSize == 0)
         {
-          s = Provider.Settings.GetInt("talnerex.SPS.Console-gridPageSize", 15);
-          ViewState[_pageSizeKey] = s;
+          pageSize = Provider.Settings.GetInt("talnerex.SPS.Console-gridPageSize", 15);
+          ViewState[_pageSizeKey] = pageSize;
         }
-        return s;
+        return pageSize;
       }
     }
 
