@@ -186,8 +186,7 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                 var orders = dataList.DataSource as DataView;
                 if (orders != null)
                 {
-                    var t = orders.Table;
-                    InitApprovalTasksDataSource(t);
+                    InitApprovalTasksDataSource(orders.Table);
                 }
             }
         }
