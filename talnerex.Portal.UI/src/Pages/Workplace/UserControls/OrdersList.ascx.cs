@@ -421,8 +421,8 @@ namespace talnerex.Portal.UI.Pages.Workplace.UserControls
                 var i = 0;
                 // Integer division of the running index by 2 puts entries 0 and 1 in group 0, 2
                 // and 3 in group 1; an odd last entry forms a group alone.
-                var t = orderBy.Select(s => new {s, num = i++}).GroupBy(b => b.num / 2, b => b.s).Select(g => g.ToArray()).ToArray();
-                items.AddRange(t.Select(group => string.Join(" ", group)));
+                var pairs = orderBy.Select(s => new {s, num = i++}).GroupBy(b => b.num / 2, b => b.s).Select(g => g.ToArray()).ToArray();
+                items.AddRange(pairs.Select(group => string.Join(" ", group)));
             }            
             return string.Join(" , ", items);
         }
