@@ -209,9 +209,9 @@ namespace talnerex.Portal.UI.Pages.Homepage
 
                 if (template is OrderItemTemplate)
                 {
-                    var t = template as OrderItemTemplate;
-                    t.IsDeciderView = true;
-                    t.ShowCheckBoxes = false;
+                    var orderTemplate = template as OrderItemTemplate;
+                    orderTemplate.IsDeciderView = true;
+                    orderTemplate.ShowCheckBoxes = false;
 
                     if (dataRow != null)
                     {
@@ -225,7 +225,7 @@ namespace talnerex.Portal.UI.Pages.Homepage
                             this._approvalTasksInfo.TryGetValue(approvalTaskObjID, out approvalDataRow);
                         }
 
-                        t.ApprovalDataRow = approvalDataRow;
+                        orderTemplate.ApprovalDataRow = approvalDataRow;
 
                         if (this._bookingsOfAllOrders != null)
                         {
@@ -235,15 +235,15 @@ namespace talnerex.Portal.UI.Pages.Homepage
                             // for example an ID yields the filter Order = '<guid>'.
                             string whereExpression = string.Format("Order = '{0}'", orderObjID);
 
-                            t.OrderBookings = this._bookingsOfAllOrders.Select(whereExpression);
+                            orderTemplate.OrderBookings = this._bookingsOfAllOrders.Select(whereExpression);
                         }
                     }
                 }
                 else if (template is ChangeApprovalItemTemplate)
                 {
-                    var t = template as ChangeApprovalItemTemplate;
-                    t.IsDeciderView = true;
-                    t.ShowCheckBoxes = false;
+                    var changeApprovalTemplate = template as ChangeApprovalItemTemplate;
+                    changeApprovalTemplate.IsDeciderView = true;
+                    changeApprovalTemplate.ShowCheckBoxes = false;
                 }
             }
         }
