@@ -643,9 +643,9 @@ namespace talnerex.Portal.UI.Components
         {
             if (!string.IsNullOrEmpty(className) && !string.IsNullOrEmpty(fieldName) && value != null)
             {
-                var obj = GetObject();
-                obj[className][fieldName] = value;
-                obj.Update();
+                var cartObject = GetObject();
+                cartObject[className][fieldName] = value;
+                cartObject.Update();
             }
         }
 
@@ -1071,10 +1071,10 @@ namespace talnerex.Portal.UI.Components
 					{
 						Guid typeId = ConvertHelper.ParseGuid(row["TypeID"]);
 						Guid usedInTypeId = ConvertHelper.ParseGuid(row["UsedInType"]);
-						SPSObject obj = ObjectRequest.GetSPSObject(typeId, usedInTypeId);
+						SPSObject formObject = ObjectRequest.GetSPSObject(typeId, usedInTypeId);
 						try
 						{
-							obj.Delete();
+							formObject.Delete();
 						}
 						catch (talnerex.SPS.DataLayer.Security.SPSSecurityException)
 						{
@@ -1273,8 +1273,8 @@ namespace talnerex.Portal.UI.Components
                     if (formIdsToRemove.Count > 0)
                     {
                         Guid typeId = ConvertHelper.ParseGuid(row["TypeID"]);
-                        SPSObject obj = ObjectRequest.GetSPSObject(typeId, usedInTypeId);
-                        obj.Delete();
+                        SPSObject formObject = ObjectRequest.GetSPSObject(typeId, usedInTypeId);
+                        formObject.Delete();
                     }
                     else if (fromAndTargetByService.Count > 0)
                     {
