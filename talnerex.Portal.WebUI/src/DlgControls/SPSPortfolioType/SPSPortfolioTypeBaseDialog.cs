@@ -185,9 +185,9 @@ namespace talnerex.Portal.WebUI.DlgControls.SPSPortfolioType
 		/// Checks run in order and the first failure throws, so the user sees only one message per
 		/// save attempt.
 		/// </summary>
-		private void ValidateCatalog(SPSObject obj)
+		private void ValidateCatalog(SPSObject catalogObject)
 		{
-			System.Data.DataRow catalogClassBase = obj["SPSPortfolioClassBase"];
+			System.Data.DataRow catalogClassBase = catalogObject["SPSPortfolioClassBase"];
 
 			var activeFrom = catalogClassBase.Field<DateTime?>("ActiveFrom");
 			var activeUntil = catalogClassBase.Field<DateTime?>("ActiveUntil");
@@ -200,7 +200,7 @@ namespace talnerex.Portal.WebUI.DlgControls.SPSPortfolioType
 
 			// The today-based date checks apply only to state 1001; portfolios in other states may
 			// carry past or future dates.
-			var state = obj["SPSCommonClassBase"].Field<int?>("State");
+			var state = catalogObject["SPSCommonClassBase"].Field<int?>("State");
 
 			if (state.HasValue
 				&& state.Value == 1001
@@ -230,15 +230,15 @@ namespace talnerex.Portal.WebUI.DlgControls.SPSPortfolioType
 
             // Ranking is assigned before the item checks, so a save later rejected for duplicates
             // has already set the ranking on the in-memory object.
-            SetCatalogRanking(obj);
+            SetCatalogRanking(catalogObject);
 
-			if (obj.ObjectDataSet.Tables.Contains("SVCPortfolioClassServiceItem"))
+			if (catalogObject.ObjectDataSet.Tables.Contains("SVCPortfolioClassServiceItem"))
 			{
 				var catalogItemObjectIds = new System.Collections.Generic.List<Guid>();
 
-				for (int i = 0; i < obj.GetFragmentCount("SVCPortfolioClassServiceItem"); i++)
+				for (int i = 0; i < catalogObject.GetFragmentCount("SVCPortfolioClassServiceItem"); i++)
 				{
-					System.Data.DataRow itemFragment = obj["SVCPortfolioClassServiceItem", i];
+					System.Data.DataRow itemFragment = catalogObject["SVCPortfolioClassServiceItem", i];
 
 					if (itemFragment.RowState == System.Data.DataRowState.Deleted || itemFragment.RowState == System.Data.DataRowState.Detached)
 						continue;
@@ -260,7 +260,7 @@ namespace talnerex.Portal.WebUI.DlgControls.SPSPortfolioType
 				}
 			}
 
-            Portal.WebUI.Utility.ServiceHelper.ClearPortfolioClassServiceItemsBeforeDeletion(obj, CatalogItemsToDelete);
+            Portal.WebUI.Utility.ServiceHelper.ClearPortfolioClassServiceItemsBeforeDeletion(catalogObject, CatalogItemsToDelete);
 		}
 
 		private static void SetCatalogRanking(SPSObject spsObject)
