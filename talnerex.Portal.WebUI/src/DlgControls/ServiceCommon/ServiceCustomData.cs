@@ -587,17 +587,17 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
             }
         }
 
-        private static void ValidateServiceElementDependencies(SPSObject obj)
+        private static void ValidateServiceElementDependencies(SPSObject serviceObject)
         {
             // Dependency checks apply only to types other than the plain service type, which is
             // where service elements are grouped.
-            if (obj.TypeID == PortalConsts.ServiceTypeID)
+            if (serviceObject.TypeID == PortalConsts.ServiceTypeID)
                 return;
 
             // build graph only for service elements
             Digraph graph = new Digraph();
 
-            var serviceElementsTable = obj.ObjectDataSet.Tables["SPSArticleGroupClassArticle"];
+            var serviceElementsTable = serviceObject.ObjectDataSet.Tables["SPSArticleGroupClassArticle"];
 
             if (serviceElementsTable == null)
                 return;
@@ -614,7 +614,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
                 var serviceElementId = serviceElement.Field<Guid>("ID");
                 var serviceElementService = serviceElement.Field<Guid>("Article");
 
-                var elementTargetsRef = obj.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices"].GetRef(serviceElementId);
+                var elementTargetsRef = serviceObject.Related["SPSArticleGroupClassArticle", "TargetSubscribersServices"].GetRef(serviceElementId);
 
                 var targetsProvided = from Guid id in elementTargetsRef select id;
 
@@ -626,7 +626,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 
                 foreach (var target in targetsProvided)
                 {
-                    if (!useRequiredElements && ServiceSetHelper.IsValidTargetProvider(obj, target, serviceElementService))
+                    if (!useRequiredElements && ServiceSetHelper.IsValidTargetProvider(serviceObject, target, serviceElementService))
                     {
                         useRequiredElements = true;
                     }
