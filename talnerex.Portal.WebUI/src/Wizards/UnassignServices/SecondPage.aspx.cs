@@ -155,9 +155,9 @@ namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 			}
 			if (UserData.CustomData.ServiceRows != null)
 			{
-				foreach (object obj in UserData.CustomData.ServiceRows.Keys)
+				foreach (object serviceId in UserData.CustomData.ServiceRows.Keys)
 				{
-					searchPanelSelect.BrowseSelect.SelectedObjects.Add(ConvertHelper.ParseGuid(obj, Guid.Empty), (SPS.WebUI.Components.Controls.SelectedObjectInfo)UserData.CustomData.ServiceRows[obj]);
+					searchPanelSelect.BrowseSelect.SelectedObjects.Add(ConvertHelper.ParseGuid(serviceId, Guid.Empty), (SPS.WebUI.Components.Controls.SelectedObjectInfo)UserData.CustomData.ServiceRows[serviceId]);
 				}
 				// Rows restored from the wizard state are put back into the selection only once,
 				// then dropped. This stops them from overwriting later changes the user makes in
@@ -215,11 +215,11 @@ namespace talnerex.Portal.WebUI.Wizards.UnassignServices
 				return false;
 			}
 
-			foreach (SPS.WebUI.Components.Controls.SelectedObjectInfo obj in searchPanelSelect.BrowseSelect.LookupGrid.SelectedRows.Values)
+			foreach (SPS.WebUI.Components.Controls.SelectedObjectInfo selectedObject in searchPanelSelect.BrowseSelect.LookupGrid.SelectedRows.Values)
 			{
-				if (!UserData.CustomData.Bookings.ContainsKey(obj.ObjectID))
+				if (!UserData.CustomData.Bookings.ContainsKey(selectedObject.ObjectID))
 				{
-					UserData.CustomData.Bookings.Add(obj.ObjectID, new List<Guid>());
+					UserData.CustomData.Bookings.Add(selectedObject.ObjectID, new List<Guid>());
 				}
 			}
 
