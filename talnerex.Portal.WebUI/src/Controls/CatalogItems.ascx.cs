@@ -340,9 +340,9 @@ TabGrid.ClientID
             // GetContentsTable.
             currentCatalogsCollection.ForEach(ctg =>
             {
-                var @out = GetExchangeRate(ctg.DefaultCode, ctg.CurrencyCode);
-                ctg.ExchangeRate = @out.Rate;
-                ctg.ExchangeDate = @out.Date;
+                var exchangeRate = GetExchangeRate(ctg.DefaultCode, ctg.CurrencyCode);
+                ctg.ExchangeRate = exchangeRate.Rate;
+                ctg.ExchangeDate = exchangeRate.Date;
             });
             // True when any catalog uses a currency other than the default one.
             NotDefaultCurrencyExists = currentCatalogsCollection.Exists(ctg => ctg.CurrencyCode != ctg.DefaultCode);
@@ -472,8 +472,8 @@ TabGrid.ClientID
                                 {
                                     if (!AllowCustomChoiceOfRows)
                                         return true;
-                                    int @out;
-                                    return int.TryParse((string)t.Cells.FromKey("SpyHidden").Value, out @out) && @out == 1;
+                                    int spyHidden;
+                                    return int.TryParse((string)t.Cells.FromKey("SpyHidden").Value, out spyHidden) && spyHidden == 1;
                                 });
                             }
                         }
@@ -915,10 +915,10 @@ TabGrid.ClientID
 
         private static bool ValidateDecimal(KeyValue instance)
         {
-            decimal @out;
-            if (decimal.TryParse(instance.Value.ToString(), out @out))
+            decimal decimalValue;
+            if (decimal.TryParse(instance.Value.ToString(), out decimalValue))
             {
-                instance.Value = @out;
+                instance.Value = decimalValue;
                 return true;
             }
             return false;
