@@ -212,12 +212,12 @@ namespace talnerex.Portal.UI.Components
                 Guid instanceTypeId = ConvertHelper.ParseGuid(row["InstanceTypeID"], Guid.Empty);
                 // True when the row has no asset ID, so the name must come from the instance type
                 // instead of the asset display column.
-                bool instanceAssetId = ConvertHelper.ParseGuid(row["InstanceAssetId"], Guid.Empty) == Guid.Empty;
+                bool hasNoInstanceAsset = ConvertHelper.ParseGuid(row["InstanceAssetId"], Guid.Empty) == Guid.Empty;
                 // Both operands are always evaluated here, which is harmless because each is
                 // already a plain bool. The lookup runs only for typed instances that are not
                 // assets.
                 if (instanceTypeId != Guid.Empty &
-                    instanceAssetId)
+                    hasNoInstanceAsset)
                 {
                     Guid instanceId = ConvertHelper.ParseGuid(row["Instance"], Guid.Empty);
                     string instanceDisplayString = BookingsHelper.GetBookingInstanceName(instanceTypeId, instanceId);
