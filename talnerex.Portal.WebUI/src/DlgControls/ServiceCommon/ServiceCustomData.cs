@@ -767,13 +767,13 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 
         private static DemandDetectionExpressionSettings GetServiceDemandSettings(DataRow serviceRow)
         {
-            Guid processWorkflowName = ConvertHelper.ParseGuid(serviceRow["ProvisioningProcess"], Guid.Empty);
-            var provWorkflowType = PortalConsts.GetWorkflowDescriptorClassId(processWorkflowName);
+            Guid provisioningProcessId = ConvertHelper.ParseGuid(serviceRow["ProvisioningProcess"], Guid.Empty);
+            var provWorkflowType = PortalConsts.GetWorkflowDescriptorClassId(provisioningProcessId);
 
             var demandSettings = new DemandDetectionExpressionSettings
             {
                 ServiceID = ConvertHelper.ParseGuid(serviceRow["ID"]),
-                ProvisioningProcessID = (provWorkflowType != Guid.Empty ? provWorkflowType : processWorkflowName),
+                ProvisioningProcessID = (provWorkflowType != Guid.Empty ? provWorkflowType : provisioningProcessId),
 
                 AsqlFilterStatement = ConvertHelper.ParseString(serviceRow["ASQLFilterStatement"], String.Empty),
                 AsqlInstanceStatement = ConvertHelper.ParseString(serviceRow["ASQLInstanceStatement"], String.Empty),
