@@ -119,8 +119,7 @@ namespace talnerex.Portal.UI.Pages.Catalog
                 };
 
             // set if custom form allowed
-            var result = GenericServiceFactory.ExecuteRest<ICatalogService, ServicesSearchResponse>(svc => svc.GetServices(searchRequest));
-            var servicesInfo = result.Services;
+            var servicesInfo = GenericServiceFactory.ExecuteRest<ICatalogService, ServicesSearchResponse>(svc => svc.GetServices(searchRequest)).Services;
 
             // One service whose custom form the user cannot open, or whose form has no dialog
             // tabs, blocks the whole request before any other check.
@@ -858,8 +857,7 @@ namespace talnerex.Portal.UI.Pages.Catalog
             item => item.Items, item => item == null ? serviceWithoutTargetDetails : item.Service,
             item => item.TargetId, item => item.TargetServiceId, null, out servicesIds, out targetsIds);
 
-            var ser = new JavaScriptSerializer();
-            return ser.ToJson(targetsIds);
+            return new JavaScriptSerializer().ToJson(targetsIds);
         }
     }
 }

@@ -215,8 +215,7 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
             {
                 // Single quotes are doubled before the terms go into the query text, e.g. O'Neil
                 // becomes O''Neil.
-                var tempSearchTerm = searchTermsExpert.Text.Replace("'", "''");
-                whereClause.Add(GetCommonWhereClause(tempSearchTerm));
+                whereClause.Add(GetCommonWhereClause(searchTermsExpert.Text.Replace("'", "''")));
             }
 
             // Construct the part of the WHERE clause depending on the Service Type radio buttons.
