@@ -103,8 +103,7 @@ namespace talnerex.Portal.WebUI.Controls.CatalogControls
         {
             get
             {
-                var result = UserProfileManager.Instance.GetUserProfile(default(Guid));
-                return result.GridPageSize;
+                return UserProfileManager.Instance.GetUserProfile(default(Guid)).GridPageSize;
             }
         }
 

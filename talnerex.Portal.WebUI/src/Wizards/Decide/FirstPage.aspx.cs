@@ -563,8 +563,7 @@ namespace talnerex.Portal.WebUI.Wizards.Decide
         private ServiceBookingInfo GetBookingsInfoFromListViewDataSource(Guid bookingObjectId)
         {
             ServiceBookingInfo requiredBooking = null;
-            var data = BookingsListViewTree.DataSource as IHierarchicalEnumerable;
-            PassAllBookingsFromCollection(data,
+            PassAllBookingsFromCollection(BookingsListViewTree.DataSource as IHierarchicalEnumerable,
                 bookingInfo =>
                 {
                     if (bookingInfo.ObjectID == bookingObjectId)

@@ -59,8 +59,7 @@ namespace talnerex.Portal.WebUI.DlgControls.CustomForms.SVCEasyRecoveryOrderForm
             // Only Add and Save are checked; other events pass through without validation.
             if (eventInfo.FireEvent == ControlEvent.Add || eventInfo.FireEvent == ControlEvent.Save)
             {
-                var data = eventInfo.SpsObject;
-                ValidateData(data);
+                ValidateData(eventInfo.SpsObject);
             }
         }
         #endregion
