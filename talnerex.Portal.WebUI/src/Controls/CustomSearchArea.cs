@@ -426,8 +426,8 @@ namespace talnerex.Portal.WebUI.Controls
             // Text fields are encoded for JavaScript because they are placed inside single quotes.
             // The GUIDs go in as they are, since their string form has only hex digits and dashes.
             // IsDefault is written as a bare true or false literal.
-            var list = SearchFields.Select(item => string.Format("{{ 'Type': '{0}',  'Class': '{1}', 'ObjectTypeID': '{2}',  'ClassID': '{3}', 'RefObjectID': '{4}',  'RefFragmentID': '{5}',  'DisplayText': '{6}', 'IsDefault': {7}, 'DisplayExpression':'{8}'}}", HttpUtility.JavaScriptStringEncode(item.Type), HttpUtility.JavaScriptStringEncode(item.Class), item.TextBoxData.ObjectTypeID, item.TextBoxData.ClassID, item.TextBoxData.RefObjectID, item.TextBoxData.RefFragmentID, HttpUtility.JavaScriptStringEncode(item.TextBoxData.DisplayText), (item.IsDefault ? "true" : "false"), HttpUtility.JavaScriptStringEncode(item.TextBoxData.DisplayExpression)));
-            return String.Format("var prop_map = [{0}];", String.Join(",", list));
+            var propertyMapEntries = SearchFields.Select(item => string.Format("{{ 'Type': '{0}',  'Class': '{1}', 'ObjectTypeID': '{2}',  'ClassID': '{3}', 'RefObjectID': '{4}',  'RefFragmentID': '{5}',  'DisplayText': '{6}', 'IsDefault': {7}, 'DisplayExpression':'{8}'}}", HttpUtility.JavaScriptStringEncode(item.Type), HttpUtility.JavaScriptStringEncode(item.Class), item.TextBoxData.ObjectTypeID, item.TextBoxData.ClassID, item.TextBoxData.RefObjectID, item.TextBoxData.RefFragmentID, HttpUtility.JavaScriptStringEncode(item.TextBoxData.DisplayText), (item.IsDefault ? "true" : "false"), HttpUtility.JavaScriptStringEncode(item.TextBoxData.DisplayExpression)));
+            return String.Format("var prop_map = [{0}];", String.Join(",", propertyMapEntries));
         }
 
         private void LoadComparerPopupMenu()
