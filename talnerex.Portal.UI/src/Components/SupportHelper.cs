@@ -280,19 +280,19 @@ ID IN SUBQUERY([SchemaRelation-SPSActivityClassBase2SPSUserClassBase] as attache
             // ".../KBArticleDetails.aspx?ArticleID=a&x=1". With both ids empty the result ends in
             // "?", and any parameters follow as "?&x=1".
             var url = page.ResolveUrl("~/Portal/Pages/Support/KBArticleDetails.aspx");
-            List<string> list = new List<string>();
+            List<string> queryParameters = new List<string>();
 
             if (kbArticleID != Guid.Empty)
             {
-                list.Add(string.Format("ArticleID={0}", kbArticleID));
+                queryParameters.Add(string.Format("ArticleID={0}", kbArticleID));
             }
 
             if (tabulatorID != Guid.Empty)
             {
-                list.Add(string.Format("TabulatorID={0}", tabulatorID));
+                queryParameters.Add(string.Format("TabulatorID={0}", tabulatorID));
             }
 
-            url = string.Format("{0}?{1}", url, string.Join("&", list.ToArray()));
+            url = string.Format("{0}?{1}", url, string.Join("&", queryParameters.ToArray()));
 
             // Parameters are appended unescaped, so they must already be in query-string form
             // without a leading "&".
@@ -308,19 +308,19 @@ ID IN SUBQUERY([SchemaRelation-SPSActivityClassBase2SPSUserClassBase] as attache
         {
             // Builds the URL the same way as GetKBArticleDetailsURL, using IncidentID.
             var url = page.ResolveUrl("~/Portal/Pages/Support/IncidentDetails.aspx");
-            List<string> list = new List<string>();
+            List<string> queryParameters = new List<string>();
 
             if (incidentID != Guid.Empty)
             {
-                list.Add(string.Format("IncidentID={0}", incidentID));
+                queryParameters.Add(string.Format("IncidentID={0}", incidentID));
             }
 
             if (tabulatorID != Guid.Empty)
             {
-                list.Add(string.Format("TabulatorID={0}", tabulatorID));
+                queryParameters.Add(string.Format("TabulatorID={0}", tabulatorID));
             }
 
-            url = string.Format("{0}?{1}", url, string.Join("&", list.ToArray()));
+            url = string.Format("{0}?{1}", url, string.Join("&", queryParameters.ToArray()));
 
             if (!string.IsNullOrEmpty(parameters))
             {
@@ -334,19 +334,19 @@ ID IN SUBQUERY([SchemaRelation-SPSActivityClassBase2SPSUserClassBase] as attache
         {
             // Builds the URL the same way as GetKBArticleDetailsURL, using ChangeID.
             var url = page.ResolveUrl("~/Portal/Pages/Support/ChangeDetails.aspx");
-            List<string> list = new List<string>();
+            List<string> queryParameters = new List<string>();
 
             if (changeID != Guid.Empty)
             {
-                list.Add(string.Format("ChangeID={0}", changeID));
+                queryParameters.Add(string.Format("ChangeID={0}", changeID));
             }
 
             if (tabulatorID != Guid.Empty)
             {
-                list.Add(string.Format("TabulatorID={0}", tabulatorID));
+                queryParameters.Add(string.Format("TabulatorID={0}", tabulatorID));
             }
 
-            url = string.Format("{0}?{1}", url, string.Join("&", list.ToArray()));
+            url = string.Format("{0}?{1}", url, string.Join("&", queryParameters.ToArray()));
 
             if (!string.IsNullOrEmpty(parameters))
             {
