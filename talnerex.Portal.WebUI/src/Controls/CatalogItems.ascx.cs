@@ -382,14 +382,14 @@ TabGrid.ClientID
 
             try
             {
-                var dictionary = new Dictionary<string, List<KeyValue>>();
+                var newCollection = new Dictionary<string, List<KeyValue>>();
                 // The top-level predicate accepts every top row; the filtering by SpyHidden
                 // applies only to the bottom rows reached through the middle band.
-                UpdateCollection(dictionary, TabGrid.Rows, row => true);
+                UpdateCollection(newCollection, TabGrid.Rows, row => true);
                 // Collection is replaced before validation, so ViewState holds the new rows even
                 // when validation then fails.
-                Collection = dictionary;
-                foreach (KeyValuePair<string, List<KeyValue>> cell in dictionary)
+                Collection = newCollection;
+                foreach (KeyValuePair<string, List<KeyValue>> cell in newCollection)
                 {
                     try
                     {
