@@ -64,9 +64,9 @@ namespace talnerex.Portal.UI.SecurePages {
             Session[SelectedFragmentIdsSessionKey] = null;
             if(!string.IsNullOrEmpty(fragmentIdsStr)) {
                 var resultList = new List<Guid>();
-                var temp = fragmentIdsStr.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                for(int i = 0; i < temp.Length; i++) {
-                    var fragmentGuid = ConvertHelper.ParseGuid(temp[i], Guid.Empty);
+                var fragmentIdStrings = fragmentIdsStr.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                for(int i = 0; i < fragmentIdStrings.Length; i++) {
+                    var fragmentGuid = ConvertHelper.ParseGuid(fragmentIdStrings[i], Guid.Empty);
                     if(fragmentGuid != Guid.Empty) {
                         resultList.Add(fragmentGuid);
                     }
