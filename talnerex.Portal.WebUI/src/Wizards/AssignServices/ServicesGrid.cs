@@ -124,13 +124,13 @@ namespace talnerex.Portal.WebUI.Wizards.AssignServices
             // reports it as not available.
             selectedServices = ids.Select(id =>
             {
-              var sd = services.FirstOrDefault(service => service.Id == id);
-              if (sd == null)
+              var serviceData = services.FirstOrDefault(service => service.Id == id);
+              if (serviceData == null)
               {
-                sd = new ServiceData();
-                sd.Id = id;
+                serviceData = new ServiceData();
+                serviceData.Id = id;
               }
-              return sd;
+              return serviceData;
             }).ToArray();
           }
           else if (serviceRows != null)
