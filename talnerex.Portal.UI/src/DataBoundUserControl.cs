@@ -181,8 +181,8 @@ namespace talnerex.Portal.UI
                // every record of the class.
                if (retval.Data.Columns.Contains(idColumn))
                {
-                  Guid[] id = retval.Data.Select().Select(r => ConvertHelper.ParseGuid(r[idColumn], Guid.Empty)).ToArray();
-                  whereExpression = AsqlHelper.BuildInCondition(idColumn, id);
+                  Guid[] ids = retval.Data.Select().Select(r => ConvertHelper.ParseGuid(r[idColumn], Guid.Empty)).ToArray();
+                  whereExpression = AsqlHelper.BuildInCondition(idColumn, ids);
                }
 
                DataTable t;
