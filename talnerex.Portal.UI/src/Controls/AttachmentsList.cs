@@ -322,9 +322,9 @@ namespace talnerex.Portal.UI.Controls
                 return string.Empty;
 
             var sb = new StringWriter();
-            var c = new HtmlTextWriter(sb);
-            ReloadAttachments(folder, null, protectedFiles, id, nshowComment == 1, nshowHeader == 1).RenderControl(c);
-            return c.InnerWriter.ToString();
+            var writer = new HtmlTextWriter(sb);
+            ReloadAttachments(folder, null, protectedFiles, id, nshowComment == 1, nshowHeader == 1).RenderControl(writer);
+            return writer.InnerWriter.ToString();
         }
 
         [AjaxMethod(HttpSessionStateRequirement.Read)]
