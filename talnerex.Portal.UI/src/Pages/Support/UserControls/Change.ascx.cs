@@ -60,7 +60,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
         {
             get
             {
-                return (Guid)SPSDataEngineSchemaReader.ClassGetIDFromName(
+                return SPSDataEngineSchemaReader.ClassGetIDFromName(
                                                     SVMConst.MetaNameForSPSActivityClassBase);
             }
         }
