@@ -35,7 +35,7 @@ namespace talnerex.Portal.UI.Components
             // null.
             var quickStartTabulators = new List<TabulatorInfo>();
 
-            var homeLocationID = new Guid("55003437-cdfd-4797-a7d3-4646b4dba325");
+            var homeLocationID = Constants.TabulatorId_Homepage;
 
             // A null tree is treated like an empty one, so the caller always gets an array.
             var childrenOfHomeLocation = TabulatorManager.Instance.GetTabTree(homeLocationID, true);
