@@ -59,7 +59,7 @@ namespace talnerex.Portal.UI.Components
         {
             var quickStartTabulators = new List<TabulatorInfo>();
 
-            var homeLocationID = new Guid("38210014-cdba-47d2-b41b-36591dee5a7b");
+            var homeLocationID = Constants.TabulatorId_Support;
 
             var childrenOfHomeLocation = TabulatorManager.Instance.GetTabTree(homeLocationID, true);
             if (childrenOfHomeLocation != null)
