@@ -377,7 +377,7 @@ namespace talnerex.Portal.UI.Pages.Support.UserControls
             {
                 Guid fragmentID = DataHelper.GetRowValue<Guid>(row, "FragmentID");
                 // This fixed Guid is passed straight through to the service-details URL builder.
-                string url = CatalogHelper.GetServiceDetailsUrl(Page, fragmentID, new Guid("25f4fc46-b595-4875-b73c-13932f193529"), string.Empty);
+                string url = CatalogHelper.GetServiceDetailsUrl(Page, fragmentID, Constants.TabulatorId_Catalog, string.Empty);
 
                 sb.AppendFormat("<a href=\"{0}\">{1}</a><br/>", url, HtmlEncoder.HtmlEncode(System.Convert.ToString(row["DisplayString"])));
             }
