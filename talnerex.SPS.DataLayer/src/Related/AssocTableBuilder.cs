@@ -30,19 +30,19 @@ namespace talnerex.SPS.DataLayer.Related
       // metadata as its source.
       foreach (DictionaryEntry dictionaryEntry in (IEnumerable) relationDataTable.ExtendedProperties)
         dataTable.ExtendedProperties.Add(dictionaryEntry.Key, dictionaryEntry.Value);
-      foreach (DataColumn column1 in (InternalDataCollectionBase) relationDataTable.Columns)
+      foreach (DataColumn sourceColumn in (InternalDataCollectionBase) relationDataTable.Columns)
       {
         // Only the inner and outer link columns are copied; ID becomes the primary key only if it
         // is one of those two columns.
-        if (column1.ColumnName == this.fragmentRequestRelated.AssocTableInnerAttributeName || column1.ColumnName == this.fragmentRequestRelated.AssocTableOuterAttributeName)
+        if (sourceColumn.ColumnName == this.fragmentRequestRelated.AssocTableInnerAttributeName || sourceColumn.ColumnName == this.fragmentRequestRelated.AssocTableOuterAttributeName)
         {
-          DataColumn column2 = dataTable.Columns.Add(column1.ColumnName, column1.DataType);
-          foreach (DictionaryEntry dictionaryEntry in (IEnumerable) column1.ExtendedProperties)
-            column2.ExtendedProperties.Add(dictionaryEntry.Key, dictionaryEntry.Value);
-          column2.MaxLength = column1.MaxLength;
-          column2.Unique = column1.Unique;
-          if (column1.ColumnName == "ID")
-            dataTable.PrimaryKey = new DataColumn[1]{ column2 };
+          DataColumn assocColumn = dataTable.Columns.Add(sourceColumn.ColumnName, sourceColumn.DataType);
+          foreach (DictionaryEntry dictionaryEntry in (IEnumerable) sourceColumn.ExtendedProperties)
+            assocColumn.ExtendedProperties.Add(dictionaryEntry.Key, dictionaryEntry.Value);
+          assocColumn.MaxLength = sourceColumn.MaxLength;
+          assocColumn.Unique = sourceColumn.Unique;
+          if (sourceColumn.ColumnName == "ID")
+            dataTable.PrimaryKey = new DataColumn[1]{ assocColumn };
         }
       }
       // Tables.Add throws if a table with the association table's name already exists in the

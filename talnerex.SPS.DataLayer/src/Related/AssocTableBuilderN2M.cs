@@ -17,9 +17,9 @@ namespace talnerex.SPS.DataLayer.Related
       DataTable table = this.BaseDataSet.Tables[this.fragmentRequestRelated.AssocTableName];
       // Rows with a null inner side are pending links; they are either dropped, or completed from
       // the update table.
-      DataRow[] rows1 = table.Select("[" + this.fragmentRequestRelated.AssocTableInnerAttributeName + "] is null");
+      DataRow[] pendingRows = table.Select("[" + this.fragmentRequestRelated.AssocTableInnerAttributeName + "] is null");
       DataView dataView = new DataView(table, string.Format("[{0}] is not null", (object) this.fragmentRequestRelated.AssocTableInnerAttributeName), this.fragmentRequestRelated.AssocTableOuterAttributeName, DataViewRowState.CurrentRows);
-      foreach (DataRow row in rows1)
+      foreach (DataRow row in pendingRows)
       {
         // A complete link already exists for this outer id, so the pending row would be a
         // duplicate.
@@ -31,14 +31,14 @@ namespace talnerex.SPS.DataLayer.Related
         {
           // Only update rows with Update-Status 1 can complete a pending link; the first match
           // supplies the inner side and, where both tables have them, the ID and TimeStamp.
-          DataRow[] rows2 = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (object) 1));
-          if (rows2.Length == 0)
+          DataRow[] updateRows = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (object) 1));
+          if (updateRows.Length == 0)
           {
             row.Delete();
           }
           else
           {
-            DataRow dataRow = rows2[0];
+            DataRow dataRow = updateRows[0];
             row[this.fragmentRequestRelated.AssocTableInnerAttributeName] = dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName];
             row[this.fragmentRequestRelated.AssocTableOuterAttributeName] = dataRow[this.fragmentRequestRelated.AssocTableOuterAttributeName];
             if (table.Columns.Contains("ID") && this.fragmentRequestRelated.UpdateTable.Columns.Contains("ID"))

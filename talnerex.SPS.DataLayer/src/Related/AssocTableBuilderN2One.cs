@@ -16,8 +16,8 @@ namespace talnerex.SPS.DataLayer.Related
       DataTable assocTable = this.CreateAssocTable(objectClassTable);
       if (this.fragmentRequestRelated.DataTable.Rows.Count > 0)
       {
-        ArrayList arrayList = new ArrayList();
-        int num1 = 0;
+        ArrayList candidateLinks = new ArrayList();
+        int candidateCount = 0;
         if (this.fragmentRequestRelated.UpdateTable != null && this.fragmentRequestRelated.UpdateTable.Rows.Count > 0)
         {
           // Status 0 rows are skipped; every other status adds a candidate link before the loaded
@@ -28,30 +28,30 @@ namespace talnerex.SPS.DataLayer.Related
             DataRow row = assocTable.NewRow();
             row[this.fragmentRequestRelated.AssocTableOuterAttributeName] = rows[index][this.fragmentRequestRelated.AssocTableOuterAttributeName];
             row[this.fragmentRequestRelated.AssocTableInnerAttributeName] = rows[index][this.fragmentRequestRelated.AssocTableInnerAttributeName];
-            arrayList.Add((object) row);
-            ++num1;
+            candidateLinks.Add((object) row);
+            ++candidateCount;
           }
         }
-        foreach (DataRow row1 in (InternalDataCollectionBase) this.fragmentRequestRelated.DataTable.Rows)
+        foreach (DataRow loadedRow in (InternalDataCollectionBase) this.fragmentRequestRelated.DataTable.Rows)
         {
           // For each loaded row, every object-class row whose outer column points to it becomes a
           // candidate link.
-          DataRow[] rows = objectClassTable.Select("[" + this.fragmentRequestRelated.AssocTableOuterAttributeName + "]=Convert('" + row1["ID"]?.ToString() + "', 'System.Guid')");
+          DataRow[] rows = objectClassTable.Select("[" + this.fragmentRequestRelated.AssocTableOuterAttributeName + "]=Convert('" + loadedRow["ID"]?.ToString() + "', 'System.Guid')");
           for (int index = 0; index < rows.Length; ++index)
           {
-            DataRow row2 = assocTable.NewRow();
-            row2[this.fragmentRequestRelated.AssocTableInnerAttributeName] = rows[index]["ID"];
-            row2[this.fragmentRequestRelated.AssocTableOuterAttributeName] = row1["ID"];
-            arrayList.Add((object) row2);
-            ++num1;
+            DataRow linkRow = assocTable.NewRow();
+            linkRow[this.fragmentRequestRelated.AssocTableInnerAttributeName] = rows[index]["ID"];
+            linkRow[this.fragmentRequestRelated.AssocTableOuterAttributeName] = loadedRow["ID"];
+            candidateLinks.Add((object) linkRow);
+            ++candidateCount;
           }
         }
-        if (num1 > 0)
+        if (candidateCount > 0)
         {
-          int num2 = 0;
-          while (num2 < num1)
+          int candidateIndex = 0;
+          while (candidateIndex < candidateCount)
           {
-            DataRow dataRow = arrayList[num2] as DataRow;
+            DataRow dataRow = candidateLinks[candidateIndex] as DataRow;
             // When a fragment id is set, only candidates whose inner side equals it are kept, and
             // identical pairs are added only once.
             if (this.fragmentRequestRelated.HasFragmentId && (System.Guid) dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName] != this.fragmentRequestRelated.FragmentID)
@@ -59,17 +59,17 @@ namespace talnerex.SPS.DataLayer.Related
             }
             else if (assocTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", (object) this.fragmentRequestRelated.AssocTableInnerAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName], (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableOuterAttributeName])).Length == 0)
               assocTable.Rows.Add(dataRow);
-            ++num2;
+            ++candidateIndex;
           }
-          ArrayList arrayList1 = new ArrayList();
-          foreach (DataRow row1 in (InternalDataCollectionBase) this.fragmentRequestRelated.DataTable.Rows)
+          ArrayList unlinkedRows = new ArrayList();
+          foreach (DataRow loadedRow in (InternalDataCollectionBase) this.fragmentRequestRelated.DataTable.Rows)
           {
             // Loaded rows that no kept link points to are collected first and deleted afterwards,
             // so the Rows collection is not changed during the enumeration.
-            if (assocTable.Select("[" + this.fragmentRequestRelated.AssocTableOuterAttributeName + "]=Convert('" + row1["ID"]?.ToString() + "', 'System.Guid')").Length == 0)
-              arrayList1.Add((object) row1);
+            if (assocTable.Select("[" + this.fragmentRequestRelated.AssocTableOuterAttributeName + "]=Convert('" + loadedRow["ID"]?.ToString() + "', 'System.Guid')").Length == 0)
+              unlinkedRows.Add((object) loadedRow);
           }
-          foreach (DataRow dataRow in arrayList1)
+          foreach (DataRow dataRow in unlinkedRows)
             dataRow.Delete();
         }
         else

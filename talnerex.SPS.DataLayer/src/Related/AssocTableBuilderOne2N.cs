@@ -53,12 +53,12 @@ namespace talnerex.SPS.DataLayer.Related
       // The empty association table is still added to the dataset even when no rows were loaded.
       if (this.fragmentRequestRelated.DataTable.Rows.Count == 0)
         return;
-      foreach (DataRow row1 in (InternalDataCollectionBase) table.Rows)
+      foreach (DataRow sourceRow in (InternalDataCollectionBase) table.Rows)
       {
-        DataRow row2 = assocTable.NewRow();
-        row2[this.fragmentRequestRelated.AssocTableInnerAttributeName] = row1[this.fragmentRequestRelated.AssocTableInnerAttributeName];
-        row2[this.fragmentRequestRelated.AssocTableOuterAttributeName] = row1[this.fragmentRequestRelated.AssocTableOuterAttributeName];
-        assocTable.Rows.Add(row2);
+        DataRow assocRow = assocTable.NewRow();
+        assocRow[this.fragmentRequestRelated.AssocTableInnerAttributeName] = sourceRow[this.fragmentRequestRelated.AssocTableInnerAttributeName];
+        assocRow[this.fragmentRequestRelated.AssocTableOuterAttributeName] = sourceRow[this.fragmentRequestRelated.AssocTableOuterAttributeName];
+        assocTable.Rows.Add(assocRow);
       }
       assocTable.AcceptChanges();
     }
