@@ -114,9 +114,9 @@ namespace talnerex.SPS.DataLayer
         {
             // Passing 0 and 0 here, with the Where set before Load, means Load sees the filter.
             // The rows are copied into an array, but they still belong to the loaded DataSet.
-            FragmentRequestBase obj = new FragmentRequestBase(classId, ColumnSelectOption.List, columns, 0, 0, orderBy) { Where = whereExpression };
-            obj.Load();
-            return obj.DataSet.Tables[obj.SelectTableName].Rows.Cast<DataRow>().ToArray();
+            FragmentRequestBase request = new FragmentRequestBase(classId, ColumnSelectOption.List, columns, 0, 0, orderBy) { Where = whereExpression };
+            request.Load();
+            return request.DataSet.Tables[request.SelectTableName].Rows.Cast<DataRow>().ToArray();
         }
         #endregion
     }

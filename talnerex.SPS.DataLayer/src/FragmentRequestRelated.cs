@@ -361,18 +361,18 @@ namespace talnerex.SPS.DataLayer
 				}
 			}
 
-			foreach (DataRow row2 in AssocTableDBSet.Select(filterExpr, "", DataViewRowState.CurrentRows))
+			foreach (DataRow assocRow in AssocTableDBSet.Select(filterExpr, "", DataViewRowState.CurrentRows))
 			{
-				if (row2.IsNull(this._assocTableOuterAttributeName))
+				if (assocRow.IsNull(this._assocTableOuterAttributeName))
 				{
 					continue;
 				}
-				DataRow[] deleteRows = this.UpdateTable.Select(filterExpr + " AND [" + this._assocTableOuterAttributeName + "]=Convert('" + row2[this._assocTableOuterAttributeName] + "', 'System.Guid')");
+				DataRow[] deleteRows = this.UpdateTable.Select(filterExpr + " AND [" + this._assocTableOuterAttributeName + "]=Convert('" + assocRow[this._assocTableOuterAttributeName] + "', 'System.Guid')");
 				if (deleteRows.Length != 0)
 				{
 					continue;
 				}
-				result.Add((Guid)row2[this._assocTableOuterAttributeName]);
+				result.Add((Guid)assocRow[this._assocTableOuterAttributeName]);
             }
 			RemoveAssocTableDBSet();
 			return result;
@@ -1212,39 +1212,39 @@ namespace talnerex.SPS.DataLayer
 					JoinName = "B-0",
 					UseArchiveSchema = useArchiveSchema
 				};
-				BaseExpression expr1 = null;
+				BaseExpression condition = null;
 				if (whereClause != null)
 				{
 					left.ChildExpression = whereClause.Clone(0);
-					expr1 = left.Clone(0);
+					condition = left.Clone(0);
 				}
-				BaseExpression expr2 = null;
-				FunctionOperatorExpression expr3 = null;
+				BaseExpression deleteCondition = null;
+				FunctionOperatorExpression insertedCondition = null;
 				// While LoadDataToDBSet runs, the update table is empty, so the database snapshot
 				// is not bent by pending changes.
 				if (UpdateTable != null)
 				{
 					if (whereClause != null)
 					{
-						expr2 = WhereDeleteExpression;
+						deleteCondition = WhereDeleteExpression;
 					}
 					if (HasFragmentId)
 					{
-						expr3 = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + " AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + " AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 					}
 					else
 					{
-						expr3 = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 					}
 				}
-				expr1 = BaseExpression.AndLogicalCombineExpressions(expr1, expr2);
-				expr1 = BaseExpression.OrLogicalCombineExpressions(expr1, expr3);
-				// When neither loaded IDs nor pending insertions exist, expr1 stays null and the
+				condition = BaseExpression.AndLogicalCombineExpressions(condition, deleteCondition);
+				condition = BaseExpression.OrLogicalCombineExpressions(condition, insertedCondition);
+				// When neither loaded IDs nor pending insertions exist, condition stays null and the
 				// caller's filter is not applied on its own; a null condition makes the load build
 				// only the schema.
-				if (WhereExpression != null && expr1 != null)
-					expr1 = BaseExpression.AndLogicalCombineExpressions(expr1, WhereExpression.Clone(0));
-				return expr1;
+				if (WhereExpression != null && condition != null)
+					condition = BaseExpression.AndLogicalCombineExpressions(condition, WhereExpression.Clone(0));
+				return condition;
 			}
 		}
 
