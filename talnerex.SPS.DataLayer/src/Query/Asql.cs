@@ -97,43 +97,43 @@ namespace talnerex.SPS.DataLayer.Query
             List<T> list = new List<T>(counter);
             for (int index = 0; index < counter; index++)
             {
-                string str = serializer.DeSerializeString(value, ref pos);
+                string itemText = serializer.DeSerializeString(value, ref pos);
                 // The cast only succeeds when T matches the runtime type that GetValueFromString
                 // returns for ParameterType.
-                T val = (T)this.GetValueFromString(str);
+                T val = (T)this.GetValueFromString(itemText);
                 list.Add(val);
             }
             this.Value = list;
         }
 
-        private object GetValueFromString(string str)
+        private object GetValueFromString(string serializedValue)
         {
             switch (ParameterType)
             {
                 case AttributeType.StringType:
                 case AttributeType.TextType:
-                    return str;
+                    return serializedValue;
                 case AttributeType.GuidType:
-                    return new Guid(str);
+                    return new Guid(serializedValue);
                 case AttributeType.IntType:
-                    return int.Parse(str);
+                    return int.Parse(serializedValue);
                 case AttributeType.DateType:
                     // Dates must use exactly this pattern, down to seven fractional-second digits
                     // plus the UTC offset, parsed with the invariant culture.
-                    return DateTime.ParseExact(str, "yyyyMMddHHmmssfffffffzzz", System.Globalization.CultureInfo.InvariantCulture);
+                    return DateTime.ParseExact(serializedValue, "yyyyMMddHHmmssfffffffzzz", System.Globalization.CultureInfo.InvariantCulture);
                 case AttributeType.LongType:
-                    return long.Parse(str);
+                    return long.Parse(serializedValue);
                 case AttributeType.FloatType:
                     // The invariant culture keeps the decimal separator independent of the
                     // machine's locale.
-                    return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
+                    return float.Parse(serializedValue, System.Globalization.CultureInfo.InvariantCulture);
                 case AttributeType.DecimalType:
-                    return decimal.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
+                    return decimal.Parse(serializedValue, System.Globalization.CultureInfo.InvariantCulture);
                 case AttributeType.BlobType:
                 case AttributeType.VarBinaryType:
-                    return Convert.FromBase64String(str);
+                    return Convert.FromBase64String(serializedValue);
                 case AttributeType.BoolType:
-                    return bool.Parse(str);
+                    return bool.Parse(serializedValue);
                 default:
                     // Any type not listed here, including unknown enum values, stops
                     // deserialization with this exception.

@@ -55,22 +55,22 @@ namespace talnerex.SPS.DataLayer.Serialize
         {
             // Only strings are handled here; any other source type falls through to the base
             // converter, which throws NotSupportedException.
-            string str = value as string;
-            if(str != null)
+            string serialized = value as string;
+            if(serialized != null)
             {
                 // The first character of the serialized text selects the concrete type, so every
                 // string produced by ConvertTo must begin with the numeric SPSTypes value that
                 // SerializeToString writes for it.
-                switch(int.Parse(str.Substring(0, 1)))
+                switch(int.Parse(serialized.Substring(0, 1)))
                 {
                     case (int) SPSTypes.SPSObject:
-                        return new SPSObject(str);
+                        return new SPSObject(serialized);
 
                     case (int) SPSTypes.SPSFragment:
-                        return new SPSFragment(str);
+                        return new SPSFragment(serialized);
 
                     case (int) SPSTypes.SPSFragmentList:
-                        return new SPSFragmentList(str);
+                        return new SPSFragmentList(serialized);
 
                     default:
                         // An empty string fails in Substring, a non-digit first character fails in

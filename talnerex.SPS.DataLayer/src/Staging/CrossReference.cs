@@ -392,7 +392,7 @@ namespace talnerex.SPS.DataLayer.Staging
         private void BuildManadatoryAttributeWhere(StringCollection attributes, StringBuilder whereConditionBuilder)
         {
             bool firstPass = true;
-            foreach (string str in attributes)
+            foreach (string attributeName in attributes)
             {
                 if (!firstPass)
                 {
@@ -403,7 +403,7 @@ namespace talnerex.SPS.DataLayer.Staging
                     firstPass = false;
                 }
                 whereConditionBuilder.AppendFormat(
-                    " STClass.[{0}] IS NULL ", str);
+                    " STClass.[{0}] IS NULL ", attributeName);
             }
         }
 
