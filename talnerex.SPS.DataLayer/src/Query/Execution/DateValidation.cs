@@ -90,36 +90,36 @@ namespace talnerex.SPS.DataLayer.Query.Execution
             {
                 return null;
             }
-            var date1 = (DateTime)values[1];
-            var date2 = (DateTime)values[2];
+            var startDate = (DateTime)values[1];
+            var endDate = (DateTime)values[2];
             var enumDatePart = GetDatePartEnum(values[0] as string);
             switch (enumDatePart)
             {
                 case DatePartType.Year:
-                    return (double)(date2.Year - date1.Year);
+                    return (double)(endDate.Year - startDate.Year);
                 case DatePartType.Quarter:
                     // Quarter difference is 4 per year plus the change in quarter number, so Nov
                     // 2020 to Feb 2021 gives 4 + 1 - 4 = 1.
-                    return (double)((((date2.Year - date1.Year) * 4) + GetQuarter(date2)) - GetQuarter(date1));
+                    return (double)((((endDate.Year - startDate.Year) * 4) + GetQuarter(endDate)) - GetQuarter(startDate));
                 case DatePartType.Month:
-                    return (double)(((date2.Year - date1.Year) * 12) + date2.Month - date1.Month);
+                    return (double)(((endDate.Year - startDate.Year) * 12) + endDate.Month - startDate.Month);
                 case DatePartType.DayOfYear:
                 case DatePartType.Day:
                     // Days is the truncated whole number of days in the span, unlike the Total*
                     // results below, which keep the fraction.
-                    return (double)(date2 - date1).Days;
+                    return (double)(endDate - startDate).Days;
                 case DatePartType.Week:
                     // Integer division truncates toward zero, so 13 days gives 1 week and -13 days
                     // gives -1 week.
-                    return (double)((date2 - date1).Days / 7);
+                    return (double)((endDate - startDate).Days / 7);
                 case DatePartType.Hour:
-                    return (date2 - date1).TotalHours;
+                    return (endDate - startDate).TotalHours;
                 case DatePartType.Minute:
-                    return (date2 - date1).TotalMinutes;
+                    return (endDate - startDate).TotalMinutes;
                 case DatePartType.Second:
-                    return (date2 - date1).TotalSeconds;
+                    return (endDate - startDate).TotalSeconds;
                 case DatePartType.Millisecond:
-                    return (date2 - date1).TotalMilliseconds;
+                    return (endDate - startDate).TotalMilliseconds;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -22,13 +22,13 @@ public class IsUsedInTypeFunctionExpressionType : FunctionExpressionType {
         if (functionOperatorExpression.Parameter.Count != 1)
             throw ExpressionParserException.BuildException("IsUsedInTypeOpParaError");
 
-        AttributeExpression para0 = functionOperatorExpression.Parameter[0] as AttributeExpression;
+        AttributeExpression argument = functionOperatorExpression.Parameter[0] as AttributeExpression;
         // Only a bare attribute name is accepted: no child path and no data set column.
-        if (para0 == null || para0.ChildExpression != null || para0.DataSetColumnName.Length != 0)
+        if (argument == null || argument.ChildExpression != null || argument.DataSetColumnName.Length != 0)
             throw ExpressionParserException.BuildException("IsUsedInTypeOpParaError");
         // The argument names a type, not a column of the queried class, so schema resolution must
         // be skipped for it.
-        para0.NoSchemaResolve = true;
+        argument.NoSchemaResolve = true;
 
         functionOperatorExpression.AttributeType = AttributeType.BoolExpression;
     }

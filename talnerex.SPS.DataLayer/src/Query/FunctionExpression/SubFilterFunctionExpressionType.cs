@@ -37,12 +37,12 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			{
 				throw ExpressionParserException.BuildException("SubFilterFunctionOpNotTwoPara");
 			}
-			BaseExpression para1 = SubFilterFunctionOperatorExpression.Parameter[0];
-			LiteralExpression literal = para1 as LiteralExpression;
+			BaseExpression firstArgument = SubFilterFunctionOperatorExpression.Parameter[0];
+			LiteralExpression literal = firstArgument as LiteralExpression;
 
 			// The first argument has to be an explicit parameter literal of Guid type. A plain
 			// literal or any other expression is rejected.
-			if (literal == null || literal.ExplicitParameter == false || para1.AttributeType != AttributeType.GuidType)
+			if (literal == null || literal.ExplicitParameter == false || firstArgument.AttributeType != AttributeType.GuidType)
 			{
 				throw ExpressionParserException.BuildException("SubFilterFunctionOpFirstArgNoParameter");
 			}

@@ -61,12 +61,12 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 			// die SchemaAuflösung für den Ausdruck deaktiviert.
 			if (functionOperatorExpression.Parameter.Count == 1)
 			{
-				var para1 = functionOperatorExpression.Parameter[0] as AttributeExpression;
-				if (para1 == null || para1.ChildExpression != null || para1.DataSetColumnName.Length != 0)
+				var argument = functionOperatorExpression.Parameter[0] as AttributeExpression;
+				if (argument == null || argument.ChildExpression != null || argument.DataSetColumnName.Length != 0)
 				{
 					throw ExpressionParserException.BuildException("TOpParaError");
 				}
-				para1.NoSchemaResolve = true;
+				argument.NoSchemaResolve = true;
 			}
 			
 			// Takes the replacement's type only when the replacement has a child; otherwise it
