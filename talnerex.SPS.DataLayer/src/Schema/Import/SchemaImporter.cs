@@ -720,17 +720,17 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 		/// <param name="spsClass"></param>
 		protected static void UpdateMetaInfo(BasicSchemaPublicClass importedClass, SPSBase spsClass)
 		{
-			foreach (SchemaMetaInfo info2 in importedClass.MetaInfo)
+			foreach (SchemaMetaInfo metaInfo in importedClass.MetaInfo)
 			{
 				// Keys missing in the import are left unchanged; nothing is removed here.
-				if (!spsClass.SPSMetaInfo.ContainsKey(info2.Name))
+				if (!spsClass.SPSMetaInfo.ContainsKey(metaInfo.Name))
 				{
-					spsClass.SPSMetaInfo.Add(info2.Name, info2.Value);
+					spsClass.SPSMetaInfo.Add(metaInfo.Name, metaInfo.Value);
 				}
-				else if (spsClass.SPSMetaInfo.ContainsKey(info2.Name)
-						&& spsClass.SPSMetaInfo[info2.Name] != info2.Value)
+				else if (spsClass.SPSMetaInfo.ContainsKey(metaInfo.Name)
+						&& spsClass.SPSMetaInfo[metaInfo.Name] != metaInfo.Value)
 				{
-					spsClass.SPSMetaInfo[info2.Name] = info2.Value;
+					spsClass.SPSMetaInfo[metaInfo.Name] = metaInfo.Value;
 				}
 			}
 		}
