@@ -1420,12 +1420,12 @@ RelatedSchemaObjectClass = '{2}'",
                     continue;
                 }
                 var pathClass = schemaBuilder.Classes[objectTreeStructure.PathClass.ID];
-                var idBaseAttribute2 = pathClass.AttributeCollection.FromName("IDBase");
-                var pathAttribute2 = pathClass.AttributeCollection.FromName("Path");
+                var idBaseSpsAttribute = pathClass.AttributeCollection.FromName("IDBase");
+                var pathSpsAttribute = pathClass.AttributeCollection.FromName("Path");
 
                 var indexIdBase = new SPSIndex(SequentialGuid.NewSqlGuid(), "IdBaseIndex_" + pathClass.Name, InternalType.Internal, AttributeIndexType.Index);
-                indexIdBase.Attributes = new SPSAttribute[] { idBaseAttribute2 };
-                indexIdBase.IncludeAttributes.Add(pathAttribute2);
+                indexIdBase.Attributes = new SPSAttribute[] { idBaseSpsAttribute };
+                indexIdBase.IncludeAttributes.Add(pathSpsAttribute);
                 schemaBuilderDataIndexes.AddSPSIndex(indexIdBase, false);
             }
         }
@@ -1670,8 +1670,8 @@ RelatedSchemaObjectClass = '{2}'",
             }
 
             var indexTypeID = new SPSIndex(SequentialGuid.NewSqlGuid(), newIndexName, AttributeIndexType.Index);
-            var historyClass2 = schemaBuilder.Classes[historyBaseClass.ID];
-            indexTypeID.Attributes = new SPSAttribute[] { historyClass2.AttributeCollection[HistoryBase.BaseClassAttributeTypeID] };
+            var historyBaseSpsClass = schemaBuilder.Classes[historyBaseClass.ID];
+            indexTypeID.Attributes = new SPSAttribute[] { historyBaseSpsClass.AttributeCollection[HistoryBase.BaseClassAttributeTypeID] };
             schemaBuilderDataIndex.AddSPSIndex(indexTypeID, false);
             schemaBuilder.Index.AddOnlyToCollection(indexTypeID);
         }
@@ -1986,36 +1986,36 @@ AS
                 // Order matters. First update existing language rows, then delete the culture
                 // values just used, then insert the rest, then delete the leftovers, and last
                 // remove rows where both texts are empty.
-                var updateCommand1 = new UpdateQueryCommand(
+                var updateCommand = new UpdateQueryCommand(
                                 currentClass.LanguageClassID, "DisplayName", "Owner.=CultureInfo.=Value AS DispName",
                                 "Owner.=CultureInfo.=LCID=LCID",
                                 UpdateQueryCommand.UniqueError.NotCheck, schemaManager);
-                updateCommand1.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
-                updateCommand1.Execute();
+                updateCommand.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
+                updateCommand.Execute();
 
-                var deleteCommand1 = new DeleteQueryCommand(SchemaCultureInfo.SchemaID,
+                var deleteUsedValuesCommand = new DeleteQueryCommand(SchemaCultureInfo.SchemaID,
                                         attributeName + ".=CIValues.=LCID=LCID", schemaManager);
-                deleteCommand1.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
-                deleteCommand1.Execute();
+                deleteUsedValuesCommand.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
+                deleteUsedValuesCommand.Execute();
 
-                var insertCommand1 = new InsertQueryCommand(currentClass.LanguageClassID, "DisplayName, LCID, Owner",
+                var insertCommand = new InsertQueryCommand(currentClass.LanguageClassID, "DisplayName, LCID, Owner",
                                        true, SchemaCultureInfo.SchemaID, "Value, LCID, " + attributeName, attributeName + " IS NOT NULL", schemaManager);
-                insertCommand1.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
-                insertCommand1.Execute();
+                insertCommand.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
+                insertCommand.Execute();
 
-                var deleteCommand2 = new DeleteQueryCommand(SchemaCultureInfo.SchemaID,
+                var deleteLeftoversCommand = new DeleteQueryCommand(SchemaCultureInfo.SchemaID,
                                         attributeName + " IS NOT NULL", schemaManager);
-                deleteCommand2.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
-                deleteCommand2.Execute();
+                deleteLeftoversCommand.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
+                deleteLeftoversCommand.Execute();
 
-                var deleteCommand3 = new DeleteQueryCommand(currentClass.LanguageClassID,
+                var deleteEmptyRowsCommand = new DeleteQueryCommand(currentClass.LanguageClassID,
 @"(displayname is null and description is null) or
  (displayname is null and description='') or
  (displayname ='' and description is null) or
  (displayname ='' and description='')
 ", schemaManager);
-                deleteCommand3.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
-                deleteCommand3.Execute();
+                deleteEmptyRowsCommand.SPSTransaction = schemaBuilderObjectClass.CommandBuilder.SPSTransaction;
+                deleteEmptyRowsCommand.Execute();
             }
 
             // Remove trigger on this class because otherwise following compile script will raise an unneccessary warning
