@@ -226,14 +226,14 @@ namespace talnerex.SPS.DataLayer.Schema
         protected override void OnSet(object objectKey, object oldObjectValue, object newObjectValue)
         {
             var key = (string) objectKey;
-            var value = (string) oldObjectValue;
-            var value2 = (string) newObjectValue;
+            var oldValue = (string) oldObjectValue;
+            var newValue = (string) newObjectValue;
 
             #region CheckParams
 
             // String equality compares content, so assigning the same text again, or null over
             // null, sends no command.
-            if (value2 == value)
+            if (newValue == oldValue)
                 return;
 
             #endregion CheckParams
@@ -248,7 +248,7 @@ namespace talnerex.SPS.DataLayer.Schema
                     #region MetaInfoSet-Command
                     _containingSPSBase.Builder.ExecuteCommand(new MetaInfoSetCommand(_containingSPSBase.Manager,
                                                                                       _containingSPSBase.Builder,
-                                                                                      _containingSPSBase, key, value2));
+                                                                                      _containingSPSBase, key, newValue));
 
                     #endregion
                 }
