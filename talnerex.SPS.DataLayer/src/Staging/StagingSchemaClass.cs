@@ -368,7 +368,7 @@ namespace talnerex.SPS.DataLayer.Staging
 
             List<ObjectAttribute> removeAttributes = new List<ObjectAttribute>();
             List<ObjectClass> removeClasses = new List<ObjectClass>();
-            List<ObjectClass> removeClasses2 = new List<ObjectClass>();
+            List<ObjectClass> removeCrossReferenceClasses = new List<ObjectClass>();
 
             foreach (ObjectAttribute stagingAttribute in _stagingObjectClass.AttributeTable)
             {
@@ -409,7 +409,7 @@ namespace talnerex.SPS.DataLayer.Staging
                         if(manager.ContainsClass(_prefix+ "-R-" + Name +"-"+stagingAttribute.Name))
                             removeClasses.Add(manager.GetClass(_prefix + "-R-" + Name + "-" + stagingAttribute.Name));
                         if (manager.ContainsClass(_prefix + "-CR-" + Name + "-" + stagingAttribute.Name))
-                            removeClasses2.Add(manager.GetClass(_prefix + "-CR-" + Name + "-" + stagingAttribute.Name));
+                            removeCrossReferenceClasses.Add(manager.GetClass(_prefix + "-CR-" + Name + "-" + stagingAttribute.Name));
                     }
                 }
             }
@@ -426,7 +426,7 @@ namespace talnerex.SPS.DataLayer.Staging
                 schemaBuilderObjectClass.RemoveClass(removeClass);
             }
 
-            foreach (ObjectClass removeClass in removeClasses2)
+            foreach (ObjectClass removeClass in removeCrossReferenceClasses)
             {
                 hasChanges = true;
                 schemaBuilderObjectClass.RemoveClass(removeClass);

@@ -549,10 +549,10 @@ namespace talnerex.SPS.DataLayer.Staging
             }
 
             // Remove the class itself.
-            var class1 = schemaBuilder.Classes[schemaClass.ID];
-            if (class1 != null)
+            var stagingSpsClass = schemaBuilder.Classes[schemaClass.ID];
+            if (stagingSpsClass != null)
             {
-                schemaBuilderObjectClass.RemoveSPSClass(class1);
+                schemaBuilderObjectClass.RemoveSPSClass(stagingSpsClass);
             }
         }
 
