@@ -40,8 +40,8 @@ namespace talnerex.SPS.DataLayer.Query.Execution
             // Without a leading % the match is anchored at the start, and without a trailing % it
             // is anchored at the end. So "ab%" against "xab" gives 0.
             regexPattern = TrimBorders(regexPattern);
-            Match match1 = Regex.Match(expression, regexPattern);
-            return match1.Success ? match1.Index + 1 : 0;
+            Match patternMatch = Regex.Match(expression, regexPattern);
+            return patternMatch.Success ? patternMatch.Index + 1 : 0;
         }
 
         /// <summary>
