@@ -651,13 +651,13 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 
 			cultureInfoTable = new DataTable("Schema-CultureInfo");
 			cultureInfoTable.Columns.Add("ID", typeof(Guid));
-			DataColumn workingColumn = cultureInfoTable.Columns.Add("BelongsToRelation", typeof(Guid));
-			DataColumn workingColumn1 = cultureInfoTable.Columns.Add("BelongsToType", typeof(Guid));
-			DataColumn workingColumn2 = cultureInfoTable.Columns.Add("BelongsToAttribute", typeof(Guid));
-			DataColumn workingColumn3 = cultureInfoTable.Columns.Add("BelongsToAttributeLeft", typeof(Guid));
-			DataColumn workingColumn4 = cultureInfoTable.Columns.Add("BelongsToAttributeRight", typeof(Guid));
-			DataColumn workingColumn5 = cultureInfoTable.Columns.Add("BelongsToClass", typeof(Guid));
-			DataColumn workingColumn6 = cultureInfoTable.Columns.Add("BelongsToGroup", typeof(Guid));
+			DataColumn belongsToRelationColumn = cultureInfoTable.Columns.Add("BelongsToRelation", typeof(Guid));
+			DataColumn belongsToTypeColumn = cultureInfoTable.Columns.Add("BelongsToType", typeof(Guid));
+			DataColumn belongsToAttributeColumn = cultureInfoTable.Columns.Add("BelongsToAttribute", typeof(Guid));
+			DataColumn belongsToAttributeLeftColumn = cultureInfoTable.Columns.Add("BelongsToAttributeLeft", typeof(Guid));
+			DataColumn belongsToAttributeRightColumn = cultureInfoTable.Columns.Add("BelongsToAttributeRight", typeof(Guid));
+			DataColumn belongsToClassColumn = cultureInfoTable.Columns.Add("BelongsToClass", typeof(Guid));
+			DataColumn belongsToGroupColumn = cultureInfoTable.Columns.Add("BelongsToGroup", typeof(Guid));
 			cultureInfoTable.Columns.Add("Value", typeof(string));
 			cultureInfoTable.Columns.Add("LCID", typeof(int));
 			cultureInfoTable.Columns.Add("Description", typeof(string));
@@ -666,31 +666,31 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 			// Add the relations
 			if (schemaDataSet.Tables.Contains("BasicSchemaObjectRelation"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaObjectRelation.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectRelation"].Columns["ID"], workingColumn);
+				schemaDataSet.Relations.Add("BasicSchemaObjectRelation.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectRelation"].Columns["ID"], belongsToRelationColumn);
 			}
 			if (schemaDataSet.Tables.Contains("BasicSchemaObjectType"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaObjectType.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectType"].Columns["ID"], workingColumn1);
+				schemaDataSet.Relations.Add("BasicSchemaObjectType.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectType"].Columns["ID"], belongsToTypeColumn);
 			}
 			if (schemaDataSet.Tables.Contains("BasicSchemaAttributeClass"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaAttributeClass.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass"].Columns["ID"], workingColumn2);
+				schemaDataSet.Relations.Add("BasicSchemaAttributeClass.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass"].Columns["ID"], belongsToAttributeColumn);
 			}
 			if (schemaDataSet.Tables.Contains("BasicSchemaAttributeClass-Left"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaAttributeClass-Left.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass-Left"].Columns["ID"], workingColumn3);
+				schemaDataSet.Relations.Add("BasicSchemaAttributeClass-Left.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass-Left"].Columns["ID"], belongsToAttributeLeftColumn);
 			}
 			if (schemaDataSet.Tables.Contains("BasicSchemaAttributeClass-Right"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaAttributeClass-Right.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass-Right"].Columns["ID"], workingColumn4);
+				schemaDataSet.Relations.Add("BasicSchemaAttributeClass-Right.CultureInfo", schemaDataSet.Tables["BasicSchemaAttributeClass-Right"].Columns["ID"], belongsToAttributeRightColumn);
 			}
 			if (schemaDataSet.Tables.Contains("BasicSchemaObjectClass"))
 			{
-				schemaDataSet.Relations.Add("BasicSchemaObjectClass.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectClass"].Columns["ID"], workingColumn5);
+				schemaDataSet.Relations.Add("BasicSchemaObjectClass.CultureInfo", schemaDataSet.Tables["BasicSchemaObjectClass"].Columns["ID"], belongsToClassColumn);
 			}
 			if (schemaDataSet.Tables.Contains("SchemaObjectGroup"))
 			{
-				schemaDataSet.Relations.Add("SchemaObjectGroup.CultureInfo", schemaDataSet.Tables["SchemaObjectGroup"].Columns["ID"], workingColumn6);
+				schemaDataSet.Relations.Add("SchemaObjectGroup.CultureInfo", schemaDataSet.Tables["SchemaObjectGroup"].Columns["ID"], belongsToGroupColumn);
 			}
 		}
 
