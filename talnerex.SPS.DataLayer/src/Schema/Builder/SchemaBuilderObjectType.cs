@@ -438,8 +438,8 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             {
                 attributesTable.Add(autoNumberAttribute);
             }
-            var schemaDataIndex1 = SchemaDataIndex.CreateNewDataIndex(SequentialGuid.NewSqlGuid(), generalAttribute.Name, true, attributesTable, null, AttributeIndexType.Index, _schemaManager.WriteContext, _schemaManager);
-            _schemaBuilderDB.AddIndexToDb(schemaDataIndex1, storage);
+            var rebuiltIndex = SchemaDataIndex.CreateNewDataIndex(SequentialGuid.NewSqlGuid(), generalAttribute.Name, true, attributesTable, null, AttributeIndexType.Index, _schemaManager.WriteContext, _schemaManager);
+            _schemaBuilderDB.AddIndexToDb(rebuiltIndex, storage);
         }
 
         internal void SetAutoNumberAttribute(SPSType spsType, SPSAttribute autoNumberAttribute, int digits, string prefix)

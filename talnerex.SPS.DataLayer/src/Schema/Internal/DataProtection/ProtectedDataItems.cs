@@ -147,7 +147,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.DataProtection
                 _types[typeId.Value] = true;
             }
 
-            return _protectedItems.TryGetValue(id, out var state1) ? state1 : DataProtectionState.NotSet;
+            return _protectedItems.TryGetValue(id, out var protectionState) ? protectionState : DataProtectionState.NotSet;
         }
 
         /// <summary>
