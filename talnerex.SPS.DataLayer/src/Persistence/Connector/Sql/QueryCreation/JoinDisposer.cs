@@ -124,18 +124,18 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 
             // L is bound to the previous table and R to the newly joined alias, so the join
             // condition can refer to either side.
-            var saveStmtBuilder1 = new JoinDisposer(_joinStringBuilder, outerTableName, DbContext.Add)
+            var leftJoinDisposer = new JoinDisposer(_joinStringBuilder, outerTableName, DbContext.Add)
             {
                 Alias = "L"
             };
-            var saveStmtBuilder2 = new JoinDisposer(_joinStringBuilder, outerTableName + "-" + joinCount, DbContext.Add)
+            var rightJoinDisposer = new JoinDisposer(_joinStringBuilder, outerTableName + "-" + joinCount, DbContext.Add)
             {
                 Alias = "R"
             };
             var joinDisposerAliasTable = new JoinDisposerAliasTable
             {
-                saveStmtBuilder2,
-                saveStmtBuilder1
+                rightJoinDisposer,
+                leftJoinDisposer
             };
 
             var visitorBuilderSqlForBaseExpression = FabricBuilderSql.CreateForBaseExpression(joinDisposerAliasTable);
