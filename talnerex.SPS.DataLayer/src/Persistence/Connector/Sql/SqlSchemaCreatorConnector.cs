@@ -902,10 +902,10 @@ END
                     tableName, newColumnName);
             }
 
-            var param1 = _command.CreateParameter();
-            param1.ParameterName = "@RetVal";
-            param1.DbType = DbType.Int32;
-            param1.Direction = ParameterDirection.ReturnValue;
+            var returnValueParam = _command.CreateParameter();
+            returnValueParam.ParameterName = "@RetVal";
+            returnValueParam.DbType = DbType.Int32;
+            returnValueParam.Direction = ParameterDirection.ReturnValue;
 
             // Return value of sp_rename is read through the ReturnValue parameter; anything but 0
             // is turned into an exception.
@@ -914,11 +914,11 @@ END
                 _command.CreateParameter("@objname", DbType.String, 776, string.Format("[{0}].[{1}].[{2}]", dbSchema, tableName, oldColumnName)),
                 _command.CreateParameter("@newname", DbType.String, 128, newColumnName),
                 _command.CreateParameter("@objtype", DbType.String, 13, "COLUMN"),
-                param1
+                returnValueParam
             });
-            if (Convert.ToInt32(param1.Value) != 0)
+            if (Convert.ToInt32(returnValueParam.Value) != 0)
             {
-                throw new SQLConnectorException(typeof(SqlSchemaCreatorConnector), "RenameColumnSPRename", oldColumnName, tableName, param1.Value);
+                throw new SQLConnectorException(typeof(SqlSchemaCreatorConnector), "RenameColumnSPRename", oldColumnName, tableName, returnValueParam.Value);
             }
         }
 
@@ -938,32 +938,32 @@ END
             }
 
             var schemaNameParam2 = _command.CreateParameter("@schemaName", DbType.String, 255, dbSchema);
-            var tableNameParam2 = _command.CreateParameter("@newTableName", DbType.String, 255, newTableName);
+            var newTableNameParam = _command.CreateParameter("@newTableName", DbType.String, 255, newTableName);
             result =
                 (int)
                     _command.ExecuteScalar(
                         "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA=@schemaName and TABLE_NAME=@newTableName",
-                        new[] { schemaNameParam2, tableNameParam2 });
+                        new[] { schemaNameParam2, newTableNameParam });
             if (result != 0)
             {
                 throw new SQLConnectorException(typeof(SqlSchemaCreatorConnector), "RenameTableAlreadExists",
                     oldTableName, newTableName);
             }
 
-            var param1 = _command.CreateParameter();
-            param1.ParameterName = "@RetVal";
-            param1.DbType = DbType.Int32;
-            param1.Direction = ParameterDirection.ReturnValue;
+            var returnValueParam = _command.CreateParameter();
+            returnValueParam.ParameterName = "@RetVal";
+            returnValueParam.DbType = DbType.Int32;
+            returnValueParam.Direction = ParameterDirection.ReturnValue;
 
             _command.ExecuteNonQueryStoreProcedure("sp_rename",
                 new[]
                 {
                     _command.CreateParameter("@objname", DbType.String, 776, string.Format("[{0}].[{1}]", dbSchema, oldTableName)),
-                    _command.CreateParameter("@newname", DbType.String, 128, newTableName), param1
+                    _command.CreateParameter("@newname", DbType.String, 128, newTableName), returnValueParam
                 });
-            if (Convert.ToInt32(param1.Value) != 0)
+            if (Convert.ToInt32(returnValueParam.Value) != 0)
                 throw new SQLConnectorException(typeof(SqlSchemaCreatorConnector), "RenameTableSPRename", oldTableName,
-                    param1.Value);
+                    returnValueParam.Value);
         }
 
         bool ISchemaCreatorConnector.TableHasAttribute(string dbSchemaName, string tableName, string columnName)

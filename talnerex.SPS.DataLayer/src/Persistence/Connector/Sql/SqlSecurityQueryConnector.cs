@@ -20,12 +20,12 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
             var userdefinedList = new AttributeSecurityDenyRules(SpsSecurityHelper.GetCurrentUserFragmentId);
             using (DbCommand dbCmd = _transaction.DbConnection.CreateCommand())
             {
-                var param0 = dbCmd.CreateParameter();
-                param0.ParameterName = "@CurrentUserID";
-                param0.DbType = DbType.Guid;
-                param0.Value = userdefinedList.UserID;
-                param0.Direction = ParameterDirection.Input;
-                dbCmd.Parameters.Add(param0);
+                var userIdParam = dbCmd.CreateParameter();
+                userIdParam.ParameterName = "@CurrentUserID";
+                userIdParam.DbType = DbType.Guid;
+                userIdParam.Value = userdefinedList.UserID;
+                userIdParam.Direction = ParameterDirection.Input;
+                dbCmd.Parameters.Add(userIdParam);
                 
                 // Both queries return the rule's attribute and expression ids where no role grants
                 // the current user access. Matching the fixed role id counts as a grant for every
@@ -86,12 +86,12 @@ WHERE NOT EXISTS(SELECT * FROM [SchemaRelation-PLSCAttributeRuleClassBase-Writer
             var returnValue = new Dictionary<Guid, AccessTupel>();
             using (DbCommand dbCmd = _transaction.DbConnection.CreateCommand())
             {
-                var param0 = dbCmd.CreateParameter();
-                param0.ParameterName = "@CurrentUserID";
-                param0.DbType = DbType.Guid;
-                param0.Direction = ParameterDirection.Input;
-                param0.Value = userId;
-                dbCmd.Parameters.Add(param0);
+                var userIdParam = dbCmd.CreateParameter();
+                userIdParam.ParameterName = "@CurrentUserID";
+                userIdParam.DbType = DbType.Guid;
+                userIdParam.Direction = ParameterDirection.Input;
+                userIdParam.Value = userId;
+                dbCmd.Parameters.Add(userIdParam);
 
                 dbCmd.CommandText = @"SELECT [ObjectTypeId], [ReadAccess], [WriteAccess], [InsertAccess], [DeleteAccess]
 				FROM [dbo].[uvw_PLSC_Access_NoDimensionClass]
@@ -142,12 +142,12 @@ WHERE NOT EXISTS(SELECT * FROM [SchemaRelation-PLSCAttributeRuleClassBase-Writer
             var returnValue = new ReadDimensionRules();
             using (DbCommand dbCmd = _transaction.DbConnection.CreateCommand())
             {
-                var param0 = dbCmd.CreateParameter();
-                param0.ParameterName = "@CurrentUserID";
-                param0.DbType = DbType.Guid;
-                param0.Direction = ParameterDirection.Input;
-                param0.Value = userId;
-                dbCmd.Parameters.Add(param0);
+                var userIdParam = dbCmd.CreateParameter();
+                userIdParam.ParameterName = "@CurrentUserID";
+                userIdParam.DbType = DbType.Guid;
+                userIdParam.Direction = ParameterDirection.Input;
+                userIdParam.Value = userId;
+                dbCmd.Parameters.Add(userIdParam);
 
                 dbCmd.CommandText =
                     @"SELECT * FROM [uvw_PLSC_Access_Read_Dimension_Count]
