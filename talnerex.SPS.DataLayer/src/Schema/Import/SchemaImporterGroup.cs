@@ -83,16 +83,16 @@ namespace talnerex.SPS.DataLayer.Schema.Import
             var updateAction = AddActionOnUpdateColumn("SchemaObjectGroup");
 
             //add the update-Attributes
-            var action1 = AddActionOnUpdateColumn("PrimaryClassMember");
+            var primaryClassAction = AddActionOnUpdateColumn("PrimaryClassMember");
             // The order of these four columns must match the order of the member lists in
             // SetGroupMembersFromDataRow: secondary class, secondary type, primary class, primary
             // type.
-            var action2 = AddActionOnUpdateColumn("PrimaryTypeMember");
-            var action3 = AddActionOnUpdateColumn("SecondaryClassMember");
-            var action4 = AddActionOnUpdateColumn("SecondaryTypeMember");
+            var primaryTypeAction = AddActionOnUpdateColumn("PrimaryTypeMember");
+            var secondaryClassAction = AddActionOnUpdateColumn("SecondaryClassMember");
+            var secondaryTypeAction = AddActionOnUpdateColumn("SecondaryTypeMember");
 
             //just be safe...this *is* necessary because the merge db-to-file operation uses a different configuration
-            var updateAttributes = new[] {action3, action4, action1, action2};
+            var updateAttributes = new[] {secondaryClassAction, secondaryTypeAction, primaryClassAction, primaryTypeAction};
 
             // Action-on-update for members is read from XML attributes, not child elements.
             foreach (var col in updateAttributes)

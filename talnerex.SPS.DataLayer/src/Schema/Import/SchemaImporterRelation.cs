@@ -83,16 +83,16 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 
             var tableAttr = DataSet.Tables["BasicSchemaAttributeClass"];
 
-            var actionOnImport2 = AddActionOnImportColumn("BasicSchemaAttributeClass");
-            var actionOnUpdate2 = AddActionOnUpdateColumn("BasicSchemaAttributeClass");
+            var attributeActionOnImport = AddActionOnImportColumn("BasicSchemaAttributeClass");
+            var attributeActionOnUpdate = AddActionOnUpdateColumn("BasicSchemaAttributeClass");
 
             // make a new column for the new name of the attribute 
-            var newName2 = new DataColumn("NewName", typeof(string))
+            var attributeNewName = new DataColumn("NewName", typeof(string))
             {
                 MaxLength = 200,
                 AllowDBNull = true
             };
-            tableAttr.Columns.Add(newName2);
+            tableAttr.Columns.Add(attributeNewName);
 
             //add a side column (with a restriction to Left and Right)
             //unlike many other colummns side is expected in the xml as an attribute
