@@ -892,9 +892,9 @@ namespace talnerex.SPS.DataLayer
                 rel.RemoveAssocTableDBSet();
                 // Sub-requests lose their reference tables too. Only the top-level requests also
                 // drop their DB association set.
-                foreach (FragmentRequestRelated rel1 in rel.SubRequests.Values)
+                foreach (FragmentRequestRelated subRequest in rel.SubRequests.Values)
                 {
-                    rel1.RemoveRefTables();
+                    subRequest.RemoveRefTables();
                 }
             }
             RelationDataSet = new DataSet();

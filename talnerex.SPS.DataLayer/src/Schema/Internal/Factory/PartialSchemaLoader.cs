@@ -245,10 +245,10 @@ drop table #ids";
                     SPSDataEngine.Instance().GetConnectorCreatorByName(connectorTypeName) == null)
                 {
                     // Use default connector for default connector types
-                    int compatLevel0 = reader.IsDBNull(5) ? 0 : reader.GetInt32(5);
+                    int compatibilityLevel = reader.IsDBNull(5) ? 0 : reader.GetInt32(5);
                     // Every such row overwrites the default connector's compatibility level, so
                     // the last matching row decides it. NULL maps to 0.
-                    schemaManager.DefaultDataConnector.CompatibilityLevel = (SqlCompatibilityLevel)compatLevel0;
+                    schemaManager.DefaultDataConnector.CompatibilityLevel = (SqlCompatibilityLevel)compatibilityLevel;
                     connector = schemaManager.DefaultDataConnector;
                 }
                 else

@@ -276,9 +276,9 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
             listOfObjectTypeToClass
                 .ForEach(t =>
                 {
-                    if (schemaManager.ObjectClasses.TryGetValue(t.SchemaObjectClassId, out ObjectClass c2))
+                    if (schemaManager.ObjectClasses.TryGetValue(t.SchemaObjectClassId, out ObjectClass schemaObjectClass))
                     {
-                        t.SchemaObjectClass = c2;
+                        t.SchemaObjectClass = schemaObjectClass;
                     }
                     if (!schemaManager.ObjectTypes.TryGetValue(t.ContainingTypeId, out ObjectType contaningType) ||
                         !schemaManager.ObjectClasses.TryGetValue(t.RelatedClassId, out ObjectClass relatedClass))
