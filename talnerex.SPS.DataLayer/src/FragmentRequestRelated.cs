@@ -107,9 +107,9 @@ namespace talnerex.SPS.DataLayer
 			}
 			Where = serializer.DeSerializeString(value, ref pos);
 			_extensionOrdered = AddExtension(new FragmentRequestExtensionOrdered()) as FragmentRequestExtensionOrdered;
-			Count = (int)serializer.DeSerializeInt(value, ref pos);
-			Start = (int)serializer.DeSerializeInt(value, ref pos);
-			int orderByCount = (int)serializer.DeSerializeInt(value, ref pos);
+			Count = serializer.DeSerializeInt(value, ref pos);
+			Start = serializer.DeSerializeInt(value, ref pos);
+			int orderByCount = serializer.DeSerializeInt(value, ref pos);
 			if (orderByCount > 0)
 			{
 				OrderBy = new string[orderByCount];
@@ -121,7 +121,7 @@ namespace talnerex.SPS.DataLayer
 			SchemaManager schemaManager = SPSDataEngine.Instance().GetSchemaManagerForContext(SchemaContext);
 			ObjectClass baseClass = schemaManager.GetClass(_baseClassId);
 			_baseClassName = baseClass.Name;
-			_objectAttribute = (baseClass.AttributeTable[_relatedAttributeId] as ObjectAttribute);
+			_objectAttribute = baseClass.AttributeTable[_relatedAttributeId];
 			_relatedAttributeName = _objectAttribute.Name;
 			_createRelations = true;
 		}
@@ -333,7 +333,7 @@ namespace talnerex.SPS.DataLayer
 			Guid innerGuid = GetInnerGuidForRefAction(fragmentID);
 			if (innerGuid == Guid.Empty)
 				return result;
-			string filterExpr = string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid')", new object[] { _assocTableInnerAttributeName, innerGuid });
+			string filterExpr = string.Format(CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid')", new object[] { _assocTableInnerAttributeName, innerGuid });
 			DataRow[] rows = UpdateTable.Select(filterExpr);
 			foreach (DataRow row in rows)
 			{
@@ -415,7 +415,7 @@ namespace talnerex.SPS.DataLayer
 			if (innerGuid == Guid.Empty)
 				return;
 			LoadAllCurrentDataToDBSet(spsTransaction);
-			string filterExpr = string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid')", new object[] { _assocTableInnerAttributeName, innerGuid });
+			string filterExpr = string.Format(CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid')", new object[] { _assocTableInnerAttributeName, innerGuid });
 			DataRow[] rows = UpdateTable.Select(filterExpr);
 			foreach (DataRow row in rows)
 			{
@@ -1015,11 +1015,11 @@ namespace talnerex.SPS.DataLayer
 			{
 				if (HasFragmentId)
 				{
-					result = BuildInExpression(updateTable.Select("([Update-Status]=" + ((int)UpdateStatus.Deleted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + " OR [Update-Status]" + "=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + ") AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+					result = BuildInExpression(updateTable.Select("([Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture) + " OR [Update-Status]" + "=" + ((int)UpdateStatus.Inserted).ToString(CultureInfo.InvariantCulture) + ") AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 				}
 				else
 				{
-					result = BuildInExpression(updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + " OR [Update-Status]" + "=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+					result = BuildInExpression(updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture) + " OR [Update-Status]" + "=" + ((int)UpdateStatus.Inserted).ToString(CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 				}
 			}
 			return result;
@@ -1032,10 +1032,10 @@ namespace talnerex.SPS.DataLayer
 		/// </summary>
 		private void AssocTableUpdateRows(DataTable updateTable)
 		{
-			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Modified).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Modified).ToString(CultureInfo.InvariantCulture));
 			foreach (DataRow row in rows)
 			{
-				DataRow[] editRows = AssocTableDBSet.Select(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
+				DataRow[] editRows = AssocTableDBSet.Select(string.Format(CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
 				if (editRows.Length == 0)
 				{
 					DataRow newRow = AssocTableDBSet.NewRow();
@@ -1068,10 +1068,10 @@ namespace talnerex.SPS.DataLayer
 		/// </summary>
 		private void AssocTableInsertRows(DataTable updateTable)
 		{
-			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString(CultureInfo.InvariantCulture));
 			foreach (DataRow row in rows)
 			{
-				DataRow[] nonDeletedRows = AssocTableDBSet.Select(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
+				DataRow[] nonDeletedRows = AssocTableDBSet.Select(string.Format(CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
 				if (nonDeletedRows.Length == 0)
 				{
 					DataRow newRow = AssocTableDBSet.NewRow();
@@ -1101,10 +1101,10 @@ namespace talnerex.SPS.DataLayer
 		/// </summary>
 		protected virtual void AssocTableDeleteRows(DataTable updateTable)
 		{
-			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			DataRow[] rows = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture));
 			foreach (DataRow row in rows)
 			{
-				DataRow[] editRows = AssocTableDBSet.Select(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
+				DataRow[] editRows = AssocTableDBSet.Select(string.Format(CultureInfo.InvariantCulture, "[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", new[] { _assocTableOuterAttributeName, row[_assocTableOuterAttributeName], _assocTableInnerAttributeName, row[_assocTableInnerAttributeName] }));
 				for (int i = 0; i < editRows.Length; i++)
 					editRows[i].Delete();
 			}
@@ -1170,11 +1170,11 @@ namespace talnerex.SPS.DataLayer
 				FunctionOperatorExpression inExpression;
 				if (HasFragmentId)
 				{
-					inExpression = BuildInExpression(UpdateTable.Select(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", 0, _assocTableInnerAttributeName, _fragmentId), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+					inExpression = BuildInExpression(UpdateTable.Select(string.Format(CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", 0, _assocTableInnerAttributeName, _fragmentId), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 				}
 				else
 				{
-					inExpression = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString((IFormatProvider)CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+					inExpression = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 				}
 				if (inExpression != null)
 					inExpression.SetInFunctionType(InFunctionType.NotIn);
@@ -1230,11 +1230,11 @@ namespace talnerex.SPS.DataLayer
 					}
 					if (HasFragmentId)
 					{
-						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture) + " AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString(CultureInfo.InvariantCulture) + " AND [" + _assocTableInnerAttributeName + "] = '" + _fragmentId + "'", "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 					}
 					else
 					{
-						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString((IFormatProvider)CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+						insertedCondition = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Inserted).ToString(CultureInfo.InvariantCulture), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 					}
 				}
 				condition = BaseExpression.AndLogicalCombineExpressions(condition, deleteCondition);
@@ -1313,7 +1313,7 @@ namespace talnerex.SPS.DataLayer
 				if (_relationNo < 0)
 					return BaseAssocTableName;
 				else
-					return BaseAssocTableName + "." + ((int)_relationNo).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+					return BaseAssocTableName + "." + _relationNo.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -1324,7 +1324,7 @@ namespace talnerex.SPS.DataLayer
 				if (_relationNo < 0)
 					return BaseDataTableName;
 				else
-					return BaseDataTableName + "." + ((int)_relationNo).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+					return BaseDataTableName + "." + _relationNo.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -1335,7 +1335,7 @@ namespace talnerex.SPS.DataLayer
 				if (_relationNo < 0)
 					return BaseAssocRelationName;
 				else
-					return BaseAssocRelationName + "." + ((int)_relationNo).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+					return BaseAssocRelationName + "." + _relationNo.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -1346,7 +1346,7 @@ namespace talnerex.SPS.DataLayer
 				if (_relationNo < 0)
 					return BaseDataRelationName;
 				else
-					return BaseDataRelationName + "." + ((int)_relationNo).ToString((IFormatProvider)CultureInfo.InvariantCulture);
+					return BaseDataRelationName + "." + _relationNo.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 

@@ -239,7 +239,7 @@ namespace talnerex.SPS.DataLayer
             // Liefert ein Case When Attribut is not null Then where
             BaseExpressionWithChilds leftExpression = AttributeExpression.BuildFromSchemaObjectAttribute(NMClass.AttributeTable[attributeName]);
             leftExpression.IsNMAttribute = true;
-            BaseExpressionWithChilds relAttr = (BaseExpressionWithChilds)OtherSideRelationAttributeExpression.ShallowCloneWithoutChilds();
+            BaseExpressionWithChilds relAttr = OtherSideRelationAttributeExpression.ShallowCloneWithoutChilds();
             relAttr.ChildExpression = leftExpression;
             leftExpression = relAttr;
 
@@ -303,7 +303,7 @@ namespace talnerex.SPS.DataLayer
                     AttributeExpression attributeExpressionForNMClass = AttributeExpression.BuildFromSchemaObjectAttribute(NMClass.AttributeTable[RelatedAttributeName]);
                     attributeExpressionForNMClass.IsNMAttribute = true;
                     fe.Parameter[0] = attributeExpressionForNMClass;
-                    BaseExpressionWithChilds relation = (BaseExpressionWithChilds)OtherSideRelationAttributeExpression.ShallowCloneWithoutChilds();
+                    BaseExpressionWithChilds relation = OtherSideRelationAttributeExpression.ShallowCloneWithoutChilds();
                     relation.ChildExpression = fe;
                     ret = relation;
                 }

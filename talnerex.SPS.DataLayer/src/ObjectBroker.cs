@@ -208,17 +208,17 @@ namespace talnerex.SPS.DataLayer
 
         public static SPSFragmentList GetStandardQueryFragmentList(Guid schemaClassGuid, string likeClause)
         {
-            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, (string)null, 0, (int)0, (string[])null);
+            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, null, 0, 0, null);
         }
 
         public static SPSFragmentList GetStandardQueryFragmentList(Guid schemaClassGuid, string likeClause, string additionalColumns)
 		{
-            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, additionalColumns, 0, (int)0, (string[])null);
+            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, additionalColumns, 0, 0, null);
 		}
 
         public static SPSFragmentList GetStandardQueryFragmentList(Guid schemaClassGuid, string likeClause, int count, int start, params string[] orderBy)
 		{
-            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, (string)null, count, start, orderBy);
+            return ObjectBroker.GetStandardQueryFragmentList(schemaClassGuid, likeClause, null, count, start, orderBy);
 		}
 
         public static SPSFragmentList GetStandardQueryFragmentList(Guid schemaClassGuid, string likeClause, string additionalColumns, int count, int start, params string[] orderBy)
