@@ -5,7 +5,7 @@ namespace talnerex.SPS.DataLayer.Related
   internal class AssocTableBuilderN2M : AssocTableBuilder
   {
     internal AssocTableBuilderN2M(FragmentRequestRelatedN2M fragmentRequestRelated)
-      : base((FragmentRequestRelated) fragmentRequestRelated)
+      : base(fragmentRequestRelated)
     {
     }
 
@@ -18,7 +18,7 @@ namespace talnerex.SPS.DataLayer.Related
       // Rows with a null inner side are pending links; they are either dropped, or completed from
       // the update table.
       DataRow[] pendingRows = table.Select("[" + this.fragmentRequestRelated.AssocTableInnerAttributeName + "] is null");
-      DataView dataView = new DataView(table, string.Format("[{0}] is not null", (object) this.fragmentRequestRelated.AssocTableInnerAttributeName), this.fragmentRequestRelated.AssocTableOuterAttributeName, DataViewRowState.CurrentRows);
+      DataView dataView = new DataView(table, string.Format("[{0}] is not null", this.fragmentRequestRelated.AssocTableInnerAttributeName), this.fragmentRequestRelated.AssocTableOuterAttributeName, DataViewRowState.CurrentRows);
       foreach (DataRow row in pendingRows)
       {
         // A complete link already exists for this outer id, so the pending row would be a
@@ -31,7 +31,7 @@ namespace talnerex.SPS.DataLayer.Related
         {
           // Only update rows with Update-Status 1 can complete a pending link; the first match
           // supplies the inner side and, where both tables have them, the ID and TimeStamp.
-          DataRow[] updateRows = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (object) 1));
+          DataRow[] updateRows = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (object) 1));
           if (updateRows.Length == 0)
           {
             row.Delete();

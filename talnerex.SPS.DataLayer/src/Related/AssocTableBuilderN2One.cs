@@ -6,7 +6,7 @@ namespace talnerex.SPS.DataLayer.Related
   internal class AssocTableBuilderN2One : AssocTableBuilder
   {
     internal AssocTableBuilderN2One(FragmentRequestRelatedN2One fragmentRequestRelated)
-      : base((FragmentRequestRelated) fragmentRequestRelated)
+      : base(fragmentRequestRelated)
     {
     }
 
@@ -28,7 +28,7 @@ namespace talnerex.SPS.DataLayer.Related
             DataRow row = assocTable.NewRow();
             row[this.fragmentRequestRelated.AssocTableOuterAttributeName] = rows[index][this.fragmentRequestRelated.AssocTableOuterAttributeName];
             row[this.fragmentRequestRelated.AssocTableInnerAttributeName] = rows[index][this.fragmentRequestRelated.AssocTableInnerAttributeName];
-            candidateLinks.Add((object) row);
+            candidateLinks.Add(row);
             ++candidateCount;
           }
         }
@@ -42,7 +42,7 @@ namespace talnerex.SPS.DataLayer.Related
             DataRow linkRow = assocTable.NewRow();
             linkRow[this.fragmentRequestRelated.AssocTableInnerAttributeName] = rows[index]["ID"];
             linkRow[this.fragmentRequestRelated.AssocTableOuterAttributeName] = loadedRow["ID"];
-            candidateLinks.Add((object) linkRow);
+            candidateLinks.Add(linkRow);
             ++candidateCount;
           }
         }
@@ -57,7 +57,7 @@ namespace talnerex.SPS.DataLayer.Related
             if (this.fragmentRequestRelated.HasFragmentId && (System.Guid) dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName] != this.fragmentRequestRelated.FragmentID)
             {
             }
-            else if (assocTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", (object) this.fragmentRequestRelated.AssocTableInnerAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName], (object) this.fragmentRequestRelated.AssocTableOuterAttributeName, (object) dataRow[this.fragmentRequestRelated.AssocTableOuterAttributeName])).Length == 0)
+            else if (assocTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [{2}]=Convert('{3}', 'System.Guid')", this.fragmentRequestRelated.AssocTableInnerAttributeName, dataRow[this.fragmentRequestRelated.AssocTableInnerAttributeName], this.fragmentRequestRelated.AssocTableOuterAttributeName, dataRow[this.fragmentRequestRelated.AssocTableOuterAttributeName])).Length == 0)
               assocTable.Rows.Add(dataRow);
             ++candidateIndex;
           }
@@ -67,7 +67,7 @@ namespace talnerex.SPS.DataLayer.Related
             // Loaded rows that no kept link points to are collected first and deleted afterwards,
             // so the Rows collection is not changed during the enumeration.
             if (assocTable.Select("[" + this.fragmentRequestRelated.AssocTableOuterAttributeName + "]=Convert('" + loadedRow["ID"]?.ToString() + "', 'System.Guid')").Length == 0)
-              unlinkedRows.Add((object) loadedRow);
+              unlinkedRows.Add(loadedRow);
           }
           foreach (DataRow dataRow in unlinkedRows)
             dataRow.Delete();

@@ -5,7 +5,7 @@ namespace talnerex.SPS.DataLayer.Related
   internal class AssocTableBuilderOne2N : AssocTableBuilder
   {
     internal AssocTableBuilderOne2N(FragmentRequestRelatedOne2N fragmentRequestRelated)
-      : base((FragmentRequestRelated) fragmentRequestRelated)
+      : base(fragmentRequestRelated)
     {
     }
 
