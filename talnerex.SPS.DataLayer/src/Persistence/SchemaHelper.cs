@@ -53,7 +53,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
         internal static bool NeedsLanguageClassQuery(ExpressionQuery expressionQuery)
         {
-            return NeedsLanguageClassQuery((IDataDefinition)expressionQuery.QueryObjectClass);
+            return NeedsLanguageClassQuery(expressionQuery.QueryObjectClass);
         }
 
         internal static bool NeedsLanguageClassQuery(IDataDefinition requestedClass)
@@ -68,7 +68,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
         internal static string GetLanguageClassBaseTable(ExpressionQuery expressionQuery)
         {
-            return GetLanguageClassBaseTable((IDataDefinition)expressionQuery.QueryObjectClass);
+            return GetLanguageClassBaseTable(expressionQuery.QueryObjectClass);
         }
 
         internal static string GetLanguageClassBaseTable(IDataDefinition queryObjectClass)
@@ -100,7 +100,7 @@ namespace talnerex.SPS.DataLayer.Persistence
 
         internal static string GetObjectIdColumn(ExpressionQuery expressionQuery)
         {
-            return GetObjectIdColumn((IDataDefinition)expressionQuery.QueryObjectClass);
+            return GetObjectIdColumn(expressionQuery.QueryObjectClass);
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
                 // null and the cast fails.
                 DataColumn idField = Table.Columns["ID"];
 
-                var rows = changedRows.Select(s => new { id = (Guid)s[idField, DataRowVersion.Original], dbParent = (object)s[parentField, DataRowVersion.Original] }).
+                var rows = changedRows.Select(s => new { id = (Guid)s[idField, DataRowVersion.Original], dbParent = s[parentField, DataRowVersion.Original] }).
                     Select(s => new { id = s.id, parent = s.dbParent == DBNull.Value ? (Guid?)null : (Guid)s.dbParent }).ToArray();
 
                 // Depth counts ancestors that are themselves being deleted. For example, with A

@@ -18,7 +18,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
         public override void AcceptVisitor(DataCommandVisitor visitor)
         {
             // The cast selects the general Visit overload for DataCommand.
-            visitor.Visit((DataCommand)this);
+            visitor.Visit(this);
         }
     }
 }

@@ -292,7 +292,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
 			ExternalDataProvider.RunWithinConnection(
 				(connection) =>
 				{
-					IQueryCommand queryCommand = new CommandFabric().GetCommand(connection, (string)null);
+					IQueryCommand queryCommand = new CommandFabric().GetCommand(connection, null);
 					edition = queryCommand.ExecuteScalar("SELECT ServerProperty('EngineEdition')", null);
 					version = connection.ServerVersion;
 				}, _connectString, null, true);
@@ -357,7 +357,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql
 				{
 					// Check for ARITHABORT. Change database setting if not enabled
 
-					IQueryCommand queryCommand = new CommandFabric().GetCommand(connection, (string)null);
+					IQueryCommand queryCommand = new CommandFabric().GetCommand(connection, null);
 
 					string databaseName = connection.Database ?? string.Empty;
 					// Single quotes are doubled because the name is placed inside a string

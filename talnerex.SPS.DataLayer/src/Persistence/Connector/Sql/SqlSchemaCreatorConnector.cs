@@ -1062,7 +1062,7 @@ WHERE col1.TABLE_NAME=@name AND TABLE_SCHEMA=@schema", reader =>
                                                                  }
                                                                  else
                                                                  {
-                                                                     attributeDefinition.Precision = (byte) reader.GetByte(5);
+                                                                     attributeDefinition.Precision = reader.GetByte(5);
                                                                  }
 
                                                                  attributeDefinition.Scale = (!reader.IsDBNull(6))? (int) reader[6] : 0;

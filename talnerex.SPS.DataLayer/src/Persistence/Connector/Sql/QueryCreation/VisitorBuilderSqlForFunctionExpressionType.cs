@@ -650,7 +650,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.QueryCreation
 
             for (var i = 0; i < funcOperatorExp.Parameter.Count; i++)
             {
-                var parameter = funcOperatorExp.Parameter[i] as BaseExpression;
+                var parameter = funcOperatorExp.Parameter[i];
 
                 _columnExpressionVisitor.ColumnSqlBuilder.Append(GetDelimiter(i, delimiter, specialDelimiterAfterFirstParameter));
                 AppendParameter(parameter);
