@@ -681,7 +681,7 @@ namespace talnerex.SPS.DataLayer.Query {
         /// </summary>
         internal string FirstArchivingInnerObjectAttributeDbTableName {
             get {
-                return ArchivingSchemaConst.RelationTableName((IAttribute)ObjectAttribute.RelationAttributeOtherSide);
+                return ArchivingSchemaConst.RelationTableName(ObjectAttribute.RelationAttributeOtherSide);
             }
         }
 

@@ -57,7 +57,7 @@ namespace talnerex.SPS.DataLayer.Query
                 // Follows ChildExpression while it is a BaseExpressionWithChilds. The end is
                 // returned only when it is an AttributeExpression with no child; a chain ending in
                 // some other expression gives null.
-                var expr = (BaseExpressionWithChilds) this;
+                var expr = this;
                 while ((expr.ChildExpression != null) && (expr.ChildExpression is BaseExpressionWithChilds))
                 {
                     expr = expr.ChildExpression as BaseExpressionWithChilds;

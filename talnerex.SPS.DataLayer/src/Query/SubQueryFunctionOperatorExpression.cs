@@ -93,7 +93,7 @@ namespace talnerex.SPS.DataLayer.Query
           throw ExpressionParserException.BuildException("IncorrectAliasDefinition");
         }
 
-        IDataDefinition objectClass = (IDataDefinition)schemaManager.GetClass(parsedExpression.AttributeName);
+        IDataDefinition objectClass = schemaManager.GetClass(parsedExpression.AttributeName);
         if (objectClass == null)
         {
           throw ExpressionParserException.BuildException("IncorrectAliasDefinitionClassNotExists",

@@ -208,7 +208,7 @@ namespace talnerex.SPS.DataLayer.Query.FunctionExpression
 		public override void AcceptVisitor(VisitorFunctionExpressionType visitor)
 		{
 			// The cast makes this call the base FunctionExpressionType overload of Visit.
-			visitor.Visit((FunctionExpressionType)this);
+			visitor.Visit(this);
 			
 			if (InsteadOfExpression != null && visitor.BaseVisitor != null)
 				InsteadOfExpression.AcceptVisitor(visitor.BaseVisitor);
