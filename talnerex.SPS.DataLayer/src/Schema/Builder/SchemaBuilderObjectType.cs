@@ -208,7 +208,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             var securityTypeGroup = _schemaBuilder?.SecurityTypeGroupCollection[SecurityConstants.SecurityTypeGroupAllId];
             if (securityTypeGroup != null)
             {
-                schemaBuilderSecurityTypeGroup.AddMemberToSPSSecurityTypeGroup(newSPSType, (SPSSecurityTypeGroup)securityTypeGroup);
+                schemaBuilderSecurityTypeGroup.AddMemberToSPSSecurityTypeGroup(newSPSType, securityTypeGroup);
                 securityTypeGroup.SPSSecurityTypeMemberCollection.AddOnlyToCollection(newSPSType);
             }
         }
@@ -366,7 +366,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             }
             else
             {
-                RemoveDataOfClassInType((ObjectClass)baseClass.SchemaObjectClass, objectType);
+                RemoveDataOfClassInType(baseClass.SchemaObjectClass, objectType);
                 RemoveSPSClassFromTypeSchemaForDeletion(spsType, baseClass);
             }
             // The type row is deleted only after all classes and group memberships are gone. Its
@@ -783,7 +783,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 
         internal void RemoveUsedInTypeRelation(ObjectType objectType, SPSClass fromSpsClass)
         {
-            RemoveUsedInTypeRelation(objectType, (ObjectClass)fromSpsClass.SchemaObjectClass);
+            RemoveUsedInTypeRelation(objectType, fromSpsClass.SchemaObjectClass);
         }
         internal void RemoveUsedInTypeRelation(ObjectType objectType, ObjectClass fromObjectClass)
         {
@@ -905,7 +905,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
 
         private void FillMandatoryClass(SPSClass newSPSClass, ObjectType objectType, Cardinality cardinality)
         {
-            FillMandatoryClass((ObjectClass)newSPSClass.SchemaObjectClass, objectType, cardinality);
+            FillMandatoryClass(newSPSClass.SchemaObjectClass, objectType, cardinality);
         }
 
         private void FillMandatoryClass(ObjectClass targetClass, ObjectType objectType, Cardinality cardinality)

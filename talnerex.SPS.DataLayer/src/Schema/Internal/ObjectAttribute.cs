@@ -865,7 +865,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 ObjectClass relationOtherSide = this.RelationOtherSide;
                 // Supported only when the other side of the relation is a pickup value class; no
                 // relation gives NotSupported.
-                return (PickupAttribute)((relationOtherSide != null) && (relationOtherSide.ClassType == ObjectClassType.PickupValueClass) ? PickupAttribute.Pickup : PickupAttribute.NoPickup);
+                return (relationOtherSide != null) && (relationOtherSide.ClassType == ObjectClassType.PickupValueClass) ? PickupAttribute.Pickup : PickupAttribute.NoPickup;
             }
         }
 

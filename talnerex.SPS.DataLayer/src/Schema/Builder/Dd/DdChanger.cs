@@ -275,7 +275,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
             //change names only if no and name really changed.
             if (currentAttribute.Name == newName) return;
 
-            ObjectClass parentClass = currentAttribute.BelongsToSchemaObjectClass as ObjectClass;
+            ObjectClass parentClass = currentAttribute.BelongsToSchemaObjectClass;
 
             //check if new name already available check for equal... is not case sensitive.
             if (parentClass.AttributeTable.Contains(newName))

@@ -33,7 +33,7 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Dd
             RegisterInSchemaManager(schemaObjectClass);
             AddClassSchemaToDb(newSpsClass, schemaObjectClass);
             SchemaBuilderPublicSchemaClass.SetInfosToSchemaClass(newSpsClass, schemaObjectClass);
-            newSpsClass.Initialize((BasicSchemaPublicClass)schemaObjectClass, SchemaBuilder, Manager);
+            newSpsClass.Initialize(schemaObjectClass, SchemaBuilder, Manager);
             // Registers a second time after Initialize; the Contains checks in
             // RegisterInSchemaManager make the repeat add only what is new.
             RegisterInSchemaManager(schemaObjectClass);

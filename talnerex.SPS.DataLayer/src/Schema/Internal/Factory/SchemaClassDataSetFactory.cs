@@ -1254,7 +1254,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
         case "DbName":
           // Unlike the DataRow overload, this calls ToString() directly on the value, so it throws
           // on a null reference, while DBNull becomes its string form.
-          newRule.DbName = (string)itemArray[i].ToString();
+          newRule.DbName = itemArray[i].ToString();
           break;
         default:
           FillFromDataRowElement(newRule, columns[i], itemArray[i]);
@@ -1308,7 +1308,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
           }
           else
           {
-            newObjectType.AutoNumberAttributeId = (System.Guid)Guid.Empty;
+            newObjectType.AutoNumberAttributeId = Guid.Empty;
           }
           break;
         case "ProtectionLevel":

@@ -203,9 +203,9 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
                 }
                 // The auto-number flag is set on the attribute itself, so every use of that
                 // attribute sees it.
-                if (newObjectType.AutoNumberAttributeId != null && schemaManager.ObjectAttributes.Contains((Guid)newObjectType.AutoNumberAttributeId))
+                if (newObjectType.AutoNumberAttributeId != null && schemaManager.ObjectAttributes.Contains(newObjectType.AutoNumberAttributeId))
                 {
-                    newObjectType.AutoNumberAttribute = schemaManager.ObjectAttributes[(Guid)newObjectType.AutoNumberAttributeId];
+                    newObjectType.AutoNumberAttribute = schemaManager.ObjectAttributes[newObjectType.AutoNumberAttributeId];
                     newObjectType.AutoNumberAttribute.AutoNumbering = true;
                 }
                 schemaManager.ObjectTypes.Add(newObjectType);
