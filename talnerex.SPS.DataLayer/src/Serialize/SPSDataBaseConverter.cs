@@ -105,13 +105,13 @@ namespace talnerex.SPS.DataLayer.Serialize
             // told its own SPSTypes tag so that ConvertFrom can rebuild the same class.
             SPSObject spsObject = value as SPSObject;
             if (spsObject != null)
-                return (object) spsObject.SerializeToString(SPSTypes.SPSObject);
+                return spsObject.SerializeToString(SPSTypes.SPSObject);
             SPSFragment fragment = value as SPSFragment;
             if (fragment != null)
-                return (object)fragment.SerializeToString(SPSTypes.SPSFragment);
+                return fragment.SerializeToString(SPSTypes.SPSFragment);
             SPSFragmentList fragmentList = value as SPSFragmentList;
             if (fragmentList != null)
-                return (object)fragmentList.SerializeToString(SPSTypes.SPSFragmentList);
+                return fragmentList.SerializeToString(SPSTypes.SPSFragmentList);
             // The value is not one of the three data objects, so the base converter handles it,
             // for example by calling ToString for a string destination.
             return base.ConvertTo(context, culture, value, destinationType);

@@ -94,7 +94,7 @@ namespace talnerex.SPS.DataLayer.Staging
             // Rolls back on any failure and rethrows, so a partial match is never committed.
             try
             {
-                ic.BeginTransaction(IsolationLevel.ReadCommitted, (HistoryContext)null,
+                ic.BeginTransaction(IsolationLevel.ReadCommitted, null,
                     StagingType.CommandTimeOut, true);
                 ic.Execute();
                 ic.CommitTransaction();
@@ -152,7 +152,7 @@ staging.=production = Production.[{TypeContainer.ProductionObjectType.GetUsedInT
 
             try
             {
-                ic.BeginTransaction(IsolationLevel.ReadCommitted, (HistoryContext)null,
+                ic.BeginTransaction(IsolationLevel.ReadCommitted, null,
                     StagingType.CommandTimeOut, true);
                 ic.Execute();
                 ic.CommitTransaction();
