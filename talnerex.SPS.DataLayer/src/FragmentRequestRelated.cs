@@ -1170,7 +1170,7 @@ namespace talnerex.SPS.DataLayer
 				FunctionOperatorExpression inExpression;
 				if (HasFragmentId)
 				{
-					inExpression = BuildInExpression(UpdateTable.Select(string.Format(CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", 0, _assocTableInnerAttributeName, _fragmentId), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
+					inExpression = BuildInExpression(UpdateTable.Select(string.Format(CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", (int)UpdateStatus.Deleted, _assocTableInnerAttributeName, _fragmentId), "[" + _assocTableOuterAttributeName + "] ASC"), _assocTableOuterAttributeName, "ID");
 				}
 				else
 				{

@@ -166,10 +166,10 @@ namespace talnerex.SPS.DataLayer
                 FunctionOperatorExpression foe;
                 
                 if (HasFragmentId) {
-                    foe = BuildInExpression(UpdateTable.Select(string.Format(CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", 0, AssocTableInnerAttributeName, FragmentID),
+                    foe = BuildInExpression(UpdateTable.Select(string.Format(CultureInfo.InvariantCulture, "[Update-Status]={0} AND [{1}] = '{2}'", (int)UpdateStatus.Deleted, AssocTableInnerAttributeName, FragmentID),
                         "[" + AssocTableInnerAttributeName + "] ASC"), AssocTableInnerAttributeName, "ID");
                 } else {
-                    foe = BuildInExpression(UpdateTable.Select("[Update-Status]=" + 0.ToString(CultureInfo.InvariantCulture),
+                    foe = BuildInExpression(UpdateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture),
                         "[" + AssocTableInnerAttributeName + "] ASC"), AssocTableInnerAttributeName, "ID");
                 }
                 
@@ -233,7 +233,7 @@ namespace talnerex.SPS.DataLayer
         protected override void AssocTableDeleteRows(DataTable updateTable) {
             base.AssocTableDeleteRows(updateTable);
             // N:1 Relationen: Eigenschaft in veränderten Objekten NullAbhängigkeitsklasse zurücksetzen
-            DataRow[] drUpdate = updateTable.Select("[Update-Status]=" + 0.ToString(CultureInfo.InvariantCulture));
+            DataRow[] drUpdate = updateTable.Select("[Update-Status]=" + ((int)UpdateStatus.Deleted).ToString(CultureInfo.InvariantCulture));
             foreach (DataRow dr in drUpdate) {
                 DataRow drObjClass = ObjectClassTable.Rows.Find(dr["ID"]);
                 if (drObjClass != null) {

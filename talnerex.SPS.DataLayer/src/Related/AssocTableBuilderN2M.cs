@@ -31,7 +31,7 @@ namespace talnerex.SPS.DataLayer.Related
         {
           // Only update rows with Update-Status 1 can complete a pending link; the first match
           // supplies the inner side and, where both tables have them, the ID and TimeStamp.
-          DataRow[] updateRows = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (object) 1));
+          DataRow[] updateRows = this.fragmentRequestRelated.UpdateTable.Select(string.Format("[{0}]=Convert('{1}', 'System.Guid') AND [Update-Status]={2}", this.fragmentRequestRelated.AssocTableOuterAttributeName, row[this.fragmentRequestRelated.AssocTableOuterAttributeName], (int) FragmentRequestRelated.UpdateStatus.Inserted));
           if (updateRows.Length == 0)
           {
             row.Delete();

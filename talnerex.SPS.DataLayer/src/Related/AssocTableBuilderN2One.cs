@@ -22,7 +22,7 @@ namespace talnerex.SPS.DataLayer.Related
         {
           // Status 0 rows are skipped; every other status adds a candidate link before the loaded
           // rows are processed.
-          DataRow[] rows = this.fragmentRequestRelated.UpdateTable.Select("[Update-Status]<>" + 0.ToString());
+          DataRow[] rows = this.fragmentRequestRelated.UpdateTable.Select("[Update-Status]<>" + ((int) FragmentRequestRelated.UpdateStatus.Deleted).ToString());
           for (int index = 0; index < rows.Length; ++index)
           {
             DataRow row = assocTable.NewRow();

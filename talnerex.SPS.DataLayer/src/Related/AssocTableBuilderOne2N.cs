@@ -23,7 +23,7 @@ namespace talnerex.SPS.DataLayer.Related
       {
         if (this.fragmentRequestRelated.UpdateTable != null && this.fragmentRequestRelated.UpdateTable.Rows.Count > 0)
         {
-          DataRow[] rows = this.fragmentRequestRelated.UpdateTable.Select("[Update-Status]<>" + 0.ToString());
+          DataRow[] rows = this.fragmentRequestRelated.UpdateTable.Select("[Update-Status]<>" + ((int) FragmentRequestRelated.UpdateStatus.Deleted).ToString());
           for (int index = 0; index < rows.Length; ++index)
           {
             DataRow dataRow = rows[index];
