@@ -742,7 +742,6 @@ namespace talnerex.SPS.DataLayer
 
 		/// <summary>
 		/// Ensure: Preventing the update of the CIValues rows, during a loadfragment-action with a non-english culture
-		/// This fixed SPS-4306
 		/// => Language differences are not needed. In the case of a loadfragment-Action the invariant culture is loaded.
 		/// </summary>
 		/// <param name="baseClass">The class of the base table.</param>

@@ -358,7 +358,7 @@ namespace talnerex.SPS.DataLayer
 
                 DataStructureHelper dataSet = new DataStructureHelper(this.fragmentLanguage.DataSet);
 
-                // Bug 125948: Die Tabelle könnte auch von vorher stammen (extension zweimal benutzt)
+                // Die Tabelle könnte auch von vorher stammen (extension zweimal benutzt)
                 if (this.OwnerAttribute != null && this.Container.DataSet.Tables.Contains(this.OwnerAttribute.RelationOtherSide.Name) &&
                     this.Container.DataSet.Tables.Contains(this.OwnerAttribute.BelongsToSchemaObjectClass.Name))
                 {

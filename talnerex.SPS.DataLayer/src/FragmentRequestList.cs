@@ -298,7 +298,7 @@ namespace talnerex.SPS.DataLayer
 
                 ISelectQueryBuilder selectCommandBuilder = this.BuildCommand(CreateSqlQueryParameters.Enable);
 
-                // Bug 81688 - Only get data if there is any fragment
+                // Only get data if there is any fragment
                 if (this._buildFragments.Count > 0)
                 {
                     foreach (KeyValuePair<ObjectType, BaseExpression> item in this._securityPrecheckList)

@@ -121,7 +121,7 @@ namespace talnerex.SPS.DataLayer.Schema
                     }
                     else if (this._values[unifiedLanguage] != value)
                     {
-                        // BugIssue191 Do not set values when there is no changed done
+                        // Do not set values when there is no changed done
                         this._values[unifiedLanguage] = value;
                         // SetPropertyBase is called only on a real change, so assigning the same
                         // value does not mark the owner as modified.

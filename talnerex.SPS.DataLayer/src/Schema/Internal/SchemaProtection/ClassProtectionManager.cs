@@ -119,7 +119,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection
             // null is default Manager for base  
             if (Manager == null || !Manager.ContainsClass(classId))
                 return true;
-            // see SPS-3683: Always allow manipulation of protected classes from DB Maintenance tool
+            // Always allow manipulation of protected classes from DB Maintenance tool
             // Only the regular user is restricted.
             if (!IsProtected)
                 return true;
@@ -154,7 +154,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection
             // null is default Manager for base  
             if (Manager == null || !Manager.ContainsClass(classId))
                 return true;
-            // see SPS-3683: Always allow manipulation of protected classes from DB Maintenance tool
+            // Always allow manipulation of protected classes from DB Maintenance tool
             // Only the regular user is restricted.
             if (!IsProtected)
                 return true;
