@@ -309,7 +309,7 @@ namespace talnerex.SPS.DataLayer.Schema.Import
 		//*****************************************************************************************
 
 		/// <summary>
-		/// Used to set missing default values that are specific to a type of import. shouM1 be implemented if needed.
+		/// Used to set missing default values that are specific to a type of import. should be implemented if needed.
 		/// </summary>
 		protected virtual void SetImportSpecificMissingDefaultValues()
 		{
