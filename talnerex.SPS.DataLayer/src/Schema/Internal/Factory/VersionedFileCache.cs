@@ -80,17 +80,17 @@ public sealed class VersionedFileCache<T>
         }
 
         // Build from the DB under the mutex
-        (string v2, T t) = buildFromDb();
-        data = t;
+        (string builtVersion, T builtData) = buildFromDb();
+        data = builtData;
 
-        var newPath = FilePathForVersion(v2);
+        var newPath = FilePathForVersion(builtVersion);
         // Another process may already have written this version. Skipping the write avoids a Move
         // onto an existing file, which would throw.
         if (!File.Exists(newPath))
-            AtomicWrite(newPath, t, serialize);
+            AtomicWrite(newPath, builtData, serialize);
 
-        // Keep ONLY v2's file set; delete all other versions in the folder.
-        CleanupExcept(v2);
+        // Keep ONLY builtVersion's file set; delete all other versions in the folder.
+        CleanupExcept(builtVersion);
 
         return false; // built fresh
     }
