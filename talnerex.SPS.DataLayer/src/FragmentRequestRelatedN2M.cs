@@ -268,8 +268,7 @@ namespace talnerex.SPS.DataLayer
 
         private AttributeExpression OtherSideRelationAttributeExpression {
             get {
-                AttributeExpression otherSideExpression = AttributeExpression.BuildFromSchemaObjectAttribute(ObjectAttribute.RelationAttributeOtherSide);
-                return otherSideExpression;
+                return AttributeExpression.BuildFromSchemaObjectAttribute(ObjectAttribute.RelationAttributeOtherSide);
             }
         }
 

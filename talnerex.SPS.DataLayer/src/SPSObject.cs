@@ -171,8 +171,7 @@ namespace talnerex.SPS.DataLayer
             // The source ID is stored as a string in the data set's extended properties, so the
             // copy still knows which object it came from.
             dataSetCopy.ExtendedProperties.Add("IsCopyOf", ID.ToString());
-            SPSObject copy = new SPSObject { BaseDataSet = dataSetCopy, IsNew = isNew };
-            return copy;
+            return new SPSObject { BaseDataSet = dataSetCopy, IsNew = isNew };
         }
 
         private void RemoveNonTypeTables(DataSet dataSetCopy)
@@ -1220,8 +1219,7 @@ namespace talnerex.SPS.DataLayer
                     classList.Add(c);
                 }
 
-                System.Collections.Generic.IList<ObjectClass> retVal = classList;
-                return retVal;
+                return classList;
             }
         }
 
@@ -1373,8 +1371,7 @@ namespace talnerex.SPS.DataLayer
             }
 
             // The fragment is expected to have its row as the first row of its first table.
-            var referencedRow = fragment.FragmentDataSet.Tables[0].Rows[0];
-            return referencedRow;
+            return fragment.FragmentDataSet.Tables[0].Rows[0];
         }
 
         private DataRow GetRefFragment(Guid newReferenceClassID, Guid newReferenceID)
@@ -1388,8 +1385,7 @@ namespace talnerex.SPS.DataLayer
                     newReferenceClassID, newReferenceID);
             }
 
-            var referencedRow = fragment.FragmentDataSet.Tables[0].Rows[0];
-            return referencedRow;
+            return fragment.FragmentDataSet.Tables[0].Rows[0];
         }
     }
 }

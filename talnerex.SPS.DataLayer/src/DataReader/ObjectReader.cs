@@ -307,8 +307,7 @@ namespace talnerex.SPS.DataLayer.DataReader
                 throw new SPSDataEngineException(typeof(ObjectReader), "TypeIDNotFound", new object[] { typeID });
             }
 
-            var objectType = schemaManager.ObjectTypes[typeID];
-            return objectType;
+            return schemaManager.ObjectTypes[typeID];
         }
         #endregion
     }

@@ -136,8 +136,7 @@ namespace talnerex.SPS.DataLayer.Query
         {
             // Only a blank node of the same bracket function is built here; parameters are not
             // carried over.
-            TableAliasOperatorExpression copyExpr = new TableAliasOperatorExpression(BracketFunctionType);
-            return copyExpr;
+            return new TableAliasOperatorExpression(BracketFunctionType);
         }
 
         internal override BaseExpression Clone(int stackDepth = 0)

@@ -56,8 +56,7 @@ namespace talnerex.SPS.DataLayer.Query
         public override BaseExpression ConstructCopy(string parseString, ref int position)
         {
             // Only operator and sub type are copied; the operand slot of the copy starts out null.
-            UnaryOperatorExpression result = new UnaryOperatorExpression(operatorType, unaryOperatorSubType);
-            return result;
+            return new UnaryOperatorExpression(operatorType, unaryOperatorSubType);
         }
 
         /// <summary>

@@ -463,8 +463,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
             // varCount makes each name unique within one command, so each caller bumps its count
             // after every use.
             var variableName = CreateVariableForColumn(instruction, varCount, changedColumn, rowVersion);
-            var statement = "[" + instruction.GetDbColumnName(changedColumn) + "]=" + variableName;
-            return statement;
+            return "[" + instruction.GetDbColumnName(changedColumn) + "]=" + variableName;
         }
 
         private string CreateVariableForColumn(DataCommandDataTable instruction, int varCount, DataColumn changedColumn, DataRowVersion rowVersion) {

@@ -1465,8 +1465,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
     foreach (DataColumn column in dataRow.Table.Columns)
       columns[column.Ordinal] = column.ColumnName;
 
-    var item = creator(itemArray, columns);
-    return item;
+    return creator(itemArray, columns);
   }
   }
 }
