@@ -9,7 +9,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
 {
     /// <summary>
     /// Writes schema objects into an in-memory SchemaDataSet instead of a
-    /// database. Targets the DataTable bound to obj.InstanceClassName, so
+    /// database. Targets the DataTable bound to schemaObject.InstanceClassName, so
     /// attribute groups, types, classes, etc. each land in their own table.
     /// </summary>
     internal sealed class DataSetWriteContext : ISchemaWriteContext
@@ -39,9 +39,9 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
 
             relationTable.Rows.Add(row);
         }
-        public void Insert(BasicSchemaClass obj)
+        public void Insert(BasicSchemaClass schemaObject)
         {
-            String tableName = obj.InstanceClassName;
+            String tableName = schemaObject.InstanceClassName;
             if (!this._schemaDataSet.Tables.Contains(tableName))
             {
                 throw new SPSSchemaBuilderException(typeof(BasicSchemaClass), "TableNotInInternalDataSet", tableName);
@@ -49,63 +49,63 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
             DataTable table = this._schemaDataSet.Tables[tableName];
             // Rejects a second row with the same ID. Rows.Find needs the table to have a primary
             // key.
-            if (table.Rows.Find(obj.ID) != null)
+            if (table.Rows.Find(schemaObject.ID) != null)
             {
-                throw new SPSSchemaBuilderException(typeof(BasicSchemaClass), "TableAlreadyWithIDRow", tableName, obj.ID);
+                throw new SPSSchemaBuilderException(typeof(BasicSchemaClass), "TableAlreadyWithIDRow", tableName, schemaObject.ID);
             }
 
             // Names must be unique within a table that has a Name column. The object supplies the
             // sort and find keys for the name view.
             if (table.Columns.Contains("Name"))
             {
-                DataView nameView = this._schemaDataSet.GetNameView(tableName, obj.NameSortCondition);
-                if (nameView.Find(obj.NameSelectCondition) != -1)
+                DataView nameView = this._schemaDataSet.GetNameView(tableName, schemaObject.NameSortCondition);
+                if (nameView.Find(schemaObject.NameSelectCondition) != -1)
                 {
-                    throw new SPSSchemaBuilderException(typeof(BasicSchemaClass), "TableAlreadyWithNameRow", tableName, obj.Name);
+                    throw new SPSSchemaBuilderException(typeof(BasicSchemaClass), "TableAlreadyWithNameRow", tableName, schemaObject.Name);
                 }
             }
 
             DataRow row             = table.NewRow();
             var     dataRowWriter   = new DataRowWriter(row);
-            obj.WriteBasicSchemaInfo(dataRowWriter);
+            schemaObject.WriteBasicSchemaInfo(dataRowWriter);
 
             // SaveSelf may attach the row to the table itself. It is added here only if it is
             // still detached, which avoids adding it twice.
-            obj.SaveSelf(dataRowWriter);
+            schemaObject.SaveSelf(dataRowWriter);
             if (row.RowState == DataRowState.Detached)
                 table.Rows.Add(row);
 
             // Dependent data is saved only after the main row exists in the table.
-            obj.SaveAdditionalInfo(this);
-            obj.SaveAdditionalDataSetState(this._schemaDataSet);
+            schemaObject.SaveAdditionalInfo(this);
+            schemaObject.SaveAdditionalDataSetState(this._schemaDataSet);
         }
 
-        public void Update(BasicSchemaClass obj)
+        public void Update(BasicSchemaClass schemaObject)
         {
-            DataTable table = this._schemaDataSet.Tables[obj.InstanceClassName];
-            DataRow row     = table.Rows.Find(obj.ID);
+            DataTable table = this._schemaDataSet.Tables[schemaObject.InstanceClassName];
+            DataRow row     = table.Rows.Find(schemaObject.ID);
             if (row == null)
                 throw new SPSDataEngineException(typeof(BasicSchemaClass), "BaseRowNotExists!");
             // BeginEdit and EndEdit group the column writes, so column change events and
             // constraint checks run once on EndEdit.
             row.BeginEdit();
             var writer = new DataRowWriter(row);
-            obj.WriteBasicSchemaInfo(writer);
+            schemaObject.WriteBasicSchemaInfo(writer);
 
-            obj.SaveSelf(writer);
+            schemaObject.SaveSelf(writer);
             row.EndEdit();
 
-            obj.SaveAdditionalInfo(this);
-            obj.SaveAdditionalDataSetState(this._schemaDataSet);
+            schemaObject.SaveAdditionalInfo(this);
+            schemaObject.SaveAdditionalDataSetState(this._schemaDataSet);
         }
 
         /// <summary>
         /// Writes a single column of the object's existing row.
         /// </summary>
-        public void Update(BasicSchemaClass obj, String columnName, Object value)
+        public void Update(BasicSchemaClass schemaObject, String columnName, Object value)
         {
-            DataTable table = this._schemaDataSet.Tables[obj.InstanceClassName];
-            DataRow row     = table.Rows.Find(obj.ID);
+            DataTable table = this._schemaDataSet.Tables[schemaObject.InstanceClassName];
+            DataRow row     = table.Rows.Find(schemaObject.ID);
             if (row == null)
                 throw new SPSDataEngineException(typeof(BasicSchemaClass), "BaseRowNotExists!");
             row.BeginEdit();
@@ -114,13 +114,13 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
             row.EndEdit();
         }
 
-        public void Delete(BasicSchemaClass obj)
+        public void Delete(BasicSchemaClass schemaObject)
         {
-            String tableName = obj.InstanceClassName;
+            String tableName = schemaObject.InstanceClassName;
             if (!this._schemaDataSet.Tables.Contains(tableName))
                 throw new SPSDataEngineException(typeof(BasicSchemaClass), "TableNotInInternalDataSet", tableName);
 
-            DataRow row = this._schemaDataSet.Tables[tableName].Rows.Find(obj.ID);
+            DataRow row = this._schemaDataSet.Tables[tableName].Rows.Find(schemaObject.ID);
             // A missing row, or one already deleted, is ignored, so deleting twice does nothing.
             if (row?.RowState != DataRowState.Deleted)
                 row?.Delete();

@@ -49,39 +49,39 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
             return _deletePriority.TryGetValue(tableName, out var priority) ? priority : 100000;
         }
 
-        public void Insert(BasicSchemaClass obj)
+        public void Insert(BasicSchemaClass schemaObject)
         {
             var writer = new DictionaryWriter();
-            obj.WriteBasicSchemaInfo(writer);
-            obj.SaveSelf(writer);
+            schemaObject.WriteBasicSchemaInfo(writer);
+            schemaObject.SaveSelf(writer);
             // The row is queued before SaveAdditionalInfo runs, so anything that call queues comes
             // after it. Inserts still run after every DeleteWhere, whatever the queue order.
-            _pending.Add(new PendingSchemaChange(OperationType.Insert, obj.SqlTableName, obj.ID, writer.Columns));
-            obj.SaveAdditionalInfo(this);
+            _pending.Add(new PendingSchemaChange(OperationType.Insert, schemaObject.SqlTableName, schemaObject.ID, writer.Columns));
+            schemaObject.SaveAdditionalInfo(this);
         }
 
-        public void Update(BasicSchemaClass obj)
+        public void Update(BasicSchemaClass schemaObject)
         {
             var writer = new DictionaryWriter();
-            obj.WriteBasicSchemaInfo(writer);
-            obj.SaveSelf(writer);
-            _pending.Add(new PendingSchemaChange(OperationType.Update, obj.SqlTableName, obj.ID, writer.Columns));
-            obj.SaveAdditionalInfo(this);
+            schemaObject.WriteBasicSchemaInfo(writer);
+            schemaObject.SaveSelf(writer);
+            _pending.Add(new PendingSchemaChange(OperationType.Update, schemaObject.SqlTableName, schemaObject.ID, writer.Columns));
+            schemaObject.SaveAdditionalInfo(this);
         }
 
         /// <summary>
-        /// Queues a one-column UPDATE keyed by obj.ID, without SaveSelf or SaveAdditionalInfo.
+        /// Queues a one-column UPDATE keyed by schemaObject.ID, without SaveSelf or SaveAdditionalInfo.
         /// </summary>
-        public void Update(BasicSchemaClass obj, string columnName, object value)
+        public void Update(BasicSchemaClass schemaObject, string columnName, object value)
         {
             var writer = new DictionaryWriter();
             writer.Write(columnName, value);
-            _pending.Add(new PendingSchemaChange(OperationType.Update, obj.SqlTableName, obj.ID, writer.Columns));
+            _pending.Add(new PendingSchemaChange(OperationType.Update, schemaObject.SqlTableName, schemaObject.ID, writer.Columns));
         }
 
-        public void Delete(BasicSchemaClass obj)
+        public void Delete(BasicSchemaClass schemaObject)
         {
-            _pending.Add(new PendingSchemaChange(OperationType.Delete, obj.SqlTableName, obj.ID, null));
+            _pending.Add(new PendingSchemaChange(OperationType.Delete, schemaObject.SqlTableName, schemaObject.ID, null));
         }
 
         public void InsertRelationRow(string tableName, DictionaryWriter columns)

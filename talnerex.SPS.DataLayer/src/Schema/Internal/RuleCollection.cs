@@ -6,10 +6,10 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
     /// </summary>
     interface ISchemaWriteContext
     {
-        void Insert(BasicSchemaClass obj);
-        void Update(BasicSchemaClass obj);
-        void Update(BasicSchemaClass obj, string columnName, object value);
-        void Delete(BasicSchemaClass obj);
+        void Insert(BasicSchemaClass schemaObject);
+        void Update(BasicSchemaClass schemaObject);
+        void Update(BasicSchemaClass schemaObject, string columnName, object value);
+        void Delete(BasicSchemaClass schemaObject);
 
         void InsertRelationRow(string tableName, DictionaryWriter columns);
         void DeleteRelationRows(string tableName, string columnName, System.Guid value);
