@@ -137,7 +137,7 @@ namespace talnerex.SPS.DataLayer.Serialize
                 this._attributeName = element.GetAttribute("name");
                 string ret = element.GetAttribute("return");
                 if (string.IsNullOrEmpty(_attributeName)) continue;
-                var tmp = string.Format("{0}_{1}", _className, _attributeName);
+                var filterKey = string.Format("{0}_{1}", _className, _attributeName);
 
                 if (!string.IsNullOrEmpty(ret))
                 {
@@ -154,13 +154,13 @@ namespace talnerex.SPS.DataLayer.Serialize
                             break;
                     }
                 }
-                if (!_relatedAttributes.ContainsKey(tmp))
+                if (!_relatedAttributes.ContainsKey(filterKey))
                 {
                     if (this._attributeFilters.ContainsKey(_className))
                         this._attributeFilters[_className] |= FilterTypes.Relation;
                     else
                         this._attributeFilters.Add(_className, FilterTypes.Relation);
-                    _relatedAttributes.Add(tmp, true);
+                    _relatedAttributes.Add(filterKey, true);
                 }
             }
         }
@@ -174,14 +174,14 @@ namespace talnerex.SPS.DataLayer.Serialize
             {
                 this._attributeName = element.GetAttribute("name");
                 if (string.IsNullOrEmpty(_attributeName)) continue;
-                var tmp = string.Format("{0}_{1}", _className, _attributeName);
-                if (!_attributes.ContainsKey(tmp))
+                var filterKey = string.Format("{0}_{1}", _className, _attributeName);
+                if (!_attributes.ContainsKey(filterKey))
                 {
                     if (this._attributeFilters.ContainsKey(_className))
                         this._attributeFilters[_className] |= FilterTypes.Attribute;
                     else
                         this._attributeFilters.Add(_className, FilterTypes.Attribute);
-                    _attributes.Add(tmp, true);
+                    _attributes.Add(filterKey, true);
                 }
             }
         }
@@ -202,15 +202,15 @@ namespace talnerex.SPS.DataLayer.Serialize
                 if (string.IsNullOrEmpty(expression))
                     continue;
 
-                var tmp = string.Format("{0}_{1}", _className, _attributeName);
+                var filterKey = string.Format("{0}_{1}", _className, _attributeName);
 
-                if (!_additionalColumns.ContainsKey(tmp))
+                if (!_additionalColumns.ContainsKey(filterKey))
                 {
                     if (this._attributeFilters.ContainsKey(_className))
                         this._attributeFilters[_className] |= FilterTypes.AdditionalColumn;
                     else
                         this._attributeFilters.Add(_className, FilterTypes.AdditionalColumn);
-                    _additionalColumns.Add(tmp, expression);
+                    _additionalColumns.Add(filterKey, expression);
                 }
             }
         }
@@ -261,8 +261,8 @@ namespace talnerex.SPS.DataLayer.Serialize
         {
             if (className == null || className == string.Empty || attribute == null || attribute == string.Empty)
                 return false;
-            string tmp = string.Format("{0}_{1}", className, attribute);
-            if (!_attributes.ContainsKey(tmp)) return false;
+            string filterKey = string.Format("{0}_{1}", className, attribute);
+            if (!_attributes.ContainsKey(filterKey)) return false;
             return true;
         }
         /// <summary>
@@ -272,8 +272,8 @@ namespace talnerex.SPS.DataLayer.Serialize
         {
             if (className == null || className == string.Empty || relAttribute == null || relAttribute == string.Empty)
                 return false;
-            var tmp = string.Format("{0}_{1}", className, relAttribute);
-            if (!_relatedAttributes.ContainsKey(tmp))
+            var filterKey = string.Format("{0}_{1}", className, relAttribute);
+            if (!_relatedAttributes.ContainsKey(filterKey))
                 return false;
             return true;
         }
