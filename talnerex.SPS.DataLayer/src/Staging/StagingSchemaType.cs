@@ -571,8 +571,8 @@ namespace talnerex.SPS.DataLayer.Staging
             {
                 if (normalAttribute.RelationOtherSide != null)
                 {
-                    var oldAttribute = builder.Classes[normalAttribute.RelationOtherSide.ID];
-                    schemaBuilderObjectClass.RemoveSPSClass(oldAttribute);
+                    var crossReferenceClass = builder.Classes[normalAttribute.RelationOtherSide.ID];
+                    schemaBuilderObjectClass.RemoveSPSClass(crossReferenceClass);
                 }
             }
 

@@ -700,8 +700,8 @@ namespace talnerex.SPS.DataLayer.Staging.Collections
 
         protected override void OnValidate(object key, object value)
         {
-            StagingSchemaAttribute lclStagingSchemaAttribute = value as StagingSchemaAttribute;
-            container.OnValidate(lclStagingSchemaAttribute);
+            StagingSchemaAttribute stagingSchemaAttribute = value as StagingSchemaAttribute;
+            container.OnValidate(stagingSchemaAttribute);
         }
     }
 }

@@ -561,8 +561,8 @@ namespace talnerex.SPS.DataLayer.Schema.Builder
             }
             var objectClass = typeWithAutonumber.SchemaObjectClass;
             var spsClass    = _schemaBuilder.Classes[objectClass.ID];
-            var baseClass   = objectClass.FirstTable.StoredIn;
-            _schemaBuilderDbRules.AddSequence(typeWithAutonumber, autoNumberBase + 1, baseClass);
+            var connector   = objectClass.FirstTable.StoredIn;
+            _schemaBuilderDbRules.AddSequence(typeWithAutonumber, autoNumberBase + 1, connector);
             //remove from base table
             var baseAttribute = spsClass.AttributeCollection.FromName("AutoNumber-Base");
             _schemaBuilderObjectClass.RemoveSPSAttribute(baseAttribute, spsClass);

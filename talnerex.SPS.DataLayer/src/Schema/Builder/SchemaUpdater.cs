@@ -569,8 +569,8 @@ END");
             foreach (var className in classes)
             {
                 var schemaClass = schemaBuilder.Classes.FromName(className);
-                var decscription = schemaClass.AttributeCollection.FromName("Description");
-                schemaBuilderObjectClass.RemoveLanguageDependencySPSAttribute(decscription);
+                var description = schemaClass.AttributeCollection.FromName("Description");
+                schemaBuilderObjectClass.RemoveLanguageDependencySPSAttribute(description);
             }
         }
 
@@ -2554,8 +2554,8 @@ UPDATE dbo.SchemaObjectRelation SET ProtectionLevel= 1 WHERE IsSchemaObject <> 0
             SchemaBuilderObjectClass schemaBuilderObjectClass)
         {
             var schemaObjectRelationClass = schemaBuilder.Classes[SchemaManager.SchemaObjectRelationGuid];
-            var columnName = schemaObjectRelationClass.AttributeCollection.FromName("Name");
-            schemaBuilderObjectClass.ResizeSPSAttribute(columnName, 250);
+            var nameAttribute = schemaObjectRelationClass.AttributeCollection.FromName("Name");
+            schemaBuilderObjectClass.ResizeSPSAttribute(nameAttribute, 250);
         }
 
         /// <summary>

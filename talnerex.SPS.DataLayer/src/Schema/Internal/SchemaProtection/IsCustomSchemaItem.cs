@@ -32,8 +32,8 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection
 
         public override void Accept(ObjectType objectType)
         {
-            TypeProtectionManager classProtectionManager = new TypeProtectionManager(objectType.SchemaManager);
-            IsCustomItem = classProtectionManager.IsUnprotectedType(objectType.ID);
+            TypeProtectionManager typeProtectionManager = new TypeProtectionManager(objectType.SchemaManager);
+            IsCustomItem = typeProtectionManager.IsUnprotectedType(objectType.ID);
         }
 
         public override void Accept(ObjectRelation objectRelation)
