@@ -235,8 +235,7 @@ namespace talnerex.SPS.DataLayer
         public bool Contains(string className, string attributeName, int relationNo) {
             string name = className + "." + attributeName;
             if (_innerList.ContainsKey(name)) {
-                FragmentRequestRelated fr = _innerList[name];
-                return fr.SubRequests.ContainsKey(relationNo);
+                return _innerList[name].SubRequests.ContainsKey(relationNo);
             }
             return false;
         }

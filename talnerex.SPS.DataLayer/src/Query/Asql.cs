@@ -100,8 +100,7 @@ namespace talnerex.SPS.DataLayer.Query
                 string itemText = serializer.DeSerializeString(value, ref pos);
                 // The cast only succeeds when T matches the runtime type that GetValueFromString
                 // returns for ParameterType.
-                T val = (T)this.GetValueFromString(itemText);
-                list.Add(val);
+                list.Add((T)this.GetValueFromString(itemText));
             }
             this.Value = list;
         }

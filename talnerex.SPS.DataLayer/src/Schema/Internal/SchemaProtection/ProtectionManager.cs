@@ -74,8 +74,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.SchemaProtection
             // null is default Manager for base
             if (Manager == null || !Manager.ContainsClass(classId) || !IsProtected) return false;
 
-            var cls = Manager.GetClass(classId);
-            return cls.ProtectionLevel == ProtectionLevel.Staging;
+            return Manager.GetClass(classId).ProtectionLevel == ProtectionLevel.Staging;
         }
 
         internal bool IsUnprotectedType(Guid typeId)

@@ -38,8 +38,7 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql.Command
         /// </summary>
         public DbParameter CreateParameter()
         {
-            DbCommand dbCommand = GetDbCommand();
-            return dbCommand.CreateParameter();
+            return GetDbCommand().CreateParameter();
         }
 
         public DbParameter CreateParameter(string parameterName, DbType dbType, object value)
