@@ -483,7 +483,7 @@ namespace talnerex.SPS.DataLayer.Schema.Import
             if (ContainsActionOnUpdate(rowClassAttribute, "changeToCurrency"))
             {
                 // A decimal can only become currency if its scale is already 4.
-                if(spsAttribute.AttributeValueType != AttributeType.DecimalType || spsAttribute.Scale != 4)
+                if(spsAttribute.AttributeValueType != AttributeType.DecimalType || spsAttribute.Scale != SchemaManager.CurrencyScale)
                     throw new SPSSchemaBuilderException(typeof(SchemaImporter), "AttributeNameNoDecimalNoCurrencyChange", spsAttribute.Name);
                 spsAttribute.ChangeToCurrency();
             }

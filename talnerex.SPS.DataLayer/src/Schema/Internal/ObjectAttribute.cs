@@ -656,8 +656,8 @@ namespace talnerex.SPS.DataLayer.Schema.Internal
                 switch (value)
                 {
                     case AttributeType.Currency:
-                        _scale = 4;
-                        _precision = 19;
+                        _scale = SchemaManager.CurrencyScale;
+                        _precision = SchemaManager.CurrencyPrecision;
                         break;
                     case AttributeType.TextType:
                         _attributeLength = 128;

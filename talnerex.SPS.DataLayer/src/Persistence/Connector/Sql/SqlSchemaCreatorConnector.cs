@@ -1882,9 +1882,9 @@ AND so.name=@tableName AND sc.name = @column_name
             {
                 // Currency is always stored as DECIMAL(19,4) whatever precision the definition
                 // carries.
-                builder.AppendFormat(@"({0}, {1})", 19, 4);
-                dbColumn.Precision = 19;
-                dbColumn.Scale = 4;
+                builder.AppendFormat(@"({0}, {1})", SchemaManager.CurrencyPrecision, SchemaManager.CurrencyScale);
+                dbColumn.Precision = SchemaManager.CurrencyPrecision;
+                dbColumn.Scale = SchemaManager.CurrencyScale;
             }
             else if (attributeDefinition.AttributeType == AttributeType.CurrencyCode)
             {

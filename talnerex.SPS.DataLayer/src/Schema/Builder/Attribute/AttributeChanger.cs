@@ -1,4 +1,5 @@
 using talnerex.SPS.DataLayer.Schema.Builder.Dd;
+using talnerex.SPS.DataLayer.Schema.Internal;
 
 namespace talnerex.SPS.DataLayer.Schema.Builder.Attribute
 {
@@ -19,14 +20,14 @@ namespace talnerex.SPS.DataLayer.Schema.Builder.Attribute
         internal void ChangeDecimalAttributeToCurrency(SPSAttribute spsAttribute)
         {
             // Only on DB level the precision has to be changed to 19
-            if (spsAttribute.Precision != 19)
+            if (spsAttribute.Precision != SchemaManager.CurrencyPrecision)
             {
                 // ResizeDecimal accepts only DecimalType, so the type is set back to decimal for
                 // the resize and to currency afterwards.
                 spsAttribute.AttributeValueType = AttributeType.DecimalType;
                 // ResizeDecimal takes scale first, then precision: scale 4, precision 19.
-                ResizeDecimal(spsAttribute, 4, 19);
-                spsAttribute.InternalPrecision = 19;
+                ResizeDecimal(spsAttribute, SchemaManager.CurrencyScale, SchemaManager.CurrencyPrecision);
+                spsAttribute.InternalPrecision = SchemaManager.CurrencyPrecision;
                 spsAttribute.AttributeValueType = AttributeType.Currency;
             }
 
