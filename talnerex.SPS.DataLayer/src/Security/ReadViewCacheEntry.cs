@@ -79,7 +79,7 @@ namespace talnerex.SPS.DataLayer.Security
                 {
                     if (_flags.ContainsKey(typeId))
                     {
-                        if (_flags[typeId] != -1)
+                        if (_flags[typeId] != SecurityManager.FlagDenied)
                         {
                             ret |= _flags[typeId];
                             atLeastOne = true;
