@@ -787,8 +787,8 @@ namespace talnerex.SPS.DataLayer
 		{
 			DataColumn innerColumn = UpdateTable.Columns.Add(_assocTableInnerAttributeName, typeof(Guid));
 			innerColumn.AllowDBNull = true;
-			DataColumn outherColumn = UpdateTable.Columns.Add(_assocTableOuterAttributeName, typeof(Guid));
-			outherColumn.AllowDBNull = true;
+			DataColumn outerColumn = UpdateTable.Columns.Add(_assocTableOuterAttributeName, typeof(Guid));
+			outerColumn.AllowDBNull = true;
 		}
 
 		protected void FinalizeDataTable()

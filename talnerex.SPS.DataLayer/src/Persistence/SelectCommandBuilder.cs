@@ -40,8 +40,8 @@ namespace talnerex.SPS.DataLayer.Persistence
                 // generated before the real transaction exists.
                 connectFactory.AttachTransaction(spsTransatcion);
 
-                ISelectConnector selectConector = connectFactory.GetConnector<ISelectConnector>(ConnectorType.Select);
-                selectConector.GetSqlForExpression(expression, tableAlias, tableName, dataBase, databaseSchema, out sqlDisplayExpression, out sqlFromclause);
+                ISelectConnector selectConnector = connectFactory.GetConnector<ISelectConnector>(ConnectorType.Select);
+                selectConnector.GetSqlForExpression(expression, tableAlias, tableName, dataBase, databaseSchema, out sqlDisplayExpression, out sqlFromclause);
             }
             else
             {
