@@ -433,10 +433,10 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
 					};
 
 				case "BasicSchemaRelation-BasicSchemaAttributeClass2BasicSchemaDataIndex":
-					return GetIndexCondition1(attributeName);
+					return GetContainedAttributeIndexCondition(attributeName);
 
 				case "SchemaRelation-BasicSchemaAttributeClass2BasicSchemaDataIndex":
-					return GetIndexCondition2(attributeName);
+					return GetIncludedAttributeIndexCondition(attributeName);
 
 				case "BasicSchemaObjectTypeToClass":
 					// Both the type and the class must pass the check for a type-to-class row to
@@ -483,7 +483,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
 		/// A link row is dropped when the attribute it contains has the flag set, whether the
 		/// attribute is reached through UsedInIndex or through IncludedInIndex.
 		/// </summary>
-		private BaseExpression GetIndexCondition1(string attributeName, int hiddenValue = 1)
+		private BaseExpression GetContainedAttributeIndexCondition(string attributeName, int hiddenValue = 1)
 		{
 			WhereExpressionParser parser = new WhereExpressionParser();
 
@@ -497,10 +497,10 @@ namespace talnerex.SPS.DataLayer.Schema.Internal.Factory
 		}
 
 		/// <summary>
-		/// This is the same check as GetIndexCondition1, but it joins on IncludedAttribute, the
+		/// This is the same check as GetContainedAttributeIndexCondition, but it joins on IncludedAttribute, the
 		/// column name in the other link table.
 		/// </summary>
-		private BaseExpression GetIndexCondition2(string attributeName, int hiddenValue = 1)
+		private BaseExpression GetIncludedAttributeIndexCondition(string attributeName, int hiddenValue = 1)
 		{
 			WhereExpressionParser parser = new WhereExpressionParser();
 
