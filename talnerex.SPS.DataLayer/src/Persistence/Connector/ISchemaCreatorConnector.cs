@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using talnerex.SPS.DataLayer.Schema;
 using talnerex.SPS.DataLayer.Schema.Internal;
-using AttributeType = System.Data.DbType;
 using SPSAttributeType = talnerex.SPS.DataLayer.Schema.AttributeType;
 using SPSDataDefinition = talnerex.SPS.DataLayer.Schema.Internal.IDataDefinition;
 using Sql = talnerex.SPS.DataLayer.Persistence.Connector.Sql;
@@ -23,10 +22,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector
     /// </summary>
     void ExecuteMetaDml(string commandText, params DbParameter[] parameters);
     /// <summary>
-    /// The type here is System.Data.DbType through the AttributeType alias, not the schema
+    /// The type here is System.Data.DbType, not the schema
     /// AttributeType. Do not mix up the two enums.
     /// </summary>
-    DbParameter CreateMetaParameter(string name, AttributeType dbType, object value);
+    DbParameter CreateMetaParameter(string name, System.Data.DbType dbType, object value);
 
     void CreateTable(DbDefinitionTable tableDefinition);
     DbDefinitionColumn[] GetTableInformation(string dbSchemaName, string dbTableName);
