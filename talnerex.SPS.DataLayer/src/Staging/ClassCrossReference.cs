@@ -237,7 +237,7 @@ staging.=production = Production.[{TypeContainer.ProductionObjectType.GetUsedInT
 
             // Sets the MultipleCrossReference flag on the existing check bits and records which
             // class failed.
-            var c = new UpdateQueryCommand(
+            var checkCommand = new UpdateQueryCommand(
                 ID,
                 @"[Import-Check],[Import-ClassCheck]",
                 (int) ImportCheck.MultipleCrossReference +
@@ -248,7 +248,7 @@ staging.=production = Production.[{TypeContainer.ProductionObjectType.GetUsedInT
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager) {ForceRecompile = true};
 
-            return AddToQueue(commandQueue, c);
+            return AddToQueue(commandQueue, checkCommand);
         }
 
         private CommandBase CheckClassMandatoryClassDelete(
@@ -275,7 +275,7 @@ staging.=production = Production.[{TypeContainer.ProductionObjectType.GetUsedInT
                 (int) ImportAction.Update
             );
 
-            var c = new UpdateQueryCommand(
+            var checkCommand = new UpdateQueryCommand(
                 ID,
                 @"[Import-Check],[Import-ClassCheck]",
                 (int) ImportCheck.MultipleCrossReference +
@@ -286,7 +286,7 @@ staging.=production = Production.[{TypeContainer.ProductionObjectType.GetUsedInT
                 UpdateQueryCommand.UniqueError.Check,
                 SchemaManager) {ForceRecompile = true};
 
-            return AddToQueue(commandQueue, c);
+            return AddToQueue(commandQueue, checkCommand);
         }
     }
 }

@@ -731,8 +731,8 @@ END");
                         (objectClass.ClassType == ObjectClassType.BasicSchemaRelationHelperClass &&
                         !objectClass.AttributeTable.Any(a =>
                         {
-                            var c = a.RelationOtherSide;
-                            return c != null && !c.DisableHistory;
+                            var otherSide = a.RelationOtherSide;
+                            return otherSide != null && !otherSide.DisableHistory;
                         })
                         ))
                     {

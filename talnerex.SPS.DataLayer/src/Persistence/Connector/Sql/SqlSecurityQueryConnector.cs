@@ -165,15 +165,15 @@ WHERE UserId=@CurrentUserID";
                     // Assumes the view has both Type and UserId; GetOrdinal throws if either is
                     // missing, so the array length of FieldCount - 2 is never short.
                     int[] others = new int[reader.FieldCount - 2];
-                    int c = 0;
+                    int otherIndex = 0;
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
                         if (i == typeOrd || i == userIdOrd)
                         {
                             continue;
                         }
-                        others[c] = i;
-                        c++;
+                        others[otherIndex] = i;
+                        otherIndex++;
                     }
                     while (reader.Read())
                     {
