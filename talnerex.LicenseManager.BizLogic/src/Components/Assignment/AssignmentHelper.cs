@@ -297,7 +297,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Assignment
 						(
 							EXISTS(Subquery(LCMLicenseDemandClassLicenseAssignment as la, la.Id, la.AssignedLicense <> '{2}')) OR
 							T(LCMLicenseDemandClassState)[State not in ({3}, {4})]
-						)", demand.Software.Id, demand.AssignedUser, license.Id, (int)DemandState.Valid, (int)DemandState.Rejected);
+						)", demand.Software.Id, demand.AssignedUser, license.Id, DemandState.Valid, DemandState.Rejected);
 
             var counter = DataLayerHelper.GetRecordCount("LCMLicenseDemandClassBase", sqlWhereActive);
             return counter > 0;

@@ -143,7 +143,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Assignment
 							Reason = {1} AND 
 							T(LCMLicenseDemandClassBase).OriginalLicenseModel IS NOT NULL AND 
 							EXISTS(SUBQUERY(LCMLicenseDemandClassSource as ds, ds.Id, ds.SourceDemand = base.T(LCMLicenseDemandClassBase).ID AND {2})) ",
-                    (int)LicenseDemandState.OpenRemainder, (int)StatusReason.DecidedByLicenseModelComparison, baseDemandCondition );
+                    (int)LicenseDemandState.OpenRemainder, StatusReason.DecidedByLicenseModelComparison, baseDemandCondition );
 
             // The new process id tags the matching rows so the later updates in the same command
             // can find them by SourceProcess.
@@ -151,7 +151,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Assignment
             try
             {
                 var setProcessIdQuery = LicenseDemandRepository.GetProcessIdUpdateQuery( processId, conditions );
-                var setStateQuery = new UpdateQueryCommand( DataSchemaHelper.LCMLicenseDemandClassStateId, "State, Reason", string.Format( "{0} as State, {1} as Reason", (int)LicenseDemandState.Processed, (int)StatusReason.Succeeded ), 
+                var setStateQuery = new UpdateQueryCommand( DataSchemaHelper.LCMLicenseDemandClassStateId, "State, Reason", string.Format( "{0} as State, {1} as Reason", (int)LicenseDemandState.Processed, StatusReason.Succeeded ), 
                     string.Format( "SourceProcess = '{0}'", processId ) );
                 var fillSourceLicenseModelQuery = new UpdateQueryCommand( DataSchemaHelper.LCMLicenseDemandClassBaseId, "LicenseModel, OriginalLicenseModel", "OriginalLicenseModel as LicenseModel, NULL as OriginalLicenseModel", 
                     string.Format( "T(LCMLicenseDemandClassState).SourceProcess = '{0}'", processId ) );

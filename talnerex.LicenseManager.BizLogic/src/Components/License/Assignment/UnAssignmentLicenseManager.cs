@@ -45,7 +45,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
             UpdateQueryCommand command = new UpdateQueryCommand(
                 SPSDataEngineSchemaReader.ClassGetIDFromName("LCMLicenseDemandClassState"),
                 "State, Reason, SourceProcess",
-                string.Format("{0} AS State, {1} AS Reason, @Process AS SourceProcess", (int)DemandState.Unassigned, (int)UnassignmentReasonType.Unknown),
+                string.Format("{0} AS State, {1} AS Reason, @Process AS SourceProcess", DemandState.Unassigned, UnassignmentReasonType.Unknown),
                 "T(LCMLicenseDemandClassLicenseAssignment).AssignedLicense.[Expression-ObjectID] in (@IDs)"
             );
             command.AsqlParameters.Add("@Process", processId);
@@ -93,8 +93,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
                 DataSchemaHelper.LCMLicenseDemandClassStateId,
                 "SourceProcess, State, Reason",
                 string.Format("@Process AS SourceProcess, {0} AS State, {1} AS Reason",
-                    (int)DemandState.Unassigned,
-                    (int)UnassignmentReasonType.Unknown),
+                    DemandState.Unassigned,
+                    UnassignmentReasonType.Unknown),
                 "T(LCMLicenseDemandClassLicenseAssignment).=AssignedLicense.=T(SPSAssetClassLicenseState).=SourceProcess = @Process"
             );
 
@@ -249,8 +249,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
                 DataSchemaHelper.LCMLicenseDemandClassStateId,
                 "State, Reason, SourceProcess",
                 string.Format("{0} as State, {1} as Reason, @Process AS SourceProcess",
-                    (int)DemandState.Unassigned,
-                    (int)UnassignmentReasonType.Unknown),
+                    DemandState.Unassigned,
+                    UnassignmentReasonType.Unknown),
                 "[Expression-ObjectID] in (@IDs)"
             );
 
