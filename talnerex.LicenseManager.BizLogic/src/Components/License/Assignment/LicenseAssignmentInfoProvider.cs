@@ -207,7 +207,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.License.Assignment
                 return $@"	NOT EXISTS(SUBQUERY(
 				LCMLicenseDemandClassSource as ds, ds.Id, 
 				ds.[Expression-ObjectID] = base.[Expression-ObjectID] AND
-				ds.SourceDemand.T(LCMLicenseDemandClassState)[State = {(LCMDemandAssignmentStateEnumInto.Fulfilled)} AND Reason = {(LCMDemandAssignmentStateFulfilledReasonEnumInto.ConsumerLevelConsolidation)}] AND
+				ds.SourceDemand.T(LCMLicenseDemandClassState)[State = {LCMDemandAssignmentStateEnumInto.Fulfilled} AND Reason = {LCMDemandAssignmentStateFulfilledReasonEnumInto.ConsumerLevelConsolidation}] AND
 				ds.SourceDemand.OriginalLicenseModel IS NOT NULL AND 
 				ds.SourceDemand.LicenseModel = base.AssignedLicense.LicenseModel
 			)) OR
