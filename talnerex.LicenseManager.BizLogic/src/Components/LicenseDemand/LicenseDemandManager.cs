@@ -2071,7 +2071,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
 			DataTable demands = FragmentRequestBase.SimpleLoad(DataSchemaHelper.LCMLicenseDemandClassBaseId,
 				"ID as ID, [Expression-ObjectID] as ObjectID",
 				string.Format(@"ConfirmationMissingTaskCreated = 1 AND 
-				   T(LCMLicenseDemandClassState)[State = {0} AND ProcessingStatus = {1}]", (int)LicenseDemandState.Unqualified, (int)LicenseDemandProcessingStatus.Waiting));
+				   T(LCMLicenseDemandClassState)[State = {0} AND ProcessingStatus = {1}]", (int)LicenseDemandState.Unqualified, LicenseDemandProcessingStatus.Waiting));
 
 			foreach (DataRow row in demands.Rows)
 			{

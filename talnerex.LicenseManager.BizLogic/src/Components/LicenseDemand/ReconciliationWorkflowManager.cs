@@ -22,7 +22,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand
         /// Base filter that excludes state 105 and revoked demands; every marking query here builds
         /// on it, except the single-demand and in-progress filters.
         /// </summary>
-        private static readonly string DemandStateInitialFilter = @"State <> 105 AND Reason <> " + (int)eLCMLicenseDemandClassReasons.Revoked + @" ";
+        private static readonly string DemandStateInitialFilter = @"State <> 105 AND Reason <> " + eLCMLicenseDemandClassReasons.Revoked + @" ";
         public const string ReconciliationWorkflowName = "LicenseManagement.ProcessDemands";
 
         /// <summary>

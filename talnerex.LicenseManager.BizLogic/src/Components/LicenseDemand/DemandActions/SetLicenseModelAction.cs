@@ -106,12 +106,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.DemandAction
 		/// </summary>
 		private UpdateQueryCommand GeResetDemandStateAndLicensesCountsQuery(Guid processId) {
 			var filter = $@"{DemandObjectIdFilter} AND 
-                            State <> {(int)DemandState.Ignored} AND 
-                            NOT(State = {(int)DemandState.Satisfied} AND Reason = {(int)SatisfactionReason.Consolidation})";
+                            State <> {DemandState.Ignored} AND 
+                            NOT(State = {DemandState.Satisfied} AND Reason = {SatisfactionReason.Consolidation})";
 			return new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 				"State, Reason, SourceProcess, MissingLicensesCount, AssignedLicensesCount",
-				$@"{(int)DemandState.Unsatisfied} AS State, 
-                    {(int)SatisfactionReason.LicenseModelSelected} AS Reason, 
+				$@"{DemandState.Unsatisfied} AS State, 
+                    {SatisfactionReason.LicenseModelSelected} AS Reason, 
                     '{processId}' AS SourceProcess, 
                     T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 
                     0 AS AssignedLicensesCount",
@@ -124,11 +124,11 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.DemandAction
 		private DeleteQueryCommand GetSourcesDeleteQuery() {
 			var applicationIdsInCondition = DataLayerHelper.BuildInCondition("SourceDemand.[Expression-ObjectID]", _demandObjIdList);
 			return new DeleteQueryCommand(DataSchemaHelper.LCMLicenseDemandClassSourceId,
-				$"Source = {(int)DemandSource.LicenseContract} AND {applicationIdsInCondition}");
+				$"Source = {DemandSource.LicenseContract} AND {applicationIdsInCondition}");
 		}
 
 		private CommandBase GetResetConsolidatedDemandsQuery(Guid processId) {
-			return LicenseDemandManager.Instance.ResetConsolidatedDemands(processId, _demandObjIdList.ToArray(), "Reason <> " + (int)SatisfactionReason.Consolidation);
+			return LicenseDemandManager.Instance.ResetConsolidatedDemands(processId, _demandObjIdList.ToArray(), "Reason <> " + SatisfactionReason.Consolidation);
 		}
 
 		/// <summary>

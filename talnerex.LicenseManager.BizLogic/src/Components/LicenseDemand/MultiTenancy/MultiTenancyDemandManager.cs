@@ -109,7 +109,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.MultiTenancy
 
 		private void ReactivateLicenseAndDemand(Guid processId)
 		{
-			var demandConditionWithInitialState = $"T({SPSLCMLicenseDemandClassStateID.__ClassLogicalName}).State = {(int)eLCMLicenseDemandClassStates.Checking}";
+			var demandConditionWithInitialState = $"T({SPSLCMLicenseDemandClassStateID.__ClassLogicalName}).State = {eLCMLicenseDemandClassStates.Checking}";
 
 			BizLogicProcessManager.Instance.ActivateObjectWithinProcess(
 				new LicenseActivationDescriptor(processId),
@@ -141,11 +141,11 @@ namespace talnerex.LicenseManager.BizLogic.Components.LicenseDemand.MultiTenancy
 			var result = new UpdateQueryCommand(
 				DataSchemaHelper.LCMLicenseDemandClassStateId,
 				$"{SPSLCMLicenseDemandClassStateID.ClassColState}, {SPSLCMLicenseDemandClassStateID.ClassColReason}, {SPSLCMLicenseDemandClassStateID.ClassColMissingLicensesCount}, {SPSLCMLicenseDemandClassStateID.ClassColAssignedLicensesCount}",
-				$" {(int)eLCMLicenseDemandClassStates.Checking} AS State, " +
-				$" {(int)eLCMLicenseDemandClassReasons.WaitingReactivation} AS Reason, " +
+				$" {eLCMLicenseDemandClassStates.Checking} AS State, " +
+				$" {eLCMLicenseDemandClassReasons.WaitingReactivation} AS Reason, " +
 				$" T({SPSLCMLicenseDemandClassBaseID.__ClassLogicalName}).[Count] AS MissingLicensesCount, " +
 				" 0 AS AssignedLicensesCount",
-				$"SourceProcess = '{processId}' AND State IN ({(int)eLCMLicenseDemandClassStates.Checking}, 104)");
+				$"SourceProcess = '{processId}' AND State IN ({eLCMLicenseDemandClassStates.Checking}, 104)");
 			return result;
 		}
 
