@@ -67,7 +67,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 					AND (NOT EXISTS(SUBQUERY(LCMLicenseDemandClassBase as d, d.id,
 							d.[Expression-ObjectID] = base.[Expression-ObjectID] AND
 							ISNULL(d.Manual, 0) = 0 AND ( 
-								d.BaseDemand.Target.UsedInTypeASMComplexSystemType IS NOT NULL OR ", (int)DemandStateReasons.ProtectiveLicense);
+								d.BaseDemand.Target.UsedInTypeASMComplexSystemType IS NOT NULL OR ", DemandStateReasons.ProtectiveLicense);
 
             var processId = ProcessSessionManager.RegisterProcess();
 
@@ -88,8 +88,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
                     (int)DemandConsolidationType.None,
                     (int)DemandConsolidationType.ConsolidatedPerTreeStructure,
                     relevantAssetStatuses.InList(),
-					(int)AssetManagement.AssetClasses.LicenseState.Status.Planning,
-					(int)AssetManagement.AssetClasses.LicenseState.Status.Ordered);
+					AssetManagement.AssetClasses.LicenseState.Status.Planning,
+					AssetManagement.AssetClasses.LicenseState.Status.Ordered);
 
 
 
@@ -118,7 +118,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
                 // demand.
                 string reason = string.Format(@"Reason = {0} AND 
 						NOT EXISTS(SUBQUERY(LCMLicenseDemandClassSource as cd, cd.id, cd.SourceDemand.[Expression-ObjectID] = base.[Expression-ObjectID]))",
-                    (int)DemandStateReasons.ProtectiveLicense);
+                    DemandStateReasons.ProtectiveLicense);
 
                 // Both resets are chained into one command, so they are executed together in a
                 // single call.
@@ -149,9 +149,9 @@ namespace talnerex.LicenseManager.BizLogic.Components
 													ISNULL(d.Manual, 0) = 0 AND
 													ISNULL(d.PreventConsolidation, 0) = 0 AND
 											",
-                (int)DemandStates.Obsolete,
-                (int)DemandStateModifier.ApplicationUsageOpen,
-                (int)DemandStateModifier.ApplicationUsageClosed);
+                DemandStates.Obsolete,
+                DemandStateModifier.ApplicationUsageOpen,
+                DemandStateModifier.ApplicationUsageClosed);
 
             // The checks for device-type models close one level more than the two suffixes below,
             // because they also close their own NOT EXISTS.
@@ -365,8 +365,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 							AND T(LCMLicenseDemandClassState).Reason IN (
 								{0}, 
 								{1}
-							)", (int)DemandStateReasons.LicenseModelChangedOther, 
-								 (int)DemandStateReasons.LicenseModelChanged));
+							)", DemandStateReasons.LicenseModelChangedOther, 
+								 DemandStateReasons.LicenseModelChanged));
 
 
             updateCommand.Execute();
@@ -379,7 +379,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 
             // Each condition below adds a different reason why an existing second copy is no
             // longer valid. All of them start from Reason = SecondCopy.
-            string baseCondition = string.Format(@"Reason = {0} ", (int)DemandStateReasons.SecondCopy);
+            string baseCondition = string.Format(@"Reason = {0} ", DemandStateReasons.SecondCopy);
 			// Reset Demands which require obligation but are not covered by underlaying license
 			conditions.Add(baseCondition + string.Format(@"AND EXISTS(SUBQUERY(LCMLicenseDemandClassBase as d, d.id,
 							d.[Expression-ObjectID] = base.[Expression-ObjectID] AND
@@ -388,10 +388,10 @@ namespace talnerex.LicenseManager.BizLogic.Components
 									OR d.LicenseModel <> d.BaseDemand.LicenseModel
 								) 
 							))", 
-				(int)DemandStates.Ended, 
-				(int)DemandStateModifier.ApplicationUsageOpen, 
-				(int)DemandStateModifier.ApplicationUsageClosed, 
-				(int)DemandStateReasons.IsLicenseAssignment));
+				DemandStates.Ended, 
+				DemandStateModifier.ApplicationUsageOpen, 
+				DemandStateModifier.ApplicationUsageClosed, 
+				DemandStateReasons.IsLicenseAssignment));
 			// Reset ConsolidationType = None, SecondCopy Demand if SPSApplicationUsageClassSettings not Entitled
             conditions.Add(baseCondition +
                 @"AND T(LCMLicenseDemandClassBase).Software.T(SPSApplicationUsageClassSettings).SecondCopyEntitled = 0
@@ -421,8 +421,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 									OR d.Target.T(SPSAssetClassBase).AssignedUser <> d.BaseDemand.Target.T(SPSAssetClassBase).AssignedUser
 								)
 							))", (int)DemandConsolidationType.ConsolidatedPerTreeStructure, 
-								 (int)AssetManagement.AssetClasses.AssetState.Status.InUse, 
-								 (int)AssetManagement.AssetClasses.AssetState.Status.ControlledDisuse));
+								 AssetManagement.AssetClasses.AssetState.Status.InUse, 
+								 AssetManagement.AssetClasses.AssetState.Status.ControlledDisuse));
 							
 			conditions.Add(baseCondition + string.Format(@"
 							AND EXISTS(SUBQUERY(LCMLicenseDemandClassBase as d, d.id,
@@ -483,12 +483,12 @@ namespace talnerex.LicenseManager.BizLogic.Components
             // never reset by this method.
             string baseCondition = string.Format(
 				@"State > {0} AND State NOT IN ({1}, {2}) AND Reason NOT IN ({3}, {4}, {5}) ",
-                (int)DemandStates.Obsolete,
-                (int)DemandStateModifier.ApplicationUsageClosed,
-                (int)DemandStateModifier.ApplicationUsageOpen,
-                (int)DemandStateReasons.Manual,
-                (int)DemandStateReasons.IsLicenseAssignment,
-                (int)DemandStateReasons.Excluded);
+                DemandStates.Obsolete,
+                DemandStateModifier.ApplicationUsageClosed,
+                DemandStateModifier.ApplicationUsageOpen,
+                DemandStateReasons.Manual,
+                DemandStateReasons.IsLicenseAssignment,
+                DemandStateReasons.Excluded);
 
 			// This fragment refers to alias d. It is only valid inside a subquery that declares d,
 			// which is why it is inserted as the last argument of each case.
@@ -524,11 +524,11 @@ namespace talnerex.LicenseManager.BizLogic.Components
 										))
 								  {5}
 								))",
-                          (int)DemandStates.Ended,
-                          (int)DemandStateModifier.ApplicationUsageOpen,
-                          (int)DemandStateReasons.IsLicenseAssignment,
-                          (int)DemandStateReasons.SecondCopy,
-                          (int)DemandStateReasons.ProtectiveLicense,
+                          DemandStates.Ended,
+                          DemandStateModifier.ApplicationUsageOpen,
+                          DemandStateReasons.IsLicenseAssignment,
+                          DemandStateReasons.SecondCopy,
+                          DemandStateReasons.ProtectiveLicense,
 						  checkDemandHaveNoLaterSecondCopyDemand);
                             break;
 						case DemandConsolidationType.ConsolidatedPerTreeStructure:
@@ -552,13 +552,13 @@ namespace talnerex.LicenseManager.BizLogic.Components
 						   {8}
 						))",
 						(int)consolidationType,
-                        (int)DemandStates.Ended,
-                        (int)DemandStateModifier.ApplicationUsageOpen,
-                        (int)DemandStateReasons.IsLicenseAssignment,
-                        (int)DemandStateReasons.SecondCopy,
-                        (int)DemandStateReasons.ProtectiveLicense,
-						(int)AssetManagement.AssetClasses.AssetState.Status.InUse,
-						(int)AssetManagement.AssetClasses.AssetState.Status.ControlledDisuse,
+                        DemandStates.Ended,
+                        DemandStateModifier.ApplicationUsageOpen,
+                        DemandStateReasons.IsLicenseAssignment,
+                        DemandStateReasons.SecondCopy,
+                        DemandStateReasons.ProtectiveLicense,
+						AssetManagement.AssetClasses.AssetState.Status.InUse,
+						AssetManagement.AssetClasses.AssetState.Status.ControlledDisuse,
 						checkDemandHaveNoLaterSecondCopyDemand);
                             break;
 						case DemandConsolidationType.Consolidated:
@@ -589,11 +589,11 @@ namespace talnerex.LicenseManager.BizLogic.Components
 							{6}						
 						))", 
 						(int)consolidationType, 
-						(int)DemandStates.Ended,  
-						(int)DemandStateModifier.ApplicationUsageOpen, 
-						(int)DemandStateReasons.IsLicenseAssignment, 
-						(int)DemandStateReasons.SecondCopy, 
-						(int)DemandStateReasons.ProtectiveLicense,
+						DemandStates.Ended,  
+						DemandStateModifier.ApplicationUsageOpen, 
+						DemandStateReasons.IsLicenseAssignment, 
+						DemandStateReasons.SecondCopy, 
+						DemandStateReasons.ProtectiveLicense,
 						checkDemandHaveNoLaterSecondCopyDemand);
                             break;
                         default:
@@ -675,7 +675,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 													r2.RestrictedOnDevices = l.ID AND r2.Licenses = d.Target)) 
 											)
 											))
-									))", (int)DemandStateReasons.None);
+									))", DemandStateReasons.None);
             // false keeps OriginalLicenseModel as it is. The other model-change resets pass true.
             ResetDemandsAndActivateObjects(condition, false);
         }
@@ -699,8 +699,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 												)
 										))
 									))",
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Planning,
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Ordered);
+                AssetManagement.AssetClasses.LicenseState.Status.Planning,
+                AssetManagement.AssetClasses.LicenseState.Status.Ordered);
             // The first pass resets changed-model demands when no planned or ordered downgrade
             // license of the current model applies to their target any more.
             ResetDemandsAndActivateObjects(condition, true);
@@ -724,10 +724,10 @@ namespace talnerex.LicenseManager.BizLogic.Components
 											))
 										))
 									))",
-                (int)DemandStates.ToBeAssignedToNextConsumer,
-                (int)DemandStates.Consumed,
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Planning,
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Ordered);
+                DemandStates.ToBeAssignedToNextConsumer,
+                DemandStates.Consumed,
+                AssetManagement.AssetClasses.LicenseState.Status.Planning,
+                AssetManagement.AssetClasses.LicenseState.Status.Ordered);
             // The second pass covers demands waiting for the next consumer whose consumed child is
             // not assigned to such an unrestricted license.
             ResetDemandsAndActivateObjects(condition, true);
@@ -771,10 +771,10 @@ namespace talnerex.LicenseManager.BizLogic.Components
 											)
 										))
 									))",
-                (int)DemandStates.Consumed,
-                (int)DemandStates.ToBeAssignedToNextConsumer,
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Planning,
-                (int)AssetManagement.AssetClasses.LicenseState.Status.Ordered);
+                DemandStates.Consumed,
+                DemandStates.ToBeAssignedToNextConsumer,
+                AssetManagement.AssetClasses.LicenseState.Status.Planning,
+                AssetManagement.AssetClasses.LicenseState.Status.Ordered);
             ResetDemandsAndActivateObjects(condition, true);
         }
 
