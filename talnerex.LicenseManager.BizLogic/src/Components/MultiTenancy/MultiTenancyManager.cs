@@ -702,8 +702,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.MultiTenancy
 			var updateUnassignedLicenses = new UpdateQueryCommand(
                 DataSchemaHelper.SPSAssetClassLicenseStateId, 
                 "State, Reason, SourceProcess",
-				string.Format("{0} AS State, {1} AS Reason, '{2}' AS SourceProcess", (int)AssetClassLicenseStateValidityType.ToBeRequestedCreated,
-					(int)AssetClassLicenseStateLocationType.WaitingToBeCreated, processId),
+				string.Format("{0} AS State, {1} AS Reason, '{2}' AS SourceProcess", AssetClassLicenseStateValidityType.ToBeRequestedCreated,
+					AssetClassLicenseStateLocationType.WaitingToBeCreated, processId),
 				string.Format(@"T(SpsAssetClassLicense).Software.GlobalSoftware is null
 					AND T(SPSCommonClassBase).OU IN SUBQUERY([Schema-PC-SPSOrgUnitType-SPSCommonClassBase-OU] AS ou, ou.Child, ou.Parent = '{0}')", 
                     tenant));

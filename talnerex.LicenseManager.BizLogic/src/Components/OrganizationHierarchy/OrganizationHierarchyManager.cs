@@ -141,8 +141,8 @@ And Exists(Subquery(SpsCommonClassBase as b,b.Id, b.TypeId = '{DataSchemaHelper.
 			// them to incomplete with all licenses missing and moves them to processId1.
 			var resetTaggedDemandsCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 				"State, Reason, SourceProcess, MissingLicensesCount, AssignedLicensesCount",
-				$@"{(Int32)DemandState.IncompleteCalculated} AS State, {(Int32) DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount", 
-				$@"SourceProcess = '{processId0}' AND ( (State = {(Int32)DemandState.IncompleteCalculated} AND Reason IN ({(Int32)DemandReason.NOInClassificationForCancel}, {(Int32)DemandReason.IncompleteByLicenseCalculated}) ) OR State = {(Int32)DemandState.Changed} )");
+				$@"{DemandState.IncompleteCalculated} AS State, {DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount", 
+				$@"SourceProcess = '{processId0}' AND ( (State = {DemandState.IncompleteCalculated} AND Reason IN ({DemandReason.NOInClassificationForCancel}, {DemandReason.IncompleteByLicenseCalculated}) ) OR State = {DemandState.Changed} )");
 			tagMovedDemandsCommand.Add(resetTaggedDemandsCommand);
 			// Assignments for processId1 demands are removed in the same command so counts and
 			// assignments stay consistent.
@@ -217,8 +217,8 @@ And Exists(Subquery(LcmLicenseDemandClassBase as d, d.id, d.Target.=ID = base.T(
 
 				var resetTaggedDemandsCommand = new UpdateQueryCommand(DataSchemaHelper.LCMLicenseDemandClassStateId,
 									"State, Reason, SourceProcess, MissingLicensesCount, AssignedLicensesCount",
-									$@"{(Int32)DemandState.IncompleteCalculated} AS State, {(Int32) DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount",
-									$@"SourceProcess = '{processId}' AND ( (State = {(Int32)DemandState.IncompleteCalculated} AND Reason IN ({(Int32)DemandReason.NOInClassificationForCancel}, {(Int32)DemandReason.IncompleteByLicenseCalculated}) ) OR State = {(Int32)DemandState.Changed} )");
+									$@"{DemandState.IncompleteCalculated} AS State, {DemandReason.IncompleteByDemandCalculator} AS Reason, '{processId1}' AS SourceProcess, T(LCMLicenseDemandClassBase).[Count] AS MissingLicensesCount, 0 AS AssignedLicensesCount",
+									$@"SourceProcess = '{processId}' AND ( (State = {DemandState.IncompleteCalculated} AND Reason IN ({DemandReason.NOInClassificationForCancel}, {DemandReason.IncompleteByLicenseCalculated}) ) OR State = {DemandState.Changed} )");
 				resetDemands.Add(resetTaggedDemandsCommand);
 				resetDemands.Add(UnAssignmentLicenseDemandManager.Instance.GetRemoveAllAssignmentsQuery(processId1));
 				DataLayerHelper.ExecuteCommand(resetDemands);
