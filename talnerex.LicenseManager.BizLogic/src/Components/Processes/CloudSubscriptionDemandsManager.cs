@@ -130,7 +130,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 					AND T(LCMCloudSubscriptionClassBase).CapabilityStatus.IsLicenseRelevant = 1
 					AND Subscriber.T(SPSCommonClassBase).State IN {RelevantForCompliancePersonStatuses}
 					AND NOT EXISTS(SUBQUERY(LCMLicenseDemandClassSource as s, s.id, s.SourceCloudSubscriber = base.ID))
-					AND ISNULL(T(SPSAssetClassLicense).Software.T(SPSCommonClassBase).State, {(int)SoftwareState.Active}) IN {RelevantForSoftwareStatuses}";
+					AND ISNULL(T(SPSAssetClassLicense).Software.T(SPSCommonClassBase).State, {SoftwareState.Active}) IN {RelevantForSoftwareStatuses}";
 
             var fragmentRequestReport = new FragmentRequestReport(DataSchemaHelper.LCMCloudSubscriptionClassAccountId, selectColumns);
             fragmentRequestReport.TopClause = BatchSize;

@@ -286,7 +286,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 											AND dr.RestrictedOnDevices.T(SPSAssetClassLicenseState).State IN ({0},{1})
 											AND dr.RestrictedOnDevices.T(SPSAssetClassLicenseState).FreeCount > 0
                    )) 
-				   AND ISNULL(Software.T(SPSCommonClassBase).State, 160) IN	", (int)LicenseResource.LicenseStates.Used, (int)LicenseResource.LicenseStates.PartialUsed) + RelevantForSoftwareStatuses,
+				   AND ISNULL(Software.T(SPSCommonClassBase).State, 160) IN	", LicenseResource.LicenseStates.Used, LicenseResource.LicenseStates.PartialUsed) + RelevantForSoftwareStatuses,
                additionalWhereClause,
                (int)LicenseModel.ConsolidationTypes.Constant,
                (int)LicenseModel.ConsolidationTypes.Core,
@@ -537,8 +537,8 @@ AND s.Source = {2} AND s.T(LCMLicenseDemandClassBase).Target.[Expression-ObjectI
                 (int)LicenseModel.ConsolidationTypes.Core,
                 (int)LicenseModel.ConsolidationTypes.User,
                 (int)LicenseModel.ConsolidationTypes.UserConstant,
-                (int)LicenseResource.LicenseStates.Used,
-                (int)LicenseResource.LicenseStates.PartialUsed);
+                LicenseResource.LicenseStates.Used,
+                LicenseResource.LicenseStates.PartialUsed);
             DeleteQueryCommand deleteCommand = new DeleteQueryCommand(DataSchemaHelper.LCMLicenseDemandClassSourceId, sourceQuery);
             // The second delete removes every RecoveryObjects source whose source demand is not
             // NotNeeded with the excess reason. It is chained onto the first command, so both run

@@ -342,8 +342,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
                     (int)LicenseDemandStateReason.LowerLevelDemand, // p7
                     (int)LicenseDemandStateReason.ActivationSuspended, // p8
                     (int)LicenseDemandStateReason.DemandWithTargetIdentifcationFailure, // p9
-                    (int)LicenseModelConsolidationType.Single, // p10
-                    (int)LicenseModelConsolidationType.Single); // p11
+                    LicenseModelConsolidationType.Single, // p10
+                    LicenseModelConsolidationType.Single); // p11
 
                 // ResetDemands is called with resetOriginalLicenseModel false and
                 // ignoreRejectedDemands false. This clears BaseDemand and Ignored and also resets
@@ -397,7 +397,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
                     (int)LicenseDemandStateReason.RequirementIgnoredByConsolidation, //p1
                     (int)LicenseDemandState.AwaitingLicenseAssignment, // p2
                     (int)LicenseDemandState.NoAssignmentTargetFound, // p3
-                    (int)LicenseModelConsolidationType.Single); // p4
+                    LicenseModelConsolidationType.Single); // p4
 
                 var command = this.ResetDemands(localSessionId, stateCond, false, false);
                 DataLayerHelper.ExecuteCommand(command);
@@ -1168,7 +1168,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 										)
 									)
 						)
-					 ]", (int)LicenseDemandStateReason.RequirementIgnoredByConsolidation, (int)LicenseModelConsolidationType.Single);
+					 ]", (int)LicenseDemandStateReason.RequirementIgnoredByConsolidation, LicenseModelConsolidationType.Single);
 
             // The base must be past AwaitingLicenseAssignment and must not be
             // NoAssignmentTargetFound, or the consolidated demand is reset.
@@ -1528,8 +1528,8 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
             return new UpdateQueryCommand(
                 DataSchemaHelper.SPSAssetClassLicenseStateId,
                 "State, Reason, SourceProcess",
-                string.Format("{0} AS State, {1} AS Reason, '{2}' AS SourceProcess", (int)ApplicationState.Hidden, (int)ApplicationStateReason.FingerprintWithoutReportAsApplication, processId),
-                string.Format(@"T(SPSApplicationClassBase).=ReportAs IS NULL AND State = {0}", (int)ApplicationState.AutoCreateLicense));
+                string.Format("{0} AS State, {1} AS Reason, '{2}' AS SourceProcess", ApplicationState.Hidden, ApplicationStateReason.FingerprintWithoutReportAsApplication, processId),
+                string.Format(@"T(SPSApplicationClassBase).=ReportAs IS NULL AND State = {0}", ApplicationState.AutoCreateLicense));
         }
 
         private CommandBase RecoveryLicensesWithoutSoftware(Guid processId)

@@ -111,7 +111,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
       string filter = string.Format( @"State = {0} 
                         AND EXISTS(SUBQUERY(LCMLicenseDemandClassSource as s, s.id, 
 			            s.[Expression-ObjectID] = base.[Expression-ObjectID] AND 
-                            s.Source = {1} ))", (int) DemandState.ForApproval, (int) LicenseDemandSource.ServiceBooking );
+                            s.Source = {1} ))", DemandState.ForApproval, (int) LicenseDemandSource.ServiceBooking );
       LicenseDemandManager.Instance.ApproveDemands( filter );
     }
 
@@ -169,14 +169,14 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 					EXISTS(Subquery({SVCServiceBookingClassBase.ClassName} as booking, booking.id, 
 						 booking.[ID] = base.SourceBooking AND
 					    (
-                            booking.{SVCServiceBookingClass.Attributes.ApprovalStatus} <> {(int)ApprovalState.Approved} OR 
+                            booking.{SVCServiceBookingClass.Attributes.ApprovalStatus} <> {ApprovalState.Approved} OR 
                             booking.{SVCServiceBookingClass.Attributes.Uninstalled} = 1 OR 
-                            booking.{SVCServiceBookingClass.Attributes.OrderType} <> {(int)SVCServiceBookingClass.OrderTypeList.Install} OR 
-							booking.{SVCServiceBookingClass.Attributes.ProvisioningStatus} = {(int)SVCServiceBookingClass.ProvisioningStates.NotAvailable} OR
-							(ISNULL(booking.{SVCServiceBookingClass.Attributes.ProvisioningStatus}, {(int)SVCServiceBookingClass.ProvisioningStates.Open}) <> {(int)SVCServiceBookingClass.ProvisioningStates.Success} 
-								AND booking.{SVCServiceBookingClass.Attributes.AcceptanceStatus} IN ({(int)SVCServiceBookingClass.AcceptanceStates.Approved},{(int)SVCServiceBookingClass.AcceptanceStates.NotRequired})) OR
+                            booking.{SVCServiceBookingClass.Attributes.OrderType} <> {SVCServiceBookingClass.OrderTypeList.Install} OR 
+							booking.{SVCServiceBookingClass.Attributes.ProvisioningStatus} = {SVCServiceBookingClass.ProvisioningStates.NotAvailable} OR
+							(ISNULL(booking.{SVCServiceBookingClass.Attributes.ProvisioningStatus}, {SVCServiceBookingClass.ProvisioningStates.Open}) <> {SVCServiceBookingClass.ProvisioningStates.Success} 
+								AND booking.{SVCServiceBookingClass.Attributes.AcceptanceStatus} IN ({SVCServiceBookingClass.AcceptanceStates.Approved},{SVCServiceBookingClass.AcceptanceStates.NotRequired})) OR
 							EXISTS(SUBQUERY(SVCServiceBookingClassBase AS B, B.ID,
-									B.InstallationBooking = booking.ID AND B.{SVCServiceBookingClass.Attributes.OrderType} = {(int)SVCServiceBookingClass.OrderTypeList.Uninstall} AND B.ProvisioningStatus={(int)SVCServiceBookingClass.ProvisioningStates.Success})) OR
+									B.InstallationBooking = booking.ID AND B.{SVCServiceBookingClass.Attributes.OrderType} = {SVCServiceBookingClass.OrderTypeList.Uninstall} AND B.ProvisioningStatus={SVCServiceBookingClass.ProvisioningStates.Success})) OR
                             booking.{SVCServiceBookingClass.Attributes.Service}.{ServiceClass.Attributes.Software} IS NULL OR 
                             NOT EXISTS(Subquery({LCMLicenseDemandClassBase.ClassName} as d, d.id, 
 						        d.[Expression-ObjectID] = base.[Expression-ObjectID] AND 
@@ -331,16 +331,16 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes
 
       string filter =
       $@"
-                ApprovalStatus = {(int)ApprovalState.Approved} 
+                ApprovalStatus = {ApprovalState.Approved} 
                 AND ISNULL(Uninstalled, 0) = 0
-                AND OrderType = {(int)SVCServiceBookingClass.OrderTypeList.Install}
-				AND ISNULL(ProvisioningStatus, {(int)SVCServiceBookingClassBase.ProvisioningStates.Open}) = {(int)SVCServiceBookingClassBase.ProvisioningStates.Success}
+                AND OrderType = {SVCServiceBookingClass.OrderTypeList.Install}
+				AND ISNULL(ProvisioningStatus, {SVCServiceBookingClassBase.ProvisioningStates.Open}) = {SVCServiceBookingClassBase.ProvisioningStates.Success}
 				AND ISNULL(AdditionalInstallationService, 0) = 0
 				AND ParentBooking.Service.Software IS NULL
 				AND Service.Software IS NOT NULL
-				AND ISNULL(Service.Software.T(SPSCommonClassBase).State, {(int)StatusService.Active}) IN " + RelevantForSoftwareStatuses + string.Format( @"
+				AND ISNULL(Service.Software.T(SPSCommonClassBase).State, {StatusService.Active}) IN " + RelevantForSoftwareStatuses + string.Format( @"
 				AND NOT EXISTS(SUBQUERY(SVCServiceBookingClassBase AS B, B.ID,
-						B.InstallationBooking = base.ID AND B.OrderType = {0} AND B.ProvisioningStatus={1}))", (int) SVCServiceBookingClass.OrderTypeList.Uninstall, (int) SVCServiceBookingClass.ProvisioningStates.Success);
+						B.InstallationBooking = base.ID AND B.OrderType = {0} AND B.ProvisioningStatus={1}))", SVCServiceBookingClass.OrderTypeList.Uninstall, SVCServiceBookingClass.ProvisioningStates.Success);
 
       FragmentRequestReport request = new FragmentRequestReport( DataSchemaHelper.SVCServiceBookingClassBaseId, columns );
 

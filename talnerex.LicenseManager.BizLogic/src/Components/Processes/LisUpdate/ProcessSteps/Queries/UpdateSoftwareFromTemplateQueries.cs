@@ -30,7 +30,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 INNER JOIN SPSSoftwareClassBase sFor ON sFor.ID = s2s.LicensesValidFor
                 INNER JOIN SPSSoftwareClassBase sFrom ON sFrom.ID = s2s.LicensesValidFrom
                 LEFT JOIN [SchemaRelation-LISSoftwareProductClassBase2LISSoftwareProductClassBase0] a ON a.LicensesValidFor = sFor.Template AND a.LicensesValidFrom = sFrom.Template
-                WHERE a.ID IS NULL AND (sFor.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} OR sFrom.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew})";
+                WHERE a.ID IS NULL AND (sFor.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} OR sFrom.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew})";
 
         /// <summary>
         /// Collects catalog downgrade links missing from the software records, limited to software
@@ -45,7 +45,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 INNER JOIN SPSSoftwareClassBase sFrom ON sFrom.Template = a.LicensesValidFrom
                 INNER JOIN SPSCommonClassBase sFromCmn ON sFromCmn.[Expression-ObjectID] = sFrom.[Expression-ObjectID]
                 LEFT JOIN [SchemaRelation-SPSSoftwareClassBase2SPSSoftwareClassBase] s2s ON sFor.ID = s2s.LicensesValidFor AND sFrom.ID = s2s.LicensesValidFrom
-                WHERE s2s.LicensesValidFrom IS NULL AND sForCmn.OU = sFromCmn.OU AND (sFor.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} OR sFrom.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew})";
+                WHERE s2s.LicensesValidFrom IS NULL AND sForCmn.OU = sFromCmn.OU AND (sFor.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} OR sFrom.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew})";
 
         /// <summary>
         /// Only applies removals marked for sync, so this must run after
@@ -73,7 +73,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 INNER JOIN SPSSoftwareClassBase sIncluded ON sIncluded.ID = s2s.IncludedIntoSuiteByTheUser
                 INNER JOIN SPSSoftwareClassBase sSuite ON sSuite.ID = s2s.SuiteSoftwareByTheUser
                 LEFT JOIN [SchemaRelation-LISSoftwareProductClassBase2LISSoftwareProductClassBase] a ON a.IncludedIntoSuite = sIncluded.Template AND a.SuiteSoftware = sSuite.Template
-                WHERE a.ID IS NULL AND (sIncluded.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} OR sSuite.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew})";
+                WHERE a.ID IS NULL AND (sIncluded.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} OR sSuite.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew})";
 
         /// <summary>
         /// Catalog suite links with no matching software link, limited to the same organizational
@@ -88,7 +88,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 INNER JOIN SPSSoftwareClassBase sSuite ON sSuite.Template = a.SuiteSoftware
                 INNER JOIN SPSCommonClassBase sSuiteCmn ON sSuiteCmn.[Expression-ObjectID] = sSuite.[Expression-ObjectID]
                 LEFT JOIN [SchemaRelation-SPSSoftwareClassBase2SPSSoftwareClassBase3] s2s ON sIncluded.ID = s2s.IncludedIntoSuiteByTheUser AND sSuite.ID = s2s.SuiteSoftwareByTheUser
-                WHERE s2s.ID IS NULL AND sIncludedCmn.OU = sSuiteCmn.OU AND (sIncluded.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} OR sSuite.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew})";
+                WHERE s2s.ID IS NULL AND sIncludedCmn.OU = sSuiteCmn.OU AND (sIncluded.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} OR sSuite.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew})";
 
         public static string DeleteOldSuites => @"
                 DELETE FROM s2s
@@ -123,12 +123,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 LEFT JOIN SPSSoftwareClassBase s ON s.Template = t.ID
                 LEFT JOIN SPSAssetClassLicense l ON l.Software = s_obs.ID
                 LEFT JOIN LCMLicenseDemandClassBase d ON d.Software = s_obs.ID
-                WHERE s_obs.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} AND t_obs.Obsolete = 1";
+                WHERE s_obs.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} AND t_obs.Obsolete = 1";
 
         public static readonly string UpdateObsoleteRelevantOrReportedSoftware = $@"
                 UPDATE s
                 SET Template = (CASE WHEN temp.IsRelevantOrReported = 1 AND temp.TemplateId IS NOT NULL THEN temp.TemplateId ELSE Template end), 
-                    LisState = {(int)SoftwareState.LISSoftwareProductClass_Updated}
+                    LisState = {SoftwareState.LISSoftwareProductClass_Updated}
                 FROM SPSSoftwareClassBase s
                 INNER JOIN {TempTableName} temp ON temp.ObsoleteSoftId = s.ID";
 
@@ -137,23 +137,23 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
         /// NeedsFollowUp. Run it after the attribute updates, which only touch AutoNew rows.
         /// </summary>
         public static readonly string UpdateChangedSoftware = $@"UPDATE s
-                SET s.LisState = CASE WHEN ls.Obsolete = 1 THEN {(int)SoftwareState.LISSoftwareProductClass_Deactivated} ELSE {(int)SoftwareState.LISSoftwareProductClass_NeedsFollowUp} END
+                SET s.LisState = CASE WHEN ls.Obsolete = 1 THEN {SoftwareState.LISSoftwareProductClass_Deactivated} ELSE {SoftwareState.LISSoftwareProductClass_NeedsFollowUp} END
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
-                WHERE s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}";
+                WHERE s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}";
 
         public static readonly string UpdateDiscontinuedSoftware = $@"UPDATE s
-                SET s.LisState = {(int)SoftwareState.LISSoftwareProductClass_Deactivated}
+                SET s.LisState = {SoftwareState.LISSoftwareProductClass_Deactivated}
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
-                WHERE ls.Obsolete = 1 AND s.LisState <> {(int)SoftwareState.LISSoftwareProductClass_Deactivated}";
+                WHERE ls.Obsolete = 1 AND s.LisState <> {SoftwareState.LISSoftwareProductClass_Deactivated}";
 
         public static string UpdateSoftwareName => $@"UPDATE s                
                 SET s.Name = LEFT(ls.Name, 100)
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE LEFT(s.Name, 100) <> LEFT(ls.Name, 100) 
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} 
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} 
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         public static string UpdateSoftwareVersion => $@"UPDATE s
@@ -162,7 +162,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE LEFT(s.Version, 100) <> (case when LEN(isnull(ls.Version, '')) > 0 then LEFT(ls.Version, 100) else 'Non-specific' end)
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         public static string UpdateSoftwareProductFamily => $@"UPDATE s
@@ -170,7 +170,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE NOT EXISTS(SELECT LEFT(s.ProductFamily, 150) INTERSECT SELECT LEFT(ls.ProductFamily, 150)) 
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         public static string UpdateSoftwareLicenseModel => $@"UPDATE s
@@ -179,7 +179,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE s.LicenseModel <> ls.LicenseModel
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN {LicenseModelChangedSoftwareTableName} c ON c.ID = s.ID
                 WHERE (EXISTS (SELECT '' FROM LCMLicenseDemandClassBase WHERE Software = s.ID) OR EXISTS (SELECT '' FROM SPSAssetClassLicense WHERE Software = s.ID))
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         public static string UpdateSoftwareManufacturer => $@"UPDATE s
@@ -197,7 +197,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE s.Manufacturer <> ls.Publisher
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
         
         /// <summary>
@@ -209,7 +209,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE s.Manufacturer IS NULL AND ls.Publisher IS NOT NULL
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         public static string UpdateSoftwareProductGroup => $@"UPDATE s
@@ -217,7 +217,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 WHERE s.ProductGroup <> ls.ProductGroup
-                        AND s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew}
+                        AND s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew}
                         AND (s.LisAutoSync = 1 OR {LisSynchronizationEnabledFilter})";
 
         /// <summary>
@@ -226,10 +226,10 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
         /// the Sync = 0 rows exist.
         /// </summary>
         public static string UpdateSyncDisabledSoftware => $@"UPDATE s
-                SET s.LisState =  CASE WHEN ls.Obsolete = 1 THEN {(int)SoftwareState.LISSoftwareProductClass_Deactivated} ELSE {(int)SoftwareState.LISSoftwareProductClass_Updated} END
+                SET s.LisState =  CASE WHEN ls.Obsolete = 1 THEN {SoftwareState.LISSoftwareProductClass_Deactivated} ELSE {SoftwareState.LISSoftwareProductClass_Updated} END
                 FROM SPSSoftwareClassBase s
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
-                WHERE s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} AND s.LisAutoSync = 0 AND NOT ({LisSynchronizationEnabledFilter})
+                WHERE s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} AND s.LisAutoSync = 0 AND NOT ({LisSynchronizationEnabledFilter})
                         AND (
                                 LEFT(s.Name, 100) <> LEFT(ls.Name, 100) 
                                 OR LEFT(s.Version, 100) <> (case when LEN(isnull(ls.Version, '')) > 0 then LEFT(ls.Version, 100) else 'Non-specific' end)
@@ -257,6 +257,6 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
                 INNER JOIN LISSoftwareProductClassBase ls ON ls.ID = s.Template
                 INNER JOIN LISSoftwareProductClassExecutable lis_ex ON lis_ex.[Expression-ObjectID] = ls.[Expression-ObjectID]                
                 LEFT JOIN SPSApplicationUsageClassExecutable ex ON ex.[Expression-ObjectID] = s.[Expression-ObjectID] AND ex.Executable = lis_ex.FileName AND ex.Version = lis_ex.FileVersion
-                WHERE s.LISState = {(int)SoftwareState.LISSoftwareProductClass_AutoNew} AND ex.ID IS NULL";
+                WHERE s.LISState = {SoftwareState.LISSoftwareProductClass_AutoNew} AND ex.ID IS NULL";
     }
 }
