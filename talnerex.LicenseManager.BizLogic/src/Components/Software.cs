@@ -1022,8 +1022,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				"State, Reason",
 				string.Format(
 					"{0} AS State, {1} AS Reason",
-					(int)ApplicationState.Detected,
-					(int)ApplicationStateReason.UnclassifiedManually),
+					ApplicationState.Detected,
+					ApplicationStateReason.UnclassifiedManually),
 				DataLayerHelper.BuildInCondition("T(SPSApplicationClassBase).[ID]", fpsIds));
 
 			command.Add(RecalculateSoftwareInstallationCountBySoftwareObjectId(softwareObjId));
@@ -1066,8 +1066,8 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				"State, Reason",
 				string.Format(
 					"{0} AS State, {1} AS Reason",
-					(int)ApplicationState.AssignedManually,
-					(int)ApplicationStateReason.ClassifiedManually),
+					ApplicationState.AssignedManually,
+					ApplicationStateReason.ClassifiedManually),
 				DataLayerHelper.BuildInCondition("T(SPSApplicationClassBase).[ID]", fpsIds));
 
 			if (!assignFingerprintsInfo.RunPostProcessOnly)
@@ -1357,7 +1357,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				UpdateQueryCommand consolidatedQualificationUpdate = new UpdateQueryCommand(
 					DataSchemaHelper.LCMLicenseDemandClassBaseId,
 					"Qualification",
-					string.Format("{0} AS Qualification", (int)LicenseDemandQualification.Unknown),
+					string.Format("{0} AS Qualification", LicenseDemandQualification.Unknown),
 					string.Format("T(LCMLicenseDemandClassState).SourceProcess = '{0}'", processId));
 				command.Add(consolidatedQualificationUpdate);
 
@@ -1448,7 +1448,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 				UpdateQueryCommand consolidatedIgnoreUpdate = new UpdateQueryCommand(
 					SPSDataEngineSchemaReader.ClassGetIDFromName("LCMLicenseDemandClassBase"),
 					"Qualification, Ignored, IgnoreReason, BaseDemand",
-					string.Format("{0} AS Qualification, 0 AS Ignored, NULL AS IgnoreReason, NULL AS BaseDemand", (int)LicenseDemandQualification.Qualified),
+					string.Format("{0} AS Qualification, 0 AS Ignored, NULL AS IgnoreReason, NULL AS BaseDemand", LicenseDemandQualification.Qualified),
 					string.Format("T(LCMLicenseDemandClassState).SourceProcess = '{0}'", processId));
 				command.Add(consolidatedIgnoreUpdate);
 
@@ -1869,7 +1869,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 					UpdateQueryCommand command = new UpdateQueryCommand(
 						DataSchemaHelper.SPSSoftwareClassBaseId,
 						"Template, LisState",
-						string.Format("NULL as Template, {0} as LisState", (int)LISState.Undefined),
+						string.Format("NULL as Template, {0} as LisState", LISState.Undefined),
 						conditionPart.ToString());
 
 					if (exceptSoftwareObjId != Guid.Empty)
@@ -1879,7 +1879,7 @@ namespace talnerex.LicenseManager.BizLogic.Components
 						UpdateQueryCommand exceptSoftwareCommand = new UpdateQueryCommand(
 							DataSchemaHelper.SPSSoftwareClassBaseId,
 							"Template, LisState",
-							string.Format("'{0}' as Template, {1} as LisState", templateId, (int)LISState.Undefined),
+							string.Format("'{0}' as Template, {1} as LisState", templateId, LISState.Undefined),
 							string.Format("[Expression-ObjectID] = '{0}'", exceptSoftwareObjId));
 						command.Add(exceptSoftwareCommand);
 
