@@ -79,7 +79,7 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
             // set state to parameter to detect invalid iteration and back to the reason to re-calculate the consequences (demands created, ...)
             return new UpdateQueryCommand(DataSchemaHelper.SPSApplicationClassStateId, 
                                           "State, Reason, SourceProcess",
-                                          string.Format("{0} AS State, {1} AS Reason, '{2}' as SourceProcess", (short)MatchState.OldStateValue, (short)IgnoreReason.ApplicationIsNotMatched, processId),
+                                          string.Format("{0} AS State, {1} AS Reason, '{2}' as SourceProcess", MatchState.OldStateValue, IgnoreReason.ApplicationIsNotMatched, processId),
                                           filter);
         }
 
@@ -100,12 +100,12 @@ namespace talnerex.LicenseManager.BizLogic.Components.Processes.LisUpdate.Proces
             // This query updates the reason to a non-changing constant (since the filter can no longer be based on the boundle id)
             // When modifying the reason IDs, check if the assigned ids within this query needs to be adjusted too
             var filter = string.Format(@"T(SPSApplicationClassBase).DetectionType.RelevantForLicensing = 1 
-					 AND State = {0} AND Reason = {1}", (short)MatchState.OldStateValue, (short)IgnoreReason.CategoryNotCommercial);
+					 AND State = {0} AND Reason = {1}", MatchState.OldStateValue, IgnoreReason.CategoryNotCommercial);
 
             return new UpdateQueryCommand(
                 DataSchemaHelper.SPSApplicationClassStateId,
                 "Reason",
-                string.Format("{0} AS Reason", (short)IgnoreReason.ConsiderRelevant),
+                string.Format("{0} AS Reason", IgnoreReason.ConsiderRelevant),
                 filter);
         }
 
