@@ -73,7 +73,7 @@ namespace talnerex.SPS.Utility.SessionManager
                 H collection = (H)Application[collectionKey]; // the collection can't already been created
                 // The lookup and the insert happen under one lock, so two threads cannot both
                 // create the collection.
-                if (collection == null) Application.Add(collectionKey, collection = (H)new H()); // thus we can create it and add it to the ApplicationState collection
+                if (collection == null) Application.Add(collectionKey, collection = new H()); // thus we can create it and add it to the ApplicationState collection
                 // Writes only when the key is missing or the value differs by null-ness or Equals;
                 // an equal value is left as it is.
                 if (!collection.ContainsKey(key) || collection[key] == null && value != null || collection[key] != null && !collection[key].Equals(value)) collection[key] = value; // if there'nt this key create

@@ -36,7 +36,7 @@ namespace talnerex.SPS.Utility.SessionManager
 
     public static H SetCollection(string collectionKey, H collection)
     {
-      HttpRuntime.Cache[collectionKey] = (object) collection;
+      HttpRuntime.Cache[collectionKey] = collection;
       return collection;
     }
 
@@ -70,11 +70,11 @@ namespace talnerex.SPS.Utility.SessionManager
           instance = new H();
           // NotRemovable keeps the cache from dropping the collection under memory pressure. A
           // sliding expiration of 20 ends the whole collection after 20 minutes with no access.
-          HttpRuntime.Cache.Insert(collectionKey, (object) instance, (CacheDependency) null, Cache.NoAbsoluteExpiration, expiration.HasValue ? System.TimeSpan.FromMinutes((double) expiration.Value) : Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, removedCallback);
+          HttpRuntime.Cache.Insert(collectionKey, instance, null, Cache.NoAbsoluteExpiration, expiration.HasValue ? System.TimeSpan.FromMinutes(expiration.Value) : Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, removedCallback);
         }
         // Writes only when the key is new or the value differs by Equals, so an equal value leaves
         // the stored instance in place.
-        if (!instance.ContainsKey(key) || ((object) instance[key] == null && (object) value != null) || ((object) instance[key] != null && !instance[key].Equals((object) value)))
+        if (!instance.ContainsKey(key) || (instance[key] == null && value != null) || (instance[key] != null && !instance[key].Equals(value)))
           instance[key] = value;
       }
       return value;

@@ -18,7 +18,7 @@ namespace talnerex.SPS.Utility.SessionManager
 
     public static T SetData<T>(string key, T globalData)
     {
-      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData);
+      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, globalData);
       if (storedValue == null)
         return default (T);
       return (T) storedValue;
@@ -30,7 +30,7 @@ namespace talnerex.SPS.Utility.SessionManager
     /// </summary>
     public static T SetData<T>(string key, T globalData, int expiration)
     {
-      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, (object) globalData, expiration);
+      object storedValue = CacheManager<Dictionary<string, object>, string, object>.SetValue("GlobalData", key, globalData, expiration);
       if (storedValue == null)
         return default (T);
       return (T) storedValue;

@@ -27,9 +27,9 @@ namespace talnerex.SPS.Utility.SessionManager
       {
         H instance = (H) HttpContext.Current.Session[collectionKey];
         if (instance == null)
-          HttpContext.Current.Session.Add(collectionKey, (object) (instance = new H()));
+          HttpContext.Current.Session.Add(collectionKey, (instance = new H()));
         // object.Equals handles null on either side, so null and null count as equal.
-        if (!instance.ContainsKey(key) || !object.Equals((object) instance[key], (object) value))
+        if (!instance.ContainsKey(key) || !object.Equals(instance[key], value))
           instance[key] = value;
       }
       return value;
