@@ -101,9 +101,9 @@ namespace talnerex.SPS.Utility.Configuration
         return string.Empty;
       Dictionary<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>> htmlTags = HtmlAgilitySanitationProvider.WhiteListConfiguration.HtmlTags;
       HtmlNode documentNode = html.DocumentNode;
-      HashSet<string> allowedTags = htmlTags.Select<KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>>, string>((Func<KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>>, string>) (kv => kv.Key)).Distinct<string>().ToHashSet<string>();
+      HashSet<string> allowedTags = htmlTags.Select<KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>>, string>(kv => kv.Key).Distinct<string>().ToHashSet<string>();
       HtmlAgilitySanitationProvider.CleanNodes(documentNode, allowedTags);
-      Dictionary<string, IGrouping<string, HtmlNode>> nodesByName = documentNode.DescendantsAndSelf().GroupBy<HtmlNode, string>((Func<HtmlNode, string>) (k => k.Name)).ToDictionary<IGrouping<string, HtmlNode>, string>((Func<IGrouping<string, HtmlNode>, string>) (k => k.Key));
+      Dictionary<string, IGrouping<string, HtmlNode>> nodesByName = documentNode.DescendantsAndSelf().GroupBy<HtmlNode, string>(k => k.Name).ToDictionary<IGrouping<string, HtmlNode>, string>(k => k.Key);
       IGrouping<string, HtmlNode> codeNodes;
       if (nodesByName.TryGetValue("code", out codeNodes))
         HtmlAgilitySanitationProvider.RemoveCodeAttrs(codeNodes);
@@ -111,7 +111,7 @@ namespace talnerex.SPS.Utility.Configuration
       foreach (KeyValuePair<string, List<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>> tagEntry in htmlTags)
       {
         string tagName = tagEntry.Key;
-        HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute[] requiredAttributes = tagEntry.Value.Where<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>((Func<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute, bool>) (attr => attr.IsRequired)).ToArray<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
+        HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute[] requiredAttributes = tagEntry.Value.Where<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>(attr => attr.IsRequired).ToArray<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>();
         IGrouping<string, HtmlNode> tagNodes;
         if (nodesByName.TryGetValue(tagName, out tagNodes))
         {
@@ -124,7 +124,7 @@ namespace talnerex.SPS.Utility.Configuration
               foreach (HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute htmlTagAttribute in requiredAttributes)
               {
                 HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute whiteHtmlAttrRequired = htmlTagAttribute;
-                bool hasRequiredAttribute = nodeAttributes.Any<HtmlAttribute>((Func<HtmlAttribute, bool>) (attrNode => attrNode.Name == whiteHtmlAttrRequired.Name));
+                bool hasRequiredAttribute = nodeAttributes.Any<HtmlAttribute>(attrNode => attrNode.Name == whiteHtmlAttrRequired.Name);
                 if (!hasRequiredAttribute)
                 {
                   isMissingRequired = true;
@@ -136,7 +136,7 @@ namespace talnerex.SPS.Utility.Configuration
               {
                 foreach (HtmlAttribute htmlAttribute in nodeAttributes)
                 {
-                  HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute tagAttribute = tagEntry.Value.Find((Predicate<HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute>) (attr => htmlAttribute.Name == attr.Name));
+                  HtmlAgilitySanitationProvider.WhiteListHtmlTagAttribute tagAttribute = tagEntry.Value.Find(attr => htmlAttribute.Name == attr.Name);
                   if (tagAttribute == null)
                   {
                     htmlAttribute.Remove();

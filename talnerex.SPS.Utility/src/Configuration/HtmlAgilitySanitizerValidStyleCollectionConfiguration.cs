@@ -6,12 +6,12 @@ namespace talnerex.SPS.Utility.Configuration
   {
     protected override ConfigurationElement CreateNewElement()
     {
-      return (ConfigurationElement) new HtmlAgilitySanitizerValidStyleConfiguration();
+      return new HtmlAgilitySanitizerValidStyleConfiguration();
     }
 
     protected override object GetElementKey(ConfigurationElement element)
     {
-      return (object) ((HtmlAgilitySanitizerValidStyleConfiguration) element).Name;
+      return ((HtmlAgilitySanitizerValidStyleConfiguration) element).Name;
     }
   }
 }

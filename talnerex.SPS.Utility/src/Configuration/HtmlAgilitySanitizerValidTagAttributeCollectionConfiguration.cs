@@ -6,12 +6,12 @@ namespace talnerex.SPS.Utility.Configuration
   {
     protected override ConfigurationElement CreateNewElement()
     {
-      return (ConfigurationElement) new HtmlAgilitySanitizerValidTagAttributeConfiguration();
+      return new HtmlAgilitySanitizerValidTagAttributeConfiguration();
     }
 
     protected override object GetElementKey(ConfigurationElement element)
     {
-      return (object) ((HtmlAgilitySanitizerValidTagAttributeConfiguration) element).Name;
+      return ((HtmlAgilitySanitizerValidTagAttributeConfiguration) element).Name;
     }
   }
 }

@@ -6,12 +6,12 @@ namespace talnerex.SPS.Utility.Configuration
   {
     protected override ConfigurationElement CreateNewElement()
     {
-      return (ConfigurationElement) new HtmlAgilitySanitizerValidTagConfiguration();
+      return new HtmlAgilitySanitizerValidTagConfiguration();
     }
 
     protected override object GetElementKey(ConfigurationElement element)
     {
-      return (object) ((HtmlAgilitySanitizerValidTagConfiguration) element).Name;
+      return ((HtmlAgilitySanitizerValidTagConfiguration) element).Name;
     }
   }
 }

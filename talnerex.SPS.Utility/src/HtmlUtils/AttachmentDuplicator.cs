@@ -38,7 +38,7 @@ namespace talnerex.SPS.Utility.HtmlUtils
             string[] queryKeys = queryString.Keys.Cast<string>().ToArray<string>();
             if (Array.IndexOf<string>(queryKeys, "FileID") >= 0 && Guid.TryParse(queryString["FileID"], out Guid fileID) && (Array.IndexOf<string>(queryKeys, "ObjectID") >= 0 && Guid.TryParse(queryString["ObjectID"], out Guid objectID) && (Array.IndexOf<string>(queryKeys, "TypeID") >= 0 && Guid.TryParse(queryString["TypeID"], out Guid typeID))) && (typeID != targetTypeID || objectID != targetObjectID))
             {
-              Tuple<Guid, Guid>[] source = storageService.CopyFiles((IEnumerable<Guid>) new Guid[1]
+              Tuple<Guid, Guid>[] source = storageService.CopyFiles(new Guid[1]
               {
                 fileID
               }, StorageService.GetFolderName(targetTypeID, targetObjectID));
@@ -55,7 +55,7 @@ namespace talnerex.SPS.Utility.HtmlUtils
       {
         StringBuilder sb = new StringBuilder();
         using (StringWriter stringWriter = new StringWriter(sb))
-          htmlDocument.Save((TextWriter) stringWriter);
+          htmlDocument.Save(stringWriter);
         return sb.ToString();
       }
       return html;
