@@ -142,7 +142,7 @@ namespace talnerex.SPS.Utility.Security
           };
           directorySearcher.PropertiesToLoad.Add("MemberOf");
           SearchResult searchResult = directorySearcher.FindOne();
-          AccountManagementHelper._log.Info(string.Format("Find MemberOf. Is found: {0}", (object) (searchResult != null)));
+          AccountManagementHelper._log.Info(string.Format("Find MemberOf. Is found: {0}", (searchResult != null)));
           if (searchResult.Properties != null && searchResult.Properties.PropertyNames != null)
           {
             foreach (string propertyName in searchResult.Properties.PropertyNames)
@@ -201,7 +201,7 @@ namespace talnerex.SPS.Utility.Security
       string[] parts = user.Split('\\');
       if (parts.Length < 2)
       {
-        AccountManagementHelper._log.Info(string.Format("User name parts count is invalid. Count: {0}", (object) parts.Length));
+        AccountManagementHelper._log.Info(string.Format("User name parts count is invalid. Count: {0}", parts.Length));
         return null;
       }
       string domain = AccountManagementHelper.FixDomain(parts[0]);
@@ -335,7 +335,7 @@ namespace talnerex.SPS.Utility.Security
       AccountManagementHelper._log.Info(string.Format("directorySearcher.Filter: {0}", directorySearcher.Filter));
       directorySearcher.PropertiesToLoad.Add("nETBIOSName");
       SearchResultCollection searchResults = directorySearcher.FindAll();
-      AccountManagementHelper._log.Info(string.Format("directorySearcher.Count: {0}", (object) searchResults.Count));
+      AccountManagementHelper._log.Info(string.Format("directorySearcher.Count: {0}", searchResults.Count));
       if (searchResults.Count == 0)
         return null;
       return searchResults[0].Properties["nETBIOSName"][0].ToString();
