@@ -450,7 +450,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.Attachments
 
         protected override void OnPreRender(EventArgs e)
         {
-            ScriptHelper.RegisterScriptFile((Page)Page, "/SPS/Controls/Attachments/AttachmentList.js", false,
+            ScriptHelper.RegisterScriptFile(Page, "/SPS/Controls/Attachments/AttachmentList.js", false,
                                                     new[]
                                                         {
                                                             "_resUploadFile", "_resNewComment", "_resAttachmentForEditing",

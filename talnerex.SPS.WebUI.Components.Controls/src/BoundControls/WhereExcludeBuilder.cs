@@ -121,7 +121,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 stringBuilder.AppendFormat("(ID NOT IN SUBQUERY({0} AS RC, RC.ID, RC.{1}.[Expression-ObjectID] = '{2}' {3} {{0}}) {4} {{1}})",
                                                         this._referencedClassName, 
                                                         this._referencedAttributeName, 
-                                                        (object)this._objectID, 
+                                                        this._objectID, 
                                                         this._temporaryRelationObjects.GetDeletedASQLExpression(), 
                                                         this._temporaryRelationObjects.GetAddedASQLExpression(this._referencedClassName));
             }
@@ -166,7 +166,7 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
                 {
                   ','
                 }, StringSplitOptions.RemoveEmptyEntries)
-                        .Select<string, Guid>((Func<string, Guid>)(name => SPSDataEngineSchemaReader.TypeGetIDFromName(name)))));
+                        .Select<string, Guid>(name => SPSDataEngineSchemaReader.TypeGetIDFromName(name))));
         }
     }
 }

@@ -130,7 +130,7 @@ namespace talnerex.SPS.WebUI.Components.Forms
             // objects they depend on.
             for (int index = _removalOrder.Count - 2; index >= 0; index -= 2)
             {
-                SPSObject objectToRemove = (SPSObject)ObjectRequest.GetSPSObject(_removalOrder[index], _removalOrder[index + 1]);
+                SPSObject objectToRemove = ObjectRequest.GetSPSObject(_removalOrder[index], _removalOrder[index + 1]);
                 objectToRemove.Delete();
             }
         }
