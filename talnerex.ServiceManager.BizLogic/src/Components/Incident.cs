@@ -411,7 +411,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 throw new ArgumentException("Incident object ids are not defined");
             }
             var service = new CommonActivityService();
-            var infos = Enumerable.Select(trackTimeInfo.ObjectIds, (Func<Guid, TrackTimeInfo>)(objectId => new TrackTimeInfo
+            var infos = Enumerable.Select(trackTimeInfo.ObjectIds, objectId => new TrackTimeInfo
             {
                 TypeId = SVMConst.IncidentTypeId,
                 ObjectId = objectId,
@@ -420,7 +420,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
                 End = trackTimeInfo.End,
                 Description = trackTimeInfo.Description,
                 Minutes = (float)trackTimeInfo.Minutes,
-            }));
+            });
             foreach (var info in infos)
             {
                 service.TrackTime(info);
@@ -834,7 +834,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
         {
             var row = SPSDataEngineSchemaReader.ClassGetIDFromName("SPSActivityClassIncident");
             var data = FragmentRequestBase.SimpleLoad(row, "T(SPSCommonClassBase).State AS Status", string.Format("ID = '{0}'", incidentID));
-            var status = Enumerable.Select(Enumerable.Cast<DataRow>(data.Rows), (Func<DataRow, int?>)(r => r.Field<int?>("Status"))).FirstOrDefault();
+            var status = Enumerable.Select(Enumerable.Cast<DataRow>(data.Rows), r => r.Field<int?>("Status")).FirstOrDefault();
 
             return status.GetValueOrDefault(-1);
         }
@@ -852,7 +852,7 @@ namespace talnerex.ServiceManager.BizLogic.Components
             var data = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName("SPSQuickCallClassBase"), "ID",
                 GetUserQuickCallsAudienceWhereExpression(userId));
 
-            return Enumerable.ToArray(Enumerable.Select(Enumerable.Where(Enumerable.Cast<DataRow>(data.Rows), (Func<DataRow, bool>)(row => !row.IsNull("ID"))), (Func<DataRow, Guid>)(row => row.Field<Guid>("ID"))));
+            return Enumerable.ToArray(Enumerable.Select(Enumerable.Where(Enumerable.Cast<DataRow>(data.Rows), row => !row.IsNull("ID")), row => row.Field<Guid>("ID")));
         }
 
         public string GetEmpirumAssetId(Guid assetId)
