@@ -17,7 +17,7 @@ namespace talnerex.SPS.DataLayer.Related
       if (this.fragmentRequestRelated.HasFragmentId)
       {
         foreach (DataRow row in (InternalDataCollectionBase) table.Rows)
-          row[this.fragmentRequestRelated.ObjectAttribute.RelationAttributeOtherSide.Name] = (object) this.fragmentRequestRelated.FragmentID;
+          row[this.fragmentRequestRelated.ObjectAttribute.RelationAttributeOtherSide.Name] = this.fragmentRequestRelated.FragmentID;
       }
       else
       {
@@ -45,7 +45,7 @@ namespace talnerex.SPS.DataLayer.Related
           else
             guid = (System.Guid) this.fragmentRequestRelated.ObjectClassTable.Rows[0]["ID"];
           foreach (DataRow row in (InternalDataCollectionBase) table.Rows)
-            row[this.fragmentRequestRelated.ObjectAttribute.RelationAttributeOtherSide.Name] = (object) guid;
+            row[this.fragmentRequestRelated.ObjectAttribute.RelationAttributeOtherSide.Name] = guid;
         }
       }
       table.AcceptChanges();
