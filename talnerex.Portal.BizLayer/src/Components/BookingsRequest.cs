@@ -1012,7 +1012,7 @@ namespace talnerex.Portal.BizLayer.Components
                 var cfgServiceCatalog = _serviceCatalogConfigurationAttributes;
                 var cfgServiceDesk = _serviceDeskConfigurationAttributes;
 
-                //#0680 - Hide report incidents and tickets if no valid SVM license is installed
+                //Hide report incidents and tickets if no valid SVM license is installed
                 bookingInfo.ReportIncidentAllowed = (IsSvmCertificateValid() && !cfgServiceDesk.TicketAndServiceRequestEnabled);
                 bookingInfo.ReportTicketAllowed = (IsSvmCertificateValid() && cfgServiceDesk.TicketAndServiceRequestEnabled);
 
