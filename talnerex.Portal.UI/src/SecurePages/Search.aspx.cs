@@ -55,8 +55,8 @@ namespace talnerex.Portal.UI.SecurePages
             if (!string.IsNullOrEmpty(gridLayoutSearchPanel.WhereClause))
 				expressionParts.Add(string.Format("({0})", gridLayoutSearchPanel.WhereClause));
 
-			//Add exernal where clause if available
-			String externalWhereClause = Request.QueryString["WhereClause"];
+			//Add the where clause of the structure node chosen in the navigation, looked up from its id
+			String externalWhereClause = _tabulatorInfo != null && CategoryID != Guid.Empty ? new StructureBuilder(_tabulatorInfo).GetNodeWhereClause(CategoryID) : null;
 			if (!string.IsNullOrEmpty(externalWhereClause))
 				expressionParts.Add(string.Format("({0})", externalWhereClause));
 

@@ -157,6 +157,35 @@ namespace talnerex.Portal.UI.Utility
 			InsertDynamicStructureNodes(childStrucuture, Guid.Empty, items, alreadyInTree);
 		}
 
+		/// <summary>
+		/// Gets the where clause of a node of the structure, the one that BuildTree gives the node's link.
+		/// </summary>
+		/// <param name="nodeId">The node id, passed as the link's CategoryID</param>
+		/// <returns>The node's where clause, or null when the structure has no such node</returns>
+		public string GetNodeWhereClause(Guid nodeId)
+		{
+			FragmentRequestBase request = new FragmentRequestBase("SPSContentClassStructureStatic", ColumnSelectOption.LoadAll, null);
+			request.Where = "ID = '" + this._tabulatorInfo.DefaultStructureID + "'";
+			request.Load();
+
+			if (request.DataSet.Tables[0].Rows.Count == 0)
+				return null;
+
+			DataRow structure = request.DataSet.Tables[0].Rows[0];
+			int type = structure["StructureType"] is int ? (int)structure["StructureType"] : -1;
+
+			if (type == 2) // dynamic
+				return String.Format("{0} = '{1}'", structure["FilterExpression"], nodeId);
+			if (type != 1) // not static
+				return null;
+
+			request = new FragmentRequestBase("SPSContentClassStructureNodeStatic", ColumnSelectOption.LoadAll, null);
+			request.Where = String.Format("[Expression-ObjectID] = '{0}' AND ID = '{1}'", structure["Expression-ObjectID"], nodeId);
+			request.Load();
+
+			return request.DataSet.Tables[0].Rows.Count > 0 ? request.DataSet.Tables[0].Rows[0]["WhereClause"] as string : null;
+		}
+
 		private SideNavigationItem AddNode(List<SideNavigationItem> items, Guid categoryId, string name, string whereClause)
 		{
 			SideNavigationItem item = new SideNavigationItem();
