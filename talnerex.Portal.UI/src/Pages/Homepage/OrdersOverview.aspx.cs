@@ -25,15 +25,13 @@ namespace talnerex.Portal.UI.Pages.Homepage
 
         protected override void OnPreRender(EventArgs e)
         {
-            decideOrdersList.CoreWhereExpression = HomePageHelper.GetCostCenterDecidersOrderWhereExpression();
-            decideOrdersList.WhereExpression = this.ComposeWhereExpression();
-            // The filter is set here after the where expression has already been composed, so this
-            // default affects the panel state rather than this request's list filter.
             if (!IsPostBack)
             {
                 // by default the filter will be applied for "in approval" state only
                 this.ordersOverviewSearchPanel.SetFilterOrderStateValue(OrderState.InApproval);
             }
+            decideOrdersList.CoreWhereExpression = HomePageHelper.GetCostCenterDecidersOrderWhereExpression();
+            decideOrdersList.WhereExpression = this.ComposeWhereExpression();
             base.OnPreRender(e);
         }
 
