@@ -1,5 +1,8 @@
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using talnerex.Portal.UI.Pages.Catalog.UserControls;
+using talnerex.Portal.UI.UserControls;
+using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using Xunit;
 
 namespace talnerex.Portal.UI.Tests
@@ -30,6 +33,43 @@ namespace talnerex.Portal.UI.Tests
             public string Save() => SerializeControls();
 
             public void Restore(string state) => DeSerializeControls(state);
+        }
+
+        private class CombineAll : CombineSearchTypes
+        {
+            public CombineAll()
+            {
+                radioSearchAnd = new HtmlInputRadioButton { Checked = true };
+                radioSearchOR = new HtmlInputRadioButton();
+                radioSearchExact = new HtmlInputRadioButton();
+            }
+        }
+
+        private class ServiceSearch : SearchServicePanel
+        {
+            public ServiceSearch(string terms, bool expert)
+            {
+                searchPanel = new Controls.Panel();
+                searchTerms = new TextBox { Text = terms };
+                searchTermsExpert = new TextBox { Text = terms };
+                radioServices = new HtmlInputRadioButton();
+                radioCombinedServices = new HtmlInputRadioButton();
+                selectServiceType = new Controls.PortalDropDown();
+                MultiTreeViewTextBoxLinkCategory = new MultiTreeViewTextBoxLink { AllSelected = true };
+                ExpertSearchTermCombineType = new CombineAll();
+                DeSerializeData(expert ? "IsExpertSearch" : string.Empty);
+            }
+
+            public string Where => GenerateWhereExpression();
+        }
+
+        [Fact]
+        public void ServiceSearch_QuickAndExpertFindANameWithAnApostropheAlike()
+        {
+            string quick = new ServiceSearch("O'Brien", false).Where;
+
+            Assert.Contains("SSPName Like '%O''Brien%'", quick);
+            Assert.Equal(quick, new ServiceSearch("O'Brien", true).Where);
         }
 
         [Fact]

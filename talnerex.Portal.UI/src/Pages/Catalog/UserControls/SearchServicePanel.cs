@@ -213,9 +213,9 @@ namespace talnerex.Portal.UI.Pages.Catalog.UserControls
 
             if (!string.IsNullOrEmpty(searchTermsExpert.Text))
             {
-                // Single quotes are doubled before the terms go into the query text, e.g. O'Neil
-                // becomes O''Neil.
-                whereClause.Add(GetCommonWhereClause(searchTermsExpert.Text.Replace("'", "''")));
+                // Single quotes are doubled once, by PageHelper.DefineLikeSearchCriteria, as in the
+                // quick search; e.g. O'Neil becomes O''Neil.
+                whereClause.Add(GetCommonWhereClause(searchTermsExpert.Text));
             }
 
             // Construct the part of the WHERE clause depending on the Service Type radio buttons.
