@@ -192,6 +192,14 @@ namespace talnerex.SPS.DataLayer.Tests
         }
 
         [Fact]
+        public void NotIn_KeepsTheTestedValueOutsideTheList()
+        {
+            string Text(string where) => new VisitorAddSchemaInfo(S.Ticket).AddSchemaInfo(new WhereExpressionParser().Parse(where)).CalculatedQuery;
+
+            Assert.Equal(Text("State IN (1, 2)").Replace(" IN (", " NOT IN ("), Text("State NOT IN (1, 2)"));
+        }
+
+        [Fact]
         public void DateFormat_IsBuiltFromDateParts()
         {
             Assert.StartsWith("((RIGHT(N'00' + CAST(DAY([base].[Created]) AS NVARCHAR(2)), 2)+N'.'+" +

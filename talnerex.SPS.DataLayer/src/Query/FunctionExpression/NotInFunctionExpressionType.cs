@@ -8,9 +8,10 @@ public class NotInFunctionExpressionType : InFunctionExpressionType {
     internal NotInFunctionExpressionType(BaseExpression containingFunctionExpression) : base(containingFunctionExpression) {}
 
     internal override string CalculatedQuery(FunctionOperatorExpression functionOperatorExpression) {
-        // Unlike IN, the tested value is written inside the brackets with the list items.
-        string result = "NOT IN (";
-        result += functionOperatorExpression.CalculatedQueryParameterList();
+        // As with IN, the tested value is written before the brackets and only the list items inside.
+        string result = " " + functionOperatorExpression.Parameter[0].CalculatedQuery + " NOT IN (";
+        for (int i = 1; i < functionOperatorExpression.Parameter.Count; i++)
+            result += (i > 1 ? ", " : "") + functionOperatorExpression.Parameter[i].CalculatedQuery;
         result += ")";
         return result;
     }
