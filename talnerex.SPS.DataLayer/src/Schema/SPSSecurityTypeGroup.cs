@@ -35,7 +35,7 @@ namespace talnerex.SPS.DataLayer.Schema
         /// <summary>
         /// the data row for the securty type group item
         /// </summary>
-        private readonly DataRow _dataRow;
+        private DataRow _dataRow;
 
         /// <summary>
         /// Contains all security types assigned to this type group
@@ -141,6 +141,11 @@ namespace talnerex.SPS.DataLayer.Schema
             get
             {
                 return this._dataRow;
+            }
+
+            set
+            {
+                this._dataRow = value;
             }
         }
 

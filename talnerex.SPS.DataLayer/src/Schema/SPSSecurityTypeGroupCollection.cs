@@ -5,6 +5,7 @@ namespace talnerex.SPS.DataLayer.Schema
 
 	using talnerex.SPS.DataLayer.Schema.Command;
 	using talnerex.SPS.DataLayer.Schema.Internal;
+	using talnerex.SPS.DataLayer.Security;
 
 	/// <summary>
 	/// A typed synchronized collection to access schema objects by their ID or Name.
@@ -212,6 +213,7 @@ namespace talnerex.SPS.DataLayer.Schema
 					// group unbound and outside the collection.
 					spsSecurityTypeGroup.Builder = builder;
 					spsSecurityTypeGroup.Manager = manager;
+					spsSecurityTypeGroup.DataRow = manager.SchemaDataSet.Tables[SecurityConstants.SecurityTypeGroupClassName].Rows.Find(spsSecurityTypeGroup.ID);
 				}
 			}
 		}
