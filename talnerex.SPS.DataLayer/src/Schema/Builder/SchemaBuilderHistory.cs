@@ -879,7 +879,8 @@ END
         private void CreateTransactionHistoryCloseProcedure()
         {
             var historySchema = UseNewSchema ? "" : "[" + EscapeSqlIdentifier(HistoryConnector.DatabaseName) + "].";
-            // If no transaction ID is passed, it is read back from CONTEXT_INFO. Only open
+            // If no transaction ID is passed, it is read back from the first 36 characters of
+            // CONTEXT_INFO, where the context procedure stores it as text. Only open
             // transactions (state 0) are marked closed (state 1).
             string command = string.Format(@"
 CREATE PROCEDURE dbo.[{1}]
@@ -892,9 +893,9 @@ BEGIN
 	IF NOT(EXISTS(SELECT * FROM {2}dbo.sysobjects WHERE id = OBJECT_ID(N'{2}[{0}].[TransactionCurrent]') and type='U'))
 		RETURN
 
-	IF (@TransactionID IS NULL)
+	IF (@TransactionID IS NULL AND context_info() <> 0x0)
 	BEGIN
-		SELECT @TransactionID=convert(uniqueidentifier,context_info())
+		SELECT @TransactionID=CONVERT(UNIQUEIDENTIFIER,SUBSTRING(CAST(context_info() AS VARCHAR(127)), 1, 36))
 	END
 		
 	UPDATE {2}[{0}].[TransactionCurrent] SET ConsolidationState = 1 WHERE ID=@TransactionID AND ConsolidationState = 0
