@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading;
@@ -20,7 +21,7 @@ namespace talnerex.SPS.DataLayer
         /// this object in this language", so the database is not asked again until the cache is
         /// invalidated.
         /// </summary>
-        private static readonly Dictionary<string, Dictionary<string, string>> _resCache = new Dictionary<string, Dictionary<string, string>>();
+        private static readonly ConcurrentDictionary<string, Dictionary<string, string>> _resCache = new ConcurrentDictionary<string, Dictionary<string, string>>();
 
         /// <summary>
         /// Provides information from the custom string table
@@ -34,8 +35,7 @@ namespace talnerex.SPS.DataLayer
             // Load resource bundle
             Dictionary<string, string> bundle;
             // This first read takes no lock, so a miss is checked again under the lock before
-            // loading. That keeps two threads from both loading the bundle and then both calling
-            // Add, which would throw on the duplicate key.
+            // loading. That keeps two threads from both loading the bundle from the database.
             if (!_resCache.TryGetValue(cacheKey, out bundle))
             {
                 lock (_resCache)
@@ -46,7 +46,7 @@ namespace talnerex.SPS.DataLayer
                         bundle = LoadGroup(objectID);
                         // null means that the bundle for the requested group has not been found in DB
                         // therefore it is better to cache it as null
-                        _resCache.Add(cacheKey, bundle);
+                        _resCache.TryAdd(cacheKey, bundle);
                     }
                 }
             }
@@ -91,7 +91,7 @@ namespace talnerex.SPS.DataLayer
                 var cacheKey = BuildCacheKey(objectID);
                 if (_resCache.ContainsKey(cacheKey))
                 {
-                    _resCache.Remove(cacheKey);
+                    _resCache.TryRemove(cacheKey, out _);
                 }
             }
         }
