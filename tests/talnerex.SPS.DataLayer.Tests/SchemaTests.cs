@@ -38,5 +38,29 @@ namespace talnerex.SPS.DataLayer.Tests
             Assert.Equal(1, ObjectAttribute.GetDefaultFromString("1", AttributeType.BitType));
             Assert.Equal(0, ObjectAttribute.GetDefaultFromString("0", AttributeType.BitType));
         }
+
+        [Fact]
+        public void NewIndex_IsInsertedWithItsSchemaObjectMark()
+        {
+            var context = new InsertRecorder();
+
+            SchemaDataIndex.CreateNewDataIndex(Guid.NewGuid(), "Ix", true, new System.Collections.Generic.List<ObjectAttribute>(), null, AttributeIndexType.Index, context, TestSchema.Instance.Manager);
+
+            Assert.Equal(InternalType.Internal, context.Inserted);
+        }
+
+        private sealed class InsertRecorder : ISchemaWriteContext
+        {
+            internal InternalType? Inserted;
+            public void Insert(BasicSchemaClass schemaObject) => Inserted = schemaObject.IsSchemaObject;
+            public void Update(BasicSchemaClass schemaObject) { }
+            public void Update(BasicSchemaClass schemaObject, string columnName, object value) { }
+            public void Delete(BasicSchemaClass schemaObject) { }
+            public void InsertRelationRow(string tableName, DictionaryWriter columns) { }
+            public void DeleteRelationRows(string tableName, string columnName, Guid value) { }
+            public void ClearColumn(string tableName, string columnName, Guid value) { }
+            public void SyncRelationRows(string tableName, string parentColumn, Guid parentId, string memberColumn,
+                System.Collections.Generic.IEnumerable<Guid> memberIds, Func<Guid, DictionaryWriter> rowFactory) { }
+        }
     }
 }

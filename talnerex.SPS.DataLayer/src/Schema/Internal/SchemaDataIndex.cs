@@ -29,6 +29,7 @@ namespace talnerex.SPS.DataLayer.Schema.Internal {
         /// </summary>
         internal static SchemaDataIndex CreateNewDataIndex(Guid id, string name, bool isSchemaObject, List<ObjectAttribute> keyAttributes, List<ObjectAttribute> includeAttributes, AttributeIndexType indexType, ISchemaWriteContext context, SchemaManager schemaManager) {
             SchemaDataIndex dataIndex = new SchemaDataIndex(id, name, indexType, schemaManager);
+            dataIndex.IsSchemaObject = isSchemaObject ? InternalType.Internal : InternalType.NotInternal;
             dataIndex.InsertSelf(context);
             string relationName = "BasicSchemaRelation-BasicSchemaAttributeClass2BasicSchemaDataIndex";
             for (int i = 0; i < keyAttributes.Count; i++) {
