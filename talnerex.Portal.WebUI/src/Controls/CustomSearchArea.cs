@@ -240,7 +240,7 @@ namespace talnerex.Portal.WebUI.Controls
                                                                    ComparerSign = ComparerOperation.Equal, 
                                                                    IsRemovable = false,
                                                                    AttributeTag = KeywordCriteriaKey,
-                                                                   IsDefault = false,
+                                                                   IsDefault = true,
                                                                    TextBoxData = new TextBoxLinkData(){ObjectTypeID = new Guid("46c86c68-42ae-4089-8398-6e4140fe8658"),
                                                                    ClassID = new Guid("7c9df8f2-d564-47ca-8fd9-92fcbed7b58b"),
                                                                    RefObjectID = Guid.Empty,
