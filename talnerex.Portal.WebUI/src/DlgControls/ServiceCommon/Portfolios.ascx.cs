@@ -79,7 +79,11 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 
 		private const string EditWizardName = "Edit Catalog Item";
 
-		private string ParentKey { get; set; }
+		private string ParentKey
+		{
+			get { return ViewState["ParentKey"] as string; }
+			set { ViewState["ParentKey"] = value; }
+		}
 
 		protected override void OnInit(EventArgs e)
 		{
@@ -95,8 +99,8 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 		/// </summary>
 		private void OnInitializeRow(object sender, RowEventArgs rowEventArgs)
 		{
-			// ParentKey is set only while RefreshGrid runs in the same request; on later requests
-			// it is empty and rows are left unchanged.
+			// ParentKey is set by RefreshGrid on the first load and kept in view state for later
+			// requests; without a parent column rows are left unchanged.
 			if (string.IsNullOrEmpty(ParentKey))
 				return;
 
