@@ -201,13 +201,13 @@ namespace talnerex.ServiceManager.BizLogic.Components
             Guid processBookmarkId = Guid.Empty;
 
             // Create Workflow Bookmark id provided
-            if (approvalInfos.WorkflowProcessInstanceId != Guid.Empty)
+            if (approvalInfos.WorkflowProcessInstanceId != Guid.Empty && changeApprovalIds.Any())
             {
                 var bookmark = ServiceLocator.Current.GetInstance<IWorkflowBookmark>();
                 // One bookmark is created for the whole set of tasks. It points at the first
-                // created task, so a workflow instance ID is expected only when at least one role
-                // or decision maker produced a task. Afterwards, every task created in this call
-                // is updated to reference the same bookmark.
+                // created task, so none is created when no role or decision maker produced a
+                // task. Afterwards, every task created in this call is updated to reference the
+                // same bookmark.
                 processBookmarkId =
                     bookmark.CreateBookmark(
                         new CreateWorkflowBookmarkInfo
