@@ -16,14 +16,14 @@ namespace Valnonex.Common.FileSystem
         /// Deletes an empty directory from the specified path.
         /// </summary>
         /// <param name="path">The name of the directory to remove.</param>
-        public void Delete(string path) => OnRemoving(a => Directory.Delete(path), new FileSystemEntityChangedEventArgs(path, path));
+        public void Delete(string path) => OnRemoving(a => Directory.Delete(a.DestFileName), new FileSystemEntityChangedEventArgs(path, path));
 
         /// <summary>
         /// Deletes the specified directory and, if indicated, any subdirectories and files in the directory.
         /// </summary>
         /// <param name="path">The name of the directory to remove.</param>
         /// <param name="recursive">true to remove directories, subdirectories, and files in path; otherwise, false.</param>
-        public void Delete(string path, bool recursive) => OnRemoving(a => Directory.Delete(path, recursive), new FileSystemEntityChangedEventArgs(path, path));
+        public void Delete(string path, bool recursive) => OnRemoving(a => Directory.Delete(a.DestFileName, recursive), new FileSystemEntityChangedEventArgs(path, path));
 
         /// <summary>
         /// Creates all directories and subdirectories in the specified path unless they already exist.
@@ -104,7 +104,7 @@ namespace Valnonex.Common.FileSystem
         /// <summary>
         /// Moves a file or a directory and its contents to a new location
         /// </summary>
-        public void Move(string sourceDirName, string destDirName) => OnMoving(a => Directory.Move(sourceDirName, destDirName), new FileSystemEntityChangedEventArgs(sourceDirName, destDirName));
+        public void Move(string sourceDirName, string destDirName) => OnMoving(a => Directory.Move(a.SourceFileName, a.DestFileName), new FileSystemEntityChangedEventArgs(sourceDirName, destDirName));
 
         #endregion
     }
