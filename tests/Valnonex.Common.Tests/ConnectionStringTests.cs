@@ -67,5 +67,12 @@ namespace Valnonex.Common.Tests
             cs.NoTrustServerCertificate = true;
             Assert.DoesNotContain("TrustServerCertificate", cs.Value);
         }
+
+        [Fact]
+        public void SetAttributeSetsTrustServerCertificate()
+        {
+            var cs = new ConnectionString("Data Source=s;Initial Catalog=Main;Integrated Security=true");
+            Assert.True(cs.SetAttribute(ConnectionStringAttribute.TrustServerCertificate, true).TrustServerCertificate);
+        }
     }
 }

@@ -83,6 +83,10 @@ namespace Valnonex.Common.Db
                     instance.Database =  (string)value;
                     break;
 
+                case ConnectionStringAttribute.TrustServerCertificate:
+                    instance.TrustServerCertificate = value is bool && (bool)value;
+                    break;
+
                 default:
                     throw new ArgumentOutOfRangeException(nameof(attribute));
             }
