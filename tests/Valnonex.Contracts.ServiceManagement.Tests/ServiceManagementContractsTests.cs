@@ -84,6 +84,12 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
         }
 
         [Fact]
+        public void FixedTypeRequestsSendTheirTypeId()
+        {
+            Assert.Contains("\"TypeId\":\"fe098714-ac94-47f1-9724-df5bac86b3fb\"", ToJson(new MergeIncidentsInfo()));
+        }
+
+        [Fact]
         public void SearchResultsDisplayNumberAndSubject()
         {
             Assert.Equal("IN-17: Printer jam", new TicketSearchResultItem { TicketNumber = "IN-17", Subject = "Printer jam" }.DisplayString);

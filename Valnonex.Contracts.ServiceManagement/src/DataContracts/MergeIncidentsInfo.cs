@@ -4,13 +4,13 @@ using System.Runtime.Serialization;
 namespace Valnonex.Contracts.ServiceManagement.DataContracts
 {
 	/// <summary>
-	/// Merge request fixed to one ticket type. TypeId here is a separate property with a private
-	/// setter and no DataMember. It is not the serialized TypeId of the base class.
+	/// Merge request fixed to one ticket type. TypeId overrides the base data member, so the fixed
+	/// type is the TypeId that is serialized and that the base class reads.
 	/// </summary>
 	[DataContract]
 	public class MergeIncidentsInfo : MergeTicketsInfo
 	{
-		public Guid TypeId { get; private set; }
+		public override Guid TypeId { get; set; }
 
 		public MergeIncidentsInfo() { SetDefaults(); }
 
@@ -19,8 +19,8 @@ namespace Valnonex.Contracts.ServiceManagement.DataContracts
 
 		private void SetDefaults()
 		{
-			// Set in both the constructor and the deserialization path, so it never holds
-			// Guid.Empty.
+			// Set in both the constructor and the deserialization path; a TypeId present in the
+			// message replaces it.
 			TypeId = new Guid("fe098714-ac94-47f1-9724-df5bac86b3fb");
 		}
 	}
