@@ -4,13 +4,13 @@ using System.Runtime.Serialization;
 namespace Valnonex.Contracts.ServiceManagement.DataContracts;
 
 /// <summary>
-/// TypeId is not a data member, so it is never sent over the wire. It is always the fixed value
-/// that SetDefaults assigns.
+/// TypeId overrides the base data member, so the fixed value that SetDefaults assigns is the one
+/// sent over the wire and read through the base class.
 /// </summary>
 [DataContract]
 public class ReopenServiceRequestsInfo : ReopenTicketCommonInfo
 {
-    public Guid TypeId { get; private set; }
+    public override Guid TypeId { get; set; }
 
     /// <summary>
     /// A constructor sets TypeId for instances built in code.
