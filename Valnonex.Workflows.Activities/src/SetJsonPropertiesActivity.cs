@@ -9,7 +9,7 @@ using Valnonex.Workflows.Activities.Common.Data;
 namespace Valnonex.Workflows.Activities
 {
     /// <summary>
-    /// Adds the listed properties to the input JSON object, or to a new one when none is given, and
+    /// Sets the listed properties on the input JSON object, or on a new one when none is given, and
     /// outputs that object.
     /// </summary>
     public class SetJsonPropertiesActivity : ActivityBase
@@ -62,9 +62,9 @@ namespace Valnonex.Workflows.Activities
                     else if (value is Guid)
                         pValue = new JsonPrimitive((Guid)value);
 
-                    // Add is used rather than the indexer, so a name already present in the object
-                    // is not overwritten in place.
-                    jObject.Add(p.Name, pValue);
+                    // The indexer is used rather than Add, so a name already present in the object
+                    // is overwritten in place.
+                    jObject[p.Name] = pValue;
                 }
             }
 
