@@ -1,5 +1,7 @@
+using System.Runtime.Serialization;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using talnerex.Portal.UI.Pages;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
 using talnerex.Portal.UI.UserControls;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
@@ -63,6 +65,25 @@ namespace talnerex.Portal.UI.Tests
             public string Where => GenerateWhereExpression();
         }
 
+        private class SiteSearch : PortalSearch
+        {
+            private class Terms : LightSearchPanel
+            {
+                public Terms(string terms)
+                {
+                    RestoreSearchTermsOnButtonBack = false;
+                    searchTerms = new TextBox { Text = terms };
+                    SearchTermCombineType = new CombineAll();
+                }
+            }
+
+            public string Where(string terms)
+            {
+                lightSearchPanel = new Terms(terms);
+                return GetServicesWhereExpression();
+            }
+        }
+
         [Fact]
         public void ServiceSearch_QuickAndExpertFindANameWithAnApostropheAlike()
         {
@@ -70,6 +91,9 @@ namespace talnerex.Portal.UI.Tests
 
             Assert.Contains("SSPName Like '%O''Brien%'", quick);
             Assert.Equal(quick, new ServiceSearch("O'Brien", true).Where);
+            // the page's field initializers read the data engine's schema, which is not here
+            var site = (SiteSearch)FormatterServices.GetUninitializedObject(typeof(SiteSearch));
+            Assert.Contains("SSPName Like '%O''Brien%'", site.Where("O'Brien"));
         }
 
         [Fact]

@@ -150,9 +150,11 @@ namespace talnerex.Portal.UI.Pages
                 portalSearchItems.TemplatesDataMapping.Add(new TemplateDataMapping(new List<Guid>() { typeID }, rows.CopyToDataTable())); 
         }
 
+        // Single quotes are doubled once, where the terms go into the query text
+        // (PageHelper.DefineLikeSearchCriteria); the full-text search takes the terms as typed.
         private string ValidateSearchTerm(string terms)
         {
-            return terms.Replace("'", "''");
+            return terms;
         }
 
 		#endregion
