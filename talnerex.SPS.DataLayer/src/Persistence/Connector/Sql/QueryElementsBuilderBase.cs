@@ -95,10 +95,10 @@ namespace talnerex.SPS.DataLayer.Persistence.Connector.Sql {
                 first = false;
 
                 // The data set column name goes into a SQL comment before each column expression.
-                _displayColumns.AppendFormat("/*{0}*/ ", expr.DataSetColumnName);
+                _displayColumns.AppendFormat("/*{0}*/ ", expr.DataSetColumnName.Replace("*/", "* /"));
                 _expressionStatementBuilder.BuildStatement(expr, _displayColumns, _securityWhereBuilder.GetSecured(Secured.Not, _expressionQuery.IsSecured));
                 //SP instructions expect name-capitalization to be exact
-                _displayColumns.AppendFormat(" AS [{0}] \n", expr.DataSetColumnName);
+                _displayColumns.AppendFormat(" AS [{0}] \n", expr.DataSetColumnName.Replace("]", "]]"));
             }
         }
     }
