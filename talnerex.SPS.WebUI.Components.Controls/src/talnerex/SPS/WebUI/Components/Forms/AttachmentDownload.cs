@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
 using talnerex.SPS.DatabaseFileStorage;
+using talnerex.SPS.DataLayer;
 using talnerex.SPS.Utility;
 #endregion
 
@@ -44,9 +45,11 @@ namespace talnerex.SPS.WebUI.Components.Forms
             Match vMatch = Regex.Match(dbFile.Folder, @"OBJ:(?<objectid>[\da-fA-F]{8}-[\da-fA-F]{4}-[\da-fA-F]{4}-[\da-fA-F]{4}-[\da-fA-F]{12}),(?<typeid>[\da-fA-F]{8}-[\da-fA-F]{4}-[\da-fA-F]{4}-[\da-fA-F]{4}-[\da-fA-F]{12})(\z|,)", RegexOptions.IgnoreCase);
             if (vMatch.Success
                 && Guid.TryParse(vMatch.Result("${objectid}"), out Guid folderGuid)
-                && Guid.TryParse(vMatch.Result("${typeid}"), out folderGuid))
+                && Guid.TryParse(vMatch.Result("${typeid}"), out Guid typeGuid))
             {
-                // all valid - do nothing
+                // the owning object is loaded with the user's security, which throws an SPSSecurityException
+                // when the user may not read it
+                ObjectBroker.GetObject(typeGuid, folderGuid);
             }
             else
             {
