@@ -18,6 +18,7 @@ using log4net;
 using Ajax;
 
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.DataLayer.Query;
 using talnerex.SPS.Instrumentation;
 using talnerex.SPS.Utility;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
@@ -291,6 +292,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
             try
             {
                 searchValue = searchValue.Replace("'", "''");
+                if (!string.IsNullOrEmpty(whereClause))
+                    WhereExpressionParser.Validate(SPSDataEngineSchemaReader.ClassGetIDFromName(className), whereClause);
 
                 var textBoxLinkInfo = SerializeHelper.Deserialize<TextBoxLinkInfo>(xmlInfo);
                 var filterMode = textBoxLinkInfo.LinkControlInfo.FilterMode;
