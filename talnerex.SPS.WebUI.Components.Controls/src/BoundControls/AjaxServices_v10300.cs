@@ -291,7 +291,6 @@ namespace talnerex.SPS.WebUI.Components.Controls.BoundControls
         {
             try
             {
-                searchValue = searchValue.Replace("'", "''");
                 if (!string.IsNullOrEmpty(whereClause))
                     WhereExpressionParser.Validate(SPSDataEngineSchemaReader.ClassGetIDFromName(className), whereClause);
 
