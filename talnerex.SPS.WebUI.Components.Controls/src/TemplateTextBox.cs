@@ -366,6 +366,9 @@ namespace talnerex.SPS.WebUI.Components.Controls
 	/// </summary>
 	public sealed class TemplateTextBoxAjax
 	{
+		// Session entries the client names by key are kept under this prefix, apart from those of other code.
+		internal const string SessionKeyPrefix = "TemplateTextBoxAjax_";
+
 		[Ajax.AjaxMethod(Ajax.HttpSessionStateRequirement.ReadWrite)]
 		public ArrayList GetColumnsByClassID(string spsClassID)
 		{
@@ -487,6 +490,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
 		{
 			try
 			{
+				sessionKey = SessionKeyPrefix + sessionKey;
 				HttpContext.Current.Session[sessionKey] = xml;
 				if (!string.IsNullOrEmpty(linkDisplayName))
 				{
@@ -505,6 +509,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
 		{
 			try
 			{
+				sessionKey = SessionKeyPrefix + sessionKey;
 				string fragment = HttpContext.Current.Session[sessionKey] as string;
 				if (!string.IsNullOrEmpty(fragment)
 					& releaseValue)
@@ -531,6 +536,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
 		{
 			try
 			{
+				sessionKey = SessionKeyPrefix + sessionKey;
 				HttpContext.Current.Session[sessionKey] = ciIds;
 				if (restrAttrIds != null)
 					HttpContext.Current.Session[sessionKey + "_restricted"] = restrAttrIds;
@@ -547,6 +553,7 @@ namespace talnerex.SPS.WebUI.Components.Controls
 		{
 			try
 			{
+				sessionKey = SessionKeyPrefix + sessionKey;
 				string[] ciIds = HttpContext.Current.Session[sessionKey] as string[];
 				if (ciIds != null
 					& releaseValue)

@@ -61,13 +61,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.BrowseObjects
 
                 if (!string.IsNullOrEmpty(SessionKey))
                 {
-                    string customSection = (Session[SessionKey] as string);
+                    string customSection = (Session[TemplateTextBoxAjax.SessionKeyPrefix + SessionKey] as string);
                     if (!string.IsNullOrEmpty(customSection))
                     {
                         CustomSection.Text = customSection;
                     }
 
-                    string customSectionText = (Session[SessionKeyText] as string);
+                    string customSectionText = (Session[TemplateTextBoxAjax.SessionKeyPrefix + SessionKeyText] as string);
 
                     if (!string.IsNullOrEmpty(customSectionText))
                     {
