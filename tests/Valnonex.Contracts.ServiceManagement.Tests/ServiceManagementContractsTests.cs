@@ -88,6 +88,7 @@ namespace Valnonex.Contracts.ServiceManagement.Tests
         {
             Assert.Contains("\"TypeId\":\"fe098714-ac94-47f1-9724-df5bac86b3fb\"", ToJson(new MergeIncidentsInfo()));
             Assert.Contains("\"TypeId\":\"d5bb06bd-f7fd-e611-d080-0050569b7bb0\"", ToJson(new ReopenServiceRequestsInfo()));
+            Assert.Contains("\"TypeId\":\"48bc06bd-f7fd-e611-d080-0050569b7bb0\"", ToJson(new ReopenTicketsInfo()));
         }
 
         [Fact]

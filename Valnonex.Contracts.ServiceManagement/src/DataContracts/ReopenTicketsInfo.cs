@@ -4,13 +4,13 @@ using System;
 namespace Valnonex.Contracts.ServiceManagement.DataContracts;
 
 /// <summary>
-/// TypeId is not a data member. It is fixed by SetDefaults both on construction and before
-/// deserialization.
+/// TypeId overrides the base data member, so the value that SetDefaults fixes both on construction
+/// and before deserialization is the one sent over the wire and read through the base class.
 /// </summary>
 [DataContract]
 public class ReopenTicketsInfo : ReopenTicketCommonInfo
 {
-    public Guid TypeId { get; private set; }
+    public override Guid TypeId { get; set; }
 
     public ReopenTicketsInfo()
     {
