@@ -394,9 +394,9 @@ namespace talnerex.SPS.Config
           }
         }
 
-        // Do not cache non connection string values.
-        if (!(String.IsNullOrWhiteSpace(result.Value) || key.LastIndexOf("connectstring", StringComparison.OrdinalIgnoreCase) == -1) || 
-            !(key.LastIndexOf("connectionstring", StringComparison.OrdinalIgnoreCase) == -1))
+        // Do not cache non connection string values, nor a missing or empty one.
+        if (!String.IsNullOrWhiteSpace(result.Value) && (key.LastIndexOf("connectstring", StringComparison.OrdinalIgnoreCase) != -1 || 
+            key.LastIndexOf("connectionstring", StringComparison.OrdinalIgnoreCase) != -1))
           return ConnectionStringCache.GetOrAdd(key, (k) => UnprotectConnectionString(result.Value, result.IsConfigFile));
         
         return result.Value;

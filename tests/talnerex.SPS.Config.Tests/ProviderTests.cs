@@ -87,6 +87,12 @@ namespace talnerex.SPS.Config.Tests
             Assert.DoesNotContain("secret", protectedValue);
             Assert.Contains("localhost", protectedValue);
             Assert.Contains("password=secret", Settings.UnprotectConnectionString(protectedValue), StringComparison.OrdinalIgnoreCase);
+
+            // A missing connection string is not cached: once written, it is read back.
+            Assert.Null(Settings["talnerex.SPS.Reports-connectionString"]);
+            Settings["talnerex.SPS.Reports-connectionString"] = "Data Source=reports";
+            Assert.Equal("Data Source=reports", Settings["talnerex.SPS.Reports-connectionString"]);
+            Assert.True(Settings.Remove("talnerex.SPS.Reports-connectionString"));
         }
 
         [Theory]
