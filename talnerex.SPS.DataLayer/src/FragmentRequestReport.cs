@@ -32,8 +32,6 @@ namespace talnerex.SPS.DataLayer {
             return TransientRetry.Get().Retry().Execute(SPSTransactionScope.NoActiveTransaction, () => {
                 DataTable dt;
                 using (var scope = new SPSTransactionScope()) {
-                    // Paging and ordering arguments are accepted here but not passed on by the
-                    // overload this call reaches.
                     dt = BasicLoad(classId, columns, @where, count, start, orderBy, restrictToTypeIds, SPSTransaction.Current);
                     scope.Complete();
                 }
@@ -57,9 +55,11 @@ namespace talnerex.SPS.DataLayer {
 
         public static DataTable BasicLoad(System.Guid classId, string columns, string where,
             int count, int start, string[] orderBy, System.Guid[] restrictToTypeIds, SPSTransaction transaction) {
-            // count, start and orderBy are not used here; only the class, the columns, the where
-            // text and the type filter reach the query.
-            return BasicLoad(new FragmentRequestReport(classId, columns), where, restrictToTypeIds, transaction);
+            // count, start and orderBy reach the query through the ordering extension, as in the
+            // base class's BasicLoad.
+            var request = new FragmentRequestReport(classId, columns);
+            request.AddExtension(new FragmentRequestExtensionOrdered(count, start, orderBy));
+            return BasicLoad(request, where, restrictToTypeIds, transaction);
         }
 
 
