@@ -1130,8 +1130,11 @@ namespace talnerex.SPS.WebUI.Components.Controls.Search
         {
             if (this.SelectedNode.Nodes.Count > 0)
             {
-                // The selected node becomes a child of its first child. Only the data rows change;
-                // the visible tree is not rebuilt here.
+                // The first child takes the selected node's parent, then the selected node becomes
+                // its child. Only the data rows change; the visible tree is not rebuilt here.
+                this.StructureNodesDataTable.Rows.Find(this.SelectedNode.FirstNode.Tag)["ParentNode"] = this.StructureNodesDataTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"];
+                AssocRelation.ChildTable.Rows.Find(this.SelectedNode.FirstNode.Tag)["ParentNode"] = AssocRelation.ChildTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"];
+                AssocRelation.ParentTable.Rows.Find(this.SelectedNode.FirstNode.Tag)["ParentNode"] = AssocRelation.ParentTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"];
                 this.StructureNodesDataTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"] = this.SelectedNode.FirstNode.Tag;
                 AssocRelation.ChildTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"] = new Guid(this.SelectedNode.FirstNode.Tag.ToString());
                 AssocRelation.ParentTable.Rows.Find(this.SelectedNode.Tag)["ParentNode"] = new Guid(this.SelectedNode.FirstNode.Tag.ToString());
