@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Xml;
 using Infragistics.WebUI.UltraWebGrid;
@@ -18,6 +19,7 @@ using talnerex.SPS.WebUI.Components.Controls.DateChooser;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.PropertyDialogs;
 using talnerex.SPS.WebUI.Components.Controls.Grids;
 using talnerex.SPS.WebUI.Components.Controls.Grids.ExportData;
+using talnerex.SPS.WebUI.Components.Controls.Localization;
 using talnerex.SPS.WebUI.Components.Controls.Quickstart;
 using Valnonex.Web.UI.Controls;
 using Xunit;
@@ -50,6 +52,29 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
 
             Assert.Equal(leaf, item.ReferencedFragmentID);
             Assert.Equal("Printers", item.Text);
+        }
+
+        private class PostedLocalizationPage : LocalizationPage
+        {
+            public HtmlGenericControl Editor { get { return itemControl; } }
+
+            public void PostBack(string controlToRender)
+            {
+                itemControl = new HtmlGenericControl("div");
+                ControlToRender = controlToRender;
+                typeof(Page).GetField("isPostBack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, true);
+                OnLoad(EventArgs.Empty);
+            }
+        }
+
+        [Fact]
+        public void LocalizationPage_KeepsItsEditorOnPostBack()
+        {
+            var page = new PostedLocalizationPage();
+
+            page.PostBack("input");
+
+            Assert.IsType<HtmlInputText>(Assert.Single(page.Editor.Controls.Cast<Control>()));
         }
 
         [Fact]

@@ -115,8 +115,8 @@ namespace talnerex.SPS.WebUI.Components.Controls.Localization
 			{
 				InitializeFromQueryString();
 
-				// This runs only on first load; the repeater and the registered script variables
-				// are rebuilt from ViewState on postback rather than queried again.
+				// This runs only on first load; the repeater is rebuilt from ViewState on postback
+				// rather than queried again.
 				FragmentAttribute localizedInformation = AjaxLocalizationService.GetAttributeCultureInfo(ObjectSessionId, AttributeName, ClassId, FragmentId);
 				Title = localizedInformation.DisplayName;
 
@@ -155,14 +155,15 @@ namespace talnerex.SPS.WebUI.Components.Controls.Localization
 
 				LanguageButtonRepeater.DataSource = cultureInfoList;
 				LanguageButtonRepeater.DataBind();
-
-				RenderAppropriateControl();
-				RegisterGlobalVariable("g_SessionID", ObjectSessionId);
-				RegisterGlobalVariable("_attributeName", AttributeName);
-				RegisterGlobalVariable("_additionalAttributeName", AdditionalAttributeName);
-				RegisterGlobalVariable("_classID", ClassId);
-				RegisterGlobalVariable("_fragmentID", FragmentId);
 			}
+
+			// Added on every load: neither the editor control nor the script variables outlive a request.
+			RenderAppropriateControl();
+			RegisterGlobalVariable("g_SessionID", ObjectSessionId);
+			RegisterGlobalVariable("_attributeName", AttributeName);
+			RegisterGlobalVariable("_additionalAttributeName", AdditionalAttributeName);
+			RegisterGlobalVariable("_classID", ClassId);
+			RegisterGlobalVariable("_fragmentID", FragmentId);
 			base.OnLoad(e);
 		}
 
