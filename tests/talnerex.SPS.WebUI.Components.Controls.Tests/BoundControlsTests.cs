@@ -8,6 +8,7 @@ using System.Web.UI.WebControls;
 using Infragistics.WebUI.UltraWebNavigator;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using talnerex.SPS.WebUI.Components.Controls.Dialogs.Currency;
+using talnerex.SPS.WebUI.Components.Controls.Images;
 using Valnonex.Web.UI.Controls;
 using Valnonex.Web.UI.Controls.DateTimePicker;
 using Xunit;
@@ -48,6 +49,23 @@ namespace talnerex.SPS.WebUI.Components.Controls.Tests
 
             Assert.Equal(2, raised);
             Assert.Equal("usd", editor.CurrencyCode);
+        }
+
+        private class LoadedImageSelector : ImageSelector
+        {
+            public void RaiseLoad() { OnLoad(EventArgs.Empty); }
+        }
+
+        [Fact]
+        public void ImageSelector_FirstLoadRaisesNoValueChanged()
+        {
+            var selector = new LoadedImageSelector { ImagePath = "/SPS/Images/logo.png" };
+            int raised = 0;
+            selector.ValueChanged += (s, e) => raised++;
+
+            selector.RaiseLoad();
+
+            Assert.Equal(0, raised);
         }
 
         public class TwoCategoriesBuilder : IDynamicStructureTreeBuilder

@@ -302,13 +302,13 @@ namespace talnerex.SPS.WebUI.Components.Controls.Images
         {
             base.OnLoad(e);
 
-			// On postback the posted hidden field value replaces the stored path.
+			// On postback the posted hidden field value replaces the stored path, and only then is
+			// ValueChanged raised.
 			if (IsPostBack && ImagePath != Page.Request[ImageFieldId])
 			{
 				ImagePath = Page.Request[ImageFieldId];				
+				OnValueChanged();
 			}
-			// Raised on every load, whether or not the value changed.
-			OnValueChanged();
         }
 
         /// <summary>
