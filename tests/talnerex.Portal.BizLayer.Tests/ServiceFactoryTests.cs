@@ -28,5 +28,17 @@ namespace talnerex.Portal.BizLayer.Tests
             Assert.IsType<SPSDataEngineException>(Record.Exception(() => new RestGenericServiceFactory<ICatalogOrderRestService>().Execute(svc => svc.CreateOrderFromShoppingCart(new OrderInfo { RequestorID = Guid.NewGuid() }))).GetBaseException());
             Assert.IsType<OrderService>(EngineProxy.GetWorker(typeof(ISelfServiceOrder)));
         }
+
+        // Adding services to catalogs through the page call: a catalog that cannot be loaded
+        // (here: no database) fails the call, so the page does not report the items as created.
+        [Fact]
+        public void Catalog_items_that_cannot_be_created_fail_the_call()
+        {
+            ContainerFactory.Register(new talnerex.SPS.Utility.Properties.DependencyRegistrator());
+            ContainerFactory.Register(new DependencyRegistrator());
+            var item = new Valnonex.ServiceCatalog.Contracts.DataContracts.CatalogItem { CatalogId = Guid.NewGuid(), ServiceId = Guid.NewGuid(), Level = 1 };
+
+            Assert.IsType<SPSDataEngineException>(Record.Exception(() => GenericServiceFactory.ExecuteRest<Valnonex.ServiceCatalog.Contracts.ServiceContracts.ICatalogService>(svc => svc.CreateCatalogItems(new[] { item })))?.GetBaseException());
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using Valnonex.Common;
 using Valnonex.Hosting.Contracts.DependencyResolver;
 using Valnonex.ServiceCatalog.Contracts.DataContracts;
@@ -145,10 +146,11 @@ namespace Valnonex.Portal.BizLayer.Services
 			// and saved once.
 			if (catalogItems == null) return;
 			var allCatalogIds = catalogItems.Select(ci => ci.CatalogId).Distinct();
+			Exception failure = null;
 			foreach (var catalogObjectId in allCatalogIds)
 			{
-				// A failure in one catalog is logged and not rethrown, so the other catalogs are
-				// still processed and the caller gets no error.
+				// A failure in one catalog is logged, and the other catalogs are still processed;
+				// the first failure is then rethrown to the caller.
 				try
 				{
 					AddItemsToCatalog(catalogItems, catalogObjectId);
@@ -156,8 +158,10 @@ namespace Valnonex.Portal.BizLayer.Services
 				catch (Exception exception)
 				{
 					Log.Error("Error creating catalog items", exception);
+					failure = failure ?? exception;
 				}
 			}
+			if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
 		}
 
 		private void AddItemsToCatalog(IEnumerable<CatalogItem> catalogItems, Guid catalogObjectId)
