@@ -398,7 +398,7 @@ namespace talnerex.Portal.BizLayer.Services
                                     // Null or empty approvedBookings means a whole-order
                                     // decision.
                                     if(approvedBookings != null && approvedBookings.Length > 0)
-                                        Components.Approval.ApproveTasksBookingsGroupedByWorkflow(tIds, uId, com, bookingIds, approveChild);
+                                        Components.Approval.ApproveTasksBookingsGroupedByWorkflow(tIds, uId, com, bookingIds, approveChild, r);
                                     else
                                         Components.Approval.ApproveTasksGroupedByWorkflow(tIds, uId, com, approveChild, isApproved);
                                 });
