@@ -897,7 +897,7 @@ namespace talnerex.Portal.BizLayer.Components
 
             // The full count query only runs when another page exists. Otherwise the total is
             // derived: with PageSize 20, PageIndex 2 and 7 top bookings it is 7 + 40 = 47.
-            var totalCount = hasMoreRows ? DataLayerHelper.GetTotalCount(PortalConsts.ServiceBookingClassBaseID, fragmentBookingLoader.Where)
+            var totalCount = hasMoreRows ? DataLayerHelper.GetTotalCount(PortalConsts.ServiceBookingClassBaseID, fragmentBookingLoader.Where, bookingsRequest.WhereParameters)
                 : topBookings.Count + bookingsRequest.PageSize * bookingsRequest.PageIndex;
 
             if (topBookings.Count > 0 && !bookingsRequest.MinimalResultSet)

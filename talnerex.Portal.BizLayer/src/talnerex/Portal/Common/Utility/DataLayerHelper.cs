@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using Valnonex.Common;
 using talnerex.SPS.DataLayer;
+using talnerex.SPS.DataLayer.Query;
 
 namespace talnerex.Portal.Common.Utility
 {
@@ -17,6 +18,19 @@ namespace talnerex.Portal.Common.Utility
 		public static int GetTotalCount(Guid classId, string where)
 		{
 			DataTable table = FragmentRequestBase.SimpleLoad(classId, "COUNT(base.*) AS Result", where);
+			return table.Rows.Count > 0 ? ConvertHelper.ParseInt(table.Rows[0]["Result"], 0) : 0;
+		}
+
+		/// <summary>
+		/// The same number for a where expression that names ASQL parameters, with their values.
+		/// </summary>
+		public static int GetTotalCount(Guid classId, string where, AsqlParameterCollection parameters)
+		{
+			var request = new FragmentRequestBase(classId, ColumnSelectOption.List, "COUNT(base.*) AS Result")
+				{ Where = where, SuppressSecurityColumns = true, SuppressTypeIDHelperColumn = true };
+			request.AsqlParameters.AddRange(parameters);
+			request.Load();
+			DataTable table = request.DataSet.Tables[0];
 			return table.Rows.Count > 0 ? ConvertHelper.ParseInt(table.Rows[0]["Result"], 0) : 0;
 		}
 
