@@ -1,7 +1,10 @@
 using System.Data;
 using System.Reflection;
+using System.Web;
+using System.Web.UI;
 using Infragistics.WebUI.UltraWebGrid;
 using talnerex.Portal.WebUI.DlgControls.ServiceCommon;
+using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using Xunit;
 
 namespace talnerex.Portal.WebUI.Tests
@@ -13,6 +16,13 @@ namespace talnerex.Portal.WebUI.Tests
             public object Save() { return SaveViewState(); }
             public void Track() { TrackViewState(); }
             public void Load(object state) { LoadViewState(state); }
+            public void Use(FragmentGridStandardQuery grid) { SPSPortfolioClassbase = grid; }
+        }
+
+        private class Grid : FragmentGridStandardQuery
+        {
+            public int Reloads;
+            public override void ReloadFragmentList() { Reloads++; }
         }
 
         [Fact]
@@ -36,6 +46,23 @@ namespace talnerex.Portal.WebUI.Tests
             grid.DataBind();
 
             Assert.Null(grid.Rows[0].Cells.FromKey("Amount").Value);
+        }
+
+        [Fact]
+        public void PostbackWithoutAnEventArgumentReloadsTheGrid()
+        {
+            // a plain submit of the dialog posts no __EVENTARGUMENT
+            var page = new Page();
+            typeof(Page).GetField("_request", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(page, new HttpRequest("PropertyDialogContainer.aspx", "http://localhost/PropertyDialogContainer.aspx", ""));
+            var tab = new Tab();
+            var grid = new Grid();
+            tab.Use(grid);
+            page.Controls.Add(tab);
+
+            typeof(Portfolios).GetMethod("ProcessPostBack", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tab, new object[] { string.Empty });
+
+            Assert.Equal(1, grid.Reloads);
         }
     }
 }

@@ -279,7 +279,7 @@ namespace talnerex.Portal.WebUI.DlgControls.ServiceCommon
 		{
 			if (String.IsNullOrEmpty(eventArg))
 			{
-				eventArg = Request["__EVENTARGUMENT"];
+				eventArg = Request["__EVENTARGUMENT"] ?? String.Empty;
 			}
 
 			// Postback arguments starting with REMOVEREFS carry a comma-separated list of catalog
