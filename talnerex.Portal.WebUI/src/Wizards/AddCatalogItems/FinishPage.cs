@@ -58,11 +58,17 @@ namespace talnerex.Portal.WebUI.Wizards.AddCatalogItems
 				throw new ArgumentNullException("spsObject");
 
 			GridInfoCollection = SessionDataContainerHelper.GetSessionData<Hashtable>(SessionIdGuid, "FragmentGridColumnInfos");
-			CreateCatalogItems(newSpsCatalog, CatalogCollection);
-
-			// The session is released only after every fragment has been added, so the object
-			// stays held while items are written.
-			ObjectWriter.Instance.ReleaseSession(SessionIdGuid);
+			try
+			{
+				CreateCatalogItems(newSpsCatalog, CatalogCollection);
+			}
+			finally
+			{
+				// The session is released only after every fragment has been added, so the object
+				// stays held while items are written; a failing item releases it too, so the dialog
+				// that holds the object is not left waiting for it.
+				ObjectWriter.Instance.ReleaseSession(SessionIdGuid);
+			}
 			RegisterReturnValueScript("DontReloadSpsObject");
 
 			ServiceHelper.ClearCatalogCache();
@@ -91,8 +97,8 @@ namespace talnerex.Portal.WebUI.Wizards.AddCatalogItems
 			// needs it for the Parent.Service.ArticleID column.
 			foreach (var catalogItem in lstCatalogItemModifieds.OrderBy(ci => ci.Level))
 			{
-				// Any failure on one item is swallowed and that item is skipped; the others are
-				// still added.
+				// A failure on one item ends the completion with its error, so no item is dropped
+				// unnoticed; the items before it are already added.
 				try
 				{
 					DataRow tempCatalog = (catalogItem.Level == 1 && lstCatalogItemNewIds.ContainsKey(catalogItem.GroupId))
@@ -200,6 +206,7 @@ namespace talnerex.Portal.WebUI.Wizards.AddCatalogItems
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}
