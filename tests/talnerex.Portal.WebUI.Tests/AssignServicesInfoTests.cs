@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using talnerex.Portal.WebUI.Wizards.AssignServices;
 using talnerex.SPS.Contracts.Portal.DataContracts;
+using talnerex.SPS.Contracts.Portal.DataContracts.Catalog;
+using Valnonex.ServiceCatalog.Contracts.ServiceContracts;
+using Valnonex.Services.Client;
 using ServiceInfoDetail = talnerex.Portal.WebUI.Wizards.ServiceInfoDetail;
 using ServiceBookingInfo = talnerex.SPS.Contracts.Portal.DataContracts.ServiceBookingInfo;
 using Xunit;
@@ -54,6 +59,48 @@ namespace talnerex.Portal.WebUI.Tests
             Assert.Empty(info.Bookings);
             Assert.Empty(info.RequiredServiceInfos);
             Assert.Empty(info.RequiredServices);
+        }
+
+        private class CatalogServiceProxy : RealProxy
+        {
+            private readonly ServicesSearchResponse _response;
+
+            public CatalogServiceProxy(ServicesSearchResponse response) : base(typeof(ICatalogService)) { _response = response; }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(call.MethodName == "GetServices" ? _response : null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void RecalculatedServiceTakesItsAdditionalServiceAmountFromTheAdditionalInstallationService()
+        {
+            var mail = new ServiceData
+            {
+                Id = Mail,
+                Price = 10m,
+                AdditionalInstallationCharge = 5m,
+                AdditionalInstallationService = new ServiceData { Id = Archive, Price = 30m }
+            };
+            var catalog = (ICatalogService)new CatalogServiceProxy(new ServicesSearchResponse { Services = new[] { mail }, TotalCount = 1 }).GetTransparentProxy();
+            var info = new AssignServicesInfo { Order = new OrderInfo { RecipientID = Guid.NewGuid() } };
+            info.DirectServices.Add(Mail);
+            Func<Type, object> lookup = GenericServiceFactory.ComponentLookup;
+            GenericServiceFactory.ComponentLookup = contract => contract == typeof(ICatalogService) ? catalog : null;
+            try
+            {
+                typeof(ServiceInfoDetail).Assembly.GetType("talnerex.Portal.WebUI.Wizards.AssignServicesHelper")
+                    .GetMethod("RecalculateServices").Invoke(null, new object[] { info });
+            }
+            finally
+            {
+                GenericServiceFactory.ComponentLookup = lookup;
+            }
+
+            Assert.Equal(5m, info.Services[Mail].AdditionalInstallationCharge);
+            Assert.Equal(30m, info.Services[Mail].AdditionalServiceAmount);
         }
     }
 }

@@ -471,7 +471,7 @@ namespace talnerex.Portal.WebUI.Wizards
                     PaymentMethod = serviceData.PaymentMethod,
                     PaymentCycle = serviceData.PaymentCycle,
                     AdditionalInstallationCharge = serviceData.AdditionalInstallationCharge,
-                    AdditionalServiceAmount = serviceData.AdditionalInstallationCharge,
+                    AdditionalServiceAmount = serviceData.AdditionalInstallationService?.Price ?? decimal.Zero,
                     AmountInstallation = serviceData.AmountInstallation,
                     AllowIdenticalInstances = serviceData.AllowIdenticalInstances,
                     ChargeType = serviceData.InstallationCharge,
