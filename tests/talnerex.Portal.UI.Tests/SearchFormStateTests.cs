@@ -3,6 +3,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using talnerex.Portal.UI.Pages;
 using talnerex.Portal.UI.Pages.Catalog.UserControls;
+using talnerex.Portal.UI.Pages.Homepage.UserControls;
 using talnerex.Portal.UI.UserControls;
 using talnerex.SPS.WebUI.Components.Controls.BoundControls;
 using Xunit;
@@ -82,6 +83,33 @@ namespace talnerex.Portal.UI.Tests
                 lightSearchPanel = new Terms(terms);
                 return GetServicesWhereExpression();
             }
+        }
+
+        private class ChangeApprovalsSearch : ChangeApprovalsSearchPanel
+        {
+            public ChangeApprovalsSearch(string state)
+            {
+                statesTypes = new Controls.PortalDropDown();
+                statesTypes.Items.Add(new ListItem("All"));
+                statesTypes.Items.Add(new ListItem("Open", "-1"));
+                statesTypes.Items.Add(new ListItem("Closed", "10013"));
+                statesTypes.SelectedValue = state;
+                priorityTypes = new Controls.PortalDropDown();
+                keywordInput = new TextBox();
+                changeIDInput = new TextBox();
+                requester = new TextBoxLink();
+                recipient = new TextBoxLink();
+                costCenterTextBoxLink = new TextBoxLink();
+            }
+
+            public string Where => GenerateWhereExpression();
+        }
+
+        [Fact]
+        public void ChangeApprovalsSearch_OpenFindsEveryChangeNotClosed()
+        {
+            Assert.Equal("(T(SpsCommonClassBase).State <> 10013)", new ChangeApprovalsSearch("-1").Where);
+            Assert.Equal("(T(SpsCommonClassBase).State = 10013)", new ChangeApprovalsSearch("10013").Where);
         }
 
         [Fact]

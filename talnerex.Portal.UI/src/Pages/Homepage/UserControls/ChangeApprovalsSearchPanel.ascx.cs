@@ -75,7 +75,10 @@ namespace talnerex.Portal.UI.Pages.Homepage.UserControls
             if (statesTypes.SelectedIndex > 0 &&
                 int.TryParse(statesTypes.SelectedValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out stateValue))
             {
-                whereComponents.Add(string.Format("(T(SpsCommonClassBase).State = {0})", stateValue.ToString(CultureInfo.InvariantCulture)));
+                // "Open" is no stored state: it means any state other than Closed.
+                whereComponents.Add(statesTypes.SelectedValue == _openStatusValue
+                    ? string.Format("(T(SpsCommonClassBase).State <> {0})", ((int)ChangeState.Closed).ToString(CultureInfo.InvariantCulture))
+                    : string.Format("(T(SpsCommonClassBase).State = {0})", stateValue.ToString(CultureInfo.InvariantCulture)));
             }
 
             int priorityValue;
