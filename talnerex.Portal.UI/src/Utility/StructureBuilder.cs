@@ -165,7 +165,8 @@ namespace talnerex.Portal.UI.Utility
 		public string GetNodeWhereClause(Guid nodeId)
 		{
 			FragmentRequestBase request = new FragmentRequestBase("SPSContentClassStructureStatic", ColumnSelectOption.LoadAll, null);
-			request.Where = "ID = '" + this._tabulatorInfo.DefaultStructureID + "'";
+			request.Where = "ID = @StructureId";
+			request.AsqlParameters.Add("@StructureId", this._tabulatorInfo.DefaultStructureID);
 			request.Load();
 
 			if (request.DataSet.Tables[0].Rows.Count == 0)
@@ -180,7 +181,9 @@ namespace talnerex.Portal.UI.Utility
 				return null;
 
 			request = new FragmentRequestBase("SPSContentClassStructureNodeStatic", ColumnSelectOption.LoadAll, null);
-			request.Where = String.Format("[Expression-ObjectID] = '{0}' AND ID = '{1}'", structure["Expression-ObjectID"], nodeId);
+			request.Where = "[Expression-ObjectID] = @StructureObjectId AND ID = @NodeId";
+			request.AsqlParameters.Add("@StructureObjectId", structure["Expression-ObjectID"]);
+			request.AsqlParameters.Add("@NodeId", nodeId);
 			request.Load();
 
 			return request.DataSet.Tables[0].Rows.Count > 0 ? request.DataSet.Tables[0].Rows[0]["WhereClause"] as string : null;
